@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members of its own.
+/// </summary>
+public class AvatarLoadObj : MonoBehaviour
+{
+}

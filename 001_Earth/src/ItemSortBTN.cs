@@ -1,0 +1,16 @@
+using UnityEngine;
+using Earth;
+using Fbl;
+using voltage.window;
+
+//================================================
+/*! 
+*	@brief	魂ソート
+*	@note	niguiのInspectorで設定するクラスのため、M_始まりは使用禁止
+*/
+//================================================
+public class ItemSortBTN : MonoBehaviour {
+	public bool on;
+	public int num;
+    public eLISTSORT sortType;
+}

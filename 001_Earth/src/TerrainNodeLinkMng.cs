@@ -1,0 +1,9 @@
+using UnityEngine;
+using NTerrain.Class;
+using NTerrain.Enum;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class TerrainNodeLinkMng
+{}

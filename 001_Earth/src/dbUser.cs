@@ -1,0 +1,2828 @@
+using Earth;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public class dbUser : SingletonMonoBehaviour<dbUser>
+{
+	public class RankupReserved
+	{
+		private bool enable;
+
+		public RankupReserved()
+		{
+		}
+
+		public void Enable()
+		{
+			this.enable = true;
+		}
+
+		public void Disable()
+		{
+			this.enable = false;
+		}
+
+		public bool IsEnable()
+		{
+			return this.enable;
+		}
+	}
+
+	public delegate int CallbackSortSkillOrb(infoSkillOrb a, infoSkillOrb b);
+
+	private Dictionary<string, entityUser> m_cache = new Dictionary<string, entityUser>();
+
+	private Coroutine m_coroutineSync;
+
+	private entityUser m_currentUser;
+
+	private entityUser m_cloneUser;
+
+	private int uniqueId;
+
+	public UserFlags userFlags = null;
+
+	public UserWorks userWorks = null;
+
+	public int tutorialPhase;
+
+	public List<string> tutorialStatus;
+
+	public dbUser.RankupReserved rankupReserved = new dbUser.RankupReserved();
+
+	private string m_temporaryUserCode;
+
+	/// <summary>
+	/// Keeps one snapshot. A second backup overwrites the first, and UserRevert consumes it.
+	/// </summary>
+	public void UserBackup()
+	{
+		this.m_cloneUser = this.m_currentUser.Clone();
+	}
+
+	/// <summary>
+	/// Restores the snapshot, then pushes the restored counts to the top status bar without
+	/// animation (false). A second revert does nothing because the snapshot is cleared.
+	/// </summary>
+	public void UserRevert()
+	{
+		if (this.m_cloneUser == null)
+		{
+			return;
+		}
+		this.m_currentUser = this.m_cloneUser;
+		euiTopStatus scene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+		if (scene != null)
+		{
+			scene.ChangeCount(euiScatterEffect.eTYPE.GOLD, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001"), false);
+			scene.ChangeCount(euiScatterEffect.eTYPE.GEM, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0002"), false);
+			scene.ChangeCount(euiScatterEffect.eTYPE.RANK, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0004"), false);
+		}
+		this.m_cloneUser = null;
+	}
+
+	public void ClearEquipment()
+	{
+		this.m_currentUser.ClearEquipment();
+	}
+
+	public void ClearUserEquipment(string userCode)
+	{
+		userCode = this.GetUserCode(userCode);
+		this.m_currentUser.ClearEquipmentData(userCode);
+	}
+
+	/// <summary>
+	/// Empties every item in category indexes 0 to 6 through AddItem, so category counts,
+	/// collection lists and top-bar updates stay consistent. Ids in the exclude array keep their
+	/// counts; a null array clears everything.
+	/// </summary>
+	public void ClearItem(string[] excludeItemIdArr = null)
+	{
+		if (excludeItemIdArr == null)
+		{
+			for (int i = 0; i < 7; i++)
+			{
+				// GetItems returns a fresh list, so EmptyItem removing entries from the category
+				// list does not disturb this loop. GetItems returns null for a category the user
+				// has no list for.
+				List<infoItem> items = this.GetItems((eITEMCATEGORY)i, null);
+				int count = items.Count;
+				for (int j = 0; j < count; j++)
+				{
+					this.EmptyItem(items[j].mItem.id);
+				}
+			}
+		}
+		else
+		{
+			int num = excludeItemIdArr.Length;
+			for (int k = 0; k < 7; k++)
+			{
+				List<infoItem> items2 = this.GetItems((eITEMCATEGORY)k, null);
+				int count2 = items2.Count;
+				for (int l = 0; l < count2; l++)
+				{
+					bool flag = true;
+					for (int m = 0; m < num; m++)
+					{
+						if (excludeItemIdArr[m] == items2[l].mItem.id)
+						{
+							flag = false;
+							break;
+						}
+					}
+					if (flag)
+					{
+						this.EmptyItem(items2[l].mItem.id);
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Ids start at 1 and increase by one per call within this instance. They are not persisted
+	/// here, so ids created after a reload depend on what sets uniqueId.
+	/// </summary>
+	public int CreateUniqueId()
+	{
+		this.uniqueId++;
+		return this.uniqueId;
+	}
+
+	private void Clear()
+	{
+		this.m_cache.Clear();
+	}
+
+	/// <summary>
+	/// A non-empty argument wins. Otherwise a temporary user code, if set, takes precedence over
+	/// the current user's own code. Every per-user lookup below goes through this, so setting a
+	/// temporary code redirects all default-user calls.
+	/// </summary>
+	public string GetUserCode(string userCode = null)
+	{
+		if (string.IsNullOrEmpty(userCode))
+		{
+			if (string.IsNullOrEmpty(this.m_temporaryUserCode))
+			{
+				return this.m_currentUser.userCode;
+			}
+			return this.m_temporaryUserCode;
+		}
+		else
+		{
+			return userCode;
+		}
+	}
+
+	public void SetUserCode(string userCode)
+	{
+		if (!string.IsNullOrEmpty(userCode))
+		{
+			this.m_currentUser.userCode = userCode;
+		}
+	}
+
+	public string GetInviteCode()
+	{
+		return this.m_currentUser.inviteCode;
+	}
+
+	public void SetInviteCode(string inviteCode)
+	{
+		if (!string.IsNullOrEmpty(inviteCode))
+		{
+			this.m_currentUser.inviteCode = inviteCode;
+		}
+	}
+
+	public void SetTemporaryUserCode(string userCode)
+	{
+		this.m_temporaryUserCode = userCode;
+	}
+
+	public void ClearTemporaryUserCode()
+	{
+		this.SetTemporaryUserCode(null);
+	}
+
+	/// <summary>
+	/// Registers a fresh empty user in the cache and makes it current before anything else can ask
+	/// for it. GetUserCode and the collection getters assume m_currentUser is never null.
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		this.Clear();
+		this.userFlags = new UserFlags();
+		this.userWorks = new UserWorks();
+		this.tutorialStatus = new List<string>();
+		entityUser entityUser = new entityUser();
+		SingletonMonoBehaviour<dbUser>.instance.Add(entityUser);
+		this.m_currentUser = entityUser;
+	}
+
+	/// <summary>
+	/// Valid while no sync coroutine is recorded. Valid() only drops the reference and does not
+	/// stop a running coroutine.
+	/// </summary>
+	public bool IsValid()
+	{
+		return this.m_coroutineSync == null;
+	}
+
+	public void Valid()
+	{
+		this.m_coroutineSync = null;
+	}
+
+	private entityUser Get(string id)
+	{
+		if (this.m_cache.ContainsKey(id))
+		{
+			return this.m_cache[id];
+		}
+		return null;
+	}
+
+	public entityUser GetUser()
+	{
+		return this.m_currentUser;
+	}
+
+	public void Add(entityUser entity)
+	{
+		this.m_cache[entity.id] = entity;
+	}
+
+	public void SetPos(float n, float w, float h)
+	{
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			user.tx = n;
+			user.ty = w;
+			user.tz = h;
+		}
+	}
+
+	public void SetItemCategoryMax(eITEMCATEGORY category, int num)
+	{
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			user.itemCategoryMax[(int)category] = num;
+		}
+	}
+
+	public int GetItemCategoryMax(eITEMCATEGORY category)
+	{
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			return user.itemCategoryMax[(int)category];
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Only weapon/protector and skill-orb capacities can grow. The step sizes come from master
+	/// variables, and other categories are left unchanged.
+	/// </summary>
+	public void ExpandItemCategoryMax(eITEMCATEGORY category)
+	{
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			switch (category)
+			{
+			case eITEMCATEGORY.STANDARD_WEAPON:
+				user.itemCategoryMax[(int)category] += SingletonMonoBehaviour<dbVariableMast>.instance.GetInt("ITEM_CATEGORY_EXPAND_EQUIP_NUM", 0);
+				break;
+			case eITEMCATEGORY.SKILL_ORB:
+				user.itemCategoryMax[(int)category] += SingletonMonoBehaviour<dbVariableMast>.instance.GetInt("ITEM_CATEGORY_EXPAND_SKILLORB_NUM", 0);
+				break;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Equipment capacity counts the weapon part and five protector parts (waist is excluded).
+	/// Skill-orb capacity counts four trigger categories plus passive. Counting initialises missing
+	/// per-user collections as a side effect.
+	/// </summary>
+	public int GetItemCategoryCnt(eITEMCATEGORY category)
+	{
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			switch (category)
+			{
+			case eITEMCATEGORY.STANDARD_WEAPON:
+				return this.GetUserEquipWeapons(null, eEQUIPMENT_PART.EQUIPMENT_WEAPON).Count + this.GetUserEquipProtectors(null, eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_HEAD).Count + this.GetUserEquipProtectors(null, eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_UPPER).Count + this.GetUserEquipProtectors(null, eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_LOWER).Count + this.GetUserEquipProtectors(null, eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_ARM).Count + this.GetUserEquipProtectors(null, eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_LEG).Count;
+			case eITEMCATEGORY.SKILL_ORB:
+				return this.GetUserSkillOrbs(null, eSKILL_CATEGORY.TRIGGER_HEAD).Count + this.GetUserSkillOrbs(null, eSKILL_CATEGORY.TRIGGER_UPPER).Count + this.GetUserSkillOrbs(null, eSKILL_CATEGORY.TRIGGER_LOWER).Count + this.GetUserSkillOrbs(null, eSKILL_CATEGORY.TRIGGER_ARM).Count + this.GetUserSkillOrbs(null, eSKILL_CATEGORY.PASSIVE).Count;
+			}
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Waist always reports false and is never looked up.
+	/// </summary>
+	public bool IsHaveItem(eEQUIPMENT_PART category)
+	{
+		if (category == eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_WAIST)
+		{
+			return false;
+		}
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			if (category == eEQUIPMENT_PART.EQUIPMENT_WEAPON)
+			{
+				if (this.GetUserEquipWeapons(null, category).Count > 0)
+				{
+					return true;
+				}
+			}
+			else if (this.GetUserEquipProtectors(null, category).Count > 0)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public bool IsHaveItem(eSKILL_CATEGORY category)
+	{
+		if (category == eSKILL_CATEGORY.NONE || category == eSKILL_CATEGORY.MAX)
+		{
+			return false;
+		}
+		entityUser user = this.GetUser();
+		return user != null && this.GetUserSkillOrbs(null, category).Count > 0;
+	}
+
+	/// <summary>
+	/// UNIQUE and ITEM always report false. Other categories use the running itemCategoryCount,
+	/// which only changes for items with a non-zero max (see AddItem).
+	/// </summary>
+	public bool IsHaveItem(eITEMCATEGORY category)
+	{
+		if (category == eITEMCATEGORY.UNIQUE || category == eITEMCATEGORY.ITEM)
+		{
+			return false;
+		}
+		entityUser user = this.GetUser();
+		return user != null && user.itemCategoryCount[(int)category] > 0;
+	}
+
+	/// <summary>
+	/// Counts distinct held item kinds in categories 1, 2, 4 and 5, not their quantities. An entry
+	/// with num 0 is still in the dictionary but is skipped.
+	/// </summary>
+	public int GetNonEquipItemCnt()
+	{
+		int num = 0;
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			foreach (KeyValuePair<string, infoItem> current in user.items)
+			{
+				infoItem value = current.Value;
+				if (value.num > 0)
+				{
+					if (value.mItem.category == 1)
+					{
+						num++;
+					}
+					else if (value.mItem.category == 5)
+					{
+						num++;
+					}
+					else if (value.mItem.category == 2)
+					{
+						num++;
+					}
+					else if (value.mItem.category == 4)
+					{
+						num++;
+					}
+				}
+			}
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Reports full only once the count exceeds the max. Equal to the max is not full.
+	/// </summary>
+	public bool IsItemCategoryFull(eITEMCATEGORY category)
+	{
+		entityUser user = this.GetUser();
+		return user != null && this.GetItemCategoryCnt(category) > this.GetItemCategoryMax(category);
+	}
+
+	/// <summary>
+	/// Looks up the id in order: stackable item, then weapon master, then protector master, then
+	/// trigger or passive skill. Only the first kind that matches is counted. Weapons and
+	/// protectors are counted as owned instances sharing the master's itemId; skill orbs are
+	/// counted by matching skillId across all five categories. Unknown ids give 0.
+	/// </summary>
+	public int CountItem(string id)
+	{
+		int num = 0;
+		entityUser user = this.GetUser();
+		if (user != null)
+		{
+			if (user.items.ContainsKey(id))
+			{
+				return user.items[id].num;
+			}
+			entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
+			if (entityEquipmentWeapon != null)
+			{
+				List<infoEquipmentUnique> equipmentWeapons = this.GetEquipmentWeapons(user.userCode, null);
+				using (List<infoEquipmentUnique>.Enumerator enumerator = equipmentWeapons.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						infoEquipmentUnique current = enumerator.Current;
+						if (current.mEquipmentWeapon != null && current.mEquipmentWeapon.itemId == entityEquipmentWeapon.itemId)
+						{
+							num++;
+						}
+					}
+					return num;
+				}
+			}
+			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
+			if (entityEquipmentProtectors != null)
+			{
+				// Walks the part enum from WEAPON up to, but not including, WAIST.
+				for (eEQUIPMENT_PART part = eEQUIPMENT_PART.EQUIPMENT_WEAPON; part < eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_WAIST; part++)
+				{
+					List<infoEquipmentUnique> equipmentProtectors = this.GetEquipmentProtectors(user.userCode, part, null);
+					using (List<infoEquipmentUnique>.Enumerator enumerator2 = equipmentProtectors.GetEnumerator())
+					{
+						while (enumerator2.MoveNext())
+						{
+							infoEquipmentUnique current2 = enumerator2.Current;
+							if (current2.mEquipmentProtector != null && current2.mEquipmentProtector.itemId == entityEquipmentProtectors.itemId)
+							{
+								num++;
+							}
+						}
+						continue;
+					}
+				}
+				return num;
+			}
+			bool flag = SingletonMonoBehaviour<dbTriggerSkill>.instance.Is(id);
+			if (!flag)
+			{
+				flag = SingletonMonoBehaviour<dbPassiveSkill>.instance.Is(id);
+			}
+			if (flag)
+			{
+				for (eSKILL_CATEGORY skillCategory = eSKILL_CATEGORY.TRIGGER_HEAD; skillCategory <= eSKILL_CATEGORY.PASSIVE; skillCategory++)
+				{
+					List<infoSkillOrb> skillOrbs = this.GetSkillOrbs(user.userCode, skillCategory, null, null);
+					using (List<infoSkillOrb>.Enumerator enumerator3 = skillOrbs.GetEnumerator())
+					{
+						while (enumerator3.MoveNext())
+						{
+							infoSkillOrb current3 = enumerator3.Current;
+							if (current3.skillId == id)
+							{
+								num++;
+							}
+						}
+						continue;
+					}
+				}
+				return num;
+			}
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Counts stackable items only. Unlike CountItem it reads GetUser() without a null check.
+	/// </summary>
+	public int CountItemItems(string id)
+	{
+		int result = 0;
+		entityUser user = this.GetUser();
+		if (user.items.ContainsKey(id))
+		{
+			return user.items[id].num;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Returns -1 for an id that is not in any master. Returns 1 for weapons and protectors, since
+	/// each is a separate instance. Returns int.MaxValue when the item's max is 0, meaning no
+	/// limit.
+	/// </summary>
+	public int NumberThatCanHaveItem(string id)
+	{
+		int num = -1;
+		entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
+		if (entityEquipmentWeapon != null)
+		{
+			num = 1;
+		}
+		else
+		{
+			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
+			if (entityEquipmentProtectors != null)
+			{
+				num = 1;
+			}
+			else
+			{
+				entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+				if (entityItem != null)
+				{
+					entityUser user = this.GetUser();
+					if (user != null)
+					{
+						if (entityItem.max == 0)
+						{
+							num = 2147483647;
+						}
+						else
+						{
+							eITEMCATEGORY category = (eITEMCATEGORY)entityItem.category;
+							// ITEM and NUMERIC are bounded only by the per-item max, floored at 0.
+							// Example: max 99 and 95 held gives 4.
+							if (category == eITEMCATEGORY.ITEM || category == eITEMCATEGORY.NUMERIC)
+							{
+								int itemMax = entityItem.max;
+								int itemCount = this.CountItem(id);
+								num = Mathf.Max(0, itemMax - itemCount);
+							}
+							else
+							{
+								// Other categories take the smaller of remaining category space
+								// and remaining per-item space. Example: category 50/48 and item
+								// 10/3 gives min(2, 7) = 2. The result can be negative here
+								// because there is no floor.
+								int categoryMax = user.itemCategoryMax[entityItem.category];
+								int categoryCount = user.itemCategoryCount[entityItem.category];
+								int itemMax = entityItem.max;
+								int itemCount = this.CountItem(id);
+								num = Mathf.Min(categoryMax - categoryCount, itemMax - itemCount);
+							}
+						}
+					}
+				}
+			}
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Applies a negative delta equal to the held count, so removal goes through AddItem's
+	/// bookkeeping. Assumes the id is present in user.items.
+	/// </summary>
+	public void EmptyItem(string id)
+	{
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+		if (entityItem == null)
+		{
+			return;
+		}
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return;
+		}
+		int num = user.items[id].num;
+		this.AddItem(id, -num, 0L);
+	}
+
+	/// <summary>
+	/// num is a signed delta, and num2 is the amount actually applied after clamping. A zero
+	/// lastAvailableDt means "now". The rank-point item is clamped twice: first by the item max,
+	/// then by the rank cap.
+	/// </summary>
+	public void AddItem(string id, int num, long lastAvailableDt = 0L)
+	{
+		int num2 = 0;
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+		if (entityItem == null)
+		{
+			return;
+		}
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return;
+		}
+		if (lastAvailableDt == 0L)
+		{
+			lastAvailableDt = EarthUtil.NowUnixTime();
+		}
+		// This branch is for an existing, non-empty stack. A zero-count entry left by an earlier
+		// removal goes to the re-add branch below and keeps its dictionary entry.
+		if (user.items.ContainsKey(id) && user.items[id].num > 0)
+		{
+			infoItem infoItem = user.items[id];
+			if (num > 0)
+			{
+				num2 = this.AddableItemNum(id, num);
+				// Rank points are additionally clamped so the total cannot pass the top rank's
+				// point value (see AddableRankPoint).
+				if (id == "ITMG0004")
+				{
+					num2 = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(num2);
+				}
+				infoItem.num += num2;
+				infoItem.lastAvailableDt = lastAvailableDt;
+				// hasFreeGem tracks the gem item by the same applied delta in both directions.
+				if (id == "ITMG0002")
+				{
+					user.hasFreeGem += num2;
+				}
+				if (id == "ITMG0001" && SingletonMonoBehaviour<dbAchievementUser>.instance.IsValid())
+				{
+					SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, num2);
+					SingletonMonoBehaviour<dbAchievementUser>.instance.StartSyncSorcialAchievement();
+				}
+			}
+			else if (num < 0)
+			{
+				// Removing as much as or more than is held drops the stack to exactly 0 and
+				// removes it from its category list. The dictionary entry stays, so IsNewItem
+				// keeps returning false afterwards.
+				if (infoItem.num + num <= 0)
+				{
+					num2 = -infoItem.num;
+					user.itemCategorys[entityItem.category].Remove(infoItem);
+				}
+				else
+				{
+					num2 = num;
+				}
+				infoItem.num += num2;
+				if (id == "ITMG0002")
+				{
+					user.hasFreeGem -= num2;
+				}
+			}
+		}
+		else if (num > 0)
+		{
+			num2 = num;
+			if (id == "ITMG0004")
+			{
+				num2 = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(num2);
+			}
+			infoItem infoItem2 = null;
+			if (user.items.ContainsKey(id))
+			{
+				infoItem2 = user.items[id];
+				infoItem2.num = num2;
+			}
+			else
+			{
+				// A brand-new item is recorded in the collection book as discovered. The category
+				// list receives it below in both sub-cases.
+				infoItem2 = new infoItem();
+				infoItem2.mItem = entityItem;
+				infoItem2.mEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(id);
+				infoItem2.num = num2;
+				infoItem2.lastAvailableDt = lastAvailableDt;
+				infoItem2.ticket = 0;
+				user.items.Add(id, infoItem2);
+				user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
+			}
+			if (id == "ITMG0002")
+			{
+				user.hasFreeGem += num2;
+			}
+			if (id == "ITMG0001" && SingletonMonoBehaviour<dbAchievementUser>.instance.IsValid())
+			{
+				SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, num2);
+				SingletonMonoBehaviour<dbAchievementUser>.instance.StartSyncSorcialAchievement();
+			}
+			user.itemCategorys[entityItem.category].Add(infoItem2);
+		}
+		else
+		{
+			user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
+		}
+		if (num2 != 0)
+		{
+			// Items with max 0 (unlimited) never add to the category occupancy count.
+			if (entityItem.max > 0)
+			{
+				user.itemCategoryCount[(int)entityItem.category] += num2;
+			}
+			this.OnChangeItemCount(id, this.CountItem(id), (eITEMCATEGORY)entityItem.category);
+		}
+	}
+
+	/// <summary>
+	/// Clamps a positive addition to the item's max, but only for an existing, non-empty stack.
+	/// Example: max 99, held 95, add 10 gives 4. Negative deltas and new stacks pass through
+	/// unchanged.
+	/// </summary>
+	public int AddableItemNum(string itemId, int addNum)
+	{
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(itemId);
+		if (entityItem == null)
+		{
+			return 0;
+		}
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return 0;
+		}
+		if (user.items.ContainsKey(itemId) && user.items[itemId].num > 0)
+		{
+			infoItem infoItem = user.items[itemId];
+			if (addNum > 0)
+			{
+				if (infoItem.num == entityItem.max)
+				{
+					addNum = 0;
+				}
+				else if (infoItem.num + addNum > entityItem.max)
+				{
+					addNum = entityItem.max - infoItem.num;
+				}
+			}
+		}
+		return addNum;
+	}
+
+	private int CompareLong(long a, long b)
+	{
+		if (a < b)
+		{
+			return -1;
+		}
+		if (a > b)
+		{
+			return 1;
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Every rule breaks ties by collection-book number, then by newest obtained first. An unknown
+	/// sort value leaves the list in its current order.
+	/// </summary>
+	private void iSortItems(List<infoItem> items, eLISTSORT sort)
+	{
+		switch (sort)
+		{
+		case eLISTSORT.RARITY_HIGH:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemRareAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemObtainingAsc(b, a);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.RARITY_LOW:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemRareAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemObtainingAsc(b, a);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DATE:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemObtainingAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRBAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DEX_NO_REF:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemRBAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemObtainingAsc(b, a);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.MATERIAL_COUNT_DESC:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemHaveCntAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemObtainingAsc(b, a);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.MATERIAL_COUNT_ASC:
+			items.Sort(delegate(infoItem a, infoItem b)
+			{
+				int num2 = this.iSortItemHaveCntAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortItemObtainingAsc(b, a);
+				}
+				return num2;
+			});
+			break;
+		}
+	}
+
+	public int iSortItemRareAsc(infoItem a, infoItem b)
+	{
+		return a.mItem.rare - b.mItem.rare;
+	}
+
+	private int iSortItemObtainingAsc(infoItem a, infoItem b)
+	{
+		return this.CompareLong(a.lastAvailableDt, b.lastAvailableDt);
+	}
+
+	/// <summary>
+	/// Items with a book number come before items without one (0). Two items without a book number
+	/// compare as equal.
+	/// </summary>
+	private int iSortItemRBAsc(infoItem a, infoItem b)
+	{
+		if (a.mItem.referenceBookNo != 0 && b.mItem.referenceBookNo != 0)
+		{
+			return a.mItem.referenceBookNo - b.mItem.referenceBookNo;
+		}
+		if (a.mItem.referenceBookNo == 0)
+		{
+			if (b.mItem.referenceBookNo == 0)
+			{
+				return 0;
+			}
+			return 1;
+		}
+		else
+		{
+			if (b.mItem.referenceBookNo == 0)
+			{
+				return -1;
+			}
+			return 0;
+		}
+	}
+
+	private int iSortItemHaveCntAsc(infoItem a, infoItem b)
+	{
+		return a.num - b.num;
+	}
+
+	/// <summary>
+	/// The filter slot is rarity minus one, so rare 1 maps to filter 0. With no sort given, the
+	/// list is ordered by highest rarity. Returns null when the category has no list.
+	/// </summary>
+	public List<infoItem> GetItems(eITEMCATEGORY category, infoSort sort = null)
+	{
+		entityUser user = this.GetUser();
+		if (user != null && user.itemCategorys.ContainsKey((int)category))
+		{
+			List<infoItem> list = new List<infoItem>();
+			foreach (infoItem current in user.itemCategorys[(int)category])
+			{
+				if (sort != null)
+				{
+					if (!sort.GetFilter((eITEMSORTFILTER)(current.mItem.rare - 1)))
+					{
+						continue;
+					}
+				}
+				list.Add(current);
+			}
+			if (sort != null)
+			{
+				this.iSortItems(list, sort.GetSortRule());
+			}
+			else
+			{
+				this.iSortItems(list, eLISTSORT.RARITY_HIGH);
+			}
+			return list;
+		}
+		return null;
+	}
+
+	public infoItem GetItem(string id)
+	{
+		entityUser user = this.GetUser();
+		if (user != null && !string.IsNullOrEmpty(id) && user.items.ContainsKey(id))
+		{
+			return user.items[id];
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// True only for a non-empty id that has never had a dictionary entry. An item emptied to 0
+	/// does not count as new.
+	/// </summary>
+	public bool IsNewItem(string itemId)
+	{
+		entityUser user = this.GetUser();
+		return user != null && !string.IsNullOrEmpty(itemId) && !user.items.ContainsKey(itemId);
+	}
+
+	public void ClrBaggageItem(int slot)
+	{
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return;
+		}
+		// Out-of-range slots are ignored. The session's persistent mirror arrays are assumed to be
+		// at least as long as baggageItems.
+		if (slot < 0 || user.baggageItems.Length <= slot)
+		{
+			return;
+		}
+		user.baggageItems[slot] = null;
+		SingletonMonoBehaviour<SessionMng>.instance.persistentData.baggageItemIds[slot] = null;
+		SingletonMonoBehaviour<SessionMng>.instance.persistentData.baggageItemCnts[slot] = 0;
+	}
+
+	public void SetBaggageItem(int slot, string itemId, int itemNum)
+	{
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return;
+		}
+		if (slot < 0 || user.baggageItems.Length <= slot)
+		{
+			return;
+		}
+		if (!SingletonMonoBehaviour<dbItem>.instance.Is(itemId))
+		{
+			return;
+		}
+		if (itemNum <= 0)
+		{
+			return;
+		}
+		user.baggageItems[slot] = new infoItem(itemId, itemNum, null);
+		SingletonMonoBehaviour<SessionMng>.instance.persistentData.baggageItemIds[slot] = itemId;
+		// The persisted count is a byte, so only values 0 to 255 survive the cast.
+		SingletonMonoBehaviour<SessionMng>.instance.persistentData.baggageItemCnts[slot] = (byte)itemNum;
+	}
+
+	public infoItem GetBaggageItem(int slot)
+	{
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return null;
+		}
+		if (slot < 0 || user.baggageItems.Length <= slot)
+		{
+			return null;
+		}
+		return user.baggageItems[slot];
+	}
+
+	public void ClrBaggageFood()
+	{
+		entityUser user = this.GetUser();
+		user.baggageFood = null;
+	}
+
+	public void SetBaggageFood(string itemId, int itemNum)
+	{
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return;
+		}
+		if (!SingletonMonoBehaviour<dbItem>.instance.Is(itemId))
+		{
+			return;
+		}
+		if (itemNum <= 0)
+		{
+			return;
+		}
+		user.baggageFood = new infoItem(itemId, itemNum, null);
+	}
+
+	public infoItem GetBaggageFood()
+	{
+		entityUser user = this.GetUser();
+		if (user == null)
+		{
+			return null;
+		}
+		return user.baggageFood;
+	}
+
+	/// <summary>
+	/// Creates the per-user structure on first access. Indexing by category assumes that structure
+	/// holds one dictionary per category value.
+	/// </summary>
+	private Dictionary<long, infoSkillOrb> GetUserSkillOrbs(string userCode, eSKILL_CATEGORY category)
+	{
+		userCode = this.GetUserCode(userCode);
+		entityUser user = this.GetUser();
+		user.InitSkillOrbFromUserCode(userCode);
+		Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = user.skillOrbs;
+		return skillOrbs[userCode][(int)category];
+	}
+
+	private Dictionary<long, infoEquipmentUnique> GetUserEquipWeapons(string userCode, eEQUIPMENT_PART part)
+	{
+		userCode = this.GetUserCode(userCode);
+		entityUser user = this.GetUser();
+		user.InitEquipmentWeaponFromUserCode(userCode);
+		Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = user.equipmentWeapons;
+		return equipmentWeapons[userCode][(int)part];
+	}
+
+	private Dictionary<long, infoEquipmentUnique> GetUserEquipProtectors(string userCode, eEQUIPMENT_PART part)
+	{
+		userCode = this.GetUserCode(userCode);
+		entityUser user = this.GetUser();
+		user.InitEquipmentProtectorsFromUserCode(userCode);
+		Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = user.equipmentProtectors;
+		return equipmentProtectors[userCode][(int)part];
+	}
+
+	/// <summary>
+	/// Each rule starts with the caller's comparer when the sort enables priority. All rules end
+	/// with uniqueId, which gives a total order. Unknown rules leave the list unsorted.
+	/// </summary>
+	public void iSortSkillOrb(List<infoSkillOrb> items, infoSort sort, dbUser.CallbackSortSkillOrb cbFunc)
+	{
+		switch (sort.GetSortRule())
+		{
+		case eLISTSORT.EQUIP_LIST_RANK_HIGH:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_RANK_LOW:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL_HIGH:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbLvAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL_LOW:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbLvAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DATE:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DEX_NO_REF:
+			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
+			{
+				int num2 = 0;
+				if (sort.GetSortPriority() && cbFunc != null)
+				{
+					num2 = cbFunc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbRankAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		}
+	}
+
+	/// <summary>
+	/// Compares trigger rank against passive rank directly when the kinds are mixed, so weapons and
+	/// non-weapons share one rank scale.
+	/// </summary>
+	public int iSortSkillOrbRankAsc(infoSkillOrb a, infoSkillOrb b)
+	{
+		if (a.isWeapon && b.isWeapon)
+		{
+			return a.mTriggerSkill.skillRank - b.mTriggerSkill.skillRank;
+		}
+		if (!a.isWeapon && !b.isWeapon)
+		{
+			return a.mPassiveSkill.skillRank - b.mPassiveSkill.skillRank;
+		}
+		if (a.isWeapon && !b.isWeapon)
+		{
+			return a.mTriggerSkill.skillRank - b.mPassiveSkill.skillRank;
+		}
+		if (!a.isWeapon && b.isWeapon)
+		{
+			return a.mPassiveSkill.skillRank - b.mTriggerSkill.skillRank;
+		}
+		return 0;
+	}
+
+	public int iSortSkillOrbLvAsc(infoSkillOrb a, infoSkillOrb b)
+	{
+		return a.level - b.level;
+	}
+
+	private int iSortSkillOrbObtainingAsc(infoSkillOrb a, infoSkillOrb b)
+	{
+		return this.CompareLong(a.lastAvailableDt, b.lastAvailableDt);
+	}
+
+	private int iSortSkillOrbUniqueIdAsc(infoSkillOrb a, infoSkillOrb b)
+	{
+		return this.CompareLong(a.uniqueId, b.uniqueId);
+	}
+
+	/// <summary>
+	/// Orbs without an item master entry compare equal. Otherwise orbs with a book number come
+	/// first.
+	/// </summary>
+	private int iSortSkillOrbRBAsc(infoSkillOrb a, infoSkillOrb b)
+	{
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(a.skillId);
+		entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(b.skillId);
+		if (entityItem != null && entityItem2 != null)
+		{
+			if (entityItem.referenceBookNo != 0 && entityItem2.referenceBookNo != 0)
+			{
+				return entityItem.referenceBookNo - entityItem2.referenceBookNo;
+			}
+			if (entityItem.referenceBookNo == 0)
+			{
+				if (entityItem2.referenceBookNo == 0)
+				{
+					return 0;
+				}
+				return 1;
+			}
+			else
+			{
+				if (entityItem2.referenceBookNo == 0)
+				{
+					return -1;
+				}
+				return 0;
+			}
+		}
+		else
+		{
+			return 0;
+		}
+	}
+
+	/// <summary>
+	/// Orbs whose skill has skillOrb == 0 are never listed. The filter slot is the skill rank
+	/// itself, with no minus one as for items. Without a sort, results come in dictionary order.
+	/// </summary>
+	public List<infoSkillOrb> GetSkillOrbs(string userCode, eSKILL_CATEGORY category, infoSort sort = null, dbUser.CallbackSortSkillOrb cb = null)
+	{
+		userCode = this.GetUserCode(userCode);
+		List<infoSkillOrb> list = new List<infoSkillOrb>();
+		foreach (infoSkillOrb current in this.GetUserSkillOrbs(userCode, category).Values)
+		{
+			if (current.mTriggerSkill != null)
+			{
+				if (current.mTriggerSkill.skillOrb == 0)
+				{
+					continue;
+				}
+				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)current.mTriggerSkill.skillRank))
+				{
+					continue;
+				}
+			}
+			else if (current.mPassiveSkill != null)
+			{
+				if (current.mPassiveSkill.skillOrb == 0)
+				{
+					continue;
+				}
+				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)current.mPassiveSkill.skillRank))
+				{
+					continue;
+				}
+			}
+			list.Add(current);
+		}
+		if (sort != null)
+		{
+			this.iSortSkillOrb(list, sort, cb);
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// Ids of 0 or below are treated as empty slots and return null.
+	/// </summary>
+	public infoSkillOrb GetSkillOrb(string userCode, eSKILL_CATEGORY category, long num)
+	{
+		if (num <= 0L)
+		{
+			return null;
+		}
+		userCode = this.GetUserCode(userCode);
+		Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, category);
+		if (userSkillOrbs != null && userSkillOrbs.ContainsKey(num))
+		{
+			return userSkillOrbs[num];
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Weapon orbs are searched across the four trigger categories in order, and the first match
+	/// wins.
+	/// </summary>
+	public infoSkillOrb GetSkillOrb(string userCode, bool isWeapon, long num)
+	{
+		if (num <= 0L)
+		{
+			return null;
+		}
+		userCode = this.GetUserCode(userCode);
+		if (isWeapon)
+		{
+			Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.TRIGGER_HEAD);
+			if (userSkillOrbs != null && userSkillOrbs.ContainsKey(num))
+			{
+				return userSkillOrbs[num];
+			}
+			userSkillOrbs = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.TRIGGER_UPPER);
+			if (userSkillOrbs != null && userSkillOrbs.ContainsKey(num))
+			{
+				return userSkillOrbs[num];
+			}
+			userSkillOrbs = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.TRIGGER_LOWER);
+			if (userSkillOrbs != null && userSkillOrbs.ContainsKey(num))
+			{
+				return userSkillOrbs[num];
+			}
+			userSkillOrbs = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.TRIGGER_ARM);
+			if (userSkillOrbs != null && userSkillOrbs.ContainsKey(num))
+			{
+				return userSkillOrbs[num];
+			}
+		}
+		else
+		{
+			Dictionary<long, infoSkillOrb> userSkillOrbs2 = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.PASSIVE);
+			if (userSkillOrbs2 != null && userSkillOrbs2.ContainsKey(num))
+			{
+				return userSkillOrbs2[num];
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// An existing uniqueId returns the stored orb unchanged and ignores the new arguments.
+	/// Collection-book discovery is recorded only for the user's own code, not for a temporary or
+	/// other user's code.
+	/// </summary>
+	public infoSkillOrb AddSkillOrb(string userCode, long uniqueId, string skillId, int exp, int favorite, long lastAvailableDt)
+	{
+		userCode = this.GetUserCode(userCode);
+		infoSkillOrb infoSkillOrb = new infoSkillOrb(uniqueId, skillId, exp, favorite, lastAvailableDt);
+		Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, infoSkillOrb.uniqueCategory);
+		if (!userSkillOrbs.ContainsKey(infoSkillOrb.uniqueId))
+		{
+			userSkillOrbs.Add(infoSkillOrb.uniqueId, infoSkillOrb);
+			if (userCode == this.m_currentUser.userCode)
+			{
+				entityUser user = this.GetUser();
+				if (infoSkillOrb.isWeapon)
+				{
+					user.AddReferenceBookSkillOrbA(infoSkillOrb.mTriggerSkill, ReferenceBook.eSTATE.DISCOVERY);
+				}
+				else
+				{
+					user.AddReferenceBookSkillOrbP(infoSkillOrb.mPassiveSkill, ReferenceBook.eSTATE.DISCOVERY);
+				}
+			}
+		}
+		else
+		{
+			return userSkillOrbs[infoSkillOrb.uniqueId];
+		}
+		return infoSkillOrb;
+	}
+
+	public infoSkillOrb AddSkillOrb(string userCode, string skillId)
+	{
+		return this.AddSkillOrb(userCode, (long)this.CreateUniqueId(), skillId, 0, 0, 0L);
+	}
+
+	public infoSkillOrb AddSkillOrb(string skillId)
+	{
+		return this.AddSkillOrb(null, skillId);
+	}
+
+	public void UpdSkillOrbExp(string userCode, eSKILL_CATEGORY category, long uniqueId, int addExp)
+	{
+		infoSkillOrb skillOrb = this.GetSkillOrb(userCode, category, uniqueId);
+		if (skillOrb != null)
+		{
+			skillOrb.AddExp(addExp);
+		}
+	}
+
+	public void UpdSkillOrbFavorite(string userCode, eSKILL_CATEGORY category, long uniqueId, int favorite)
+	{
+		infoSkillOrb skillOrb = this.GetSkillOrb(userCode, category, uniqueId);
+		if (skillOrb != null)
+		{
+			skillOrb.favorite = favorite;
+		}
+	}
+
+	public void UpdSkillOrbEquip(string userCode, eSKILL_CATEGORY uniqueCategory, long uniqueNum, eEQUIPMENT_PART equipPart, long equipNum)
+	{
+		infoSkillOrb skillOrb = this.GetSkillOrb(userCode, uniqueCategory, uniqueNum);
+		if (skillOrb != null)
+		{
+			skillOrb.SetEquip(equipPart, equipNum);
+		}
+	}
+
+	/// <summary>
+	/// Removes only the orb entry. Any equipment still pointing at this orb keeps its slot
+	/// reference.
+	/// </summary>
+	public void DelSkillOrb(string userCode, eSKILL_CATEGORY uniqueCategory, long uniqueNum)
+	{
+		userCode = this.GetUserCode(userCode);
+		Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, uniqueCategory);
+		if (userSkillOrbs != null && userSkillOrbs.ContainsKey(uniqueNum))
+		{
+			userSkillOrbs.Remove(uniqueNum);
+		}
+	}
+
+	/// <summary>
+	/// Attack and defence compare only like with like; mixed weapon/protector pairs fall through to
+	/// the later keys. Every rule ends on uniqueId, and unknown rules leave the list unsorted.
+	/// </summary>
+	public void iSortEquipment(List<infoEquipmentUnique> items, eLISTSORT sort)
+	{
+		switch (sort)
+		{
+		case eLISTSORT.EQUIP_LIST_ATTACK_HIGH:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentAtkAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_DEFFENCE_HIGH:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentDefAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.RARITY_HIGH:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentRareAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					if (a.isWeapon)
+					{
+						num2 = this.iSortEquipmentAtkAsc(b, a);
+					}
+					else
+					{
+						num2 = this.iSortEquipmentDefAsc(b, a);
+					}
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.RARITY_LOW:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentRareAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					if (a.isWeapon)
+					{
+						num2 = this.iSortEquipmentAtkAsc(b, a);
+					}
+					else
+					{
+						num2 = this.iSortEquipmentDefAsc(b, a);
+					}
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL_HIGH:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentMainSkillLvDesc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL_LOW:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentMainSkillLvAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL5_HIGH:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentBuildupAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.EQUIP_LIST_LEVEL5_LOW:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentBuildupAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DATE_OLD:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentObtainingAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DATE:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentObtainingAsc(b, a);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRBAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		case eLISTSORT.DEX_NO_REF:
+			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
+			{
+				int num2 = this.iSortEquipmentRBAsc(a, b);
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentRareAsc(b, a);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentObtainingAsc(a, b);
+				}
+				if (num2 == 0)
+				{
+					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+				}
+				return num2;
+			});
+			break;
+		}
+	}
+
+	private int iSortEquipmentAtkAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		if (a.isWeapon && b.isWeapon)
+		{
+			return a.CalcLevelAtk() - b.CalcLevelAtk();
+		}
+		return 0;
+	}
+
+	private int iSortEquipmentDefAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		if (!a.isWeapon && !b.isWeapon)
+		{
+			return a.CalcLevelDef() - b.CalcLevelDef();
+		}
+		return 0;
+	}
+
+	private int iSortEquipmentRareAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		int rare = 0;
+		int rare2 = 0;
+		if (a.isWeapon)
+		{
+			rare = a.mEquipmentWeapon.rare;
+		}
+		else
+		{
+			rare = a.mEquipmentProtector.rare;
+		}
+		if (b.isWeapon)
+		{
+			rare2 = b.mEquipmentWeapon.rare;
+		}
+		else
+		{
+			rare2 = b.mEquipmentProtector.rare;
+		}
+		return rare - rare2;
+	}
+
+	/// <summary>
+	/// Descending by main-skill level, with no special case for equipment without a skill (level 0
+	/// sorts last).
+	/// </summary>
+	private int iSortEquipmentMainSkillLvDesc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		return this.GetLevelEquipmentMainSkill(b) - this.GetLevelEquipmentMainSkill(a);
+	}
+
+	/// <summary>
+	/// Equipment with no main skill is placed after all equipment that has one, even in ascending
+	/// order.
+	/// </summary>
+	private int iSortEquipmentMainSkillLvAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		int levelEquipmentMainSkill = this.GetLevelEquipmentMainSkill(a);
+		int levelEquipmentMainSkill2 = this.GetLevelEquipmentMainSkill(b);
+		if (levelEquipmentMainSkill2 == 0 && levelEquipmentMainSkill == 0)
+		{
+			return 0;
+		}
+		if (levelEquipmentMainSkill2 == 0)
+		{
+			return -1;
+		}
+		if (levelEquipmentMainSkill == 0)
+		{
+			return 1;
+		}
+		return levelEquipmentMainSkill - levelEquipmentMainSkill2;
+	}
+
+	/// <summary>
+	/// The main skill is the orb in slot 0. A missing orb counts as level 0.
+	/// </summary>
+	private int GetLevelEquipmentMainSkill(infoEquipmentUnique equip)
+	{
+		infoSkillOrb skill = equip.GetSkill(null, 0);
+		if (skill != null)
+		{
+			return skill.level;
+		}
+		return 0;
+	}
+
+	private int iSortEquipmentBuildupAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		return a.buildup - b.buildup;
+	}
+
+	private int iSortEquipmentObtainingAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		return this.CompareLong(a.lastAvailableDt, b.lastAvailableDt);
+	}
+
+	private int iSortEquipmentUniqueIdAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		return this.CompareLong(a.uniqueId, b.uniqueId);
+	}
+
+	private int iSortEquipmentRBAsc(infoEquipmentUnique a, infoEquipmentUnique b)
+	{
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(a.mEquipment.id);
+		entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(b.mEquipment.id);
+		if (entityItem != null && entityItem2 != null)
+		{
+			if (entityItem.referenceBookNo != 0 && entityItem2.referenceBookNo != 0)
+			{
+				return entityItem.referenceBookNo - entityItem2.referenceBookNo;
+			}
+			if (entityItem.referenceBookNo == 0)
+			{
+				if (entityItem2.referenceBookNo == 0)
+				{
+					return 0;
+				}
+				return 1;
+			}
+			else
+			{
+				if (entityItem2.referenceBookNo == 0)
+				{
+					return -1;
+				}
+				return 0;
+			}
+		}
+		else
+		{
+			return 0;
+		}
+	}
+
+	/// <summary>
+	/// Equipment whose master category is 21 is never listed. The rarity filter uses rare minus one
+	/// as its slot.
+	/// </summary>
+	public List<infoEquipmentUnique> GetEquipmentWeapons(string userCode, infoSort sort = null)
+	{
+		userCode = this.GetUserCode(userCode);
+		List<infoEquipmentUnique> list = new List<infoEquipmentUnique>();
+		foreach (infoEquipmentUnique current in this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON).Values)
+		{
+			if (current != null)
+			{
+				if (current.mEquipment.category == 21)
+				{
+					continue;
+				}
+				if (sort != null)
+				{
+					if (!sort.GetFilter((eITEMSORTFILTER)(current.mEquipmentWeapon.rare - 1)))
+					{
+						continue;
+					}
+				}
+				list.Add(current);
+			}
+		}
+		if (sort != null)
+		{
+			this.iSortEquipment(list, sort.GetSortRule());
+		}
+		return list;
+	}
+
+	public infoEquipmentUnique GetEquipmentWeapon(string userCode, long uniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		// The "none" placeholder id returns a shared placeholder instead of a stored instance.
+		if (Equip.IsNone(eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId))
+		{
+			return Equip.GetNoneUnique(eEQUIPMENT_PART.EQUIPMENT_WEAPON);
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON);
+		if (userEquipWeapons != null && userEquipWeapons.ContainsKey(uniqueId))
+		{
+			return userEquipWeapons[uniqueId];
+		}
+		return null;
+	}
+
+	public infoEquipmentUnique AddEquipmentWeapon(string userCode, long uniqueId, string weaponId, int exp, int favorite, long lastAvailableDt, bool addSkill = false)
+	{
+		userCode = this.GetUserCode(userCode);
+		// Equipment added for any user other than the effective one always gets its initial skill
+		// orbs created and attached.
+		if (userCode != this.GetUserCode(null))
+		{
+			addSkill = true;
+		}
+		infoEquipmentUnique infoEquipmentUnique = new infoEquipmentUnique(true, uniqueId, weaponId, eEQUIPMENT_PART.EQUIPMENT_WEAPON, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
+		if (infoEquipmentUnique.mEquipmentWeapon == null)
+		{
+			return null;
+		}
+		// Each initial skill becomes a new orb at the given level, linked both ways: equipment
+		// slot to orb, and orb to equipment.
+		if (addSkill)
+		{
+			int num = infoEquipmentUnique.mEquipmentWeapon.initialSkillId.Length;
+			for (int i = 0; i < num; i++)
+			{
+				if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentWeapon.initialSkillId[i]))
+				{
+					infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentWeapon.initialSkillId[i]);
+					infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentWeapon.initialSkillLevel[i]);
+					infoEquipmentUnique.SetSkillOrb(i, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
+					infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+				}
+			}
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, infoEquipmentUnique.uniquePart);
+		if (!userEquipWeapons.ContainsKey(infoEquipmentUnique.uniqueId))
+		{
+			userEquipWeapons.Add(infoEquipmentUnique.uniqueId, infoEquipmentUnique);
+		}
+		else
+		{
+			string path = ExternalUtil.CreateFullpath("scatterEffectErr", eLOAD_PATH.EXTERNAL, false);
+			string text = string.Concat(new object[]
+			{
+				"userCode[",
+				userCode,
+				"]へ 装備部位[",
+				infoEquipmentUnique.uniquePart,
+				"] UniqueId[",
+				infoEquipmentUnique.uniqueId,
+				"] weaponId[",
+				weaponId,
+				"]が多重に追加されています。"
+			});
+			text += "■STACKTRACE■\n";
+			text += Environment.StackTrace;
+			text += "\n";
+			text += "//---------------------------------------------\n■SESSION LOG■\n";
+			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
+			SystemUtil.CreateTextFile(path, text, FileMode.OpenOrCreate);
+			return null;
+		}
+		// Top-bar refresh uses the effective code, which may be temporary. Collection-book
+		// discovery needs the user's own code.
+		if (userCode == this.GetUserCode(null))
+		{
+			this.OnChangeItemCount(weaponId, this.CountItem(weaponId), eITEMCATEGORY.STANDARD_WEAPON);
+		}
+		if (userCode == this.m_currentUser.userCode)
+		{
+			entityUser user = this.GetUser();
+			user.AddReferenceBookEquipment(infoEquipmentUnique.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
+		}
+		return infoEquipmentUnique;
+	}
+
+	public infoEquipmentUnique AddEquipmentWeapon(string userCode, string weaponId, bool addSkill = false)
+	{
+		return this.AddEquipmentWeapon(userCode, (long)this.CreateUniqueId(), weaponId, 0, 0, EarthUtil.NowUnixTime(), addSkill);
+	}
+
+	public infoEquipmentUnique AddEquipmentWeapon(string weaponId, bool addSkill = false)
+	{
+		return this.AddEquipmentWeapon(null, weaponId, addSkill);
+	}
+
+	public infoEquipmentUnique AddEquipmentWeapon(string weaponId, int buildup, bool addSkill = false)
+	{
+		infoEquipmentUnique infoEquipmentUnique = this.AddEquipmentWeapon(weaponId, addSkill);
+		if (infoEquipmentUnique == null)
+		{
+			return null;
+		}
+		if (0 < buildup)
+		{
+			infoEquipmentUnique.SetBuildup(buildup);
+		}
+		return infoEquipmentUnique;
+	}
+
+	public void UpdEquipmentWeaponExp(string userCode, long uniqueId, int addExp)
+	{
+		infoEquipmentUnique equipmentWeapon = this.GetEquipmentWeapon(userCode, uniqueId);
+		// The placeholder check comes after the lookup, so placeholder ids only log a warning and
+		// are never modified.
+		if (Equip.IsNone(eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		if (equipmentWeapon != null)
+		{
+			equipmentWeapon.AddExp(addExp);
+		}
+	}
+
+	public void UpdEquipmentWeaponFavorite(string userCode, long uniqueId, int favorite)
+	{
+		infoEquipmentUnique equipmentWeapon = this.GetEquipmentWeapon(userCode, uniqueId);
+		if (Equip.IsNone(eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		if (equipmentWeapon != null)
+		{
+			equipmentWeapon.favorite = favorite;
+		}
+	}
+
+	public void UpdEquipmentWeaponSkillOrb(string userCode, long uniqueId, int slot, eSKILL_CATEGORY skillUniqueCategory, long skillUniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (Equip.IsNone(eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		infoEquipmentUnique equipmentWeapon = this.GetEquipmentWeapon(userCode, uniqueId);
+		if (equipmentWeapon != null)
+		{
+			// Detaches the current orb from the slot before attaching the new one, so an orb never
+			// stays marked as equipped on a slot it left. Passing 0 or less just empties the slot.
+			if (equipmentWeapon.skillOrbIds[slot] > 0L)
+			{
+				this.UpdSkillOrbEquip(userCode, equipmentWeapon.skillOrbCategorys[slot], equipmentWeapon.skillOrbIds[slot], eEQUIPMENT_PART.EQUIPMENT_WEAPON, 0L);
+				equipmentWeapon.SetSkillOrb(slot, eSKILL_CATEGORY.NONE, 0L);
+			}
+			if (skillUniqueId > 0L)
+			{
+				equipmentWeapon.SetSkillOrb(slot, skillUniqueCategory, skillUniqueId);
+				this.UpdSkillOrbEquip(userCode, skillUniqueCategory, skillUniqueId, eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId);
+			}
+		}
+	}
+
+	public void UpdEquipmentWeaponSkillOrb(long uniqueId, int slot, eSKILL_CATEGORY skillUniqueCategory, long skillUniqueId)
+	{
+		this.UpdEquipmentWeaponSkillOrb(null, uniqueId, slot, skillUniqueCategory, skillUniqueId);
+	}
+
+	public void DelEquipmentWeapon(string userCode, long uniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (Equip.IsNone(eEQUIPMENT_PART.EQUIPMENT_WEAPON, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON);
+		if (userEquipWeapons != null && userEquipWeapons.ContainsKey(uniqueId))
+		{
+			infoEquipmentUnique infoEquipmentUnique = userEquipWeapons[uniqueId];
+			if (infoEquipmentUnique != null)
+			{
+				int num = infoEquipmentUnique.skillOrbCategorys.Length;
+				for (int i = 0; i < num; i++)
+				{
+					// Every slot's orb is marked unequipped before the equipment is removed. Empty
+					// slots pass id 0, which the lookup ignores.
+					this.UpdSkillOrbEquip(userCode, infoEquipmentUnique.skillOrbCategorys[i], infoEquipmentUnique.skillOrbIds[i], eEQUIPMENT_PART.EQUIPMENT_WEAPON, 0L);
+				}
+			}
+			userEquipWeapons.Remove(uniqueId);
+		}
+	}
+
+	public void DelEquipmentWeapon(long uniqueId)
+	{
+		this.DelEquipmentWeapon(null, uniqueId);
+	}
+
+	public List<infoEquipmentUnique> GetEquipmentProtectors(string userCode, eEQUIPMENT_PART part, infoSort sort = null)
+	{
+		userCode = this.GetUserCode(userCode);
+		List<infoEquipmentUnique> list = new List<infoEquipmentUnique>();
+		foreach (infoEquipmentUnique current in this.GetUserEquipProtectors(userCode, part).Values)
+		{
+			if (current != null)
+			{
+				if (current.mEquipment.category == 21)
+				{
+					continue;
+				}
+				if (sort != null)
+				{
+					if (!sort.GetFilter((eITEMSORTFILTER)(current.mEquipmentProtector.rare - 1)))
+					{
+						continue;
+					}
+				}
+				list.Add(current);
+			}
+		}
+		if (sort != null)
+		{
+			this.iSortEquipment(list, sort.GetSortRule());
+		}
+		return list;
+	}
+
+	public infoEquipmentUnique GetEquipmentProtector(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (Equip.IsNone(uniquePart, uniqueId))
+		{
+			return Equip.GetNoneUnique(uniquePart);
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, uniquePart);
+		if (userEquipProtectors != null && userEquipProtectors.ContainsKey(uniqueId))
+		{
+			return userEquipProtectors[uniqueId];
+		}
+		return null;
+	}
+
+	public infoEquipmentUnique AddEquipmentProtector(string userCode, long uniqueId, string protectorId, eEQUIPMENT_PART part, int exp, int favorite, long lastAvailableDt, bool addSkill = false)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (userCode != this.GetUserCode(null))
+		{
+			addSkill = true;
+		}
+		infoEquipmentUnique infoEquipmentUnique = new infoEquipmentUnique(false, uniqueId, protectorId, part, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
+		if (infoEquipmentUnique.mEquipmentProtector == null)
+		{
+			return null;
+		}
+		// Protectors have at most two initial skills, attached to slots 0 and 1.
+		if (addSkill)
+		{
+			if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentProtector.initialSkillId))
+			{
+				infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId);
+				infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel);
+				infoEquipmentUnique.SetSkillOrb(0, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
+				infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+			}
+			if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentProtector.initialSkillId2))
+			{
+				infoSkillOrb infoSkillOrb2 = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId2);
+				infoSkillOrb2.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel2);
+				infoEquipmentUnique.SetSkillOrb(1, infoSkillOrb2.uniqueCategory, infoSkillOrb2.uniqueId);
+				infoSkillOrb2.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+			}
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, infoEquipmentUnique.uniquePart);
+		if (!userEquipProtectors.ContainsKey(infoEquipmentUnique.uniqueId))
+		{
+			userEquipProtectors.Add(infoEquipmentUnique.uniqueId, infoEquipmentUnique);
+		}
+		else
+		{
+			string path = ExternalUtil.CreateFullpath("scatterEffectErr", eLOAD_PATH.EXTERNAL, false);
+			string text = string.Concat(new object[]
+			{
+				"userCode[",
+				userCode,
+				"]へ 装備部位[",
+				infoEquipmentUnique.uniquePart,
+				"] UniqueId[",
+				infoEquipmentUnique.uniqueId,
+				"] protectorId[",
+				protectorId,
+				"] が多重に追加されています。"
+			});
+			text += "■STACKTRACE■\n";
+			text += Environment.StackTrace;
+			text += "\n";
+			text += "//---------------------------------------------\n■SESSION LOG■\n";
+			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
+			SystemUtil.CreateTextFile(path, text, FileMode.OpenOrCreate);
+			return null;
+		}
+		if (userCode == this.GetUserCode(null))
+		{
+			// Protectors report their count change under the same category as weapons.
+			this.OnChangeItemCount(protectorId, this.CountItem(protectorId), eITEMCATEGORY.STANDARD_WEAPON);
+		}
+		if (userCode == this.m_currentUser.userCode)
+		{
+			entityUser user = this.GetUser();
+			user.AddReferenceBookEquipment(infoEquipmentUnique.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
+		}
+		return infoEquipmentUnique;
+	}
+
+	public infoEquipmentUnique AddEquipmentProtector(string userCode, string protectorId, eEQUIPMENT_PART part, bool addSkill = false)
+	{
+		return this.AddEquipmentProtector(userCode, (long)this.CreateUniqueId(), protectorId, part, 0, 0, EarthUtil.NowUnixTime(), addSkill);
+	}
+
+	public infoEquipmentUnique AddEquipmentProtector(string protectorId, eEQUIPMENT_PART part, bool addSkill = false)
+	{
+		return this.AddEquipmentProtector(null, protectorId, part, addSkill);
+	}
+
+	public infoEquipmentUnique AddEquipmentProtector(string protectorId, eEQUIPMENT_PART part, int buildup, bool addSkill = false)
+	{
+		infoEquipmentUnique infoEquipmentUnique = SingletonMonoBehaviour<dbUser>.instance.AddEquipmentProtector(protectorId, part, addSkill);
+		if (infoEquipmentUnique == null)
+		{
+			return null;
+		}
+		if (0 < buildup)
+		{
+			infoEquipmentUnique.SetBuildup(buildup);
+		}
+		return infoEquipmentUnique;
+	}
+
+	public void UpdEquipmentProtectorExp(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId, int addExp)
+	{
+		infoEquipmentUnique equipmentProtector = this.GetEquipmentProtector(userCode, uniquePart, uniqueId);
+		if (Equip.IsNone(uniquePart, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		if (equipmentProtector != null)
+		{
+			equipmentProtector.AddExp(addExp);
+		}
+	}
+
+	public void UpdEquipmentProtectorFavorite(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId, int favorite)
+	{
+		infoEquipmentUnique equipmentProtector = this.GetEquipmentProtector(userCode, uniquePart, uniqueId);
+		if (Equip.IsNone(uniquePart, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		if (equipmentProtector != null)
+		{
+			equipmentProtector.favorite = favorite;
+		}
+	}
+
+	public void UpdEquipmentProtectorSkillOrb(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId, int slot, eSKILL_CATEGORY skillUniqueCategory, long skillUniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (Equip.IsNone(uniquePart, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		infoEquipmentUnique equipmentProtector = this.GetEquipmentProtector(userCode, uniquePart, uniqueId);
+		if (equipmentProtector != null)
+		{
+			if (equipmentProtector.skillOrbIds[slot] > 0L)
+			{
+				this.UpdSkillOrbEquip(userCode, equipmentProtector.skillOrbCategorys[slot], equipmentProtector.skillOrbIds[slot], uniquePart, 0L);
+				equipmentProtector.SetSkillOrb(slot, eSKILL_CATEGORY.NONE, 0L);
+			}
+			if (skillUniqueId > 0L)
+			{
+				equipmentProtector.SetSkillOrb(slot, skillUniqueCategory, skillUniqueId);
+				this.UpdSkillOrbEquip(userCode, skillUniqueCategory, skillUniqueId, uniquePart, uniqueId);
+			}
+		}
+	}
+
+	public void UpdEquipmentProtectorSkillOrb(eEQUIPMENT_PART uniquePart, long uniqueId, int slot, eSKILL_CATEGORY skillUniqueCategory, long skillUniqueId)
+	{
+		this.UpdEquipmentProtectorSkillOrb(null, uniquePart, uniqueId, slot, skillUniqueCategory, skillUniqueId);
+	}
+
+	public void DelEquipmentProtector(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId)
+	{
+		userCode = this.GetUserCode(userCode);
+		if (Equip.IsNone(uniquePart, uniqueId))
+		{
+			Equip.OutputWarning();
+			return;
+		}
+		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, uniquePart);
+		if (userEquipProtectors != null && userEquipProtectors.ContainsKey(uniqueId))
+		{
+			infoEquipmentUnique infoEquipmentUnique = userEquipProtectors[uniqueId];
+			if (infoEquipmentUnique != null)
+			{
+				int num = infoEquipmentUnique.skillOrbCategorys.Length;
+				for (int i = 0; i < num; i++)
+				{
+					this.UpdSkillOrbEquip(userCode, infoEquipmentUnique.skillOrbCategorys[i], infoEquipmentUnique.skillOrbIds[i], infoEquipmentUnique.uniquePart, 0L);
+				}
+			}
+			userEquipProtectors.Remove(uniqueId);
+		}
+	}
+
+	public infoEquipmentUnique GetEquipment(string userCode, eEQUIPMENT_PART part, long uniqueId)
+	{
+		switch (part)
+		{
+		case eEQUIPMENT_PART.EQUIPMENT_WEAPON:
+			return SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapon(userCode, uniqueId);
+		case eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_HEAD:
+		case eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_UPPER:
+		case eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_ARM:
+		case eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_LOWER:
+		case eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_LEG:
+			return SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtector(userCode, part, uniqueId);
+		default:
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// For every cached user entity, drops equipment and skill-orb collections stored under any
+	/// code other than the current user's own. Keys are gathered first and removed afterwards
+	/// because removing during enumeration would throw.
+	/// </summary>
+	public void ClearOthersData()
+	{
+		string userCode = this.m_currentUser.userCode;
+		foreach (KeyValuePair<string, entityUser> current in this.m_cache)
+		{
+			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = current.Value.equipmentWeapons;
+			List<string> list = new List<string>();
+			foreach (KeyValuePair<string, List<Dictionary<long, infoEquipmentUnique>>> current2 in equipmentWeapons)
+			{
+				if (current2.Key != userCode)
+				{
+					list.Add(current2.Key);
+					current2.Value.Clear();
+				}
+			}
+			int count = list.Count;
+			for (int i = 0; i < count; i++)
+			{
+				equipmentWeapons.Remove(list[i]);
+			}
+			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = current.Value.equipmentProtectors;
+			List<string> list2 = new List<string>();
+			foreach (KeyValuePair<string, List<Dictionary<long, infoEquipmentUnique>>> current3 in equipmentProtectors)
+			{
+				if (current3.Key != userCode)
+				{
+					list2.Add(current3.Key);
+					current3.Value.Clear();
+				}
+			}
+			int count2 = list2.Count;
+			for (int j = 0; j < count2; j++)
+			{
+				equipmentProtectors.Remove(list2[j]);
+			}
+			Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = current.Value.skillOrbs;
+			List<string> list3 = new List<string>();
+			foreach (KeyValuePair<string, List<Dictionary<long, infoSkillOrb>>> current4 in skillOrbs)
+			{
+				if (current4.Key != userCode)
+				{
+					list3.Add(current4.Key);
+					current4.Value.Clear();
+				}
+			}
+			int count3 = list3.Count;
+			for (int k = 0; k < count3; k++)
+			{
+				skillOrbs.Remove(list3[k]);
+			}
+		}
+	}
+
+	public entityRank GetRank()
+	{
+		return SingletonMonoBehaviour<dbRank>.instance.GetRank(this.GetRankPoint());
+	}
+
+	/// <summary>
+	/// Falls back to rank 1 when no rank matches the points.
+	/// </summary>
+	public int GetRankNum()
+	{
+		entityRank rank = this.GetRank();
+		return (rank == null) ? 1 : rank.rank;
+	}
+
+	public int GetRankPoint()
+	{
+		return this.CountItemItems("ITMG0004");
+	}
+
+	public int GetNextRankPoint()
+	{
+		entityRank rank = this.GetRank();
+		if (rank == null)
+		{
+			return 0;
+		}
+		entityRank rank2 = SingletonMonoBehaviour<dbRank>.instance.GetRank2(rank.rank);
+		if (rank2 == null)
+		{
+			return 0;
+		}
+		return rank2.next_point - this.GetRankPoint();
+	}
+
+	public bool IsRankMax()
+	{
+		entityRank rank = this.GetRank();
+		return rank != null && rank.rank == SingletonMonoBehaviour<dbRank>.instance.MAX_VALUE;
+	}
+
+	/// <summary>
+	/// True when the addition reaches or passes the points still needed for the next rank, unless
+	/// already at the top rank.
+	/// </summary>
+	public bool IsRankUpWhenAdded(int addPoint)
+	{
+		return !this.IsRankMax() && addPoint >= this.GetNextRankPoint();
+	}
+
+	public int GetStaminaMax()
+	{
+		entityRank rank = this.GetRank();
+		return (rank == null) ? 0 : rank.staminaMax;
+	}
+
+	/// <summary>
+	/// Clamps an addition so the total stops at the top rank's point value. Example: top rank at
+	/// 10000 with 9900 held; adding 500 gives num 10400, so 500 + 10000 - 10400 = 100.
+	/// </summary>
+	public int AddableRankPoint(int add_point)
+	{
+		int num = add_point + this.GetRankPoint();
+		entityRank rank = SingletonMonoBehaviour<dbRank>.instance.GetRank(num);
+		if (rank != null && rank.rank == SingletonMonoBehaviour<dbRank>.instance.MAX_VALUE)
+		{
+			add_point = add_point + rank.point - num;
+		}
+		return add_point;
+	}
+
+	/// <summary>
+	/// Empty text means first run, so defaults are written. Otherwise the text is the flags hex
+	/// followed directly by the works hex, split at the flags' fixed length, matching
+	/// SaveGeneralText.
+	/// </summary>
+	public void LoadGeneralText(string text)
+	{
+		if (string.IsNullOrEmpty(text))
+		{
+			this.userFlags.FlagAll(false);
+			this.userFlags.Set(eFLAGID.CONFIG_GOOGLEPLAY, true);
+			this.userFlags.Set(eFLAGID.CONFIG_PUSH_STAMINA, true);
+			this.userFlags.Set(eFLAGID.CONFIG_PUSH_PRODUCT, true);
+			this.userFlags.Set(eFLAGID.CONFIG_PUSH_EVENT, true);
+			this.userFlags.Set(eFLAGID.CONFIG_PUSH_KIRAKIRA, true);
+			this.userFlags.Set(eFLAGID.RABBIT_GROWTREE, true);
+			this.userFlags.Set(eFLAGID.SORTSCENE_BREAKUP_WEAPON, true);
+			this.userFlags.Set(eFLAGID.SORTSCENE_BREAKUP_PROTECTOR, true);
+			this.userFlags.Set(eFLAGID.SORTSCENE_SKILL_BASE_WEAPON, true);
+			this.userFlags.Set(eFLAGID.SORTSCENE_SKILL_BASE_PROTECTOR, true);
+			this.userFlags.Set(eFLAGID.SORTSCENE_SKILL_SET_WEAPON, true);
+			// Sets five flags per block for 28 blocks of seven ids: i = 0 gives 51 to 55, i = 1
+			// gives 58 to 62, up to 240 to 244.
+			for (int i = 0; i < 28; i++)
+			{
+				for (int j = 1; j <= 5; j++)
+				{
+					this.userFlags.Set((eFLAGID)(50 + 7 * i + j), true);
+				}
+			}
+			this.userFlags.Set(eFLAGID.HELP_DEF_MISSION, true);
+			this.userFlags.Set(eFLAGID.HALT_CARD_REFLESH, true);
+			this.userFlags.Set(eFLAGID.SPED_TEXT_SKIP, true);
+			this.userWorks.FlagAll(0);
+			this.userWorks.Set(eWORKID.CONFIG_VOLUME_BGM, 255);
+			this.userWorks.Set(eWORKID.CONFIG_VOLUME_SE, 255);
+			entityHardWare entityHardWare = SingletonMonoBehaviour<dbHardWare>.instance.Get();
+			// A negative hardware preset means the graphics level is chosen from core count and
+			// CPU clock instead.
+			if (entityHardWare.initGraphicsLevel < 0)
+			{
+				bool flag = false;
+				float num = 0f;
+				FileInfo fileInfo = new FileInfo("/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq");
+				try
+				{
+					using (StreamReader streamReader = new StreamReader(fileInfo.OpenRead()))
+					{
+						string s = streamReader.ReadToEnd();
+						// The file holds a frequency in kHz, and two factors of 0.001 turn it into
+						// GHz. Example: 1800000 becomes 1.8. A missing file or text that does not
+						// parse takes the fallback below.
+						num = (float)int.Parse(s) * 0.001f * 0.001f;
+					}
+				}
+				catch (Exception)
+				{
+					flag = true;
+				}
+				if (!flag)
+				{
+					// Up to 2 cores choose level 0 or 1. Up to 4 cores choose 0, 1 or 2. More
+					// cores choose 1 or 2. The thresholds come from master variables and default
+					// to 0.
+					if (SystemInfo.processorCount <= 2)
+					{
+						if (num < SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C2", 0f))
+						{
+							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 0);
+						}
+						else
+						{
+							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 1);
+						}
+					}
+					else if (SystemInfo.processorCount <= 4)
+					{
+						if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C4", 0f))
+						{
+							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 2);
+						}
+						else if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C4", 0f))
+						{
+							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 1);
+						}
+						else
+						{
+							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 0);
+						}
+					}
+					else if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C8", 0f))
+					{
+						this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 2);
+					}
+					else
+					{
+						this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 1);
+					}
+				}
+				else if (SystemInfo.processorCount <= 2)
+				{
+					this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 0);
+				}
+				else
+				{
+					this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 1);
+				}
+			}
+			else
+			{
+				this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, entityHardWare.initGraphicsLevel);
+			}
+			this.userWorks.Set(eWORKID.SORTSCENE_HOME_EQUIP_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_HOME_EQUIP_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_TOOL_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_TOOL_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_TOOL_SKILL, 7);
+			this.userWorks.Set(eWORKID.SORTSCENE_TOOL_TOOL, 6);
+			this.userWorks.Set(eWORKID.SORTSCENE_BUILDUP_WEAPON_BASE, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_BUILDUP_WEAPON_MATERIAL, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_BUILDUP_PROTECTOR_BASE, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_BUILDUP_PROTECTOR_MATERIAL, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_BREAKUP_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_BREAKUP_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_BASE_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_BASE_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_BASE_SKILL, 7);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_SET, 7);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_SET_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_SKILL_MATERIAL, 7);
+			this.userWorks.Set(eWORKID.SORTSCENE_EVOLVE_BASE_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_EVOLVE_BASE_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_EVOLVE_MATERIAL_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_EVOLVE_MATERIAL_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_SELL_WEAPON, 8);
+			this.userWorks.Set(eWORKID.SORTSCENE_SELL_PROTECTOR, 9);
+			this.userWorks.Set(eWORKID.SORTSCENE_SELL_SKILL, 7);
+			this.userWorks.Set(eWORKID.SORTSCENE_SELL_TOOL, 6);
+			this.userWorks.Set(eWORKID.SORTSCENE_MISSION_TOOL, 6);
+			this.userWorks.Set(eWORKID.SORTSCENE_MISSION_FOOD, 6);
+		}
+		else
+		{
+			this.userFlags.Setup(text.Substring(0, this.userFlags.NesLen()));
+			this.userWorks.Setup(text.Substring(this.userFlags.NesLen()));
+		}
+	}
+
+	/// <summary>
+	/// Writes only when flags or works changed. The change markers are reset before serialising, in
+	/// the same layout LoadGeneralText splits.
+	/// </summary>
+	public void SaveGeneralText()
+	{
+		if (this.userFlags.IsChange() || this.userWorks.IsChange())
+		{
+			this.userFlags.ResetChange();
+			this.userWorks.ResetChange();
+			string text = this.userFlags.ToHexString();
+			text += this.userWorks.ToHexString();
+			SingletonMonoBehaviour<SessionMng>.instance.UserSaveGeneralText(text);
+		}
+	}
+
+	/// <summary>
+	/// Does nothing until the UI manager exists and is initialised. Only the ids handled here
+	/// refresh the top bar, stamina or sparkle displays, and other ids are ignored.
+	/// </summary>
+	private void OnChangeItemCount(string id, int count, eITEMCATEGORY category)
+	{
+		if (!nguiMng.IsNULL && SingletonMonoBehaviour<nguiMng>.IsInstance() && SingletonMonoBehaviour<nguiMng>.instance.isInit)
+		{
+			if (id == "ITMG0006")
+			{
+				euiTopStamina scene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStamina>();
+				if (scene != null)
+				{
+					scene.SyncValue(true);
+					return;
+				}
+			}
+			else if (id == "ITMG0008")
+			{
+				Earth.TopUI.Kirakira.Update();
+				return;
+			}
+			else if (id == "ITMG0001")
+			{
+				euiTopStatus scene2 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (scene2 != null)
+				{
+					scene2.ChangeCount(euiScatterEffect.eTYPE.GOLD, count, true);
+					return;
+				}
+			}
+			else if (id == "ITMG0002")
+			{
+				euiTopStatus scene3 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (scene3 != null)
+				{
+					scene3.ChangeCount(euiScatterEffect.eTYPE.GEM, count, true);
+					return;
+				}
+			}
+			else if (id == "ITMG0004")
+			{
+				euiTopStatus scene4 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (scene4 != null)
+				{
+					scene4.ChangeCount(euiScatterEffect.eTYPE.RANK, count, true);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Each entry is routed by its master category: weapons and protectors go through the session
+	/// helpers, skill orbs keep the server's unique id and date, and everything else is added as a
+	/// count. Assumes every itemId resolves in the item master.
+	/// </summary>
+	public void AddIdList(List<commUniqueItem> idList)
+	{
+		foreach (commUniqueItem current in idList)
+		{
+			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(current.itemId));
+			switch ((eITEMCATEGORY)entityItem.category)
+			{
+			case eITEMCATEGORY.STANDARD_WEAPON:
+				if (SessionAPI.Util.IsWeapon(current))
+				{
+					SessionAPI.Util.AddLocalItemFromCommUniqueItemWeapon(current);
+				}
+				else
+				{
+					SessionAPI.Util.AddLocalItemFromCommUniqueItemProtector(current);
+				}
+				break;
+			case eITEMCATEGORY.SKILL_ORB:
+				this.AddSkillOrb(null, current.id, current.itemId, 0, 0, current.lastAvailableDt);
+				break;
+			default:
+				this.AddItem(entityItem.id, current.cnt, 0L);
+				break;
+			}
+		}
+	}
+
+	public void AddIdList(commUniqueItem uniqueItem)
+	{
+		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
+		switch ((eITEMCATEGORY)entityItem.category)
+		{
+		case eITEMCATEGORY.STANDARD_WEAPON:
+			if (SessionAPI.Util.IsWeapon(uniqueItem))
+			{
+				SessionAPI.Util.AddLocalItemFromCommUniqueItemWeapon(uniqueItem);
+			}
+			else
+			{
+				SessionAPI.Util.AddLocalItemFromCommUniqueItemProtector(uniqueItem);
+			}
+			break;
+		case eITEMCATEGORY.SKILL_ORB:
+			this.AddSkillOrb(null, uniqueItem.id, uniqueItem.itemId, 0, 0, uniqueItem.lastAvailableDt);
+			break;
+		default:
+			this.AddItem(entityItem.id, uniqueItem.cnt, 0L);
+			break;
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+using MiniJSON;
+
+public class entityEncounterEnemy
+{
+  public string   teamId;
+  public string   groupId;
+  public string   area;
+  public int      rare;
+  public int      weight;
+  public string   enemy1;
+  public string   enemy2;
+  public string   enemy3;
+  public string   enemy4;
+  public int      dropProb;
+  public string   dropGroupId;
+
+  public void SetFromRaw(encounter_enemy_mast_raw raw)
+  {
+    teamId = raw.teamId;
+    groupId = raw.groupId;
+    area = raw.area;
+    rare = (int)raw.rare;
+    weight = (int)raw.weight;
+    enemy1 = raw.enemy1;
+    enemy2 = raw.enemy2;
+    enemy3 = raw.enemy3;
+    // The raw record has no fourth enemy, so it is always left null when loaded from binary.
+    enemy4 = null;
+    dropProb = (int)raw.dropProb;
+    dropGroupId = raw.dropGroupId;
+  }
+}

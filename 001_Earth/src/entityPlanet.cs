@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class entityPlanet {
+	public string id;
+	public float radius;
+	public float radius_rate;
+}

@@ -1,0 +1,9 @@
+using Earth.BaseUI;
+using UnityEngine;
+
+/// <summary>
+/// ゴールド不足ダイアログ
+/// </summary>
+public class euiBaseGoldFail : euiBaseSimpleObject
+{
+}

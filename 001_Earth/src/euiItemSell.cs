@@ -1,0 +1,2659 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class euiItemSell : euiBaseCommon
+{
+	private const string AB_ALCHEMY_UI = "Alchemy_UI";
+
+	private const string AB_ALCHEMY_ITEM_LIST = "Alchemy_Itemlist";
+
+	private const string AB_ALCHEMY_ITEM_LIST_ITEM = "Alchemy_Sell_Item_UI";
+
+	private const string AB_ALCHEMY_POPUP = "Alchemy_Sell_Popup";
+
+	private const string AB_BUTTON_CLEAR = "Alchemy_Btn_Reset";
+
+	private const string AB_ALCHEMY_POPUP2 = "Alchemy_Skill_Up_Popup_UI";
+
+	private const string HIERARCKY_WIN = "Alchemy_UI_Offset/Background";
+
+	private const string HIERARCKY_IN_WIN = "Offset/Break04_Weapon_set/Nonetab_Offset/Background_Main";
+
+	private const string HIERARCKY_IN_WIN2 = "Item_UI_Offset/Common_Obj/Background_Obj/Background_Main";
+
+	private const float LIST_START_OFS_Y_BG = 0f;
+
+	private const float LIST_START_OFS_Y = 100f;
+
+	private const float LIST_END_OFS_Y = 47.5f;
+
+	private const float LIST_END_OFS_Y_IN = 122.5f;
+
+	private const float LIST_END_OFS_Y2_IN = 92.5f;
+
+	private const int LIST_INSIDE_SIZE_OFS = 0;
+
+	private const float LIST_TOP_Y1 = 115f;
+
+	private const float LIST_TOP_Y2 = 185f;
+
+	private const float LIST_BOTTOM_Y1 = 0f;
+
+	private const float LIST_BOTTOM_Y2 = 0f;
+
+	private const int SelectMax = 8;
+
+	private const int star_coin_rate_rare = 3;
+
+	private const int sellWarningRare = 3;
+
+	private const int sellWarningRareItem = 2;
+
+	private const int sellWarningBuildup = 1;
+
+	private const int sellWarningBuildupLevel = 2;
+
+	private const int buildupWarningSkillRank = 2;
+
+	private string[] AB_LIST = new string[]
+	{
+		"Alchemy_UI",
+		"Alchemy_Itemlist",
+		"Alchemy_Sell_Item_UI",
+		"Alchemy_Btn_Reset"
+	};
+
+	private string[] AB_SPRITE_LIST = new string[]
+	{
+		"pro_signboard06"
+	};
+
+	private List<euiBaseCommon.cacheTransform> m_cacheTransformList;
+
+	private euiItemSell.STATE m_state;
+
+	private euiItemSell.STATE m_lastState;
+
+	public euiItemSell.TYPE m_Type;
+
+	private int m_SelectItemListNo;
+
+	private bool isEndScene;
+
+	private euiItemSellPopup m_popupUI;
+
+	private int m_SellPrice;
+
+	private int m_SellPriceTradePoint;
+
+	private int m_SellNum;
+
+	private int m_HaveMoneyBefor;
+
+	private int m_HaveTradePointBefor;
+
+	private bool m_AddMoneyLimit;
+
+	private infoItem m_SelectItemInfo;
+
+	private IEnumerator coroutineHaveCountUp;
+
+	private euiLadelFadeAnimControler m_pointFadeControler;
+
+	private eITEMCATEGORY[] cateList = new eITEMCATEGORY[]
+	{
+		eITEMCATEGORY.ALL,
+		eITEMCATEGORY.MATERIAL,
+		eITEMCATEGORY.ABILITY
+	};
+
+	private float[] UI_OFS_Y_LIST = new float[]
+	{
+		0f,
+		-125f,
+		0f,
+		0f,
+		-420f
+	};
+
+	private GameObject m_go_UI;
+
+	private GameObject m_go_List;
+
+	private GameObject m_go_List2;
+
+	private GameObject m_go_ButtonClear;
+
+	private euiItemListFotter m_listFooter1UI;
+
+	private euiEquipIconList m_iconListEquip;
+
+	private euiSkillIconList m_iconListSkill;
+
+	private List<euiItemIconList> m_iconListItem;
+
+	private euiItemIconList m_iconListItemNow;
+
+	private float touchtime;
+
+	private IEnumerator m_LongPressPlusMinusCor;
+
+	private bool isMax;
+
+	public euiBaseCommon.setDispCB[] setDispCBList = new euiBaseCommon.setDispCB[7];
+
+	public bool isWeapon
+	{
+		get
+		{
+			return this.m_Type == euiItemSell.TYPE.WEAPON;
+		}
+	}
+
+	public bool isProtector
+	{
+		get
+		{
+			return this.m_Type == euiItemSell.TYPE.PROTECTOR;
+		}
+	}
+
+	public bool isSkill
+	{
+		get
+		{
+			return this.m_Type == euiItemSell.TYPE.SKILL;
+		}
+	}
+
+	public bool isItem
+	{
+		get
+		{
+			return this.m_Type == euiItemSell.TYPE.ITEM;
+		}
+	}
+
+	public bool isEquip
+	{
+		get
+		{
+			return this.isWeapon || this.isProtector;
+		}
+	}
+
+	private void Awake()
+	{
+		this.m_cacheTransformList = new List<euiBaseCommon.cacheTransform>();
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("title", "Alchemy_UI", "Alchemy_UI_Offset/Title_Obj/Title_Label"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("titleText", "Alchemy_UI", "Alchemy_UI_Offset/Info_Label"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("titleIcon", "Alchemy_UI", "Alchemy_UI_Offset/Title_Obj/Shopicon"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgNoneTab", "Alchemy_Itemlist", "Nonetab_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgTab", "Alchemy_Itemlist", "Tab_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgTabAnimator", "Alchemy_Sell_Item_UI", "Item_UI_Offset/Tab4_Obj"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgTabBtn1", "Alchemy_Sell_Item_UI", "Item_UI_Offset/Tab4_Obj/SubTab4_Obj/SubTab1"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgTabBtn2", "Alchemy_Sell_Item_UI", "Item_UI_Offset/Tab4_Obj/SubTab4_Obj/SubTab2"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("listBgTabBtn3", "Alchemy_Sell_Item_UI", "Item_UI_Offset/Tab4_Obj/SubTab4_Obj/SubTab3"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1BtnBack", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset/Button_Back"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1BtnSell", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset/Popup_TrainFinish/Button_Sell"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1GetGold", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset/Have_Info/Have_Label"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1Info", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset/Popup_TrainFinish/label_Message"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm1IconOfs", "Alchemy_Sell_Popup", "Offset/Sell_Popup01_Offset/Popup_TrainFinish"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1BtnSell", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_SlotError/Button_Break"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1BtnBack", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_SlotError/Button_Back"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1Text1", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_SlotError/label_Message1"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1Text2", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_SlotError/label_Message2"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1Text3", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_SlotError/label_Message3"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1WinIn", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_Window/Message_InsideWin"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning1Win", "Alchemy_Sell_Popup", "Offset/Sell_PopUp02_Offset/Popup_Window/Message_Win"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning2", "Alchemy_Sell_Popup", "Offset/Sell_PopUp04_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning2BtnNext", "Alchemy_Sell_Popup", "Offset/Sell_PopUp04_Offset/Button_Break"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarning2BtnBack", "Alchemy_Sell_Popup", "Offset/Sell_PopUp04_Offset/Button_Back"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupComplete1", "Alchemy_Sell_Popup", "Offset/Sell_PopUp03_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupComplete1BtnOk", "Alchemy_Sell_Popup", "Offset/Sell_PopUp03_Offset/Popup_SlotError/Button_OK"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupComplete1Info", "Alchemy_Sell_Popup", "Offset/Sell_PopUp03_Offset/Popup_SlotError/label_Txt"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupComplete1GetGold", "Alchemy_Sell_Popup", "Offset/Sell_PopUp03_Offset/Popup_SlotError/label_Num1"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupComplete1HaveGold", "Alchemy_Sell_Popup", "Offset/Sell_PopUp03_Offset/Popup_SlotError/label_Num2"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNum", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumBtnPlus", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Popup_SlotError/Btn_Plus"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumBtnMinus", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Popup_SlotError/Btn_Minus"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumBtnBack", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Button_Back"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumBtnSell", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Button_Confirm"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumGetGold", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Popup_SlotError/Label_Set/label_Num2"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupSelectNumLabel", "Alchemy_Sell_Popup", "Offset/Sell_PopUp05_Offset/Popup_SlotError/Num_Box/Have_Label"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm2", "Alchemy_Sell_Popup", "Offset/Sell_Popup06_Offset"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm2BtnSell", "Alchemy_Sell_Popup", "Offset/Sell_Popup06_Offset/Button_Break"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm2BtnBack", "Alchemy_Sell_Popup", "Offset/Sell_Popup06_Offset/Button_Back"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm2SellNum", "Alchemy_Sell_Popup", "Offset/Sell_Popup06_Offset/Label_set/label_Num1"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupConfirm2GetGold", "Alchemy_Sell_Popup", "Offset/Sell_Popup06_Offset/Label_set/label_Num2"));
+		this.m_cacheTransformList.Add(euiBaseCommon.CreateCacheTransformData("popupWarningOver", "Alchemy_Skill_Up_Popup_UI", "Offset/Sell_PopUp04_Offset"));
+	}
+
+	private void OnDestroy()
+	{
+		if (this.m_cacheTransformList != null)
+		{
+			this.m_cacheTransformList.Clear();
+			this.m_cacheTransformList = null;
+		}
+	}
+
+	private bool IsCountUp()
+	{
+		return this.coroutineHaveCountUp != null;
+	}
+
+	protected override void PreLoad()
+	{
+		this.ChangePreloadPriority();
+		string[] aB_LIST = this.AB_LIST;
+		for (int i = 0; i < aB_LIST.Length; i++)
+		{
+			string bundleName = aB_LIST[i];
+			Resources.EntryLoadObject(bundleName, 40);
+		}
+		string[] aB_SPRITE_LIST = this.AB_SPRITE_LIST;
+		for (int j = 0; j < aB_SPRITE_LIST.Length; j++)
+		{
+			string bundleName2 = aB_SPRITE_LIST[j];
+			Resources.EntryLoadSprite(bundleName2, 40);
+		}
+		// The indices 0 to 6 follow the STATE enum (SELECT, CONFIRM, RESULT, WARNING, SELECT_NUM,
+		// WARNING2, WARNING3), because Refresh_UI indexes this array with the state value.
+		this.setDispCBList[0] = new euiBaseCommon.setDispCB(this.DispSelect);
+		this.setDispCBList[1] = new euiBaseCommon.setDispCB(this.DispConfirm);
+		this.setDispCBList[2] = new euiBaseCommon.setDispCB(this.DispResult);
+		this.setDispCBList[3] = new euiBaseCommon.setDispCB(this.DispWarning);
+		this.setDispCBList[4] = new euiBaseCommon.setDispCB(this.DisSelectNum);
+		this.setDispCBList[5] = new euiBaseCommon.setDispCB(this.DispWarning2);
+		this.setDispCBList[6] = new euiBaseCommon.setDispCB(this.DispWarning3);
+	}
+
+	protected override void Load()
+	{
+		this.ChangeLoadPriority();
+		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
+		this.m_popupUI = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiItemSellPopup>(-1);
+		this.m_popupUI.m_Type = this.m_Type;
+		string[] aB_LIST = this.AB_LIST;
+		for (int i = 0; i < aB_LIST.Length; i++)
+		{
+			string bundleName = aB_LIST[i];
+			base.StartCoroutine(base.EntryObject(new euiBaseCommon.BaseObject(), bundleName, false));
+		}
+		string[] aB_SPRITE_LIST = this.AB_SPRITE_LIST;
+		for (int j = 0; j < aB_SPRITE_LIST.Length; j++)
+		{
+			string name = aB_SPRITE_LIST[j];
+			Instances.EntryLoadSprite(name, 10);
+		}
+		if (this.m_listFooter1UI == null)
+		{
+			this.m_listFooter1UI = base.AddLayout<euiItemListFotter>(this.m_transform);
+			this.m_listFooter1UI.FooterPrefabName = "Alchemy_Footer9_UI";
+			this.m_listFooter1UI.m_cbBack = new EarthUIButton.TouchAction(this.OnTouchBack);
+			this.m_listFooter1UI.m_cbDecision = new EarthUIButton.TouchAction(this.OnTouchSelectFix);
+			this.m_listFooter1UI.InitSelectInfo(this.GetSelectMax(), new EarthUIButton.TouchAction(this.OnTouchSelectClear));
+			this.m_listFooter1UI.Load();
+			this.m_listFooter1UI.ChangeLoadPriority(10);
+		}
+		this.State = euiBaseCommon.BASE_UI_STATE.SETUP;
+	}
+
+	protected override void RemoveProc()
+	{
+		SingletonMonoBehaviour<nguiMng>.instance.EndScene<euiItemSellPopup>();
+		this.isEndScene = false;
+		this.m_state = euiItemSell.STATE.ITEM_SELL_SELECT;
+		if (this.m_iconListEquip != null)
+		{
+			this.m_iconListEquip.EndScene();
+		}
+		if (this.m_iconListSkill != null)
+		{
+			this.m_iconListSkill.EndScene();
+		}
+		if (this.m_iconListItem != null)
+		{
+			foreach (euiItemIconList current in this.m_iconListItem)
+			{
+				current.EndScene();
+			}
+			this.m_iconListItem.Clear();
+		}
+		this.m_iconListItem = null;
+		this.m_iconListItemNow = null;
+		if (this.m_listFooter1UI != null)
+		{
+			this.m_listFooter1UI.Unload();
+			this.m_listFooter1UI = null;
+		}
+		// A count-up still running is stopped here, so it does not reach transforms that are being
+		// unloaded.
+		if (this.coroutineHaveCountUp != null)
+		{
+			base.StopCoroutine(this.coroutineHaveCountUp);
+			this.coroutineHaveCountUp = null;
+		}
+		this.m_go_UI = null;
+		this.m_go_List = null;
+		Instances.Unload();
+	}
+
+	protected override void UpdateProc()
+	{
+		this.Play = true;
+		if (this.isEndScene)
+		{
+			// The base menu is reopened only after this screen's close animation finishes.
+			this.m_cbUICloseFinish = new euiBaseCommon.cbUICloseFinish(() =>
+				{
+					euiBaseMenu euiBaseMenu = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiBaseMenu>(-1);
+					if (euiBaseMenu != null)
+					{
+						euiBaseMenu.SetAnim(false);
+						euiBaseMenu.UIOpenStart(false);
+					}
+				});
+			this.isEndScene = false;
+			this.UICloseStart(false);
+			this.finishChangeSceneState = true;
+		}
+		if (!this.IsNextStatePopup())
+		{
+			return;
+		}
+		euiItemSellPopup euiItemSellPopup = this.m_popupUI;
+		if (euiItemSellPopup != null && !euiItemSellPopup.Updating)
+		{
+			euiItemSellPopup popupTarget = euiItemSellPopup;
+			int type;
+			// WARNING2 and WARNING3 use popup layout type 1; every other popup uses type 0.
+			if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2 || this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3)
+			{
+				type = 1;
+			}
+			else
+			{
+				type = 0;
+			}
+			popupTarget.m_type = type;
+			euiItemSellPopup.m_cbBack = new EarthUIButton.TouchAction(this.OnTouchBack);
+			euiItemSellPopup.m_cbSetupPrefab = new euiItemSellPopup.SetupPrefab(this.SetupPopupUI);
+			euiItemSellPopup.FadeValue = 0.9f;
+			euiItemSellPopup.UIOpenStart(this.IsLastStatePopup());
+		}
+	}
+
+	private bool IsNextStatePopup()
+	{
+		// Every state from CONFIRM up to, but not including, MAX is shown in the popup scene. A
+		// new popup state must be declared before MAX, or it will not open the popup.
+		return this.m_state >= euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM && this.m_state < euiItemSell.STATE.MAX;
+	}
+
+	private bool IsLastStatePopup()
+	{
+		return this.m_lastState >= euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM && this.m_lastState < euiItemSell.STATE.MAX;
+	}
+
+	protected override void Setup()
+	{
+		// Setup repeats every frame until the bundles, the sprites and the footer are all loaded.
+		if (!this.IsCompleteSetupObject())
+		{
+			return;
+		}
+		if (!Instances.IsLoadCompleted())
+		{
+			return;
+		}
+		if (this.m_listFooter1UI != null)
+		{
+			if (!this.m_listFooter1UI.isLoaded)
+			{
+				return;
+			}
+			// The footer is hidden until SetupSelect places it and DispSelect shows it.
+			this.m_listFooter1UI.gameObject.SetActive(false);
+		}
+		this.m_pointFadeControler = uiUtil.AddComponent<euiLadelFadeAnimControler>(base.transform, true);
+		uiUtil.SetActive(this.m_go_UI, true);
+		uiUtil.SetActive(this.m_go_List, true);
+		base.SetTransActive("listBgNoneTab", !this.isItem);
+		base.SetTransActive("listBgTab", false);
+		this.m_go_List.SetActive(!this.isItem);
+		this.m_go_List2.SetActive(this.isItem);
+		string key = null;
+		switch (this.m_Type)
+		{
+		case euiItemSell.TYPE.WEAPON:
+			key = "SYS_SELL_TITLE_W";
+			break;
+		case euiItemSell.TYPE.PROTECTOR:
+			key = "SYS_SELL_TITLE_P";
+			break;
+		case euiItemSell.TYPE.SKILL:
+			key = "SYS_SELL_TITLE_S";
+			break;
+		case euiItemSell.TYPE.ITEM:
+			key = "SYS_SELL_TITLE_I";
+			break;
+		}
+		this.SetMsg("title", key);
+		this.SetTransSprite("titleIcon", "pro_signboard06");
+		this.SetupButtonEvent();
+		this.ChangeState(euiItemSell.STATE.ITEM_SELL_SELECT, true, true);
+		// The left status panel and the gem shop stay disabled while this screen is open.
+		// UIDispOff restores them.
+		Earth.TopUI.Status.DispOffLeft();
+		Earth.TopUI.Status.canOpenGemShop = false;
+		this.State = euiBaseCommon.BASE_UI_STATE.UPDATE;
+	}
+
+	public override void Refresh()
+	{
+		base.RefreshObjct();
+		this.Refresh_UI();
+	}
+
+	public override void UIDispOff()
+	{
+		Earth.TopUI.Status.DispLeft();
+		Earth.TopUI.Status.canOpenGemShop = true;
+	}
+
+	public override void SetupObjectProc(euiBaseCommon.BaseObject base_obj)
+	{
+		// Each loaded bundle object is cached and wired only once.
+		if (base_obj.m_setup)
+		{
+			return;
+		}
+		base.CacheTransform(base_obj.m_go, this.m_cacheTransformList);
+		string name = base_obj.m_go.name;
+		switch (name)
+		{
+		case "Alchemy_UI":
+			this.SetupObjectProc_UI(base_obj);
+			break;
+		case "Alchemy_Itemlist":
+			this.SetupObjectProc_ListUI(base_obj);
+			break;
+		case "Alchemy_Sell_Item_UI":
+			this.SetupObjectProc_List2UI(base_obj);
+			break;
+		case "Alchemy_Btn_Reset":
+			this.SetupObjectProc_ButtonClear(base_obj);
+			break;
+		}
+		base_obj.m_setup = true;
+	}
+
+	private void Refresh_UI()
+	{
+		Dictionary<euiItemSell.TYPE, string> dictionary = new Dictionary<euiItemSell.TYPE, string>();
+		dictionary[euiItemSell.TYPE.WEAPON] = "SYS_SELL_INFO_W";
+		dictionary[euiItemSell.TYPE.PROTECTOR] = "SYS_SELL_INFO_P";
+		dictionary[euiItemSell.TYPE.SKILL] = "SYS_SELL_INFO_S";
+		dictionary[euiItemSell.TYPE.ITEM] = "SYS_SELL_INFO_I";
+		string text = null;
+		if (this.m_state == euiItemSell.STATE.ITEM_SELL_SELECT)
+		{
+			text = dictionary[this.m_Type];
+		}
+		else
+		{
+			text = null;
+		}
+		if (!string.IsNullOrEmpty(text))
+		{
+			this.SetMsg("titleText", text);
+		}
+		euiItemSell.STATE state = euiItemSell.STATE.ITEM_SELL_SELECT;
+		euiItemSell.STATE state2 = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
+		if (this.m_state >= euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM)
+		{
+			state = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
+			state2 = euiItemSell.STATE.MAX;
+		}
+		// The loop casts each STATE to an index into setDispCBList, so the order of the STATE enum
+		// and the order of the callbacks registered in PreLoad must stay the same. The select page
+		// covers only state 0; the popup group covers CONFIRM up to MAX, not including MAX.
+		for (euiItemSell.STATE state3 = state; state3 < state2; state3++)
+		{
+			if (this.setDispCBList[(int)state3] != null)
+			{
+				bool flag = this.m_state == state3;
+				// Each state's display callback is called with true only for the current state and
+				// false for the others, so exactly one page or popup of the active group stays
+				// visible.
+				this.setDispCBList[(int)state3](flag);
+			}
+		}
+	}
+
+	private void SetupObjectProc_UI(euiBaseCommon.BaseObject base_obj)
+	{
+		this.m_go_UI = base_obj.m_go;
+		this.SetPosY(this.m_go_UI, this.UI_OFS_Y_LIST[0]);
+	}
+
+	private void SetFotterUIPosY(Transform footer_object, int listNo = 1)
+	{
+		Vector3 vector = footer_object.localPosition;
+		vector = euiBaseCommon.GetAligmentPosition(new Vector3(0f, euiBaseCommon.GetTopUIHeight(), 0f), euiBaseCommon.RESOLUTION_ALIGN.BOTTOM);
+		footer_object.localPosition = vector;
+	}
+
+	private void SetupObjectProc_ListUI(euiBaseCommon.BaseObject base_obj)
+	{
+		this.m_go_List = base_obj.m_go;
+	}
+
+	private void SetupObjectProc_List2UI(euiBaseCommon.BaseObject base_obj)
+	{
+		this.m_go_List2 = base_obj.m_go;
+	}
+
+	private void SetupObjectProc_ButtonClear(euiBaseCommon.BaseObject base_obj)
+	{
+		this.m_go_ButtonClear = base_obj.m_go;
+	}
+
+	public void DispSelect(bool disp)
+	{
+		if (this.m_listFooter1UI != null)
+		{
+			if (disp)
+			{
+				this.m_listFooter1UI.Disp();
+			}
+			else
+			{
+				this.m_listFooter1UI.DispOff();
+			}
+		}
+		if (this.isEquip)
+		{
+			if (disp)
+			{
+				this.m_iconListEquip.Disp();
+			}
+			else
+			{
+				this.m_iconListEquip.DispOff();
+			}
+		}
+		else if (this.isSkill)
+		{
+			if (disp)
+			{
+				this.m_iconListSkill.Disp();
+			}
+			else
+			{
+				this.m_iconListSkill.DispOff();
+			}
+		}
+		else if (this.isItem)
+		{
+			if (disp)
+			{
+				this.ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE.INIT, -1);
+			}
+			else
+			{
+				this.ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE.DISPOFF, -1);
+			}
+		}
+	}
+
+	public void DispConfirm(bool disp)
+	{
+		Transform transform = this.GetTransform((!this.isItem) ? "popupConfirm1" : "popupConfirm2");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(disp);
+		transform = this.GetTransform((!this.isItem) ? "popupConfirm2" : "popupConfirm1");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(false);
+	}
+
+	public void DispResult(bool disp)
+	{
+		Transform transform = this.GetTransform("popupComplete1");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(disp);
+	}
+
+	public void DispWarning(bool disp)
+	{
+		Transform transform = this.GetTransform((!this.isItem) ? "popupWarning1" : "popupWarning2");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(disp);
+		transform = this.GetTransform((!this.isItem) ? "popupWarning2" : "popupWarning1");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(false);
+	}
+
+	public void DisSelectNum(bool disp)
+	{
+		Transform transform = this.GetTransform("popupSelectNum");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(disp);
+		if (!disp)
+		{
+			// Closing the quantity popup also hides the item detail panel it opened.
+			this.DispOffItemDetail();
+		}
+	}
+
+	public void DispWarning2(bool disp)
+	{
+		Transform transform = this.GetTransform("popupWarningOver");
+		if (transform == null)
+		{
+			return;
+		}
+		transform.gameObject.SetActive(disp);
+	}
+
+	public void DispWarning3(bool disp)
+	{
+	}
+
+	private void SetupSelect()
+	{
+		float num = 0f;
+		float num2 = 0f;
+		euiBuildupUtil.eSCENE_MODE eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
+		uiUtil.SetParent(this.m_listFooter1UI.gameObject, this.m_offset);
+		if (this.isEquip)
+		{
+			euiEquipIconList euiEquipIconList = this.m_iconListEquip;
+			if (euiEquipIconList == null)
+			{
+				// The lists are added one hundred above this screen's render queue, so they draw
+				// over its background.
+				euiEquipIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiEquipIconList>(this.renderQueue + 100);
+				this.m_iconListEquip = euiEquipIconList;
+				euiEquipIconList.m_isDark = true;
+				euiEquipIconList.useLabelPoint = true;
+				euiEquipIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+				if (this.isWeapon)
+				{
+					eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
+					euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
+					euiEquipIconList.SetSortScene(eSORTSCENE.WEAPON_SELECT_SELL);
+					euiEquipIconList.m_category = eEQUIPMENT_PART.WEAPON;
+					euiEquipIconList.SetWeaponListRectInfo(530f, num, num2);
+					euiEquipIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
+					euiEquipIconList.StartScene();
+					euiEquipIconList.DispOff();
+					euiEquipIconList.SetUpdateCompleteCB(delegate
+					{
+						this.UpdateListCB();
+					});
+					euiEquipIconList.StartUpdateItemList(null);
+				}
+				else if (this.isProtector)
+				{
+					eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_PROTECTOR;
+					euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
+					euiEquipIconList.SetSortScene(eSORTSCENE.PROTECTOR_SELECT_SELL);
+					euiEquipIconList.m_category = eEQUIPMENT_PART.PROTECTOR_HEAD;
+					euiEquipIconList.m_isProtectorAll = true;
+					euiEquipIconList.SetProtectorListRectInfo(530f, num, num2);
+					euiEquipIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
+					euiEquipIconList.StartScene();
+					euiEquipIconList.DispOff();
+					euiEquipIconList.SetUpdateCompleteCB(delegate
+					{
+						this.UpdateListCB();
+					});
+					euiEquipIconList.StartUpdateItemList(null);
+				}
+				this.m_listFooter1UI.SetSelectList(this.m_iconListEquip);
+				this.m_listFooter1UI.AddSortList(this.m_iconListEquip);
+				// The window size is only set when the list is first created. Later visits just
+				// reload the contents.
+				euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List.transform);
+			}
+			else
+			{
+				euiEquipIconList.SetUpdateCompleteCB(delegate
+				{
+					this.UpdateListCB();
+				});
+				euiEquipIconList.StartUpdateItemList(null);
+			}
+		}
+		else if (this.isSkill)
+		{
+			eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_SKILL;
+			euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
+			euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List.transform);
+			euiSkillIconList euiSkillIconList = this.m_iconListSkill;
+			if (euiSkillIconList == null)
+			{
+				euiSkillIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiSkillIconList>(this.renderQueue + 100);
+				this.m_iconListSkill = euiSkillIconList;
+				euiSkillIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+				euiSkillIconList.SetSortScene(eSORTSCENE.SKILL_SELECT_SELL);
+				euiSkillIconList.m_category = eSKILL_CATEGORY.MAIN;
+				euiSkillIconList.SetListRectInfo(530f, num, num2);
+				euiSkillIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectSkill));
+				euiSkillIconList.m_isAll = true;
+				euiSkillIconList.isDarkAuto = true;
+				euiSkillIconList.StartScene();
+				euiSkillIconList.DispOff();
+				euiSkillIconList.SetUpdateCompleteCB(delegate
+				{
+					this.UpdateListCB();
+				});
+				euiSkillIconList.StartUpdateItemList(null);
+				this.m_listFooter1UI.SetSelectList(this.m_iconListSkill);
+				this.m_listFooter1UI.AddSortList(this.m_iconListSkill);
+			}
+			else
+			{
+				euiSkillIconList.SetUpdateCompleteCB(delegate
+				{
+					this.UpdateListCB();
+				});
+				euiSkillIconList.StartUpdateItemList(null);
+			}
+		}
+		else if (this.isItem)
+		{
+			eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_ITEM;
+			euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
+			euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List2.transform);
+			if (this.m_iconListItem == null)
+			{
+				this.m_iconListItem = new List<euiItemIconList>();
+				for (int i = 0; i < this.cateList.Length; i++)
+				{
+					euiItemIconList euiItemIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemIconList>(this.renderQueue + 100);
+					euiItemIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+					this.m_iconListItem.Add(euiItemIconList);
+					euiItemIconList.SetSortScene(eSORTSCENE.ITEM_SELECT_SELL);
+					euiItemIconList.m_category = this.cateList[i];
+					euiItemIconList.dispSelectCount = 0;
+					euiItemIconList.SetListRectInfo(530f, num, num2, 0f);
+					euiItemIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectItem));
+					euiItemIconList.StartScene();
+					euiItemIconList.SetUpdateCompleteCB(delegate
+					{
+						this.UpdateListCB();
+					});
+					euiItemIconList.StartUpdateItemList(null);
+					this.m_listFooter1UI.AddSortList(euiItemIconList);
+				}
+				// Refresh shows the first tab of the new lists right away, through DispSelect and
+				// ChangeItemListTab INIT.
+				this.Refresh();
+			}
+			else
+			{
+				foreach (euiItemIconList current in this.m_iconListItem)
+				{
+					current.SetUpdateCompleteCB(delegate
+					{
+						this.UpdateListCB();
+					});
+					current.StartUpdateItemList(null);
+				}
+			}
+			// The cursor is cleared every time the select page is set up, so no item remains
+			// picked from an earlier popup.
+			this.m_iconListItemNow.ResetCursorSelect();
+		}
+		euiBuildupUtil.SetupObjDisp(this.m_listFooter1UI.Trans, this.m_go_ButtonClear.transform, this.m_go_UI.transform, eSCENE_MODE, false);
+		this.UpdateSelectFooterData();
+		this.UpdateMaterialListDark();
+		euiBuildupUtil.SetGoldLabel(this.m_listFooter1UI.Trans, this.GetPrice(), 0, null, null, true);
+		euiBuildupUtil.SetTradePointLabel(this.m_listFooter1UI.Trans, this.GetPriceTradePoint());
+		if (!this.isItem)
+		{
+			euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, this.m_listFooter1UI.SelectNum, 8);
+		}
+	}
+
+	private void SetupPopupUI(GameObject obj)
+	{
+		base.CacheTransform(obj, this.m_cacheTransformList);
+		this.SetupButtonEventPopup();
+		switch (this.m_state)
+		{
+		case euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM:
+			this.SetupConfirm(obj);
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_RESULT:
+			this.SetupResult(obj);
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING:
+			this.SetupWarning(obj);
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM:
+			this.SetupSelectNum(obj);
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2:
+			this.SetupWarning2(obj);
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3:
+			this.SetupWarning3(obj);
+			break;
+		}
+		this.Refresh();
+	}
+
+	private void SetupConfirm(GameObject obj)
+	{
+		int num = 0;
+		// These prices and the current gold and trade points are stored here so the result popup
+		// can show the amounts from before the sale.
+		int num2 = this.m_SellPrice = this.GetPrice();
+		int num3 = this.m_SellPriceTradePoint = this.GetPriceTradePoint();
+		this.m_HaveMoneyBefor = euiBaseUtil.GetHaveMoney();
+		this.m_HaveTradePointBefor = euiBaseUtil.GetHaveTradePoint();
+		this.SetPosY(obj, this.UI_OFS_Y_LIST[2]);
+		Transform transform = null;
+		if (!this.isItem)
+		{
+			transform = this.GetTransform("popupConfirm1IconOfs");
+		}
+		else
+		{
+			transform = this.GetTransform("popupConfirm2");
+		}
+		if (transform == null)
+		{
+			return;
+		}
+		if (this.isEquip && this.m_iconListEquip != null)
+		{
+			euiIconItem euiIconItem = null;
+			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
+			using (List<infoEquipmentUnique>.Enumerator enumerator = selectInfoList.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					infoEquipmentUnique current = enumerator.Current;
+					euiIconItem = this.m_popupUI.m_SelectEquipPanels[num];
+					if (current != null && euiIconItem != null && euiIconItem.isEnable)
+					{
+						euiIconItem.UpdateIconPanel(current, true);
+						uiUtil.SetParent(euiIconItem.transform, transform);
+						euiIconItem.transform.localPosition = this.ConfirmPanelPos(num);
+						euiIconItem.transform.localScale = Vector3.one;
+						euiIconItem.transform.localRotation = Quaternion.identity;
+						euiIconItem.dispSetting.dispName = true;
+						euiIconItem.dispSetting.dispRare = true;
+						euiIconItem.dispSetting.dispFavorite = true;
+						euiIconItem.dispSetting.dispCount = true;
+						euiIconItem.dispSetting.dispNew = false;
+						euiIconItem.dispSetting.dispFace = true;
+						euiIconItem.Disp();
+					}
+					num++;
+				}
+			}
+			this.m_SellNum = this.m_iconListEquip.iconSelectCount;
+			while (num < this.m_popupUI.m_SelectEquipPanels.Count)
+			{
+				this.m_popupUI.m_SelectEquipPanels[num].DispOff();
+				num++;
+			}
+			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0009");
+			// The payout goes over the cap when the held count plus the price exceeds the item's
+			// max. In that case the amount is drawn in red and a caution message is shown.
+			bool flag = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem.max;
+			bool flag2 = num3 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0009") > entityItem2.max;
+			bool flag3 = flag || flag2;
+			Color color = (!flag) ? Color.yellow : Color.red;
+			Color color2 = (!flag2) ? Color.yellow : Color.red;
+			this.SetMsg("popupConfirm1Info", (!this.isWeapon) ? "SYS_SELL_CONF_INFO_P" : "SYS_SELL_CONF_INFO_W");
+			Transform transform2 = this.GetTransform("popupConfirm1GetGold");
+			Transform transform3 = null;
+			if (transform2 != null)
+			{
+				transform3 = transform2.parent.FindChild("Num_Label");
+			}
+			// "num" must be inserted right before the SYS_NUM_3 label that uses it. The trade
+			// point insert further down replaces it for the second row.
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
+			uiUtil.SetLabelColor(transform2, color);
+			uiUtil.SetLabelMsg(transform2, "SYS_NUM_3");
+			uiUtil.SetLabelColor(transform3, color);
+			uiUtil.SetLabelMsg(transform3, "SYS_Tool_UNIT_1");
+			Transform transform4 = this.GetTransform("popupConfirm1");
+			// The popup, its rows and its buttons move down by fixed amounts when the caution
+			// image is shown, to make room for it.
+			uiUtil.SetLocalPositionY(transform4, (float)((!flag3) ? 43 : 92));
+			Transform transform5 = transform4.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(transform5, (float)((!flag3) ? -120 : -230));
+			// The trade point row is a copy of the gold row, placed below it and relabelled.
+			GameObject gameObject = Object.Instantiate(transform5.gameObject) as GameObject;
+			Transform transform6 = gameObject.transform;
+			Transform transform7 = transform6.FindChild("Have_Label");
+			Transform transform8 = transform6.FindChild("Num_Label");
+			Transform transform9 = transform6.FindChild("Static_Label");
+			uiUtil.SetParent(transform6, transform5.parent);
+			gameObject.name = "Have_Info_TradePoint";
+			uiUtil.SetLocalPositionY(transform6, (float)((!flag3) ? -178 : -288));
+			uiUtil.SetLabelMsg(transform9, "SYS_SELL_TRADE_POINT_TITLE");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num3);
+			uiUtil.SetLabelColor(transform7, color2);
+			uiUtil.SetLabelColor(transform8, color2);
+			uiUtil.SetLabelMsg(transform7, "SYS_NUM_3");
+			uiUtil.SetLabelMsg(transform8, "SYS_Tool_UNIT_0");
+			uiUtil.SetLocalPositionY(transform4, "Button_Back", (float)((!flag3) ? -335 : -433));
+			uiUtil.SetLocalPositionY(transform4, "Popup_TrainFinish/Button_Sell", (float)((!flag3) ? -290 : -400));
+			Transform transform10 = transform4.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform transform11 = transform4.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(transform10, 48f);
+			uiUtil.SetLocalPositionY(transform11, (float)((!flag3) ? -25 : -74));
+			uiUtil.SetSpriteSize(transform11, 1030, (!flag3) ? 1264 : 1460);
+			string text = null;
+			// The message key depends on which cap is passed: gold only, trade points only, or
+			// both.
+			if (flag3)
+			{
+				if (flag && !flag2)
+				{
+					text = "SYS_SELL_WARNING_INFO_OVER1";
+				}
+				else if (!flag && flag2)
+				{
+					text = "SYS_SELL_WARNING_INFO_OVER2";
+				}
+				else
+				{
+					text = "SYS_SELL_WARNING_INFO_OVER3";
+				}
+			}
+			uiUtil.SetLocalPositionY(transform4, "Img_Caution", -145f);
+			uiUtil.SetActive(transform4, "Img_Caution", flag3);
+			uiUtil.SetLabelMsg(transform4, "Img_Caution/label_Txt", text);
+		}
+		else if (this.isSkill && this.m_iconListSkill != null)
+		{
+			euiIconItem euiIconItem2 = null;
+			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					infoSkillOrb current2 = enumerator2.Current;
+					euiIconItem2 = this.m_popupUI.m_SelectSkillOrbPanels[num];
+					if (current2 != null && euiIconItem2 != null && euiIconItem2.isEnable)
+					{
+						euiIconItem2.UpdateIconPanel(current2, true);
+						uiUtil.SetParent(euiIconItem2.transform, transform);
+						euiIconItem2.transform.localPosition = this.ConfirmPanelPos(num);
+						euiIconItem2.transform.localScale = Vector3.one;
+						euiIconItem2.transform.localRotation = Quaternion.identity;
+						euiIconItem2.Disp();
+					}
+					num++;
+				}
+			}
+			this.m_SellNum = this.m_iconListSkill.iconSelectCount;
+			while (num < this.m_popupUI.m_SelectSkillOrbPanels.Count)
+			{
+				this.m_popupUI.m_SelectSkillOrbPanels[num].DispOff();
+				num++;
+			}
+			this.SetMsg("popupConfirm1Info", "SYS_SELL_CONF_INFO_S");
+			this.SetMsg("popupConfirm1GetGold", num2.ToString());
+			entityItem entityItem3 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			bool flag4 = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem3.max;
+			bool flag5 = flag4;
+			Color color3 = (!flag4) ? Color.yellow : Color.red;
+			Transform transform12 = this.GetTransform("popupConfirm1GetGold");
+			Transform transform13 = null;
+			if (transform12 != null)
+			{
+				transform13 = transform12.parent.FindChild("Num_Label");
+			}
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
+			uiUtil.SetLabelColor(transform12, color3);
+			uiUtil.SetLabelMsg(transform12, "SYS_NUM_3");
+			uiUtil.SetLabelColor(transform13, color3);
+			uiUtil.SetLabelMsg(transform13, "SYS_Tool_UNIT_1");
+			Transform transform14 = this.GetTransform("popupConfirm1");
+			Transform transform15 = transform14.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(transform15, (float)((!flag5) ? -120 : -230));
+			uiUtil.SetLocalPositionY(transform14, "Button_Back", (float)((!flag5) ? -275 : -373));
+			uiUtil.SetLocalPositionY(transform14, "Popup_TrainFinish/Button_Sell", (float)((!flag5) ? -230 : -340));
+			Transform transform16 = transform14.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform transform17 = transform14.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(transform16, 48f);
+			uiUtil.SetLocalPositionY(transform17, (float)((!flag5) ? 5 : -44));
+			uiUtil.SetSpriteSize(transform17, 1030, (!flag5) ? 1144 : 1340);
+			string text2 = null;
+			if (flag5)
+			{
+				text2 = "SYS_SELL_WARNING_INFO_OVER1";
+			}
+			uiUtil.SetLocalPositionY(transform14, "Img_Caution", -145f);
+			uiUtil.SetActive(transform14, "Img_Caution", flag5);
+			uiUtil.SetLabelMsg(transform14, "Img_Caution/label_Txt", text2);
+		}
+		else if (this.isItem)
+		{
+			euiIconItem euiIconItem3 = null;
+			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					infoItem current3 = enumerator3.Current;
+					euiIconItem3 = this.m_popupUI.m_SelectItemPanels[num];
+					if (current3 != null && euiIconItem3 != null && euiIconItem3.isEnable)
+					{
+						euiIconItem3.UpdateIconPanel(current3, true);
+						uiUtil.SetParent(euiIconItem3.transform, transform);
+						euiIconItem3.transform.localPosition = this.ConfirmPanelPos(num);
+						euiIconItem3.transform.localScale = Vector3.one;
+						euiIconItem3.transform.localRotation = Quaternion.identity;
+						euiIconItem3.dispSetting.dispName = true;
+						euiIconItem3.dispSetting.dispRare = true;
+						euiIconItem3.dispSetting.dispFavorite = true;
+						euiIconItem3.dispSetting.dispNew = false;
+						euiIconItem3.dispSetting.dispFace = true;
+						euiIconItem3.dispSetting.dispCount = false;
+						euiIconItem3.Disp();
+					}
+					num++;
+					// Only the first selected item is shown. Items allow a single selection.
+					break;
+				}
+			}
+			while (num < this.m_popupUI.m_SelectItemPanels.Count)
+			{
+				this.m_popupUI.m_SelectItemPanels[num].DispOff();
+				num++;
+			}
+			entityItem entityItem4 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			bool flag6 = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem4.max;
+			Color color4 = (!flag6) ? Color.yellow : Color.red;
+			// For items, the quantity label is filled first and then "num" is replaced by the
+			// price for the gold label.
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellNum);
+			this.SetMsg("popupConfirm2SellNum", "SYS_NUM_3");
+			Transform transform18 = this.GetTransform("popupConfirm2GetGold");
+			Transform transform19 = null;
+			if (transform18 != null)
+			{
+				transform19 = transform18.parent.FindChild("Num_Label");
+			}
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
+			uiUtil.SetLabelColor(transform18, color4);
+			uiUtil.SetLabelMsg(transform18, "SYS_NUM_3");
+			uiUtil.SetLabelColor(transform19, color4);
+			uiUtil.SetLabelMsg(transform19, "SYS_Tool_UNIT_1");
+			Transform transform20 = this.GetTransform("popupConfirm2");
+			Transform transform21 = transform20.FindChild("Img_Caution");
+			// The item confirm layout has no caution image of its own, so one is copied once from
+			// the equipment confirm popup and reused on later openings.
+			if (transform21 == null)
+			{
+				Transform transform22 = this.GetTransform("popupConfirm1");
+				transform21 = transform22.FindChild("Img_Caution");
+				GameObject gameObject2 = Object.Instantiate(transform21.gameObject) as GameObject;
+				gameObject2.name = transform21.name;
+				transform21 = gameObject2.transform;
+				uiUtil.SetParent(transform21, transform20);
+			}
+			Transform transform23 = transform20.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(transform23, (float)((!flag6) ? -120 : -230));
+			uiUtil.SetLocalPositionY(transform20, "Button_Back", (float)((!flag6) ? -185 : -303));
+			uiUtil.SetLocalPositionY(transform20, "Button_Break", (float)((!flag6) ? -185 : -303));
+			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Message2", (float)((!flag6) ? -159 : -279));
+			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Num2", (float)((!flag6) ? -152 : -272));
+			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Panel2", (float)((!flag6) ? -164 : -284));
+			uiUtil.SetLocalPositionY(transform20, "Label_set/Num_Label", (float)((!flag6) ? -162 : -282));
+			Transform transform24 = transform20.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform transform25 = transform20.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(transform24, 88f);
+			uiUtil.SetLocalPositionY(transform25, (float)((!flag6) ? 39 : -9));
+			uiUtil.SetSpriteSize(transform25, 1030, (!flag6) ? 1024 : 1220);
+			string text3 = null;
+			if (flag6)
+			{
+				text3 = "SYS_SELL_WARNING_INFO_OVER1";
+			}
+			uiUtil.SetLocalPositionY(transform20, "Img_Caution", -145f);
+			uiUtil.SetActive(transform20, "Img_Caution", flag6);
+			uiUtil.SetLabelMsg(transform20, "Img_Caution/label_Txt", text3);
+		}
+	}
+
+	private void SetupResult(GameObject obj)
+	{
+		this.SetPosY(obj, this.UI_OFS_Y_LIST[3]);
+		string text;
+		if (this.isWeapon)
+		{
+			text = "SYS_SELL_COMP_INFO_W";
+		}
+		else if (this.isProtector)
+		{
+			text = "SYS_SELL_COMP_INFO_P";
+		}
+		else if (this.isSkill)
+		{
+			text = "SYS_SELL_COMP_INFO_S";
+		}
+		else
+		{
+			text = "SYS_SELL_COMP_INFO_I";
+		}
+		// OK starts disabled and is enabled by CountupHaveMoney when it finishes.
+		euiBaseCommon.SetButtonValid(this.GetTransform("popupComplete1BtnOk"), euiButton.eType.Yellow, false, true);
+		// Each InsertMsg sets the "num" value for the very next SetMsg, so every insert must stay
+		// directly before the label it fills.
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellNum.ToString());
+		this.SetMsg("popupComplete1Info", text);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellPrice.ToString());
+		this.SetMsg("popupComplete1GetGold", "SYS_NUM_3");
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_HaveMoneyBefor.ToString());
+		this.SetMsg("popupComplete1HaveGold", "SYS_NUM_3");
+		if (this.isEquip)
+		{
+			Transform transform = this.GetTransform("popupComplete1");
+			Transform transform2 = transform.FindChild("Popup_SlotError");
+			uiUtil.SetLocalPositionY(transform2, "Button_OK", -290f);
+			Transform transform3 = transform2.FindChild("label_Num1");
+			Transform transform4 = transform2.FindChild("label_Num2");
+			Transform transform5 = transform2.FindChild("label_Message1");
+			Transform transform6 = transform2.FindChild("label_Message2");
+			Transform transform7 = transform2.FindChild("label_Panel1");
+			Transform transform8 = transform2.FindChild("label_Panel2");
+			Transform transform9 = transform2.FindChild("Num_Label1");
+			Transform transform10 = transform2.FindChild("Num_Label2");
+			transform3.localPosition = new Vector3(175f, 24f);
+			transform4.localPosition = new Vector3(175f, -36f);
+			transform5.localPosition = new Vector3(-190f, 19f);
+			transform6.localPosition = new Vector3(-190f, -42f);
+			transform7.localPosition = new Vector3(-208f, 14f);
+			transform8.localPosition = new Vector3(-208f, -47f);
+			transform9.localPosition = new Vector3(190f, 16f);
+			transform10.localPosition = new Vector3(190f, -43f);
+			uiUtil.SetSpriteSize(transform7, 820, 100);
+			uiUtil.SetSpriteSize(transform8, 820, 100);
+			Transform transform11 = this.CloneGameObject(transform3, "_TradePoint", 175f, -140f);
+			Transform transform12 = this.CloneGameObject(transform4, "_TradePoint", 175f, -201f);
+			Transform transform13 = this.CloneGameObject(transform5, "_TradePoint", -190f, -147f);
+			Transform transform14 = this.CloneGameObject(transform6, "_TradePoint", -190f, -208f);
+			Transform transform15 = this.CloneGameObject(transform7, "_TradePoint", -208f, -152f);
+			Transform transform16 = this.CloneGameObject(transform8, "_TradePoint", -208f, -213f);
+			Transform transform17 = this.CloneGameObject(transform9, "_TradePoint", 194f, -150f);
+			Transform transform18 = this.CloneGameObject(transform10, "_TradePoint", 194f, -208f);
+			uiUtil.SetSpriteSize(transform11, 180, 24);
+			uiUtil.SetSpriteSize(transform12, 180, 24);
+			uiUtil.SetSpriteSize(transform13, 820, 100);
+			uiUtil.SetSpriteSize(transform14, 820, 100);
+			uiUtil.SetSpriteSize(transform15, 820, 100);
+			uiUtil.SetSpriteSize(transform16, 820, 100);
+			uiUtil.SetLabelMsg(transform13, "SYS_SELL_TRADE_POINT_TITLE");
+			uiUtil.SetLabelMsg(transform14, "SYS_SELL_TRADE_POINT_TITLE2");
+			uiUtil.SetLabelMsg(transform17, "SYS_Tool_UNIT_0");
+			uiUtil.SetLabelMsg(transform18, "SYS_Tool_UNIT_0");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellPriceTradePoint.ToString());
+			uiUtil.SetLabelMsg(transform11, "SYS_NUM_3");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_HaveTradePointBefor.ToString());
+			uiUtil.SetLabelMsg(transform12, "SYS_NUM_3");
+			Transform transform19 = transform.FindChild("Popup_Window/Message_InsideWin");
+			Transform transform20 = transform.FindChild("Popup_Window/Message_Win");
+			uiUtil.SetLocalPositionY(transform19, -80f);
+			uiUtil.SetLocalPositionY(transform20, -47f);
+			uiUtil.SetSpriteSize(transform19, 952, 880);
+			uiUtil.SetSpriteSize(transform20, 980, 1030);
+		}
+		// The before values were captured in SetupConfirm, before ExecSell added the payout. The
+		// after values are read now.
+		this.coroutineHaveCountUp = this.CountupHaveMoney(this.m_HaveMoneyBefor, euiBaseUtil.GetHaveMoney(), this.m_HaveTradePointBefor, euiBaseUtil.GetHaveTradePoint());
+		base.StartCoroutine(this.coroutineHaveCountUp);
+	}
+
+	private Transform CloneGameObject(Transform obj, string AddName, float x, float y)
+	{
+		GameObject gameObject = Object.Instantiate(obj.gameObject) as GameObject;
+		Transform transform = gameObject.transform;
+		uiUtil.SetParent(transform, obj.parent);
+		gameObject.name = obj.name + AddName;
+		transform.localPosition = new Vector3(x, y);
+		return transform;
+	}
+
+	private void SetupWarning(GameObject obj)
+	{
+		if (!this.isItem)
+		{
+			string text;
+			string key;
+			string key2;
+			float num = 0f;
+			float num2 = 0f;
+			if (this.isWeapon)
+			{
+				text = "SYS_SELL_WARNING_INFO1_W";
+				key = "SYS_SELL_WARNING_INFO2";
+				key2 = "SYS_SELL_WARNING_INFO3_W";
+				num = 92f;
+				num2 = 15f;
+			}
+			else if (this.isProtector)
+			{
+				text = "SYS_SELL_WARNING_INFO1_P";
+				key = "SYS_SELL_WARNING_INFO2";
+				key2 = "SYS_SELL_WARNING_INFO3_P";
+				num = 92f;
+				num2 = 15f;
+			}
+			else
+			{
+				text = "SYS_SELL_WARNING_INFO1_S";
+				key = "SYS_SELL_WARNING_INFO2_S";
+				key2 = "SYS_SELL_WARNING_INFO3_S";
+			}
+			if (num > 0f)
+			{
+				// Weapons and protectors need more space for the third warning line. The lower
+				// texts and buttons move down by 92, and the windows grow by the same amount,
+				// centred with half of it plus 25.
+				this.GetTransform("popupWarning1").Find("Popup_SlotError/Img_Caution").localPosition = new Vector3(-186f, -122f);
+				Transform transform = this.GetTransform("popupWarning1BtnSell");
+				Transform transform2 = this.GetTransform("popupWarning1BtnBack");
+				Transform transform3 = this.GetTransform("popupWarning1Text2");
+				Transform transform4 = this.GetTransform("popupWarning1Text3");
+				Transform transform5 = this.GetTransform("popupWarning1Win");
+				Transform transform6 = this.GetTransform("popupWarning1WinIn");
+				float num3 = -num;
+				float num4 = num2;
+				this.AddPosY(transform3, num4);
+				this.AddPosY(transform4, num3 + 10f);
+				this.AddPosY(transform, num3 + 35f);
+				this.AddPosY(transform2, num3 + 35f);
+				this.AddPosY(transform5, num3 / 2f + 25f);
+				this.AddPosY(transform6, num3 / 2f + 25f);
+				this.AddSpriteHeight(transform5, (int)num);
+				this.AddSpriteHeight(transform6, (int)num);
+			}
+			this.SetMsg("popupWarning1Text1", text);
+			this.SetMsg("popupWarning1Text2", key);
+			this.SetMsg("popupWarning1Text3", key2);
+		}
+		else
+		{
+			string text = "SYS_SELL_WARNING_INFO1_I";
+			this.SetMsg("popupWarning2", text);
+		}
+		// Each popup is set up hidden. Refresh then shows only the one that matches the current
+		// state.
+		uiUtil.SetActive(obj, false);
+	}
+
+	private void SetupWarning2(GameObject obj)
+	{
+		// The have-limit message names the gold item, whose cap was reached.
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("item", "ITMG0001");
+		uiUtil.SetLabelMsg(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Message", "SYS_HAVE_LIMIT_ITEM");
+		euiButton.AddTouchEvent(obj.transform, "Alchemy_Popup_Offset/Button_Confirm", EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchBack));
+		euiButton.SetBackButton(obj.transform, "Alchemy_Popup_Offset/Button_Confirm");
+		uiUtil.SetActive(obj, false);
+	}
+
+	private void SetupWarning3(GameObject obj)
+	{
+		Transform transform = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_Win");
+		Transform transform2 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_InsideWin");
+		Transform transform3 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Message");
+		Transform transform4 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Confirm");
+		Transform transform5 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Back");
+		Transform transform6 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Img_Title");
+		Transform transform7 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Title");
+		uiUtil.SetSpriteHeight(transform, 358);
+		uiUtil.SetSpriteHeight(transform2, 204);
+		uiUtil.SetLocalPositionY(transform3, 0f);
+		uiUtil.SetLocalPositionY(transform6, 100f);
+		uiUtil.SetLocalPositionY(transform7, 67f);
+		uiUtil.SetActive(transform4, false);
+		uiUtil.SetActive(transform5, true);
+		// WARNING3 keeps only the back button; the confirm button is hidden.
+		uiUtil.SetLabelMsg(transform3, "SYS_WARNING_LOCK_SKILL");
+		euiButton.AddTouchEvent(transform5, EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchBack));
+		euiButton.SetBackButton(transform5);
+		uiUtil.SetLocalPositionY(transform5, -80f);
+		uiUtil.SetActive(obj, false);
+	}
+
+	private void SetupSelectNum(GameObject obj)
+	{
+		if (!this.isItem)
+		{
+			return;
+		}
+		// The quantity popup is only used for items.
+		this.UpdateSelectNum();
+		this.DispItemDetail();
+	}
+
+	private void SetupButtonEvent()
+	{
+		this.SetupButtonEvent("listBgTabBtn1", new EarthUIButton.TouchAction(this.OnTouchTab1));
+		this.SetupButtonEvent("listBgTabBtn2", new EarthUIButton.TouchAction(this.OnTouchTab2));
+		this.SetupButtonEvent("listBgTabBtn3", new EarthUIButton.TouchAction(this.OnTouchTab3));
+		euiButton.AddTouchEvent(this.m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchSelectClear));
+	}
+
+	private void SetupButtonEventPopup()
+	{
+		this.SetupButtonEvent("popupConfirm1BtnBack", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupButtonEvent("popupConfirm1BtnSell", new EarthUIButton.TouchAction(this.OnTouchSell));
+		this.SetupButtonEvent("popupWarning1BtnSell", new EarthUIButton.TouchAction(this.OnTouchSellExec));
+		this.SetupButtonEvent("popupWarning1BtnBack", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupButtonEvent("popupWarning2BtnNext", new EarthUIButton.TouchAction(this.OnTouchNext));
+		this.SetupButtonEvent("popupWarning2BtnBack", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupButtonEvent("popupComplete1BtnOk", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupButtonEvent("popupSelectNumBtnPlus", new EarthUIButton.TouchAction(this.OnTouchPlus));
+		this.SetupButtonEvent("popupSelectNumBtnMinus", new EarthUIButton.TouchAction(this.OnTouchMinus));
+		this.SetupButtonEvent("popupSelectNumBtnBack", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupButtonEvent("popupSelectNumBtnSell", new EarthUIButton.TouchAction(this.OnTouchFixNum));
+		this.SetupButtonEvent("popupConfirm2BtnSell", new EarthUIButton.TouchAction(this.OnTouchSellExec));
+		this.SetupButtonEvent("popupConfirm2BtnBack", new EarthUIButton.TouchAction(this.OnTouchBack));
+		this.SetupBackButton("popupConfirm1BtnBack");
+		this.SetupBackButton("popupWarning1BtnBack");
+		this.SetupBackButton("popupWarning2BtnBack");
+		this.SetupBackButton("popupSelectNumBtnBack");
+		this.SetupBackButton("popupConfirm2BtnBack");
+		Transform transform = this.GetTransform("popupSelectNumBtnPlus");
+		if (transform != null)
+		{
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.PRESS_STAY, new EarthUIButton.TouchAction(this.OnTouchNumPlusLong));
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.PRESS_RELEASE, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+		}
+		// PRESS_STAY starts a repeat coroutine and PRESS_RELEASE sets touchtime to 0, which is the
+		// only thing that makes LongPressPlusMinus leave its loops; the minus button is wired the
+		// same way.
+		Transform transform2 = this.GetTransform("popupSelectNumBtnMinus");
+		if (transform2 != null)
+		{
+			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.PRESS_STAY, new EarthUIButton.TouchAction(this.OnTouchNumMinusLong));
+			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.PRESS_RELEASE, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+		}
+	}
+
+	private void SetupButtonEvent(string name, EarthUIButton.TouchAction action)
+	{
+		Transform transform = this.GetTransform(name);
+		if (transform != null)
+		{
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.CLICK, action);
+		}
+	}
+
+	private void SetupBackButton(string name)
+	{
+		Transform transform = this.GetTransform(name);
+		if (transform != null)
+		{
+			euiButton.SetBackButton(transform);
+		}
+	}
+
+	public override void OnFallThroughPress(bool isDown)
+	{
+	}
+
+	private void OnTouchBack(GameObject obj)
+	{
+		bool flag = false;
+		if (!base.IsPlay())
+		{
+			return;
+		}
+		// Back is ignored while the gold count-up runs, so the result popup cannot close
+		// mid-animation.
+		if (this.IsCountUp())
+		{
+			return;
+		}
+		euiItemSell.STATE state = euiItemSell.STATE.MAX;
+		bool flag2 = false;
+		switch (this.m_state)
+		{
+		case euiItemSell.STATE.ITEM_SELL_SELECT:
+			this.isEndScene = true;
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM:
+			if (this.m_iconListItemNow != null)
+			{
+				this.m_iconListItemNow.ResetCursorSelect();
+			}
+			flag = true;
+			flag2 = true;
+			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_RESULT:
+			// m_AddMoneyLimit is set by ExecSell when the gold cap cut the payout. In that case
+			// closing the result shows the have-limit popup before returning to the list.
+			if (this.m_AddMoneyLimit)
+			{
+				state = euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2;
+			}
+			else
+			{
+				state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			}
+			flag = true;
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING:
+			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			if (this.m_iconListItemNow != null)
+			{
+				this.m_iconListItemNow.ResetCursorSelect();
+			}
+			flag = true;
+			flag2 = true;
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2:
+		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3:
+			if (this.m_iconListItemNow != null)
+			{
+				this.m_iconListItemNow.ResetCursorSelect();
+			}
+			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			flag = true;
+			flag2 = true;
+			break;
+		case euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM:
+			if (this.m_iconListItemNow != null)
+			{
+				this.m_iconListItemNow.ResetCursorSelect();
+			}
+			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			flag = true;
+			flag2 = true;
+			break;
+		}
+		if (!this.isEndScene && state != euiItemSell.STATE.MAX)
+		{
+			// The setup argument is !flag2. Going back from a popup that did not sell keeps the
+			// current list and selection without rebuilding it. Going back from RESULT runs
+			// SetupSelect, which reloads the lists after the sale.
+			this.ChangeState(state, true, !flag2);
+		}
+		if (flag)
+		{
+			euiItemSellPopup euiItemSellPopup = this.m_popupUI;
+			if (euiItemSellPopup != null)
+			{
+				euiItemSellPopup.UICloseStart(this.IsNextStatePopup());
+				this.DispOffItemDetail();
+			}
+		}
+	}
+
+	private void OnTouchSelectEquip(euiIconItem icon)
+	{
+		if (icon == null)
+		{
+			return;
+		}
+		infoEquipmentUnique getInfoEquip = icon.GetInfoEquip;
+		// Equipment with a locked skill opens the WARNING3 popup instead of being selected.
+		if (icon.GetInfoEquip.IsLockSkill(null))
+		{
+			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3, true, true);
+			return;
+		}
+		int num = 0;
+		// Pieces worn by a character, used for a character's looks, or marked favorite cannot be
+		// selected. They are also faded in the list.
+		if (icon.GetEquipCharacter(out num) != null)
+		{
+			return;
+		}
+		if (icon.GetEquipCharacterLooks() != null)
+		{
+			return;
+		}
+		if (getInfoEquip == null || getInfoEquip.favorite > 0)
+		{
+			return;
+		}
+		bool flag = true;
+		// Touching an already selected icon always deselects it, even when the selection is full.
+		// Only new selections are blocked at the maximum.
+		if (icon.dispSetting.cursorSelect >= 0)
+		{
+			flag = false;
+		}
+		if (flag && this.m_iconListEquip.iconSelectCount >= this.GetSelectMax())
+		{
+			flag = false;
+			return;
+		}
+		this.m_iconListEquip.OnTouchIconCursorSelect(getInfoEquip);
+		this.UpdateSelectFooterData();
+		this.UpdateMaterialListDark();
+	}
+
+	private void OnTouchSelectSkill(euiIconItem icon)
+	{
+		infoSkillOrb getInfoSkill = icon.GetInfoSkill;
+		// Equipped or favorite orbs are skipped. This is the same rule UpdateMaterialListDark uses
+		// to fade them.
+		if (getInfoSkill.equip > 0L)
+		{
+			return;
+		}
+		if (getInfoSkill.favorite > 0)
+		{
+			return;
+		}
+		bool flag = true;
+		if (icon.dispSetting.cursorSelect >= 0)
+		{
+			flag = false;
+		}
+		if (flag && this.m_iconListSkill.iconSelectCount >= this.GetSelectMax())
+		{
+			flag = false;
+			return;
+		}
+		this.m_iconListSkill.OnTouchIconCursorSelect(getInfoSkill.uniqueCategory, getInfoSkill.uniqueId);
+		this.UpdateSelectFooterData();
+		this.UpdateMaterialListDark();
+	}
+
+	private void OnTouchSelectItem(euiIconItem icon)
+	{
+		if (icon == null)
+		{
+			return;
+		}
+		if (icon.IsFade())
+		{
+			return;
+		}
+		this.m_iconListItemNow.OnTouchIconCursorSelect(icon);
+		this.m_SelectItemInfo = icon.GetInfoItem;
+		// The quantity starts at the whole stack held, and the minus button lowers it from there.
+		this.m_SellNum = this.m_SelectItemInfo.num;
+		// Items that need a warning go through WARNING first. Its Next button then leads to the
+		// quantity popup.
+		if (this.CheckSellWarning())
+		{
+			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_WARNING, false, true);
+		}
+		else
+		{
+			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM, false, true);
+		}
+	}
+
+	private void OnTouchSelectFix(GameObject obj)
+	{
+		// Opening the confirm popup needs at least one selected entry in the list being used.
+		if (this.isEquip && this.m_iconListEquip.iconSelectCount <= 0)
+		{
+			return;
+		}
+		if (this.isSkill && this.m_iconListSkill.iconSelectCount <= 0)
+		{
+			return;
+		}
+		if (this.isItem && this.m_iconListItemNow.iconSelectCount <= 0)
+		{
+			return;
+		}
+		this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM, false, true);
+	}
+
+	private void OnTouchSelectClear(GameObject obj)
+	{
+		// Clearing is only allowed on the select page. While a popup is open, the selection is
+		// kept for the sale.
+		if (this.m_state != euiItemSell.STATE.ITEM_SELL_SELECT)
+		{
+			return;
+		}
+		this.m_listFooter1UI.OnTouchSelectClear(obj);
+		this.UpdateSelectFooterData();
+		this.UpdateMaterialListDark();
+	}
+
+	private void OnTouchTab1(GameObject obj)
+	{
+		base.SetTransPlayAnim("listBgTabAnimator", "Tab1");
+		this.ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE.CHANGE, 0);
+	}
+
+	private void OnTouchTab2(GameObject obj)
+	{
+		base.SetTransPlayAnim("listBgTabAnimator", "Tab2");
+		this.ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE.CHANGE, 1);
+	}
+
+	private void OnTouchTab3(GameObject obj)
+	{
+		base.SetTransPlayAnim("listBgTabAnimator", "Tab3");
+		this.ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE.CHANGE, 2);
+	}
+
+	private void OnTouchSell(GameObject obj)
+	{
+		// This guards against a second tap while the popup is already moving on to the warning or
+		// result popup.
+		if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_WARNING || this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_RESULT)
+		{
+			return;
+		}
+		if (this.CheckSellWarning())
+		{
+			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_WARNING, false, true);
+		}
+		else
+		{
+			this.ExecSell();
+			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_RESULT, false, true);
+		}
+		this.PopupClose();
+	}
+
+	private void OnTouchSellExec(GameObject obj)
+	{
+		// This stops a repeated tap from selling twice once the result popup has been reached.
+		if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_RESULT)
+		{
+			return;
+		}
+		this.ExecSell();
+		this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_RESULT, false, true);
+		this.PopupClose();
+	}
+
+	private void OnTouchNext(GameObject obj)
+	{
+		if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM)
+		{
+			return;
+		}
+		this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM, false, true);
+		this.PopupClose();
+	}
+
+	private void OnTouchFixNum(GameObject obj)
+	{
+		if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM)
+		{
+			return;
+		}
+		this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM, false, true);
+		this.PopupClose();
+	}
+
+	private void OnTouchPlus(GameObject obj)
+	{
+		if (this.IsSelectNumPlus())
+		{
+			this.m_SellNum++;
+			this.UpdateSelectNum();
+		}
+	}
+
+	private void OnTouchMinus(GameObject obj)
+	{
+		// The quantity never goes below 1.
+		if (this.m_SellNum > 1)
+		{
+			this.m_SellNum--;
+			this.UpdateSelectNum();
+		}
+	}
+
+	private bool IsSelectNumPlus()
+	{
+		// Plus stays available while the held count of the selected item is greater than the
+		// current quantity, so the quantity tops out at the full stack.
+		List<infoItem> selectInfoList = this.m_iconListItemNow.GetSelectInfoList();
+		using (List<infoItem>.Enumerator enumerator = selectInfoList.GetEnumerator())
+		{
+			while (enumerator.MoveNext())
+			{
+				infoItem current = enumerator.Current;
+				if (current != null && current.mItem != null && SingletonMonoBehaviour<dbUser>.instance.CountItem(current.mItem.id) > this.m_SellNum)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The repeat step gets faster the longer the button is held. The step lasts plustime * 0.133
+	/// seconds. Each time it elapses, plustime drops by 1, but not below 2. For example, starting
+	/// at 6 the first step takes about 0.8 s and the next about 0.67 s.
+	/// </summary>
+	private float AddTouchTime(float plustime = 8f)
+	{
+		this.touchtime += Time.deltaTime;
+		if (this.touchtime > plustime * 0.133f)
+		{
+			if (plustime > 2f)
+			{
+				plustime -= 1f;
+			}
+			// The timer restarts at 0.033 rather than 0, because 0 is the value that ends the
+			// long-press coroutine.
+			this.touchtime = 0.033f;
+		}
+		return plustime;
+	}
+
+	private void OnTouchNumResetTime(GameObject obj)
+	{
+		this.touchtime = 0f;
+	}
+
+	private void OnTouchNumPlusLong(GameObject obj)
+	{
+		if (!base.m_visible)
+		{
+			return;
+		}
+		if (this.m_LongPressPlusMinusCor != null)
+		{
+			CoroutineMng.Stop(this.m_LongPressPlusMinusCor);
+		}
+		this.m_LongPressPlusMinusCor = this.LongPressPlusMinus(true);
+		CoroutineMng.Start(this.m_LongPressPlusMinusCor);
+	}
+
+	private void OnTouchNumMinusLong(GameObject obj)
+	{
+		if (!base.m_visible)
+		{
+			return;
+		}
+		if (this.m_LongPressPlusMinusCor != null)
+		{
+			CoroutineMng.Stop(this.m_LongPressPlusMinusCor);
+		}
+		this.m_LongPressPlusMinusCor = this.LongPressPlusMinus(false);
+		CoroutineMng.Start(this.m_LongPressPlusMinusCor);
+	}
+
+	private IEnumerator LongPressPlusMinus(bool plus)
+	{
+		this.touchtime += Time.deltaTime;
+		// First phase: this waits up to 0.4 s of holding before repeating starts. If the button is
+		// released earlier, touchtime is reset to 0 and no repeat happens.
+		while (this.touchtime != 0f)
+		{
+			this.touchtime += Time.deltaTime;
+			yield return null;
+			if (this.touchtime > 0.4f)
+			{
+				this.touchtime = 0.033f;
+				break;
+			}
+		}
+		float plustime = 6f;
+		while (this.touchtime != 0f)
+		{
+			plustime = this.AddTouchTime(plustime);
+			// A step fires when the held time lands within about one frame (0.034 s) of a multiple
+			// of plustime / 30. For example, with plustime 6 that is roughly every 0.2 s.
+			if (this.touchtime % (plustime / 30f) < 0.034f)
+			{
+				if (plus)
+				{
+					if (this.IsSelectNumPlus())
+					{
+						SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seCOMMAND", -1f, -1f);
+						this.m_SellNum++;
+						this.UpdateSelectNum();
+					}
+				}
+				else if (this.m_SellNum > 1)
+				{
+					SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seCOMMAND", -1f, -1f);
+					this.m_SellNum--;
+					this.UpdateSelectNum();
+				}
+			}
+			yield return null;
+		}
+		// The field is cleared so the next press-stay starts a fresh coroutine instead of stopping
+		// this one.
+		this.m_LongPressPlusMinusCor = null;
+		yield break;
+	}
+
+	private void ChangeState(euiItemSell.STATE state, bool refresh = true, bool setup = true)
+	{
+		// m_lastState lets UpdateProc tell whether one popup is replacing another
+		// (IsLastStatePopup) when it opens the next one.
+		this.m_lastState = this.m_state;
+		this.m_state = state;
+		if (setup)
+		{
+			switch (state)
+			{
+			case euiItemSell.STATE.ITEM_SELL_SELECT:
+				this.SetupSelect();
+				break;
+			}
+			// UpdateProc opens the popup scene when the new state is a popup state. It runs here
+			// so the popup starts in the same call as the state change.
+			this.UpdateProc();
+		}
+		if (refresh)
+		{
+			this.Refresh();
+		}
+	}
+
+	private void PopupClose()
+	{
+		euiItemSellPopup euiItemSellPopup = this.m_popupUI;
+		if (euiItemSellPopup != null)
+		{
+			euiItemSellPopup.UICloseStart(this.IsNextStatePopup());
+			this.DispOffItemDetail();
+		}
+	}
+
+	private int GetSelectMax()
+	{
+		// Equipment and skill orbs allow up to 8 selections; items allow exactly 1.
+		return (!this.isItem) ? 8 : 1;
+	}
+
+	private int GetEquipmentHaveNum()
+	{
+		int num = 0;
+		for (eEQUIPMENT_PART eEQUIPMENT_PART = eEQUIPMENT_PART.WEAPON; eEQUIPMENT_PART < eEQUIPMENT_PART.MAX; eEQUIPMENT_PART++)
+		{
+			// The owned count adds together weapons and every protector part, to compare against
+			// the equipment category max.
+			List<infoEquipmentUnique> list = (eEQUIPMENT_PART != eEQUIPMENT_PART.WEAPON) ? SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtectors(null, eEQUIPMENT_PART, null) : SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapons(null, null);
+			if (list != null)
+			{
+				num += list.Count;
+			}
+		}
+		return num;
+	}
+
+	private int GetSkillOrbHaveNum()
+	{
+		int num = 0;
+		// Skill orb categories are counted from MAIN up to, but not including, WEAPON.
+		for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.MAIN; eSKILL_CATEGORY < eSKILL_CATEGORY.WEAPON; eSKILL_CATEGORY++)
+		{
+			List<infoSkillOrb> list = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, eSKILL_CATEGORY, null, null));
+			if (list != null)
+			{
+				num += list.Count;
+			}
+		}
+		return num;
+	}
+
+	private List<infoSkillOrb> GetGoodsSkills()
+	{
+		List<infoSkillOrb> list = new List<infoSkillOrb>();
+		for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.MAIN; eSKILL_CATEGORY < eSKILL_CATEGORY.WEAPON; eSKILL_CATEGORY++)
+		{
+			List<infoSkillOrb> list2 = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, eSKILL_CATEGORY, null, null));
+			entityItem entityItem = null;
+			using (List<infoSkillOrb>.Enumerator enumerator = list2.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					infoSkillOrb current = enumerator.Current;
+					entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(current.skillId);
+					if (current.equip == 0L && entityItem != null && entityItem.IsSell())
+					{
+						list.Add(current);
+					}
+				}
+			}
+		}
+		return list;
+	}
+
+	private void ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE mode, int selectNo = -1)
+	{
+		// This does nothing until all three category lists exist. SetupSelect creates them
+		// together.
+		if (this.m_iconListItem.Count < this.cateList.Length)
+		{
+			return;
+		}
+		bool flag = selectNo >= 0 && selectNo < this.cateList.Length;
+		bool flag2 = false;
+		switch (mode)
+		{
+		case euiItemSell.CHANGE_TAB_MODE.INIT:
+			// INIT keeps the tab last chosen, and falls back to the first tab only the first time.
+			if (this.m_iconListItemNow == null)
+			{
+				this.m_SelectItemListNo = 0;
+			}
+			selectNo = this.m_SelectItemListNo;
+			flag2 = true;
+			break;
+		case euiItemSell.CHANGE_TAB_MODE.CHANGE:
+			if (flag)
+			{
+				this.m_SelectItemListNo = selectNo;
+			}
+			break;
+		case euiItemSell.CHANGE_TAB_MODE.DISPOFF:
+			selectNo = -1;
+			break;
+		}
+		// The tab animation replays only when the tab actually changes or on INIT. DISPOFF has
+		// selectNo set to -1, so every list is hidden.
+		if (flag && (this.m_SelectItemListNo != selectNo || flag2))
+		{
+			base.SetTransPlayAnim("listBgTabAnimator", "Tab" + (selectNo + 1).ToString());
+		}
+		for (int i = 0; i < this.cateList.Length; i++)
+		{
+			if (selectNo == i)
+			{
+				this.m_iconListItemNow = this.m_iconListItem[i];
+				this.m_iconListItemNow.Disp();
+			}
+			else
+			{
+				this.m_iconListItem[i].DispOff();
+			}
+		}
+	}
+
+	private void UpdateSelectFooterData()
+	{
+		this.m_listFooter1UI.UpdateMsgNumSelect();
+		int price = this.GetPrice();
+		this.m_listFooter1UI.PointNum = price;
+		this.m_listFooter1UI.UpdateMsgPoint();
+		int num;
+		int itemCategoryMax;
+		if (this.isEquip)
+		{
+			num = this.GetEquipmentHaveNum();
+			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.EQUIPMENT);
+		}
+		else if (this.isSkill)
+		{
+			num = this.GetSkillOrbHaveNum();
+			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.SKILL_ORB);
+		}
+		else
+		{
+			// Items always count as 1 against the category max in the footer.
+			num = 1;
+			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.ALL);
+		}
+		this.m_listFooter1UI.SetMsgNum(null, num, itemCategoryMax);
+		if (this.m_listFooter1UI.m_btnDecision != null)
+		{
+			// The decision button is enabled only while something is selected.
+			euiBaseCommon.SetButtonValid(this.m_listFooter1UI.m_btnDecision.transform, euiButton.eType.LightGreen, this.m_listFooter1UI.SelectNum > 0, true);
+		}
+	}
+
+	private void UpdateMaterialListDark()
+	{
+		this.isMax = false;
+		if (this.isEquip)
+		{
+			euiEquipIconList iconListEquip = this.m_iconListEquip;
+			if (iconListEquip == null)
+			{
+				return;
+			}
+			// When the selection is full, unselected icons are faded so no more can be chosen. The
+			// per-icon overload below reads isMax.
+			this.isMax = (iconListEquip.iconSelectCount >= this.GetSelectMax());
+			iconListEquip.SetDsipInCB(new euiEquipIconList.DispInCB(this.UpdateMaterialListDark));
+			iconListEquip.ActionToAllDispIcon(new euiEquipIconList.DispInCB(this.UpdateMaterialListDark));
+			euiBuildupUtil.SetGoldLabel(this.m_listFooter1UI.Trans, this.GetPrice(), 0, null, null, true);
+			euiBuildupUtil.SetTradePointLabel(this.m_listFooter1UI.Trans, this.GetPriceTradePoint());
+		}
+		else if (this.isSkill)
+		{
+			euiSkillIconList iconListSkill = this.m_iconListSkill;
+			if (iconListSkill == null)
+			{
+				return;
+			}
+			this.isMax = (iconListSkill.iconSelectCount >= this.GetSelectMax());
+			iconListSkill.SetDsipInCB(new euiSkillIconList.DispInCB(this.UpdateMaterialListDark));
+			iconListSkill.ActionToAllDispIcon(new euiSkillIconList.DispInCB(this.UpdateMaterialListDark));
+			euiBuildupUtil.SetGoldLabel(this.m_listFooter1UI.Trans, this.GetPrice(), 0, null, null, true);
+			euiBuildupUtil.SetTradePointLabel(this.m_listFooter1UI.Trans, this.GetPriceTradePoint());
+		}
+		else
+		{
+			List<euiItemIconList> iconListItem = this.m_iconListItem;
+			if (iconListItem == null)
+			{
+				return;
+			}
+			foreach (euiItemIconList current in iconListItem)
+			{
+				// Each pass overwrites isMax, so the last list in m_iconListItem decides the
+				// value.
+				this.isMax = (current.iconSelectCount >= this.GetSelectMax());
+				current.SetDsipInCB(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
+				current.ActionToAllDispIcon(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
+			}
+		}
+		int num = 0;
+		if (this.isEquip)
+		{
+			num = this.m_iconListEquip.iconSelectCount;
+		}
+		else if (this.isSkill)
+		{
+			num = this.m_iconListSkill.iconSelectCount;
+		}
+		euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, num, 8);
+	}
+
+	private void UpdateMaterialListDark(euiIconItem icon, int index)
+	{
+		if (icon == null)
+		{
+			return;
+		}
+		bool flag = false;
+		infoEquipmentUnique getInfoEquip = null;
+		int num = 0;
+		entityItem entityItem = null;
+		if (this.isEquip)
+		{
+			getInfoEquip = icon.GetInfoEquip;
+			if (getInfoEquip == null)
+			{
+				return;
+			}
+			if (!flag)
+			{
+				flag = (getInfoEquip.favorite > 0);
+			}
+			if (!flag)
+			{
+				int num2 = 0;
+				flag = (icon.GetEquipCharacter(out num2) != null);
+			}
+			if (!flag)
+			{
+				flag = (icon.GetEquipCharacterLooks() != null);
+			}
+			// Weapon data takes priority; otherwise the protector's item id is used for the price.
+			entityItem = SingletonMonoBehaviour<dbItem>.instance.Get((getInfoEquip.mEquipmentWeapon != null) ? getInfoEquip.mEquipmentWeapon.itemId : getInfoEquip.mEquipmentProtector.itemId);
+			num = entityItem.GetSellGoldPrice();
+		}
+		else if (this.isSkill)
+		{
+			infoSkillOrb getInfoSkill = icon.GetInfoSkill;
+			if (getInfoSkill == null)
+			{
+				return;
+			}
+			if (!flag)
+			{
+				flag = (getInfoSkill.favorite > 0);
+			}
+			entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(getInfoSkill.skillId);
+			num = entityItem.GetSellGoldPrice();
+		}
+		else
+		{
+			infoItem getInfoItem = icon.GetInfoItem;
+			if (getInfoItem == null)
+			{
+				return;
+			}
+			if (!flag)
+			{
+				flag = !getInfoItem.mItem.IsSell();
+			}
+			num = getInfoItem.mItem.GetSellGoldPrice();
+		}
+		if (!flag)
+		{
+			// Icons that are not selected also fade when the selection is full. They stay
+			// clickable for deselection only if they are already selected.
+			flag = (icon.dispSetting.cursorSelect < 0 && this.isMax);
+		}
+		// The panel is redrawn only when the fade state changes, since this runs for every visible
+		// icon.
+		if (icon.dispSetting.fadeForced != flag)
+		{
+			icon.dispSetting.fadeForced = flag;
+			icon.UpdateIconPanel(false);
+		}
+		if (getInfoEquip != null)
+		{
+			int priceTradePointOne = this.GetPriceTradePointOne(getInfoEquip);
+			string text = "SYS_SELL_ITEM_TRADE_POINT";
+			// The trade point label appears only on equipment that gives points.
+			bool flag2 = priceTradePointOne > 0;
+			if (flag2)
+			{
+				SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", priceTradePointOne);
+				uiUtil.SetLabelMsg(icon.m_panel.labelPoint, text);
+			}
+			uiUtil.SetActive(icon.m_panel.labelPoint.gameObject, flag2);
+		}
+		if (this.isEquip)
+		{
+			euiEquipIconList iconListEquip = this.m_iconListEquip;
+			if (iconListEquip != null)
+			{
+				iconListEquip.StartPointFadeMng();
+			}
+		}
+		else if (this.isSkill)
+		{
+			euiSkillIconList iconListSkill = this.m_iconListSkill;
+			if (iconListSkill != null)
+			{
+				iconListSkill.StartPointFadeMng();
+			}
+		}
+		else
+		{
+			List<euiItemIconList> iconListItem = this.m_iconListItem;
+			if (iconListItem != null)
+			{
+				foreach (euiItemIconList current in iconListItem)
+				{
+					current.StartPointFadeMng();
+				}
+			}
+		}
+		euiLabelFadeAnim euiLabelFadeAnim = uiUtil.FindComponent<euiLabelFadeAnim>(icon.m_panel.obj.transform, null);
+		if (euiLabelFadeAnim != null)
+		{
+			if (!this.isEquip && !this.isSkill)
+			{
+				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
+			}
+			else if (icon.dispSetting.detailMode)
+			{
+				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(euiLadelFadeAnimControler.GetAlphaZero), null, null);
+			}
+			else
+			{
+				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
+			}
+			// The label alternates between the item name and its unit gold price, for example
+			// "120G".
+			string text2 = num.ToString() + "G";
+			euiLabelFadeAnim.ResetContents();
+			string text3 = null;
+			string text4 = null;
+			euiLabelFadeAnim.AddContents(icon.GetItemNameString(ref text3, ref text4, true));
+			euiLabelFadeAnim.AddContents(text2);
+		}
+	}
+
+	private void UpdateListCB()
+	{
+		this.UpdateSelectFooterData();
+		this.UpdateMaterialListDark();
+	}
+
+	private Vector3 ConfirmPanelPos(int no)
+	{
+		Vector3 zero = Vector3.zero;
+		if (!this.isItem)
+		{
+			// Panels sit in rows of 4, with 120 units between each one. For example, no = 5 gives
+			// x = 1 * 120 - 180 = -60 and y = -1 * 120 + 60 = -60, so the second row is 120 below
+			// the first.
+			zero.x = (float)(no % 4 * 120) - 180f;
+			zero.y = (float)(-(float)(no / 4)) * 120f + 60f;
+		}
+		else
+		{
+			// Items only ever show one panel, so it is centred.
+			zero.x = 0f;
+			zero.y = 60f;
+		}
+		return zero;
+	}
+
+	private void DispItemDetail()
+	{
+		euiItemDetail euiItemDetail = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiItemDetail>();
+		if (euiItemDetail == null)
+		{
+			euiItemDetail = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemDetail>(-1);
+			euiItemDetail.m_isDispImplant = true;
+			euiItemDetail.StartScene();
+		}
+		if (euiItemDetail != null)
+		{
+			if (!euiItemDetail.IsDisp())
+			{
+				Transform transform = euiItemDetail.transform;
+				// The detail panel is drawn one queue below the lists (renderQueue + 100), so it
+				// sits under them.
+				GraphicsUtil.SetRenderQueue(euiItemDetail.gameObject, this.renderQueue + 99);
+				euiItemDetail.m_euiList = null;
+				euiItemDetail.SetInfo(this.m_SelectItemInfo);
+				euiItemDetail.m_isDispCount = true;
+				euiItemDetail.m_isDispImplant = true;
+				euiItemDetail.Disp();
+				// Items with category 5 place the detail panel higher (250 instead of 185), scaled
+				// to the screen.
+				transform.localPosition = new Vector3(0f, (float)((this.m_SelectItemInfo.mItem.category != 5) ? 185 : 250) * uiUtil.screenScale, 0f);
+			}
+		}
+	}
+
+	private void DispOffItemDetail()
+	{
+		euiItemDetail scene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiItemDetail>();
+		if (scene != null)
+		{
+			scene.DispOff();
+		}
+	}
+
+	private int GetPrice()
+	{
+		int num = 0;
+		if (this.isEquip)
+		{
+			entityItem entityItem = null;
+			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
+			foreach (infoEquipmentUnique current in selectInfoList)
+			{
+				entityItem = SingletonMonoBehaviour<dbItem>.instance.Get((current.mEquipmentWeapon != null) ? current.mEquipmentWeapon.itemId : current.mEquipmentProtector.itemId);
+				if (entityItem != null)
+				{
+					num += entityItem.GetSellGoldPrice();
+				}
+			}
+		}
+		else if (this.isSkill)
+		{
+			entityItem entityItem2 = null;
+			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
+			foreach (infoSkillOrb current2 in selectInfoList2)
+			{
+				entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(current2.skillId);
+				if (entityItem2 != null)
+				{
+					num += entityItem2.GetSellGoldPrice();
+				}
+			}
+		}
+		else if (this.m_iconListItemNow != null)
+		{
+			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
+			foreach (infoItem current3 in selectInfoList3)
+			{
+				if (current3 != null && current3.mItem != null)
+				{
+					// For items the unit price is multiplied by the chosen quantity. For example,
+					// a unit price of 15 with m_SellNum 4 gives 60. Weapons, protectors and skills
+					// add one price per selected piece.
+					num += current3.mItem.GetSellGoldPrice() * this.m_SellNum;
+				}
+			}
+		}
+		return num;
+	}
+
+	private int GetPriceTradePoint()
+	{
+		int num = 0;
+		if (this.isEquip)
+		{
+			using (List<infoEquipmentUnique>.Enumerator enumerator = this.m_iconListEquip.GetSelectInfoList().GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					infoEquipmentUnique current = enumerator.Current;
+					num += this.GetPriceTradePointOne(current);
+				}
+			}
+		}
+		return num;
+	}
+
+	private int GetPriceTradePointOne(infoEquipmentUnique infoEquip)
+	{
+		if (infoEquip == null)
+		{
+			return 0;
+		}
+		// The point value comes from the weapon when one is present, otherwise from the protector.
+		int result = (infoEquip.mEquipmentWeapon != null) ? infoEquip.mEquipmentWeapon.point : infoEquip.mEquipmentProtector.point;
+		return result;
+	}
+
+	private void UpdateSelectNum()
+	{
+		int price = this.GetPrice();
+		this.SetMsg("popupSelectNumLabel", this.m_SellNum.ToString());
+		this.SetMsg("popupSelectNumGetGold", price.ToString());
+		Transform transform = this.GetTransform("popupSelectNumBtnPlus");
+		if (transform != null)
+		{
+			bool enabled = this.IsSelectNumPlus();
+			if (enabled)
+			{
+				transform.GetComponent<EarthUISprite>().color = Color.white;
+			}
+			else
+			{
+				transform.GetComponent<EarthUISprite>().color = Color.gray;
+			}
+			// The collider follows the enabled state, so a grey button also ignores taps.
+			transform.GetComponent<BoxCollider>().enabled = enabled;
+		}
+		Transform transform2 = this.GetTransform("popupSelectNumBtnMinus");
+		if (transform2 != null)
+		{
+			bool enabled2 = this.m_SellNum > 1;
+			if (enabled2)
+			{
+				transform2.GetComponent<EarthUISprite>().color = Color.white;
+			}
+			else
+			{
+				transform2.GetComponent<EarthUISprite>().color = Color.gray;
+			}
+			transform2.GetComponent<BoxCollider>().enabled = enabled2;
+		}
+	}
+
+	private bool CheckSellWarning()
+	{
+		bool flag = false;
+		if (this.isEquip)
+		{
+			if (this.m_iconListEquip == null || this.m_iconListEquip.iconSelectCount <= 0)
+			{
+				return false;
+			}
+			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
+			using (List<infoEquipmentUnique>.Enumerator enumerator = selectInfoList.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					infoEquipmentUnique current = enumerator.Current;
+					if (this.CheckSellWarningEquip(current))
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+		}
+		else if (this.isSkill)
+		{
+			if (this.m_iconListSkill == null || this.m_iconListSkill.iconSelectCount <= 0)
+			{
+				return false;
+			}
+			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					infoSkillOrb current2 = enumerator2.Current;
+					if (this.CheckSellWarningSkill(current2))
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+		}
+		else
+		{
+			// For items the selection comes from the current tab's list.
+			if (this.m_iconListItem == null || this.m_iconListItemNow.iconSelectCount <= 0)
+			{
+				return false;
+			}
+			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					infoItem current3 = enumerator3.Current;
+					if (this.CheckSellWarningItem(current3))
+					{
+						flag = true;
+						break;
+					}
+				}
+			}
+		}
+		return flag;
+	}
+
+	private bool CheckSellWarningEquip(infoEquipmentUnique infoEquip)
+	{
+		return euiBaseCommon.CheckWarnigEquip(infoEquip, true, true, true, true, true);
+	}
+
+	private bool CheckSellWarningSkill(infoSkillOrb infoSkill)
+	{
+		return euiBaseCommon.CheckWarnigSkill(infoSkill, false, true, true);
+	}
+
+	private bool CheckSellWarningItem(infoItem infoItem)
+	{
+		return euiBaseCommon.CheckWarningItem(infoItem);
+	}
+
+	public IEnumerator CountupHaveMoney(int beforMoney, int afterMoney, int beforTradePoint = -1, int afterTradePoint = -1)
+	{
+		float t = 0f;
+		float b = (float)beforMoney;
+		float c = (float)(afterMoney - beforMoney);
+		float d = 0.5f;
+		float b2 = (float)beforTradePoint;
+		float c2 = (float)(afterTradePoint - beforTradePoint);
+		Transform have_trade_point = this.GetTransform("popupComplete1").FindChild("Popup_SlotError/label_Num2_TradePoint");
+		// The trade point is animated only for equipment, and only when both values were passed.
+		// The -1 defaults turn it off.
+		bool isTradePoint = beforTradePoint >= 0 && afterTradePoint >= 0 && this.isEquip;
+		// The count-up begins after a 0.5 s pause and runs linearly over d = 0.5 s. If the gold
+		// did not rise (c <= 0), no frames are animated and the OK button is enabled straight
+		// away.
+		yield return new WaitForSeconds(0.5f);
+		SingletonMonoBehaviour<SoundMng>.instance.PlaySEOneShotBySec("seCOUNTUPGOLD", d, 500);
+		while (c > 0f)
+		{
+			if (t > d)
+			{
+				t = d;
+			}
+			float val = Easing.CalcLinear(t, b, c, d);
+			int i_val = (int)val;
+			// This clamps the result so float rounding never shows more than the final total.
+			if (i_val > afterMoney)
+			{
+				i_val = afterMoney;
+			}
+			this.SetMsg("popupComplete1HaveGold", i_val.ToString());
+			if (isTradePoint)
+			{
+				float val2 = Easing.CalcLinear(t, b2, c2, d);
+				int i_val2 = (int)val2;
+				if (i_val2 > afterTradePoint)
+				{
+					i_val2 = afterTradePoint;
+				}
+				uiUtil.SetLabelMsg(have_trade_point, i_val2.ToString());
+			}
+			// t is clamped to d above, so the last frame shows the exact end value before the loop
+			// exits.
+			if (t >= d)
+			{
+				break;
+			}
+			yield return new WaitForEndOfFrame();
+			t += Time.deltaTime;
+		}
+		Transform trans = this.GetTransform("popupComplete1BtnOk");
+		if (trans != null)
+		{
+			euiBaseCommon.SetButtonValid(trans, euiButton.eType.Yellow, true, true);
+		}
+		// Clearing this ends IsCountUp, which lets OnTouchBack work again. The OK button was
+		// disabled in SetupResult until this point.
+		this.coroutineHaveCountUp = null;
+	}
+
+	private void ExecSell()
+	{
+		int price = this.GetPrice();
+		int priceTradePoint = this.GetPriceTradePoint();
+		int haveMoney = euiBaseUtil.GetHaveMoney();
+		// Gold and trade points are added, and the sold entries are deleted below, before the
+		// session request is sent. The screen shows the new totals without waiting for the server.
+		euiBaseUtil.AddHaveMoney(price);
+		euiBaseUtil.AddHaveTradePoint(priceTradePoint);
+		int haveMoney2 = euiBaseUtil.GetHaveMoney();
+		// This is true only when adding the price left less gold than haveMoney + price, which
+		// means the cap clipped the payout. For example, with 990 held, a price of 20 and a cap of
+		// 1000: 990 + 20 = 1010 > 1000, so the flag is set.
+		this.m_AddMoneyLimit = (haveMoney + price > haveMoney2);
+		if (this.isEquip)
+		{
+			List<commPositionId> list = new List<commPositionId>();
+			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
+			using (List<infoEquipmentUnique>.Enumerator enumerator = selectInfoList.GetEnumerator())
+			{
+				while (enumerator.MoveNext())
+				{
+					infoEquipmentUnique current = enumerator.Current;
+					if (current != null)
+					{
+						list.Add(new commPositionId((int)current.uniquePart, current.uniqueId));
+						euiBaseUtil.DelEquipment(current, true);
+					}
+				}
+			}
+			// The cursor selection is cleared only after the loop, because the loop reads
+			// GetSelectInfoList. The list is then reloaded because the sold entries were deleted.
+			this.m_iconListEquip.ResetCursorSelect();
+			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellEquipment(null, list);
+			this.m_iconListEquip.StartUpdateItemList(null);
+		}
+		else if (this.isSkill)
+		{
+			List<commSkillOrb> list2 = new List<commSkillOrb>();
+			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			{
+				while (enumerator2.MoveNext())
+				{
+					infoSkillOrb current2 = enumerator2.Current;
+					list2.Add(new commSkillOrb(current2.isWeapon, current2.uniqueId));
+					euiBaseUtil.DelSkillOrb(current2);
+				}
+			}
+			this.m_iconListSkill.ResetCursorSelect();
+			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellSkillOrb(null, false, 0L, list2);
+			this.m_iconListSkill.StartUpdateItemList(null);
+		}
+		else
+		{
+			string text = null;
+			// The count is taken before the loop. Only the first selected entry is sold, matching
+			// GetSelectMax of 1 for items.
+			int sellNum = this.m_SellNum;
+			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			{
+				while (enumerator3.MoveNext())
+				{
+					infoItem current3 = enumerator3.Current;
+					text = current3.mItem.id;
+					euiBaseUtil.DelItem(current3, this.m_SellNum);
+					// The break keeps this to a single item id, which is the one sent in
+					// ItemSellItem.
+					break;
+				}
+			}
+			this.m_iconListItemNow.ResetCursorSelect();
+			SingletonMonoBehaviour<SessionMng>.instance.ItemSellItem(null, text, sellNum);
+			this.m_iconListItemNow.StartUpdateItemList(null);
+		}
+	}
+
+	public enum STATE
+	{
+		ITEM_SELL_SELECT,
+		ITEM_SELL_POPUP_CONFIRM,
+		ITEM_SELL_POPUP_RESULT,
+		ITEM_SELL_POPUP_WARNING,
+		ITEM_SELL_POPUP_SELECT_NUM,
+		ITEM_SELL_POPUP_WARNING2,
+		ITEM_SELL_POPUP_WARNING3,
+		MAX,
+		ITEM_SELL_END
+	}
+
+	public enum TYPE
+	{
+		WEAPON,
+		PROTECTOR,
+		SKILL,
+		ITEM
+	}
+
+	private enum CHANGE_TAB_MODE
+	{
+		INIT,
+		CHANGE,
+		DISPOFF
+	}
+}

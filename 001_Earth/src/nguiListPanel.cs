@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+
+
+public class nguiListPanel : nguiListPanelBase<euiScrollView, euiScrollDrag> {
+
+}

@@ -1,0 +1,71 @@
+using System.Reflection;
+using UnityEngine;
+
+[RequireComponent(typeof(BoxCollider))]
+public class EarthUIEventListener : MonoBehaviour
+{
+    public EarthUIButton button;
+
+    public EarthUIEventListener()
+    {
+    }
+
+    [Obfuscation(Exclude = true)]
+    private void OnHover(bool isOver)
+    {
+        if (base.enabled)
+        {
+            this.Send((!isOver ? EarthUIButton.Trigger.OnHoverOut : EarthUIButton.Trigger.OnHoverOver));
+        }
+    }
+
+    [Obfuscation(Exclude = true)]
+    private void OnPress(bool isPressed)
+    {
+        if (base.enabled)
+        {
+            // Press maps to drag-over and release to drag-out; this listener never sends a
+            // separate press trigger.
+            this.Send((!isPressed ? EarthUIButton.Trigger.OnDragOut : EarthUIButton.Trigger.OnDragOver));
+        }
+    }
+
+    [Obfuscation(Exclude = true)]
+    private void OnSelect(bool isSelected)
+    {
+        // Selecting counts as hovering over only under the controller scheme, but deselecting
+        // always sends hover-out, so a hover state entered by selection is cleared whatever the
+        // current scheme.
+        if (base.enabled && (!isSelected || UICamera.currentScheme == UICamera.ControlScheme.Controller))
+        {
+            this.OnHover(isSelected);
+        }
+    }
+
+    [Obfuscation(Exclude = true)]
+    private void OnClick()
+    {
+        if (base.enabled)
+        {
+            this.Send(EarthUIButton.Trigger.OnClick);
+        }
+    }
+
+    [Obfuscation(Exclude = true)]
+    private void OnDoubleClick()
+    {
+        if (base.enabled)
+        {
+            this.Send(EarthUIButton.Trigger.OnDoubleClick);
+        }
+    }
+
+    private void Send(EarthUIButton.Trigger trigger)
+    {
+        // Triggers are dropped while no button is linked or the button is disabled.
+        if (this.button != null && this.button.enabled)
+        {
+            this.button.Send(trigger);
+        }
+    }
+}
