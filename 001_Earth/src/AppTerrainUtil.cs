@@ -62,6 +62,57 @@ public static class AppTerrainUtil
 		return terrainForMoveLimit;
 	}
 
+    /// <summary>
+    /// メッシュの基準位置
+    /// </summary>
+    public enum MeshAnchor
+    {
+        CENTER_MIDDLE,
+    }
+
+    /// <summary>
+    /// Offset of the first vertex of a root mesh whose full size is sizeX x sizeZ split into
+    /// 2^offsetLodLevel chunks per side; CENTER_MIDDLE puts the middle of one chunk at 0.
+    /// </summary>
+    public static Vector3 GetVtxBaseDegree(float sizeX, float sizeZ, int offsetLodLevel, MeshAnchor anchor)
+    {
+        float chunkNum = Mathf.Pow(2.0f, (float)offsetLodLevel);
+        float trueSizeX = sizeX / chunkNum;
+        float trueSizeZ = sizeZ / chunkNum;
+        switch (anchor)
+        {
+            case MeshAnchor.CENTER_MIDDLE:
+            default:
+                return new Vector3(-trueSizeX * 0.5f, 0.0f, -trueSizeZ * 0.5f);
+        }
+    }
+
+    /// <summary>
+    /// Largest value held by bitNum bits, e.g. 16 gives 65535.
+    /// </summary>
+    public static int GetBitMaxValue(int bitNum)
+    {
+        return (int)((1L << bitNum) - 1);
+    }
+
+    /// <summary>
+    /// Narrows the texture's scale and offset to the part rect of a width x height map, so the
+    /// tile shows only its own piece of the whole map.
+    /// </summary>
+    public static void SplitMaterialCorrect(ref Material mat, string texName, Rect rect, int width, int height)
+    {
+        if (mat == null || width <= 0 || height <= 0)
+        {
+            return;
+        }
+        Vector2 scale = mat.GetTextureScale(texName);
+        Vector2 offset = mat.GetTextureOffset(texName);
+        Vector2 partScale = new Vector2(rect.width / width, rect.height / height);
+        Vector2 partOffset = new Vector2(rect.x / width, rect.y / height);
+        mat.SetTextureOffset(texName, new Vector2(offset.x + scale.x * partOffset.x, offset.y + scale.y * partOffset.y));
+        mat.SetTextureScale(texName, new Vector2(scale.x * partScale.x, scale.y * partScale.y));
+    }
+
     static readonly int simpleVNum = 8;
     /// <summary>
     /// Lazily builds and shares one index buffer for a 64x64 quad grid of 65x65 vertices, so
@@ -530,7 +581,7 @@ public static class AppTerrainUtil
         int[] indices = new int[(vnum - 1) * (hnum - 1) * 2 * 3];
 
         // The offset of the mesh vertex from the upper left corner of the root node.
-        Vector3 vtxOffset = TerrainUtil.GetVtxBaseDegree(meshSizeX, meshSizeZ, baseInfo.heightmapParam.offsetLodLevel, TerrainUtil.MeshAnchor.CENTER_MIDDLE);
+        Vector3 vtxOffset = GetVtxBaseDegree(meshSizeX, meshSizeZ, baseInfo.heightmapParam.offsetLodLevel, MeshAnchor.CENTER_MIDDLE);
 
         // メッシュのUVオフセット値を作成
         float uDiff = 1.0f / (vnum - 1);

@@ -737,7 +737,7 @@ public class AssetSynchronizer : SingletonMonoBehaviour<AssetSynchronizer>
 																						assetLoadIdx = (int)priority;
 																					}
 
-																					if (apiData.state != CommData.State.OK)
+																					if (apiData.state != ConnectState.SUCCESS)
 																					{
 																						callback(ConnectState.ERR_NET_WORK, 0);
 																						return;

@@ -382,7 +382,7 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
 	{
 		for( int i = 0; i < MemberCount; ++ i )
 		{
-			if( m_avatarResource[i] != null && m_avatarResource[i].CheckAttribute(AvatarModel.Attribute.DONOT_CHANGE_VISIBLE) )
+			if( m_avatarResource[i] != null && m_avatarResource[i].CheckAttribute(AvatarModel.ATTRIBUTE.DEAD) )
 			{
 				m_avatarResource[i].OnRevive();
 			}
@@ -409,14 +409,14 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
 		{
 			case AvatarModel.DispMode.Field :
 			{
-				// Only the first slot without DONOT_CHANGE_VISIBLE is shown, parented to slot 0's
+				// Only the first slot that is not DEAD is shown, parented to slot 0's
 				// field parent. Every other slot is hidden and its transporter is reset to NONE.
 				bool	first = false;
 				eTRANSPORT		transportType = eTRANSPORT.NONE;
 				for( int i = 0; i < MemberCount; ++ i )
 				{
 					// 1人目以外は足の動きをつけない
-					if( !first && !m_avatarResource[i].CheckAttribute(AvatarModel.Attribute.DONOT_CHANGE_VISIBLE))
+					if( !first && !m_avatarResource[i].CheckAttribute(AvatarModel.ATTRIBUTE.DEAD))
 					{
 						first = true;
 						m_avatarResource[i].SetFieldParent( m_avatarResource[0].GetFieldParent() );

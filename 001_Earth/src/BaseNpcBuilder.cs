@@ -1,11 +1,14 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+// Second copy of ROUTE_TYPE: the build uses the fuller copy in Converted2.cs (README, "Files left out").
+#if EARTH_SECOND_COPY
 public enum ROUTE_TYPE
 {
 	BLOWNIE,		//	路上で居眠り
 	KOUBOU,			//	工房で作業
 }
+#endif
 
 [System.Serializable]
 public class BaseNpcBuilder : MonoBehaviour

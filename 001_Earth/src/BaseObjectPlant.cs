@@ -883,7 +883,7 @@ public class BaseObjectPlant : BaseObject
 		//-------------------------------
 		//	料理工房.
 		//-------------------------------
-		uiUtil.SetUILabelTimeSpan(m_ui[0].m_go.transform, "Offset/Baloon/Time Label", produceFood_data.comp_time - EarthUtil.NowDateTime(), leftDigits : 4, isCeil : false);
+		uiUtil.SetUILabelTimeSpan(m_ui[0].m_go.transform, "Offset/Baloon/Time Label", produceFood_data.comp_time - EarthUtil.NowDateTime(), 0, false);
 
 		string real_item_id	= Earth.Item.GetItemId(produceFood_data.GetProductID());
 		// The icon loads over several frames: the first call starts the load, a later call sets
@@ -994,7 +994,7 @@ public class BaseObjectPlant : BaseObject
 
 		// The build-complete callback and monitoring are registered only when the plant object is
 		// actually created.
-		GameObject obj = base_mng.AddPlant(SlotNo, GetWaitList(), false);
+		BaseObjectPlant obj = base_mng.AddPlant(SlotNo, GetWaitList(), false);
 		if(obj != null) {
 			SingletonMonoBehaviour<dbPlantUser>.instance.CBBuildCompleteBase(OnBuilcComplete, SlotNo);
 			SingletonMonoBehaviour<dbPlantUser>.instance.StartMonitorBuildPlantStatus();

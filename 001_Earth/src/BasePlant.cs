@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Town;
 using UnityEngine;
 
 public class BasePlant : MonoBehaviour {
@@ -570,9 +569,7 @@ public class BasePlant : MonoBehaviour {
 					,null
 					,Earth.Item.GetItemId(item_id)
 					,1
-					,callbackItemCatch:null
-					,callbackFreeze:null
-					,callbackFinish:(euiScatterEffect.Desc cbDesc)=>
+					,callbackFinishBullet:(euiScatterEffect.Desc cbDesc)=>
 						{
 							if (!IsToolTutorial())
 							{
@@ -583,7 +580,6 @@ public class BasePlant : MonoBehaviour {
 								}
 							}
 						}
-					,unique:null
 					);
 				scatterEffect.CreateFromUI(desc);
 			}
@@ -602,9 +598,7 @@ public class BasePlant : MonoBehaviour {
 						,null
 						,Earth.Item.GetItemId(item_id)
 						,item.cnt
-						,callbackItemCatch:null
-						,callbackFreeze:null
-						,callbackFinish:(euiScatterEffect.Desc cbDesc)=>
+						,callbackFinishBullet:(euiScatterEffect.Desc cbDesc)=>
 							{
 								if (!IsToolTutorial())
 								{
@@ -615,7 +609,6 @@ public class BasePlant : MonoBehaviour {
 									}
 								}
 							}
-						,unique:null
 						);
 					// Only entries with a positive id are attached as unique items.
 					if(item.id>0){desc.SetUnique(item);}

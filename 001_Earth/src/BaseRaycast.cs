@@ -61,8 +61,8 @@ public class BaseRaycast : MonoBehaviour
 		//チェック
 		bool tap = false;
 		// A tap is a finger that has lifted without having been dragged.
-		if(finger.state == PointingMng.Status.End
-		   && finger.moveState == PointingMng.MoveStatus.Normal)
+		if(finger.state == PointingMng.Status.Pull
+		   && finger.moveState == PointingMng.MoveStatus.Stay)
 		{
 			tap = true;
 		}

@@ -136,7 +136,7 @@ public class BaseTouch
 			break;
 		//--------------
 		case TOUCH_MODE.DRAG:
-			if (input.fingers.Length == 1 && input.fingers[0].state == PointingMng.Status.Hold) {
+			if (input.fingers.Length == 1 && input.fingers[0].state == PointingMng.Status.Press) {
 				// D&Dの継続
 				NextTouchMode = TOUCH_MODE.DRAG;
 			} else {

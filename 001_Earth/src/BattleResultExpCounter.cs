@@ -1,5 +1,4 @@
 using UnityEngine;
-using Earth.Extentions;
 
 /// <summary>
 /// バトルリザルトで入手した経験値を増やしていく演出.

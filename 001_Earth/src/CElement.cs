@@ -326,7 +326,7 @@ public class CElement
 	
 	public virtual IEnumerator Load(string path, int skinColorIdx, int hairColorIdx, 
 	                                 int decalTypeIdx, int decalColorIdx, int facialExpressionIdx, 
-	                                 cbLoad cbload, int num ){
+	                                 cbLoad cbload = null, int num = 0 ){
 		
 		if( cbload != null ){cbload( num );}
 		yield break;

@@ -444,7 +444,7 @@ public struct	commFriendAccept
 /// <summary>
 /// （共通←API）モジュールID設定変更
 /// </summary>
-public struct commDALTALORBridgeRegist
+public class commDALTALORBridgeRegist
 {
 	/// <summary>
 	/// 登録済みかどうか

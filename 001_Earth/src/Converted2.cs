@@ -20,7 +20,11 @@ public enum eQUEST_CATEGORY {
 	SUB,
 	EVENT,
 	MULTI_BASIC,
-	MULTI_EVENT
+	MULTI_EVENT,
+	KILL,
+
+	STORY = SCENARIO,
+	SIDE = SUB
 }
 
 public struct ApplyTerrainDesc {
@@ -54,7 +58,9 @@ public enum eSKILL_KIND {
 	breath,
 	dance,
 	etcSkill1,
-	fixDamage
+	fixDamage,
+
+	attack = physics
 }
 
 public enum eSKILL_RANGE {
@@ -125,7 +131,8 @@ public enum eSKILL_CONTENT {
 	maxHpRate = 49,
 	Resurrect = 50,
 	ChargedTime = 51,
-	actValueSum = 52
+	actValueSum = 52,
+	PLUS_SENYOU = 53
 }
 
 /// <summary>
@@ -180,7 +187,10 @@ public enum ePosType {
 	/// <summary>
 	/// Num is the count of position types and must stay last.
 	/// </summary>
-	Num = 6
+	Num = 6,
+
+	eRight = ForSmall,
+	length = Num
 }
 
 public enum eStatusChangeTiming {
@@ -204,7 +214,9 @@ public enum eStatusChangeTiming {
 	/// <summary>
 	/// Num is the count of timings and must stay last.
 	/// </summary>
-	Num
+	Num,
+
+	Max_Num = Num
 }
 
 public delegate void CBCommData(CommData data);
@@ -219,7 +231,9 @@ public enum eCOMMTYPE {
 public enum eParamEnc {
 	Encode,
 	MultiEncode,
-	None
+	None,
+
+	Default = Encode
 }
 
 public enum ROUTE_TYPE {
@@ -232,7 +246,9 @@ public enum eACHIEVEMENT_PROGRESS {
 	DISABLE = 0,
 	DISP,
 	RECEIVE,
-	COMPLETE
+	COMPLETE,
+
+	NONE = DISABLE
 }
 
 public enum eACT_TYPE {
@@ -398,7 +414,15 @@ public enum eFLAGID {
 	/// every preceding value.
 	/// </summary>
 	TUT_WeaponBuild_001 = SORTSCENE_MISSION_FOOD + 104,
-	TUT_ItemBuild_001 = SORTSCENE_MISSION_FOOD + 105
+	TUT_ItemBuild_001 = SORTSCENE_MISSION_FOOD + 105,
+	HELP_DEF_MISSION,
+	HALT_CARD_REFLESH,
+	SPED_TEXT_SKIP,
+	CATMERCENARY,
+
+	FlagInformation0 = SORTSCENE_HOME_EQUIP_WEAPON,
+	FlagTutorialGacha = TUTORIAL_GACYA,
+	OPEN_KIRAKIRA = TOP_KIRAKIRA
 }
 
 public enum eMAP_FIND {
@@ -494,6 +518,11 @@ public enum eWORKID {
 
 	SORTSCENE_MISSION_TOOL,
 	SORTSCENE_MISSION_FOOD,
+
+	UserInfoSort0 = SORTSCENE_HOME_EQUIP_WEAPON,
+	USERSET_GRAPHICLEVEL = CONFIG_GRAPHICS_LEVEL,
+	USERSET_SOUND_BGM = CONFIG_VOLUME_BGM,
+	USERSET_SOUND_SE = CONFIG_VOLUME_SE,
 }
 
 [Flags]
@@ -544,7 +573,9 @@ public enum eQUEST_CLEAR {
 	COLLECTION_ITEM, // アイテム採集を数える
 	DELIVERY_ITEM, // アイテム納品を数える
 	CLEAR_MISSION, // ミッションのクリア確認
-	READ_STORY // ストーリーを最後まで見た
+	READ_STORY, // ストーリーを最後まで見た
+
+	DUNGEON = DEFEAT_DUNGEONBOSS
 }
 
 public enum eQUEST_PROGRESS {
@@ -553,7 +584,9 @@ public enum eQUEST_PROGRESS {
 	DISP,
 	RECEIVE,
 	ACHIEVE,
-	COMPLETE
+	COMPLETE,
+
+	NONE = DISABLE
 }
 
 public enum eSTATUS_MESSAGE {
@@ -637,7 +670,10 @@ public enum eUISceneMode {
 	QuestMulti,
 	Gacya,
 	CharMake,
-	Book
+	Book,
+	Null = -1,
+
+	None = Null
 }
 
 public enum eUITitleMode {

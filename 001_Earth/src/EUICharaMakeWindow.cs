@@ -501,7 +501,7 @@ public class euiCharaMakeWindow : euiScene
 			if(m_parent.m_step < euiCharaMake.STEP.PARTS_HAIR ||
 			   euiCharaMake.STEP.PARTS_SKIN_COLOR < m_parent.m_step)	m_parent.DispFlowWindow(false);
 		}
-		else if(m_parent.m_step >= euiCharaMake.STEP.WARP)
+		else if(m_parent.m_step >= euiCharaMake.STEP.END)
 		{
 			m_parent.EndSceneReady();
 		}
@@ -614,15 +614,15 @@ public class euiCharaMakeWindow : euiScene
 		}
 		else
 		{
-			// Once the flow reaches WARP or later, the plain close clip is always used.
-			if(m_parent.m_step >= euiCharaMake.STEP.WARP) move = 1;
+			// Once the flow reaches END or later, the plain close clip is always used.
+			if(m_parent.m_step >= euiCharaMake.STEP.END) move = 1;
 			if(m_avaBack.IsActive())
 			{
 				//キャラウィンドウ周り
 				if(!(m_parent.saloonMode && m_parent.m_stepOld == euiCharaMake.STEP.CHARA))
 				{
 					//ワープが来たらこっちをしない(次シーンに繋げるため)
-					if(m_parent.m_step < euiCharaMake.STEP.WARP)
+					if(m_parent.m_step < euiCharaMake.STEP.END)
 					{
 						m_avaBack.DispOff();
 					}

@@ -72,7 +72,7 @@ public class EquipmentAvaterUtil : MonoBehaviour, euiPartyEquipZoomBar.IChangeSl
 			SingletonMonoBehaviour<AvatarMng>.instance.AddEquipmentAvatarLookHeight(-fingerMove.y * 0.0075f,true);
 			pressState = PressStateIdle;
 
-		}else if (pressState == PressStatePress && finger.moveState == PointingMng.MoveStatus.Moveing) {
+		}else if (pressState == PressStatePress && finger.moveState == PointingMng.MoveStatus.Drag) {
 			//指を動かしたままアバターを回転させた時は、慣性なし
 			SingletonMonoBehaviour<AvatarMng>.instance.AddEquipmentAvatarRotation(-fingerMove.x * 0.75f,  false);
 			SingletonMonoBehaviour<AvatarMng>.instance.AddEquipmentAvatarLookHeight(-fingerMove.y * 0.0075f,false);
@@ -155,8 +155,8 @@ public class EquipmentAvaterUtil : MonoBehaviour, euiPartyEquipZoomBar.IChangeSl
 			// The avatar starts transparent. DoSet fades it in once the model is ready.
 			SingletonMonoBehaviour<AvatarMng>.instance.SetEquipmentAvatarAlpha(0.0f);
 
-			euiButton.AddTouchEvent(windowRect.gameObject, EarthUIButton.Trigger.Press, OnPressAvaterRect);
-			euiButton.AddTouchEvent(windowRect.gameObject, EarthUIButton.Trigger.Release, OnReleaseAvaterRect);
+			euiButton.AddTouchEvent(windowRect.gameObject, EarthUIButton.Trigger.OnPress, OnPressAvaterRect);
+			euiButton.AddTouchEvent(windowRect.gameObject, EarthUIButton.Trigger.OnRelease, OnReleaseAvaterRect);
 			
 			isUpdate = true;
 

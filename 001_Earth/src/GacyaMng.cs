@@ -110,7 +110,7 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 	private bool m_isIncludeHeadItem = false;
 
 	//ガチャ結果
-	private commMysteryOepn m_GacyaInfo = null;
+	private commMysteryOepn m_GacyaInfo;
 
 	//ガチャId
 	private string m_GacyaId = null;

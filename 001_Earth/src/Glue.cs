@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using LuaInterface;
 using KopiLua;
+using Lua = KopiLua.Lua;
 
 
 /// <summary>
@@ -255,7 +256,7 @@ public static class Glue
 			if (scene == null) {
 				return null;
 			}
-			GameObject gobj = euiButtonMng.instance.GetButton(scene.GetType(), funcName, EarthUIButton.Trigger.Release);
+			GameObject gobj = euiButtonMng.instance.GetButton(scene.GetType(), funcName, EarthUIButton.Trigger.OnRelease);
 			if (gobj == null) {
 				return null;
 			}
@@ -1468,7 +1469,7 @@ public static class Glue
 				GameObject gobj = plant ? mng.Tutorial_SetupCursor(id) : mng.Tutorial_SetupCursorProduce(id);
 				if (gobj != null) {
 					euiTutorialFinger scene = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiTutorialFinger>();
-					scene.DispPoint(gobj);
+					scene.DispPoint(gobj, false, false);
 				}
 			}
 		}
@@ -1479,7 +1480,7 @@ public static class Glue
 				GameObject gobj = plant ? mng.Tutorial_SetupCursor(id) : mng.Tutorial_SetupCursorProduce(id);
 				if (gobj != null) {
 					euiTutorialArrow scene = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiTutorialArrow>();
-					scene.DispPoint(gobj);
+					scene.DispPoint(gobj, false, false);
 				}
 			}
 		}

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Earth;
-using Fbl;
-using voltage.window;
 
 //================================================
 /*! 

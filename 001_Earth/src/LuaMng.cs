@@ -342,9 +342,9 @@ public class LuaMng : SingletonMonoBehaviour<LuaMng>
 		objMap mapdata = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
 		if(mapdata != null)
 		{
-			// A known map object that has not reached the GOAL discovery state is ignored
+			// A known map object that has not reached the COMPLETED discovery state is ignored
 			// entirely. Unknown ids (no map data) still go through.
-			if(mapdata.discovery != (int)GlobeObject.State.GOAL)
+			if(mapdata.discovery != (int)eDISCOVERY.COMPLETED)
 			{
 				// ゴールオブジェクト以外は反応すらさせない
 				return null;

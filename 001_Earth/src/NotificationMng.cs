@@ -144,7 +144,7 @@ public class NotificationMng : SingletonMonoBehaviour<NotificationMng>{
     private void innerSetEarthLocalNotification()
     {
         // スタミナ
-        if (dbUser.instance.userFlags.Get(USER_FLAG.miscFlags.ENABLE_NOTICE_MAX_STAMINA))
+        if (dbUser.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA))
         {
 			long staminaSec = Scene.instance.StaminaMaxTotalSeconds();
 			// A result of zero or less means there is nothing to wait for, so no notification is
@@ -157,7 +157,7 @@ public class NotificationMng : SingletonMonoBehaviour<NotificationMng>{
         }
 
         // 育成情報
-        if (dbUser.instance.userFlags.Get(USER_FLAG.miscFlags.ENABLE_NOTICE_CHARACTER))
+        if (dbUser.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT))
         {
             List<dbPlantUser.NotificationProduceInfo> info = dbPlantUser.instance.CreateNotificationProduceInfoList();
             if (info != null)
@@ -176,7 +176,7 @@ public class NotificationMng : SingletonMonoBehaviour<NotificationMng>{
         }
 
         // キラキラ
-        if (dbUser.instance.userFlags.Get(USER_FLAG.miscFlags.ENABLE_NOTICE_MAX_KIRAKIRA))
+        if (dbUser.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA))
         {
 			long kirakiraSec = Scene.instance.KirakiraMaxTotalSeconds();
 			if (kirakiraSec > 0)

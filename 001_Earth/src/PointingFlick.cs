@@ -67,7 +67,7 @@ public class PointingFlick : MonoBehaviour {
 
 			// Any movement stops the press position from updating, so the first position seen
 			// after press is the flick origin.
-			if (inputDat.fingers[0].moveState == PointingMng.MoveStatus.MOVE) {	
+			if (inputDat.fingers[0].moveState == PointingMng.MoveStatus.Drag) {	
 				pointingPress = false;
 			}
 

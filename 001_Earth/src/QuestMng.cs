@@ -535,7 +535,7 @@ public class QuestMng : SingletonMonoBehaviour<QuestMng> {
 		ScenarioMng.instance.CallTrigger(Scenario.TRIGGER_TYPE.QUEST_ACHIEVEMENT, uQuest.mQuest.id);
 
         //称号カウント
-        dbAchievementUser.instance.AddCount(eACHIEVEMENT_TYPE.DISCOVERY);
+        dbAchievementUser.instance.AddCount(eACHIEVEMENT_TYPE.DISCOVERY, 1);
 
         dbAchievementUser.instance.StartSyncSorcialAchievement();
     }

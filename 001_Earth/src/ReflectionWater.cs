@@ -46,7 +46,7 @@ public class ReflectionWater : MonoBehaviour
 		}
 
 		for(int i=0; i<_refMaterial.Count; i++){
-			var tex = enable ? _refTex : _refFakeTex[i];
+			var tex = enable ? (Texture)_refTex : _refFakeTex[i];
 			_refMaterial[i].SetTexture("_RefTex", tex);
 		}
 	}
@@ -79,6 +79,6 @@ public class ReflectionWater : MonoBehaviour
 			Graphics.Blit(src, _refTex);
 		}
 		// The frame itself always passes to the screen unchanged.
-		Graphics.Blit(src, null);
+		Graphics.Blit(src, (RenderTexture)null);
 	}
 }

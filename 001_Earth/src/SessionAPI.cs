@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Earth.PartyUI;
-using Message;
-using Model;
 
 /// <summary>
 /// Client-side mirror of server equipment results: changes are written to the local dbUser data,
@@ -285,8 +283,7 @@ public static class SessionAPI
 				case eEQUIPMENT_PART.HEAD:
 				case eEQUIPMENT_PART.UPPER:
 				case eEQUIPMENT_PART.LOWER:
-				case eEQUIPMENT_PART.ACCESSORY_1:
-				case eEQUIPMENT_PART.ACCESSORY_2:
+				case eEQUIPMENT_PART.ACCESSORY:
 					unique = SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtector(null, part, uniqueId);
 					break;
 			}
@@ -313,8 +310,7 @@ public static class SessionAPI
 				case eEQUIPMENT_PART.HEAD:
 				case eEQUIPMENT_PART.UPPER:
 				case eEQUIPMENT_PART.LOWER:
-				case eEQUIPMENT_PART.ACCESSORY_1:
-				case eEQUIPMENT_PART.ACCESSORY_2:
+				case eEQUIPMENT_PART.ACCESSORY:
 					SingletonMonoBehaviour<dbUser>.instance.DelEquipmentProtector(null, part, uniqueId);
 					break;
 			}
@@ -342,8 +338,7 @@ public static class SessionAPI
 				case eEQUIPMENT_PART.HEAD:
 				case eEQUIPMENT_PART.UPPER:
 				case eEQUIPMENT_PART.LOWER:
-				case eEQUIPMENT_PART.ACCESSORY_1:
-				case eEQUIPMENT_PART.ACCESSORY_2:
+				case eEQUIPMENT_PART.ACCESSORY:
 					info = AddLocalItemFromCommUniqueItemProtector(after);
 					break;
 			}
@@ -603,7 +598,7 @@ public static class SessionAPI
 			// The member lookup must happen before Util.EquipmentEvolve deletes the old item. The
 			// equip slot is checked before the dress-up slot.
 			infoEquipmentUnique beforeEquipInfo = SingletonMonoBehaviour<dbUser>.instance.GetEquipment(null, part, commPosId.id);
-			Model.entityMember targetMember = null;
+			entityMember targetMember = null;
 			bool isChangeDressup = false;
 			eEQUIPMENT_SLOT changeSlot = eEQUIPMENT_SLOT.END;
 			if (beforeEquipInfo != null) {
@@ -795,7 +790,7 @@ public static class SessionAPI
 		/// </summary>
 		/// <param name="mem">対象のメンバー.</param>
 		/// <param name="cl">変更先のクラス.</param>
-		public static Coroutine ClassChange(Model.entityMember mem, eCLASS cl)
+		public static Coroutine ClassChange(entityMember mem, eCLASS cl)
 		{
 			Coroutine ret = null;
 			// The local class is changed right away, without waiting for the server.
@@ -824,7 +819,7 @@ public static class SessionAPI
 		{
 			// Classes are learned locally before the request is sent.
 			foreach (eCLASS c in cl) {
-				SingletonMonoBehaviour<Model.dbMember>.instance.LearnClass(c);
+				SingletonMonoBehaviour<dbMember>.instance.LearnClass(c);
 			}
 			yield return SingletonMonoBehaviour<SessionMng>.instance.CharacterLearnClass(cl);
 		}

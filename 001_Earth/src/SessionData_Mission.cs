@@ -188,7 +188,7 @@ public class SessionData_Mission {
 
    //探索がダンジョンかどうか
    public bool isDungeon {
-        get {return dungeonType == (int)MISSION.DUNGEON;}
+        get {return dungeonType == (int)eMISSION_TYPE.DUNGEON;}
    }
 
    //探索でサポートユーザーが探索に行ったかどうか

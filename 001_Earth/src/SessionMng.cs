@@ -147,7 +147,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 
 		// Default encoding hex-encodes the JSON. It signs the plain JSON with a hash, not the
 		// encoded text, so any change to param after this point would break the h/d pairing.
-		if (data.paramEnc == eParamEnc.Default)
+		if (data.paramEnc == eParamEnc.Encode)
 		{
 			/// フォームパラメータにデータ格納
 			string paramEncode = null;
@@ -632,7 +632,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 						yield return null;
 					}
 
-					Dialog.Error("APP_ERR_CONNECT_4");
+					Dialog.Error("APP_ERR_CONNECT_4", eMsgKind.SYSTEM_ERROR_CONTINUE);
 
 					// An open multiplayer connection is closed before the reset so the room is not
 					// left dangling.
@@ -680,7 +680,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 				yield return null;
 			}
 
-			Dialog.Error("APP_ERR_CONNECT_1");
+			Dialog.Error("APP_ERR_CONNECT_1", eMsgKind.SYSTEM_ERROR_CONTINUE);
 
 			if(SingletonMonoBehaviour<SubPartyMng>.instance.connect.IsMulti() == true) {
 				SingletonMonoBehaviour<MultiPlayMng>.instance.Close();
@@ -1168,7 +1168,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		m_listCommData.Add(data);
 	}
 
-	public CommData UserGetDALTALORBridgeAccStatus(CBCommData cb)
+	public CommData UserGetDALTALORBridgeAccStatus(CBCommData cb = null)
 	{
 		CommData data = CreateCommData(URL_API.USER_GETSQEXBRIDGEACCSTATUS, cb);
 		m_listCommData.Add(data);
@@ -1201,7 +1201,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		m_listCommData.Add(data);
 		return data;
 	}
-	public CommData LoginDoExec(CBCommData cb)
+	public CommData LoginDoExec(CBCommData cb = null)
 	{
 		return LoginDoExec(cb, 0);
 	}
@@ -1914,10 +1914,10 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		if (items != null)
 		{
 			int num = items.Count;
-			List<Item> itemList = new List<Item>();
+			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
 			for (int i = 0; i < num; i++)
 			{
-				itemList.Add(new Item(items[i].mItem.id, items[i].num));
+				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
 			data.AddParam("items", itemList);
 		}
@@ -1970,10 +1970,10 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		if (items != null)
 		{
 			int num = items.Count;
-			List<Item> itemList = new List<Item>();
+			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
 			for (int i = 0; i < num; i++)
 			{
-				itemList.Add(new Item(items[i].mItem.id, items[i].num));
+				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
 			data.AddParam("items", itemList);
 		}
@@ -2111,10 +2111,10 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		if (items != null)
 		{
 			int num = items.Count;
-			List<Item> itemList = new List<Item>();
+			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
 			for (int i = 0; i < num; i++)
 			{
-				itemList.Add(new Item(items[i].mItem.id, items[i].num));
+				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
 			data.AddParam("items", itemList);
 		}
@@ -2157,10 +2157,10 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		if (items != null)
 		{
 			int num = items.Count;
-			List<Item> itemList = new List<Item>();
+			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
 			for (int i = 0; i < num; i++)
 			{
-				itemList.Add(new Item(items[i].mItem.id, items[i].num));
+				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
 			data.AddParam("items", itemList);
 		}
@@ -2786,10 +2786,10 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		if (items != null)
 		{
 			int num = items.Count;
-			List<Item> itemList = new List<Item>();
+			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
 			for (int i = 0; i < num; i++)
 			{
-				itemList.Add(new Item(items[i].mItem.id, items[i].num));
+				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
 			data.AddParam("items", itemList);
 		}
@@ -2808,7 +2808,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 	/// <param name="roomId"></param>
 	/// <param name="list"></param>
 	/// <returns></returns>
-	public CommData MultibattleMissionGoal(CBCommData cb, string roomId, List<Item> list)
+	public CommData MultibattleMissionGoal(CBCommData cb, string roomId, List<Earth.Json.Item> list)
 	{
 		CommData data = CreateCommData(URL_API.MULTIBATTLE_MISSION_GOAL, cb);
 		data.AddParam("roomId", roomId);
@@ -2831,7 +2831,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 	/// <param name="roomId"></param>
 	/// <param name="list"></param>
 	/// <returns></returns>
-	public CommData MultibattleMissionGiveup(CBCommData cb, string roomId, List<Item> list)
+	public CommData MultibattleMissionGiveup(CBCommData cb, string roomId, List<Earth.Json.Item> list)
 	{
 		CommData data = CreateCommData(URL_API.MULTIBATTLE_MISSION_GIVEUP, cb);
 		data.AddParam("roomId", roomId);
@@ -2850,7 +2850,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 	/// <param name="progressId"></param>
 	/// <param name="list"></param>
 	/// <returns></returns>
-	public CommData MultibattleMissionGiveup(CBCommData cb, long progressId, List<Item> list)
+	public CommData MultibattleMissionGiveup(CBCommData cb, long progressId, List<Earth.Json.Item> list)
 	{
 		CommData data = CreateCommData(URL_API.MULTIBATTLE_MISSION_GIVEUP, cb);
 		data.AddParam("progressId", progressId);
@@ -3323,12 +3323,12 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		// never sent, so its callback never fires.
 		switch (SystemUtil.os)
 		{
-			case eOSKind.IPHONE:
+			case eOSKind.iPhone:
 				data.AddParam("transId", transId);
 				data.AddParam("receiptData", receiptData);
 				m_listCommData.Add(data);
 				break;
-			case eOSKind.ANDROID:
+			case eOSKind.Android:
 				data.AddParam("transId", transId);
 				data.AddParam("purchaseData", purchaseData);
 				data.AddParam("dataSignature", dataSignature);
@@ -3384,7 +3384,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		return data;
 	}
 
-	public CommData InfoGetMaintenanceInfo(CBCommData cb)
+	public CommData InfoGetMaintenanceInfo(CBCommData cb = null)
 	{
 		CommData data = CreateCommData(URL_API.INFO_GETMAINTENANCEINFO, cb);
 		m_listCommData.Add(data);
@@ -3440,7 +3440,7 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 
 
 	///ユーザーホーム
-	public CommData UserHome(CBCommData cb)
+	public CommData UserHome(CBCommData cb = null)
 	{
 		CommData data = CreateCommData(URL_API.USER_HOME, cb);
 		m_listCommData.Add(data);

@@ -37,8 +37,8 @@ public class SkillListPanel : nguiListPanelBase<SkillListScrollView, SkillListSc
 			}
 			// Long press opens the skill detail and release closes it, so both events must stay
 			// registered together.
-			euiButton.AddTouchEvent(m_colObj, EarthUIButton.Trigger.LongPress, OnLongPress);
-			euiButton.AddTouchEvent(m_colObj, EarthUIButton.Trigger.Release, OnRelease);
+			euiButton.AddTouchEvent(m_colObj, EarthUIButton.Trigger.OnLongPress, OnLongPress);
+			euiButton.AddTouchEvent(m_colObj, EarthUIButton.Trigger.OnRelease, OnRelease);
 			uiUtil.SetLongPressCheck(m_colObj, true );
 		}
 	}

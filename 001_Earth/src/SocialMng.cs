@@ -96,14 +96,14 @@ public class SocialMng : SingletonMonoBehaviour<SocialMng> {
 				// A failed automatic sign-in clears the saved flag, so later launches stop trying
 				// on their own.
 				if ( !success ) {
-					dbUser.instance.userFlags.Set( dbUser.IS_GPS_CONNECTED, false );
+					dbUser.instance.userFlags.Set( eFLAGID.CONFIG_GOOGLEPLAY, false );
 					dbUser.instance.SaveGeneralText();
 				}
 			} );
 		}
 	}
 	//サインインしてたらgpsしていたとの判定
-	public bool IsConnected() { return dbUser.instance.userFlags.Get( dbUser.IS_GPS_CONNECTED ); }
+	public bool IsConnected() { return dbUser.instance.userFlags.Get( eFLAGID.CONFIG_GOOGLEPLAY ); }
 	
 	
 	// サインインを行うファンクション
@@ -260,7 +260,7 @@ public class SocialMng : SingletonMonoBehaviour<SocialMng> {
 			// Signs in first and saves the result as the connected flag; on success this method
 			// runs again and, being signed in, opens the UI.
 			SignIn(delegate(bool success){
-				dbUser.instance.userFlags.Set( dbUser.IS_GPS_CONNECTED, success );
+				dbUser.instance.userFlags.Set( eFLAGID.CONFIG_GOOGLEPLAY, success );
 				dbUser.instance.SaveGeneralText();
 				
 				if (success) {
@@ -284,7 +284,7 @@ public class SocialMng : SingletonMonoBehaviour<SocialMng> {
 		case UIStatus.NotAuthorized:
 			SignOut();
 			
-			dbUser.instance.userFlags.Set( dbUser.IS_GPS_CONNECTED, false );
+			dbUser.instance.userFlags.Set( eFLAGID.CONFIG_GOOGLEPLAY, false );
 			dbUser.instance.SaveGeneralText();
 			
 			break;

@@ -1310,7 +1310,7 @@ public class SubBattle : SubScene
 		}
 	}
 
-    public void PlayStatusEffect(SubParty party, SubBattleTurn turnData, List<BattleEventArgs> argsList, string statusID, int value2, int value3, float effectSize, bool lastAttackBegin, bool lastAttackEnd, bool deadAttack, bool overKillBlur)
+    public void PlayStatusEffect(SubParty party, SubBattleTurn turnData, List<BattleEventArgs> argsList, string statusID, int value2, int value3, float effectSize = 1f, bool lastAttackBegin = false, bool lastAttackEnd = false, bool deadAttack = false, bool overKillBlur = false)
 	{
         entityStatusChange status;
         if (!string.IsNullOrEmpty(statusID) && SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusID, out status))
@@ -3983,7 +3983,7 @@ public class SubBattle : SubScene
 	{
 		Earth.BattleUI.PauseMenu.Close(partyNum);
 		Earth.BattleUI.Window.SwitchClose(1);
-		Earth.BattleUI.Switch.Enable(partyNum, false);
+		Earth.BattleUI.Switch.Enable(partyNum, false, false, false);
 	}
 
 	public void CloseGameOver(int kind)
@@ -4001,7 +4001,7 @@ public class SubBattle : SubScene
 			{
 				if (Earth.BattleUI.Chara.Get(partyNum, (eBATTLE_INDEX)i1, out ui, true) && ui.isAlive)
 				{
-					ui.AllSkillQuickCharge();
+					ui.AllSkillQuickCharge(1f, 0f, null);
 				}
 			}
 

@@ -21,7 +21,7 @@ public struct BattleEventArgs
 	/// </summary>
 	/// <param name="party">プレイヤーのパーティ</param>
 	/// <param name="delay">イベント終了からの遅延時間</param>
-	public BattleEventArgs(SubParty party, float delay)
+	public BattleEventArgs(SubParty party, float delay = 0f)
 	{
 		this.party = party;
 		this.delay = delay;
@@ -72,7 +72,7 @@ public struct BattleEventArgs
 	/// <param name="statusId">ステータスID</param>
 	/// <param name="effectPriority">エフェクトの優先度</param>
 	/// <param name="statusRank">複数回掛けた場合の重複数</param>
-	public void Effect(string effectName, string seId, Vector3 effectPosition, float effectSize, Dictionary<string, SubChara.StatusEffect> effectDict = null, string statusId = null, int effectPriority = 0, int statusRank = 0)
+	public void Effect(string effectName, string seId, Vector3 effectPosition, float effectSize = 1f, Dictionary<string, SubChara.StatusEffect> effectDict = null, string statusId = null, int effectPriority = 0, int statusRank = 0)
 	{
 		party.effectManager.Load(effectName, 20);
 		effectPlay = true;
@@ -99,7 +99,7 @@ public struct BattleEventArgs
 	/// <param name="damagePosition">位置</param>
 	/// <param name="damageTargetChara">ターゲットキャラ</param>
 	/// <param name="delay">表示を遅らせる時間</param>
-	public void Damage(int damageValue, Vector3 damagePosition, SubChara damageTargetChara, float delay, DamageType damageType = DamageType.Normal)
+	public void Damage(int damageValue, Vector3 damagePosition, SubChara damageTargetChara, float delay = 0f, DamageType damageType = DamageType.Normal)
 	{
 		damagePlay = 1;
 		this.damageValue = damageValue;
@@ -278,7 +278,7 @@ public static class SubBattleEvent
 			if (ea.isOverKill)
 			{
 				ScalingBlur(ea.party);
-				EnemyStatusUI.FlashGauge(ea.party.partyNum, ea.damageTargetChara.index, true);
+				Earth.BattleUI.EnemyStatusUI.FlashGauge(ea.party.partyNum, ea.damageTargetChara.index, true);
 			}
 
 			// When the finishing blow ends without an overkill the target is marked finished now,

@@ -163,23 +163,23 @@ public class SubBattleTurn : ObjectBase
 		isProcessed = false;
 	}
 
-	public SubBattleTurn(TimeSpan time, eCommand command, eBATTLE_INDEX attacker, eBATTLE_TARGET target, eBATTLE_SIDE targetSide, eBATTLE_INDEX defender, int value1, int value2 = 0, int pValue3 = 0, int pValue4 = 0, string str1 = null, string skillID = "", string statusID = "", int pcombo = 0, bool maxSkill = false, int dmgEf = 0)
+	public SubBattleTurn(TimeSpan time, eCommand command, eBATTLE_INDEX srcIdx, eBATTLE_TARGET targetType, eBATTLE_SIDE side, eBATTLE_INDEX targetIdx, int value = 0, int num = 0, int hitTarget = 0, int actionIdx = 0, string str1 = null, string srcID = "", string dataID = "", int pcombo = 0, bool maxSkill = false, int dmgEf = 0)
 	{
 		// The command pack id is captured at creation, from the manager's current value.
 		cmdPackId = SingletonMonoBehaviour<svBattleMng>.instance.cmdPackId;
 		this.time = time;
 		this.command = command;
-		this.attacker = attacker;
-		this.target = target;
-		this.targetSide = targetSide;
-		this.defender = defender;
-		this.value1 = value1;
-		this.value2 = value2;
-		value3 = pValue3;
-		value4 = pValue4;
+		this.attacker = srcIdx;
+		this.target = targetType;
+		this.targetSide = side;
+		this.defender = targetIdx;
+		this.value1 = value;
+		this.value2 = num;
+		value3 = hitTarget;
+		value4 = actionIdx;
 		this.str1 = str1;
-		this.skillID = skillID;
-		statusChangeID = statusID;
+		this.skillID = srcID;
+		statusChangeID = dataID;
 		combo = pcombo;
 		isMaxSkill = maxSkill;
 		dmgEffect = dmgEf;
@@ -481,7 +481,7 @@ public class SubBattleTurn : ObjectBase
 				{
 					SingletonMonoBehaviour<dbMember>.instance.SetMemberHP(party.partyNum, chara2.order, 0);
 				}
-				chara2.SetDeadFlag(isDead: true);
+				chara2.SetDeadFlag(true);
 				chara2.isDeadCommand = true;
 				SubPartyUI.IgnoreTargetCursor(party.partyNum, chara2.index);
 				SubPartyUI.KillCharacter(party.partyNum, chara2.index);
@@ -659,7 +659,7 @@ public class SubBattleTurn : ObjectBase
 					subChara2.OnDead();
 				}
 			}
-			battle.SetOverKillFlag(value: false);
+			battle.SetOverKillFlag(false);
 			// The victory jingle and win poses are skipped for boss-event battles, and also when
 			// the display is off.
 			if (SingletonMonoBehaviour<SubPartyMng>.instance.IsDispOn() && !battle.IsBossEvent())
@@ -673,7 +673,7 @@ public class SubBattleTurn : ObjectBase
 					if (!(member2 == null))
 					{
 						member2.ChangeIdleMotion();
-						member2.ChangeStatusEffect(force: true);
+						member2.ChangeStatusEffect(true);
 						member2.PlayAnim(SubModelAnimator.eTag.Win);
 					}
 				}
@@ -845,7 +845,7 @@ public class SubBattleTurn : ObjectBase
 					}
 					if (chara2.isAvatar)
 					{
-						chara2.SetCasket(isCasket: true);
+						chara2.SetCasket(true);
 					}
 				}
 				break;
@@ -860,7 +860,7 @@ public class SubBattleTurn : ObjectBase
 					{
 						chara2.isFadeOut = true;
 						chara2.anim.PlayAlphaAnim(0f, 1f);
-						chara2.SetShadowVisible(isVisible: false);
+						chara2.SetShadowVisible(false);
 						// The dead-effect callback is cleared before it is invoked, so it runs
 						// only once.
 						if (chara2.OnOneShotPlayDeadEffectCb != null)
@@ -888,7 +888,7 @@ public class SubBattleTurn : ObjectBase
 								if (party.m_enemies[j] != null && !party.m_enemies[j].IsDead())
 								{
 									party.m_enemies[j].PlayAlphaAnim(0f, 4f);
-									party.m_enemies[j].SetShadowVisible(isVisible: false);
+									party.m_enemies[j].SetShadowVisible(false);
 								}
 							}
 							callDirectCt = 0.5f;
@@ -912,7 +912,7 @@ public class SubBattleTurn : ObjectBase
 								if (party.m_enemies[k] != null && !party.m_enemies[k].IsDead())
 								{
 									party.m_enemies[k].PlayAlphaAnim(1f, 4f);
-									party.m_enemies[k].SetShadowVisible(isVisible: true);
+									party.m_enemies[k].SetShadowVisible(true);
 								}
 							}
 							callDirectCt = 1f;
@@ -1202,7 +1202,7 @@ public class SubBattleTurn : ObjectBase
 			if (chara2 != null)
 			{
 				chara2.ChangeIdleMotion();
-				chara2.ChangeStatusEffect(force: true);
+				chara2.ChangeStatusEffect(true);
 				// A status stepping from rank 1 to 0 while value3 is above 1 redraws every icon,
 				// not just this one.
 				if (value1 == 1 && value2 == 0 && value3 > 1)
@@ -1314,7 +1314,7 @@ public class SubBattleTurn : ObjectBase
 			if (chara2 != null)
 			{
 				chara2.ChangeIdleMotion();
-				chara2.ChangeStatusEffect(force: true);
+				chara2.ChangeStatusEffect(true);
 			}
 			break;
 		case eCommand.CriticalAttack:
@@ -1345,7 +1345,7 @@ public class SubBattleTurn : ObjectBase
 				entityReport.msgid = str1;
 				SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara2);
 				SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-				chara2.ChangeStatusEffect(force: true);
+				chara2.ChangeStatusEffect(true);
 			}
 			break;
 		case eCommand.Finish:

@@ -127,7 +127,7 @@ public class SubConnect {
 
 		bool bMulti = false;
 
-		if ( this.singleton.NetState != MultiPlayMng.eNetState.None) {
+		if ( this.singleton.NetState != MultiPlayMng.eNetState.Close) {
 
 			// マルチ
 			bMulti = true;

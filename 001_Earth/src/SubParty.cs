@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ExternalResData;
 using nav;
 
 
@@ -637,7 +636,7 @@ public class SubParty : MonoBehaviour
                             SubChara chara = m_members[i];
                             if (chara != null && chara.order == userOrder && chara.skillOrderEffect.Count <= 0)
                             {
-                                ParticleController pc = effectManager.PlayEffect(effect, chara.m_TransList[(int)eTransIndex.Head].position);
+                                ParticleController pc = effectManager.PlayEffect(effect, chara.m_TransList[(int)SubChara.eTransList.HPBAR].position);
                                 chara.skillOrderEffect.Add(pc);
                                 break;
                             }
@@ -766,7 +765,7 @@ public class SubParty : MonoBehaviour
             {
                 if (chara.skillOrderEffect.Count <= 0)
                 {
-                    ParticleController pc = effectManager.PlayEffect(effect, chara.m_TransList[(int)eTransIndex.Head].position);
+                    ParticleController pc = effectManager.PlayEffect(effect, chara.m_TransList[(int)SubChara.eTransList.HPBAR].position);
                     chara.skillOrderEffect.Add(pc);
                     retNum = 1;
                 }
@@ -3456,7 +3455,7 @@ public class SubParty : MonoBehaviour
                     }
                     else
                     {
-                        nav.navRouteUser user = nav.navMng.instance.GetUser((int)partyNum);
+                        nav.navRouteUser user = navMng.instance.GetUser((int)partyNum);
                         int isVehicle = user.vehicleObjectId == null ? 0 : 1; //略式
                         session.API_ExplorationFieldGoal(aliveId, isVehicle);
                         Earth.BattleUI.PauseMenu.DontOpen = true;
@@ -3641,7 +3640,7 @@ public class SubParty : MonoBehaviour
 
         if (EarthViewSwitch.instance.isMissionTypeField && dungeonInfo.IsVehicle())
         {
-            nav.navRouteUser user = nav.navMng.instance.GetActiveUser();
+            nav.navRouteUser user = navMng.instance.GetActiveUser();
             if (user != null && !user.isRide)
             {
                 navUtil.ReturnVehicle(dungeonInfo.vehicleId);
@@ -3779,11 +3778,11 @@ public class SubParty : MonoBehaviour
         {
             if (!SingletonMonoBehaviour<SubPartyMng>.instance.m_isForceEnd)
             {
-                nav.navMng.instance.GoalTravel((int)partyNum, navMng.FinishType.Goal, null, isBossBattle);
+                navMng.instance.GoalTravel((int)partyNum, navMng.FinishType.Goal, null, isBossBattle);
             }
             else
             {
-                nav.navMng.instance.GoalTravel((int)partyNum, navMng.FinishType.UserCancel, null, false);
+                navMng.instance.GoalTravel((int)partyNum, navMng.FinishType.UserCancel, null, false);
             }
         }
 

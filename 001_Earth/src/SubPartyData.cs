@@ -96,4 +96,33 @@ public class SubPartyData
 
 		return (ePosType)maxSize;
 	}
+	/// <summary>
+	/// モデルの初期位置・回転・拡大率.
+	/// Party members stand at their order's slot facing playerRotY, enemies and treasure boxes at
+	/// the enemy slot (BasePos added) facing enemyRotY. mode picks the position data (walk 0,
+	/// battle 1); below 0 the current battle mode is used.
+	/// </summary>
+	public static void GetParam(SubModel.eType modelType, int order, out Vector3 pos, out Vector3 rot, out Vector3 scale
+								, string kindId = null, int partyCount = 1, int mode = -1, entityMonster monster = null) {
+		PositionData data = (mode < 0) ? SubPartyMng.instance.GetPosData() : SubPartyMng.instance.GetPosData(mode);
+		switch(modelType)
+		{
+		case SubModel.eType.Enemy:
+		case SubModel.eType.TreasureBox:
+			pos = GetEnemyPosition(order);
+			rot = new Vector3(0.0f, data.enemyRotY, 0.0f);
+			scale = data.mScl;
+			break;
+		case SubModel.eType.PartyMember:
+			pos = SubPartyMng.instance.GetPosition(order);
+			rot = new Vector3(0.0f, data.playerRotY, 0.0f);
+			scale = data.pScl;
+			break;
+		default:
+			pos = Vector3.zero;
+			rot = Vector3.zero;
+			scale = Vector3.one;
+			break;
+		}
+	}
 }

@@ -135,10 +135,10 @@ public class system : SingletonMonoBehaviour<system> {
         base.Awake();
 
 		switch( SystemUtil.os ) {
-		case eOSKind.IOS:
+		case eOSKind.iPhone:
 			deviceType	= 1;	//	iOS
 			break;
-		case eOSKind.ANDROID:
+		case eOSKind.Android:
 			deviceType	= 2;	//	Android
 			break;
 		// Any platform other than iOS is reported with the Android device type 2.

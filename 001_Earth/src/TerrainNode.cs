@@ -130,7 +130,7 @@ public class TerrainNode : MonoBehaviour
             float meshSizeZ = (float)baseInfo.meshSizeZ;
             Vector2 min = new Vector2(rect.xMin * meshSizeX, rect.yMin * meshSizeZ);
             Vector2 max = new Vector2(rect.xMax * meshSizeX, rect.yMax * meshSizeZ);
-            Vector3 vtxBaseDegree = TerrainUtil.GetVtxBaseDegree(meshSizeX, meshSizeZ, baseInfo.heightmapParam.offsetLodLevel, TerrainUtil.MeshAnchor.CENTER_MIDDLE);
+            Vector3 vtxBaseDegree = AppTerrainUtil.GetVtxBaseDegree(meshSizeX, meshSizeZ, baseInfo.heightmapParam.offsetLodLevel, AppTerrainUtil.MeshAnchor.CENTER_MIDDLE);
 			// The mesh centre is taken at the middle of the tile's occupied rect, placed on the
 			// bent map.
 			meshCenter.Calc(transform, AppTerrainUtil.GetBendMollweideVtxPos(vtxBaseDegree.x + min.x + (max.x - min.x) * 0.5f, vtxBaseDegree.z + min.y + (max.y - min.y) * 0.5f, 0f, rootNode.GetLayerParam().radius * 0.5f));

@@ -348,7 +348,7 @@ public partial class TerrainObjectMng : MonoBehaviour
         int powOfsLevel = (int)Mathf.Pow( 2, baseInfo.heightmapParam.offsetLodLevel );
         float radius_rate = SingletonMonoBehaviour<Scene>.instance.m_planetEntity.radius_rate;
         Vector3 terrainTrueSize = new Vector3( baseInfo.meshSizeX / powOfsLevel, baseInfo.trueSizeY, baseInfo.meshSizeZ / powOfsLevel );
-        Vector3 vtxBaseDeg = TerrainUtil.GetVtxBaseDegree( terrainTrueSize.x, terrainTrueSize.z, 0, TerrainUtil.MeshAnchor.CENTER_MIDDLE );
+        Vector3 vtxBaseDeg = AppTerrainUtil.GetVtxBaseDegree( terrainTrueSize.x, terrainTrueSize.z, 0, AppTerrainUtil.MeshAnchor.CENTER_MIDDLE );
         float radius = rootNode.GetLayerParam().radius * 0.5f;
 
         yield return new WaitForEndOfFrame();

@@ -836,7 +836,7 @@ public class TerrainRootNode : MonoBehaviour {
         // iterating.
         for (int i = withoutNodeCount - 1; i >= 0; i--) {
             TerrainNode node = withoutNodeList[i];
-            if (node.nodeState == TerrainNode.State.null_node) {
+            if (node.nodeState == TerrainNode.State.none) {
                 withoutNodeList.RemoveAt(i);
                 continue;
             }
@@ -1258,7 +1258,7 @@ public class TerrainRootNode : MonoBehaviour {
                         genMat.SetTexture(texName, this.splatMaps[splatmapIdx]);
                         genMat.SetTextureScale(texName, splmapInfo.textureScale);
                         genMat.SetTextureOffset(texName, splmapInfo.textureOffset);
-                        TerrainUtil.SplitMaterialCorrect(ref genMat, texName, matr, p.alphamapResolution, p.alphamapResolution);
+                        AppTerrainUtil.SplitMaterialCorrect(ref genMat, texName, matr, p.alphamapResolution, p.alphamapResolution);
                     }
 
                     genMat.SetTexture(this.SPLAT_NORMALMAP_TEXTURE_NAME, this.normalMap);

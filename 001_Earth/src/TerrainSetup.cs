@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using NTerrain.Param;
 using NTerrain.Param.Edit;
-using WellaZo;
 
 /// <summary>
 /// Terrain生成時に必要な処理をまとめて行います

@@ -1078,7 +1078,7 @@ public class TerrainUpdater : SingletonMonoBehaviour<TerrainUpdater>
 		if (tn != null)
 		{
 			tn.SetVisible(visible);
-			if (visible && tn.loadStateTopNode == TerrainRootNode.LoadState.Initial)
+			if (visible && tn.loadStateTopNode == TerrainRootNode.LoadState.None)
 			{
 				StartCoroutine(tn.Cor_GenerateRootNode());
 			}

@@ -133,7 +133,7 @@ public class UserFlags
 				Set( (int)eFLAGID.OPEN_KIRAKIRA, state);//ラビルームが開放されるとキラキラメニューも開放
 				break;
 			case eFLAGID.TOP_KIRAKIRA:
-				if(state && Earth.UI.SceneMode != Earth.CsModeNo.EMPTY)
+				if(state && Earth.UI.SceneMode != eUISceneMode.None)
 				{
 					Earth.TopUI.Kirakira.Disp();
 				}

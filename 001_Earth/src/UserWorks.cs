@@ -95,6 +95,11 @@ public class UserWorks
 		return works[no];
 	}
 	
+	public int Get( eWORKID no )
+	{
+		return Get((int)no);
+	}
+	
 	bool change = false;					// cgi送信切り替え
 	int[] works = new int[GAMEDEFINE.WORKS_MAX];
 };

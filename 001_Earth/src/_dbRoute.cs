@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using STRING = System.String;
 
-using TABLE = route_node_mast_raw;
 
 public class _entityRouteNode {
     public int id;

@@ -162,7 +162,7 @@ public class entityAvatarDefault : entityTemplate
             registedEquip[i] = string.IsNullOrEmpty(arInst[i].id) ? Earth.Equip.GetNoneItemId((eEQUIPMENT_SLOT)i) : Earth.Item.GetItemId(arInst[i].id);
         }
 
-        bool isMale = (this.sex == (int)eTYPE_GENDER.MALE);
+        bool isMale = (this.sex == (int)eSEX.MALE);
         // The base model is picked from sex alone: "plb_0000" for male, "plg_0000" for anything
         // else.
         AvatarBase.DESC desc = new AvatarBase.DESC(isMale ? "plb_0000" : "plg_0000", this.sex, this.skinColorType, this.hairColorType, this.decalColorType, this.hair, this.face, registedEquip, false);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using RO;
 
 public class dbPlantUser : dbTemplate<dbPlantUser, entityPlantUser, dummy_mast_raw>
 {

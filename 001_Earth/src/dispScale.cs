@@ -369,7 +369,7 @@ public class dispScale : MonoBehaviour
 		m_fadeModel = UnityEngine.Object.Instantiate(go) as GameObject;
 		m_fadeModel.name = "fadeModel";
 		m_fadeModel.transform.parent = this.m_this.transform.parent;
-		m_fadeModel.transform.ResetTransform();
+		GraphicsUtil.ResetTransform(m_fadeModel.transform);
 		Renderer[] renderers = m_fadeModel.GetComponents<Renderer>();
 		foreach(Renderer renderer in renderers) {
 			renderer.castShadows = false;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SERVER;
 public class euiQuest : euiScene
 {
 	public UnityEngine.Transform cachedTransform

@@ -1,20 +1,8 @@
 using UnityEngine;
 using MiniJSON;
 
-public class entityEncounterEnemy
+public partial class entityEncounterEnemy
 {
-  public string   teamId;
-  public string   groupId;
-  public string   area;
-  public int      rare;
-  public int      weight;
-  public string   enemy1;
-  public string   enemy2;
-  public string   enemy3;
-  public string   enemy4;
-  public int      dropProb;
-  public string   dropGroupId;
-
   public void SetFromRaw(encounter_enemy_mast_raw raw)
   {
     teamId = raw.teamId;

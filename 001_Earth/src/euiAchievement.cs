@@ -379,7 +379,7 @@ public class euiAchievement : euiBaseCommon
 			trans_close					= m_go_UI.transform.FindChild(HIERARCKY_CLOSE_BTN);
 			if(trans_close != null)
 			{
-				euiButton.AddTouchEvent(trans_close.gameObject, EarthUIButton.Trigger.Click, 	OnTouchButtonBack);
+				euiButton.AddTouchEvent(trans_close.gameObject, EarthUIButton.Trigger.OnClick, 	OnTouchButtonBack);
 				euiButton.SetBackButton(trans_close);
 			}
 			return true;

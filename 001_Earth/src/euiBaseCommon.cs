@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Mst;
 
 public class euiBaseCommon : euiScene {
 	private const int WarningRare = 3;

@@ -860,15 +860,15 @@ public class euiBaseListItem : nguiListItem {
 	public void Setup()
 	{
 		euiButton.AddTouchEvent( m_recipe_product.BtnOk,
-			EarthUIButton.Trigger.OnMouseUp,
+			EarthUIButton.Trigger.OnClick,
 			OnTouchButtonProduct );
 
 		euiButton.AddTouchEvent( m_recipe_product.BtnMat,
-			EarthUIButton.Trigger.OnMouseUp,
+			EarthUIButton.Trigger.OnClick,
 			OnTouchButtonMaterial );
 
 		euiButton.AddTouchEvent( m_recipe_product.BtnClose,
-			EarthUIButton.Trigger.OnMouseUp,
+			EarthUIButton.Trigger.OnClick,
 			OnTouchButtonClose );
 	}
 }

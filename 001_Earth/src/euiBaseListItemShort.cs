@@ -278,7 +278,7 @@ public class euiBaseListItemShort : euiBaseCommon
 		if (this.m_co_ReturnButton == null)
 		{
 			this.m_backBtn = this.m_go_ShortUI.transform.FindChild("Offset/Button_Back");
-			this.m_co_ReturnButton = euiButton.AddTouchEvent(this.m_backBtn.gameObject, EarthUIButton.Trigger.ClickDown, new EarthUIButton.TouchAction(this.OnTouchButtonBack));
+			this.m_co_ReturnButton = euiButton.AddTouchEvent(this.m_backBtn.gameObject, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchButtonBack));
 			euiButton.SetBackButton(this.m_co_ReturnButton.transform);
 		}
 		this.SetupProduct(this.m_go_ShortUI, this.Recipe);
@@ -311,7 +311,7 @@ public class euiBaseListItemShort : euiBaseCommon
 		// is still null. Later calls do not update them, even when the counts change.
 		if (this.m_co_CreateButton == null)
 		{
-			this.m_co_CreateButton = euiButton.AddTouchEvent(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break").gameObject, EarthUIButton.Trigger.ClickDown, new EarthUIButton.TouchAction(this.OnTouchButtonOK));
+			this.m_co_CreateButton = euiButton.AddTouchEvent(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break").gameObject, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchButtonOK));
 			euiBaseCommon.SetButtonValid(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break"), euiButton.eType.Yellow, flag, true);
 			if (!flag)
 			{

@@ -1082,11 +1082,11 @@ public class euiBaseProduct: MonoBehaviour
 			m_ex_slot_btn.SetEnalbe();
 			m_speed_up_btn.SetEnalbe();
 			// The touch handlers are added here, so Setup has to run after GetProductData.
-			euiButton.AddTouchEvent( this.transform.FindChild( BTN_SPEEDUP ).gameObject, EarthUIButton.Trigger.UP, OnTouchButtonUseSpeedUp );
-			euiButton.AddTouchEvent( this.transform.FindChild( SLOT_EX_BTN_PATH_COL ).gameObject, EarthUIButton.Trigger.UP, OnTouchButtonUseExSlot );
+			euiButton.AddTouchEvent( this.transform.FindChild( BTN_SPEEDUP ).gameObject, EarthUIButton.Trigger.OnRelease, OnTouchButtonUseSpeedUp );
+			euiButton.AddTouchEvent( this.transform.FindChild( SLOT_EX_BTN_PATH_COL ).gameObject, EarthUIButton.Trigger.OnRelease, OnTouchButtonUseExSlot );
 			if (EuiBase != null) {
 				m_closeBtn = this.transform.FindChild("Product_Offset/Board_Offset/Close_Button");
-				euiButton.AddTouchEvent( m_closeBtn.gameObject, EarthUIButton.Trigger.UP, EuiBase.OnTouchButtonBack );
+				euiButton.AddTouchEvent( m_closeBtn.gameObject, EarthUIButton.Trigger.OnRelease, EuiBase.OnTouchButtonBack );
 				euiButton.SetBackButton( m_closeBtn.gameObject );
 			}
 		}

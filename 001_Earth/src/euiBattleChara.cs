@@ -5,6 +5,7 @@ using Earth.Util;
 using Earth.Battle;
 using Earth.Util.Extentions;
 using Earth.SpriteUtil;
+using LuaEvent = Earth.Battle.LuaEvent;
 
 /// <summary>
 /// バトル画面に表示する１キャラ分のＵＩを制御
@@ -284,12 +285,12 @@ public class euiBattleChara : euiLayout
 			m_skillTouchTextures = new nguiLoaderBase[SkillTouchTexture.Length];
 			// The touch textures are loaded only to keep them cached. Each loader is released once
 			// loaded, and SetupSkillEffectImage later fetches the asset by name.
-			m_skillTouchTextures[0] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[0], eUIResType.Basic, loadPriority);
-			m_skillTouchTextures[1] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[1], eUIResType.Basic, loadPriority);
-			m_skillTouchTextures[2] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[2], eUIResType.Basic, loadPriority);
-			m_skillTouchTextures[3] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[3], eUIResType.Basic, loadPriority);
-			m_skillTouchTextures[4] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[4], eUIResType.Basic, loadPriority);
-			m_skillTouchTextures[5] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[5], eUIResType.Basic, loadPriority);
+			m_skillTouchTextures[0] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[0], eUIResType.Texture, loadPriority);
+			m_skillTouchTextures[1] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[1], eUIResType.Texture, loadPriority);
+			m_skillTouchTextures[2] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[2], eUIResType.Texture, loadPriority);
+			m_skillTouchTextures[3] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[3], eUIResType.Texture, loadPriority);
+			m_skillTouchTextures[4] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[4], eUIResType.Texture, loadPriority);
+			m_skillTouchTextures[5] = SingletonMonoBehaviour<nguiResourceMng>.instance.Load(SkillTouchTexture[5], eUIResType.Texture, loadPriority);
 			for (int i = m_skillTouchTextures.Length - 1; 0 <= i; --i)
 			{
 				m_skillTouchTextures[i].RegisterCallBackOnLoaded(OnLoadedTexture);
@@ -2092,7 +2093,7 @@ public class euiBattleChara : euiLayout
 			case eBATTLE_SKILL_CATEGORY.RESTORE_STATUS: textureIndex = 5; break;
 		}
 		// A category not listed falls back to texture and colour 0.
-		Texture2D texture = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(SkillTouchTexture[textureIndex], eUIResType.Basic) as Texture2D;
+		Texture2D texture = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(SkillTouchTexture[textureIndex], eUIResType.Texture) as Texture2D;
 
 		if (m_efSkillTouch != null && m_efSkillTouch.transform != null)
 		{
@@ -3081,7 +3082,7 @@ public class euiBattleChara : euiLayout
 					// The shake lasts ShakeTimeMax seconds in total. Calling ShakeCharaInfo again
 					// resets the timer, which extends a running shake instead of starting a second
 					// one.
-					m_shakeTime += Time.deltaTime;
+					m_shakeTime += UnityEngine.Time.deltaTime;
 					if (ShakeTimeMax <= m_shakeTime)
 					{
 						break;

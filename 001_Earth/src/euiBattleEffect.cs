@@ -4,16 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Earth.Battle;
 using Earth.Battle.LuaEvent;
-using Earth.Sound;
 using Earth.Util;
 using Earth.Util.Extentions;
 using Earth.BattleUI;
 using Earth.BattleUI.EffectInternal;
-using Earth.BattleUI.Lua;
-using Earth.Message;
-using Earth.MonoBehaviour.Extentions;
-using Earth.Visual.EffectAdatper;
-using Earth.Visual.EffectAdatper.NGUI;
 
 public class euiBattleEffect : euiScene {
 	/** <summary>通常エフェクト</summary> */
@@ -365,7 +359,7 @@ public class euiBattleEffect : euiScene {
 		m_transform.BroadcastMessage("OnBattleEffectSetSpeed", speed, SendMessageOptions.DontRequireReceiver);
 
 		// 速度1.xの場合に、ダメージ数字エフェクトの速度が0.9になってしまった為、処理を迂回させる
-		BattleVariables.SetFloat(BattleVariableKeys.EFFECT_SPEED, speed);
+		BattleVariables.SetFloat(BattleVariables.EffectPlaySpeed, speed);
 	}
 
 	/**
@@ -1178,7 +1172,7 @@ public class euiBattleEffect : euiScene {
 		switch(name) {
 		case FILE_InitiativeAttack:
 		case FILE_BackAttack:
-			BattleStates.Set(BattleStateFlags.SUBCHARA_EFFECT_END);
+			BattleStates.Set(BattleStates.IsFirstTurnEffectEnded);
 			break;
 		}
 	}

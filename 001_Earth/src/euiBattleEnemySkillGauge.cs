@@ -494,7 +494,7 @@ public class euiBattleEnemySkillGauge : euiLayout
                             {
                                 // The charge texture is loaded only once, when the bar has no
                                 // texture yet.
-                                m_cutoffUI.LoadTex("button_charge", eUIResType.Texture64_64);
+                                m_cutoffUI.LoadTex("button_charge", eUIResType.Texture);
                             }
 
                             /// <summary>

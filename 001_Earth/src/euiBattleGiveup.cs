@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using NGUI_WIDGET = Earth.SelectUI;
 using Earth.BattleUI;
 /// <summary>
 /// Confirmation window for giving up or reviving with gems; one loaded layout holds both panels and

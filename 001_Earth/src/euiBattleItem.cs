@@ -3,13 +3,9 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Net = UnityEngine.Network;
-using Player = Prefs.Player;
-using Device = Prefs.Device;
-using RPG = Prefs.RPG;
-using Prefs;
 using Earth;
 using Earth.Battle;
+using BattleUI = Earth.BattleUI;
 
 /// <summary>
 /// Battle item pouch with four 1-based slots. Tapping a slot picks the item and hands its id to
@@ -369,9 +365,9 @@ public class euiBattleItem : euiScene
 					itemTrans = GetItemTrans(i);
 					if(itemTrans != null)
 					{
-						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.Down, OnTouchItem);
-						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.LongPress, OnLongPressItem);
-						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.Up, OnReleaseItem);
+						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.OnPress, OnTouchItem);
+						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.OnLongPress, OnLongPressItem);
+						euiButton.AddTouchEvent(itemTrans, EarthUIButton.Trigger.OnRelease, OnReleaseItem);
 						uiUtil.SetLongPressCheck(itemTrans, true);
 					}
 				}
@@ -1078,7 +1074,7 @@ public class euiBattleItem : euiScene
 				this.recastCutOffUI.trans.localPosition = offsetPos;
 				
 			}
-			this.recastCutOffUI.LoadTex("button_charge_item",eUIResType.eUIResChange);
+			this.recastCutOffUI.LoadTex("button_charge_item",eUIResType.Texture);
 			this.recastCutOffUI.DispOff();
 		}
 		if ((this.restrictMarkUI != null) && (this.restrictMarkUI.gameObject == null))

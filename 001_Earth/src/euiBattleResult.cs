@@ -12,9 +12,8 @@ using Earth.BattleUI;
 using Earth.BattleUI.View;
 using Earth.BattleUI.ResultInternal;
 using Earth.Battle;
-using Earth.Effect;
+using static Earth.Effect;
 using Earth.LuaEvent;
-using Earth.Sound;
 
 public class euiBattleResult : euiScene {
 	          public int partyNum;
@@ -212,7 +211,7 @@ public class euiBattleResult : euiScene {
 			addItemToListNoFace(treasureRewardListUI, treasureRewardListItemList, info);
 		}
 		foreach(infoItem2 info in resultData.leaderBonusItemList) { // リーダー補正で獲得
-			bool isTreasureBox = Item.IsTreasureBox(info.param);
+			bool isTreasureBox = Earth.Item.IsBox(info.param);
 			if ( isTreasureBox ) {
 				// 宝箱はContainerIconによって用意されるので、CAT付きの画像はダミーとして扱う
 				addItemToListNoFace(treasureRewardListUI, treasureRewardListItemList, info, true);
@@ -222,7 +221,7 @@ public class euiBattleResult : euiScene {
 			}
 		}
 		foreach(infoItem2 info in resultData.luckBonusItemList) { // マルチボーナスで獲得
-			bool isTreasureBox = Item.IsTreasureBox( info.param );
+			bool isTreasureBox = Earth.Item.IsBox( info.param );
 			if ( isTreasureBox ) {
 				// 宝箱はContainerIconによって用意されるので、CAT付きの画像はダミーとして扱う
 				addItemToListNoFace(treasureRewardListUI, treasureRewardListItemList, info, true);
@@ -344,7 +343,7 @@ public class euiBattleResult : euiScene {
 				listItem.effectUI.Setup(info, list.renderQueue + 50);
 			}
 
-			bool isSack = Item.IsSack( boxId );
+			bool isSack = Earth.Item.IsSack( boxId );
 
 			listItem.openSeId = ( isSack ) ? "seOPENBOX_CLOTH" : "seOPENBOX";
 
@@ -393,7 +392,7 @@ public class euiBattleResult : euiScene {
 		Chara.Disp(partyNum);
 		PauseMenu.DontOpen = true;
 
-		Scene.StartDispEvent(this, null);
+		Earth.LuaEvent.Scene.StartDispEvent(this, null);
 		yield break;
 	}
 
@@ -746,11 +745,11 @@ public class euiBattleResult : euiScene {
 			}
 		}
 
-		var effectStartTime = Time.realtimeSinceStartup;
+		var effectStartTime = UnityEngine.Time.realtimeSinceStartup;
 		while(ScatterEffect.IsPlaying()) {
 			// The wait for the scatter effect is capped at 30 real seconds, measured in real time
 			// so it is unaffected by timeScale, so a stuck effect cannot hold the result open.
-			if ( Time.realtimeSinceStartup - effectStartTime >= 30.0f ) break;
+			if ( UnityEngine.Time.realtimeSinceStartup - effectStartTime >= 30.0f ) break;
 			yield return null;
 		}
 

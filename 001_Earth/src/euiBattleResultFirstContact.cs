@@ -313,7 +313,7 @@ public class euiBattleResultFirstContact : euiScene
     {
         if (enable)
         {
-            euiButton.Set(trans, euiButton.eType.Yellow);
+            euiButton.Set(trans, euiButton.eType.Yellow, true);
             uiUtil.SetLabelColor(trans, "label_Ok", new nguiColor(255, 255, 255));
 
             uiUtil.SetLabelOutlineColor(trans, "label_Ok", new nguiColor(0, 0, 0));

@@ -376,7 +376,7 @@ public class euiBattleResultTarget : euiScene {
         uiUtil.RegisterAnimCallBack(m_win.anim.transform, OnEndWinAnim);
         // The close handler is registered once. TouchClose ignores taps until init is done and
         // touchOK is set.
-        euiButton.AddTouchEventOnce(m_win.btn, EarthUIButton.Trigger.LEFT_CLICK, TouchClose);
+        euiButton.AddTouchEventOnce(m_win.btn, EarthUIButton.Trigger.OnClick, TouchClose);
         m_win.trans.localPosition = m_vecWin;
     }
     private void InitTitle()

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 
-using Farm.Parameter;
 
 
 
@@ -176,22 +175,22 @@ public class euiBattleSkillButton : euiLayout
 													m_cutoffUI.UnloadTex();
 													switch( m_skillCategory ) {
 														case eBATTLE_SKILL_CATEGORY.WEAPON :
-															m_cutoffUI.LoadTex("button_charge" , UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge" , eUIResType.Texture);
 															break;
 														case eBATTLE_SKILL_CATEGORY.PROTECTOR :
-															m_cutoffUI.LoadTex("button_charge2", UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge2", eUIResType.Texture);
 															break;
 														case eBATTLE_SKILL_CATEGORY.MAGIC :
-															m_cutoffUI.LoadTex("button_charge3", UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge3", eUIResType.Texture);
 															break;
 														case eBATTLE_SKILL_CATEGORY.MAGIC_ETE :
-															m_cutoffUI.LoadTex("button_charge4", UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge4", eUIResType.Texture);
 															break;
 														case eBATTLE_SKILL_CATEGORY.GUARD :
-															m_cutoffUI.LoadTex("button_charge6", UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge6", eUIResType.Texture);
 															break;
 														case eBATTLE_SKILL_CATEGORY.CLASS :
-															m_cutoffUI.LoadTex("button_charge7", UIUtility.eUIResType.BATTLE);
+															m_cutoffUI.LoadTex("button_charge7", eUIResType.Texture);
 															break;
 													}
 												}
@@ -211,9 +210,9 @@ public class euiBattleSkillButton : euiLayout
 				if( ( offsetTrans != null ) ) {
 					m_buttonTrans = offsetTrans.FindChild("SkillButton");
 					if( ( m_buttonTrans != null ) ) {
-						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.Click    , OnTouchButton );
-						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.LongPress, OnLongPress  );
-						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.Release  , OnRelease    );
+						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.OnClick    , OnTouchButton );
+						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.OnLongPress, OnLongPress  );
+						euiButton.AddTouchEvent( m_buttonTrans, EarthUIButton.Trigger.OnRelease  , OnRelease    );
 						uiUtil.SetLongPressCheck( m_buttonTrans, true );
 
 						euiButton.SetSE( m_buttonTrans, "MISSION_SKILL_BUTTON" );
@@ -549,7 +548,7 @@ public class euiBattleSkillButton : euiLayout
 						// フレンド適用
 						SubParty							subParty = SingletonMonoBehaviour<SubPartyMng>.instance.Get( 1 );
 						// partyOrder is 1-based here. Index 0 of the friend works is slot 1.
-						Farm.Parameter.workObject			work     = subParty.GetFriendworks()[ partyOrder - 1 ];
+						workObject			work     = subParty.GetFriendworks()[ partyOrder - 1 ];
 
 						if			( work != null ) {
 							if		( ( ( skillCategory ==  eBATTLE_SKILL_CATEGORY.MAGIC     ) ) ||

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using nguiAnim;
-using nguiTool;
 using UnityEngine;
 
 public class euiBattleSwitch : euiScene {

@@ -558,7 +558,7 @@ public class euiBattleTargetCursorMulti : euiLayout
             return;
         }
 
-        foreach (KeyValuePair<eBATTLE_INDEX, PlayerCursor> kv in playerCursorTable)
+        foreach (System.Collections.Generic.KeyValuePair<eBATTLE_INDEX, PlayerCursor> kv in playerCursorTable)
         {
             playerCursorPool.UnUse(kv.Value);
         }
@@ -687,7 +687,7 @@ public class euiBattleTargetCursorMulti : euiLayout
     /// <summary>
     /// プレイヤのカーソル
     /// </summary>
-    private sealed class PlayerCursor : System.IDisposable, ObjectPoolInterface.IManageObject
+    private sealed class PlayerCursor : System.IDisposable, Earth.ObjectPoolInterface.IManageObject
     {
         /// <summary>
         /// ゲームオブジェクト

@@ -108,13 +108,13 @@ public class euiBattleTurnLargeInfo : euiLayout
 	}
 
 	/// <summary>
-	/// Any animation event hides the panel and moves the battle state to InitiativeReport, so the
+	/// Any animation event hides the panel and sets IsFirstTurnEffectEnded, so the
 	/// battle flow waits on this animation.
 	/// </summary>
 	void OnAnimEvent( GameObject sender, string tag )
     {
 		DispOff();
-		Earth.Battle.LuaEvent.BattleStates.Set(eLuaBattleState.InitiativeReport);
+		Earth.Battle.LuaEvent.BattleStates.Set(Earth.Battle.LuaEvent.BattleStates.IsFirstTurnEffectEnded);
 	}
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using Earth.Util.Extentions;
-using Earth.Util.Extentions.Unity;
 using System.Collections;
 using System;
 using UnityEngine;
@@ -412,8 +411,8 @@ public class euiBattleWindow : euiScene
                 m_texUI = uiUtil.FindComponent<UITexture>(m_objWindow.transform, PathRenderTex);
                 if (m_texUI != null)
                 {
-                    Vector3 texBL = uiUtil.GetPointPos(m_texUI, uiUtil.Point.BOTTOM_LEFT);
-                    Vector3 texTR = uiUtil.GetPointPos(m_texUI, uiUtil.Point.TOP_RIGHT);
+                    Vector3 texBL = uiUtil.GetPointPos(m_texUI, uiUtil.Point.BottomLeft);
+                    Vector3 texTR = uiUtil.GetPointPos(m_texUI, uiUtil.Point.TopRight);
                     // The main camera offset is the vertical centre of the render texture. With
                     // bottom -300 and top 100 it is (100 - -300) / 2 + -300 = -100.
                     SingletonMonoBehaviour<nguiMng>.instance.offsetMainCam = new Vector3(0, (texTR.y - texBL.y) / 2 + texBL.y, 0);
@@ -435,7 +434,7 @@ public class euiBattleWindow : euiScene
                     SingletonMonoBehaviour<EarthViewSwitch>.instance.rectBattleViewport = texRect;
 
                     Vector2 panelSize = new Vector2(texTR.x - texBL.x, texTR.y - texBL.y);
-                    Vector3 panelCenter = uiUtil.GetPointPos(m_texUI, uiUtil.Point.MIDDLE);
+                    Vector3 panelCenter = uiUtil.GetPointPos(m_texUI, uiUtil.Point.Center);
 
                     if (m_fadeUI != null)
                     {
@@ -1493,7 +1492,7 @@ public class euiBattleWindow : euiScene
         m_requestSkill.SetIdentity();
         m_requestSkill.id = id;
         m_requestSkill.isItem = true;
-        m_requestSkill.userIndex = SingletonMonoBehaviour<SubPartyMng>.instance.GetSkillUser(partyNum, id);
+        m_requestSkill.userIndex = SingletonMonoBehaviour<SubPartyMng>.instance.GetSkillUser(partyNum, id, 0);
 
         RequestSkillOrder();
     }

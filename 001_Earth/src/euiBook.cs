@@ -734,7 +734,7 @@ public class euiBook : euiScene {
 	private void SetButtonEvent()
 	{
 		// Back
-		euiButton.AddTouchEvent(m_fotter.backBtn, EarthUIButton.Trigger.OnTouchRelease, OnTouchBack);
+		euiButton.AddTouchEvent(m_fotter.backBtn, EarthUIButton.Trigger.OnRelease, OnTouchBack);
 		euiButton.SetBackButton(m_fotter.backBtn);
 		uiUtil.SetLabelMsg(euiLayoutBase.FindComponent<EarthUILabel>(m_fotter.backBtn.transform, "Back_Label"), "SYS_BACK");
 
@@ -743,7 +743,7 @@ public class euiBook : euiScene {
 		/////////////////////
 		foreach (var item in m_tabMain)
 		{
-			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnTouchRelease, OnTouchTabMain);
+			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnRelease, OnTouchTabMain);
 		}
 
 		/////////////////////
@@ -751,7 +751,7 @@ public class euiBook : euiScene {
 		/////////////////////
 		foreach (var item in m_tabProtector)
 		{
-			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnTouchRelease, OnTouchTabSub);
+			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnRelease, OnTouchTabSub);
 		}
 
 		/////////////////////
@@ -759,7 +759,7 @@ public class euiBook : euiScene {
 		/////////////////////
 		foreach (var item in m_tabSkill)
 		{
-			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnTouchRelease, OnTouchTabSub);
+			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnRelease, OnTouchTabSub);
 		}
 
 		/////////////////////
@@ -767,7 +767,7 @@ public class euiBook : euiScene {
 		/////////////////////
 		foreach (var item in m_tabItem)
 		{
-			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnTouchRelease, OnTouchTabSub);
+			euiButton.AddTouchEvent(item.Value, EarthUIButton.Trigger.OnRelease, OnTouchTabSub);
 		}
 	}
 

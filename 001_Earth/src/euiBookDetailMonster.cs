@@ -148,7 +148,7 @@ public class euiBookDetailMonster : euiScene
 		// outside-tap close.
 		m_winCol.size = new Vector3( 530.0f, 540.0f );
 		m_winCol.center = new Vector3( 0.0f, -16.0f );
-		euiButton.AddTouchEvent( m_winCol.gameObject, EarthUIButton.Trigger.OnTouchUp, OnTouchWin );
+		euiButton.AddTouchEvent( m_winCol.gameObject, EarthUIButton.Trigger.OnRelease, OnTouchWin );
 		euiButton.SetSE( m_winCol.gameObject, null );
 
 		uiUtil.InitAnim( m_winAnimator.transform, "idle_out", "open", "open2", "open3", "close", "close2", "close3" );
@@ -156,7 +156,7 @@ public class euiBookDetailMonster : euiScene
 
 		if( m_btnL != null )
 		{
-			euiButton.AddTouchEvent( m_btnL, EarthUIButton.Trigger.OnTouchUp, OnTouchLeft );
+			euiButton.AddTouchEvent( m_btnL, EarthUIButton.Trigger.OnRelease, OnTouchLeft );
 			euiButton.SetSE( m_btnL, null );
 			BoxCollider bc = euiLayoutBase.FindComponent<BoxCollider>( m_btnL.transform );
 			if( bc != null )
@@ -174,11 +174,11 @@ public class euiBookDetailMonster : euiScene
 				bc.size = new Vector3( 130.0f, 550.0f );
 				bc.center = new Vector3( 0.0f, -15.0f );
 			}
-			euiButton.AddTouchEvent( m_btnR, EarthUIButton.Trigger.OnTouchUp, OnTouchRight );
+			euiButton.AddTouchEvent( m_btnR, EarthUIButton.Trigger.OnRelease, OnTouchRight );
 		}
 		if( m_btnBack != null )
 		{
-			euiButton.AddTouchEvent( m_btnBack, EarthUIButton.Trigger.OnTouchUp, OnTouchBack );
+			euiButton.AddTouchEvent( m_btnBack, EarthUIButton.Trigger.OnRelease, OnTouchBack );
 			euiButton.SetBackButton( m_btnBack );
 			uiUtil.SetLabelMsg( m_btnBackLabel, "SYS_BACK" );
 			m_btnBack.transform.localPosition = new Vector3(-194,-322);

@@ -1325,7 +1325,7 @@ public class euiBuildupUtil{
 		// 各リストの生成
 		public void SetupList(euiBuildupUtil.eSCENE_MODE mode, GameObject goList, euiItemListFotter footer, int renderQueue,
 		                      euiIconItem.cbTouch touch,
-							  euiIconItem.cbTouch longPress,
+							  euiIconItem.cbTouch longPress = null,
 		                      Action cbUpdateDispList = null,
 		                      euiEquipIconList.DispInCB cbPanelMsg = null
 		                     ){
@@ -1496,7 +1496,7 @@ public class euiBuildupUtil{
 		}
 
 		//	メニューから開いたときのタブの位置調整
-		public void SetupInitialPage(euiBuildupUtil.eSCENE_MODE mode, infoEquipmentUnique info, infoSkillOrb infoS = null){
+		public void SetupInitialPage(euiBuildupUtil.eSCENE_MODE mode, infoEquipmentUnique info = null, infoSkillOrb infoS = null){
 
 			bool isSkill = false;
 			switch(mode){
@@ -1689,21 +1689,21 @@ public class euiBuildupUtil{
 		private void SetupTabButtonEvent(GameObject root){
 
 			if(root.transform.FindChild("Tab_Offset") != null){
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab1",				EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Weapon);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab2",				EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Protector);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab3",				EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Skill);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab1",				EarthUIButton.Trigger.OnClick,  OnTouchTab_Weapon);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab2",				EarthUIButton.Trigger.OnClick,  OnTouchTab_Protector);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab3",				EarthUIButton.Trigger.OnClick,  OnTouchTab_Skill);
 				// SubTab1 opens the face-mask list, and SubTabs 2 to 4 open armor, gauntlet and
 				// boots. This matches the reordering in SetupProtectorTab.
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab1",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab4);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab2",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab1);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab3",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab2);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab4",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab3);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab5",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab5);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab1",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab1);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab2",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab2);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab3",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab3);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab4",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab4);
-				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab5",					EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab5);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab1",					EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab4);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab2",					EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab1);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab3",					EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab2);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab4",					EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab3);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Armor_Obj/Subtabs/SubTab5",					EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab5);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab1",					EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab1);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab2",					EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab2);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab3",					EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab3);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab4",					EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab4);
+				euiButton.AddTouchEvent(root.transform, "Tab_Offset/Skill_Obj/Subtabs/SubTab5",					EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab5);
 
 				uiUtil.SetLabelMsg(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab1/Tab_Label",			"SYS_ITEM_CAT_7");
 				uiUtil.SetLabelMsg(root.transform, "Tab_Offset/Common_Obj/Header_Obj/Tab2/Tab_Label",			"SYS_ITEM_CAT_6");
@@ -1727,19 +1727,19 @@ public class euiBuildupUtil{
 			}
 			else {
 
-				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab1",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Skill);
-				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab2",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Weapon);
-				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab3",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_Protector);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab1",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab1);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab2",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab2);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab3",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab3);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab4",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab4);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab5",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_ProtectorTab5);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab1",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab1);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab2",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab2);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab3",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab3);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab4",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab4);
-				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab5",						EarthUIButton.Trigger.LeftClickUp,  OnTouchTab_SkillTab5);
+				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab1",						EarthUIButton.Trigger.OnClick,  OnTouchTab_Skill);
+				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab2",						EarthUIButton.Trigger.OnClick,  OnTouchTab_Weapon);
+				euiButton.AddTouchEvent(root.transform, "Offset/Common_Obj/Header_Obj/Tab3",						EarthUIButton.Trigger.OnClick,  OnTouchTab_Protector);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab1",						EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab1);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab2",						EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab2);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab3",						EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab3);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab4",						EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab4);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab2_Obj/SubTab2_Obj/SubTab5",						EarthUIButton.Trigger.OnClick,  OnTouchTab_ProtectorTab5);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab1",						EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab1);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab2",						EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab2);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab3",						EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab3);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab4",						EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab4);
+				euiButton.AddTouchEvent(root.transform, "Offset/Tab3_Obj/SubTab3_Obj/SubTab5",						EarthUIButton.Trigger.OnClick,  OnTouchTab_SkillTab5);
 
 
 				uiUtil.SetLabelMsg(root.transform, "Offset/Common_Obj/Header_Obj/Tab1/Tab_Label",				"SYS_SKILL");
@@ -2012,7 +2012,7 @@ public class euiBuildupUtil{
 
 			// The skip handler is attached only after the fade and the button's own initialisation
 			// finish, so skip cannot be pressed before that.
-			euiButton.AddTouchEvent(skip_btn_obj.cTransform, "Offset/Btn", EarthUIButton.Trigger.LeftClickUp,  OnTouchSkipBtn);
+			euiButton.AddTouchEvent(skip_btn_obj.cTransform, "Offset/Btn", EarthUIButton.Trigger.OnClick,  OnTouchSkipBtn);
 			
 			if(ring_effect){
 				// ベースアイテム出現演出

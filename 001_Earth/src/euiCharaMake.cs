@@ -1,14 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Boare.Lib.AppFrame;
-using Boare.Lib.Cryptograph;
 using Earth;
-using Earth.Gacha;
-using Earth.ModelRender2;
 using Earth.PartyUI.Extentions;
-using Earth.Sound;
-using Earth.Tutorial;
 
 public class euiCharaMake : euiScene
 {
@@ -1231,7 +1225,7 @@ public class euiCharaMake : euiScene
 	/// default entry num, and otherwise it reads the stored member. In saloon mode with no member
 	/// it returns early, leaving type and equipment untouched.
 	/// </summary>
-	public void SetDeskDefault(int avaNum, bool random, int num = -1)
+	public void SetDeskDefault(int avaNum, bool random = false, int num = -1)
 	{
 		List<entityAvatarDefault> dbAvatar = m_dbMan;
 		if(m_desc[avaNum].sex == 2)
@@ -1356,7 +1350,7 @@ public class euiCharaMake : euiScene
 	#endregion
 	#region CALLBACK
 
-	public void DispHeaderWindow(bool disp, int flow)
+	public void DispHeaderWindow(bool disp, int flow = 0)
 	{
 		if(m_euiHeader == null)	{	return;	}
 

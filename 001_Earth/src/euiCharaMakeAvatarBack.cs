@@ -244,18 +244,18 @@ public class euiCharaMakeAvatarBack : euiScene
 		}
 		if (i == 0)
 		{
-			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.TouchDown, TouchPanel0);
-			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.TouchDown, TouchPanel0);
+			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.OnPress, TouchPanel0);
+			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.OnPress, TouchPanel0);
 		}
 		if (i == 1)
 		{
-			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.TouchDown, TouchPanel1);
-			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.TouchDown, TouchPanel1);
+			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.OnPress, TouchPanel1);
+			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.OnPress, TouchPanel1);
 		}
 		if (i == 2)
 		{
-			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.TouchDown, TouchPanel2);
-			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.TouchDown, TouchPanel2);
+			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.OnPress, TouchPanel2);
+			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.OnPress, TouchPanel2);
 		}
 		uiUtil.SetActive(m_back[i].obj, false);
 	}

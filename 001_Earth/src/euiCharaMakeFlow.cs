@@ -203,12 +203,12 @@ public class euiCharaMakeFlow : euiScene
 
 		// 進んだ分を色で表現.
 		string[] color = new string[6]; // 作成ステップ分確保.
-		// Only the entry whose index matches the current step offset from BODYSIZE turns yellow;
+		// Only the entry whose index matches the current step offset from PARTS_HAIR turns yellow;
 		// "[-]" restores the previous colour for the rest.
 		for (int i = 0; i < 6; ++i)
 		{
             color[i] = "[-]";
-			if ((int)m_parent.m_step == (int)euiCharaMake.STEP.BODYSIZE + i)
+			if ((int)m_parent.m_step == (int)euiCharaMake.STEP.PARTS_HAIR + i)
 			{
                 color[i] = "[FFFF00]";
 			}

@@ -137,7 +137,7 @@ public class euiCharaMakeName : euiScene
 		uiUtil.RegisterAnimCallBack(m_anim.transform, m_parent.OnEndWindowAnim);
 
 		// ボタン初期化.
-		euiButton.AddTouchEvent(m_btnDec.obj, EarthUIButton.Trigger.Click, TouchDecide);
+		euiButton.AddTouchEvent(m_btnDec.obj, EarthUIButton.Trigger.OnClick, TouchDecide);
 
 		// 深度調整.
 		uiUtil.SetDepth(m_win.gameObject, 1000);

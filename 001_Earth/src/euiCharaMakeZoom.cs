@@ -118,8 +118,8 @@ public class euiCharaMakeZoom : euiScene
 		// Large touch area over the avatar, offset upward, used for drag rotation.
 		m_col.size = new Vector3(500.0f, 470.0f);
 		m_col.center = new Vector3(0f, 130.0f);
-		euiButton.AddTouchEvent(gameObject, EarthUIButton.Trigger.Press, OnPressCharaCollision);
-		euiButton.AddTouchEvent(gameObject, EarthUIButton.Trigger.Release, OnReleaseCharaCollision);
+		euiButton.AddTouchEvent(gameObject, EarthUIButton.Trigger.OnPress, OnPressCharaCollision);
+		euiButton.AddTouchEvent(gameObject, EarthUIButton.Trigger.OnRelease, OnReleaseCharaCollision);
 		m_pointingMng = gameObject.AddComponent<PointingMng>();
 	}
 
@@ -290,8 +290,8 @@ public class euiCharaMakeZoom : euiScene
 
 		while (true)
 		{
-			if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.BODYSIZE &&
-				(int)m_parent.m_step <= (int)euiCharaMake.STEP.ETC)
+			if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.PARTS_HAIR &&
+				(int)m_parent.m_step <= (int)euiCharaMake.STEP.PARTS_ONEPOINT)
 			{
 				// While a plus or minus button is held the slider is driven from the ratio;
 				// otherwise a slider drag sets the ratio.
@@ -354,8 +354,8 @@ public class euiCharaMakeZoom : euiScene
 
 			if (m_isPlusOn)
 			{
-				if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.BODYSIZE
-					&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.ETC)
+				if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.PARTS_HAIR
+					&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.PARTS_ONEPOINT)
 				{
 					UpdateZoomRatio(m_zoomRatio_Parts + zoomDelta);
 				}
@@ -367,8 +367,8 @@ public class euiCharaMakeZoom : euiScene
 
 			if (m_isMinusOn)
 			{
-				if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.BODYSIZE
-					&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.ETC)
+				if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.PARTS_HAIR
+					&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.PARTS_ONEPOINT)
 				{
 					UpdateZoomRatio(m_zoomRatio_Parts - zoomDelta);
 				}
@@ -414,8 +414,8 @@ public class euiCharaMakeZoom : euiScene
 
 	private void UpdateZoomRatio(float new_ratio)
 	{
-		if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.BODYSIZE
-			&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.ETC)
+		if ((int)m_parent.m_step >= (int)euiCharaMake.STEP.PARTS_HAIR
+			&& (int)m_parent.m_step <= (int)euiCharaMake.STEP.PARTS_ONEPOINT)
 		{
 			m_zoomRatio_Parts = Mathf.Clamp01(new_ratio);
 			SingletonMonoBehaviour<AvatarMng>.instance.SetEquipmentAvatarZoom(m_zoomRatio_Parts);
@@ -424,9 +424,9 @@ public class euiCharaMakeZoom : euiScene
 	   m_parent.m_step != euiCharaMake.STEP.NAME
 	   &&
 	   (
-		   (int)m_parent.m_stepOld < (int)euiCharaMake.STEP.BODYSIZE
+		   (int)m_parent.m_stepOld < (int)euiCharaMake.STEP.PARTS_HAIR
 		   ||
-		   (int)m_parent.m_stepOld > (int)euiCharaMake.STEP.ETC
+		   (int)m_parent.m_stepOld > (int)euiCharaMake.STEP.PARTS_ONEPOINT
 		   )
 	   )
 		{

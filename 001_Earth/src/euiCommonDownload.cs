@@ -8,9 +8,9 @@ using UnityEngine;
 /// Download progress screen; the supplied onUpdateDownload coroutine drives the gauge through the
 /// IDownloadUpdater methods.
 /// </summary>
-public class euiCommonDownload : euiScene, DownloadUI.IDownloadUpdater
+public class euiCommonDownload : euiScene, Earth.DownloadUI.IDownloadUpdater
 {
-	public delegate IEnumerator OnUpdateDownload(DownloadUI.IDownloadUpdater updater);
+	public delegate IEnumerator OnUpdateDownload(Earth.DownloadUI.IDownloadUpdater updater);
 
 	public euiCommonDownload.OnUpdateDownload onUpdateDownload;
 
@@ -124,7 +124,7 @@ public class euiCommonDownload : euiScene, DownloadUI.IDownloadUpdater
 	{
 		if (dlGaugeUI != null)
 		{
-			dlGaugeUI.UpdateTitle(DownloadUI.TitleMsg.CommonDownload());
+			dlGaugeUI.UpdateTitle(Earth.DownloadUI.TitleMsg.CommonDownload());
 		}
 	}
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using UnityEngine;
-using PP_JSON;
 
-using eFACILITY_TYPE = msgMng.eFACILITY_TYPE;
 
 /////////////////////////////////////////////////////////////////////
 //

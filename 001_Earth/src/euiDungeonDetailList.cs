@@ -822,7 +822,7 @@ public class euiDungeonDetailList : euiScene
                         uiUtil.SetSkillIcon(targetInfo, "Cap_Set_0" + (count + 1) + "/Skill_Set_0" + (count + 1) + "/Skill_IMG", eSKILL_CATEGORY.PASSIVE, false);
                         uiUtil.SetSkillIconRank(targetInfo, "Cap_Set_0" + (count + 1) + "/Skill_Set_0" + (count + 1) + "/Rank_IMG", passiveData.skillRank, false);
                         // A passive skill that calls equipment is marked with the shield icon.
-                        if (passiveData.content == (int)(ePASSIVE_SKILL_CONTENT.EQUIP_CALL))
+                        if (passiveData.content == (int)(ePassiveContent.AddTriggerSkill))
                         {
                             UpdatePanelSenyou(count, eEQUIPMENT_CATEGORY.SHIELD);
                         }

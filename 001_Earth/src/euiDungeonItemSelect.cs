@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using EarthDefine;
-using EarthNgui;
 
 /// <summary>
 /// Carry-loadout screen; Init* builds the slot lists before the saved loadout is copied into them,

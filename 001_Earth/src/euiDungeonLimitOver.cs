@@ -165,7 +165,7 @@ public class euiDungeonLimitOver : euiScene
 		btnBack.obj             = euiLayoutBase.FindGameObject(m_nguiWin.transform, "Offset/Popup/Button_Back");
 		btnBack.spr             = euiLayoutBase.FindComponent<EarthUISprite>(btnBack.obj.transform, null);
 		btnBack.label           = euiLayoutBase.FindComponent<EarthUILabel>(btnBack.obj.transform, "Back_Label");
-		euiButton.AddTouchEvent(btnBack.obj, EarthUIButton.Trigger.ClickOrPress, TouchClose);
+		euiButton.AddTouchEvent(btnBack.obj, EarthUIButton.Trigger.OnClick, TouchClose);
 		euiButton.SetBackButton(btnBack.obj);
 		m_win.btnBack = btnBack;
 
@@ -175,7 +175,7 @@ public class euiDungeonLimitOver : euiScene
 		btnSell.spr               = euiLayoutBase.FindComponent<EarthUISprite>(btnSell.obj.transform, null);
 		btnSell.label             = euiLayoutBase.FindComponent<EarthUILabel>(btnSell.obj.transform, "Break_Label");
 		euiLayoutBase.SetLabelMsg(btnSell.label, "SYS_SERV_SELL");
-		euiButton.AddTouchEvent(btnSell.obj, EarthUIButton.Trigger.ClickOrPress, TouchSell);
+		euiButton.AddTouchEvent(btnSell.obj, EarthUIButton.Trigger.OnClick, TouchSell);
 		m_win.btnSell = btnSell;
 
 		// btn build
@@ -202,7 +202,7 @@ public class euiDungeonLimitOver : euiScene
 		// 見える場合は、タッチイベントを登録する
 		else
 		{
-			euiButton.AddTouchEvent(btnBuild.obj, EarthUIButton.Trigger.ClickOrPress, TouchBuild);
+			euiButton.AddTouchEvent(btnBuild.obj, EarthUIButton.Trigger.OnClick, TouchBuild);
 		}
 
 		// btn expand
@@ -211,7 +211,7 @@ public class euiDungeonLimitOver : euiScene
 		btnExpand.spr             = euiLayoutBase.FindComponent<EarthUISprite>(btnExpand.obj.transform, null);
 		btnExpand.label           = euiLayoutBase.FindComponent<EarthUILabel>(btnExpand.obj.transform, "Break_Label");
 		euiLayoutBase.SetLabelMsg(btnExpand.label, "SYS_MENU_GSP_0002");	// 拡張
-		euiButton.AddTouchEvent(btnExpand.obj, EarthUIButton.Trigger.ClickOrPress, TouchExpand);
+		euiButton.AddTouchEvent(btnExpand.obj, EarthUIButton.Trigger.OnClick, TouchExpand);
 		m_win.btnExpand = btnExpand;
 	}
 

@@ -1152,7 +1152,7 @@ public class euiEquipIconList : euiScene
 				{
 					skillSlotNum++;
 				}
-				else if (ee.skillCategory[j] != eSKILL_GROUP.none && ee.skillCategory[j] != eSKILL_GROUP.growth)
+				else if (ee.skillCategory[j] != (int)eSKILL_GROUP.none && ee.skillCategory[j] != (int)eSKILL_GROUP.growth)
 				{
 					skillSlotNum++;
 				}
@@ -1326,7 +1326,7 @@ public class euiEquipIconList : euiScene
 		}
 	}
 
-	public infoEquipmentUnique GetNextItem(infoEquipmentUnique info, bool plusIndex)
+	public infoEquipmentUnique GetNextItem(infoEquipmentUnique info, bool plusIndex = true)
 	{
 		if (info == null)
 		{
@@ -1751,7 +1751,7 @@ public class euiEquipIconList : euiScene
 
 		if (cbTouchRemove != null)
 		{
-			euiButton.AddTouchEvent(euiLayoutBase.FindGameObject(trans, "Offset/Btn_Item"), EarthUIButton.Trigger.TouchDown, cbTouchRemove);
+			euiButton.AddTouchEvent(euiLayoutBase.FindGameObject(trans, "Offset/Btn_Item"), EarthUIButton.Trigger.OnPress, cbTouchRemove);
 		}
 
 		uiUtil.SetActive(trans, true);

@@ -373,8 +373,8 @@ public class euiEquipmentBreak : euiBaseCommon {
 	// ボタンにイベントを登録
 	/////////////////////////////////////////////////////////
 	private void SetupButtonEvent() {
-		euiButton.AddTouchEvent(m_go_ButtonClear.transform,	"Offset/Btn_Sort",	EarthUIButton.Trigger.OnTouchHold,	OnTouchSelectClear);
-		euiButton.AddTouchEvent(m_listFooter3UI.Trans,		"Alchemy_Footer_Offset/Button_Set", EarthUIButton.Trigger.OnTouchHold,	OnTouchBack );
+		euiButton.AddTouchEvent(m_go_ButtonClear.transform,	"Offset/Btn_Sort",	EarthUIButton.Trigger.OnClick,	OnTouchSelectClear);
+		euiButton.AddTouchEvent(m_listFooter3UI.Trans,		"Alchemy_Footer_Offset/Button_Set", EarthUIButton.Trigger.OnClick,	OnTouchBack );
 	}
 
 	/////////////////////////////////////////////////////////
@@ -383,7 +383,7 @@ public class euiEquipmentBreak : euiBaseCommon {
 	private void SetupButtonEvent(string name, EarthUIButton.TouchAction action) {
 		Transform btn_ope					= GetTransform(name);
 		if( btn_ope != null)
-			euiButton.AddTouchEvent(btn_ope,	EarthUIButton.Trigger.OnTouchHold,	action);
+			euiButton.AddTouchEvent(btn_ope,	EarthUIButton.Trigger.OnClick,	action);
 		
 	}
 

@@ -130,7 +130,7 @@ public class euiEquipmentBreakPopup : euiBaseCommon
         // 実行
         if (m_cbExecBreak != null)
         {
-            euiButton.AddTouchEvent(m_go_Popup.transform, "Offset/Popup_SlotError/Button_Break", EarthUIButton.Trigger.CLICK, m_cbExecBreak);
+            euiButton.AddTouchEvent(m_go_Popup.transform, "Offset/Popup_SlotError/Button_Break", EarthUIButton.Trigger.OnClick, m_cbExecBreak);
         }
 
         // 戻る
@@ -140,7 +140,7 @@ public class euiEquipmentBreakPopup : euiBaseCommon
             // button always does something.
             m_cbBack = new EarthUIButton.TouchAction(OnTouchBack);
         }
-        euiButton.AddTouchEvent(m_go_Popup.transform, "Offset/Popup_SlotError/Button_Back", EarthUIButton.Trigger.CLICK, m_cbBack);
+        euiButton.AddTouchEvent(m_go_Popup.transform, "Offset/Popup_SlotError/Button_Back", EarthUIButton.Trigger.OnClick, m_cbBack);
         // Registers the same button as the device back key target, so the back key follows
         // m_cbBack too.
         euiButton.SetBackButton(m_go_Popup.transform, "Offset/Popup_SlotError/Button_Back");

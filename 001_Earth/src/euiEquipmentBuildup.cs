@@ -872,7 +872,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 		}
 
 		// クリアボタンイベント作成
-		euiButton.AddTouchEvent(m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.Down, OnTouchSelectClear);
+		euiButton.AddTouchEvent(m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.OnPress, OnTouchSelectClear);
 	}
 
 	void SetButtonEventEnableAll(bool enable)
@@ -890,7 +890,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 	{
 		Transform trans = GetTransform(name);
 		if (trans != null) {
-			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.Down, action);
+			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnPress, action);
 		}
 	}
 
@@ -1454,8 +1454,8 @@ public class euiEquipmentBuildup : euiBaseCommon
 		uiUtil.SetParent(m_listFooter2UI.gameObject, m_offset);
 		m_listFooter2UI.SetDispObject(true, false, false, true);
 
-		euiBuildupUtil.eSCENE_MODE sceneMode = m_isMultiSelect ? euiBuildupUtil.eSCENE_MODE.EQUIP_MUILTI_MAT :
-		euiBuildupUtil.eSCENE_MODE.EQUIP_MAT;
+		euiBuildupUtil.eSCENE_MODE sceneMode = m_isMultiSelect ? euiBuildupUtil.eSCENE_MODE.EQUIP_MAT_LIST :
+		euiBuildupUtil.eSCENE_MODE.EQUIP_MAT_LIST_SINGLE;
 		euiBuildupUtil.SetupObjDisp(m_listFooter2UI.Trans, m_go_ButtonClear.transform, m_go_UI.transform, sceneMode, false);
 
 		if (m_isMultiSelect) {
@@ -2257,7 +2257,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 			int f_a = SingletonMonoBehaviour<dbVariableMast>.instance.GetInt("BUILDUP_EQUIP_COST_FACTOR", 0);
 			float f_b = SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("BUILDUP_EQUIP_COST_FACTOR2", 0);
 
-			cost = BaseCalc.GetBuildupEquipCost(base_info.buildup, mat_num, f_a, f_b);
+			cost = Earth.Asm.Method.Base.GetBuildupEquipCost(base_info.buildup, mat_num, f_a, f_b);
 		}
 		return cost;
 	}
@@ -2280,7 +2280,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 		tmpExp = buildup_exp;
 		// Per-material exp is summed as floats first and converted to int once. This avoids
 		// rounding each material separately.
-		return BaseCalc.GetBuildupEquipExp2(buildup_exp, success_factor);
+		return Earth.Asm.Method.Base.GetBuildupEquipExp2(buildup_exp, success_factor);
 	}
 	int CalcBuildupExpAll(infoEquipmentUnique base_info, System.Collections.Generic.List<infoEquipmentUnique> list)
 	{
@@ -2292,7 +2292,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 	{
 		float f_a = SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("BUILDUP_EQUIP_EXP_FACTOR", 0);
 		float f_b = SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("BUILDUP_EQUIP_EXP_CATEGORY_FACTOR", 0);
-		return BaseCalc.GetBuildupEquipExp(mat_info.mEquipment.buildupExp,
+		return Earth.Asm.Method.Base.GetBuildupEquipExp(mat_info.mEquipment.buildupExp,
 			                mat_info.buildup,
 							f_a, f_b,
 							mat_info.mEquipment.category, base_info.mEquipment.category);
@@ -3429,7 +3429,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 			res_obj = "Alchemy_Success_G";
 			res_obj_ef = "ef_Alchemy_Success_G";
 			break;
-		case eBUILD_RESULT.CHANCE:
+		case eBUILD_RESULT.ULTRA:
 			res_obj = "Alchemy_Success_U";
 			res_obj_ef = "ef_Alchemy_Success_U";
 			break;
@@ -3483,7 +3483,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 
 		StartCoroutine(usagiAnim.StartWork(this
 											, useResultObject, useResultObjectEf
-											, buildResult == eBUILD_RESULT.CHANCE ? "HOME_BUILDUP_RESULT_B" : "HOME_BUILDUP_SKILLORB_A"
+											, buildResult == eBUILD_RESULT.ULTRA ? "HOME_BUILDUP_RESULT_B" : "HOME_BUILDUP_SKILLORB_A"
 											, null
 											, delegate() {return m_isTouch;}
 											, delegate() {
@@ -3523,7 +3523,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 	{
 		float x = 0, y = 0;
 		if (label != null) {
-			uiUtil.GetLabelSize(label, ref x, ref y);
+			uiUtil.GetLabelSize(label, out x, out y);
 		}
 		return x;
 	}

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameDatabase;
-using GameDatabase.DBModel;
 
 /// <summary>
 /// Popup for equipment enhancement; loads the confirm popup, the completion panel and the success
@@ -205,28 +203,28 @@ public class euiEquipmentBuildupPopup : euiBaseCommon
     {
         // 錬成実行ボタン
         if (m_cbWarningBuildup != null)
-		    euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TrainConfirm/Button_Confirm", EarthUIButton.Trigger.TouchUp, m_cbWarningBuildup);
+		    euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TrainConfirm/Button_Confirm", EarthUIButton.Trigger.OnRelease, m_cbWarningBuildup);
 
         // 素材変更
         if( m_cbCompSelectMat != null )
-	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill", EarthUIButton.Trigger.TouchUp, m_cbCompSelectMat );
+	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill", EarthUIButton.Trigger.OnRelease, m_cbCompSelectMat );
 		// チェンジ
         if (m_cbCompChangeBaseEquip != null)
-	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon", EarthUIButton.Trigger.TouchUp, m_cbCompChangeBaseEquip );
+	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon", EarthUIButton.Trigger.OnRelease, m_cbCompChangeBaseEquip );
 		// 錬成に戻る
         if (m_cbCompReturnBase != null)
         {
-	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back", EarthUIButton.Trigger.TouchUp, m_cbCompReturnBase );
+	        euiButton.AddTouchEvent( m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back", EarthUIButton.Trigger.OnRelease, m_cbCompReturnBase );
             euiButton.SetBackButton(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back");
             uiUtil.SetLabelMsg(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back/Ok_Label", "SYS_BTN_RETURN_BASE");
         }
         // 戻る
         if (m_cbBack == null)
 		    m_cbBack = OnTouchBack;
-        euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TrainConfirm/Button_Back", EarthUIButton.Trigger.TouchUp, m_cbBack);
+        euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TrainConfirm/Button_Back", EarthUIButton.Trigger.OnRelease, m_cbBack);
         euiButton.SetBackButton(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TrainConfirm/Button_Back");
 
-        euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Button_Back", EarthUIButton.Trigger.TouchUp, m_cbBack);
+        euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Button_Back", EarthUIButton.Trigger.OnRelease, m_cbBack);
         euiButton.SetBackButton(m_go_Popup.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Button_Back");
 
         // 次へ
@@ -234,10 +232,10 @@ public class euiEquipmentBuildupPopup : euiBaseCommon
 
 		// スキップ
         if (m_cbSkip != null)
-            euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Skip", EarthUIButton.Trigger.TouchUp, m_cbSkip);
+            euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Skip", EarthUIButton.Trigger.OnRelease, m_cbSkip);
 
         if (m_cbNext != null)
-            euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Next", EarthUIButton.Trigger.TouchUp, m_cbNext);
+            euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Next", EarthUIButton.Trigger.OnRelease, m_cbNext);
     }
 
     public void UIDisp() {
@@ -268,7 +266,7 @@ public class euiEquipmentBuildupPopup : euiBaseCommon
 	{
 		Play = true;
 		// Waits until the base state has left INIT before fading or loading.
-		while( m_State == (int)BASE_UI_STATE.INIT ) {
+		while( m_State == BASE_UI_STATE.INIT ) {
 			yield return null;
 		}
 

@@ -725,7 +725,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 
 		m_material.btn = FindGameObject(offset, "Param_Offset/Button_Reselect");
 		m_material.labelBtn = FindComponent<EarthUILabel>(offset, "Param_Offset/Button_Reselect/Button_Label");
-		euiButton.AddTouchEvent(m_material.btn, EarthUIButton.Trigger.TAP, OnTouchIconAllCheckMaterial);
+		euiButton.AddTouchEvent(m_material.btn, EarthUIButton.Trigger.OnClick, OnTouchIconAllCheckMaterial);
 		uiUtil.SetLabelMsg(m_material.labelBtn, "SYS_EVOLVE_EQUIP_04");
 
 		m_material.arrow = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj2/Arrow");
@@ -811,27 +811,27 @@ public class euiEquipmentEvolution : euiBaseCommon
 
 		m_evolve.btnSkip = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Btn_Skip");
 		m_evolve.labelSkip = FindComponent<EarthUILabel>(m_evolve.btnSkip.transform, "Label_Skip");
-		euiButton.AddTouchEvent(m_evolve.btnSkip, EarthUIButton.Trigger.TAP, OnTouchSkip);
+		euiButton.AddTouchEvent(m_evolve.btnSkip, EarthUIButton.Trigger.OnClick, OnTouchSkip);
 		uiUtil.SetLabelMsg(m_evolve.labelSkip, "SYS_EVOLVE_EQUIP_07");
 
 		m_evolve.btnSkip2 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Btn_Next");
 		m_evolve.labelSkip2 = FindComponent<EarthUILabel>(m_evolve.btnSkip2.transform, "Label_Next");
-		euiButton.AddTouchEvent(m_evolve.btnSkip2, EarthUIButton.Trigger.TAP, OnTouchNext);
+		euiButton.AddTouchEvent(m_evolve.btnSkip2, EarthUIButton.Trigger.OnClick, OnTouchNext);
 		uiUtil.SetLabelMsg(m_evolve.labelSkip2, "SYS_NEXT");
 
 		m_evolve.btnEnd = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Button_Back");
 		m_evolve.labelEnd = FindComponent<EarthUILabel>(m_evolve.btnEnd.transform, "Ok_Label");
-		euiButton.AddTouchEvent(m_evolve.btnEnd, EarthUIButton.Trigger.TAP, OnTouchEnd);
+		euiButton.AddTouchEvent(m_evolve.btnEnd, EarthUIButton.Trigger.OnClick, OnTouchEnd);
 		uiUtil.SetLabelMsg(m_evolve.labelEnd, "SYS_BTN_FINISH");
 
 		m_evolve.btnNext1 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill");
 		m_evolve.labelNext1 = FindComponent<EarthUILabel>(m_evolve.btnNext1.transform, "Ok_Label");
-		euiButton.AddTouchEvent(m_evolve.btnNext1, EarthUIButton.Trigger.TAP, OnTouchNext1);
+		euiButton.AddTouchEvent(m_evolve.btnNext1, EarthUIButton.Trigger.OnClick, OnTouchNext1);
 		uiUtil.SetLabelMsg(m_evolve.labelNext1, "SYS_EVOLVE_EQUIP_08");
 
 		m_evolve.btnNext2 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon");
 		m_evolve.labelNext2 = FindComponent<EarthUILabel>(m_evolve.btnNext2.transform, "Ok_Label");
-		euiButton.AddTouchEvent(m_evolve.btnNext2, EarthUIButton.Trigger.TAP, OnTouchNext2);
+		euiButton.AddTouchEvent(m_evolve.btnNext2, EarthUIButton.Trigger.OnClick, OnTouchNext2);
 		uiUtil.SetLabelMsg(m_evolve.labelNext2, "SYS_EVOLVE_EQUIP_09");
 	}
 	private void GetObjectPartsHeader() {
@@ -847,7 +847,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 			Destroy(objp);
 		}
 		euiButton.AddTouchEvent(m_header.btn.gameObject,
-			EarthUIButton.Trigger.TAP, OnTouchReseSelectMaterial);
+			EarthUIButton.Trigger.OnClick, OnTouchReseSelectMaterial);
 	}
 
 	// 新生えたスキル枠とってくる
@@ -1353,7 +1353,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 		
 		m_footer.m_cbBack = OnTouchBackCheckMaterial;
 		m_footer.m_cbDecision = OnTouchDecisionCheckMaterial;
-		euiButton.AddTouchEvent(m_evoBtn.sprBtn.transform, EarthUIButton.Trigger.TAP, OnTouchDecisionCheckMaterial);
+		euiButton.AddTouchEvent(m_evoBtn.sprBtn.transform, EarthUIButton.Trigger.OnClick, OnTouchDecisionCheckMaterial);
 
 		// The animated evolve button replaces the footer button only when materials, gold and item
 		// state all allow evolving.
@@ -2432,8 +2432,8 @@ public class euiEquipmentEvolution : euiBaseCommon
 		uiUtil.SetParent(m_touchobj, gameObject);
 		m_touchobj.transform.localPosition = new Vector3(0f, -480f);
 		m_touchobj.AddComponent<BoxCollider>().size = new Vector3(uiUtil.screenBaseWidth, uiUtil.screenBaseHeight);
-		euiButton.AddTouchEvent(m_touchobj, EarthUIButton.Trigger.TAP, OnTouchUsagi);
-		euiButton.SetSE(m_touchobj);
+		euiButton.AddTouchEvent(m_touchobj, EarthUIButton.Trigger.OnClick, OnTouchUsagi);
+		euiButton.SetSE(m_touchobj, null);
 
 		SingletonMonoBehaviour<nguiMng>.instance.FadeIn(this);
 	}

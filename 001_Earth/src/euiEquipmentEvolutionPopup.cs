@@ -152,7 +152,7 @@ public class euiEquipmentEvolutionPopup : euiBaseCommon
 		m_simple.btn = euiLayoutBase.FindGameObject(m_simple.obj.transform, "Popup_Set/Button_Break");
 		m_simple.labelbtn = euiLayoutBase.FindComponent<EarthUILabel>(m_simple.obj.transform, "Popup_Set/Button_Break/Ok_Label");
 
-		euiButton.AddTouchEvent(m_simple.btn, EarthUIButton.Trigger.BreakTouch, OnTouchBack);
+		euiButton.AddTouchEvent(m_simple.btn, EarthUIButton.Trigger.OnClick, OnTouchBack);
 
 		uiUtil.SetLabelMsg(m_simple.labelbtn, "SYS_OK");
 
@@ -168,7 +168,7 @@ public class euiEquipmentEvolutionPopup : euiBaseCommon
 		m_equip.labelbtn = euiLayoutBase.FindComponent<EarthUILabel>(m_equip.obj.transform, "Button_Break/Ok_Label");
 		m_equip.spr = euiLayoutBase.FindComponent<EarthUISprite>(m_equip.obj.transform, "Window/Message_Win");
 
-		euiButton.AddTouchEvent(m_equip.btn, EarthUIButton.Trigger.BreakTouch, OnTouchBack);
+		euiButton.AddTouchEvent(m_equip.btn, EarthUIButton.Trigger.OnClick, OnTouchBack);
 
 		uiUtil.SetLabelMsg(m_equip.labelbtn, "SYS_OK");
 
@@ -192,13 +192,13 @@ public class euiEquipmentEvolutionPopup : euiBaseCommon
 		m_buildup.labelBack = euiLayoutBase.FindComponent<EarthUILabel>(m_buildup.obj.transform, "Button_Back/Back_Label");
 		m_buildup.spr = euiLayoutBase.FindComponent<EarthUISprite>(m_buildup.obj.transform, "Window/Message_Win");
 
-		euiButton.AddTouchEvent(m_buildup.btnBack, EarthUIButton.Trigger.BreakTouch, OnTouchBack);
+		euiButton.AddTouchEvent(m_buildup.btnBack, EarthUIButton.Trigger.OnClick, OnTouchBack);
 
 		uiUtil.SetLabelMsg(m_buildup.labelBack, "SYS_BACK");
 
 		euiButton.SetBackButton(m_buildup.btnBack);
 
-		euiButton.AddTouchEvent(m_buildup.btn, EarthUIButton.Trigger.BreakTouch, OnTouchNext1);
+		euiButton.AddTouchEvent(m_buildup.btn, EarthUIButton.Trigger.OnClick, OnTouchNext1);
 
 		uiUtil.SetLabelMsg(m_buildup.labelbtn, "SYS_OK");
 
@@ -224,13 +224,13 @@ public class euiEquipmentEvolutionPopup : euiBaseCommon
 		m_final.labelBack = euiLayoutBase.FindComponent<EarthUILabel>(m_final.obj.transform, "Button_Back/Back_Label");
 		m_final.spr = euiLayoutBase.FindComponent<EarthUISprite>(m_final.obj.transform, "Window/Message_Win");
 
-		euiButton.AddTouchEvent(m_final.btnBack, EarthUIButton.Trigger.BreakTouch, OnTouchBack);
+		euiButton.AddTouchEvent(m_final.btnBack, EarthUIButton.Trigger.OnClick, OnTouchBack);
 
 		uiUtil.SetLabelMsg(m_final.labelBack, "SYS_BACK");
 
 		euiButton.SetBackButton(m_final.btnBack);
 
-		euiButton.AddTouchEvent(m_final.btn, EarthUIButton.Trigger.BreakTouch, OnTouchNext2);
+		euiButton.AddTouchEvent(m_final.btn, EarthUIButton.Trigger.OnClick, OnTouchNext2);
 
 		uiUtil.SetLabelMsg(m_final.labelbtn, "SYS_EVOLVE_EQUIP_14");
 

@@ -62,14 +62,14 @@ public class euiFadeMng
   {
     if (fadeObj != null)
     {
-      euiButton.AddTouchEvent(fadeObj, EarthUIButton.Trigger.PRESS_DOWN, OnPressBlack);
-      euiButton.AddTouchEvent(fadeObj, EarthUIButton.Trigger.PRESS_UP, OnReleaseBlack);
+      euiButton.AddTouchEvent(fadeObj, EarthUIButton.Trigger.OnPress, OnPressBlack);
+      euiButton.AddTouchEvent(fadeObj, EarthUIButton.Trigger.OnRelease, OnReleaseBlack);
     }
 
     if (blurObj != null)
     {
-      euiButton.AddTouchEvent(blurObj, EarthUIButton.Trigger.PRESS_DOWN, OnPressBlack);
-      euiButton.AddTouchEvent(blurObj, EarthUIButton.Trigger.PRESS_UP, OnReleaseBlack);
+      euiButton.AddTouchEvent(blurObj, EarthUIButton.Trigger.OnPress, OnPressBlack);
+      euiButton.AddTouchEvent(blurObj, EarthUIButton.Trigger.OnRelease, OnReleaseBlack);
     }
   }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using stModeWolrd;
 
 /// <summary>
 /// Shows the "Found_Mark" UI at m_position, scaled to the screen, and ends the scene when its

@@ -2,7 +2,6 @@ using Earth;
 using System;
 using System.Collections;
 using UnityEngine;
-using Earth.Network;
 
 public class euiFriendPointGetPopup : euiScene {
 

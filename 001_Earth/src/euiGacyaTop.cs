@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using Earth.SessionCommData;
 
 /// <summary>
 /// Top screen of the draw shop. SetRequestGacyaInfo must run before the scene starts, because
@@ -300,8 +299,8 @@ public class euiGacyaTop : euiScene {
 		euiButton.AddTouchEvent( tr, "Offset/Select_Banner/Button3", OnTouchBanner3 );
 		euiButton.AddTouchEvent( tr, "Offset/Select_Banner/Button4", OnTouchBanner4 );
 
-		euiButton.AddTouchEvent( tr, "Offset/Bg", EarthUIButton.Trigger.EVENT_ON_PRESS, OnTouchBgPress );
-		euiButton.AddTouchEvent( tr, "Offset/Bg", EarthUIButton.Trigger.EVENT_ON_RELEASE, OnTouchBgRelease );
+		euiButton.AddTouchEvent( tr, "Offset/Bg", EarthUIButton.Trigger.OnPress, OnTouchBgPress );
+		euiButton.AddTouchEvent( tr, "Offset/Bg", EarthUIButton.Trigger.OnRelease, OnTouchBgRelease );
 
 		if ( pointingFlick != null ) { pointingFlick.OnFlickAction = OnFlick; }
 	}

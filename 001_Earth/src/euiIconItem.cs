@@ -796,8 +796,8 @@ public class euiIconItem : euiLayout
         if (EMark != null)
             GameObject.Destroy(EMark);
 
-        euiButton.AddTouchEvent(m_panel.collider.gameObject, EarthUIButton.Trigger.Click, TouchBtn);
-        euiButton.AddTouchEvent(m_panel.collider.gameObject, EarthUIButton.Trigger.LongPress, TouchBtnLong);
+        euiButton.AddTouchEvent(m_panel.collider.gameObject, EarthUIButton.Trigger.OnClick, TouchBtn);
+        euiButton.AddTouchEvent(m_panel.collider.gameObject, EarthUIButton.Trigger.OnLongPress, TouchBtnLong);
         GetObjectPartsPanelSkill();
 
         SetupLabelCrossFade();
@@ -1084,8 +1084,8 @@ public class euiIconItem : euiLayout
         if (charaSet != null)
             GameObject.Destroy(charaSet);
 
-        euiButton.AddTouchEvent(m_detail.collider.gameObject, EarthUIButton.Trigger.Click, TouchBtn);
-        euiButton.AddTouchEvent(m_detail.collider.gameObject, EarthUIButton.Trigger.LongPress, TouchBtnLong);
+        euiButton.AddTouchEvent(m_detail.collider.gameObject, EarthUIButton.Trigger.OnClick, TouchBtn);
+        euiButton.AddTouchEvent(m_detail.collider.gameObject, EarthUIButton.Trigger.OnLongPress, TouchBtnLong);
 
         if (m_detail.obj != null)
             uiUtil.InitAnim(m_detail.obj.transform, new string[] { "open", "close", "idle", "idle_out" });

@@ -618,30 +618,30 @@ public class euiItem : euiScene
 	{
 		foreach (KeyValuePair<eTabMain, GameObject> pair in m_tabMain)
 		{
-			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.Press, OnTouchTabMain);
+			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.OnPress, OnTouchTabMain);
 		}
 		foreach (KeyValuePair<eTabProtector, GameObject> pair in m_tabProtector)
 		{
-			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.Press, OnTouchTabSub);
+			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.OnPress, OnTouchTabSub);
 		}
 
 		foreach (KeyValuePair<eTabSkill, GameObject> pair in m_tabSkill)
 		{
-			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.Press, OnTouchTabSub);
+			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.OnPress, OnTouchTabSub);
 		}
 		foreach (KeyValuePair<eTabItem, GameObject> pair in m_tabItem)
 		{
-			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.Press, OnTouchTabSub);
+			euiButton.AddTouchEvent(pair.Value, EarthUIButton.Trigger.OnPress, OnTouchTabSub);
 		}
 
 		Transform trans = m_win.transform.FindChild("Item_UI_Offset/Close_Button");
 		if (trans != null)
 		{
-			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.Press, OnTouchClose);
+			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnPress, OnTouchClose);
 			// Registered as the back button, so the back action closes the screen like a press
 			// does.
 			euiButton.SetBackButton(trans);
-			euiButton.SetSE(trans);
+			euiButton.SetSE(trans, null);
 		}
 	}
 

@@ -241,7 +241,7 @@ public class euiItemDetail : euiScene {
 		uiUtil.RegisterAnimCallBack(m_win.obj.transform, OnEndWinAnim);
 
 		if(m_win.btnL != null) {
-			euiButton.AddTouchEvent(m_win.btnL, EarthUIButton.Trigger.PRESS, OnTouchLeft);
+			euiButton.AddTouchEvent(m_win.btnL, EarthUIButton.Trigger.OnPress, OnTouchLeft);
 			euiButton.SetSE(m_win.btnL, null);
 			BoxCollider col = euiLayoutBase.FindComponent<BoxCollider>(m_win.btnL.transform, null);
 			if(col != null) {
@@ -250,7 +250,7 @@ public class euiItemDetail : euiScene {
 			}
 		}
 		if(m_win.btnR != null) {
-			euiButton.AddTouchEvent(m_win.btnR, EarthUIButton.Trigger.PRESS, OnTouchRight);
+			euiButton.AddTouchEvent(m_win.btnR, EarthUIButton.Trigger.OnPress, OnTouchRight);
 			euiButton.SetSE(m_win.btnR, null);
 			BoxCollider col = euiLayoutBase.FindComponent<BoxCollider>(m_win.btnR.transform, null);
 			if(col != null) {
@@ -688,15 +688,15 @@ public class euiItemDetail : euiScene {
 			return "itemicon_yellow_item";
 
 		switch(ent.category) {
-			case (int)eITEM_CATEGORY.EQUIPMENT:
+			case (int)eITEMCATEGORY.EQUIPMENT:
 				if(dbEquipment.instance.Is(ent.id)) {
 					// 種別に応じてアイコンの変更
 					return GetSpriteEquipIcon(eEQUIPMENT_CATEGORY.NONE + dbEquipment.instance.Get(ent.id).category);
 				}
 				return "itemicon_yellow_item";
-			case (int)eITEM_CATEGORY.DISK: return "itemicon_yellow_item1";
-			case (int)eITEM_CATEGORY.SALES_GOODS: return "itemicon_yellow_item2";
-			case (int)eITEM_CATEGORY.EXCHANGE: return "itemicon_yellow_item3";
+			case (int)eITEMCATEGORY.DISK: return "itemicon_yellow_item1";
+			case (int)eITEMCATEGORY.SALES_GOODS: return "itemicon_yellow_item2";
+			case (int)eITEMCATEGORY.EXCHANGE: return "itemicon_yellow_item3";
 		}
 		return "itemicon_yellow_item";
 	}
@@ -751,7 +751,7 @@ public class euiItemDetail : euiScene {
 		if(dbItem.instance.Is(m_itemId)) {
 			entityItem ent = dbItem.instance.Get(m_itemId);
 
-			if(ent.category == (int)eITEM_CATEGORY.SKILL) {
+			if(ent.category == (int)eITEMCATEGORY.SKILL) {
 				// スキル本の場合、名称の左のアイコンはスキルのものにする
 				if(dbTriggerSkill.instance.Is(m_itemId)) {
 					uiUtil.SetSkillIconMini(m_win.sprName.transform, dbTriggerSkill.instance.Get(m_itemId).skillCategory);
@@ -762,7 +762,7 @@ public class euiItemDetail : euiScene {
 				m_win.sprName.transform.localScale = Vector3.one * 0.78f;
 			}
 			else {
-				if(ent.category == (int)eITEM_CATEGORY.FREE) {
+				if(ent.category == (int)eITEMCATEGORY.FREE) {
 					uiUtil.SetActive(m_win.sprName.gameObject, false);
 
 				}
@@ -798,7 +798,7 @@ public class euiItemDetail : euiScene {
 	}
 
 	void UpdateWindowInfo(entityItem ent) {
-		if(ent.category == (int)eITEM_CATEGORY.EQUIPMENT && ! m_TradeMode) {
+		if(ent.category == (int)eITEMCATEGORY.EQUIPMENT && ! m_TradeMode) {
 			// 装備
 			uiUtil.SetActive(m_win.offsetEq, true);
 			uiUtil.SetActive(m_win.offset, false);

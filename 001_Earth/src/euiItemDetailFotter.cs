@@ -57,7 +57,7 @@ public class euiItemDetailFotter : euiLayout
         // A null action changes nothing but still returns true.
         if (null != action)
         {
-            euiButton.AddTouchEvent(m_btn[(int)btn].obj, EarthUIButton.Trigger.Ok, action);
+            euiButton.AddTouchEvent(m_btn[(int)btn].obj, EarthUIButton.Trigger.OnClick, action);
             // Only the back button is registered as the back action; the favourite buttons get
             // their own sound effects.
             if (btn == BtnType.Back) euiButton.SetBackButton(m_btn[(int)btn].obj);

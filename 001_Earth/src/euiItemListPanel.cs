@@ -1,5 +1,4 @@
 using UnityEngine;
-using VoltageEnum;
 
 /// <summary>
 /// Item list panel using the shared list panel base with its scroll view and drag types.

@@ -1324,7 +1324,7 @@ public class euiItemSell : euiBaseCommon
 		// The have-limit message names the gold item, whose cap was reached.
 		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("item", "ITMG0001");
 		uiUtil.SetLabelMsg(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Message", "SYS_HAVE_LIMIT_ITEM");
-		euiButton.AddTouchEvent(obj.transform, "Alchemy_Popup_Offset/Button_Confirm", EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchBack));
+		euiButton.AddTouchEvent(obj.transform, "Alchemy_Popup_Offset/Button_Confirm", EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchBack));
 		euiButton.SetBackButton(obj.transform, "Alchemy_Popup_Offset/Button_Confirm");
 		uiUtil.SetActive(obj, false);
 	}
@@ -1347,7 +1347,7 @@ public class euiItemSell : euiBaseCommon
 		uiUtil.SetActive(transform5, true);
 		// WARNING3 keeps only the back button; the confirm button is hidden.
 		uiUtil.SetLabelMsg(transform3, "SYS_WARNING_LOCK_SKILL");
-		euiButton.AddTouchEvent(transform5, EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchBack));
+		euiButton.AddTouchEvent(transform5, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchBack));
 		euiButton.SetBackButton(transform5);
 		uiUtil.SetLocalPositionY(transform5, -80f);
 		uiUtil.SetActive(obj, false);
@@ -1369,7 +1369,7 @@ public class euiItemSell : euiBaseCommon
 		this.SetupButtonEvent("listBgTabBtn1", new EarthUIButton.TouchAction(this.OnTouchTab1));
 		this.SetupButtonEvent("listBgTabBtn2", new EarthUIButton.TouchAction(this.OnTouchTab2));
 		this.SetupButtonEvent("listBgTabBtn3", new EarthUIButton.TouchAction(this.OnTouchTab3));
-		euiButton.AddTouchEvent(this.m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.CLICK, new EarthUIButton.TouchAction(this.OnTouchSelectClear));
+		euiButton.AddTouchEvent(this.m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchSelectClear));
 	}
 
 	private void SetupButtonEventPopup()
@@ -1395,8 +1395,8 @@ public class euiItemSell : euiBaseCommon
 		Transform transform = this.GetTransform("popupSelectNumBtnPlus");
 		if (transform != null)
 		{
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.PRESS_STAY, new EarthUIButton.TouchAction(this.OnTouchNumPlusLong));
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.PRESS_RELEASE, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumPlusLong));
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
 		}
 		// PRESS_STAY starts a repeat coroutine and PRESS_RELEASE sets touchtime to 0, which is the
 		// only thing that makes LongPressPlusMinus leave its loops; the minus button is wired the
@@ -1404,8 +1404,8 @@ public class euiItemSell : euiBaseCommon
 		Transform transform2 = this.GetTransform("popupSelectNumBtnMinus");
 		if (transform2 != null)
 		{
-			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.PRESS_STAY, new EarthUIButton.TouchAction(this.OnTouchNumMinusLong));
-			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.PRESS_RELEASE, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumMinusLong));
+			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
 		}
 	}
 
@@ -1414,7 +1414,7 @@ public class euiItemSell : euiBaseCommon
 		Transform transform = this.GetTransform(name);
 		if (transform != null)
 		{
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.CLICK, action);
+			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnClick, action);
 		}
 	}
 

@@ -230,9 +230,9 @@ public class euiItemSort : euiScene
 		GetObjectParts();
 		uiUtil.InitAnim(m_winAnim.transform, new string[]{"idle_out", "open", "close"});
 		uiUtil.RegisterAnimCallBack(m_winAnim.transform, OnEndWinAnim);
-		euiButton.AddTouchEvent(m_btnOK, EarthUIButton.Trigger.Click, TouchOK);
+		euiButton.AddTouchEvent(m_btnOK, EarthUIButton.Trigger.OnClick, TouchOK);
 		euiButton.SetBackButton(m_btnOK);
-        euiButton.AddTouchEvent(m_check.btn, EarthUIButton.Trigger.Click, TouchCheckBox);
+        euiButton.AddTouchEvent(m_check.btn, EarthUIButton.Trigger.OnClick, TouchCheckBox);
 
         // frameDetail is built first and frameSort is cloned from it, so both frames share the
         // same Offset/Frame setup before each is resized.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Earth.Login;
-using Earth.UI;
 using UnityEngine;
 
 [RequireComponent(typeof (LoginRewardMover))]

@@ -20,7 +20,7 @@ public class euiMapGuide : euiScene
 			rootTrans = go.transform.FindChild( "root" );
 			closeButtonTrans = go.transform.FindChild( "root/closebtn" );
 			if( closeButtonTrans != null && scene != null ){
-				euiButton.AddTouchEvent( closeButtonTrans.gameObject, EarthUIButton.Trigger.CLICK, scene.Close_OnClick );
+				euiButton.AddTouchEvent( closeButtonTrans.gameObject, EarthUIButton.Trigger.OnClick, scene.Close_OnClick );
 				closeButtonMessage = FindChildComponent<EarthUIButton>( go, "root/closebtn" );
 			}
 		}

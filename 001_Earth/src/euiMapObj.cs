@@ -1303,9 +1303,9 @@ public class euiMapObj : euiLayout
 			{
 				trans = trans.FindChild(path);
 			}
-			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.PRESS, OnPressIcon);
-			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.RELEASE, OnReleaseIcon);
-            euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.CLICK, OnTouchIcon);
+			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnPress, OnPressIcon);
+			euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnRelease, OnReleaseIcon);
+            euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnClick, OnTouchIcon);
         }
     }
 

@@ -37,7 +37,7 @@ public class euiMapScaleBar : euiScene
 			sliderTrans = go.transform.FindChild( "Offset/Tele_Line/Slider" );
 			if( sliderTrans != null && scene != null )
 			{
-				euiButton.AddTouchEvent( sliderTrans.gameObject , EarthUIButton.Trigger.Press , scene.Slider_OnPress );
+				euiButton.AddTouchEvent( sliderTrans.gameObject , EarthUIButton.Trigger.OnPress , scene.Slider_OnPress );
 				sliderButtonMessage = base.FindChildComponent< UIButtonMessage >( go , "Offset/Tele_Line/Slider" );
 			}
 			slider = base.FindChildComponent< UISlider >( go , "Offset/Tele_Line/Slider" );
@@ -54,7 +54,7 @@ public class euiMapScaleBar : euiScene
 			cursorTrans = go.transform.FindChild( "Offset/Tele_Line/Slider/Telescope" );
 			if( cursorTrans != null && scene != null )
 			{			
-				euiButton.AddTouchEvent( cursorTrans.gameObject , EarthUIButton.Trigger.Press , scene.Button_OnPress );
+				euiButton.AddTouchEvent( cursorTrans.gameObject , EarthUIButton.Trigger.OnPress , scene.Button_OnPress );
 				cursorButtonMessage = base.FindChildComponent< UIButtonMessage >( go , "Offset/Tele_Line/Slider/Telescope" );
 			}
 			cursorSprite = base.FindChildComponent< EarthUISprite >( go , "Offset/Tele_Line/Slider/Telescope" );
@@ -62,7 +62,7 @@ public class euiMapScaleBar : euiScene
 			northTrans = go.transform.FindChild( "Offset/Btn_Direct" );
 			if( northTrans != null && scene != null )
 			{
-				euiButton.AddTouchEvent( northTrans.gameObject , EarthUIButton.Trigger.Down , scene.NorthButton_OnClick );
+				euiButton.AddTouchEvent( northTrans.gameObject , EarthUIButton.Trigger.OnPress , scene.NorthButton_OnClick );
 				northButtonMessage = base.FindChildComponent< UIButtonMessage >( go , "Offset/Btn_Direct" );
 				northChildTrans = northTrans.FindChild( "Direct_N" );
 			}
@@ -72,7 +72,7 @@ public class euiMapScaleBar : euiScene
 			cameraTrans = go.transform.FindChild("Offset/Btn_Camera");
 			if( cameraTrans != null && scene != null )
 			{
-				euiButton.AddTouchEvent( cameraTrans.gameObject , EarthUIButton.Trigger.Down , scene.TapOpenButton_OnClick );
+				euiButton.AddTouchEvent( cameraTrans.gameObject , EarthUIButton.Trigger.OnPress , scene.TapOpenButton_OnClick );
 			}
 			cameraCollider = base.FindChildComponent<BoxCollider>( go , "Offset/Btn_Camera" );
 			cameraLabel = base.FindChildComponent<EarthUILabel>( go , "Offset/Btn_Camera/Camera_Label" );
@@ -462,7 +462,7 @@ public class euiMapScaleBar : euiScene
 						bool isTimeOver = Time.realtimeSinceStartup - slider_tapTime >= slider_TAP_TIME;
 						// A press that lasts too long or moves is no longer a tap, so the slider
 						// goes back to its value at press time.
-						if( isTimeOver || finger.moveState != PointingMng.MoveStatus.Still )
+						if( isTimeOver || finger.moveState != PointingMng.MoveStatus.Stay )
 						{
 							slider_isPress = false;
 							
@@ -482,7 +482,7 @@ public class euiMapScaleBar : euiScene
 						case CameraMoveMode.None:
 							// The axis is chosen once, on the first movement, and kept until the
 							// next press, so a drag cannot switch between rotation and tilt.
-							if( finger.moveState != PointingMng.MoveStatus.Still )
+							if( finger.moveState != PointingMng.MoveStatus.Stay )
 							{
 								if( Mathf.Abs( offset.x ) > Mathf.Abs( offset.y ) )
 								{
@@ -689,7 +689,7 @@ public class euiMapScaleBar : euiScene
 			{
 				// A tap means released within slider_TAP_TIME of the press with the finger not
 				// moving.
-				return !( Time.realtimeSinceStartup - slider_tapTime >= slider_TAP_TIME || finger.moveState != PointingMng.MoveStatus.Still );
+				return !( Time.realtimeSinceStartup - slider_tapTime >= slider_TAP_TIME || finger.moveState != PointingMng.MoveStatus.Stay );
 			}
 		}
 		return false;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Networking;
-using AensWrap;
-using Earth.Data;
 
 /// <summary>
 /// Menu画面.

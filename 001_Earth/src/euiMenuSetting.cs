@@ -409,7 +409,7 @@ public class euiMenuSetting : euiScene {
 		m_sliderBGM.uiSlider.backgroundWidget = FindComponent<UIWidget>( m_sliderBGM.offset.transform, "Slider_Frame/Slider_Back" );
 		m_sliderBGM.uiSlider.thumb = m_sliderBGM.offset.transform.Find( "Slider_icon");
 		m_sliderBGM.uiSlider.numberOfSteps = 20;
-		euiButton.AddTouchEvent(m_sliderBGM.uiSlider.thumb, EarthUIButton.Trigger.ON_RELEASE, ReleaceIconBGM );
+		euiButton.AddTouchEvent(m_sliderBGM.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconBGM );
 		for( int i = 0; i < 9; ++i)
 		{
 			GameObject obj = new GameObject( ""+i);
@@ -424,7 +424,7 @@ public class euiMenuSetting : euiScene {
 			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
 			UIWidget w = obj.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.ON_PRESS, OnTouchBGM );
+			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchBGM );
 		}
 		Bounds area = new Bounds(new Vector3(0, 14 ), new Vector3( 450, 150));
 		uiUtil.SetActive(m_sliderBGM.offset, true);
@@ -435,7 +435,7 @@ public class euiMenuSetting : euiScene {
 	{
 		// Stored volume is 0..255. It is turned into the 0..1 range used by the sound manager and
 		// the slider.
-		SingletonMonoBehaviour<SoundMng>.instance.BGMVolume = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(dbUserWorks.WORK_TYPE.BGM_VOL) / 255.0f;
+		SingletonMonoBehaviour<SoundMng>.instance.BGMVolume = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(eWORKID.CONFIG_VOLUME_BGM) / 255.0f;
 		m_sliderBGM.uiSlider.value = SingletonMonoBehaviour<SoundMng>.instance.BGMVolume;
 	}
 
@@ -479,7 +479,7 @@ public class euiMenuSetting : euiScene {
 		// The stored volume is the step scaled to 0..255 with integer division. For example, step
 		// 3 gives 3*255/8 = 95, and UpdateSliderBGM reads that back as 95/255 ≈ 0.373 rather than
 		// exactly 0.375. Step 8 gives 255, which reads back as 1.0.
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(dbUserWorks.WORK_TYPE.BGM_VOL, num * 255 / 8);
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_BGM, num * 255 / 8);
 	}
 	#endregion BGMスライダー
 
@@ -493,7 +493,7 @@ public class euiMenuSetting : euiScene {
 		m_sliderSE.uiSlider.backgroundWidget = FindComponent<UIWidget>( m_sliderSE.offset.transform, "Slider_Frame/Slider_Back" );
 		m_sliderSE.uiSlider.thumb = m_sliderSE.offset.transform.Find( "Slider_icon");
 		m_sliderSE.uiSlider.numberOfSteps = 20;
-		euiButton.AddTouchEvent(m_sliderSE.uiSlider.thumb, EarthUIButton.Trigger.ON_RELEASE, ReleaceIconSE );
+		euiButton.AddTouchEvent(m_sliderSE.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconSE );
 		for( int i = 0; i < 9; ++i)
 		{
 			GameObject obj = new GameObject( ""+i);
@@ -505,7 +505,7 @@ public class euiMenuSetting : euiScene {
 			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
 			UIWidget w = obj.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.ON_PRESS, OnTouchSE );
+			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchSE );
 		}
 		Bounds area = new Bounds(new Vector3(0, 4 ), new Vector3( 450, 150));
 		uiUtil.SetActive(m_sliderSE.offset, true);
@@ -514,7 +514,7 @@ public class euiMenuSetting : euiScene {
 
 	private void UpdateSliderSE()
 	{
-		SingletonMonoBehaviour<SoundMng>.instance.SEVolume = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(dbUserWorks.WORK_TYPE.SE_VOL) / 255.0f;
+		SingletonMonoBehaviour<SoundMng>.instance.SEVolume = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(eWORKID.CONFIG_VOLUME_SE) / 255.0f;
 		m_sliderSE.uiSlider.value = SingletonMonoBehaviour<SoundMng>.instance.SEVolume;
 	}
 
@@ -546,7 +546,7 @@ public class euiMenuSetting : euiScene {
 	{
 		m_sliderSE.uiSlider.value = 0.125f * num;
 		SingletonMonoBehaviour<SoundMng>.instance.SEVolume = m_sliderSE.uiSlider.value;
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(dbUserWorks.WORK_TYPE.SE_VOL, num * 255 / 8);
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_SE, num * 255 / 8);
 	}
 	#endregion SEスライダー
 
@@ -560,7 +560,7 @@ public class euiMenuSetting : euiScene {
 		m_sliderGRA.uiSlider.backgroundWidget = FindComponent<UIWidget>( m_sliderGRA.offset.transform, "Slider_Frame/Slider_Back" );
 		m_sliderGRA.uiSlider.thumb = m_sliderGRA.offset.transform.Find( "Slider_icon");
 		m_sliderGRA.uiSlider.numberOfSteps = 3;
-		euiButton.AddTouchEvent(m_sliderGRA.uiSlider.thumb, EarthUIButton.Trigger.ON_RELEASE, ReleaceIconGRA );
+		euiButton.AddTouchEvent(m_sliderGRA.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconGRA );
 		for( int i = 0; i < 3; ++i)
 		{
 			GameObject obj = new GameObject( ""+ i);
@@ -583,7 +583,7 @@ public class euiMenuSetting : euiScene {
 			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
 			UIWidget w = obj.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.ON_PRESS, OnTouchGRA );
+			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchGRA );
 		}
 		Bounds area = new Bounds(new Vector3(0, 50 ), new Vector3( 450, 186));
 		uiUtil.SetActive(m_sliderGRA.offset, true);
@@ -591,12 +591,12 @@ public class euiMenuSetting : euiScene {
 
 		// Records the level in effect when the screen opened. CloseUpdateGraphicConfig applies a
 		// new level only if this value has changed.
-		oldGraphic = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(dbUserWorks.WORK_TYPE.GRA_LV);
+		oldGraphic = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(eWORKID.CONFIG_GRAPHICS_LEVEL);
 	}
 
 	private void UpdateSliderGRA()
 	{
-		m_sliderGRA.uiSlider.value = 0.5f * SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(dbUserWorks.WORK_TYPE.GRA_LV);
+		m_sliderGRA.uiSlider.value = 0.5f * SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(eWORKID.CONFIG_GRAPHICS_LEVEL);
 	}
 
 	private void OnTouchGRA( GameObject obj)
@@ -629,7 +629,7 @@ public class euiMenuSetting : euiScene {
 	{
 		// Each level maps to slider position level*0.5, so levels 0, 1 and 2 sit at 0, 0.5 and 1.
 		m_sliderGRA.uiSlider.value = 0.5f * num;
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(dbUserWorks.WORK_TYPE.GRA_LV, num);
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, num);
 	}
 	#endregion グラフィックスライダー
 
@@ -699,9 +699,9 @@ public class euiMenuSetting : euiScene {
 	private void UpdatePushInfo()
 	{
 		uiUtil.SetActive(m_setBtn.offset, true);
-		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX));
-		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA));
-		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM));
+		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA));
+		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA));
+		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT));
 	}
 
 	private void UpdatePushInfoBtn( int num, bool on)
@@ -726,44 +726,44 @@ public class euiMenuSetting : euiScene {
 	{
 		// Pressing the button that is already lit does nothing, so a flag is only written when it
 		// actually changes.
-		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX, true);
-		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX));
+		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_STAMINA, true);
+		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA));
 	}
 
 	private void OnTouchPushInfoStamina2( GameObject obj)
 	{
-		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX, false);
-		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_STAMINA_MAX));
+		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_STAMINA, false);
+		UpdatePushInfoBtn( 0, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_STAMINA));
 	}
 
 	private void OnTouchPushInfoKiraKira1( GameObject obj)
 	{
-		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA, true);
-		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA));
+		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_KIRAKIRA, true);
+		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA));
 	}
 
 	private void OnTouchPushInfoKiraKira2( GameObject obj)
 	{
-		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA, false);
-		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_KIRAKIRA));
+		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_KIRAKIRA, false);
+		UpdatePushInfoBtn( 1, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_KIRAKIRA));
 	}
 
 	private void OnTouchPushInfoBaseItem1( GameObject obj)
 	{
-		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM, true);
-		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM));
+		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_PRODUCT, true);
+		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT));
 	}
 
 	private void OnTouchPushInfoBaseItem2( GameObject obj)
 	{
-		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM) ) return;
-		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM, false);
-		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.ENABLE_MAX_ITEM));
+		if( !SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT) ) return;
+		SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_PUSH_PRODUCT, false);
+		UpdatePushInfoBtn( 2, SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_PUSH_PRODUCT));
 	}
 	#endregion 通知情報
 
@@ -833,9 +833,9 @@ public class euiMenuSetting : euiScene {
 			euiButton.SetLabel( m_setBtnGoogle.btnOff[0].label, euiButton.eType.LightGreen, true );
 		}
 		// flagを保存しておく、初回以外は保存しておく
-		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(dbUserFlags.FLAG_TYPE.GPGS_SIGNIN_STATUS) != SingletonMonoBehaviour<SocialMng>.instance.IsSignIn())
+		if( SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(eFLAGID.CONFIG_GOOGLEPLAY) != SingletonMonoBehaviour<SocialMng>.instance.IsSignIn())
 		{
-			SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(dbUserFlags.FLAG_TYPE.GPGS_SIGNIN_STATUS, SingletonMonoBehaviour<SocialMng>.instance.IsSignIn());
+			SingletonMonoBehaviour<dbUser>.instance.userFlags.Set(eFLAGID.CONFIG_GOOGLEPLAY, SingletonMonoBehaviour<SocialMng>.instance.IsSignIn());
 			// Saves at once only after setup, and only while no show/hide wait is running. During
 			// setup the flag is just set, and FinalizeScene saves it later.
 			if( isInit && m_WaitVisibleCor == null)
@@ -922,7 +922,7 @@ public class euiMenuSetting : euiScene {
 
 	private void CloseUpdateGraphicConfig()
 	{
-		int l = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(dbUserWorks.WORK_TYPE.GRA_LV);
+		int l = SingletonMonoBehaviour<dbUser>.instance.userWorks.Get(eWORKID.CONFIG_GRAPHICS_LEVEL);
 		// Changing graphics is done once, on close, and only when the level differs, so moving the
 		// slider back and forth costs nothing.
 		if( oldGraphic == l ) return;

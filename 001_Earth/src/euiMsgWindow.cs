@@ -528,7 +528,7 @@ public class euiMsgWindow : euiLayout
                 {
                     m_objBtnClose.Instantiate(m_transform);
                     m_objBtnClose.transform.localScale = vScale;
-                    m_objBtnClose.transform.localPosition = uiUtil.GetScreenPos(uiUtil.Point.UpperRight);
+                    m_objBtnClose.transform.localPosition = uiUtil.GetScreenPos(uiUtil.Point.TopRight);
 
                     Transform trans = m_objBtnClose.transform.FindChild("Offset/Btn");
 
@@ -1115,24 +1115,24 @@ public class euiMsgWindow : euiLayout
         {
             switch (point)
             {
-                case uiUtil.Point.UpperLeft:
-                case uiUtil.Point.MiddleLeft:
-                case uiUtil.Point.LowerLeft:
+                case uiUtil.Point.TopLeft:
+                case uiUtil.Point.Left:
+                case uiUtil.Point.BottomLeft:
                     // Horizontal anchoring. The window offset is given in unscaled units and then
                     // scaled. For example, screenLeft -640, scale 1 and marginX 0 give x = -377.
                     // Centre positions use only the margin.
                     m_moveParam.posNext.x = uiUtil.screenLeft + (euiMsgWindow.WinOffsetLeft + marginX) * uiUtil.screenScale;
                     break;
 
-                case uiUtil.Point.UpperCenter:
-                case uiUtil.Point.MiddleCenter:
-                case uiUtil.Point.LowerCenter:
+                case uiUtil.Point.Top:
+                case uiUtil.Point.Center:
+                case uiUtil.Point.Bottom:
                     m_moveParam.posNext.x = marginX * uiUtil.screenScale;
                     break;
 
-                case uiUtil.Point.UpperRight:
-                case uiUtil.Point.MiddleRight:
-                case uiUtil.Point.LowerRight:
+                case uiUtil.Point.TopRight:
+                case uiUtil.Point.Right:
+                case uiUtil.Point.BottomRight:
                     m_moveParam.posNext.x = uiUtil.screenRight - (euiMsgWindow.WinOffsetRight + marginX) * uiUtil.screenScale;
                     break;
 
@@ -1143,23 +1143,23 @@ public class euiMsgWindow : euiLayout
 
             switch (point)
             {
-                case uiUtil.Point.UpperLeft:
-                case uiUtil.Point.UpperCenter:
-                case uiUtil.Point.UpperRight:
+                case uiUtil.Point.TopLeft:
+                case uiUtil.Point.Top:
+                case uiUtil.Point.TopRight:
                     // Vertical anchoring follows the same rule. Top subtracts WinOffsetTop and
                     // bottom adds WinOffsetBottom, each plus the margin.
                     m_moveParam.posNext.y = uiUtil.screenTop - (euiMsgWindow.WinOffsetTop + marginY) * uiUtil.screenScale;
                     break;
 
-                case uiUtil.Point.MiddleLeft:
-                case uiUtil.Point.MiddleCenter:
-                case uiUtil.Point.MiddleRight:
+                case uiUtil.Point.Left:
+                case uiUtil.Point.Center:
+                case uiUtil.Point.Right:
                     m_moveParam.posNext.y = marginY * uiUtil.screenScale;
                     break;
 
-                case uiUtil.Point.LowerLeft:
-                case uiUtil.Point.LowerCenter:
-                case uiUtil.Point.LowerRight:
+                case uiUtil.Point.BottomLeft:
+                case uiUtil.Point.Bottom:
+                case uiUtil.Point.BottomRight:
                     m_moveParam.posNext.y = uiUtil.screenBottom + (euiMsgWindow.WinOffsetBottom + marginY) * uiUtil.screenScale;
                     break;
 
@@ -2597,7 +2597,7 @@ public class euiMsgWindow : euiLayout
             // allowing for the pending move, to the screen bottom plus 48. Both sizes are in the
             // shadow's own units. For example, width 1280 at total scale 1 gives 1376.
             float scale = uiUtil.screenScale * trans.localScale.x;
-            float posY1 = uiUtil.GetPointPos(shadow, uiUtil.Point.UpperCenter).y;
+            float posY1 = uiUtil.GetPointPos(shadow, uiUtil.Point.Top).y;
             // This uses the distance the window is still to travel, so the size is right for the
             // target position before the move runs.
             float posY2 = m_moveParam.posNext.y - m_moveParam.posNow.y;
@@ -3410,7 +3410,7 @@ public class euiMsgWindow : euiLayout
     {
         if (m_sprBG != null)
         {
-            return uiUtil.GetPointPos(m_sprBG, uiUtil.Point.MiddleCenter);
+            return uiUtil.GetPointPos(m_sprBG, uiUtil.Point.Center);
         }
 
         return Vector3.zero;

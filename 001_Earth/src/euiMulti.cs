@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 
-using Earth.Message;
 using Earth.Json;
 
 public class euiMulti : euiScene {
@@ -1700,7 +1699,7 @@ public class euiMulti : euiScene {
 
 		PlayerInfo pInfo=MultiPlayMng.instance.GetPlayer( userCode );
 		if( pInfo != null ){
-			SubPartyMng.instance.connect.MultiSendTarget( pInfo.index , false ); 
+			SubPartyMng.instance.connect.MultiSendTarget( pInfo.index , false , 0 ); 
 		}
 
 		hostPlayer=MultiPlayMng.instance.GetHostPlayer();
@@ -1777,7 +1776,7 @@ public class euiMulti : euiScene {
 				MultiErrorEnd(eMULTI_LEAVE_ERROR.MEMBER_TIMEUP);
 				break;
 			}
-			if(MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.CloseSocket){
+			if(MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.Close){
 				if( bSyncuserTrued ){
 					// ロビーに入った後にソケットが切れた　>　エラーに遷移
 					MultiErrorEnd(eMULTI_LEAVE_ERROR.FIRST_PARTY_MEMBER_MAX);
@@ -1807,11 +1806,11 @@ public class euiMulti : euiScene {
 				MultiPlayMng.instance.CompleteMsg( ParentKey );
 			} );
 			if(bSyncuser){
-				if(MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.CloseSocket){
+				if(MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.Close){
 					MultiErrorEnd(eMULTI_LEAVE_ERROR.FIRST_PARTY_MEMBER_MAX);
 				}
 			}else{
-				if(!pause && MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.CloseSocket){
+				if(!pause && MultiPlayMng.instance.NetState==MultiPlayMng.eNetState.Close){
 					MultiErrorEnd(eMULTI_LEAVE_ERROR.FIRST_PARTY_MEMBER_MAX);
 				}
 			}

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Earth;
 using Earth.Multi;
-using Earth.Multi.UnityUtil;
-using Earth.Native;
 
 /// <summary>
 /// Food pick screen. Shows each party member's chosen food, the food-set bonus they form, and lets

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Earth.Multi;
-using Earth.Multi.UnityUtil;
-using Earth.Native;
 
 /// <summary>
 /// Lists the combined stat effects of the party's foods, with the food-set bonus lines appended in

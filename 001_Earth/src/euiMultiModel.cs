@@ -1,9 +1,7 @@
 using UnityEngine;
 using Earth;
-using UnityEngine.UI;
 
 using System.Collections;
-using descQuest;
 
 /// <summary>
 /// マルチ用モデル表示シーン

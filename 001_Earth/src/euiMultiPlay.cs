@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Earth;
 using Earth.DungeonUI;
-using UnityEngine.UI;
 
 /// <summary>
 /// マルチ遊び方シーン
@@ -378,13 +377,13 @@ public class euiMultiPlay : euiScene
 		Earth.Multi.GPS.Set( true );
 		// Joining follows the same GPS rules as creating, then opens the room search instead of
 		// changing the scene mode.
-		Disp.RoomSearch();
+		Earth.DungeonUI.Disp.RoomSearch();
 	}
 
 	private void OnTouchJoinNetwork( GameObject obj )
 	{
 		Earth.Multi.GPS.Set( false );
-		Disp.RoomSearch();
+		Earth.DungeonUI.Disp.RoomSearch();
 	}
 
 	private void OnTouchOff( GameObject obj )

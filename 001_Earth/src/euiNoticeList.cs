@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Earth;
-using EarthUIButton;
 
 /// <summary>
 /// タイトル画面のお知らせ一覧画面

@@ -56,7 +56,7 @@ public class euiObjInfo : euiScene
 
             // Animation names follow the "open"/"close" plus button count pattern that OpenWin
             // builds.
-            this.uiUtil.InitAnim(Get((int)euiObjInfo.EUIObjInfo.Kind.ANIM), new[]{
+            uiUtil.InitAnim(Get((int)euiObjInfo.EUIObjInfo.Kind.ANIM), new[]{
 				"open1",
 				"open2",
 				"open3",
@@ -82,7 +82,7 @@ public class euiObjInfo : euiScene
             transform = GetThis().FindChild("Obj_Info_Anim/Obj_Info_Offset/Btn" + (index + 1));
             if (transform != null)
             {
-                euiButton.AddTouchEvent(transform.gameObject, EarthUIButton.Trigger.NORMAL, action);
+                euiButton.AddTouchEvent(transform.gameObject, EarthUIButton.Trigger.OnClick, action);
             }
         }
 
@@ -103,7 +103,7 @@ public class euiObjInfo : euiScene
 
         public void ResetfAlpha(string animationName)
         {
-            this.uiUtil.ResetfAlpha(Get((int)euiObjInfo.EUIObjInfo.Kind.ANIM), animationName);
+            uiUtil.ResetfAlpha(Get((int)euiObjInfo.EUIObjInfo.Kind.ANIM), animationName);
         }
 
         public void CreateSprite(euiObjInfo.EUIObjInfo.Kind kind, string sprite)
@@ -111,11 +111,11 @@ public class euiObjInfo : euiScene
             // Any earlier icon is removed first so each button holds at most one ItemSprite child.
             DeleteSprite(kind);
             Transform gameObject = Get((int)kind);
-            EarthUISprite earth_ui_sprite = this.uiUtil.CreateSpriteObject("ItemSprite", gameObject.gameObject, this.uiUtil.GetSprite(sprite));
+            EarthUISprite earth_ui_sprite = uiUtil.CreateSpriteObject("ItemSprite", gameObject.gameObject, uiUtil.GetSprite(sprite));
             if (earth_ui_sprite != null)
             {
                 // Depth 3 draws the item icon above the button base.
-                this.uiUtil.SetDepth(earth_ui_sprite.gameObject, 3);
+                uiUtil.SetDepth(earth_ui_sprite.gameObject, 3);
             }
         }
 

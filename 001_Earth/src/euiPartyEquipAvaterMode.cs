@@ -7,7 +7,6 @@ using UnityEngine;
 using Earth;
 using Earth.Util;
 using Earth.Util.Extentions;
-using Earth.Extentions;
 using Earth.UIUtil;
 using Earth.PartyUI;
 using Earth.PartyUI.EquipMainUIView;
@@ -498,7 +497,7 @@ public class euiPartyEquipAvaterMode : euiScene
 			if (this.equipMainUI.classNameView != null)
 			{
 				this.equipMainUI.classNameView.dispPosition = this.equipMode == EquipViewMode.Support ? new Vector3(-144f, 146f, 0f) : new Vector3(72f, -62f, 0f);
-				this.equipMainUI.classNameView.active = PartyUI.Home.IsJobActivated || this.equipMode == EquipViewMode.Support;
+				this.equipMainUI.classNameView.active = Home.IsJobActivated || this.equipMode == EquipViewMode.Support;
 			}
 
 			// メインUIのボタン、View の初期化
@@ -1131,7 +1130,7 @@ public class euiPartyEquipAvaterMode : euiScene
 					this.ChangeAvatarViewEquipment(this.targetMember);
 					this.UpdateFaceImage(currentSlot, this.targetMember);
 
-					this.dispAvatar.SetDirty();
+					dispAvatar.SetDirty();
 
 					// SE 装備
 					SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seEQUIP_SET");
@@ -1180,7 +1179,7 @@ public class euiPartyEquipAvaterMode : euiScene
 			this.ChangeAvatarViewEquipment(this.targetMember);
 			this.UpdateFaceImage(currentSlot, this.targetMember);
 
-			this.dispAvatar.SetDirty();
+			dispAvatar.SetDirty();
 
 			// SE 装備
 			SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seEQUIP_SET");
@@ -1363,7 +1362,7 @@ public class euiPartyEquipAvaterMode : euiScene
 			var slot = this.GetEquipmentSlot(this.tabView.currentTab);
 			EquipUtil.CharacterNoneDressup(this.targetMember, slot);
 			this.targetMember.UpdateFaceImage();
-			this.dispAvatar.SetDirty();
+			dispAvatar.SetDirty();
 
 			this.UnSelectItem();	
 			this.CurrentIconListNeedUpdate();
@@ -1445,7 +1444,7 @@ public class euiPartyEquipAvaterMode : euiScene
 					this.TrimAccessorySlot(targetMember);
 					this.UpdateFaceImage(currentSlot, this.targetMember);
 					
-					this.dispAvatar.SetDirty();
+					dispAvatar.SetDirty();
 					
 					// SE 装備
 					SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seEQUIP_SET");
@@ -1477,7 +1476,7 @@ public class euiPartyEquipAvaterMode : euiScene
 		this.TrimAccessorySlot(this.targetMember);
 		this.UpdateFaceImage(currentSlot, this.targetMember);
 		this.UnSelectItem();
-		this.dispAvatar.SetDirty();
+		dispAvatar.SetDirty();
 
 		// SE 装備
 		SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seEQUIP_SET");
@@ -1524,7 +1523,7 @@ public class euiPartyEquipAvaterMode : euiScene
 		EquipUtil.CharacterDressupRemove(this.targetMember, slot);
 		this.CorrectDressUpAccessorySlot(this.targetMember);
 		this.targetMember.UpdateFaceImage();
-		this.dispAvatar.SetDirty();
+		dispAvatar.SetDirty();
 
 		this.UnSelectItem();
 

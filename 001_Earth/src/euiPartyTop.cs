@@ -399,7 +399,7 @@ public class euiPartyTop : euiScene
             while( Lua.IsRunning( euiSceneMng.instance.partyTopLuaInfo ) ){
                 yield return null;
             }
-        }else yield return LuaEvent.Scene.StartDispEvent( this, ()=>{} );
+        }else yield return Earth.LuaEvent.Scene.StartDispEvent( this, ()=>{} );
 
         this.CanTouch(false);
 
@@ -1123,7 +1123,7 @@ public class euiPartyTop : euiScene
 		}
 
 		// 移動したら長押しなし.
-		if( dat.fingers[0].moveState == PointingMng.MoveStatus.Begin ){
+		if( dat.fingers[0].moveState == PointingMng.MoveStatus.Drag ){
 			this.pointingPress = false;
 		}
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Earth.PartyUI.Modules;
 
 /// <summary>
 /// Background scene whose active state follows the party top scene; without one it is never active.

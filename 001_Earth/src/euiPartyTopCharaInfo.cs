@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using Earth;
+using Earth.PartyUI;
 using Earth.PartyUI.Extentions;
 
 public class euiPartyTopCharaInfo : euiLayout

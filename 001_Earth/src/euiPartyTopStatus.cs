@@ -6,6 +6,8 @@ using Earth.Util.Extentions;
 using Earth.PartyUI;
 using Earth.PartyUI.Extentions;
 using Earth.BattleUI;
+using EquipMainUIView = Earth.PartyUI.EquipMainUIView;
+using ClassChangeView = Earth.PartyUI.ClassChangeView;
 
 /// <summary>
 /// Party status screen with four tabs (status, equipment, weapon skill, class skill); closing it

@@ -1,5 +1,4 @@
 using System.Collections;
-using Earth.MenuUI.Extention;
 using Earth.PartyUI.Extentions;
 using UnityEngine;
 

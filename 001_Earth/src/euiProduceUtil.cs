@@ -396,15 +396,15 @@ public class euiProduceUtil
 		private void SetupTabButtonEvent(UnityEngine.GameObject root)
 		{
 			// 食材タブ
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab1", EarthUIButton.Trigger.Click,  OnTouchTab_FoodTab1);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab2", EarthUIButton.Trigger.Click,  OnTouchTab_FoodTab2);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab3", EarthUIButton.Trigger.Click,  OnTouchTab_FoodTab3);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab4", EarthUIButton.Trigger.Click,  OnTouchTab_FoodTab4);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab5", EarthUIButton.Trigger.Click,  OnTouchTab_FoodTab5);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab1", EarthUIButton.Trigger.OnClick,  OnTouchTab_FoodTab1);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab2", EarthUIButton.Trigger.OnClick,  OnTouchTab_FoodTab2);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab3", EarthUIButton.Trigger.OnClick,  OnTouchTab_FoodTab3);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab4", EarthUIButton.Trigger.OnClick,  OnTouchTab_FoodTab4);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Food/SubTab5", EarthUIButton.Trigger.OnClick,  OnTouchTab_FoodTab5);
 			// 補給タブ
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab1", EarthUIButton.Trigger.Click,  OnTouchTab_ToolTab1);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab2", EarthUIButton.Trigger.Click,  OnTouchTab_ToolTab2);
-			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab3", EarthUIButton.Trigger.Click,  OnTouchTab_ToolTab3);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab1", EarthUIButton.Trigger.OnClick,  OnTouchTab_ToolTab1);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab2", EarthUIButton.Trigger.OnClick,  OnTouchTab_ToolTab2);
+			euiButton.AddTouchEvent(root.transform, "Offset/Tab_Item/SubTab3", EarthUIButton.Trigger.OnClick,  OnTouchTab_ToolTab3);
 		}
 
 		// 食材サブタブ1

@@ -201,7 +201,7 @@ public class euiProgressBar : euiLayout
 					Transform backBarItemTrans = backBarItem.transform;
 
 					// 小要素を親要素の幅に雑にフィットさせる
-					uiUtil.FitToWidget(backBarItemTrans, uiUtil.Point.MIDDLE_LEFT, m_barWin.transform, uiUtil.Point.MIDDLE_LEFT);
+					uiUtil.FitToWidget(backBarItemTrans, uiUtil.Point.Left, m_barWin.transform, uiUtil.Point.Left);
 
 					// オフセットを参考にして、次はずらしていく
 					Vector3 pos = backBarItemTrans.localPosition;
@@ -273,9 +273,9 @@ public class euiProgressBar : euiLayout
 					widget.height = BarIconSize;
 
 					// バーの範囲を取得
-					uiUtil.FitToWidget(m_player.transform, uiUtil.Point.BOTTOM_LEFT, m_barWin.transform, uiUtil.Point.BOTTOM_LEFT);		// 左から(この段階でアイコン片穴サイズ用のを)
+					uiUtil.FitToWidget(m_player.transform, uiUtil.Point.BottomLeft, m_barWin.transform, uiUtil.Point.BottomLeft);		// 左から(この段階でアイコン片穴サイズ用のを)
 					m_iconXMin = m_player.transform.localPosition.x;
-					uiUtil.FitToWidget(m_player.transform, uiUtil.Point.BOTTOM_RIGHT, m_barWin.transform, uiUtil.Point.BOTTOM_RIGHT);		// 右まで
+					uiUtil.FitToWidget(m_player.transform, uiUtil.Point.BottomRight, m_barWin.transform, uiUtil.Point.BottomRight);		// 右まで
 
 					m_iconXMax = m_player.transform.localPosition.x;
 

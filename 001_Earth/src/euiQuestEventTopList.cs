@@ -236,7 +236,7 @@ public class euiQuestEventTopList : euiScene {
         // has to use the same mode.
         List<int> evList = (IsMultiMode == false) ? SingletonMonoBehaviour<dbQuestUser>.instance.GetDispEvent() : SingletonMonoBehaviour<dbQuestUser>.instance.GetDispMultiEvent();
         foreach (var chapterId in evList) {
-            entityChapterMast cpData = SingletonMonoBehaviour<dbChapterMast>.instance.Get((int)eCHAPTER_SUBCATEGORY.EVENT, chapterId);
+            entityChapterMast cpData = SingletonMonoBehaviour<dbChapterMast>.instance.Get((int)eCHAPTER.EVENT, chapterId);
             if (cpData == null) {
                 continue;
             }

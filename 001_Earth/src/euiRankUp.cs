@@ -297,7 +297,7 @@ public class euiRankUp : euiScene
 					m_effect.Destroy();
 					m_effect=null;
 				}
-				EffectBunch.Desc desc = new EffectBunch.Desc(euiEffectBunch.eKind.COMMON_CONFETTI);
+				EffectBunch.Desc desc = new EffectBunch.Desc(euiEffectBunch.eKind.COMMON_CONFETTI, null, null);
 				m_effect = euiSce.PlayInstance(desc);
 			}
 		}

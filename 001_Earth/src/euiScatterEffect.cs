@@ -568,7 +568,7 @@ public class euiScatterEffect : euiScene
 	protected override IEnumerator SceneMain()
 	{
 		string filePath = "object_system/effect/ef_fly_template.unity3d";
-		ExternalRequest req_template = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset(filePath, "ef_fly_template", typeof(ParticleSystem), ExternalMng.CacheState.ALLWAYS_CASH, eLOAD_PATH.SYSTEM_FOLDER);
+		ExternalRequest req_template = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset(filePath, "ef_fly_template", typeof(ParticleSystem), eLOAD_PRIORITY.DEFAULT, eLOAD_PATH.SYSTEM_FOLDER);
 		Dictionary<eTYPE, ExternalRequest> dictRequest = new Dictionary<eTYPE, ExternalRequest>();
 
 		// Enum order matches resourceNames, and the loop stops at the first type past the array's
@@ -582,7 +582,7 @@ public class euiScatterEffect : euiScene
 				continue;
 
 			filePath = "object_system/effect/" + filename + ".unity3d";
-			var req = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset(filePath, filename, typeof(ParticleSystem), ExternalMng.CacheState.ALLWAYS_CASH, eLOAD_PATH.SYSTEM_FOLDER);
+			var req = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset(filePath, filename, typeof(ParticleSystem), eLOAD_PRIORITY.DEFAULT, eLOAD_PATH.SYSTEM_FOLDER);
 			dictRequest.Add(type, req);
 		}
 

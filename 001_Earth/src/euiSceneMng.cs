@@ -1458,7 +1458,7 @@ public class euiSceneMng : SingletonMonoBehaviour<euiSceneMng> {
 		if (dun == null || dun.clear_count <= 0) return;
 
 		if(isFriendRequest) RequestFriendList();
-		if (SingletonMonoBehaviour<dbUser>.instance.userFlags.Get((int)eFlg.CATMERCENARY) == true) RequestSupportList();
+		if (SingletonMonoBehaviour<dbUser>.instance.userFlags.Get((int)eFLAGID.CATMERCENARY) == true) RequestSupportList();
 	}
 	private void RequestFriendList()
 	{

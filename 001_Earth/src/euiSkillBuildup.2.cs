@@ -50,8 +50,8 @@ public partial class euiSkillBuildup : euiBaseCommon
         setDispCBList[(int)STATE.SKILL_BUILDUP_SELECT_EQUIP] = new setDispCB(DispEquipSelect);
         setDispCBList[(int)STATE.SKILL_BUILDUP_SELECT_SKILL] = new setDispCB(DispSkillSelect);
         setDispCBList[(int)STATE.SKILL_BUILDUP_CONFIRM] = new setDispCB(DispConfirm);
-        setDispCBList[(int)STATE.SKILL_BUILDUP_MAT_SELECT] = new setDispCB(DispMatSelect);
-        setDispCBList[(int)STATE.SKILL_BUILDUP_SET_SELECT_EQUIP] = new setDispCB(DispSetEquipSelect);
+        setDispCBList[(int)STATE.SKILL_BUILDUP_SELECT_MAT_SKILL] = new setDispCB(DispMatSelect);
+        setDispCBList[(int)STATE.SKILL_BUILDUP_SELECT_SET_EQUIP] = new setDispCB(DispSetEquipSelect);
     }
 
     protected override void Load()
@@ -406,7 +406,7 @@ public partial class euiSkillBuildup : euiBaseCommon
             bool isOpen = (m_state == STATE.SKILL_BUILDUP_POPUP_COMP);
             // The popup is refreshed only while the state is a popup state; isOpen is true only
             // for SKILL_BUILDUP_POPUP_COMP, so the other popup states pass false.
-            if ((m_state > STATE.SKILL_BUILDUP_SET_SELECT_EQUIP)
+            if ((m_state > STATE.SKILL_BUILDUP_SELECT_SET_EQUIP)
                 && (m_state <= STATE.SKILL_BUILDUP_POPUP_COMP)
             )
             {
@@ -654,7 +654,7 @@ public partial class euiSkillBuildup : euiBaseCommon
     {
         // States above SKILL_BUILDUP_SET_SELECT_EQUIP are popup states shown through
         // m_buildupSkillInfo, not panels; they are left untouched here.
-        if (m_state > STATE.SKILL_BUILDUP_SET_SELECT_EQUIP)
+        if (m_state > STATE.SKILL_BUILDUP_SELECT_SET_EQUIP)
         {
             // ポップアップ
             return;
@@ -664,7 +664,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         // so the panel that was shown before gets hidden in the same pass. This relies on the
         // panel states being contiguous from SKILL_BUILDUP_SELECT_EQUIP to
         // SKILL_BUILDUP_SET_SELECT_EQUIP.
-        for (STATE state = STATE.SKILL_BUILDUP_SELECT_EQUIP; state <= STATE.SKILL_BUILDUP_SET_SELECT_EQUIP; state++)
+        for (STATE state = STATE.SKILL_BUILDUP_SELECT_EQUIP; state <= STATE.SKILL_BUILDUP_SELECT_SET_EQUIP; state++)
         {
             if (setDispCBList[(int)state] != null)
             {
@@ -884,7 +884,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
     public void SetupObjectProc_PopupBtnCB( euiBaseObject base_obj ) {
         if( m_eui_popup_skill_btn.GetBaseObject() != null ) {
-            euiButton.AddTouchEvent( m_eui_popup_skill_btn.GetBaseObject().cTransform , "Offset/Close_Button" , EarthUIButton.Trigger.CLICK , OnTouckClose );
+            euiButton.AddTouchEvent( m_eui_popup_skill_btn.GetBaseObject().cTransform , "Offset/Close_Button" , EarthUIButton.Trigger.OnClick , OnTouckClose );
             euiButton.SetBackButton( m_eui_popup_skill_btn.GetBaseObject().cTransform , "Offset/Close_Button" );
 
             m_eui_popup_skill_btn.transform.localScale = new Vector3( uiUtil.screenScale , uiUtil.screenScale , uiUtil.screenScale );
@@ -899,7 +899,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
     public void SetupObjectProc_PopupBtnCB2( euiBaseObject base_obj ) {
         if( m_eui_popup_skill_btn2.GetBaseObject() != null ) {
-            euiButton.AddTouchEvent( m_eui_popup_skill_btn2.GetBaseObject().cTransform , "Offset/Close_Button" , EarthUIButton.Trigger.CLICK , OnTouckClose );
+            euiButton.AddTouchEvent( m_eui_popup_skill_btn2.GetBaseObject().cTransform , "Offset/Close_Button" , EarthUIButton.Trigger.OnClick , OnTouckClose );
             euiButton.SetBackButton( m_eui_popup_skill_btn2.GetBaseObject().cTransform , "Offset/Close_Button" );
 
             m_eui_popup_skill_btn2.transform.localScale = new Vector3( uiUtil.screenScale , uiUtil.screenScale , uiUtil.screenScale );

@@ -153,9 +153,9 @@ public partial class euiSkillBuildup : euiBaseCommon {
         isConfirmPopup = true;
         // In the skill-set completion popup, Back returns to the base screen, Keep behaves like
         // the back key, and Select goes on to change the skill.
-        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Back", EarthUIButton.Trigger.EVENT_TOUCH, OnTouchPopupReturnBase);
-        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Keep", EarthUIButton.Trigger.EVENT_TOUCH, OnTouchBack);
-        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Select", EarthUIButton.Trigger.EVENT_TOUCH, OnTouchPopupChangeSkil);
+        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Back", EarthUIButton.Trigger.OnClick, OnTouchPopupReturnBase);
+        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Keep", EarthUIButton.Trigger.OnClick, OnTouchBack);
+        euiButton.AddTouchEvent(obj.transform, "Popup_Select/Button_Select", EarthUIButton.Trigger.OnClick, OnTouchPopupChangeSkil);
         break;
       case STATE.SKILL_BUILDUP_POPUP_WARNING:
         isWarningPopup = true;
@@ -299,15 +299,15 @@ public partial class euiSkillBuildup : euiBaseCommon {
       isEnable = false;
     }
 
-    euiButton.AddTouchEvent(btn1, EarthUIButton.Trigger.EVENT_TOUCH, this.OnTouchPopupBtnBuildup);
+    euiButton.AddTouchEvent(btn1, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnBuildup);
     // 装備済みかどうかで
     if (infoSkill.IsEqup()) {
       title2 = "SYS_SKILL_CONF_EQUIP";      
-      euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.EVENT_TOUCH, this.OnTouchPopupBtnEqupConf);
+      euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnEqupConf);
     }
     else {
       title2 = "SYS_SKILL_SET_TITLE";
-      euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.EVENT_TOUCH, this.OnTouchPopupBtnSet);
+      euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnSet);
     }
 
     euiBaseCommon.SetButtonValid(btn1, euiButton.eType.Yellow, (isEnable), true);
@@ -449,10 +449,10 @@ public partial class euiSkillBuildup : euiBaseCommon {
       }
     }
 
-    euiButton.AddTouchEvent(m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.EVENT_TOUCH, OnTouchSelectClear);
+    euiButton.AddTouchEvent(m_go_ButtonClear.transform, "Offset/Btn_Sort", EarthUIButton.Trigger.OnClick, OnTouchSelectClear);
 
     // スキル装備ボタン
-    euiButton.AddTouchEvent(m_listFooter4UI.Trans, "Alchemy_Footer_Offset/Button_Set", EarthUIButton.Trigger.EVENT_TOUCH, OnTouchMoveSceneSkillTakeOff);
+    euiButton.AddTouchEvent(m_listFooter4UI.Trans, "Alchemy_Footer_Offset/Button_Set", EarthUIButton.Trigger.OnClick, OnTouchMoveSceneSkillTakeOff);
   }
 
   /// <summary>
@@ -482,7 +482,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
   private void SetupButtonEvent(string name, EarthUIButton.TouchAction action) {
     UnityEngine.Transform trans = GetTransform(name);
     if (trans != null) {
-      euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.EVENT_TOUCH, action);
+      euiButton.AddTouchEvent(trans, EarthUIButton.Trigger.OnClick, action);
     }
   }
   private void SetButtonEventEnable(string name, bool enable) {

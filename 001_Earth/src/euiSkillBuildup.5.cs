@@ -433,7 +433,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
 	private void OnTouchPopupSelectMaterial(GameObject obj)
 	{
-		if (!m_buildupParam [(int)euiBuildupUtil.eBUILDUP_MODE.SKILL].maxlv) {
+		if (!m_buildupParam [(int)BUILDUP_PARAM.AFTER].maxlv) {
 			ChangeState (STATE.SKILL_BUILDUP_CONFIRM);
 
 			euiSkillBuildupPopup popup = nguiMng.instance.GetScene<euiSkillBuildupPopup> ();
@@ -816,7 +816,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		}
 		int factor = dbVariableMast.instance.GetInt("BUILDUP_SKILL_COST_FACTOR", 0);
 		float factor2 = dbVariableMast.instance.GetFloat("BUILDUP_SKILL_COST_FACTOR2", 0.0f);
-		return BaseCalc.GetBuildupSkillCost(base_info.level, mat_num, factor, factor2);
+		return Earth.Asm.Method.Base.GetBuildupSkillCost(base_info.level, mat_num, factor, factor2);
 	}
 
 	/// <summary>
@@ -837,7 +837,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		tmpExp = calc;
 		// Per-material exp is summed as a float and converted to an int once, so rounding happens
 		// on the total rather than on each material.
-		return BaseCalc.GetBuildupSkillExp2 (calc, 1.0f);	/* 50%減衰はしない */;
+		return Earth.Asm.Method.Base.GetBuildupSkillExp2 (calc, 1.0f);	/* 50%減衰はしない */;
 	}
 	int CalcBuildupExpAll(infoSkillOrb base_info, List<infoSkillOrb> list)
 	{
@@ -853,7 +853,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		// The exp source is the trigger skill when one is present, otherwise the passive skill. A
 		// material with neither would throw here.
 		int a_exp = (mat_info.mTriggerSkill != null) ? mat_info.mTriggerSkill.buildupExp : mat_info.mPassiveSkill.buildupExp;
-		return BaseCalc.GetBuildupSkillExp(a_exp, mat_info.level, dbVariableMast.instance.GetFloat("BUILDUP_SKILL_EXP_FACTOR", 0.0f));
+		return Earth.Asm.Method.Base.GetBuildupSkillExp(a_exp, mat_info.level, dbVariableMast.instance.GetFloat("BUILDUP_SKILL_EXP_FACTOR", 0.0f));
 	}
 
 

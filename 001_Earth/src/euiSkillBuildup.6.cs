@@ -63,11 +63,11 @@ public partial class euiSkillBuildup : euiBaseCommon
 		{
 			if (m_isSkillSet)
 			{
-				label.SetupAlphaCB(euiLadelFadeAnimControler.GetAlphaOne);
+				label.SetupAlphaCB(euiLadelFadeAnimControler.GetAlphaOne, null, null);
 			}
 			else if (icon.dispSetting.detailMode)
 			{
-				label.SetupAlphaCB(euiLadelFadeAnimControler.GetAlphaZero);
+				label.SetupAlphaCB(euiLadelFadeAnimControler.GetAlphaZero, null, null);
 			}
 			else
 			{

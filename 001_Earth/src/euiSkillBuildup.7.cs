@@ -77,6 +77,53 @@ public partial class euiSkillBuildup : euiBaseCommon
   }
 
   /// <summary>
+  /// スキル強化パラメータ表（行 A～C × タイトル・強化前・強化後）
+  /// </summary>
+  /// <param name="info">スキル</param>
+  /// <param name="beforeLv">強化前のレベル</param>
+  /// <param name="afterLv">強化後のレベル</param>
+  /// <returns>行 A は効果値（レベルで回数が変わるスキルは回数）、B は命中率、C はリキャスト。
+  /// タイトルが null の行は表示しない</returns>
+  private static string[,] GetSkillParamLabel(infoSkillOrb info, int beforeLv, int afterLv)
+  {
+    string[,] ret = new string[3, 3];
+    entityTriggerSkill skill = info.GetTriggerSkill();
+    if (skill == null || skill.GetSkillAction(0) == null)
+    {
+      return ret;
+    }
+
+    string label_atk_num, label_ct, label_hit_rate, label_v_rate, label_v_add;
+    GetSkillParamLabelMsgTitle(skill, 0, out label_atk_num, out label_ct, out label_hit_rate, out label_v_rate, out label_v_add);
+
+    // A: 回数が上がるスキルは回数、それ以外は効果値（％）
+    int count1 = skill.GetCountWithLevel(beforeLv);
+    int count2 = skill.GetCountWithLevel(afterLv);
+    if (count1 != count2)
+    {
+      GetSkillParamLabelMsgAtkNum(label_atk_num, count1, count2, out ret[0, 0], out ret[0, 1], out ret[0, 2]);
+    }
+    else
+    {
+      int rate1 = Mathf.RoundToInt(skill.GetValueRateWithLevel(0, beforeLv) * 100f);
+      int rate2 = Mathf.RoundToInt(skill.GetValueRateWithLevel(0, afterLv) * 100f);
+      GetSkillParamLabelMsg(label_v_rate, rate1, rate2, true, out ret[0, 0], out ret[0, 1], out ret[0, 2]);
+    }
+
+    // B: 命中率
+    int hit1 = Mathf.RoundToInt(skill.GetHitRateWithLevel(0, beforeLv));
+    int hit2 = Mathf.RoundToInt(skill.GetHitRateWithLevel(0, afterLv));
+    GetSkillParamLabelMsg(label_hit_rate, hit1, hit2, true, out ret[1, 0], out ret[1, 1], out ret[1, 2]);
+
+    // C: リキャスト（秒、切り捨て）
+    int ct1 = (int)skill.GetRecastTimeWithLevel(beforeLv);
+    int ct2 = (int)skill.GetRecastTimeWithLevel(afterLv);
+    GetSkillParamLabelMsgCT(label_ct, ct1, ct2, out ret[2, 0], out ret[2, 1], out ret[2, 2]);
+
+    return ret;
+  }
+
+  /// <summary>
   /// スキルパラメータ　参照テキストの取得
   /// </summary>
   /// <param name="skill">スキル</param>
@@ -172,6 +219,12 @@ public partial class euiSkillBuildup : euiBaseCommon
     public int level;
     public int param;
     public bool maxlv;
+    public int m_Param1;
+    public int m_Param2;
+    public int m_Param3;
+    public int m_Param4;
+    public int m_Param5;
+    public int m_phase;
   }
 
   /// <summary>
@@ -665,7 +718,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         yield return CoroutineMng.Start(WaitTime(1.5f));
         if (m_ui_Lvup != null)
         {
-          BaseObject.DispOff(m_ui_Lvup);
+          Earth.BaseUI.BaseObject.DispOff(m_ui_Lvup);
         }
       }
 
@@ -732,7 +785,7 @@ public partial class euiSkillBuildup : euiBaseCommon
       string[] animNames = new[] { "open" };
       int depth = 250;
       float scale = 1.0f;
-      BaseObject.Info info = new BaseObject.Info(popup,
+      Earth.BaseUI.BaseObject.Info info = new Earth.BaseUI.BaseObject.Info(popup,
            AB_LVUP_EFFECT,
            pos,
            scale,
@@ -740,14 +793,14 @@ public partial class euiSkillBuildup : euiBaseCommon
            animNames,
            depth,
            m_ui_Lvup);
-      m_ui_Lvup = BaseObject.Disp(info);
+      m_ui_Lvup = Earth.BaseUI.BaseObject.Disp(info);
     }
 
     private void DispOffLevelUp()
     {
       if (m_ui_Lvup != null && m_ui_Lvup.IsDisp())
       {
-        BaseObject.DispOff(m_ui_Lvup);
+        Earth.BaseUI.BaseObject.DispOff(m_ui_Lvup);
       }
     }
 
@@ -924,7 +977,7 @@ public partial class euiSkillBuildup : euiBaseCommon
       EarthUIButton.TouchAction cbBack,
       EarthUIButton.TouchAction cbWarningBuildup,
       EarthUIButton.TouchAction cbWarningBuildup2,
-      EarthUIButton.TouchAction cbNext)
+      EarthUIButton.TouchAction cbNext = null)
     {
       euiSkillBuildupPopup popupUI = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiSkillBuildupPopup>();
 

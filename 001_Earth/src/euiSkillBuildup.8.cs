@@ -1,9 +1,4 @@
 using UnityEngine;
-using Master = EarthDataTable.Master;
-using Filter = EarthDataTable.Filter;
-using Bucket = EarthDataTable.Bucket;
-using Pref = EarthDataTable.Pref;
-using Str = EarthDataTable.Str;
 
 public partial class euiSkillBuildup : euiBaseCommon
 {

@@ -13,6 +13,8 @@ public partial class euiSkillBuildup : euiBaseCommon
 	// 定数定義
 	//-------------------------------------------------------------------------
 	/// <summary> 状態 </summary>
+	// Second copy of STATE: the build uses the fuller one in euiSkillBuildup.8.cs (README, "Files left out").
+#if EARTH_SECOND_COPY
 	public enum STATE
 	{
 		/// <summary>
@@ -24,6 +26,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		INITIALIZED,
 		END,
 	}
+#endif
 
 	/// <summary>
 	/// The second argument to CreateCacheTransformData must be one of these bundle names for a
@@ -169,33 +172,10 @@ public partial class euiSkillBuildup : euiBaseCommon
 	};
 
 	/// <summary>
-	/// Callbacks are picked by array index, so an entry's position is its meaning. Inserting or
-	/// removing an entry shifts every later index. Entries 3 and 4 are null, so a caller must skip
-	/// null slots. SetDispTouch sits at both 1 and 2, and SetDispButton at both 6 and 12, so those
-	/// indices share one handler.
+	/// Callbacks are picked by array index: PreLoad fills one per panel STATE, and Refresh_UI skips
+	/// a null slot.
 	/// </summary>
-	public setDispCB[] setDispCBList = new setDispCB[]	// 各表示切替コールバック
-	{
-		SetDispListSkill       ,
-		SetDispTouch           ,
-		SetDispTouch           ,
-		null		           ,
-		null		           ,
-		SetDispCursor		   ,
-		SetDispButton		   ,
-		SetDispScrollBar	   ,
-		SetWarning             ,
-		SetBackBtnCall         ,
-		SetDispResult          ,
-		SetDispGoldFail        ,
-		SetDispButton          ,
-		SetBackBtnState        ,
-		SetDispListEquip       ,
-		SetDispListSkillEquip  ,
-		SetDispResultEffect	   ,
-		SetBuildDispContinueSkill,
-		SetBuildDispContinueSkillBak,
-	};
+	public setDispCB[] setDispCBList = new setDispCB[(int)STATE.MAX];	// 各表示切替コールバック
 
 	List<cacheTransform > m_cacheTransformList;
 

@@ -2,11 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Master = EarthDataTable.Master;
-using Filter = EarthDataTable.Filter;
-using Bucket = EarthDataTable.Bucket;
-using Pref = EarthDataTable.Pref;
-using Str = EarthDataTable.Str;
 
 public class euiSkillBuildupPopup : euiBaseCommon
 {
@@ -181,13 +176,13 @@ public class euiSkillBuildupPopup : euiBaseCommon
 	void SetupButtonEvent()
 	{
 		if(m_cbWarningBuildup != null)
-			euiButton.AddTouchEvent(m_go_Popup.transform, "Popup_TrainConfirm/Button_Break", EarthUIButton.Trigger.END, m_cbWarningBuildup);
+			euiButton.AddTouchEvent(m_go_Popup.transform, "Popup_TrainConfirm/Button_Break", EarthUIButton.Trigger.OnClick, m_cbWarningBuildup);
 		if(m_cbCompSelectMat != null)
-			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill", EarthUIButton.Trigger.END, m_cbCompSelectMat);
+			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill", EarthUIButton.Trigger.OnClick, m_cbCompSelectMat);
 		if(m_cbCompChangeBaseEquip != null)
-			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon", EarthUIButton.Trigger.END, m_cbCompChangeBaseEquip);
+			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon", EarthUIButton.Trigger.OnClick, m_cbCompChangeBaseEquip);
 		if(m_cbCompReturnBase != null) {
-			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back", EarthUIButton.Trigger.END, m_cbCompReturnBase);
+			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back", EarthUIButton.Trigger.OnClick, m_cbCompReturnBase);
 			euiButton.SetBackButton(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back");
 			uiUtil.SetLabelMsg(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Button_Back/Ok_Label", "SYS_BTN_RETURN_BASE");
 		}
@@ -195,18 +190,18 @@ public class euiSkillBuildupPopup : euiBaseCommon
 		// Back falls back to closing this scene when the owner gave no handler. The same handler
 		// also serves the confirm button of the first popup.
 		if (m_cbBack == null) m_cbBack = new EarthUIButton.TouchAction(OnTouchBack);
-		euiButton.AddTouchEvent(m_go_Popup.transform, "Popup_TrainConfirm/Button_Back", EarthUIButton.Trigger.END, m_cbBack);
+		euiButton.AddTouchEvent(m_go_Popup.transform, "Popup_TrainConfirm/Button_Back", EarthUIButton.Trigger.OnClick, m_cbBack);
 		euiButton.SetBackButton(m_go_Popup.transform, "Popup_TrainConfirm/Button_Back");
-		euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Button_Confirm", EarthUIButton.Trigger.END, m_cbBack);
+		euiButton.AddTouchEvent(m_go_Popup.transform, "Alchemy_Popup_Offset/Button_Confirm", EarthUIButton.Trigger.OnClick, m_cbBack);
 		euiButton.SetBackButton(m_go_Popup.transform, "Alchemy_Popup_Offset/Button_Back");
 
 		// Next always gets a default that only records the touch. The owner polls IsTouch and
 		// clears it with ResetTouch.
 		if (m_cbNext == null) m_cbNext = new EarthUIButton.TouchAction(OnTouchNext);
 		if(m_cbSkip != null)
-			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Skip", EarthUIButton.Trigger.END, m_cbSkip);
+			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Skip", EarthUIButton.Trigger.OnClick, m_cbSkip);
 		if (m_cbNext != null)
-			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Next", EarthUIButton.Trigger.END, m_cbNext);
+			euiButton.AddTouchEvent(m_go_PopupComp.transform, "Offset/Popup_TrainFinish/Btn_Next", EarthUIButton.Trigger.OnClick, m_cbNext);
 		if(m_cbWarningBuildup2 != null)
 			euiButton.AddTouchEvent(m_go_Popup2.transform, "Alchemy_Popup_Offset/Popup_Warning/Button_Confirm", m_cbWarningBuildup2);
 		if(m_cbBack != null) {
@@ -244,7 +239,7 @@ public class euiSkillBuildupPopup : euiBaseCommon
 	public override IEnumerator UIOpen(bool notFadeOut = false)
 	{
 		Play = true;
-		while (State == BASE_UI_STATE.DESTROY) yield return null;
+		while (State == BASE_UI_STATE.NONE) yield return null;
 		if (FadeValue != 1) SingletonMonoBehaviour<nguiMng>.instance.FadeOut(this, FadeValue);
 		if (!Resources.IsLoadCompleted()) yield return Resources.WaitLoad();
 		State = BASE_UI_STATE.LOAD;

@@ -477,7 +477,7 @@ public class euiSkillDetail : euiScene
 		EarthUISprite earthUISprite2 = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Frame");
 		m_labelExpGauge = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Num Label");
 		m_expGauge.Init(transform, earthUISprite, earthUISprite2);
-		m_expGauge.InitLabel(m_labelExpGauge, isVisible: true);
+		m_expGauge.InitLabel(m_labelExpGauge, true);
 	}
 
 	/// <summary>
@@ -541,7 +541,7 @@ public class euiSkillDetail : euiScene
 				flag = true;
 			}
 		}
-		else if (m_euiListBook != null && m_skillId != null && m_euiListBook.GetNextId(m_skillId) != null)
+		else if (m_euiListBook != null && m_skillId != null && m_euiListBook.GetNextId(m_skillId, true) != null)
 		{
 			flag = true;
 		}
@@ -646,12 +646,12 @@ public class euiSkillDetail : euiScene
 		// run past the table.
 		if (i >= num)
 		{
-			m_expGauge.SetValue(1, anim: false);
+			m_expGauge.SetValue(1, false);
 			euiLayoutBase.SetLabelText(m_labelExpGauge, "[00e000]MAX");
 		}
 		else
 		{
-			m_expGauge.SetValue(val, anim: false, val2);
+			m_expGauge.SetValue(val, false, val2);
 		}
 		// The message tags are set to the displayed level before the _INFO text is fetched, so
 		// that text reflects this level.
@@ -825,7 +825,7 @@ public class euiSkillDetail : euiScene
 		}
 		if (m_equipInfo != null)
 		{
-			m_euiIcon2.UpdateIconPanel(m_equipInfo.mEquipment.id, anim: false);
+			m_euiIcon2.UpdateIconPanel(m_equipInfo.mEquipment.id, true);
 		}
 	}
 
@@ -989,7 +989,7 @@ public class euiSkillDetail : euiScene
 		}
 		// Touch is disabled for the whole transition and re-enabled when an open animation
 		// finishes.
-		SetEnabledColliders(active: false);
+		SetEnabledColliders(false);
 		if (m_euiIcon != null)
 		{
 			m_euiIcon.DispOff();
@@ -1083,7 +1083,7 @@ public class euiSkillDetail : euiScene
 	{
 		if (tag == "open" || tag == "open2" || tag == "open3")
 		{
-			SetEnabledColliders(active: true);
+			SetEnabledColliders(true);
 			ResetPlayVisible();
 		}
 		if (tag == "close2")
@@ -1137,11 +1137,11 @@ public class euiSkillDetail : euiScene
 		string text = null;
 		if (m_euiList != null)
 		{
-			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, isNext: false);
+			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, false);
 		}
 		else if (m_euiListBook != null)
 		{
-			text = m_euiListBook.GetNextId(ref m_index, isNext: false);
+			text = m_euiListBook.GetNextId(ref m_index, false);
 		}
 		if (text != null || infoSkillOrb != null)
 		{
@@ -1168,11 +1168,11 @@ public class euiSkillDetail : euiScene
 		string text = null;
 		if (m_euiList != null)
 		{
-			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, isNext: true);
+			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, true);
 		}
 		else if (m_euiListBook != null)
 		{
-			text = m_euiListBook.GetNextId(ref m_index);
+			text = m_euiListBook.GetNextId(ref m_index, true);
 		}
 		if (text != null || infoSkillOrb != null)
 		{

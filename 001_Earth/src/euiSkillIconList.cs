@@ -991,7 +991,7 @@ public class euiSkillIconList : euiScene
 	//--- 次のアイテムと入れ替え ---//
 	
 	/// <summary>指定操作の次のアイテムを取得する</summary>
-	public infoSkillOrb GetNextItem(eSKILL_CATEGORY cate, long id, bool plusIndex)
+	public infoSkillOrb GetNextItem(eSKILL_CATEGORY cate, long id, bool plusIndex = true)
 	{
 		if (null == m_dispIdList) { return null; }
 		if (null == m_dispIdListDic) { return null; }

@@ -1,4 +1,3 @@
-using Definitions;
 using UnityEngine;
 using System.Collections;
 

@@ -8,7 +8,8 @@ public enum eMAINTENANCE{
 	MAINTENANCE = 2,
 	END_MAINTENANCE = 3,
 	END = 4 ,
-	NONE = 5
+	NONE = 5,
+	Max
 }
 
 public class euiTopInfomationMsg : euiScene {

@@ -772,7 +772,7 @@ public class euiTopStatus : euiScene
 
 		EarthUISprite		sprite			= trans.GetComponent<EarthUISprite>();		if(sprite == null)	{	pos = Vector2.zero;		return;	}
 
-		pos = uiUtil.GetPointPos(sprite, uiUtil.Point.MIDDLE);
+		pos = uiUtil.GetPointPos(sprite, uiUtil.Point.Center);
 	}
 
 	public Vector2	GetGoldIconPos()	{	Vector2	v = new Vector2(m_goldIconPos.x, m_goldIconPos.y);	return	v;	}		// ゴールドアイコンの座標

@@ -1,11 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Master = EarthDataTable.Master;
-using Filter = EarthDataTable.Filter;
-using Bucket = EarthDataTable.Bucket;
-using Pref = EarthDataTable.Pref;
-using Str = EarthDataTable.Str;
 //---------------------------------------------------
 
 public class euiTradePoint : euiBaseCommon {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Master;
-using Marathon;
 
 public class euiTradePointList : euiBaseCommon
 {
@@ -352,8 +350,8 @@ public class euiTradePointList : euiBaseCommon
 
 		// 表示.
 		uiUtil.SetActive(trans, true);
-		euiButton.AddTouchEvent(trans, TouchObj, EarthUIButton.Trigger.Click, OnTouchIcon);
-		euiButton.AddTouchEvent(trans, TouchObj, EarthUIButton.Trigger.LongTouch, OnTouchIconLong);
+		euiButton.AddTouchEvent(trans, TouchObj, EarthUIButton.Trigger.OnClick, OnTouchIcon);
+		euiButton.AddTouchEvent(trans, TouchObj, EarthUIButton.Trigger.OnLongPress, OnTouchIconLong);
 		
 		// ラベルの情報を更新.
 		uiUtil.SetLabelMsg(trans, LabelTradeExplain, Earth.Item.GetTextMsgId(m_allItemList[index-1].itemId));

@@ -261,8 +261,8 @@ public class euiTradePointPopup : euiBaseCommon {
         euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Minus", EarthUIButton.Trigger.OnRelease, OnTouchNumMinus);
         euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Plus", EarthUIButton.Trigger.OnLongPress, OnTouchNumPlusLong);
         euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Minus", EarthUIButton.Trigger.OnLongPress, OnTouchNumMinusLong);
-        euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Plus", EarthUIButton.Trigger.OnLongPressRelease, OnTouchNumResetTime);
-        euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Minus", EarthUIButton.Trigger.OnLongPressRelease, OnTouchNumResetTime);
+        euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Plus", EarthUIButton.Trigger.OnRelease, OnTouchNumResetTime);
+        euiButton.AddTouchEvent(m_num.obj.transform, "Popup_SlotError/Btn_Minus", EarthUIButton.Trigger.OnRelease, OnTouchNumResetTime);
         m_num.sprBtnP   = euiLayoutBase.FindComponent<EarthUISprite>(m_num.obj.transform, "Popup_SlotError/Btn_Plus");
         m_num.sprBtnM   = euiLayoutBase.FindComponent<EarthUISprite>(m_num.obj.transform, "Popup_SlotError/Btn_Minus");
         m_num.boxBtnP   = m_num.sprBtnP.GetComponent<BoxCollider>();

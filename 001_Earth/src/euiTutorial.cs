@@ -136,7 +136,7 @@ public class euiTutorial : euiScene
             // The normal window is anchored to the top-left corner and scaled to the screen; the
             // later Y placement only changes localPosition.
             m_normal.transform.localScale = Vector3.one * uiUtil.screenScale;
-            m_normal.transform.localPosition = uiUtil.GetScreenPos(uiUtil.Point.LEFT_TOP);
+            m_normal.transform.localPosition = uiUtil.GetScreenPos(uiUtil.Point.TopLeft);
 
             // アニメ設定
             uiUtil.InitAnim(m_normal.transform, new string[] { "idle_out", "open", "close" });
@@ -461,7 +461,7 @@ public class euiTutorial : euiScene
             Transform chara = m_normal.transform.FindChild(PathChara);
             if (chara != null)
             {
-                return uiUtil.GetPointPos(chara, uiUtil.Point.CENTER_BOTTOM);
+                return uiUtil.GetPointPos(chara, uiUtil.Point.Bottom);
             }
         }
         // Vector3.zero is returned when the normal window or its character image is missing.
@@ -478,7 +478,7 @@ public class euiTutorial : euiScene
             Transform chara = m_normal.transform.FindChild(PathChara);
             if (chara != null)
             {
-                Vector3 result = uiUtil.GetPointPos(chara, uiUtil.Point.CENTER_BOTTOM);
+                Vector3 result = uiUtil.GetPointPos(chara, uiUtil.Point.Bottom);
                 EarthUISprite widget = ((chara.GetComponent<EarthUISprite>()));
                 if (widget != null)
                 {

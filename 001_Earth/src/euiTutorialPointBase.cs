@@ -343,7 +343,7 @@ public abstract class euiTutorialPointBase : euiScene
 			}
 			else
 			{
-				pos = spr == null ? uiUtil.GetScreenPos( trans ) : uiUtil.GetPointPos( spr, uiUtil.Point.CENTER );
+				pos = spr == null ? uiUtil.GetScreenPos( trans ) : uiUtil.GetPointPos( spr, uiUtil.Point.Center );
 				// A sprite without a draw call counts as alpha 0, so the marker hides until it is
 				// drawn.
 				alpha = spr == null ? 1f : spr.drawCall != null ? spr.finalAlpha : 0;

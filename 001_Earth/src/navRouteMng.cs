@@ -202,6 +202,12 @@ public class navRouteMng : SingletonMonoBehaviour<navRouteMng> {
 		return scriptPool[obj.id];
 	}
 
+	public nav.navPathScript GetScript(string objectId) {
+		nav.navPathScript script = null;
+		scriptPool.TryGetValue(objectId, out script);
+		return script;
+	}
+
 	/// <summary>
 	/// A script whose target has routepathid 0 has lost its path; it is dropped from the pool after
 	/// the loop rather than during it.

@@ -345,7 +345,7 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 
 	private IEnumerator UpdateLoad()
 	{
-		nguiLoaderBase infoLoader = nguiResourceMng.instance.Load("uiinfo_sprite", eUIResType.TEXT, 10);
+		nguiLoaderBase infoLoader = nguiResourceMng.instance.Load("uiinfo_sprite", eUIResType.InfoSprite, 10);
 		while(infoLoader != null) {
 			if(infoLoader.isLoaded) {
 				if(infoLoader.isSuccess) {
@@ -387,8 +387,8 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 		if(m_font == null) 
 		{
 			m_font = new nguiLoaderBase[2];
-			m_font[0] = nguiResourceMng.instance.Load(Earth.FontName.Get(eFontDynamic.bold), eUIResType.FONT, preLoadPri);
-			m_font[1] = nguiResourceMng.instance.Load(Earth.FontName.Get(eFontDynamic.normal), eUIResType.FONT, preLoadPri);
+			m_font[0] = nguiResourceMng.instance.Load(Earth.FontName.Get(eFontDynamic.bold), eUIResType.Font, preLoadPri);
+			m_font[1] = nguiResourceMng.instance.Load(Earth.FontName.Get(eFontDynamic.normal), eUIResType.Font, preLoadPri);
 
 			while(!m_font[0].isLoaded) { yield return null; }
 			while(!m_font[1].isLoaded) { yield return null; }
@@ -1051,7 +1051,7 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 			m_canTouch = tempCT;
 
 			if(m_uiCameras != null) {
-				bool useTouch = tempCT ? (SystemUtil.IsOS(eOSKind.IOS) || SystemUtil.IsOS(eOSKind.ANDROID)) : false;
+				bool useTouch = tempCT ? (SystemUtil.IsOS(eOSKind.iPhone) || SystemUtil.IsOS(eOSKind.Android)) : false;
 				bool useMouse = tempCT ? (!useTouch) : false;
 				foreach(UICamera uiCam in m_uiCameras) {
 					if(uiCam != null) {

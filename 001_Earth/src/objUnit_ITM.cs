@@ -64,7 +64,7 @@ public class objUnit_ITM : objUnitExtension
 		var itemCategoryGSub = dbItem.instance.GetItemCategorySub (m_map.param_str1);
 		var returnMat = new ReturnValue<Material> ();
 
-		yield return StartCoroutine (uiUtil.LoadSpriteMaterial (returnMat, m_map.param_str1, 10, EarthUIWidget.eRenderType.ADD));
+		yield return StartCoroutine (uiUtil.LoadSpriteMaterial (returnMat, m_map.param_str1, 10, EarthUIWidget.eRenderType.Add));
 		iconMat = returnMat.output;
 
 		// アイコン画像自体もアドバンス画像なので
@@ -124,7 +124,7 @@ public class objUnit_ITM : objUnitExtension
 		}
 
 		// Billboard
-		gameObject.AddComponent<Billboard> ();
+		gameObject.AddComponent<BillboardParts> ();
 
 		var isDelete = false;
 		

@@ -43,7 +43,7 @@ public class objUnit_kirakiraRandom : objUnitExtension
 		entityObjScale scale = SingletonMonoBehaviour<dbObjScale>.instance.Get("kirakira");
 		while (isEnable() && m_touch == false)
 		{
-			while (isEnable() && SingletonMonoBehaviour<Switcher>.instance.nowMode != SWITCH_MODE.FIELD)
+			while (isEnable() && SingletonMonoBehaviour<Switcher>.instance.nowMode != Switcher.Mode.Field)
 			{
 				yield return null;
 			}
@@ -195,7 +195,7 @@ public class objUnit_kirakiraRandom : objUnitExtension
 	/// </summary>
 	override public void touchReaction()
 	{
-		if (Glue.Quest.GetProgress(SingletonMonoBehaviour<dbVariableMast>.instance.GetString("KIRAKIRA_ENABLE_QUESTID")) < QuestManager.QuestState.COMPLETE)
+		if (Glue.Quest.GetProgress(SingletonMonoBehaviour<dbVariableMast>.instance.GetString("KIRAKIRA_ENABLE_QUESTID")) < (int)eQUEST_PROGRESS.COMPLETE)
 		{
 			return;
 		}

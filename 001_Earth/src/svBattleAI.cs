@@ -1,4 +1,3 @@
-using DragonsDogma;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

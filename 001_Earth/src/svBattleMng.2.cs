@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using GAMEDEFINE = DB.EARTH_DATA_INFO;
 
 // 戦闘管理クラス
 public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>

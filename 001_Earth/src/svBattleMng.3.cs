@@ -81,7 +81,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 			}
 			
 			// カウンター予約
-			if(ene.statusMng.IsStatusParam(eSTATUS_CHANGE_KIND.DEATH))
+			if(ene.statusMng.IsStatusParam((int)eSTATUS_CHANGE_KIND.DEATH))
 			{
 				// A target under a DEATH status parameter takes no damage and instead reserves a
 				// counter. The zero damage also clears the combo count shown below.
@@ -244,7 +244,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				damage = EarthUtil.RoundToInt(damage * def_rate);
 								
 				// カウンター予約
-				if(ene.statusMng.IsStatusParam(eSTATUS_CHANGE_KIND.DEATH))
+				if(ene.statusMng.IsStatusParam((int)eSTATUS_CHANGE_KIND.DEATH))
 				{
 					ene.doCounter = true;
 					damage = 0;
@@ -611,9 +611,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					StatusAddition origin = ene.statusMng.GetStatusChangeData(stAdd.id);
 					// 値が存在し、アクショングループが合致し、どちらかというと有効なときのみ反映
 					if( origin!=null && skill.actionGroup == origin.entity.etcValue && origin.entity.IsParam(eSTATUS_CHANGE_KIND.EFFECTIVE) ){
-						damage = damage.MulFToInt(origin.GetValueRate());
+						damage = EarthUtil.MulFToInt(damage, origin.GetValueRate());
 						// レートの差を足して
-						addHeal += origin.GetValueAdd().CeilToInt();
+						addHeal += EarthUtil.CeilToInt(origin.GetValueAdd());
 					}
 				});
 				
@@ -718,7 +718,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				timespan = timespan + TimeSpan.FromSeconds(GAMEDEFINE.TIME_ADDSTATUS*speed);
 					
 				// 蘇生効果
-				int damage = ene.GetParam(eWORK_PARAM.MAXHP).MulFToInt(skill.GetValueRateWithLevel(actionNo, skillLv)) + skill.GetValueAddWithLevel(actionNo, skillLv).CeilToInt();
+				int damage = EarthUtil.MulFToInt(ene.GetParam(eWORK_PARAM.MAXHP), skill.GetValueRateWithLevel(actionNo, skillLv)) + EarthUtil.CeilToInt(skill.GetValueAddWithLevel(actionNo, skillLv));
 				CreateResurrectionCommand(ene.battle_index, ref timespan,speed,ref request,damage);
 				
 				return true;

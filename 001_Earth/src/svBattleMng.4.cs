@@ -141,7 +141,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 			if(hit)
 			{
 				// 追加される状態異常セット.
-				CreateAddStatusCommand(actionID:skill.id, statusID:action.statusId, valuePow:(int)action.valueAdd, own:own, ene:ene, timespan:ref timespan, speed:speed, request:ref request);
+				CreateAddStatusCommand(skill.id, action.statusId, (int)action.valueAdd, own, ene, ref timespan, speed, ref request);
 			}
 			// ミスステータスを出す.
 			else if (actionNo == 0 && action.drawMiss == 1)
@@ -169,7 +169,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 
 				// 作用率0.1なら最大HPの10％復活。
 				int healAdd = EarthUtil.MulFToInt(ene.GetParam(eWORK_PARAM.MAXHP), skill.GetValueRateWithLevel(actionNo, skillLv)) + EarthUtil.CeilToInt(skill.GetValueAddWithLevel(actionNo, skillLv));
-				CreateResurrectionCommand(ene.battle_index, ref timespan, speed, ref request, healAdd:healAdd);
+				CreateResurrectionCommand(ene.battle_index, ref timespan, speed, ref request, healAdd);
 				// Revival returns early. For a living target the method returns false and does
 				// nothing besides an optional Miss.
 				return true;
@@ -301,7 +301,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 		if (action.content == eSKILL_CONTENT.actValueSum)
 		{
 			damage = svBattleMngCore.calc_damage_fix(own.actValueSum, own.pmgc_rate, own.pmgc_add);
-			CreateAddDamageCommand(damage, ene.combo.GetComboCount(), own, ene, ref timespan, speed, ref request, skill, actionNo, hitTarget: 0);
+			CreateAddDamageCommand(damage, ene.combo.GetComboCount(), own, ene, ref timespan, speed, ref request, skill, actionNo, 0);
 		}
 		else
 		{
@@ -724,7 +724,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 		SubResumeParty resume = SubResumeParty.instance;
 
 		// 打ち込みポイントを戦闘中に設定
-		if (resume.battleTiming == SubResumeParty.Timing.None)
+		if (resume.battleTiming == SubResumeParty.Timing.BeforeBattle)
 		{
 			resume.battleTiming = SubResumeParty.Timing.PlayingBattle;
 		}

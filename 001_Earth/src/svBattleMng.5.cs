@@ -537,6 +537,206 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 		return result;
 	}
 
+	/// イベント発動コマンドを作成する
+	public SubBattleTurn CreateEventCommandTurn( TimeSpan timespan, string eventName )
+	{
+		// The same entry the appear step logs for an opening event: the enemy field plays the
+		// named event.
+		return new SubBattleTurn( timespan, SubBattleTurn.eCommand.BattleEvent, eBATTLE_INDEX.ENEMYFIELD, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, eBATTLE_INDEX.ENEMYFIELD, 0, 0, 0, 0, eventName );
+	}
+
+	/// イベント発動コマンドをログに積む
+	public void CreateEventCommand( svBattleMng.paramRequestBattle request, TimeSpan timespan, string eventName )
+	{
+		GetLogBattle().Add( request.logid, CreateEventCommandTurn( timespan, eventName ) );
+	}
+
+	/// マルチ：親機から届いたターン切り替え
+	public void TurnChangeCommand( svBattleMng.paramRequestBattle request, TimeSpan timespan, int turnFlag, int turnCount )
+	{
+		// The host logs its own turn changes and surprise while it runs the battle, so only
+		// guests take them from the host's message.
+		if ( SingletonMonoBehaviour<SubPartyMng>.instance.connect.IsParent() ) {
+			return;
+		}
+
+		localTurn = turnCount;
+		oldTurn = localTurn;
+
+		// 1: プレイヤー先制 -1: エネミー先制 0: 通常のターン切り替え
+		if ( turnFlag > 0 ) {
+			firstAttackKind = 1;
+			for ( int i = 4; i <= 7; ++i ) {
+				if ( state[i] != null ) {
+					state[i].wait_turn = 1;
+				}
+			}
+			GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.FirstAttack, eBATTLE_INDEX.FRIEND_0, eBATTLE_TARGET.MYSELF, eBATTLE_SIDE.FRONTEND, eBATTLE_INDEX.ENEMYFIELD, 0, partyMsgKind, 0, 0, null ) );
+			timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_PLAYER_FASTATTACK );
+		}
+		else if ( turnFlag < 0 ) {
+			firstAttackKind = -1;
+			for ( int i = 0; i <= 3; ++i ) {
+				if ( state[i] != null ) {
+					state[i].wait_turn = 1;
+				}
+			}
+			GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.FirstAttack, eBATTLE_INDEX.ENEMYFIELD, eBATTLE_TARGET.MYSELF, eBATTLE_SIDE.ENEMY, eBATTLE_INDEX.FRIEND_0 ) );
+			timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ENEMY_FASTATTACK );
+		}
+		else {
+			firstAttackKind = 0;
+			GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.TurnChange, friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index, localTurn + 1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK" ) );
+			timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_TURN_CHANGE );
+			GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.TurnChangeEnd, friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index, localTurn + 1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK" ) );
+		}
+	}
+
+	/// 敵ワークを別のモンスターで作り直す(メタモルフォーゼ)
+	public void RemakeEnemyWork( int num, string id )
+	{
+		workObject old = enemyWork[num];
+		entityMonster mon_entity = SingletonMonoBehaviour<dbMonster>.instance.Get( id );
+
+		enemy[num] = new workObject( (eBATTLE_INDEX)( (int)eBATTLE_INDEX.ENEMY1 + num ), mon_entity );
+		enemyWorkBase[num] = new workObject();
+		CloneWorkObject( out this.enemyWorkBase[num], enemy[num] );
+
+		enemyWork[num] = enemy[num];
+		enemyWork[num].baseParam = enemyWorkBase[num];
+		state[num + 4] = enemyWork[num];
+
+		// The new form takes the old one's place in the action order, so it acts when the old one
+		// would have.
+		for ( int index = 0; index < order.Length; index++ ) {
+			if ( old != null && order[index] == old ) {
+				order[index] = enemyWork[num];
+			}
+		}
+	}
+
+	/// 表示形態変更コマンドを作成する
+	void CreateMetamoCommand( workObject work, ref TimeSpan timespan, float speed, ref svBattleMng.paramRequestBattle request )
+	{
+		// An enemy's work name is its monster id; a monster without a next form does not change.
+		entityMonster mon_entity = SingletonMonoBehaviour<dbMonster>.instance.Get( work.name );
+		if ( mon_entity == null || string.IsNullOrEmpty( mon_entity.metamoMonsterId ) ) {
+			return;
+		}
+		string metamoId = mon_entity.metamoMonsterId;
+
+		RemakeEnemyWork( (int)work.battle_index - (int)eBATTLE_INDEX.ENEMY1, metamoId );
+
+		GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.Metamo, work.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, work.battle_index, 0, 0, 0, 0, metamoId ) );
+		timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
+	}
+
+	/// 行動順を算出する
+	int CalcOrder()
+	{
+		// Every slot is ranked by its current agility; ComparerWorkObjectOrder puts the highest
+		// first and empty slots ahead of all units, which GetNextUnitIndex skips.
+		for ( int index = 0; index < this.state.Length; index++ ) {
+			this.order[index] = this.state[index];
+			if ( this.state[index] != null ) {
+				this.state[index].order_point = this.state[index].GetParam( eWORK_PARAM.AGI );
+			}
+		}
+		Array.Sort( this.order, new ComparerWorkObjectOrder() );
+		return 0;
+	}
+
+	/// 行動者の選択
+	workObject SelectActor( bool isCutting, int cuttingUnitNo, int cuttingSkillLv, int actionOrder )
+	{
+		// A trump card names its own user and level; otherwise the unit at this place in the order
+		// acts.
+		if ( isCutting ) {
+			skillLv = cuttingSkillLv;
+			if ( cuttingUnitNo < 0 || this.state.Length <= cuttingUnitNo ) {
+				return null;
+			}
+			return this.state[cuttingUnitNo];
+		}
+		if ( actionOrder < 0 || this.order.Length <= actionOrder ) {
+			return null;
+		}
+		return this.order[actionOrder];
+	}
+
+	/// ターゲットの選択
+	workObject SelectTarget( List<infoItem> baggageItems, ref int cuttingTargetUnitNo, int lockonOrder )
+	{
+		friendList.Clear();
+		enemyList.Clear();
+		for ( int i = 0; i < friendWork.Length; i++ ) {
+			if ( friendWork[i] != null ) {
+				friendList.Add( friendWork[i] );
+			}
+		}
+		for ( int i = 0; i < enemyWork.Length; i++ ) {
+			if ( enemyWork[i] != null ) {
+				enemyList.Add( enemyWork[i] );
+			}
+		}
+
+		// The actor's AI picks the target and the skill together; SelectSkill reads the skill from
+		// ioData afterwards. Only allies may use the baggage items.
+		aiMng.ioData.Init();
+		aiMng.ioData.skills = own.ownSkillId;
+		if ( !own.isEnemy ) {
+			aiMng.ioData.baggageItems = baggageItems;
+			aiMng.CalcAI( own, own.ownAI[0], friendList, enemyList, aiMng.ioData );
+		}
+		else {
+			aiMng.CalcAI( own, own.ownAI[0], enemyList, friendList, aiMng.ioData );
+		}
+
+		workObject target = aiMng.ioData.target;
+
+		// 索敵：ロックオン中の敵がいれば、敵を狙う行動はその敵へ向ける
+		if ( !own.isEnemy && target != null && IsOpponent( own, target )
+			&& 0 <= lockonOrder && lockonOrder < this.state.Length
+			&& CanTarget( this.state[lockonOrder] ) && IsOpponent( own, this.state[lockonOrder] ) ) {
+			target = this.state[lockonOrder];
+		}
+
+		if ( target == null ) {
+			target = own;
+		}
+		return target;
+	}
+
+	/// スキルの選択
+	string SelectSkill( svBattleMng.paramRequestBattle request, ref TimeSpan timespan, string cuttingSkillId, bool isCutting, int cuttingSkillLv )
+	{
+		string skillId;
+		if ( isCutting ) {
+			skillId = cuttingSkillId;
+			skillLv = cuttingSkillLv;
+		}
+		else {
+			// The AI's choice from SelectTarget; without one the unit uses its default attack.
+			skillId = aiMng.ioData.id;
+			if ( string.IsNullOrEmpty( skillId ) ) {
+				skillId = own.defaultAtkSkill;
+			}
+		}
+
+		// マルチの親機は選んだ行動を送信データに積む
+		if ( SingletonMonoBehaviour<SubPartyMng>.instance.connect.IsMulti()
+			&& SingletonMonoBehaviour<SubPartyMng>.instance.connect.IsParent() && !isReceive ) {
+			SubConnect.ConnectData send = SingletonMonoBehaviour<SubPartyMng>.instance.connect.sendData;
+			send.skill = skillId;
+			send.level = skillLv;
+			send.isCutting = isCutting;
+			// Every device reseeds with this before it plays the action, so all of them roll the
+			// same numbers.
+			send.seed = UnityEngine.Random.Range( 0, int.MaxValue );
+		}
+		return skillId;
+	}
+
 	public void Clear()
 	{
 		// ポインタクリア
@@ -621,8 +821,8 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 									string eventid = null) {
 			this.logid = logid;
 			this.friend = friend;
-			this.enemyid = new string[GAMEDEFINE.PARTY_MEMBERMAX];
-			this.enemyGauge = new int[GAMEDEFINE.PARTY_MEMBERMAX];
+			this.enemyid = new string[GAMEDEFINE.PARTY_MEMBER_MAX];
+			this.enemyGauge = new int[GAMEDEFINE.PARTY_MEMBER_MAX];
 
 			// Exactly four enemy ids are copied, so p_enemyid needs at least four entries even
 			// when enemyCount is lower.

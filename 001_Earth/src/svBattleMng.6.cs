@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using BattleStateMachineInternal;
 
 public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 	public enum eBATTLE_EXCEC_MODE : int {
@@ -31,6 +30,11 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 	}
 
 	private sealed partial class apc {
+		internal svBattleMng lnq;
+		internal paramRequestBattle request;
+		internal TimeSpan timespan;
+		internal float speed;
+
 		internal void lnr(StatusAddition stAdd, int p_kind) {
 			// Row 1 of statusMsg holds enemy-side messages and row 0 the rest.
 			int i = lnq.own.isEnemy ? 1 : 0;

@@ -1,21 +1,12 @@
 using UnityEngine;
 using System;											// TimeSpanの利用
 using System.Collections.Generic;						// Listの利用
-using Message;
 
 /* 戦闘進行管理クラス */
 #region BattleMng
 
 /* Rルール：　計算用の型はfloat？、表示用の型はint？ */
 public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
-	public enum eBattleScriptFlag {
-		IsOutMsg = 0,		// メッセージ画面が常時出力
-		IsCostOrbUsed = 1,	// 消費オーブが実際に消費された
-		IsResumedSubMng = 2,// 一度戦闘が終了しサブ戦闘エンジンに引継ぎを行ったかどうか
-
-		Max,
-	};
-
 	/* 戦闘サーバレスポンス用の構造体定義 */
 	#region paramResponseBattle
 
@@ -271,8 +262,8 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 
 	/* カートリッジ使用に必要なスクリプトフラグクリア */
 	public void ClearScriptFlag() {
-		// The count of 5 is fixed and must match the size of scriptFlag. eBattleScriptFlag uses
-		// only the first three slots.
+		// The count of 5 is fixed and must match the size of scriptFlag, one slot per
+		// eBattleScriptFlag.
 		for(int i = 0; i < 5; i++) {
 			scriptFlag[i] = false;
 		}
@@ -717,7 +708,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 		for(int loopCount = 0; loopCount < skill.GetCountWithLevel(skillLv) + atkCount; loopCount++) {
 			int actionIndex = 0;
 			entityTriggerSkillAction skillAction = skill.GetSkillAction(actionIndex);
-			if(skillAction.content == eSKILL_ACT_TYPE.none) {
+			if(skillAction.content == eSKILL_CONTENT.none) {
 				continue;
 			}
 
@@ -807,7 +798,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 						entityTriggerSkillAction actionData = skill.GetSkillAction(actionIndex + 1);
 						// A follow-up action runs only after the first action has landed. If the
 						// next action is none, the code goes on to the next target.
-						if(actionData.content == eSKILL_ACT_TYPE.none) {
+						if(actionData.content == eSKILL_CONTENT.none) {
 							continue;
 						}
 						List<workObject> targets2;
@@ -850,7 +841,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 		// list for any action whose timing does not match.
 		for(int actionIndex = 0; actionIndex < 2; actionIndex++) {
 			entityTriggerSkillAction skillAction = skill.GetSkillAction(actionIndex);
-			if(skillAction.content == eSKILL_ACT_TYPE.none) {
+			if(skillAction.content == eSKILL_CONTENT.none) {
 				continue;
 			}
 			List<workObject> targetList2 = GetTargetList(skill, skillLv, skillAction, own, ene, teams, enemys, 1);

@@ -869,7 +869,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 						for (int i=0; i<counterStack.Count; ++i)
 						{
 							var work = counterStack[i];
-							entityTriggerSkill defaultAtkSKill = work.defaultAtkSkill;
+							string defaultAtkSKill = work.defaultAtkSkill;
 							var user = own;
 							
 							// The last two arguments give the counter unit's side and the original

@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Earth.Server;
-using Earth.Browser;
-using Earth.GameAccess;
 using Earth.Multi;
 
 /// <summary>

@@ -615,7 +615,7 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 		entityEquipment[] entity = new entityEquipment[item_id.Length];
 		// Head, upper and lower models are picked by sex prefix, while weapon and shield use the
 		// ID from GetEquipmentID.
-		string prefix = ((info.sex == (int)eSexType.boy) ? "plb_" : "plg_");
+		string prefix = ((info.sex == (int)eSEX.MALE) ? "plb_" : "plg_");
 		for (int i = 0; i < item_id.Length; i++)
 		{
 			id[i] = AvatarUtil.GetEquipmentID(item_id[i]);

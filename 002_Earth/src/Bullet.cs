@@ -3,7 +3,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.UI;
 
 
 /// <summary>
@@ -104,7 +103,7 @@ public class Bullet : ObjectBase
 	/// Desc変更チェック
 	///  - Updateして、DescのIndexが先送りされたタイミングで、Indexを返す
 	/// </summary>
-	public bool CheckChangeDesc( out int outputDescIdx )
+	public bool CheckChangeDesc( ref int outputDescIdx )
 	{
 		outputDescIdx = -1;
 

@@ -15,7 +15,7 @@ public class EarthUIEventListener : MonoBehaviour
     {
         if (base.enabled)
         {
-            this.Send((!isOver ? EarthUIButton.Trigger.OnHoverOut : EarthUIButton.Trigger.OnHoverOver));
+            this.Send((!isOver ? EarthUIButton.Trigger.OnMouseOut : EarthUIButton.Trigger.OnMouseOver));
         }
     }
 
@@ -24,9 +24,7 @@ public class EarthUIEventListener : MonoBehaviour
     {
         if (base.enabled)
         {
-            // Press maps to drag-over and release to drag-out; this listener never sends a
-            // separate press trigger.
-            this.Send((!isPressed ? EarthUIButton.Trigger.OnDragOut : EarthUIButton.Trigger.OnDragOver));
+            this.Send((!isPressed ? EarthUIButton.Trigger.OnRelease : EarthUIButton.Trigger.OnPress));
         }
     }
 

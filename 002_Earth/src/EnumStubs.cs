@@ -21,7 +21,10 @@ public enum TreeBase_ShaderKind {
     Grass  =  1,
     Rock  =  2,
     Flower  =  3,
-    AdjustGrass  =  4
+    AdjustGrass  =  4,
+    TreeBillboard  =  Tree,
+    Simple  =  Rock,
+    AdjastGrass  =  AdjustGrass,
 }
 
 /// <summary>
@@ -43,16 +46,23 @@ public enum eACHIEVEMENT_TYPE {
     BUILDUP_SKILLORB  =  3,
     GET_GOLD  =  4,
     GET_SILVER_TREASUREBOX  =  5,
-    NUM  =  6,
+    DISCOVERY  =  6,
+    ITEM_6  =  7,
+    NUM  =  8,
+    GOLD  =  GET_GOLD,
+    BUILDUP_ARMOR  =  BUILDUP_PROTECTOR,
+    SKILLBUILD  =  BUILDUP_SKILLORB,
 }
 
 public enum eBAI_ACTION {
     USE_ITEM  =  0,
     USE_SKILL  =  1,
+    SKILL  =  USE_SKILL,
+    ITEM  =  USE_ITEM,
 }
 
 /// <summary>
-/// NUM is 32, one past the last action; add new actions before it and move NUM up.
+/// NUM is 33, one past the last action; add new actions before it and move NUM up.
 /// </summary>
 public enum eBAI_DOACTION {
     NONE  =  0,
@@ -87,7 +97,9 @@ public enum eBAI_DOACTION {
     SPSKILL_USE  =  29,
     WAIT_OTHER_SPSKILL  =  30,
     SPSKILL_NON_ACTION  =  31,
-    NUM  =  32,
+    WORKCLAER_CONDITIONAL_AI  =  32,
+    NUM  =  33,
+    AI  =  GOTO_AI,
 }
 
 /// <summary>
@@ -132,6 +144,7 @@ public enum eBAI_PLAN {
     CHARGE_ALLRANGE_SKILL  =  35,
     NON_USE_SPSKILL  =  36,
     NUM  =  37,
+    DIE  =  DEAD,
 }
 
 public enum eBAI_TYPE {
@@ -148,11 +161,13 @@ public enum eBAI_WHO {
     BOSS  =  4,
     DEAD_FRIEND  =  5,
     DEAD_ENEMY  =  6,
+    SELF  =  OWN,
+    FBOSS  =  BOSS,
 }
 
 /// <summary>
 /// FRIEND_NUM and ENEMY_NUM are both 4 and share values with other members, so enemy slots start at
-/// 4 and NUM is 8. NONE is -1 for no slot.
+/// 4; the guests and the enemy field follow them and NUM is 11. NONE is -1 for no slot.
 /// </summary>
 public enum eBATTLE_INDEX {
     FRIEND1  =  0,
@@ -163,10 +178,56 @@ public enum eBATTLE_INDEX {
     ENEMY2  =  5,
     ENEMY3  =  6,
     ENEMY4  =  7,
-    NUM  =  8,
+    GUEST1  =  8,
+    GUEST2  =  9,
+    ENEMYFIELD  =  10,
+    NUM  =  11,
     FRIEND_NUM  =  4,
     ENEMY_NUM  =  4,
     NONE  =  -1,
+    FRIEND_0  =  FRIEND1,
+    PARTY1  =  FRIEND1,
+    FRIENDS_1  =  FRIEND1,
+    PC1  =  FRIEND1,
+    PC_1  =  FRIEND1,
+    FORE_1  =  FRIEND1,
+    PLAYER_0  =  FRIEND1,
+    FRIEND  =  FRIEND1,
+    FRIEND_1  =  FRIEND2,
+    PARTY2  =  FRIEND2,
+    PC2  =  FRIEND2,
+    FORE_2  =  FRIEND2,
+    FRIEND_2  =  FRIEND3,
+    PARTY3  =  FRIEND3,
+    PC3  =  FRIEND3,
+    FORE_3  =  FRIEND3,
+    FRIEND_3  =  FRIEND4,
+    PARTY4  =  FRIEND4,
+    PC4  =  FRIEND4,
+    PC_4  =  FRIEND4,
+    FORE_4  =  FRIEND4,
+    FRIENDS_4  =  FRIEND4,
+    PLAYER_3  =  FRIEND4,
+    FRIEND_04  =  FRIEND4,
+    ENEMY0  =  ENEMY1,
+    ENEMY_0  =  ENEMY1,
+    ENE_0  =  ENEMY1,
+    NPC1  =  ENEMY1,
+    ENEMY  =  ENEMY1,
+    ENEMY_START  =  ENEMY1,
+    ENEMY_1  =  ENEMY2,
+    ENE_1  =  ENEMY2,
+    NPC2  =  ENEMY2,
+    BOSS_1  =  ENEMY2,
+    ENE_2  =  ENEMY3,
+    NPC3  =  ENEMY3,
+    ENE_3  =  ENEMY4,
+    NPC4  =  ENEMY4,
+    ENEMY_END  =  ENEMY4,
+    ENEMY_04  =  ENEMY4,
+    MAX  =  NUM,
+    UNKNOWN  =  NONE,
+    ERROR  =  NONE,
 }
 
 public enum eBATTLE_OPERATIONS {
@@ -176,11 +237,23 @@ public enum eBATTLE_OPERATIONS {
     JUMON  =  3,
     KOROSI  =  4,
     NUM  =  5,
+    BOSS  =  KOROSI,
+    POWER  =  GANGAN,
+    DIFFICULT  =  INOTI,
+    EASY  =  MINNA,
+    VERY_EASY  =  JUMON,
 }
 
 public enum eBATTLE_SIDE {
     FRIEND  =  0,
     ENEMY  =  1,
+    PLAYER  =  FRIEND,
+    FRONTEND  =  FRIEND,
+    SELF  =  FRIEND,
+    Fir  =  FRIEND,
+    DEFENCE  =  ENEMY,
+    DF  =  ENEMY,
+    Ene  =  ENEMY,
 }
 
 public enum eBATTLE_SKILL_CATEGORY {
@@ -192,27 +265,89 @@ public enum eBATTLE_SKILL_CATEGORY {
     PASSIVE  =  5,
     GUARD  =  6,
     CLASS  =  7,
-    NUM  =  8,
+    ACTIVE  =  8,
+    LINK  =  9,
+    CONTINUE  =  10,
+    LEADER  =  11,
+    SPEC_BONUS_START  =  12,
+    PASSIVE_SHINKA  =  13,
+    PASSIVE_UP  =  14,
+    PASSIVE_DOWN  =  15,
+    TRIGGER_SKILL  =  16,
+    RESTORE_HP  =  17,
+    RESTORE_STATUS  =  18,
+    SUMMON  =  19,
+    SPECIFIC  =  20,
+    NUM  =  21,
+    UNKNOWN  =  -1,
+    MAGIC  =  MAGIC_ATTACK,
+    MAGIC_ETE  =  MAGIC_SUPPORT,
+    WEAPON  =  ATTACK,
+    PROTECTOR  =  GUARD,
+    DEFENCE  =  GUARD,
+    NORMAL_SKILL  =  ATTACK,
+    EFFECT  =  SUPPORT,
+    /// <summary>
+    /// Its own value: euiEquipmentEvolution's background switch gives PASSIVE_BASIS and PASSIVE
+    /// different backgrounds, so the two can't share one.
+    /// </summary>
+    PASSIVE_BASIS  =  22,
+    PASSIVE_SIDE  =  PASSIVE_UP,
+    ACTIVATION  =  ACTIVE,
+    INSTANT  =  ACTIVE,
+    DURATION  =  CONTINUE,
+    SELF  =  SUPPORT,
 }
 
 public enum eBATTLE_TARGET {
     ONE  =  0,
     TEAM  =  1,
     FIELD  =  2,
+    SELF  =  3,
+    NORMAL  =  ONE,
+    TARGET0  =  ONE,
+    TARGET_SIGLE  =  ONE,
+    TARGET1  =  ONE,
+    Fir  =  ONE,
+    PARTY  =  TEAM,
+    THREE  =  TEAM,
+    MYSELF  =  SELF,
 }
 
 public enum eBUILDUP_KIND {
     WEAPON  =  0,
     PROTECTOR  =  1,
     SKILLORB  =  2,
-    NUM  =  3,
+    EVENT_01  =  3,
+    EVENT_02  =  4,
+    REISSUE  =  5,
+    NUM  =  6,
+    ALL  =  -1,
+    SKILL  =  SKILLORB,
+    S  =  SKILLORB,
+    W  =  WEAPON,
+    H  =  PROTECTOR,
+    eBUILDUP_KIND_EQUI  =  WEAPON,
+    eBUILDUP_KIND_MAX  =  NUM,
 }
 
 public enum eBUILD_RESULT {
     SUCCESS1  =  0,
     SUCCESS2  =  1,
     SUCCESS3  =  2,
-    NUM  =  3,
+    LEVEL  =  3,
+    SKILLBUILDCOST  =  4,
+    BUILDUP_NEW  =  5,
+    NUM  =  6,
+    NORMAL  =  SUCCESS1,
+    SUCCESS_NORMAL  =  SUCCESS1,
+    GREAT  =  SUCCESS2,
+    SUCCESS_GOOD  =  SUCCESS2,
+    CHANCE  =  SUCCESS2,
+    ULTRA  =  SUCCESS3,
+    SUCCESS_CRITICAL  =  SUCCESS3,
+    MAX  =  NUM,
+    num  =  NUM,
 }
 
 public enum eCLASS {
@@ -230,6 +365,13 @@ public enum eCLASS {
     /// </summary>
     VALUE_MAX  =  9,
     NONE  =  -1,
+    STN  =  WARRIOR,
+    Knight  =  WARRIOR,
+    DK  =  WARRIOR,
+    MAX  =  VALUE_MAX,
+    NUM  =  VALUE_MAX,
+    UNKNOWN  =  NONE,
+    INVALID  =  NONE,
 }
 
 public enum eDISCOVERY {
@@ -240,6 +382,33 @@ public enum eDISCOVERY {
     UNKNOWN_ICON  =  4,
     UNKNOWN_OBJ  =  5,
     COMPLETED  =  6,
+    HIDDEN  =  7,
+    DISCOVERY  =  8,
+    DISCOVERED  =  9,
+    FIXED  =  10,
+    REGION_HIDDEN  =  11,
+    REGION_DISCOVERY  =  12,
+    REGION_DISCOVERED  =  13,
+    DISCOVERED_KNOW  =  14,
+    LOOK  =  15,
+    RESPAWNWAIT  =  16,
+    SECRET  =  17,
+    READY  =  18,
+    GET  =  19,
+    ALREADY  =  20,
+    NOT_VISIBLE  =  21,
+    REVIVAL  =  22,
+    ArrivalQuest  =  23,
+    DepartureQuest  =  24,
+    ControlUnit  =  25,
+    DUNGEON  =  26,
+    RB  =  27,
+    KNOWN  =  DISCOVERED_KNOW,
+    CLEARED  =  COMPLETED,
+    CLEAR  =  COMPLETED,
+    DONE  =  COMPLETED,
+    TRUE  =  DISCOVERED,
+    exist  =  DISCOVERED,
 }
 
 public enum eEQUIPMENT_BUILDUP_KIND {
@@ -275,6 +444,95 @@ public enum eEQUIPMENT_CATEGORY {
     EQ_ACCESSORY  =  20,
     NONE  =  21,
     Num  =  22,
+    START  =  INVALID,
+    END  =  NONE,
+    MAX  =  Num,
+    EQUIP_MAX  =  Num,
+    PART_MAX  =  Num,
+    CSM_MAX  =  Num,
+    Weapon  =  WP_SWORD,
+    Weapon2  =  WP_AXE,
+    Weapon3  =  WP_HAMMER,
+    Weapon4  =  WP_SPEAR,
+    Weapon5  =  WP_DAGGER,
+    Weapon6  =  WP_ROD,
+    Weapon7  =  WP_WHIP,
+    Weapon8  =  WP_FAN,
+    Weapon9  =  WP_STICK,
+    Weapon10  =  WP_CLAW,
+    Weapon11  =  WP_BOOMERANG,
+    Weapon12  =  WP_BOW,
+    WEAPON_SWORD  =  WP_SWORD,
+    ONE_HANDED_SWORD  =  WP_SWORD,
+    TWO_HANDED_SWORD  =  WP_SWORD,
+    PRIMITIVE_ARMS  =  WP_SWORD,
+    ONE_HANDED_AX  =  WP_AXE,
+    TWO_HANDED_AX  =  WP_AXE,
+    PRIMITIVE_FACTION  =  WP_HAMMER,
+    ONE_HANDED_SPEAR  =  WP_SPEAR,
+    DAGGER  =  WP_DAGGER,
+    STAFF  =  WP_ROD,
+    MAGIC_BOOK  =  WP_STICK,
+    WHIP  =  WP_WHIP,
+    BACK_PACK  =  WP_BOOMERANG,
+    BOW  =  WP_BOW,
+    BOW_GUN  =  WP_BOW,
+    Helm  =  EQ_LIGHT_HELMET,
+    CAP  =  EQ_LIGHT_HELMET,
+    NORMAL_HEAD  =  EQ_LIGHT_HELMET,
+    HEADGEAR_  =  EQ_LIGHT_HELMET,
+    HELM_NAKED  =  EQ_LIGHT_HELMET,
+    CSM_HEAD_LIGHT  =  EQ_LIGHT_HELMET,
+    EQUIP_HELM  =  EQ_LIGHT_HELMET,
+    P_ARMS  =  EQ_LIGHT_HELMET,
+    HEAD  =  EQ_LIGHT_HELMET,
+    Helm2  =  EQ_HEAVY_HELMET,
+    MAGIC_HAT  =  EQ_HEAVY_HELMET,
+    HELM_MAGIC  =  EQ_HEAVY_HELMET,
+    CSM_HEAD_MIDLE  =  EQ_HEAVY_HELMET,
+    EQUIP_MASK  =  EQ_HEAVY_HELMET,
+    M_HEAD  =  EQ_HEAVY_HELMET,
+    Armor1  =  EQ_LIGHT_UP_ARMOR,
+    ARMOR  =  EQ_LIGHT_UP_ARMOR,
+    NORMAL_BODY  =  EQ_LIGHT_UP_ARMOR,
+    ARMOR_NAKED  =  EQ_LIGHT_UP_ARMOR,
+    CSM_BODY_LIGHT  =  EQ_LIGHT_UP_ARMOR,
+    EQUIP_ARMOR  =  EQ_LIGHT_UP_ARMOR,
+    M_ARMS  =  EQ_LIGHT_UP_ARMOR,
+    Armor2  =  EQ_LIGHT_LOW_ARMOR,
+    CLOTH  =  EQ_LIGHT_LOW_ARMOR,
+    CSM_LEG_LIGHT  =  EQ_LIGHT_LOW_ARMOR,
+    EQUIP_SHIRT  =  EQ_LIGHT_LOW_ARMOR,
+    P_BODY  =  EQ_LIGHT_LOW_ARMOR,
+    Armor3  =  EQ_HEAVY_UP_ARMOR,
+    HAND  =  EQ_HEAVY_UP_ARMOR,
+    MAIL_  =  EQ_HEAVY_UP_ARMOR,
+    ARMOR_MAGIC  =  EQ_HEAVY_UP_ARMOR,
+    CSM_BODY_MIDLE  =  EQ_HEAVY_UP_ARMOR,
+    EQUIP_ROBE  =  EQ_HEAVY_UP_ARMOR,
+    M_BODY  =  EQ_HEAVY_UP_ARMOR,
+    ROBE_  =  EQ_HEAVY_UP_ARMOR,
+    Armor4  =  EQ_HEAVY_LOW_ARMOR,
+    FOOT  =  EQ_HEAVY_LOW_ARMOR,
+    ARMOR_  =  EQ_HEAVY_LOW_ARMOR,
+    CSM_LEG_MIDLE  =  EQ_HEAVY_LOW_ARMOR,
+    EQUIP_WEAR  =  EQ_HEAVY_LOW_ARMOR,
+    Shield  =  EQ_SHIELD,
+    SHIELD  =  EQ_SHIELD,
+    PRI_SHIELD  =  EQ_SHIELD,
+    EQUIP_SHIELD  =  EQ_SHIELD,
+    /// <summary>
+    /// euiSkillDetail gives ORNAMENT the shield icon, beside CSM_ACCESSORY's accessory icon.
+    /// </summary>
+    ORNAMENT  =  EQ_SHIELD,
+    Accesary  =  EQ_ACCESSORY,
+    ACCESARY  =  EQ_ACCESSORY,
+    ACCESSORY  =  EQ_ACCESSORY,
+    ACCESSORY_NAKED  =  EQ_ACCESSORY,
+    ACCESSORY_MAGIC  =  EQ_ACCESSORY,
+    CSM_ACCESSORY  =  EQ_ACCESSORY,
+    EQUIP_ACCESSORY  =  EQ_ACCESSORY,
+    NOT_EQUIPMENT  =  NONE,
 }
 
 public enum eEQUIPMENT_HAIR {
@@ -291,6 +549,67 @@ public enum eEQUIPMENT_PART {
     LOWBODY  =  4,
     ACCESSORY  =  5,
     VALUE_MAX  =  6,
+    NONE  =  -1,
+    EQUIPMENT_WEAPON  =  WEAPON,
+    eEQUIPMENT_PART_WEAPON  =  WEAPON,
+    weapon  =  WEAPON,
+    Weapon  =  WEAPON,
+    WEAPON_SWORD  =  WEAPON,
+    MAIN_HAND  =  WEAPON,
+    LOWER_HEAD  =  WEAPON,
+    shield  =  SHIELD,
+    SUBWEAPON  =  SHIELD,
+    SUB_WEAPON  =  SHIELD,
+    SUB_HAND  =  SHIELD,
+    WEAPON_B  =  SHIELD,
+    ARM  =  SHIELD,
+    WRIST  =  SHIELD,
+    GAUNTLET  =  SHIELD,
+    EQUIPMENT_PROTECTOR_ARM  =  SHIELD,
+    PROTECTORS_BACK  =  SHIELD,
+    BACKSIDE  =  SHIELD,
+    head  =  HEAD,
+    UPPER_HEAD  =  HEAD,
+    FACE_MASK  =  HEAD,
+    EQUIPMENT_PROTECTOR_HEAD  =  HEAD,
+    PROTECTOR_HEAD  =  HEAD,
+    PROTECTORS_HEAD  =  HEAD,
+    upbody  =  UPBODY,
+    UPPER  =  UPBODY,
+    UPPER_BODY  =  UPBODY,
+    BODY  =  UPBODY,
+    ARMOR  =  UPBODY,
+    GIRDLE  =  UPBODY,
+    PROTECTOR  =  UPBODY,
+    EQUIPMENT_PROTECTOR_UPPER  =  UPBODY,
+    PROTECTORS_BODY  =  UPBODY,
+    lowbody  =  LOWBODY,
+    LOWER  =  LOWBODY,
+    LOWER_BODY  =  LOWBODY,
+    LEG  =  LOWBODY,
+    BOOTS  =  LOWBODY,
+    EQUIPMENT_PROTECTOR_LOWER  =  LOWBODY,
+    EQUIPMENT_PROTECTOR_LEG  =  LOWBODY,
+    EQUIPMENT_PROTECTOR_WAIST  =  LOWBODY,
+    PROTECTORS_FOOTS  =  LOWBODY,
+    accessory  =  ACCESSORY,
+    ACCESSARY  =  ACCESSORY,
+    ACCESSORY_1  =  ACCESSORY,
+    ACCESSORY_2  =  ACCESSORY,
+    accessory_2  =  ACCESSORY,
+    ACCETIRE  =  ACCESSORY,
+    OTHER  =  ACCESSORY,
+    OPTION  =  ACCESSORY,
+    DECORATION  =  ACCESSORY,
+    SIDE_ARM  =  ACCESSORY,
+    ARTIFACT  =  ACCESSORY,
+    UNIQUE  =  ACCESSORY,
+    None  =  NONE,
+    NUM  =  VALUE_MAX,
+    MAX  =  VALUE_MAX,
+    PART_MAX  =  VALUE_MAX,
+    PROTECTOR_MAX  =  VALUE_MAX,
+    forceOne  =  VALUE_MAX,
 }
 
 /// <summary>
@@ -306,6 +625,76 @@ public enum eEQUIPMENT_SLOT {
     ACCESSORY_01  =  5,
     ACCESSORY_02  =  6,
     VALUE_MAX  =  7,
+    NONE  =  -1,
+    weapon  =  WEAPON,
+    WEAPON_A  =  WEAPON,
+    eEQUIPMENT_SLOT_WEAPON  =  WEAPON,
+    EQUIP_WEAPON  =  WEAPON,
+    MAIN_HAND  =  WEAPON,
+    LEFT_HAND  =  WEAPON,
+    shield  =  SHIELD,
+    WEAPON_B  =  SHIELD,
+    SUB_WEAPON  =  SHIELD,
+    SUBWEAPON  =  SHIELD,
+    SUB_HAND  =  SHIELD,
+    RIGHT_HAND  =  SHIELD,
+    eEQUIPMENT_SLOT_SHIELD  =  SHIELD,
+    CHANGE_SUB_WEAPON  =  SHIELD,
+    WRIST  =  SHIELD,
+    EQUIP_ARMLET  =  SHIELD,
+    ARMS  =  SHIELD,
+    HANDS  =  SHIELD,
+    head  =  HEAD,
+    HEADGEAR  =  HEAD,
+    eEQUIPMENT_SLOT_HEAD  =  HEAD,
+    EQUIP_HEADGEAR  =  HEAD,
+    upbody  =  UPBODY,
+    BODY  =  UPBODY,
+    UPPER  =  UPBODY,
+    UPPER_BODY  =  UPBODY,
+    eEQUIPMENT_SLOT_UPPER  =  UPBODY,
+    EQUIP_BODY  =  UPBODY,
+    PROTECTOR  =  UPBODY,
+    lowbody  =  LOWBODY,
+    LEG  =  LOWBODY,
+    LEGS  =  LOWBODY,
+    LOWER  =  LOWBODY,
+    LOWER_BODY  =  LOWBODY,
+    eEQUIPMENT_SLOT_LOWER  =  LOWBODY,
+    FOOT  =  LOWBODY,
+    FEET  =  LOWBODY,
+    EQUIP_FOOT  =  LOWBODY,
+    EQUIP_BODY_2  =  LOWBODY,
+    WAIST  =  LOWBODY,
+    accessory1  =  ACCESSORY_01,
+    ACCESSORY1  =  ACCESSORY_01,
+    ACCESSARY1  =  ACCESSORY_01,
+    ACC_0  =  ACCESSORY_01,
+    ACCESORY_1  =  ACCESSORY_01,
+    ACCESORY1  =  ACCESSORY_01,
+    eEQUIPMENT_SLOT_ACCESSORY_1  =  ACCESSORY_01,
+    ACCESSORY_L  =  ACCESSORY_01,
+    DECORATION1  =  ACCESSORY_01,
+    OTHER1  =  ACCESSORY_01,
+    EQUIP_ACCESSORY  =  ACCESSORY_01,
+    ACCESSORY  =  ACCESSORY_01,
+    SIDE_ARM_L  =  ACCESSORY_01,
+    accessory2  =  ACCESSORY_02,
+    ACCESSORY2  =  ACCESSORY_02,
+    ACCESSARY2  =  ACCESSORY_02,
+    ACC_1  =  ACCESSORY_02,
+    ACCESORY2  =  ACCESSORY_02,
+    eEQUIPMENT_SLOT_ACCESSORY_2  =  ACCESSORY_02,
+    ACCESSORY_R  =  ACCESSORY_02,
+    DECORATION2  =  ACCESSORY_02,
+    OTHER2  =  ACCESSORY_02,
+    SIDE_ARM_R  =  ACCESSORY_02,
+    SANCTUARY  =  ACCESSORY_02,
+    NON  =  NONE,
+    MAX  =  VALUE_MAX,
+    NUM  =  VALUE_MAX,
+    END  =  VALUE_MAX,
+    EQUIP_MAX  =  VALUE_MAX,
 }
 
 public enum eEnable {
@@ -329,6 +718,10 @@ public enum eFontBitmap {
 public enum eFontDynamic {
     DQ  =  0,
     Earth  =  1,
+    bold  =  DQ,
+    normal  =  Earth,
+    standard  =  Earth,
+    Master  =  DQ,
 }
 
 public enum eITEMCATEGORY {
@@ -339,7 +732,68 @@ public enum eITEMCATEGORY {
     IMPORTANT  =  4,
     FOOD  =  5,
     SKILL  =  6,
-    NUM  =  7,
+    CHARACTER  =  7,
+    FACE  =  8,
+    TITLE  =  9,
+    KIZUNA  =  10,
+    GACHA_TICKET  =  11,
+    /// <summary>
+    /// DISK, SALES_GOODS, EXCHANGE and FREE: the item detail screen gives each its own icon or
+    /// name display (euiItemDetail, written eITEM_CATEGORY there).
+    /// </summary>
+    DISK  =  12,
+    SALES_GOODS  =  13,
+    EXCHANGE  =  14,
+    FREE  =  15,
+    NUM  =  16,
+    NONE  =  -1,
+    ALL  =  -2,
+    WEAPON  =  EQUIPMENT,
+    IT_EQUIP  =  EQUIPMENT,
+    STANDARD_WEAPON  =  EQUIPMENT,
+    EQUIP  =  EQUIPMENT,
+    Equipment  =  EQUIPMENT,
+    CAT_EQUIPMENT  =  EQUIPMENT,
+    PROTECTOR  =  EQUIPMENT,
+    HELMET  =  EQUIPMENT,
+    ACCESSORY  =  EQUIPMENT,
+    ACCESSORY2  =  EQUIPMENT,
+    ARTIFACT  =  EQUIPMENT,
+    OPTION  =  EQUIPMENT,
+    PARTS_ID  =  EQUIPMENT,
+    SKILL_ORB  =  SKILL,
+    IT_SKILL  =  SKILL,
+    Skill  =  SKILL,
+    SKILL_ID  =  SKILL,
+    TRIGGERSKILL  =  SKILL,
+    ABILITY  =  SKILL,
+    ITEM  =  TOOL,
+    Tool  =  TOOL,
+    CONSUME  =  TOOL,
+    USE  =  TOOL,
+    COMPOUND  =  TOOL,
+    CAT_STUDIO  =  TOOL,
+    Material  =  MATERIAL,
+    /// <summary>
+    /// The item list names ESSENCE with SYS_ITEM_CAT_4, the label euiBook gives its たいせつ
+    /// (IMPORTANT) tab; MATERIAL has SYS_ITEM_CAT_3 beside it.
+    /// </summary>
+    ESSENCE  =  IMPORTANT,
+    KITUZUI  =  MATERIAL,
+    SKILLMATERIAL  =  MATERIAL,
+    PRECIOUS  =  IMPORTANT,
+    IMPORTANT_ITEM  =  IMPORTANT,
+    Important  =  IMPORTANT,
+    KEY  =  IMPORTANT,
+    QUEST_BOOK  =  IMPORTANT,
+    UNIQUE  =  IMPORTANT,
+    HIDDEN_TREASURE  =  IMPORTANT,
+    DEKA_BAGGAGE  =  IMPORTANT,
+    Food  =  FOOD,
+    NUMERIC  =  G,
+    GIFT  =  G,
+    Present  =  G,
+    MAX  =  NUM,
 }
 
 public enum eITEMCATEGORY_SUB {
@@ -350,6 +804,21 @@ public enum eITEMCATEGORY_SUB {
     QUEST  =  4,
     TREASURE_BOX  =  5,
     OTHER  =  6,
+    ITEM_RANDOM  =  7,
+    ITEM_SPECIAL  =  8,
+    ITEM_MATERIAL  =  9,
+    GET_FRIENDPOINT  =  10,
+    GET_BATTLEPOINT  =  11,
+    HONOR_POINT  =  12,
+    ITEM_MEDAL  =  MEDAL,
+    ITEM_QUEST_MARK  =  QUEST,
+    QUESTITEM  =  QUEST,
+    QUEST_ITEM  =  QUEST,
+    BOX  =  TREASURE_BOX,
+    GET_MONEY  =  G,
+    MONEY  =  G,
+    MAGICSTONE  =  GEM,
+    ITEM  =  OTHER,
 }
 
 public enum eITEMSORTFILTER {
@@ -359,6 +828,20 @@ public enum eITEMSORTFILTER {
     FILTER3  =  3,
     FILTER4  =  4,
     NUM  =  5,
+    RARE_0  =  FILTER0,
+    RARE_1  =  FILTER1,
+    ITEM_RARE_1_2  =  FILTER1,
+    SKILL_FILTER_1  =  FILTER0,
+    SKILL_FILTER_5  =  FILTER4,
+    CARTRIDGE  =  FILTER0,
+    SKILLORB  =  FILTER1,
+    EQUIPMENT  =  FILTER2,
+    OTHER  =  FILTER3,
+    PRESENT  =  FILTER4,
+    btn_01  =  FILTER0,
+    NEW  =  FILTER0,
+    num  =  NUM,
+    ITEM_RARE_MAX  =  NUM,
 }
 
 public enum eITEMSORTGROUP {
@@ -375,6 +858,12 @@ public enum eITEMUNIT {
     KO  =  2,
     MAI  =  3,
     P  =  4,
+    NUM  =  5,
+    CASE  =  KO,
+    COUNT  =  KO,
+    NO  =  NONE,
+    SHEET  =  MAI,
+    TASTE  =  P,
 }
 
 public struct eLABELICON {
@@ -398,7 +887,16 @@ public enum eLABELKIND {
     FRIEND  =  6,
     MONSTER  =  7,
     EVENT  =  8,
-    NUM  =  9,
+    MISSION  =  9,
+    GOLD  =  10,
+    PRESENT  =  11,
+    TUTORIAL  =  12,
+    FACILITY  =  13,
+    GOAL_MISSION_LOCATION  =  14,
+    EVENT_DUNGEON  =  15,
+    RAID_BOOS  =  16,
+    NUM  =  17,
+    CROWD  =  FRIEND,
 }
 
 public enum eLISTSORT {
@@ -419,7 +917,39 @@ public enum eLISTSORT {
     BUILDUP_ASC  =  14,
     BUILDUP_DESC  =  15,
     BOOKNO_ASC  =  16,
-    NUM  =  17,
+    DEX_NO_REF  =  17,
+    SPEED  =  18,
+    TRIMING  =  19,
+    CHUNIT  =  20,
+    BUY_GOLD  =  21,
+    BUY_EGG  =  22,
+    FAVORITE  =  23,
+    SKIL_NO  =  24,
+    SKIL_EFFECT  =  25,
+    SKILL_COPM  =  26,
+    STR_PLUS  =  27,
+    SKILL_PLUS  =  28,
+    MATERIAL_COUNT_ASC  =  29,
+    MATERIAL_COUNT_DESC  =  30,
+    EQUIP_LIST_ATTACK_HIGH  =  31,
+    EQUIP_LIST_DEFFENCE_HIGH  =  32,
+    EQUIP_LIST_LEVEL5_HIGH  =  33,
+    EQUIP_LIST_LEVEL5_LOW  =  34,
+    NUM  =  35,
+    DATE  =  OBTAINING_DESC,
+    DATE_OLD  =  OBTAINING_ASC,
+    NEW  =  OBTAINING_DESC,
+    GET  =  OBTAINING_ASC,
+    OBTAIN  =  OBTAINING_ASC,
+    RARITY_HIGH  =  RARE_DESC,
+    RARITY_LOW  =  RARE_ASC,
+    EQUIP_LIST_RANK_HIGH  =  RANK_DESC,
+    EQUIP_LIST_RANK_LOW  =  RANK_ASC,
+    EQUIP_LIST_LEVEL_HIGH  =  BUILDUP_DESC,
+    EQUIP_LIST_LEVEL_LOW  =  BUILDUP_ASC,
+    WEAPON  =  ATK_DESC,
+    PROTECTOR  =  DEF_DESC,
+    MAX  =  NUM,
 }
 
 public enum eLOAD_FILEMAP {
@@ -449,7 +979,17 @@ public enum eLOAD_FILEMAP {
     LND_010  =  23,
     LND_011  =  24,
     LND_012  =  25,
-    NUM  =  26,
+    LuaMng  =  26,
+    TERRAIN_PREPARE  =  27,
+    TERRAIN_COMPLETE  =  28,
+    NUM  =  29,
+    MAX  =  NUM,
+    All  =  NUM,
+    FULL  =  NUM,
+    Title  =  TITLE,
+    Charamake  =  CHARMAKE,
+    dbm  =  DOWNLOAD,
+    Other  =  OBJECT,
 }
 
 public enum eLOAD_MODE {
@@ -466,6 +1006,39 @@ public enum eLOAD_PATH {
     MAC  =  4,
     ANDROID  =  5,
     IPHONE  =  6,
+    DEFAULT  =  AUTO,
+    eLOAD_PATH_NONE  =  AUTO,
+    eLOAD_RESOURCE  =  AUTO,
+    eLOAD_PATH_RAW  =  AUTO,
+    APPLICATION  =  AUTO,
+    APP_LOCAL  =  AUTO,
+    APP  =  AUTO,
+    ASSET  =  AUTO,
+    STREAMINGASSETS  =  AUTO,
+    STREAMING_ASSET  =  AUTO,
+    MASTER  =  AUTO,
+    eLOAD_PATH_MASTER  =  AUTO,
+    LUA  =  AUTO,
+    AVATAR  =  AUTO,
+    SYSTEM_FOLDER  =  AUTO,
+    eLOAD_PATH_CORE  =  AUTO,
+    DOKAN_PATH  =  COMMON,
+    CACHE  =  COMMON,
+    eLOAD_PATH_CACHE  =  COMMON,
+    eLOAD_PATH_Cache  =  COMMON,
+    eCACHE_PATH  =  COMMON,
+    PERMANENT  =  COMMON,
+    SAVE  =  COMMON,
+    PATH_DOCUMENTS  =  COMMON,
+    DOCUMENT  =  COMMON,
+    DOC  =  COMMON,
+    EXTERNAL  =  COMMON,
+    LOCAL  =  COMMON,
+    PATH_LOCAL  =  COMMON,
+    UNDER_PERSISTANT  =  COMMON,
+    PERSISTENT  =  COMMON,
+    PERSISTENT_DATA  =  COMMON,
+    eLOAD_PATH_ExternalTmp  =  COMMON,
 }
 
 /// <summary>
@@ -480,6 +1053,8 @@ public struct eLOAD_PRIORITY {
     public const int VLO  =  50;
 }
 
+// Second copy of eMAINTENANCE: the build uses the copy in euiTopInfomationMsg.cs, which its callers use (README, "Files left out").
+#if EARTH_SECOND_COPY
 public enum eMAINTENANCE {
     AGO1  =  0,
     AGO5  =  1,
@@ -488,6 +1063,7 @@ public enum eMAINTENANCE {
     AGO60  =  4,
     NUM  =  5,
 }
+#endif
 
 public enum eMATERIAL {
     PLAIN  =  0,
@@ -500,11 +1076,25 @@ public enum eMATERIAL {
     LAVA  =  7,
     SEA  =  8,
     NUM  =  9,
+    NONE  =  -1,
+    OCEAN  =  SEA,
+    WATER  =  SEA,
 }
 
 public enum eMISSION_TYPE {
     FIELD  =  0,
     DUNGEON  =  1,
+    ROUTE  =  2,
+    LOCAL  =  3,
+    MOVING_POINT  =  4,
+    NPC  =  5,
+    CUSTOM_BATTLE  =  6,
+    EXPLORATION  =  7,
+    Field  =  FIELD,
+    Normal  =  FIELD,
+    OVERLAND  =  FIELD,
+    IN  =  DUNGEON,
+    Floor  =  DUNGEON,
 }
 
 public enum eMIT_AttackKind {
@@ -515,6 +1105,13 @@ public enum eMIT_AttackKind {
     MagicAttack  =  4,
     MagicSupport  =  5,
     SkillID  =  6,
+    ATTACK  =  Attack,
+    ACTION  =  All,
+    PARTNER  =  SpecialAttack,
+    COOPERATE  =  SpecialSupport,
+    ACTIVE_FREQ  =  MagicAttack,
+    ACTIVE_ONES  =  MagicSupport,
+    SPECIAL_ONE  =  SkillID,
 }
 
 public enum eMIT_Category {
@@ -524,6 +1121,12 @@ public enum eMIT_Category {
     Team  =  3,
     Reward  =  4,
     Clear  =  5,
+    Always  =  6,
+    CLR  =  Clear,
+    BTL  =  Battle,
+    EQU  =  Equip,
+    TEM  =  Team,
+    ITM  =  Reward,
 }
 
 public enum eMIT_ClearKind {
@@ -532,6 +1135,13 @@ public enum eMIT_ClearKind {
     BossTurn  =  2,
     Turn  =  3,
     SkillFinishCount  =  4,
+    Quest  =  5,
+    BOSS_KILL_TURN  =  6,
+    ALL_KILL_TURN  =  7,
+    USE  =  UseItem,
+    BOSS  =  BossTurn,
+    TURN  =  Turn,
+    S_FINISH  =  SkillFinishCount,
 }
 
 /// <summary>
@@ -540,6 +1150,8 @@ public enum eMIT_ClearKind {
 /// </summary>
 public enum eMIT_Equipment {
     EqupID  =  22,
+    SPECIAL_ONE  =  EqupID,
+    Book  =  EqupID,
 }
 
 public enum eMIT_Item {
@@ -549,6 +1161,9 @@ public enum eMIT_Item {
     Nouse1  =  3,
     Nouse2  =  4,
     ItemID  =  5,
+    Item  =  ItemID,
+    SPECIAL_ONE  =  ItemID,
+    rare_drop  =  Rare,
 }
 
 public enum eMIT_Scene {
@@ -556,11 +1171,18 @@ public enum eMIT_Scene {
     Damage  =  1,
     LastAttack  =  2,
     LastBattleAttack  =  3,
+    BATTLE  =  Damage,
+    Attack  =  Damage,
+    BATTLEFINISHASSIST  =  LastBattleAttack,
+    Death  =  LastAttack,
+    Field  =  Use,
 }
 
 public enum eMIT_Success {
     Fail  =  0,
     Success  =  1,
+    ARRIVAL  =  Success,
+    Kill  =  Success,
 }
 
 public enum eMIT_TargetKind {
@@ -570,6 +1192,13 @@ public enum eMIT_TargetKind {
     Friend  =  3,
     Enemy  =  4,
     EnemyID  =  5,
+    MULTI  =  6,
+    ALL  =  All,
+    ONE  =  EnemyID,
+    BOSS  =  Boss,
+    MINION  =  NotBoss,
+    SPECIAL_ONE  =  EnemyID,
+    Target  =  EnemyID,
 }
 
 /// <summary>
@@ -582,6 +1211,9 @@ public enum eMIT_Team {
     Three  =  3,
     For  =  4,
     All  =  5,
+    Leader  =  One,
+    DENY  =  Anybody,
+    FULL  =  All,
 }
 
 public enum eMONSTER_SIZE {
@@ -589,6 +1221,12 @@ public enum eMONSTER_SIZE {
     RM  =  1,
     RL  =  2,
     LL  =  3,
+    Unknown  =  -1,
+    SMALL  =  RS,
+    MIDDLE  =  RM,
+    LARGE  =  RL,
+    Large  =  RL,
+    LARGE2  =  LL,
 }
 
 public enum eMULTI_LEAVE_ERROR {
@@ -599,5 +1237,11 @@ public enum eMULTI_LEAVE_ERROR {
     ROOM  =  4,
     ENTER  =  5,
     FULL  =  6,
-    MAX  =  7,
+    HOST_INTERRUPTION  =  7,
+    MEMBER_LOBBY  =  8,
+    NOT_STATUS  =  9,
+    MAX  =  10,
+    FIRST_PARTY_MEMBER_MAX  =  FULL,
+    LEAVE  =  NONE,
+    MEMBER_TIMEUP  =  TIMEOUT,
 }

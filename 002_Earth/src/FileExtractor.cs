@@ -139,7 +139,8 @@ public class FileExtractor : SingletonMonoBehaviour<FileExtractor>
                 rootPath = GlobalVar.GetApkFilePath();
                 break;
             default:
-                rootPath = GlobalVar.GetObbFilePath();
+                // The archive AssetSynchronizer stored in the cache path for this file.
+                rootPath = ExternalUtil.CreateCacheFullpath(data.relativePath);
                 break;
         }
         yield return StartCoroutine(BlockUntilFileExists(rootPath));
@@ -162,7 +163,7 @@ public class FileExtractor : SingletonMonoBehaviour<FileExtractor>
                 string entryFileNameOnly = entry.FileName;
                 if (!string.IsNullOrEmpty(rootPath))
                 {
-                    // Use only filename for extract from obb.
+                    // Entry names are compared as paths relative to the extract root.
                     entryFileNameOnly = FileDownload.GetTargetFilename(entry.FileName);
                 }
 
@@ -192,7 +193,7 @@ public class FileExtractor : SingletonMonoBehaviour<FileExtractor>
                     fi.IsReadOnly = false;
                 }
 
-                UtilLog.Log("file path: " + extractFilePath + ", file size: " + entry.UncompressedSize);
+                UnityEngine.Debug.Log("file path: " + extractFilePath + ", file size: " + entry.UncompressedSize);
 
                 bool copySuccess = false;
                 int retryCount = 0;
@@ -228,7 +229,7 @@ public class FileExtractor : SingletonMonoBehaviour<FileExtractor>
                             int crcV = calculator.Crc;
                             if (entry.Crc != crcV)
                             {
-                                UtilLog.Log(
+                                UnityEngine.Debug.Log(
                                     "[CRCMismatch] expected = " + entry.Crc.ToString("X") + 
                                     ", actually = " + crcV.ToString("X") + 
                                     ", retryCount = " + retryCount + ", " +
@@ -254,10 +255,11 @@ public class FileExtractor : SingletonMonoBehaviour<FileExtractor>
             }
         }
 
-        // The callback always receives true. It runs even if no entry matched.
+        // The callback receives the error flag, as AssetSynchronizer reads it: true when no entry
+        // matched, so nothing was extracted.
         if (data.cbFinish != null)
         {
-            data.cbFinish(true);
+            data.cbFinish(!data.isWork);
         }
 
         extractParallelCount--;

@@ -53,6 +53,35 @@ public struct GAMEDEFINE
 
 	public static int PARTY_PLAYER_MEMBER_MAX { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_PLAYER_MEMBER_MAX"); } }
 
+	/// <summary>
+	/// Enemy places in a battle formation: CENTER is the base the blank positions are added to.
+	/// </summary>
+	public static int PARTY_EN_POS_CENTER { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_EN_POS_CENTER"); } }
+	public static int PARTY_EN_POS_1 { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_EN_POS_1"); } }
+	public static int PARTY_EN_POS_2 { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_EN_POS_2"); } }
+	public static int PARTY_EN_POS_3 { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_EN_POS_3"); } }
+	public static int PARTY_EN_POS_4 { get { return Earth.Asm.Member.GameDefine.GetInt("PARTY_EN_POS_4"); } }
+
+	/// <summary>
+	/// Indexes of a member's equipment and dress-up lists in the server's data, and their lengths.
+	/// </summary>
+	public static int COMM_EQUIP_WEAPON_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_WEAPON_IDX"); } }
+	public static int COMM_EQUIP_SHIELD_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_SHIELD_IDX"); } }
+	public static int COMM_EQUIP_HEAD_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_HEAD_IDX"); } }
+	public static int COMM_EQUIP_UPPER_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_UPPER_IDX"); } }
+	public static int COMM_EQUIP_LOWER_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_LOWER_IDX"); } }
+	public static int COMM_EQUIP_ACCESSORY1_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_ACCESSORY1_IDX"); } }
+	public static int COMM_EQUIP_ACCESSORY2_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_ACCESSORY2_IDX"); } }
+	public static int COMM_EQUIP_MAX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_EQUIP_MAX"); } }
+	public static int COMM_DRESSUP_WEAPON_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_WEAPON_IDX"); } }
+	public static int COMM_DRESSUP_SHIELD_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_SHIELD_IDX"); } }
+	public static int COMM_DRESSUP_HEAD_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_HEAD_IDX"); } }
+	public static int COMM_DRESSUP_UPPER_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_UPPER_IDX"); } }
+	public static int COMM_DRESSUP_LOWER_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_LOWER_IDX"); } }
+	public static int COMM_DRESSUP_ACCESSORY1_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_ACCESSORY1_IDX"); } }
+	public static int COMM_DRESSUP_ACCESSORY2_IDX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_ACCESSORY2_IDX"); } }
+	public static int COMM_DRESSUP_MAX { get { return Earth.Asm.Member.GameDefine.GetInt("COMM_DRESSUP_MAX"); } }
+
 	public static int CLASS_LEVEL_MAX { get { return Earth.Asm.Member.GameDefine.GetInt("CLASS_LEVEL_MAX"); } }
 	/// <summary>
 	/// The equip and skill-orb category limits are read independently of the expand counts below.
@@ -422,4 +451,35 @@ public struct GAMEDEFINE
 	/// The key is spelled ENCRIPT_FILE_MAP and must match the configuration exactly.
 	/// </summary>
 	public static string ENCRIPT_FILE_MAP { get { return Earth.Asm.Member.GameDefine.GetStr("ENCRIPT_FILE_MAP"); } }
+}
+
+/// <summary>
+/// Further game constants, read by key like GAMEDEFINE.
+/// </summary>
+public struct GAMEDEFINE_EXT
+{
+	/// <summary>
+	/// Rarity of a product's result (BasePlant); the value stands in the product's rare.
+	/// </summary>
+	public enum eEncounterTreasureRare
+	{
+		NORMAL = 0,
+		RARE = 1,
+		SUPPER_RARE = 2,
+	}
+
+	/// 演出速度(バトル/移動、通常/高速)
+	public static float BATTLE_SPEED_NORMAL { get { return Earth.Asm.Member.GameDefine.GetFloat("BATTLE_SPEED_NORMAL"); } }
+	public static float BATTLE_SPEED_HIGH { get { return Earth.Asm.Member.GameDefine.GetFloat("BATTLE_SPEED_HIGH"); } }
+	public static float MOVE_SPEED_NORMAL { get { return Earth.Asm.Member.GameDefine.GetFloat("MOVE_SPEED_NORMAL"); } }
+	public static float MOVE_SPEED_HIGH { get { return Earth.Asm.Member.GameDefine.GetFloat("MOVE_SPEED_HIGH"); } }
+
+	/// <summary>
+	/// Hours after which a pending gem shop transaction is cancelled, and how many may stand.
+	/// </summary>
+	public static int GEMSHOP_TRANSID_DELETE_TIME { get { return Earth.Asm.Member.GameDefine.GetInt("GEMSHOP_TRANSID_DELETE_TIME"); } }
+	public static int GEMSHOP_TRANSID_MAX { get { return Earth.Asm.Member.GameDefine.GetInt("GEMSHOP_TRANSID_MAX"); } }
+
+	/// 陸に戻った時の環境音の移動手段
+	public static eTRANSPORT DefaultEnvironmentTransport { get { return (eTRANSPORT)Earth.Asm.Member.GameDefine.GetInt("DefaultEnvironmentTransport"); } }
 }

@@ -334,7 +334,7 @@ public class NetworkUtil
     #endregion
     #region Encode
     // Encode
-    public static string EncodeHex(string param, bool useCommonKey, int slot = 0)
+    public static string EncodeHex(string param, bool useCommonKey = false, int slot = 0)
     {
         string encodeHex = _EncodeHex(param, param.Length, useCommonKey, slot);
         return encodeHex;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Cute;
 
 /// <summary>
 /// シーン間での解放処理を行うリセット処理を受け持つクラス

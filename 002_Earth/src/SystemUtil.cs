@@ -478,7 +478,7 @@ public class SystemUtil
 	public static void LogToFile(string filepath, string log)
 	{
         // The current stack trace is appended after each entry, followed by a blank line.
-        LocalFileUtil.AppendToFile(filepath, log + "\n" + Environment.StackTrace + "\n\n");
+        LocalFileUtil.AppendToFile(filepath, log + "\n" + System.Environment.StackTrace + "\n\n");
 	}
 
     /// <summary>

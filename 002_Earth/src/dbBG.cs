@@ -81,7 +81,7 @@ public class dbBG : SingletonMonoBehaviour<dbBG> {
 		if(m_cache.ContainsKey(entity.id) == false){
 			m_cache.Add(entity.id, entity);
 		}else{
-			PandoraDebug.LogWarning("dbBG.Add: Already added "+entity.id);
+			UnityEngine.Debug.LogWarning("dbBG.Add: Already added "+entity.id);
 		}
 	}
 	

@@ -9,6 +9,8 @@ using System.Runtime.Serialization;						// シリアライズ / デシリアラ
 //! dbの設定
 // ==============================
 
+// Second copy of the eBAI_* enums: the build uses the fuller copy in EnumStubs.cs (README, "Files left out").
+#if EARTH_SECOND_COPY
 public enum eBAI_TYPE{
 	NORMAL = 0,
 	BOSS,
@@ -74,6 +76,7 @@ public enum eBAI_DOACTION{
 	CIRCLE_BASE = 7,	// ベース一巡　BattleAIBaseのIDが記述されている
 	NUM,
 }
+#endif
 
 // ==============================
 //! DataBase用Entity

@@ -9,13 +9,13 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 	// -------------------------------------------
 	// public methods.
 
-	public static string GetString(IDictionary dict, string name, string initial)
+	public static string GetString(IDictionary dict, string name, string initial = null)
 	{
 		var val = dict[name] as string;
 		return ( val == null || val == String.Empty ) ? initial : String.Copy(val);
 	}
 
-	public static byte GetByte(IDictionary dict, string name, byte initial)
+	public static byte GetByte(IDictionary dict, string name, byte initial = 0)
 	{
 		// The value is parsed from its ToString form, so a JSON number, a numeric string or a
 		// boxed integer all work; text that does not parse or is out of range falls back to
@@ -33,7 +33,7 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 		return initial;
 	}
 
-	public static ushort GetUShort(IDictionary dict, string name, ushort initial)
+	public static ushort GetUShort(IDictionary dict, string name, ushort initial = 0)
 	{
 		if (dict[name] != null && dict[name].ToString() != string.Empty)
 		{
@@ -51,7 +51,7 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 	/// <summary>
 	/// A JSON value of 1.5 does not parse as int and gives initial rather than 1.
 	/// </summary>
-	public static int GetInt(IDictionary dict, string name, int initial)
+	public static int GetInt(IDictionary dict, string name, int initial = 0)
 	{
 		if (dict[name] != null && dict[name].ToString() != string.Empty)
 		{
@@ -81,7 +81,7 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 		return initial;
 	}
 
-	public static long GetLong(IDictionary dict, string name, long initial)
+	public static long GetLong(IDictionary dict, string name, long initial = 0)
 	{
 		if (dict[name] != null && dict[name].ToString() != string.Empty)
 		{
@@ -100,7 +100,7 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 	/// TryParse uses the current culture, so on a device whose locale uses a decimal comma "1.5"
 	/// may fail and yield initial.
 	/// </summary>
-	public static float GetFloat(IDictionary dict, string name, float initial)
+	public static float GetFloat(IDictionary dict, string name, float initial = 0)
 	{
 		if (dict[name] != null && dict[name].ToString() != string.Empty)
 		{
@@ -118,7 +118,7 @@ public class dbUtil : SingletonMonoBehaviour<dbUtil>
 	/// <summary>
 	/// Only the text "true" or "false" in any letter case parses; 1 and 0 fall back to initial.
 	/// </summary>
-	public static bool GetBool(IDictionary dict, string name, bool initial)
+	public static bool GetBool(IDictionary dict, string name, bool initial = false)
 	{
 		if (dict[name] != null && dict[name].ToString() != string.Empty)
 		{

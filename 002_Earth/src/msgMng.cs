@@ -579,7 +579,7 @@ public class msgMng : SingletonMonoBehaviour<msgMng>
 		}
 		else
 		{
-			EarthDebug.LogWarning("先頭文字列を指定してください");
+			Debug.LogWarning("先頭文字列を指定してください");
 		}
 	}
 

@@ -5,32 +5,7 @@ using System;
 using System.Text;
 using System.Globalization;
 
-using Earth.Misc;
 using Earth.Primitive;
-using Earth.Systems;
-using Earth.Singleton;
-using Earth.Singleton.Resource;
-using Earth.BinaryData;
-using Earth.Effect;
-using Earth.UI;
-using Earth.UI.NGUI;
-using Earth.Constants.String;
-using Earth.Constants.NGUI;
-using Earth.Constants.UI;
-using Earth.Constants.UI.NGUI;
-using Earth.Constants.Property;
-using Earth.Constants.Barracks;
-using Earth.Constants.Battle;
-using Earth.Constants.Filter;
-using Earth.Constants.Gacha;
-using Earth.Constants.GameSystem;
-using Earth.Constants.LocalNotification;
-using Earth.Constants.Quest;
-using Earth.Constants.Rank;
-using Earth.Constants.UserInfo;
-using Earth.Constants.Publics;
-using Earth.Constants.GameSetting;
-using Earth.Constants.Cutscene;
 
 /// <summary>
 /// UI関連ユーティリティクラス
@@ -526,6 +501,20 @@ public static class uiUtil
 			{
 				SetDepth(trans.FindChild(path), depth);
 			}
+		}
+	}
+
+	/// <summary>
+	/// Depthの変更(ウィジェットのアタッチした時のデプスをdepthに変更する)
+	/// 指定したウィジェット以下にあるすべてのUIWidgetが対象
+	/// </summary>
+	/// <param name="widget"></param>
+	/// <param name="depth"></param>
+	public static void SetDepthMin(UIWidget widget, int depth)
+	{
+		if (widget != null)
+		{
+			SetDepthMin(widget.transform, depth);
 		}
 	}
 
@@ -4809,6 +4798,18 @@ public static class uiUtil
 	public static void SetSprite(Transform trans, string path, string spriteName)
 	{
 		SingletonMonoBehaviour<nguiSpriteMng>.instance.SetSprite(trans, path, spriteName);
+	}
+
+	/// <summary>
+	/// 装飾文字のスプライトを設定する
+	/// </summary>
+	/// <param name="trans"></param>
+	/// <param name="path"></param>
+	/// <param name="category">装飾文字のカテゴリー</param>
+	/// <param name="id">装飾文字のID</param>
+	public static void ChangeDecorationTextureName(Transform trans, string path, FontDecoration.CategoryFileName category, string id)
+	{
+		SetSprite(trans, path, FontDecoration.GetSpriteName(category, id));
 	}
 
 	/// <summary>

@@ -54,7 +54,6 @@ namespace Earth
 				default:
 					return string.Format("CLS_{0:0000}", (int)value);
 				case eCLASS.NONE:
-				case eCLASS.UNKNOWN:
 					return "CLS_UNKNOWN";
 			}
 		}
@@ -71,7 +70,6 @@ namespace Earth
 				default:
 					return string.Format("CLS_{0:0000}_SHORT", (int)value);
 				case eCLASS.NONE:
-				case eCLASS.UNKNOWN:
 					return "CLS_UNKNOWN_SHORT";
 			}
 		}
@@ -87,7 +85,6 @@ namespace Earth
 				default:
 					return string.Format("CLS_{0:0000}_TEXT", (int)value);
 				case eCLASS.NONE:
-				case eCLASS.UNKNOWN:
 					return "CLS_UNKNOWN_TEXT";
 			}
 		}
@@ -105,7 +102,6 @@ namespace Earth
 				default:
 					return string.Format("CLS_{0:0000}_FAV", (int)value);
 				case eCLASS.NONE:
-				case eCLASS.UNKNOWN:
 					return "CLS_UNKNOWN_TEXT";
 			}
 		}

@@ -128,7 +128,7 @@ namespace Earth
 							{
 								// Passive skills whose content is RESIST get the PASSIVE_UP icon;
 								// all other passives get PASSIVE_DOWN.
-								if (passiveEntity.content == (int)eUSER_STATUS_KIND.RESIST)
+								if (passiveEntity.content == (int)ePassiveContent.StatusContent)
 								{
 									return uiUtil.GetSkillIconFilename(eBATTLE_SKILL_CATEGORY.PASSIVE_UP, dark);
 								}

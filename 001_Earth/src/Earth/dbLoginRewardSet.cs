@@ -134,7 +134,7 @@ public class dbLoginRewardSet : SingletonMonoBehaviour<dbLoginRewardSet>
 	//--------------------------------------------------
 	private	void	AddFromJson( string text )
 	{
-		IList	list = Json.Deserialize( text ) as IList;
+		IList	list = MiniJSON.Json.Deserialize( text ) as IList;
 		for ( int i = 0; i < list.Count; i++ )
 		{
 			Dictionary<string, object>	dict = list[i] as Dictionary<string,object>;

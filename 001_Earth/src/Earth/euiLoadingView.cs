@@ -34,7 +34,7 @@ public class euiLoadingView : euiScene
 
 	private bool m_activeMsg = true;
 	private int m_msgType = -1;
-	private uiUtil.Point m_point = uiUtil.Point.CENTER;
+	private uiUtil.Point m_point = uiUtil.Point.Center;
 	private Vector3 m_rot = Vector3.zero;
 
 	// 初期化処理開始.
@@ -263,7 +263,7 @@ public class euiLoadingView : euiScene
 			float scale = uiUtil.screenScale;
 			switch( m_point )
 			{
-			case uiUtil.Point.RIGHT_BOTTOM:
+			case uiUtil.Point.BottomRight:
 				// The X offset is half of SizeX from the right edge, e.g. with scale 1 the centre
 				// sits 60 units left of screenRight and 60 above screenBottom.
 				m_obj.transform.localPosition = new Vector3( SizeX * -0.5f * scale + uiUtil.screenRight, PosY * scale + uiUtil.screenBottom );
@@ -305,7 +305,7 @@ public class euiLoadingView : euiScene
 
 		// While any web view is open the indicator moves to the bottom-right corner, presumably so
 		// it doesn't cover the page; the point setter only repositions on a change.
-		point = (0 < SingletonMonoBehaviour<StaticComponentMng>.instance.webViews.Count)? uiUtil.Point.RIGHT_BOTTOM: uiUtil.Point.CENTER;
+		point = (0 < SingletonMonoBehaviour<StaticComponentMng>.instance.webViews.Count)? uiUtil.Point.BottomRight: uiUtil.Point.Center;
 
 		// A dialog, the caution screen or the title downloader forces the indicator hidden; when
 		// they go away, m_hide is cleared and either the pending unload finishes or the display is

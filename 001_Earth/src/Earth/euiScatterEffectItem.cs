@@ -268,12 +268,12 @@ namespace Earth
 		}
 		public static void CreateFromUI(string itemId, int num, Vector3 pos)
 		{
-			// Any id other than the three listed falls through to Partner.
+			// Any id other than the three listed falls through to ITEM.
 			euiScatterEffect.eTYPE category = 
-				(itemId == "ITMG0001") ? euiScatterEffect.eTYPE.Item :
-				(itemId == "ITMG0002") ? euiScatterEffect.eTYPE.Egg :
-				(itemId == "ITMG0004") ? euiScatterEffect.eTYPE.Cow :
-				euiScatterEffect.eTYPE.Partner;
+				(itemId == "ITMG0001") ? euiScatterEffect.eTYPE.GOLD :
+				(itemId == "ITMG0002") ? euiScatterEffect.eTYPE.GEM :
+				(itemId == "ITMG0004") ? euiScatterEffect.eTYPE.RANK :
+				euiScatterEffect.eTYPE.ITEM;
 			CreateFromUI(euiScatterEffect.GenerateDesc.Item.Generate(category, pos, null, itemId, num, null));
 		}
 

@@ -56,7 +56,7 @@ namespace Scenario
 			}
 			
 			// トリガータイプのチェック
-			if (triggerType != TRIGGER_TYPE.DEFAULT)
+			if (triggerType != TRIGGER_TYPE.NONE)
 			{
 				if (type != triggerType)
 				{

@@ -6,7 +6,7 @@ namespace Earth.Battle
 		/// order is 1-based, 1 to 4; any other value gives UNKNOWN. Example: GetIndex(3, true)
 		/// returns NPC3.
 		/// </summary>
-		public static eBATTLE_INDEX GetIndex(int order, bool isEnemy)
+		public static eBATTLE_INDEX GetIndex(int order, bool isEnemy = false)
 		{
 			switch (order)
 			{

@@ -86,7 +86,7 @@ namespace Earth.Battle
 			{
 				return true;
 			}
-			return SingletonMonoBehaviour<MultiPlayMng>.instance.GetPlayerOnline(index, forLuckyBonus: true);
+			return SingletonMonoBehaviour<MultiPlayMng>.instance.GetPlayerOnline(index, true);
 		}
 
 		/// <summary>

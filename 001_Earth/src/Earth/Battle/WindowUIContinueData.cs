@@ -71,12 +71,12 @@ namespace Earth.Battle
         public float restTime;
 
         /// <summary>
-        /// A saved Active state loads as Completed.
+        /// A saved Active state loads as End (the recast is over).
         /// </summary>
         public euiBattleItem.ItemRecastState GetRecastState()
         {
             euiBattleItem.ItemRecastState rcState = (euiBattleItem.ItemRecastState)recastState;
-            return rcState == euiBattleItem.ItemRecastState.Active ? euiBattleItem.ItemRecastState.Completed : rcState;
+            return rcState == euiBattleItem.ItemRecastState.Active ? euiBattleItem.ItemRecastState.End : rcState;
         }
 
         public void SetRecastState(euiBattleItem.ItemRecastState state)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Earth.Battle.UI;
 
 
 namespace Earth.BattleUI
@@ -236,7 +235,7 @@ namespace Earth.BattleUI.EffectInternal
             if ( trans == null ) return;
 
             var script = NGUITools.AddMissingComponent<BattleEffectPauseListener>( nObject.gameObject );
-            script.OnBattleEffectSetSpeed( Battle.LuaEvent.BattleVariables.GetFloat( (int)eLuaVar.key_speed ) );
+            script.OnBattleEffectSetSpeed( Battle.LuaEvent.BattleVariables.GetFloat( Battle.LuaEvent.BattleVariables.EffectPlaySpeed ) );
 
             uiUtil.RegisterAnimCallBack( trans, callback );
             animEndTarget = trans.gameObject;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using NGUI_WIDGET = Earth.SelectUI;
 using Earth.Battle.LuaEvent;
 using Earth.BattleUI;
 using Earth.Battle;
@@ -159,7 +158,7 @@ namespace Earth.BattleUI
 			}
 		}
 
-		public static void Disp(List<KeyValuePair<msgInfo, bool>> cookInfoList)
+		public static void Disp(List<System.Collections.Generic.KeyValuePair<msgInfo, bool>> cookInfoList)
 		{
 			if (Lock) return;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-using NGUI_WIDGET = Earth.SelectUI;
 using Earth.BattleUI;
 
 // ステートアクションエディタ：切断発生時ウインドウ

@@ -7,7 +7,6 @@ using Earth.Battle;
 using Earth.Battle.Extentions;
 
 
-using NGUI_WIDGET = Earth.SelectUI;
 using Earth.Battle.LuaEvent;
 using Earth.BattleUI;
 /// <summary>

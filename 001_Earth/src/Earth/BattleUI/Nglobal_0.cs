@@ -212,7 +212,7 @@ public class euiBattleResultTargetComplete : euiScene
 				// makes the "> -1" test fail, so any later pass skips this wait.
 				while(m_parent.scatterEffect.playingCount > m_parent.scatterDefaultNum && m_parent.scatterDefaultNum > -1)
 				{
-					timeoutCounter += Time.deltaTime;
+					timeoutCounter += UnityEngine.Time.deltaTime;
 					if(timeoutCounter > 10.0f) break;
 					yield return 0;
 				}

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-using Earth.Effect;
+using static Earth.Effect;
 
 namespace Earth.BattleUI
 {

@@ -83,8 +83,8 @@ public class euiBattlePauseMenu : euiScene
 			{ PauseUIName, LoadObject(PauseUIName) },
 		};
 
-		// Waits for every object loaded by this scene, not just the pause UI.
-		while (!isLoaded) { yield return null; }
+		// Waits for every object loaded above.
+		while (!IsLoadedObject(dict[PauseUIName] as nguiObject)) { yield return null; }
 
 		// エラーがあった場合は外から StartCoroutine() するので、ここで stopCoroutine は実行しない
 		if (isError)
@@ -115,7 +115,7 @@ public class euiBattlePauseMenu : euiScene
 		euiButton.SetSE(pauseUITrans, "Offset/Stop_Win/Resume_set/Btn_Resume", SE.tap_close);
 
 		euiButton.AddTouchEventOnce(pauseUITrans, PauseUIGiveupBtnPath, OnTouchGiveupButton);
-		euiButton.SetEnabled(pauseUITrans, PauseUIGiveupBtnPath, true);
+		euiButton.SetTouchEventEnable(pauseUITrans, PauseUIGiveupBtnPath, true);
 
 		//フォントを描画
 		uiUtil.ChangeDecorationTextureName(pauseUITrans, PATH_PauseUIPauseDecoFont, FontDecoration.CategoryFileName.BattleMenuPage, "P00");

@@ -96,7 +96,7 @@ namespace Earth.NoticeUI
                 bool cacheable = IsInsideFolder(Application.temporaryCachePath, path);
                 if (!cacheable || !File.Exists(path))
                 {
-                    using(WWW www = new WWW(GAMEDEFINE.LANRITIX_BRIDGE_URL + comm.infoImg)) {
+                    using(WWW www = new WWW(GAMEDEFINE.SQUARE_ZENVIVEL_BRIDGE_URL + comm.infoImg)) {
                         yield return www;
                         if (www.error == null && tex != null) {
                             tex.mainTexture	= www.texture;

@@ -1,6 +1,4 @@
 using System;
-using Gsc.App;
-using UI.PartyUI;
 
 namespace Earth.PartyUI
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NGUITools = global::NGUITools;
 using System;
 
 namespace Earth.PartyUI

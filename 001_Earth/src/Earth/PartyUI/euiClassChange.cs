@@ -1,3 +1,6 @@
+using Earth.Util.Extentions;
+using Earth.PartyUI.Extentions;
+
 /// <summary>
 /// ジョブチェンジシーン
 /// </summary>

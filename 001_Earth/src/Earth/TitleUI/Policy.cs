@@ -27,16 +27,14 @@ namespace Earth.TitleUI {
 		/// クローズアクションで「了承」だったかの判定
 		/// </summary>
 		public static bool CloseActionIsAgree(int actionInt) {
-			// The close action arrives as a plain int, so it is compared against the enum value
-			// cast to int.
-			return actionInt == (int)euiTitlePolicy.eClose.Agree;
+			return actionInt == euiTitlePolicy.CloseAgree;
 		}
 
 		/// <summary>
 		/// クローズアクションで「キャンセル」だったかの判定
 		/// </summary>
 		public static bool CloseActionIsDontAgree(int actionInt) {
-			return actionInt == (int)euiTitlePolicy.eClose.Cancel;
+			return actionInt == euiTitlePolicy.CloseDontAgree;
 		}
 	}
 }

@@ -51,7 +51,7 @@ public class euiTitleCaution : euiScene
 		}
 
 		// タイトルUIの作成		
-		titleUITrans = titleUI.Instantiate( transform: m_transform ).transform;
+		titleUITrans = titleUI.Instantiate( m_transform ).transform;
 
 		// 一部のSeqだけ残して他は削除する
 
@@ -86,7 +86,7 @@ public class euiTitleCaution : euiScene
 		}
 
 		// アニメーションの初期化
-		uiUtil.InitAnim( titleUITrans, firstAnim: null, animTags: new string[]{ "idle_out", "open", "close" } );
+		uiUtil.InitAnim( titleUITrans, null, new string[]{ "idle_out", "open", "close" } );
 		
 		// コールバック
 		uiUtil.RegisterAnimCallBack( titleUITrans, OnTitleUIAnimEndAction );

@@ -168,7 +168,7 @@ public class euiTitleConfirmDownload : euiScene
 				if(mainLabel != null)
 				{
 					uiUtil.SetLabel( mainLabel, mainMsg );
-					uiUtil.GetLabelSize( mainLabel, ref mainLabelWidth, ref mainLabelHeight );
+					uiUtil.GetLabelSize( mainLabel, out mainLabelWidth, out mainLabelHeight );
 				}
 				else
 				{
@@ -466,7 +466,7 @@ public static class ConfirmDownload
 	/// <summary>
 	/// ダウンロード選択ダイアログ
 	/// </summary>
-	public static euiTitleConfirmDownload Open ( eKind kind, Action<bool> onClose )
+	public static euiTitleConfirmDownload Open ( eKind kind, Action<bool> onClose = null )
 	{
 		// Only FullDL uses the full download size; every other kind shows the update size.
 		DownloadInfo info = (kind == eKind.FullDL) ? DownloadInfo.GetFullDownloadInfo() : DownloadInfo.GetUpdateInfo();

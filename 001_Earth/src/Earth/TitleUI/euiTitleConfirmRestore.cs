@@ -56,7 +56,7 @@ public class euiTitleConfirmRestore : euiScene
 		}
 		
 		// タイトルUIの作成		
-		titleUITrans = titleUI.Instantiate( transform: m_transform ).transform;
+		titleUITrans = titleUI.Instantiate( m_transform ).transform;
 		
 		// 一部のSeqだけ残して他は削除する
 		
@@ -91,7 +91,7 @@ public class euiTitleConfirmRestore : euiScene
 		}
 		
 		// アニメーションの初期化
-		uiUtil.InitAnim( titleUITrans, firstAnim: "idle_out", animTags: new string[]{ "open", "close" } );		
+		uiUtil.InitAnim( titleUITrans, null, new string[]{ "idle_out", "open", "close" } );		
 		
 		// コールバック
 		uiUtil.RegisterAnimCallBack( titleUITrans, OnTitleUIAnimEndAction );

@@ -416,7 +416,7 @@ public class euiTopMenu : euiScene
 			btnTrans = btnTrans.FindChild(PathButton);
 			if (btnTrans != null)
 			{
-				euiButton.AddTouchEvent(btnTrans, euiButton.Trigger.Clicked, action);
+				euiButton.AddTouchEvent(btnTrans, EarthUIButton.Trigger.OnClick, action);
 				euiButton.SetSE(btnTrans, null);
 			}
 		}

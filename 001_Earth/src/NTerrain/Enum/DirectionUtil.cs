@@ -3,9 +3,9 @@ using NTerrain.Class;
 
 namespace NTerrain.Enum
 {
-	public class DirectionUtil
+	public static class DirectionUtil
 	{
-		public static Direction Reverse(Direction dir)
+		public static Direction Reverse(this Direction dir)
 		{
 			switch (dir)
 			{

@@ -51,7 +51,7 @@ public static class ActionOrderCheck {
 	//指定アクション順インデックスにコールバックの待機要求
 	public static void Add( int partyOrder ){
 		SingletonMonoBehaviour<BattleLuaEventCheckModule>.instance.AddCheckAction(
-			Index.GetIndex( partyOrder: partyOrder, isPlus: false )
+			Index.GetIndex( partyOrder, false )
 		);
 	}
 
@@ -63,7 +63,7 @@ public static class ActionOrderCheck {
 	//指定アクション順インデックスのコールバックが完了しているか
 	public static bool IsEnd( int partyOrder ){
 		return SingletonMonoBehaviour<BattleLuaEventCheckModule>.instance.IsCheckEndOfAction(
-			Index.GetIndex( partyOrder: partyOrder, isPlus: false )
+			Index.GetIndex( partyOrder, false )
 		);
 	}
 

@@ -1,4 +1,3 @@
-using _DRAVELIN_;
 using Earth.Battle;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using _DRAVELIN_;
 using Earth.Battle;
 using UnityEngine;
 
@@ -150,9 +149,9 @@ namespace Earth.BattleUI.EnemyStatus {
 		/// OrbGauge上での必殺技ゲージの状態遷移を受け取るCallback
 		/// </summary>
 		private void OnSkillGaugeCallback(euiBattleEnemySkillGauge skillGauge, euiBattleEnemySkillGauge.eEventType eventType) {
-			// Only the CHARGED event is handled; in multiplayer only the host requests the skill,
+			// Only the OnChargedSkill event is handled; in multiplayer only the host requests the skill,
 			// but charging is turned off on every peer.
-			if (eventType == euiBattleEnemySkillGauge.eEventType.CHARGED) {
+			if (eventType == euiBattleEnemySkillGauge.eEventType.OnChargedSkill) {
 				if (!SubPartyMng.instance.connect.IsMulti()) {
 					StartRequestUseSkill(skillGauge);
 				} else if (SubPartyMng.instance.connect.IsParent()) {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.Extentions;
-using Earth.Extentions;
 using Earth.Util;
 using Earth.Util.Extentions;
 using Earth.PartyUI.View;

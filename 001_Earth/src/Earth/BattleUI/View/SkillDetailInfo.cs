@@ -1,5 +1,4 @@
 using UnityEngine;
-using Earth.Extentions;
 using Earth.PartyUI;
 using Earth.PartyUI.View;
 using Earth.PartyUI.ClassParam;
@@ -141,7 +140,7 @@ namespace Earth.BattleUI.View
 			var item = dbItem.instance.Get(ent.id);
 			// Class skills share one icon no matter which item entry they have; other items use
 			// their own icon file.
-			if (Item.IsClassSkill(item)) {
+			if (Earth.Item.IsClassSkill(item)) {
 				// クラススキルアイコンは共通.
 				filename = "button_skill07";
 			} else if (item != null) {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Earth.Battle.UI;
 
 
 namespace Earth.BattleUI.WindowEffect

@@ -354,8 +354,8 @@ namespace Earth.PartyUI.ClassChangeView {
                 uiUtil.SetParent (buttonObj.transform, headRoot);
                 // Press opens and release closes, so the popup stays open only while the button is
                 // held.
-                euiButton.AddTouchEvent (buttonObj.transform, "Offset/Btn_Img", EarthUIButton.Trigger.PressDown, OnPressDetail); //Offset配下にコライダを設置
-                euiButton.AddTouchEvent (buttonObj.transform, "Offset/Btn_Img", EarthUIButton.Trigger.Release, OnReleaseDetail);
+                euiButton.AddTouchEvent (buttonObj.transform, "Offset/Btn_Img", EarthUIButton.Trigger.OnPress, OnPressDetail); //Offset配下にコライダを設置
+                euiButton.AddTouchEvent (buttonObj.transform, "Offset/Btn_Img", EarthUIButton.Trigger.OnRelease, OnReleaseDetail);
 				uiUtil.SetActive (buttonObj, true);
 
 				parent.skillDetailList.Add (buttonObj);

@@ -69,7 +69,7 @@ namespace Earth.PartyUI.EquipMainUIView
 			{
 				// Matches by reference, so only the views currently holding this member refresh
 				// their icon.
-				foreach (KeyValuePair<string, FaceView> pair in faceViewTable)
+				foreach (var pair in faceViewTable)
 				{
 					FaceView view = pair.Value;
 					if (view.Is (member)) {
@@ -81,7 +81,7 @@ namespace Earth.PartyUI.EquipMainUIView
 			private void UpdateMemberInfo ()
 			{
 				if (centerOrder_ == 0) {
-						foreach (KeyValuePair<string, FaceView> pair in faceViewTable) {
+						foreach (var pair in faceViewTable) {
 								pair.Value.member = null;
 						}
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Earth;
-using Earth.Extentions.Debug;
 using Earth.PartyUI.View;
 
 namespace Earth.PartyUI.EquipMainUIView

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Earth.PartyUI.View.TabPageView;
-using Earth.PartyUI.CommonUtil;
 
 namespace Earth.PartyUI.Extentions {
 	static public class EntityMemberExtentions {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Text;
-using Earth.PartyUI.View.TabPageView;
-using Earth.PartyUI.CommonUtil;
 
 namespace Earth.PartyUI.Extentions {
 

@@ -396,8 +396,8 @@ namespace Earth.PartyUI.HomeBannerUIInternal
 			
 			// タッチイベント登録
 			euiButton.AddTouchEvent(root, OnTouchBanner);
-			euiButton.AddTouchEvent(root, EarthUIButton.Trigger.PRESS, OnBannerPress);
-			euiButton.AddTouchEvent(root, EarthUIButton.Trigger.RELEASE, OnBannerRelease);
+			euiButton.AddTouchEvent(root, EarthUIButton.Trigger.OnPress, OnBannerPress);
+			euiButton.AddTouchEvent(root, EarthUIButton.Trigger.OnRelease, OnBannerRelease);
 			
 			// 最初のバナーを表示
 			Next();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Earth.PartyUI.View;
-using Earth.PartyUI.Modules;
 
 namespace Earth.PartyUI.HomeInternal
 {

@@ -59,7 +59,7 @@ namespace Earth.PartyUI.View {
 		/// </summary>
 		public void Dispose() {
 			// コルーチン破棄
-			foreach (KeyValuePair<string, IEnumerator> pair in loadSpriteCoroutineTable) {
+			foreach (var pair in loadSpriteCoroutineTable) {
 				CoroutineMng.Stop(pair.Value);
 			}
 			loadSpriteCoroutineTable.Clear();

@@ -1,0 +1,141 @@
+// Stand-in for the Unity engine: UnityEngine.Bounds, an axis-aligned box by centre and extents.
+using System;
+
+namespace UnityEngine
+{
+	public struct Bounds : IEquatable<Bounds>
+	{
+		private Vector3 m_Center;
+		private Vector3 m_Extents;
+
+		public Bounds( Vector3 center, Vector3 size )
+		{
+			m_Center = center;
+			m_Extents = size * 0.5f;
+		}
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax( value, max ); } }
+		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax( min, value ); } }
+
+		public void SetMinMax( Vector3 min, Vector3 max )
+		{
+			m_Extents = ( max - min ) * 0.5f;
+			m_Center = min + m_Extents;
+		}
+
+		public void Encapsulate( Vector3 point )
+		{
+			SetMinMax( Vector3.Min( min, point ), Vector3.Max( max, point ) );
+		}
+
+		public void Encapsulate( Bounds bounds )
+		{
+			Encapsulate( bounds.center - bounds.extents );
+			Encapsulate( bounds.center + bounds.extents );
+		}
+
+		public void Expand( float amount )
+		{
+			amount *= 0.5f;
+			m_Extents += new Vector3( amount, amount, amount );
+		}
+
+		public void Expand( Vector3 amount )
+		{
+			m_Extents += amount * 0.5f;
+		}
+
+		public bool Intersects( Bounds bounds )
+		{
+			Vector3 aMin = min;
+			Vector3 aMax = max;
+			Vector3 bMin = bounds.min;
+			Vector3 bMax = bounds.max;
+			return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
+		}
+
+		public bool Contains( Vector3 point )
+		{
+			Vector3 aMin = min;
+			Vector3 aMax = max;
+			return point.x >= aMin.x && point.x <= aMax.x && point.y >= aMin.y && point.y <= aMax.y && point.z >= aMin.z && point.z <= aMax.z;
+		}
+
+		public float SqrDistance( Vector3 point )
+		{
+			return ( ClosestPoint( point ) - point ).sqrMagnitude;
+		}
+
+		public Vector3 ClosestPoint( Vector3 point )
+		{
+			return Vector3.Min( Vector3.Max( point, min ), max );
+		}
+
+		public bool IntersectRay( Ray ray )
+		{
+			float distance;
+			return IntersectRay( ray, out distance );
+		}
+
+		// The slab test; distance is where the ray enters (0 when it starts inside).
+		public bool IntersectRay( Ray ray, out float distance )
+		{
+			Vector3 aMin = min;
+			Vector3 aMax = max;
+			Vector3 o = ray.origin;
+			Vector3 d = ray.direction;
+			float tMin = float.NegativeInfinity;
+			float tMax = float.PositiveInfinity;
+			for( int i = 0; i < 3; i++ ) {
+				if( Math.Abs( d[i] ) < 1E-12f ) {
+					if( o[i] < aMin[i] || o[i] > aMax[i] ) {
+						distance = 0f;
+						return false;
+					}
+					continue;
+				}
+				float t1 = ( aMin[i] - o[i] ) / d[i];
+				float t2 = ( aMax[i] - o[i] ) / d[i];
+				if( t1 > t2 ) {
+					float tmp = t1;
+					t1 = t2;
+					t2 = tmp;
+				}
+				tMin = Math.Max( tMin, t1 );
+				tMax = Math.Min( tMax, t2 );
+				if( tMin > tMax ) {
+					distance = 0f;
+					return false;
+				}
+			}
+			if( tMax < 0f ) {
+				distance = 0f;
+				return false;
+			}
+			distance = tMin > 0f ? tMin : 0f;
+			return true;
+		}
+
+		public static bool operator ==( Bounds lhs, Bounds rhs ) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
+		public static bool operator !=( Bounds lhs, Bounds rhs ) { return !( lhs == rhs ); }
+
+		public override bool Equals( object other )
+		{
+			if( !( other is Bounds ) ) {
+				return false;
+			}
+			return Equals( (Bounds)other );
+		}
+
+		public bool Equals( Bounds other ) { return center.Equals( other.center ) && extents.Equals( other.extents ); }
+
+		public override int GetHashCode() { return center.GetHashCode() ^ ( extents.GetHashCode() << 2 ); }
+
+		public override string ToString() { return "Center: " + m_Center.ToString() + ", Extents: " + m_Extents.ToString(); }
+
+		public string ToString( string format ) { return "Center: " + m_Center.ToString( format ) + ", Extents: " + m_Extents.ToString( format ); }
+	}
+}
