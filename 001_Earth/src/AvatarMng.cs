@@ -984,7 +984,7 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
     /// clamped to 0.016..1 seconds, so the per-frame coast of speed * (deltaTime / lastDelta) stays
     /// bounded. Any other step stops the coast.
     /// </summary>
-    public void AddEquipmentAvatarRotation(float add, bool isLast)
+    public void AddEquipmentAvatarRotation(float add, bool isLast = false)
     {
         m_equipmentRotation += add;
         if(isLast)
@@ -1000,7 +1000,7 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
         m_equipmentRotationAccel = 0.0f;
     }
 
-    public void AddEquipmentAvatarLookHeight(float add, bool isLast)
+    public void AddEquipmentAvatarLookHeight(float add, bool isLast = false)
     {
 		// Panning slows as zoom grows: at zoom 1 only 0.25 of the drag applies. At zoom near 0,
 		// panning is ignored.

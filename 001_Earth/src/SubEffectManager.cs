@@ -7,6 +7,14 @@ using UnityEngine;
 /// </summary>
 public class SubEffectManager : MonoBehaviour {
 
+	/// <summary>
+	/// エフェクトの基準位置(entityEffect.basePos)。SelfBone は自分の nodeName の子に付ける
+	/// </summary>
+	public enum eTarget
+	{
+		SelfBone = 5,
+	}
+
 	// エフェクト情報
 	Dictionary<string, ExternalRequest>	effectList = new Dictionary<string, ExternalRequest>();
 

@@ -150,7 +150,7 @@ public class SubPartyBG : ObjectBase {
 		// The prefab holds the battle backdrop; renderers are picked by child name below, so child
 		// names must contain mesh, near, mid or far.
 		var src = Resources.Load(basePrefabPath,typeof(GameObject)) as GameObject;
-		this.m_battleBGObject = Instantiate(src) as GameObject;
+		this.m_battleBGObject = Object.Instantiate(src) as GameObject;
 		var battleBGTransform = this.m_battleBGObject.transform;
 		EarthUtil.SetGameObjectParent(battleBGTransform, this.m_bgRoot);
 		SystemUtil.ChangeLayer(battleBGTransform, this.m_layer);
@@ -308,7 +308,7 @@ public class SubPartyBG : ObjectBase {
 			for(int i = 0; i < m_bgPlanes.Length; i++) {
 				GameObject plane = m_bgPlanes[i];
 				if(plane != null) {
-					Destroy(plane);
+					Object.Destroy(plane);
 				}
 			}
 		}
@@ -433,7 +433,7 @@ public class SubPartyBG : ObjectBase {
 		}
 
 		if( m_battleBossBG != null && m_battleBossBG.loader != null && m_battleBossBG.loader.asset != null) {
-			m_battleBossBGObject = Instantiate(m_battleBossBG.loader.asset) as GameObject;
+			m_battleBossBGObject = Object.Instantiate(m_battleBossBG.loader.asset) as GameObject;
 
 			// The bundle is released right after instancing; the instanced object keeps its own
 			// copy, and Clear releases again without harm only if ReleaseAssetBundle tolerates a
@@ -585,7 +585,7 @@ public class SubPartyBG : ObjectBase {
 		m_bgPlanes = new GameObject[4];
 		m_bgRenderers = new Renderer[4];
 		for(int i = 0; i < 4; i++) {
-			var plane = Instantiate(src) as GameObject;
+			var plane = Object.Instantiate(src) as GameObject;
 			plane.name = "BGPlane_" + i;
 			plane.layer = m_layer;
 
@@ -766,7 +766,7 @@ public class SubPartyBG : ObjectBase {
 			// The prefab's mesh instance is destroyed before replacing it, so no mesh is left per
 			// plane.
 			if(mf.mesh != null) {
-				Destroy(mf.mesh);
+				Object.Destroy(mf.mesh);
 			}
 			mf.mesh = mesh;
 

@@ -545,7 +545,7 @@ public class euiBase : euiBaseCommon {
 		if( !res_product.isLoaded ) {
 			yield return WaitLoadObject( res_product );
 		}
-		GameObject go_product = res_product.Instantiate( null );
+		GameObject go_product = res_product.Instantiate();
 		if( go_product != null ) {
 			uiUtil.SetParent( go_product, m_offset );
 

@@ -604,7 +604,7 @@ public class euiBaseCommon : euiScene {
 		}
 		
 		base_obj.m_obj = obj;
-		base_obj.m_go = obj.Instantiate(null);
+		base_obj.m_go = obj.Instantiate();
 		base_obj.m_tr = base_obj.m_go.transform;
 		
 		uiUtil.SetParent(base_obj.transform, m_offset.transform);
@@ -1011,7 +1011,7 @@ public class euiBaseCommon : euiScene {
 			int setCnt = 0;
 			int setNum = infoEquip.isWeapon ? 1 : 2;
 			for (int i = 0; i < setNum; i++) {
-				if (infoEquip.skillOrbCategorys[i] != infoSkillOrb.Category.NONE && infoEquip.skillOrbIds[i] > 0) {
+				if (infoEquip.skillOrbCategorys[i] != eSKILL_CATEGORY.NONE && infoEquip.skillOrbIds[i] > 0) {
 					setCnt++;
 					infoSkillOrb skillOrb = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(null, infoEquip.skillOrbCategorys[i], infoEquip.skillOrbIds[i]);
 					if (skillOrb != null) {

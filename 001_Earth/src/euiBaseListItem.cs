@@ -503,7 +503,7 @@ public class euiBaseListItem : nguiListItem {
 			entityItem entity_item = SingletonMonoBehaviour<dbItem>.instance.Get( _item_id );
 			// Equipment shows the parameter block, everything else the description text; only one
 			// of the two is active.
-			bool is_equipment = ( entity_item.category == (int)eITEM_CATEGORY.SOUBIHIN );
+			bool is_equipment = ( entity_item.category == (int)eITEMCATEGORY.EQUIPMENT );
 
 			m_tf_nouryoku.gameObject.SetActive( is_equipment );
 			m_tf_setumei.gameObject.SetActive( !is_equipment );

@@ -441,9 +441,9 @@ public class euiBaseListItemShort : euiBaseCommon
 			Transform transform5 = transform3.FindChild("Offset/Dtl_Offset/Ex_Offset");
 			if (transform5 != null)
 			{
-				// Categories up to POTION are taken as food-like. Their description comes from the
+				// Categories up to EXT_FOOD are the foods. Their description comes from the
 				// food master, and every other item uses its id plus "_TEXT" as the message id.
-				if (recipe.GetCategory() <= dbRecipe.CATEGORY.POTION)
+				if (recipe.GetCategory() <= dbRecipe.CATEGORY.EXT_FOOD)
 				{
 					entityFoodMaster entityFoodMaster = SingletonMonoBehaviour<dbFoodMaster>.instance.Get(productItemId);
 					if (entityFoodMaster != null)

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Extentions;
 
 public class euiGauge : euiLayout
 {

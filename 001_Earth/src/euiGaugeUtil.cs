@@ -12,7 +12,7 @@ public static class euiGaugeUtil {
 
 	public static void StartAnimHP(euiGauge gaugeUI) {
 		if (gaugeUI != null) {
-			gaugeUI.StartAnimationTime();
+			gaugeUI.StartAnimation();
 		}
 	}
 
@@ -76,7 +76,7 @@ public static class euiGaugeUtil {
                 prev = prevLevel.next;
             }
 
-            gaugeUI.StartAnimationSpeed();
+            gaugeUI.StartAnimation();
 
             while (gaugeUI != null) {
                 if (!gaugeUI.IsAnimation()) break;

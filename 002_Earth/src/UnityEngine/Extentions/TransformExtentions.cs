@@ -43,6 +43,14 @@ namespace UnityEngine.Extentions
 			self.localRotation = Quaternion.identity;
 		}
 
+		/// <summary>
+		/// スプライトを設定する（uiUtil.SetSprite）
+		/// </summary>
+		public static void SetSprite(this Transform self, string spriteName)
+		{
+			uiUtil.SetSprite(self, spriteName);
+		}
+
 		public static void SetTransformIdentity(this GameObject self)
 		{
 			if (self == null) {

@@ -179,11 +179,11 @@ namespace Earth.PartyUI.EquipMainUIView
 				{
 						if(this.slot == eEQUIPMENT_SLOT.WEAPON)
 						{
-								param1.Set(Param.ParamType.Atk, baseWork.atk);
+								param1.Set(ParamType.ATK, baseWork.atk);
 						}
 						else
 						{
-								param1.Set (Param.ParamType.Def, baseWork.def);
+								param1.Set (ParamType.DEF, baseWork.def);
 						}
 				}
 
@@ -191,11 +191,11 @@ namespace Earth.PartyUI.EquipMainUIView
 				{
 						if(this.slot == eEQUIPMENT_SLOT.WEAPON)
 						{
-								param1.Set(Param.ParamType.Atk, baseWork.atk, nextWork.atk);
+								param1.Set(ParamType.ATK, baseWork.atk, nextWork.atk);
 						}
 						else
 						{
-								param1.Set(Param.ParamType.Def, baseWork.def, nextWork.def);
+								param1.Set(ParamType.DEF, baseWork.def, nextWork.def);
 						}
 				}
 
@@ -228,7 +228,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.str, nextWork.str);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Str;
+										type = ParamType.STR;
 								}
 						}
 						
@@ -236,7 +236,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.agi, nextWork.agi);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Agi;
+										type = ParamType.AGI;
 								}
 						}
 						
@@ -244,7 +244,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.vit, nextWork.vit);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Vit;
+										type = ParamType.VIT;
 								}
 						}
 						
@@ -252,7 +252,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.dex, nextWork.dex);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Dex;
+										type = ParamType.DEX;
 								}
 						}
 						
@@ -260,7 +260,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.maxhp, nextWork.maxhp);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.MaxHP;
+										type = ParamType.MAXHP;
 								}
 						}
 						
@@ -268,7 +268,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.matk, nextWork.matk);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Matk;
+										type = ParamType.MATK;
 								}
 						}
 						
@@ -276,7 +276,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (baseWork.mheal, nextWork.mheal);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Mheal;
+										type = ParamType.MHEAL;
 								}
 						}
 
@@ -286,7 +286,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								if(paramSet.diff < set.diff)
 								{
 										paramSet = set;
-										type = Param.ParamType.Atk;
+										type = ParamType.ATK;
 								}
 						}
 
@@ -296,7 +296,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								if(paramSet.diff < set.diff)
 								{
 										paramSet = set;
-										type = Param.ParamType.Def;
+										type = ParamType.DEF;
 								}
 						}
 
@@ -314,39 +314,39 @@ namespace Earth.PartyUI.EquipMainUIView
 				{
 						DiffParamSet set = new DiffParamSet();
 						switch (reservedType) {
-						case Param.ParamType.Str:
+						case ParamType.STR:
 								set = new DiffParamSet (baseWork.str, nextWork.str);
 								break;
 						
-						case Param.ParamType.Agi:
+						case ParamType.AGI:
 								set = new DiffParamSet (baseWork.agi, nextWork.agi);
 								break;
 						
-						case Param.ParamType.Vit:
+						case ParamType.VIT:
 								set = new DiffParamSet (baseWork.vit, nextWork.vit);
 								break;
 						
-						case Param.ParamType.Dex:
+						case ParamType.DEX:
 								set = new DiffParamSet (baseWork.dex, nextWork.dex);
 								break;
 						
-						case Param.ParamType.MaxHP:
+						case ParamType.MAXHP:
 								set = new DiffParamSet (baseWork.maxhp, nextWork.maxhp);
 								break;
 						
-						case Param.ParamType.Matk:
+						case ParamType.MATK:
 								set = new DiffParamSet (baseWork.matk, nextWork.matk);
 								break;
 						
-						case Param.ParamType.Mheal:
+						case ParamType.MHEAL:
 								set = new DiffParamSet (baseWork.mheal, nextWork.mheal);
 								break;
 
-						case Param.ParamType.Atk:
+						case ParamType.ATK:
 								set = new DiffParamSet (baseWork.atk, nextWork.atk);
 								break;
 
-						case Param.ParamType.Def:
+						case ParamType.DEF:
 								set = new DiffParamSet (baseWork.def, nextWork.def);
 								break;
 						}
@@ -357,34 +357,34 @@ namespace Earth.PartyUI.EquipMainUIView
 				private int GetWorkParam (workObject work, byte type)
 				{
 						switch (type) {
-						case Param.ParamType.Str:
+						case ParamType.STR:
 								return work.str;
 						
-						case Param.ParamType.Agi:
+						case ParamType.AGI:
 								return work.agi;
 						
-						case Param.ParamType.Vit:
+						case ParamType.VIT:
 								return work.vit;
 						
-						case Param.ParamType.Dex:
+						case ParamType.DEX:
 								return work.dex;
 						
-						case Param.ParamType.MaxHP:
+						case ParamType.MAXHP:
 								return work.maxhp;
 						
-						case Param.ParamType.MaxMP:
+						case ParamType.MAXMP:
 								return work.maxmp;
 						
-						case Param.ParamType.Matk:
+						case ParamType.MATK:
 								return work.matk;
 						
-						case Param.ParamType.Mheal:
+						case ParamType.MHEAL:
 								return work.mheal;
 
-						case Param.ParamType.Atk:
+						case ParamType.ATK:
 								return work.atk;
 
-						case Param.ParamType.Def:
+						case ParamType.DEF:
 								return work.def;
 						
 						default:
@@ -418,7 +418,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.str, currentSlotNoneEquipStatusWork.str);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Str;
+										type = ParamType.STR;
 								}
 						}
 						
@@ -426,7 +426,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.agi, currentSlotNoneEquipStatusWork.agi);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Agi;
+										type = ParamType.AGI;
 								}
 						}
 						
@@ -434,7 +434,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.vit, currentSlotNoneEquipStatusWork.vit);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Vit;
+										type = ParamType.VIT;
 								}
 						}
 						
@@ -442,7 +442,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.dex, currentSlotNoneEquipStatusWork.dex);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Dex;
+										type = ParamType.DEX;
 								}
 						}
 						
@@ -450,7 +450,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.maxhp, currentSlotNoneEquipStatusWork.maxhp);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.MaxHP;
+										type = ParamType.MAXHP;
 								}
 						}
 						
@@ -458,7 +458,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.matk, currentSlotNoneEquipStatusWork.matk);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Matk;
+										type = ParamType.MATK;
 								}
 						}
 						
@@ -466,7 +466,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								DiffParamSet set = new DiffParamSet (now.mheal, currentSlotNoneEquipStatusWork.mheal);
 								if (paramSet.diff < set.diff) {
 										paramSet = set;
-										type = Param.ParamType.Mheal;
+										type = ParamType.MHEAL;
 								}
 						}
 
@@ -476,7 +476,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								if(paramSet.diff < set.diff)
 								{
 										paramSet = set;
-										type = Param.ParamType.Atk;
+										type = ParamType.ATK;
 								}
 						}
 
@@ -486,7 +486,7 @@ namespace Earth.PartyUI.EquipMainUIView
 								if(paramSet.diff < set.diff)
 								{
 										paramSet = set;
-										type = Param.ParamType.Def;
+										type = ParamType.DEF;
 								}
 						}
 		

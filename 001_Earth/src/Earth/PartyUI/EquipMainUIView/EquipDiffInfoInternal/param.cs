@@ -23,6 +23,9 @@ namespace Earth.PartyUI.EquipMainUIView.EquipDiffInfoInternal
 		}
 		public Param(Transform root) : this(root, null) {}
 		
+		// パラメータ番号なし（ParamType の 0～9 の外）
+		public const byte NoneParamType = byte.MaxValue;
+		
 		// 背景画像管理
 		private const string SpriteAttack = "yk_dtl_option_background3";
 		private const string SpriteDeffence = "yk_dtl_option_background4";
