@@ -41,6 +41,6 @@ public static class ConstParam
 	public static float TERRAIN_MIN_HEIGHT_RAW
 	{
 		// Sea level maps to zero, so the lowest raw height is minus half the 16-bit maximum value.
-		get { return -TerrainUtil.GetBitMaxValue(TERRAIN_BIT_NUM) * TERRAIN_SEALEVEL_VALUE; }
+		get { return -AppTerrainUtil.GetBitMaxValue(TERRAIN_BIT_NUM) * TERRAIN_SEALEVEL_VALUE; }
 	}
 }

@@ -718,6 +718,8 @@ public struct eOBJ_ATTRIBUTE {
 	public const int CLOUD = 0x1;
 	public const int ANIMAL = 0x2;
 	public const int CHANGEABLE = 0x3;
+	public const int TERRAIN_CLOSE = 0x4;
+	public const int ON_MISSION_BUILD = 0x5;
 }
 
 /// <summary>

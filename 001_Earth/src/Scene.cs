@@ -2287,7 +2287,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 				PersistentData persistentData = SingletonMonoBehaviour<SessionMng>.instance.persistentData;
 				// Picks the wording: update when an asset version is saved, otherwise inherit or
 				// new data.
-				Title.ConfirmDownload.eKind kind = persistentData.assetVersion != 0 ? Title.ConfirmDownload.eKind.Update : (persistentData.duplication ? Title.ConfirmDownload.eKind.Inherit : Title.ConfirmDownload.eKind.NewData);
+				Title.ConfirmDownload.eKind kind = persistentData.assetVersion != 0 ? Title.ConfirmDownload.eKind.Resume : (persistentData.duplication ? Title.ConfirmDownload.eKind.Bridge : Title.ConfirmDownload.eKind.NewData);
 				UI.StartTitle(eUITitleMode.ConfirmDownload, kind);
 				while (UI.IsTitleUpdate())
 				{
@@ -2447,7 +2447,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 		}
 
 		yield return StartLuaMng();
-		debugAssetDLState = eLOAD_FILEMAP.LuaMng;
+		debugAssetDLState = eLOAD_FILEMAP.TOPMENU;
 		SingletonMonoBehaviour<SoundMng>.instance.Preload(eSOUND_PRELOAD_KIND.Common);
 
 		while (SingletonMonoBehaviour<nguiMng>.instance.IsLoading())
@@ -2492,7 +2492,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 			List<infoItem> baggageItems = new List<infoItem>();
 			if (SubResumeParty.instance.item != null)
 			{
-				foreach (KeyValuePair<string, int> item in SubResumeParty.instance.item)
+				foreach (var item in SubResumeParty.instance.item)
 				{
 					baggageItems.Add(new infoItem(item.Key, item.Value));
 				}
@@ -3478,7 +3478,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 
 					if (null != SubResumeParty.instance.item)
 					{
-						foreach (KeyValuePair<string, int> item in SubResumeParty.instance.item)
+						foreach (var item in SubResumeParty.instance.item)
 						{
 							baggageItems.Add(new infoItem(item.Key, item.Value));
 						}
@@ -3509,7 +3509,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 
 					if (itemDic.Count > 0)
 					{
-						foreach (KeyValuePair<string, int> Allitem in itemDic)
+						foreach (var Allitem in itemDic)
 						{
 							itemDataList.Add(new Earth.Json.Item(Allitem.Key, Allitem.Value));
 						}

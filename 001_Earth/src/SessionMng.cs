@@ -2825,6 +2825,18 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 	}
 
 	/// <summary>
+	/// ゲームオーバー推奨アイテム取得
+	/// The endpoint key list (URL_API) has no key for this request, so it is never sent: it ends
+	/// as a failed request and the game-over screen takes its error path.
+	/// </summary>
+	public CommData API_DungeonItemRecomDeed(string config)
+	{
+		CommData data = new CommData();
+		data.state = ConnectState.ERROR;
+		return data;
+	}
+
+	/// <summary>
 	/// マルチミッション：ミッション中断
 	/// </summary>
 	/// <param name="cb"></param>

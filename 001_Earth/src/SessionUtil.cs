@@ -837,6 +837,16 @@ public class SessionUtil
 
 
 	/// <summary>
+	/// ゲームオーバー推奨アイテム：JSON→アイテムリスト
+	/// Its request is never sent (SessionMng.API_DungeonItemRecomDeed), so no reply format is known
+	/// and the list is empty.
+	/// </summary>
+	public static List<infoItem2> JsonToInfoItem2List(CommData data)
+	{
+		return new List<infoItem2>();
+	}
+
+	/// <summary>
 	/// 施設：JSON→コメント
 	/// </summary>
 	public static infoItem JsonToFieldGetFacilityItem(CommData data)

@@ -71,7 +71,7 @@ public class SubCameraDirection : MonoBehaviour
             objUpDater -= LoadUpdater;
 
 			// 読み込み完了したので生成
-            SubParty party = SingletonMonoBehaviour<SubPartyMng>.instance.Get(SubParty.eType.User);
+            SubParty party = SingletonMonoBehaviour<SubPartyMng>.instance.Get(1);
             if (party)
             {
                 objEventCamera = Instantiate(eventCamera.loader.asset) as GameObject;

@@ -305,7 +305,7 @@ public class SubEvent : SubScene
 
 				if(cook != null)
 				{
-					msgInfo setInfo = new msgInfo( cook.invokeMsgId, eMsgKind.BATTLE_UI);
+					msgInfo setInfo = new msgInfo( cook.invokeMsgId, eMsgKind.MsgID);
 					Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, false);
 					SubPartyUI.CookStartEffect( partyNum, cook.triggerMsgId, 0.0f, 0 );
 				}
@@ -397,7 +397,7 @@ public class SubEvent : SubScene
 						{
 							string msgId = SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4");
 							int num = (addRateFinalPlus*100 + 10000-1) / 10000;
-							msgInfo setInfo = new msgInfo( msgId, eMsgKind.BATTLE_UI);
+							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
 							setInfo.InsertMsg("point",num);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
@@ -407,7 +407,7 @@ public class SubEvent : SubScene
 						{
 							string msgId = SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4");
 							int num = (addRateFinalMinus*100 + 10000-1) / 10000;
-							msgInfo setInfo = new msgInfo( msgId, eMsgKind.BATTLE_UI);
+							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
 							setInfo.InsertMsg("point",num);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
@@ -428,7 +428,7 @@ public class SubEvent : SubScene
 								msgId = SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4");
 							}
 							int num = (addAddFinalPlus + 10000-1) / 10000;
-							msgInfo setInfo = new msgInfo( msgId, eMsgKind.BATTLE_UI);
+							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
 							setInfo.InsertMsg("point",num);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
@@ -446,7 +446,7 @@ public class SubEvent : SubScene
 								msgId = SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4");
 							}
 							int num = (addAddFinalMinus + 10000-1) / 10000;
-							msgInfo setInfo = new msgInfo( msgId, eMsgKind.BATTLE_UI);
+							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
 							setInfo.InsertMsg("point",num);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
@@ -503,7 +503,7 @@ public class SubEvent : SubScene
 	private void SetupCookAction(int num,string msgId,float offset,int overrayCount)
 	{
 		string nameTag = "point";
-		msgInfo setInfo = new msgInfo( msgId, eMsgKind.BATTLE_UI);
+		msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
 		setInfo.InsertMsg(nameTag,num);
 		Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, false);
 		SingletonMonoBehaviour<msgMng>.instance.InsertMsg(nameTag,num);

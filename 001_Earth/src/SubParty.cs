@@ -373,6 +373,13 @@ public class SubParty : MonoBehaviour
     /// </summary>
     public SkillSetData skillsetData = new SkillSetData();
 
+    /// <summary>出撃情報（config: ゲームオーバー推奨アイテム要求に渡す設定）</summary>
+    public class PartyInfo
+    {
+        public string config;
+    }
+    public PartyInfo info = new PartyInfo();
+
     /// <summary>
     /// 進行中かどうかを管理するデリゲート
     /// </summary>
@@ -3380,10 +3387,10 @@ public class SubParty : MonoBehaviour
                                     {
                                         if (resultData.GetSuccessFlag(i))
                                         {
-                                            entityMissionTarget mt = resultData.GetMissionTarget(i);
-                                            if (mt != null)
+                                            entityMissionTarget target = resultData.GetMissionTarget(i);
+                                            if (target != null)
                                             {
-                                                multiTargetClear.Add(mt.id);
+                                                multiTargetClear.Add(target.id);
                                             }
                                         }
                                     }
@@ -3900,7 +3907,7 @@ public class SubParty : MonoBehaviour
                             sceneBattle.Init(detail);
                             sceneBattle.CreateEnemys();
 
-                            ePosType type = SubPartyData.GetCameraPosType(detail.enemyid1, detail.enemyid2, detail.enemyid3);
+                            ePosType type = SubPartyData.GetCameraPosType(detail.enemyid1, detail.enemyid2, detail.enemyid3, 1);
                             SetCameraPos(type);
                             m_camScript.SetPosType(type, 0.5f, 0.5f, 0.5f);
                         }

@@ -135,7 +135,7 @@ public class SubPartyBG : ObjectBase {
 	/// <param name="root">親になるTransform.</param>
 	/// <param name="basePrefabPath">基本Prefebパス.</param>
 	/// <param name="isFieldMission">フィールド依頼かどうか.</param>
-	public void Setup(string bgID, bool isMission, int layer, Transform root, string basePrefabPath, bool isFieldMission = false) {
+	public void Setup(string bgID, bool isMission, int layer, Transform root, string basePrefabPath = null, bool isFieldMission = false) {
 		if(string.IsNullOrEmpty(basePrefabPath)){
 			basePrefabPath = "Prefab/BattleBGObject";
 		}

@@ -1425,21 +1425,21 @@ public static class SubPartyUI
     }
 
     /// <summary>
-    /// Re-entry guard: returns without doing anything if the UI state is already IN_BATTLE or
-    /// BATTLE_START_BEFORE, so a second start event for the same battle does not enable touch twice
-    /// or clear cool times again.
+    /// Re-entry guard: returns without doing anything if the InBattle state is already set, so a
+    /// second start event for the same battle does not enable touch twice or clear cool times again.
+    /// Setting InBattle also lets the battle items take touches (euiBattleItem.canTouch).
     /// </summary>
     public static void OnBattleStart(int partyNum)
     {
-        if (Earth.Battle.LuaEvent.BattleStates.Is(Earth.Battle.LuaEvent.BattleStates.UiStateCode.IN_BATTLE))
+        if (Earth.Battle.LuaEvent.BattleStates.Is(Earth.Battle.LuaEvent.BattleStates.InBattle))
         {
             return;
         }
-        if (Earth.Battle.LuaEvent.BattleStates.Is(Earth.Battle.LuaEvent.BattleStates.UiStateCode.BATTLE_START_BEFORE))
+        if (Earth.Battle.LuaEvent.BattleStates.Is(Earth.Battle.LuaEvent.BattleStates.InBattle))
         {
             return;
         }
-        Earth.Battle.LuaEvent.BattleStates.Set(Earth.Battle.LuaEvent.BattleStates.UiStateCode.BATTLE_START_BEFORE);
+        Earth.Battle.LuaEvent.BattleStates.Set(Earth.Battle.LuaEvent.BattleStates.InBattle);
 
         // タッチを可能にする
         CanTouchSkillButton(partyNum, true);
@@ -1459,12 +1459,12 @@ public static class SubPartyUI
 
 
     /// <summary>
-    /// The BATTLE_START_BEFORE state is reset first so the next OnBattleStart can pass its guard;
-    /// BATTLE_END_BEFORE is reset last, after all battle UI is disabled and cleared.
+    /// The InBattle state is reset first so the next OnBattleStart can pass its guard, and once
+    /// more last, after all battle UI is disabled and cleared.
     /// </summary>
     public static void OnBattleEnd(int partyNum)
     {
-        Earth.Battle.LuaEvent.BattleStates.Reset(Earth.Battle.LuaEvent.BattleStates.UiStateCode.BATTLE_START_BEFORE);
+        Earth.Battle.LuaEvent.BattleStates.Reset(Earth.Battle.LuaEvent.BattleStates.InBattle);
 
         CanTouchSkillButton(partyNum, false);
         CanChargeSkillButton(partyNum, false);
@@ -1482,7 +1482,7 @@ public static class SubPartyUI
         InitializeEnemyStatusInfos(partyNum, new System.Collections.Generic.Dictionary<eBATTLE_INDEX, System.Collections.Generic.Dictionary<string, object>>());
         InitializeTarget(partyNum, Earth.Battle.SubPartyTargetInfoBuilder.None);
 
-        Earth.Battle.LuaEvent.BattleStates.Reset(Earth.Battle.LuaEvent.BattleStates.UiStateCode.BATTLE_END_BEFORE);
+        Earth.Battle.LuaEvent.BattleStates.Reset(Earth.Battle.LuaEvent.BattleStates.InBattle);
     }
 
     #endregion dbCallBack

@@ -287,6 +287,32 @@ public partial class TerrainObjectMng : MonoBehaviour
         return false;
     }
 
+    // 配置数の後に1本ずつ、ObjInstParamの並び（位置XYZ、幅、高さ、カラーRGBA、Y回転）で並ぶ（リトルエンディアン）
+    private const int INST_DATA_SIZE = 4 * 3 + 4 + 4 + 4 + 4;
+
+    private static int ReadInt( byte[] pd, int ofs ){
+        return pd[ofs + 3] << 24 | pd[ofs + 2] << 16 | pd[ofs + 1] << 8 | pd[ofs];
+    }
+
+    private static float ReadFloat( byte[] pd, int ofs ){
+        return System.BitConverter.Int32BitsToSingle( ReadInt( pd, ofs ) );
+    }
+
+    // 先頭4バイト（配置数）に続くインスタンスデータを読む
+    private void ReadInstData( byte[] pd, TreeInstanceParam.ObjInstParam[] instParams ){
+        int ofs = 4;
+        for( int i=0; i<instParams.Length; i++ ){
+            TreeInstanceParam.ObjInstParam inst;
+            inst.position = new Vector3( ReadFloat( pd, ofs ), ReadFloat( pd, ofs + 4 ), ReadFloat( pd, ofs + 8 ) );
+            inst.widthScale = ReadFloat( pd, ofs + 12 );
+            inst.heightScale = ReadFloat( pd, ofs + 16 );
+            inst.color = new Color32( pd[ofs + 20], pd[ofs + 21], pd[ofs + 22], pd[ofs + 23] );
+            inst.rotY = ReadFloat( pd, ofs + 24 );
+            instParams[i] = inst;
+            ofs += INST_DATA_SIZE;
+        }
+    }
+
     public class ResetableUtil : Resetable{
 
         public override void OnStartScene_Impl()

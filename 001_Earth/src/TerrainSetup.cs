@@ -96,7 +96,7 @@ public class TerrainSetup : MonoBehaviour
             // additionalPath is empty, so the file is read straight from the streaming assets
             // root.
             var filepath = additionalPath + "Terrain/ObjParam.txt";
-            var unit = SingletonMonoBehaviour<ExternalMng>.instance.LoadAssetWWW(filepath, (int)eLOAD_PRIORITY.HIGH, eLOAD_PATH.STREAMING_ASSET);
+            var unit = SingletonMonoBehaviour<ExternalMng>.instance.LoadAssetWWW(filepath, (int)eLOAD_PRIORITY.HI, eLOAD_PATH.STREAMING_ASSET);
 
             //待つ
             while (unit.IsLoaded() == false) yield return new WaitForEndOfFrame();
@@ -194,7 +194,7 @@ public class TerrainSetup : MonoBehaviour
         foreach (var data in loadParam.dataList)
         {
             //Downloadをかける
-            var unit = SingletonMonoBehaviour<ExternalMng>.instance.LoadAssetText(data.path + "param.txt", (int)eLOAD_PRIORITY.HIGH, eLOAD_PATH.PERSISTENT_DATA);
+            var unit = SingletonMonoBehaviour<ExternalMng>.instance.LoadAssetText(data.path + "param.txt", (int)eLOAD_PRIORITY.HI, eLOAD_PATH.PERSISTENT_DATA);
 
             SetupParamBundle spb = new SetupParamBundle();
             spb.data = data;

@@ -358,9 +358,9 @@ public class TerrainUpdater : SingletonMonoBehaviour<TerrainUpdater>
 	#endregion
 	IEnumerator AssetDownloadCheck()
 	{
-		yield return SingletonMonoBehaviour<AssetDownloader>.instance.WaitDownload(eLOAD_FILEMAP.TERRAIN_PREPARE);
+		yield return SingletonMonoBehaviour<AssetDownloader>.instance.WaitDownload(eLOAD_FILEMAP.TERRAIN_MIN);
 		downloadState = AssetDownloadState.Minimum;
-		yield return SingletonMonoBehaviour<AssetDownloader>.instance.WaitDownload(eLOAD_FILEMAP.TERRAIN_COMPLETE);
+		yield return SingletonMonoBehaviour<AssetDownloader>.instance.WaitDownload(eLOAD_FILEMAP.TERRAIN);
 		downloadState = AssetDownloadState.Complete;
 	}
 	public bool isAssetCompletely { get { return downloadState == AssetDownloadState.Complete; } }

@@ -159,7 +159,7 @@ public class UserFlags
 		LuaInterface.LuaTable ret = LuaMng.instance.GetReadonlyTable( "FLAGID" );
 		if( ret!= null )
 		{
-			Set( (int)ret[eNo] , state );
+			Set( (int)(double)ret[eNo] , state );
 		}
 	}
 

@@ -242,7 +242,7 @@ public class dbAvatarDefault : dbTemplate<dbAvatarDefault, entityAvatarDefault, 
         entity.scene				=	dbUtil.GetByte(dict, "scene");
         // When a key is absent, level, hair, face and job fall back to 1 and sex to male.
         entity.level                =   dbUtil.GetInt(dict, "level", 1);
-        entity.sex                  =   dbUtil.GetByte(dict, "sex", (byte)eTYPE_GENDER.MALE);
+        entity.sex                  =   dbUtil.GetByte(dict, "sex", (byte)eSEX.MALE);
         entity.hair                 =   dbUtil.GetByte(dict, "hair", (byte)1);
         entity.hairColorType        =   dbUtil.GetByte(dict, "hairColorType");
         entity.face                 =   dbUtil.GetByte(dict, "face", (byte)1);

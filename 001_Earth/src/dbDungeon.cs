@@ -16,6 +16,16 @@ public class dbDungeon : SingletonMonoBehaviour<dbDungeon>
   private Dictionary<string, List<entityDungeon>>   m_cache = new Dictionary<string, List<entityDungeon>>();
   // それぞれの原因毎のクリア情報
   private Dictionary<string, int>      m_dungeonClears = new Dictionary<string, int>();
+
+  public class Missions
+  {
+    // Values of entityDungeon.missionTargetsProgress: 0 not reached, 1 newly cleared (reward not
+    // yet shown, see euiBattleResultTarget), 2 cleared.
+    public enum eProgress
+    {
+      CLEAR = 2,
+    }
+  }
   
 
   public void Clear()

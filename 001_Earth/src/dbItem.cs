@@ -60,6 +60,19 @@ public class entityItem
 
 public class dbItem : SingletonMonoBehaviour<dbItem>
 {
+	/// <summary>
+	/// Bits of entityItem.useBattle: where the item can be used, and whether it revives the whole
+	/// party (such items are used automatically, so the battle item list doesn't let them be
+	/// tapped).
+	/// </summary>
+	[System.Flags]
+	public enum eItemUseMode
+	{
+		BATTLE = 1 << 0,
+		MAP = 1 << 1,
+		RESURECT_ALL = 1 << 2,
+	}
+
 	private Dictionary<string, entityItem> m_cache = new Dictionary<string, entityItem>();
 	public Dictionary<string, entityItem> dict { get { return m_cache; } }
 	public readonly string[] TREASURE_BOX_ITEM_ID_ARR = new string[] { "ITMG1500", "ITMG1501", "ITMG1502", "ITMG1503" };

@@ -353,7 +353,7 @@ public class dbMember : SingletonMonoBehaviour<dbMember> {
         entityAvatarDefault dup = ead.Duplicate();
         // The duplicate's weapon is reset to the empty item so the shared template is left
         // unchanged.
-        dup.weapon.InitDefaultData(Earth.Equip.GetNoneId(0), true);
+        dup.weapon.InitDefaultData(Earth.Equip.GetNoneId(eEQUIPMENT_PART.WEAPON), true);
         // Fake members always use character id 0, class Knight and no class points.
         entityMember memberInfo = GenerateMember(dbUser.instance.GetUserCode(), 0, dup.name, partyNum, partyOrder,  null, eCLASS.Knight, dup.CreateAvatarDesc());
 		m_cache.Add(memberInfo);

@@ -205,7 +205,7 @@ public class dbMonster : SingletonMonoBehaviour<dbMonster>
 	/** JSONファイルの読み込み */
 	public bool LoadCache(string filename)
 	{
-		var fullpath = ExternalUtil.CreateFullpath(filename, ExternalUtil.eLOAD_PATH.CACHE);
+		var fullpath = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.CACHE);
 		var reader = new TextReader(fullpath, filename);
 		if (reader.Exist())
 		{
@@ -232,7 +232,7 @@ public class dbMonster : SingletonMonoBehaviour<dbMonster>
 	public bool LoadMessagePack(string filename)
 	{
 		var reader = new CacheReader();
-		reader.Initialize(filename, ExternalUtil.eLOAD_PATH.CACHE, true);
+		reader.Initialize(filename, eLOAD_PATH.CACHE, true);
 		if (reader.Exist())
 		{
 			// Clears only when the file exists, so a missing file keeps the records that were

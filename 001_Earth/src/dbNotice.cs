@@ -98,7 +98,7 @@ public class dbNoticeBanner : SingletonMonoBehaviour<dbNoticeBanner>
 		// Clears even when the file is missing, so a failed load leaves the store empty while
 		// isInitialized may still be true.
 		Clear();
-		var fullpath = ExternalUtil.CreateFullpath(filename, ExternalUtil.eLOAD_PATH.CACHE);
+		var fullpath = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.CACHE);
 		var reader = new TextReader(fullpath, filename);
 		if (reader.Exist())
 		{
@@ -126,7 +126,7 @@ public class dbNoticeBanner : SingletonMonoBehaviour<dbNoticeBanner>
 	public bool LoadMessagePack(string filename)
 	{
 		var reader = new CacheReader();
-		reader.Initialize(filename, ExternalUtil.eLOAD_PATH.CACHE, true);
+		reader.Initialize(filename, eLOAD_PATH.CACHE, true);
 		if (reader.Exist())
 		{
 			this.Clear();

@@ -206,7 +206,7 @@ public class dbObjDispMast : SingletonMonoBehaviour<dbObjDispMast>
 
 	// 制限のある施設が表示中ならtrue
 	// あくまで「時間制限」のdbである点を忘れずに
-	public bool IsWithinThePeriod(string id, bool isCanPlay)
+	public bool IsWithinThePeriod(string id, bool isCanPlay = false)
 	{
 		// まず、時間情報がなければ制限はかかっていない
 		var tDataList = Get(id);

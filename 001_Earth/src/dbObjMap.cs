@@ -251,7 +251,7 @@ public class dbObjMap : SingletonMonoBehaviour<dbObjMap> {
 	// --------------------------------------------------
 	// [アイテム追加]
 	// --------------------------------------------------
-	public objMap Add(string id, string kind, string planetid, string continentid, string areaid, Vector3 pos, Vector3 rot, int labelkind, string labelid, int labelmin, int labelmax, int discovery, bool absolute, int routenodeid, int routepathid, float speed, float height, bool roundtrip, bool loop, string bgid, int camp, bool facility) {
+	public objMap Add(string id, string kind, string planetid, string continentid, string areaid, Vector3 pos, Vector3 rot, int labelkind = 0, string labelid = null, int labelmin = 0, int labelmax = 0, int discovery = 0, bool absolute = false, int routenodeid = 0, int routepathid = 0, float speed = 0f, float height = 0f, bool roundtrip = false, bool loop = false, string bgid = null, int camp = 0, bool facility = false) {
 		// チュートリアル用ウサギは入れない
 		if( string.Equals( id, "tut_Usagi01_001" ) )	return null;
 

@@ -392,7 +392,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		entityUser user = this.GetUser();
 		if (user != null)
 		{
-			foreach (KeyValuePair<string, infoItem> current in user.items)
+			foreach (var current in user.items)
 			{
 				infoItem value = current.Value;
 				if (value.num > 0)
@@ -2053,7 +2053,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				"]が多重に追加されています。"
 			});
 			text += "■STACKTRACE■\n";
-			text += Environment.StackTrace;
+			text += System.Environment.StackTrace;
 			text += "\n";
 			text += "//---------------------------------------------\n■SESSION LOG■\n";
 			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
@@ -2285,7 +2285,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				"] が多重に追加されています。"
 			});
 			text += "■STACKTRACE■\n";
-			text += Environment.StackTrace;
+			text += System.Environment.StackTrace;
 			text += "\n";
 			text += "//---------------------------------------------\n■SESSION LOG■\n";
 			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
@@ -2435,11 +2435,11 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	public void ClearOthersData()
 	{
 		string userCode = this.m_currentUser.userCode;
-		foreach (KeyValuePair<string, entityUser> current in this.m_cache)
+		foreach (var current in this.m_cache)
 		{
 			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = current.Value.equipmentWeapons;
 			List<string> list = new List<string>();
-			foreach (KeyValuePair<string, List<Dictionary<long, infoEquipmentUnique>>> current2 in equipmentWeapons)
+			foreach (var current2 in equipmentWeapons)
 			{
 				if (current2.Key != userCode)
 				{
@@ -2454,7 +2454,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = current.Value.equipmentProtectors;
 			List<string> list2 = new List<string>();
-			foreach (KeyValuePair<string, List<Dictionary<long, infoEquipmentUnique>>> current3 in equipmentProtectors)
+			foreach (var current3 in equipmentProtectors)
 			{
 				if (current3.Key != userCode)
 				{
@@ -2469,7 +2469,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = current.Value.skillOrbs;
 			List<string> list3 = new List<string>();
-			foreach (KeyValuePair<string, List<Dictionary<long, infoSkillOrb>>> current4 in skillOrbs)
+			foreach (var current4 in skillOrbs)
 			{
 				if (current4.Key != userCode)
 				{

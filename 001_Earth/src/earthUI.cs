@@ -1770,7 +1770,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
 			if( touchDown == false || kurun == true )
 			{
 				// 慣性分更新し、カメラ処理
-				if ( m_slideAngleFlickValue.GetUpdateValue( val*m_slideAngleAttenuation, ref val ) )
+				if ( m_slideAngleFlickValue.GetUpdateValue( val*m_slideAngleAttenuation, out val ) )
 				{
 					m_objCamJoint.transform.Rotate(m_latestSlideAxis, val);
 					if ( euiMSB != null  )

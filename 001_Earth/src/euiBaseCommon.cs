@@ -706,7 +706,7 @@ public class euiBaseCommon : euiScene {
 		
 	}
 
-	public static int SetWindowSize(Transform trans_window, string win_path, string inside_win_path, float startOfsY, float endOfsY, int insideSizeOfs) {
+	public static int SetWindowSize(Transform trans_window, string win_path, string inside_win_path, float startOfsY, float endOfsY, int insideSizeOfs = 0) {
 		Transform winTrans = null;
 		Transform insideTrans = null;
 		EarthUISprite es = null;

@@ -140,7 +140,7 @@ public class euiBattleDropMoveIcon
 			moveIcon.FadeTo(1f, 0.1f);
 			moveIcon.SetPos(pos);
 			moveIcon.SetActive(true);
-			moveIcon.MoveToPos(dropPos, false, MathUtil.eBezier.Liner, MathUtil.eBezier.EaseInOut, 1f);
+			moveIcon.MoveToPos(dropPos, false, MathUtil.eBezier.NoAccel, MathUtil.eBezier.Slow1, 1f);
 		}
 	}
 

@@ -712,7 +712,7 @@ public class euiBattleResultTarget : euiScene {
             uiUtil.SetLabelMsg(m_target[i].rewardName, m_target[i].itemPic);
             UpdatePanelSenyou(i, m_target[i].itemPic);
         }
-        else if(SingletonMonoBehaviour<dbItem>.instance.Get(m_target[i].itemPic).category == (int)eITEM_CATEGORY.NORMAL)
+        else if(SingletonMonoBehaviour<dbItem>.instance.Get(m_target[i].itemPic).category == (int)eITEMCATEGORY.G)
         {
             uiUtil.SetActive(m_target[i].item, true);
             uiUtil.SetActive(m_target[i].skill, false);
@@ -1199,7 +1199,7 @@ public class euiBattleResultTarget : euiScene {
             {
                 return SingletonMonoBehaviour<dbItem>.instance.Get(itemId).iconFilename;
             }
-            else if (SingletonMonoBehaviour<dbItem>.instance.Get(itemId).category == (int)eITEM_CATEGORY.SKILL)
+            else if (SingletonMonoBehaviour<dbItem>.instance.Get(itemId).category == (int)eITEMCATEGORY.SKILL)
             {
                 var skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(itemId);
                 LoadSpriteAddList(GetSpriteRankName(itemId));
@@ -1247,7 +1247,7 @@ public class euiBattleResultTarget : euiScene {
             {
                 return null;
             }
-            else if (SingletonMonoBehaviour<dbItem>.instance.Get(itemId).category == (int)eITEM_CATEGORY.SKILL)
+            else if (SingletonMonoBehaviour<dbItem>.instance.Get(itemId).category == (int)eITEMCATEGORY.SKILL)
             {
                 if (SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(itemId) != null)
                 {

@@ -498,9 +498,9 @@ public class euiBookListItem : euiItemIconList
 		for (int i = 0; i < m_allItemList.Count; ++i) {
 			// 未入手中身あり.
 			bool hasContent = true;
-			// Only NONE counts as not yet found; every other state uses the filled panel and
+			// Only UNKNOWN counts as not yet found; every other state uses the filled panel and
 			// counts toward countNow.
-			if (m_allItemList[i].state == ReferenceBook.eSTATE.NONE) {
+			if (m_allItemList[i].state == ReferenceBook.eSTATE.UNKNOWN) {
 				hasContent = false;
 			}
 
@@ -543,7 +543,7 @@ public class euiBookListItem : euiItemIconList
 	/// <returns>The next identifier.</returns>
 	/// <param name="Id">Identifier.</param>
 	/// <param name="plusIndex">If set to <c>true</c> plus index.</param>
-	public string GetNextId(string Id, bool plusIndex)
+	public string GetNextId(string Id, bool plusIndex = true)
 	{
 		if (m_allItemList != null) {
 			int maxCount = m_allItemList.Count;

@@ -125,7 +125,7 @@ public class euiButton :
 		}
 	}
 	
-	public static void SetSprite( EarthUISprite spriteUI, euiButton.eType type, bool valid )
+	public static void SetSprite( EarthUISprite spriteUI, euiButton.eType type, bool valid = true )
 	{
 		// A disabled button always shows the Gray sprite whatever its type, so ButtonSprites must
 		// stay in eType order; a new eType value without a matching entry here throws
@@ -159,7 +159,7 @@ public class euiButton :
 		}
 	}
 	
-	public static void SetLabel( EarthUILabel labelUI, euiButton.eType type, bool valid )
+	public static void SetLabel( EarthUILabel labelUI, euiButton.eType type, bool valid = true )
 	{
 		if (labelUI != null) {
 			// Label colours depend only on the enabled state, not on the type: index 0 is the

@@ -252,7 +252,7 @@ public class euiDungeonDetailList : euiScene
                 {
                     // A trigger skill with no icon file is drawn as a skill panel in UpdateTarget,
                     // so no item sprite is loaded for it.
-                    if (itemData.category != (int)eITEM_CATEGORY.TRIGGER) // トリガースキルではない.
+                    if (itemData.category != (int)eITEMCATEGORY.SKILL) // トリガースキルではない.
                     {
                         LoadSpriteAndAddList(id);
                     }
@@ -786,7 +786,7 @@ public class euiDungeonDetailList : euiScene
             // Non-gold rewards show the item name, with the count badge only while the goal is not
             // yet achieved. Gold, and items missing from dbItem, are written as name, full-width
             // space, count and unit.
-            if (itemData != null && itemData.category != (int)eITEM_CATEGORY.GOLD) // ゴールドではない.
+            if (itemData != null && itemData.category != (int)eITEMCATEGORY.G) // ゴールドではない.
             {
                 uiUtil.SetLabelMsg(targetInfo, "Cap_Set_0" + (count + 1) + "/Label_Item", rewardId);
                 if (isClear == false)
@@ -802,7 +802,7 @@ public class euiDungeonDetailList : euiScene
             }
 
             // IMG
-            if (itemData != null && itemData.category == (int)eITEM_CATEGORY.TRIGGER && itemData.iconFilename == null)
+            if (itemData != null && itemData.category == (int)eITEMCATEGORY.SKILL && itemData.iconFilename == null)
             {
                 // トリガースキル(iconFilenameが無いものがトリガースキル)
                 uiUtil.SetActive(targetInfo, ("Cap_Set_0" + (count + 1) + "/Skill_Set_0" + (count + 1)), true);
@@ -941,8 +941,8 @@ public class euiDungeonDetailList : euiScene
         var itemData = SingletonMonoBehaviour<dbItem>.instance.Get(m_PerfectItemIcon.GetItemId);
         if (itemData != null)
         {
-            if (itemData.category == (int)eITEM_CATEGORY.EQUIPMENT
-                || itemData.category == (int)eITEM_CATEGORY.TRIGGER)
+            if (itemData.category == (int)eITEMCATEGORY.EQUIPMENT
+                || itemData.category == (int)eITEMCATEGORY.SKILL)
             {
                 // Equipment and trigger rewards never show a count. Gold hides the count badge but
                 // still stores the amount.
@@ -950,7 +950,7 @@ public class euiDungeonDetailList : euiScene
             }
             else
             {
-                if (itemData.category == (int)eITEM_CATEGORY.GOLD)
+                if (itemData.category == (int)eITEMCATEGORY.G)
                 {
                     m_PerfectItemIcon.dispSetting.dispCount = false;
                     m_PerfectItemIcon.dispSetting.countNum = Dungeon.targetCompleteItemCnt;
@@ -981,14 +981,14 @@ public class euiDungeonDetailList : euiScene
             var itemData = SingletonMonoBehaviour<dbItem>.instance.Get(itemIcon.GetItemId);
             if (itemData != null)
             {
-                if (itemData.category == (int)eITEM_CATEGORY.EQUIPMENT
-                    || itemData.category == (int)eITEM_CATEGORY.TRIGGER)
+                if (itemData.category == (int)eITEMCATEGORY.EQUIPMENT
+                    || itemData.category == (int)eITEMCATEGORY.SKILL)
                 {
                     itemIcon.dispSetting.dispCount = false;
                 }
                 else
                 {
-                    if (itemData.category == (int)eITEM_CATEGORY.GOLD)
+                    if (itemData.category == (int)eITEMCATEGORY.G)
                     {
                         itemIcon.dispSetting.dispCount = false;
                         // itemNum is raised before use, so the first icon reads slot 1, which is

@@ -269,7 +269,7 @@ public class euiDungeonItemSelect : euiScene
 		if(screen != null){
 
 			// The item window has two close clips, chosen by the dungeon screen's sub mode.
-			if(screen.SubDispMode == euiDungeon.SubMode.SubMode_Inventory)
+			if(screen.SubDispMode == euiDungeon.eSubDispMode.Item)
 			{
 				uiUtil.PlayAnim(transItem, "close");
 			}

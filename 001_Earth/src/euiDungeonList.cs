@@ -532,11 +532,11 @@ public class euiDungeonList : euiScene
                 string havetext = SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_SORT_HAVE_ASC") + "：";
                 uiUtil.SetLabelMsg(listItem.transList, "Offset/Ticket_Info/Offset/Ticket_Info/Have_info/Static_Label", havetext);
 
-                infoItem item = SingletonMonoBehaviour<dbUser>.instance.GetItem(listItem.Dungeon.itemId);
+                infoItem haveItem = SingletonMonoBehaviour<dbUser>.instance.GetItem(listItem.Dungeon.itemId);
 
-                if (item != null)
+                if (haveItem != null)
                 {
-                    uiUtil.SetLabelMsg(listItem.transList, "Offset/Ticket_Info/Offset/Ticket_Info/Have_info/Have_Label", item.num.ToString());
+                    uiUtil.SetLabelMsg(listItem.transList, "Offset/Ticket_Info/Offset/Ticket_Info/Have_info/Have_Label", haveItem.num.ToString());
                 }
                 else
                 {

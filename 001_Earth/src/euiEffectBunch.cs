@@ -282,6 +282,11 @@ public class euiEffectBunch : euiScene
 		manageBunchList = null;
 	}
 
+	public bool IsPlayingManagedBunch()
+	{
+		return manageBunchList != null && manageBunchList.Count > 0;
+	}
+
 	List<Bunch> manageBunchList;
 	//#############################
 	//obj

@@ -93,8 +93,8 @@ public class euiListObject
     // Bounds are scaled by the template's local scale so layout uses its instantiated size;
     // without an object the scale is 1.
     Vector3 scale = m_obj != null ? m_obj.transform.localScale : Vector3.one;
-    m_bounds.min.Scale(scale);
-    m_bounds.max.Scale(scale);
+    m_bounds.min = Vector3.Scale(m_bounds.min, scale);
+    m_bounds.max = Vector3.Scale(m_bounds.max, scale);
   }
 
   /// 元オブジェクト

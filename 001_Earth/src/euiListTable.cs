@@ -581,6 +581,135 @@ public partial class euiListTable : euiListTableInterface {
 	}
 
 	/// <summary>
+	/// Lays every entry out in its cell and rebuilds the full and display bounds; the entries in
+	/// view are built. Returns the placed bounds of entry index (1-based), false when there is no
+	/// such entry.
+	/// Cells: X1Y0 and X0Y1 run in one line with single padding; XNY0 fills rows of xNum, X0YN
+	/// columns of yNum, XNYN pages of xNum*yNum (stacked downward when vertical, side by side
+	/// otherwise); a column is as wide as its widest entry and a row as tall as its tallest, with
+	/// the padding on both sides of each cell.
+	/// </summary>
+	private bool GetBounds( int index, out Bounds result ) {
+		bool found = false;
+		result = new Bounds();
+
+		m_bounds			= new Bounds();
+		m_dispBounds		= new Bounds();
+		m_updateBoundsFlag	= 0x00;
+		m_calculatedBounds	= true;
+
+		int count = this.Count;
+		eType type = this.Type;
+		if ( info != null && m_itemGroups != null && 0 < count && type != eType.Error ) {
+			if ( m_panel == null ) {
+				m_panel = NGUITools.FindInParents<UIPanel>( this.gameObject );
+			}
+
+			// 各エントリーのセル位置
+			int[] cols = new int[count];
+			int[] rows = new int[count];
+			euiListObject[] objs = new euiListObject[count];
+			int colCount = 0;
+			int rowCount = 0;
+
+			int n = 0;
+			for ( int g = 0; g < m_itemGroups.Count; g++ ) {
+				euiListItemGroup group = m_itemGroups[g];
+				if ( group == null ) {
+					continue;
+				}
+				euiListObject obj = GetObject( group.goid );
+				for ( int k = 0; k < group.count && n < count; k++, n++ ) {
+					int x = 0;
+					int y = 0;
+					switch ( type ) {
+					case eType.X1Y0:
+						y = n;
+						break;
+					case eType.X0Y1:
+						x = n;
+						break;
+					case eType.XNY0:
+						x = n % info.xNum;
+						y = n / info.xNum;
+						break;
+					case eType.X0YN:
+						x = n / info.yNum;
+						y = n % info.yNum;
+						break;
+					case eType.XNYN: {
+						int page	= n / ( info.xNum*info.yNum );
+						int cell	= n % ( info.xNum*info.yNum );
+						x = cell % info.xNum;
+						y = cell / info.xNum;
+						if ( info.movement == eNguiListMovement.Vertical ) {
+							y += page * info.yNum;
+						} else {
+							x += page * info.xNum;
+						}
+						break;
+					}
+					}
+					cols[n] = x;
+					rows[n] = y;
+					objs[n] = obj;
+					colCount = Mathf.Max( colCount, x+1 );
+					rowCount = Mathf.Max( rowCount, y+1 );
+				}
+			}
+
+			// 列と行の大きさ
+			Bounds[] colBounds = new Bounds[colCount];
+			Bounds[] rowBounds = new Bounds[rowCount];
+			for ( int i = 0; i < n; i++ ) {
+				if ( objs[i] != null ) {
+					colBounds[cols[i]].Encapsulate( objs[i].bounds );
+					rowBounds[rows[i]].Encapsulate( objs[i].bounds );
+				}
+			}
+
+			bool line = ( type == eType.X1Y0 || type == eType.X0Y1 );
+			float padX = line ? info.padding.x : info.padding.x * 2f;
+			float padY = line ? info.padding.y : info.padding.y * 2f;
+			float[] xOffsets = new float[colCount];
+			float[] yOffsets = new float[rowCount];
+			for ( int i = 1; i < colCount; i++ ) {
+				xOffsets[i] = xOffsets[i-1] + colBounds[i-1].size.x + padX;
+			}
+			for ( int i = 1; i < rowCount; i++ ) {
+				yOffsets[i] = yOffsets[i-1] + rowBounds[i-1].size.y + padY;
+			}
+
+			// 配置
+			for ( int i = 0; i < n; i++ ) {
+				euiListObject obj = objs[i];
+				if ( obj == null ) {
+					continue;
+				}
+				Bounds b = obj.bounds;
+				Bounds bRow = line ? b : colBounds[cols[i]];
+				Bounds bCol = line ? b : rowBounds[rows[i]];
+				Vector3 pos = Vector3.zero;
+				if ( GetPosByBounds( ref pos, b, bRow, bCol, xOffsets[cols[i]], yOffsets[rows[i]] ) ) {
+					AddItemBounds( i+1, ref pos, obj, b, cols[i], rows[i] );
+					if ( index == i+1 ) {
+						result = b;
+						result.center += pos;
+						found = true;
+					}
+				}
+			}
+		}
+
+		AddItemByTemp();
+
+		if ( onUpdateBounds != null ) {
+			onUpdateBounds();
+		}
+		return found;
+	}
+
+	/// <summary>
 	/// Index 0 asks GetBounds for a full relayout without picking any entry.
 	/// </summary>
 	public override void UpdateBounds() {

@@ -171,9 +171,9 @@ public class euiMenuMain : euiScene
 		euiButton.AddTouchEvent(m_btnClose.btn, OnTouchBack);
 		euiButton.SetBackButton(m_btnClose.btn);
 
-		// This loop relies on PLAY being the first value and MAX the end marker of eMENU. Each
-		// value from PLAY up to MAX gets one AddBtn call.
-		for(euiMenu.eMENU eType=euiMenu.eMENU.PLAY; eType<euiMenu.eMENU.MAX; eType++) {
+		// This loop relies on PLAY being the first value and ALL the end marker of eMENU. Each
+		// value from PLAY up to ALL gets one AddBtn call.
+		for(euiMenu.eMENU eType=euiMenu.eMENU.PLAY; eType<euiMenu.eMENU.ALL; eType++) {
 			AddBtn(eType);
 		}
 

@@ -257,7 +257,7 @@ public class euiMoveIcon
 
 	public void MoveToPos( Vector3 pos, float time = DefaultMoveTimeMax )
 	{
-		MoveToPos( pos, true, MathUtil.eBezier.Out, MathUtil.eBezier.InOut, time );
+		MoveToPos( pos, true, MathUtil.eBezier.Fast1, MathUtil.eBezier.Slow1, time );
 	}
 	
 	public void MoveToPos( Vector3 pos, bool circumvent, MathUtil.eBezier start, MathUtil.eBezier end, float time = DefaultMoveTimeMax )

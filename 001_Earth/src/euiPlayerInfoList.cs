@@ -1,4 +1,5 @@
 using System.Collections;
+using Earth.MenuUI.Extention;
 using Earth.PartyUI.Extentions;
 using UnityEngine;
 

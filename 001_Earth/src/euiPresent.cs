@@ -242,7 +242,7 @@ public class euiPresent : euiScene
 			bool isAttach = false;
 			foreach ( long key in SingletonMonoBehaviour< euiSceneMng >.instance.PresentList.Keys )
 			{
-				commPresentInfo info = null;
+				commPresentInfo info;
 				if ( SingletonMonoBehaviour< euiSceneMng >.instance.PresentList.TryGetValue( key, out info ) )
 				{
 					if ( string.IsNullOrEmpty( info.itemId ) ){ continue; }

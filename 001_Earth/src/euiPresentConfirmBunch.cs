@@ -421,7 +421,7 @@ public class euiPresentConfirmBunch : euiScene
 		// Ids may repeat; every repeat adds its count again.
 		foreach(long id in SuccessList)
 		{
-			commPresentInfo data = null;
+			commPresentInfo data;
 			// プレゼント受取メールが存在している.
 			if (PresentList.TryGetValue(id, out data))
 			{

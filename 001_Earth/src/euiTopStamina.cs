@@ -28,6 +28,7 @@ public class euiTopStamina : euiScene
 	private const string PathMaxGlow = "Offset/Max_Offset/Glow";
 
 	private const string MsgNow = "SYS_NUM_4";
+	private const float CountTime = 1f;		// ゲージアニメの時間（euiTopStatusと同じ）
 
 	// ===============================================================
 	// 変数
@@ -404,7 +405,7 @@ public class euiTopStamina : euiScene
 					Earth.UI.buyStamina = false;
 				}
 				m_gaugeAnim.SetValue(nNow, true, max);
-				m_gaugeAnim.StartAnimationTime();
+				m_gaugeAnim.StartAnimationTime(CountTime);
 				StartUpdateStamina();
 			}
 		}

@@ -120,7 +120,7 @@ public class euiTradePoint : euiBaseCommon {
 		m_footer = this.AddLayout<euiItemListFotter>(m_transform);
 		m_footer.FooterPrefabName = "Alchemy_Footer9_UI";
 		m_footer.Load();
-		m_footer.ChangeLoadPriority();
+		m_footer.ChangeLoadPriority(loadPriority);
 
 		m_list = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiTradePointList>();
 		m_list.m_euiParent = this;
@@ -137,10 +137,10 @@ public class euiTradePoint : euiBaseCommon {
 	
 	private void SetLoadPriority()
 	{
-		if (m_nguiBack != null) m_nguiBack.ChangeLoadPriority();
-		if (m_nguiTabWin != null) m_nguiTabWin.ChangeLoadPriority();
-		if (m_footer != null) m_footer.ChangeLoadPriority();
-		if (m_list != null) m_list.SetLoadPriorityList();
+		if (m_nguiBack != null) m_nguiBack.ChangeLoadPriority(loadPriority);
+		if (m_nguiTabWin != null) m_nguiTabWin.ChangeLoadPriority(loadPriority);
+		if (m_footer != null) m_footer.ChangeLoadPriority(loadPriority);
+		if (m_list != null) m_list.SetLoadPriorityList(loadPriority);
 	}
 //---------------------------------------------------
 	

@@ -1448,7 +1448,7 @@ public class objMng : SingletonMonoBehaviour<objMng>
 						}
 						// The cloud and related objects are updated only when the in-period state
 						// actually flips, not on every pass.
-						if (SingletonMonoBehaviour<dbObjDispMast>.instance.IsWithinThePeriod(dat.id))
+						if (SingletonMonoBehaviour<dbObjDispMast>.instance.IsWithinThePeriod(dat.id, false))
 						{
 							if (!map.isWithinThePeriod)
 							{

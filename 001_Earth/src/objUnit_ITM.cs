@@ -94,7 +94,7 @@ public class objUnit_ITM : objUnitExtension
 					for(int count=0;count<maxCount;++count){
 						var parentObj = goArr[count];
 						if (parentObj != null) {
-							var ctrl = ParticleController.Create ((GameObject)effectFile.asset, parentObj.transform);
+							var ctrl = ParticleController.Create ((GameObject)effectFile.asset, parentObj.transform, 0f, ParticleController.Type.Normal);
 							ctrl.Play (2500);
 							created = true;
 

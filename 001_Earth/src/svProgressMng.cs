@@ -12,6 +12,11 @@ public class svProgressMng : SingletonMonoBehaviour<svProgressMng>
 {
 	public SessionData_Mission sessionData = null;
 
+	public enum eProgressType
+	{
+		IS_MISSION_PROGRESS,
+	}
+
 	public class paramRequestIsProgress
 	{
 		public int partynum;
@@ -144,7 +149,7 @@ public class svProgressMng : SingletonMonoBehaviour<svProgressMng>
 						dbObjMap.instance.SetAbsolute( map, true );
 						objUnit unit = objMng.instance.GetUnit( map.id );
 						if( unit != null ){
-							unit.ChangeLoadPriority( (int)objUnit.eLOAD_PRIORITY.MODEL_SCENE );
+							unit.ChangeLoadPriority( (int)eLOAD_PRIORITY.VHI );
 						}
 					}
 					float time = 2.0f;

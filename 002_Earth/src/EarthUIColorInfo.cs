@@ -64,6 +64,20 @@ public partial class EarthUIColorInfo : EarthUIInfo
 	}
 
 	/// <summary>
+	/// An index outside the list gives false and a zero colour.
+	/// </summary>
+	public bool GetColor(int idx, out Color32 col)
+	{
+		if (this.m_listColor != null && 0 <= idx && idx < this.GetCount())
+		{
+			col = this.m_listColor[idx];
+			return true;
+		}
+		col = default(Color32);
+		return false;
+	}
+
+	/// <summary>
 	/// IDs must be unique and non-empty; a duplicate is rejected, not overwritten.
 	/// </summary>
 	public bool AddColor(string id, Color32 col)

@@ -86,7 +86,7 @@ public static class EarthUIUtil
 		return widget;
 	}
 
-	public static T FindComponent<T>(this Transform trans, string path) where T: Component
+	public static T FindComponent<T>(this Transform trans, string path = null) where T: Component
 	{
 		if(trans == null)
 		{

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Base row for dbTemplate tables: string id, plus the name of the sort list it joined.

@@ -5,62 +5,62 @@
 public class equipment_weapon_mast_raw {
     public string equipmentId;
     public string itemId;
-    public long valid;
-    public long pheno1;
-    public long pheno2;
-    public long pheno3;
-    public long pheno4;
-    public long pheno5;
-    public long pheno6;
-    public long pheno7;
-    public long pheno8;
-    public long pheno9;
-    public long pheno10;
-    public long pheno11;
-    public long pheno12;
-    public long pheno13;
-    public long pheno14;
+    public int valid;
+    public int pheno1;
+    public int pheno2;
+    public int pheno3;
+    public int pheno4;
+    public int pheno5;
+    public int pheno6;
+    public int pheno7;
+    public int pheno8;
+    public int pheno9;
+    public int pheno10;
+    public int pheno11;
+    public int pheno12;
+    public int pheno13;
+    public int pheno14;
     /// <summary>
     /// The numbered pheno fields and the numbered skill slots are separate columns, not an array;
     /// adding a slot means adding a field pair.
     /// </summary>
-    public long initialBuildup;
+    public int initialBuildup;
     public string initialSkillId1;
-    public long initialSkillLevel1;
+    public int initialSkillLevel1;
     public string initialSkillId2;
-    public long initialSkillLevel2;
+    public int initialSkillLevel2;
     public string initialSkillId3;
-    public long initialSkillLevel3;
+    public int initialSkillLevel3;
     public string initialSkillId4;
-    public long initialSkillLevel4;
+    public int initialSkillLevel4;
     public string initialSkillId5;
-    public long initialSkillLevel5;
+    public int initialSkillLevel5;
     public string initialSkillId6;
-    public long initialSkillLevel6;
+    public int initialSkillLevel6;
     /// <summary>
     /// Category and rank start at slot 2, so slot 1 has an initial skill but no category or rank
     /// columns.
     /// </summary>
-    public long skillCategory2;
-    public long skillRank2;
-    public long skillCategory3;
-    public long skillRank3;
-    public long skillCategory4;
-    public long skillRank4;
-    public long skillCategory5;
-    public long skillRank5;
-    public long skillCategory6;
-    public long skillRank6;
-    public long rare;
+    public int skillCategory2;
+    public int skillRank2;
+    public int skillCategory3;
+    public int skillRank3;
+    public int skillCategory4;
+    public int skillRank4;
+    public int skillCategory5;
+    public int skillRank5;
+    public int skillCategory6;
+    public int skillRank6;
+    public byte rare;
     public string buildupUnderId;
-    public long buildupLimit;
-    public long buildupKind;
-    public long buildupValueMax;
+    public byte buildupLimit;
+    public byte buildupKind;
+    public int buildupValueMax;
     public string evolutionId;
-    public long evolutionCnt;
-    public long evolutionGold;
-    public long evolutionExp;
-    public long point;
+    public byte evolutionCnt;
+    public int evolutionGold;
+    public int evolutionExp;
+    public int point;
 }
 
 /// <summary>
@@ -263,18 +263,18 @@ public class invite_reward_mast_raw {
 /// </summary>
 public class item_mast_raw {
     public string id;
-    public long valid;
-    public long category;
+    public int valid;
+    public int category;
     public string iconFilename;
-    public long referenceBookNo;
-    public long max;
-    public long unit;
-    public long rare;
-    public long sell;
-    public long useBattle;
-    public long baggageMax;
-    public long buyingGoldPrice;
-    public long sellingGoldPrice;
+    public int referenceBookNo;
+    public int max;
+    public int unit;
+    public int rare;
+    public int sell;
+    public int useBattle;
+    public int baggageMax;
+    public int buyingGoldPrice;
+    public int sellingGoldPrice;
 }
 
 public class kirakira_mast_raw {

@@ -189,7 +189,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="active"></param>
-	public static void SetActive(Transform trans, bool active)
+	public static void SetActive(this Transform trans, bool active)
 	{
 		if (trans != null)
 		{
@@ -202,7 +202,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="active"></param>
-	public static void SetActive(Transform trans, string path, bool active)
+	public static void SetActive(this Transform trans, string path, bool active)
 	{
 		if (trans != null)
 		{
@@ -440,7 +440,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="depth"></param>
-	public static void SetDepth(Transform trans, int depth)
+	public static void SetDepth(this Transform trans, int depth)
 	{
 		SetDepthMin(trans, depth);
 	}
@@ -451,7 +451,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="depth"></param>
-	public static void SetDepth(Transform trans, string path, int depth)
+	public static void SetDepth(this Transform trans, string path, int depth)
 	{
 		SetDepthMin(trans, path, depth);
 	}
@@ -475,7 +475,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="depth"></param>
-	public static void SetDepthMin(Transform trans, int depth)
+	public static void SetDepthMin(this Transform trans, int depth)
 	{
 		if (trans != null)
 		{
@@ -489,7 +489,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="depth"></param>
-	public static void SetDepthMin(Transform trans, string path, int depth)
+	public static void SetDepthMin(this Transform trans, string path, int depth)
 	{
 		if (trans != null)
 		{
@@ -878,7 +878,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <returns></returns>
-	public static Transform FindTransform(Transform trans, string path)
+	public static Transform FindTransform(this Transform trans, string path)
 	{
 		return (trans != null) ? trans.Find(path) : null;
 	}
@@ -1177,7 +1177,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="tags">使用タグリスト</param>
-	public static void InitAnim(Transform trans, string[] tags)
+	public static void InitAnim(this Transform trans, string[] tags)
 	{
 		if (trans != null)
 		{
@@ -1191,7 +1191,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="tags">使用タグリスト</param>
-	public static void InitAnim(Transform trans, string path, params string[] tags)
+	public static void InitAnim(this Transform trans, string path, params string[] tags)
 	{
 		if (trans != null)
 		{
@@ -1225,7 +1225,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="tag"></param>
-	public static void InitAnim(Transform trans, string tag)
+	public static void InitAnim(this Transform trans, string tag)
 	{
 		if (trans != null)
 		{
@@ -1239,7 +1239,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="tag"></param>
-	public static void InitAnim(Transform trans, string path, string tag)
+	public static void InitAnim(this Transform trans, string path, string tag)
 	{
 		if (trans != null)
 		{
@@ -1281,7 +1281,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="tag"></param>
-	public static void PlayAnim(Transform trans, string tag)
+	public static void PlayAnim(this Transform trans, string tag)
 	{
 		if (trans == null) { return; }
 		PlayAnim(trans.GetComponent<EarthUIAnimator>(), tag);
@@ -1293,7 +1293,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="tag"></param>
-	public static void PlayAnim(Transform trans, string path, string tag)
+	public static void PlayAnim(this Transform trans, string path, string tag)
 	{
 		if (trans == null) { return; }
 		if (string.IsNullOrEmpty(path))
@@ -1435,7 +1435,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <returns></returns>
-	public static void RegisterAnimCallBack(Transform trans, string path, EarthUIAnimator.CallBackAnimEvent cb)
+	public static void RegisterAnimCallBack(this Transform trans, string path, EarthUIAnimator.CallBackAnimEvent cb)
 	{
 		if (trans != null)
 		{
@@ -1456,7 +1456,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <returns></returns>
-	public static void RegisterAnimCallBack(Transform trans, EarthUIAnimator.CallBackAnimEvent cb)
+	public static void RegisterAnimCallBack(this Transform trans, EarthUIAnimator.CallBackAnimEvent cb)
 	{
 		if (trans != null)
 		{
@@ -1767,7 +1767,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="msgid"></param>
-	public static void SetLabelMsg(Transform trans, string msgid)
+	public static void SetLabelMsg(this Transform trans, string msgid)
 	{
 		if (trans == null) { return; }
 		SetLabelMsg(trans.GetComponent<EarthUILabel>(), msgid);
@@ -1779,7 +1779,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="info"></param>
-	public static void SetLabelMsg(Transform trans, string path, string msgid)
+	public static void SetLabelMsg(this Transform trans, string path, string msgid)
 	{
 		if (trans == null) { return; }
 
@@ -1809,7 +1809,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="text"></param>
-	public static void SetLabelText(Transform trans, string text)
+	public static void SetLabelText(this Transform trans, string text)
 	{
 		if (trans == null) { return; }
 		SetLabelText(trans.GetComponent<EarthUILabel>(), text);
@@ -1832,7 +1832,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="text"></param>
-	public static void SetLabelText(Transform trans, string path, string text)
+	public static void SetLabelText(this Transform trans, string path, string text)
 	{
 		if (trans == null) { return; }
 
@@ -1877,7 +1877,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="num"></param>
-	public static void SetLabelNum(Transform trans, int num)
+	public static void SetLabelNum(this Transform trans, int num)
 	{
 		if (trans == null) { return; }
 		SetLabelNum(trans.GetComponent<EarthUILabel>(), num);
@@ -1889,7 +1889,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="num"></param>
-	public static void SetLabelNum(Transform trans, string path, int num)
+	public static void SetLabelNum(this Transform trans, string path, int num)
 	{
 		if (trans == null) { return; }
 
@@ -1934,7 +1934,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="num"></param>
-	public static void SetLabelNum(Transform trans, long num)
+	public static void SetLabelNum(this Transform trans, long num)
 	{
 		if (trans == null) { return; }
 		SetLabelNum(trans.GetComponent<EarthUILabel>(), num);
@@ -1946,7 +1946,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="num"></param>
-	public static void SetLabelNum(Transform trans, string path, long num)
+	public static void SetLabelNum(this Transform trans, string path, long num)
 	{
 		if (trans == null) { return; }
 
@@ -1989,7 +1989,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="num"></param>
-	public static void SetLabelCurrencyNum(Transform trans, int num)
+	public static void SetLabelCurrencyNum(this Transform trans, int num)
 	{
 		if (trans == null) { return; }
 		SetLabelText(trans.GetComponent<EarthUILabel>(), GetCurrencyNumString(num));
@@ -2001,7 +2001,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="num"></param>
-	public static void SetLabelCurrencyNum(Transform trans, string path, int num)
+	public static void SetLabelCurrencyNum(this Transform trans, string path, int num)
 	{
 		if (trans == null) { return; }
 
@@ -3792,7 +3792,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="y"></param>
-	public static void SetLocalPositionY(Transform trans, float y)
+	public static void SetLocalPositionY(this Transform trans, float y)
 	{
 		if (trans != null)
 		{
@@ -3808,7 +3808,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="y"></param>
-	public static void SetLocalPositionY(Transform trans, string path, float y)
+	public static void SetLocalPositionY(this Transform trans, string path, float y)
 	{
 		if (trans == null) { return; }
 		if(string.IsNullOrEmpty(path))
@@ -3826,7 +3826,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="x"></param>
-	public static void SetLocalPositionX(Transform trans, float x)
+	public static void SetLocalPositionX(this Transform trans, float x)
 	{
 		if (trans != null)
 		{
@@ -3842,7 +3842,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="x"></param>
-	public static void SetLocalPositionX(Transform trans, string path, float x)
+	public static void SetLocalPositionX(this Transform trans, string path, float x)
 	{
 		if (trans == null) { return; }
 		if(string.IsNullOrEmpty(path))
@@ -4743,7 +4743,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="sprite"></param>
-	public static void SetSprite(Transform trans, Sprite sprite, bool nullCheck = true)
+	public static void SetSprite(this Transform trans, Sprite sprite, bool nullCheck = true)
 	{
 		if (trans != null)
 		{
@@ -4756,7 +4756,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="sprite"></param>
-	public static void SetSprite(Transform trans, string path, Sprite sprite, bool nullCheck = true)
+	public static void SetSprite(this Transform trans, string path, Sprite sprite, bool nullCheck = true)
 	{
 		if (trans != null)
 		{
@@ -4785,7 +4785,7 @@ public static class uiUtil
 	/// </summary>
 	/// <param name="trans"></param>
 	/// <param name="spriteName"></param>
-	public static void SetSprite(Transform trans, string spriteName)
+	public static void SetSprite(this Transform trans, string spriteName)
 	{
 		SingletonMonoBehaviour<nguiSpriteMng>.instance.SetSprite(trans, spriteName);
 	}
@@ -4795,7 +4795,7 @@ public static class uiUtil
 	/// <param name="trans"></param>
 	/// <param name="path"></param>
 	/// <param name="spriteName"></param>
-	public static void SetSprite(Transform trans, string path, string spriteName)
+	public static void SetSprite(this Transform trans, string path, string spriteName)
 	{
 		SingletonMonoBehaviour<nguiSpriteMng>.instance.SetSprite(trans, path, spriteName);
 	}

@@ -16,15 +16,15 @@ namespace Earth
 					if(!Battle.Multi.Enable) {
 						return;
 					}
-					if(Battle.LuaEvent.BattleStates.Is(Battle.eState.RESULT)) {
+					if(Battle.LuaEvent.BattleStates.Is(Battle.LuaEvent.BattleStates.LockCookInfoForResult)) {
 						// いかなる状態でもリザルトが優先
 						return;
 					}
 					// No-op when the state already matches, which also skips the touch update.
-					if(Battle.LuaEvent.BattleStates.Is(Battle.eState.COOK_INFO_LOCK) == value) {
+					if(Battle.LuaEvent.BattleStates.Is(Battle.LuaEvent.BattleStates.LockCookInfo) == value) {
 						return;
 					}
-					Battle.LuaEvent.BattleStates.Set(Battle.eState.COOK_INFO_LOCK, value);
+					Battle.LuaEvent.BattleStates.Set(Battle.LuaEvent.BattleStates.LockCookInfo, value);
 
 					euiBattleWindow partyWindow;
 					// Always applies to party window 1, whatever party raised the change.
@@ -47,11 +47,11 @@ namespace Earth
 						return;
 					}
 					// いかなる状態でもリザルトが優先
-					if(Battle.LuaEvent.BattleStates.Is(Battle.eState.RESULT) == value) {
+					if(Battle.LuaEvent.BattleStates.Is(Battle.LuaEvent.BattleStates.LockCookInfoForResult) == value) {
 						return;
 					}
-					Battle.LuaEvent.BattleStates.Set(Battle.eState.RESULT, value);
-					Battle.LuaEvent.BattleStates.Set(Battle.eState.COOK_INFO_LOCK, value);
+					Battle.LuaEvent.BattleStates.Set(Battle.LuaEvent.BattleStates.LockCookInfoForResult, value);
+					Battle.LuaEvent.BattleStates.Set(Battle.LuaEvent.BattleStates.LockCookInfo, value);
 
 					euiBattleWindow partyWindow;
 					if(Window.Get(1, out partyWindow, false)) {

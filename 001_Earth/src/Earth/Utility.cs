@@ -313,6 +313,25 @@ public static class Effect {
 				    );
 			sceneBunch.PlayWithManageSelf( desc );
 		}
+
+		/// <summary>
+		/// True while the effect bunch scene holds bunches it plays for their requester.
+		/// </summary>
+		public static bool IsPlaying() {
+			euiEffectBunch sceneBunch = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiEffectBunch>();
+			if ( sceneBunch == null ) return false;
+
+			return sceneBunch.IsPlayingManagedBunch();
+		}
+	}
+
+	// 宝箱アイコン演出
+	//------------------
+	public static class ContainerIcon {
+		/// <summary>
+		/// Number of treasure-box icons still in their effect; the battle result waits while any are.
+		/// </summary>
+		public static int IsContener { get; set; }
 	}
 	
 

@@ -143,7 +143,7 @@ public class euiBattleGameOver : euiScene
 		}
 
 		// アイテムなし表示
-		if ((findTreasureListUI != null) && (findTreasureListUI.size == 0))
+		if ((findTreasureListUI != null) && (findTreasureListUI.Count == 0))
 		{
 			uiUtil.SetActive(gameOverUITrans, GameOverUINoItemFoundLabelPath, true);
 		}

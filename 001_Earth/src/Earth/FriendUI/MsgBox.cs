@@ -17,7 +17,7 @@ namespace Earth.FriendUI
 			var scene = SingletonMonoBehaviour<nguiMng>.instance.AddMissingScene<euiFriendPopup>();
 			if (scene != null)
 			{
-				scene.PopupType = euiFriendPopup.eType.MSG;
+				scene.PopupType = (int)euiFriendPopup.eType.MSG;
 				scene.TextInfo = msg;
 				scene.StartScene();
 				scene.Disp();

@@ -86,7 +86,7 @@ namespace Earth.Login
 		public LoginRewardSet() : this( new List<LoginReward>(), 0, false, null, null, null )
 		{
 		}
-		public LoginRewardSet( List<LoginReward> rewardList, int day, bool bStamp ) : this( rewardList, day, bStamp, null, null, null )
+		public LoginRewardSet( List<LoginReward> rewardList, int day, bool bStamp = false ) : this( rewardList, day, bStamp, null, null, null )
 		{
 		}
 		/// <summary>
