@@ -2287,7 +2287,7 @@ public class Scene : SingletonMonoBehaviour<Scene>
 				PersistentData persistentData = SingletonMonoBehaviour<SessionMng>.instance.persistentData;
 				// Picks the wording: update when an asset version is saved, otherwise inherit or
 				// new data.
-				Title.ConfirmDownload.eKind kind = persistentData.assetVersion != 0 ? Title.ConfirmDownload.eKind.Resume : (persistentData.duplication ? Title.ConfirmDownload.eKind.Bridge : Title.ConfirmDownload.eKind.NewData);
+				Title.ConfirmDownload.eKind kind = persistentData.assetVersion != 0 ? Title.ConfirmDownload.eKind.NewData : (persistentData.duplication ? Title.ConfirmDownload.eKind.Bridge : Title.ConfirmDownload.eKind.NewData);
 				UI.StartTitle(eUITitleMode.ConfirmDownload, kind);
 				while (UI.IsTitleUpdate())
 				{

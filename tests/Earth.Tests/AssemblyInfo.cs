@@ -14,8 +14,8 @@ namespace Earth.Tests
 		[ModuleInitializer]
 		internal static void UseOwnDataFolder()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "earth-tests-" + Environment.ProcessId);
-			Environment.SetEnvironmentVariable("EARTH_DATA_DIR", dir);
+			string dir = Path.Combine(Path.GetTempPath(), "earth-tests-" + System.Environment.ProcessId);
+			System.Environment.SetEnvironmentVariable("EARTH_DATA_DIR", dir);
 		}
 
 		/// <summary>Writes a file under the persistent data folder, as a download would leave it.</summary>
