@@ -6,7 +6,7 @@
 using System;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static int Main(string[] args)
 	{
@@ -26,7 +26,7 @@ static class Program
 	/// The scene: the root "System" with the game's managers, the groups that Scene switches on
 	/// step by step, and the roots the code finds by name. "UI" is made by nguiMng from its prefab.
 	/// </summary>
-	static void LoadScene()
+	public static void LoadScene()
 	{
 		GameObject system = new GameObject("System");
 		system.SetActive(false);
@@ -42,6 +42,7 @@ static class Program
 		ngui.prefabFade = GameObject.CreatePlaceholder("Fade");
 		ngui.prefabSprite = GameObject.CreatePlaceholder("Sprite");
 		system.AddComponent<euiSceneMng>();
+		system.AddComponent<uiCameraMng>();
 		system.AddComponent<WwwUtil>();
 		system.AddComponent<ExternalMng>();
 		system.AddComponent<AssetSynchronizer>();
@@ -77,7 +78,16 @@ static class Program
 	{
 		GameObject ui = GameObject.CreatePlaceholder("UI");
 		ui.transform.Find("Root (2D)").gameObject.AddComponent<UIRoot>();
-		ui.transform.Find("Root (2D)/UICamera_Default").gameObject.AddComponent<UICamera>();
+		GameObject camera2D = ui.transform.Find("Root (2D)/UICamera_Default").gameObject;
+		camera2D.AddComponent<Camera>();
+		camera2D.AddComponent<UICamera>();
+		// The cameras uiCameraMng and nguiMng look up by path.
+		ui.transform.Find("Root (3D)/UICamera_3D").gameObject.AddComponent<Camera>();
+		GameObject missionCamera = ui.transform.Find("Root (3D)/CameraShaker/MissionCamera").gameObject;
+		missionCamera.AddComponent<Camera>();
+		missionCamera.AddComponent<CameraSwitcher>();
+		ui.transform.Find("Root (3D)/UICamera_Capture").gameObject.AddComponent<Camera>();
+		ui.transform.Find("Root (After3D)/UICamera_After3D").gameObject.AddComponent<Camera>();
 		return ui;
 	}
 

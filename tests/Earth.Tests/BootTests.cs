@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,17 +7,23 @@ namespace Earth.Tests
 	public class BootTests
 	{
 		[Fact]
-		public void WithoutTheHiddenModuleTheBootFailsAndQuitsAfterTwoSeconds()
+		public void TheSceneBootsToTheModuleCheckShowsTheBootErrorAndQuits()
 		{
 			EngineLoop.Reset();
-			var system = new GameObject("System");
-			system.AddComponent<DynamicScriptMng>();
+			Program.LoadScene();
 
-			Assert.True(DynamicScriptMng.failure);
 			int frames = EngineLoop.Run(300);
 
+			// No hidden module: DynamicScriptMng fails, the boot shows its error and the game quits
+			// two seconds (60 frames at the boot's 30 fps) after the scene woke.
+			Assert.True(DynamicScriptMng.failure);
 			Assert.True(EngineLoop.QuitRequested);
 			Assert.InRange(frames, 60, 62);
+			euiDialog dialog = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiDialog>();
+			Assert.NotNull(dialog);
+			string bootError = SingletonMonoBehaviour<msgMng>.instance.GetMsg("APP_ERR_BOOT_NOUSER");
+			Assert.False(string.IsNullOrEmpty(bootError));
+			Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == bootError);
 		}
 	}
 }
