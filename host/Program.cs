@@ -14,6 +14,8 @@ public static class Program
 		// Frames take real time, so the game's HTTP requests and timeouts behave as on a device.
 		EngineLoop.Paced = true;
 
+		// The game's soft reset (Application.LoadLevel) builds the scene again.
+		EngineLoop.LevelLoader = LoadScene;
 		LoadScene();
 		int frames = EngineLoop.Run(maxFrames);
 		Console.WriteLine(EngineLoop.QuitRequested

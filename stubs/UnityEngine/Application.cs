@@ -278,14 +278,15 @@ namespace UnityEngine
 		}
 
 		// One scene only: loading a level keeps the objects as they are (all of them outlive loads here).
+		// The one scene is loaded again at the end of the frame (EngineLoop.LevelLoader builds it).
 		public static void LoadLevel(int index)
 		{
-			Debug.Log("Application.LoadLevel: " + index);
+			EngineLoop.s_levelLoadRequested = true;
 		}
 
 		public static void LoadLevel(string name)
 		{
-			Debug.Log("Application.LoadLevel: " + name);
+			EngineLoop.s_levelLoadRequested = true;
 		}
 	}
 }

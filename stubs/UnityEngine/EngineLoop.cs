@@ -22,6 +22,10 @@ namespace UnityEngine
 		// Set by Application.Quit().
 		public static bool QuitRequested { get; internal set; }
 
+		// Stand-in only: builds the game's one scene; the start sets it, Application.LoadLevel runs it again.
+		public static Action LevelLoader { get; set; }
+		internal static bool s_levelLoadRequested;
+
 		// When true, RunFrame sleeps so that each frame takes its time step of real time (for the host).
 		public static bool Paced { get; set; }
 
@@ -80,6 +84,10 @@ namespace UnityEngine
 				}
 				StepCoroutines(Coroutine.Phase.EndOfFrame);
 				ProcessDestroys();
+				if (s_levelLoadRequested)
+				{
+					LoadLevel();
+				}
 				if (QuitRequested)
 				{
 					foreach (MonoBehaviour b in s_behaviours.ToArray())
@@ -107,6 +115,23 @@ namespace UnityEngine
 			}
 		}
 
+		// A level load: every root not kept by DontDestroyOnLoad goes (OnDisable, OnDestroy), then the scene is built again.
+		static void LoadLevel()
+		{
+			s_levelLoadRequested = false;
+			foreach (GameObject go in s_gameObjects.ToArray())
+			{
+				if (!go.m_destroyed && go.transform.m_parent == null && !go.m_dontDestroyOnLoad && !go.m_isAsset)
+				{
+					DestroyNow(go);
+				}
+			}
+			if (LevelLoader != null)
+			{
+				LevelLoader();
+			}
+		}
+
 		// Destroys every object and clears time, input and quit state (for tests).
 		public static void Reset()
 		{
@@ -130,6 +155,8 @@ namespace UnityEngine
 			s_destroyQueue.Clear();
 			s_otherObjects.Clear();
 			QuitRequested = false;
+			s_levelLoadRequested = false;
+			LevelLoader = null;
 			Paced = false;
 			FramesRun = 0;
 			Time.ResetTime();

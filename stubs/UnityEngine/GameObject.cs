@@ -16,6 +16,7 @@ namespace UnityEngine
 
 		// A blank stand-in for a prefab the project doesn't hold: Find grows children, GetComponent adds components.
 		internal bool m_placeholder;
+		internal bool m_dontDestroyOnLoad;
 
 		private string m_tag = "Untagged";
 

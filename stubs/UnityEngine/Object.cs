@@ -147,7 +147,11 @@ namespace UnityEngine
 
 		public static void DontDestroyOnLoad(Object target)
 		{
-			// One scene only in this stand-in: every object outlives scene loads.
+			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+			if (go != null)
+			{
+				go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			}
 		}
 
 		// ---- instantiation ----

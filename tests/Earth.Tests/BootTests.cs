@@ -25,5 +25,30 @@ namespace Earth.Tests
 			Assert.False(string.IsNullOrEmpty(bootError));
 			Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == bootError);
 		}
+
+		[Fact]
+		public void ASoftResetEndsEverySubsystemAndStartsThemAgainInTheReloadedScene()
+		{
+			EngineLoop.Reset();
+			EngineLoop.LevelLoader = Program.LoadScene;
+			Program.LoadScene();
+			EngineLoop.Run(5);
+			FirstScript before = SingletonMonoBehaviour<FirstScript>.instance;
+			Assert.True(before.isRunningScene);
+			// State the subsystems hold during the scene.
+			euiButtonMng buttons = euiButtonMng.instance;
+			WwwUtil.currentWWW = new WWW("file:///nothing");
+
+			EarthUtil.SoftResetImmediate();
+			Assert.False(before.isRunningScene);
+			EngineLoop.RunFrame();
+
+			// The old scene is gone; the reloaded one registered and started its subsystems anew.
+			Assert.True(before == null);
+			FirstScript after = SingletonMonoBehaviour<FirstScript>.instance;
+			Assert.True(after.isRunningScene);
+			Assert.NotSame(buttons, euiButtonMng.instance);
+			Assert.Null(WwwUtil.currentWWW);
+		}
 	}
 }
