@@ -73,6 +73,9 @@ public static class Program
 
 		// A scene load: every object that is active wakes (Awake, OnEnable); Start follows on the first frame.
 		system.SetActive(true);
+		// The lobby is a server on this machine (EARTH_LOBBY_URL); the game server's address comes from its reply.
+		SessionMng session = system.GetComponent<SessionMng>();
+		session.m_lobbyFQDN_HTTP = session.m_lobbyFQDN_HTTPS = System.Environment.GetEnvironmentVariable("EARTH_LOBBY_URL") ?? "http://localhost:8000";
 	}
 
 	// The UI prefab: its layout was made in the editor, so it is a placeholder that grows what the code looks up.

@@ -7,6 +7,17 @@ using System.Collections.Generic;						// Listの利用
 
 /* Rルール：　計算用の型はfloat？、表示用の型はint？ */
 public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
+	// Second copy of eBattleScriptFlag: the build uses the one in svBattleMng.6.cs, which its callers use (README, "Files left out").
+#if EARTH_SECOND_COPY
+	public enum eBattleScriptFlag {
+		IsOutMsg = 0,		// メッセージ画面が常時出力
+		IsCostOrbUsed = 1,	// 消費オーブが実際に消費された
+		IsResumedSubMng = 2,// 一度戦闘が終了しサブ戦闘エンジンに引継ぎを行ったかどうか
+
+		Max,
+	};
+#endif
+
 	/* 戦闘サーバレスポンス用の構造体定義 */
 	#region paramResponseBattle
 
