@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace Earth.Tests
+{
+	public class ScreensTwoTests
+	{
+		// The scene's roots the screens stand on: the managers on "System" and nguiMng's prefabs, as the host sets them.
+		static void LoadScene()
+		{
+			EngineLoop.Reset();
+			GameObject system = new GameObject("System");
+			system.SetActive(false);
+			// Without the hidden module its manager fails first, as at boot, and the game's reads of it answer null.
+			system.AddComponent<DynamicScriptMng>();
+			system.AddComponent<system>();
+			system.AddComponent<SessionMng>();
+			system.AddComponent<msgMng>();
+			nguiMng ngui = system.AddComponent<nguiMng>();
+			GameObject ui = GameObject.CreatePlaceholder("UI");
+			ui.transform.Find("Root (2D)").gameObject.AddComponent<UIRoot>();
+			GameObject camera2D = ui.transform.Find("Root (2D)/UICamera_Default").gameObject;
+			camera2D.AddComponent<Camera>();
+			camera2D.AddComponent<UICamera>();
+			ui.transform.Find("Root (3D)/UICamera_3D").gameObject.AddComponent<Camera>();
+			GameObject missionCamera = ui.transform.Find("Root (3D)/CameraShaker/MissionCamera").gameObject;
+			missionCamera.AddComponent<Camera>();
+			missionCamera.AddComponent<CameraSwitcher>();
+			ui.transform.Find("Root (3D)/UICamera_Capture").gameObject.AddComponent<Camera>();
+			ui.transform.Find("Root (After3D)/UICamera_After3D").gameObject.AddComponent<Camera>();
+			ngui.prefabUI = ui;
+			ngui.prefabPanel = GameObject.CreatePlaceholder("Panel");
+			ngui.prefabFade = GameObject.CreatePlaceholder("Fade");
+			ngui.prefabSprite = GameObject.CreatePlaceholder("Sprite");
+			system.AddComponent<euiSceneMng>();
+			system.AddComponent<ExternalMng>();
+			system.SetActive(true);
+			EngineLoop.RunFrame();
+		}
+
+		// Runs frames until the condition holds; a frame with a request on the wire gives the loopback reply a moment of real time.
+		static bool RunUntil(Func<bool> done, int maxFrames = 600)
+		{
+			for (int i = 0; i < maxFrames && !done(); i++)
+			{
+				EngineLoop.RunFrame();
+				if (SingletonMonoBehaviour<SessionMng>.instance.isConnecting)
+				{
+					Thread.Sleep(1);
+				}
+			}
+			return done();
+		}
+
+		/// <summary>The game server on 127.0.0.1: answers each request with the next reply, in the order the game sends them.</summary>
+		sealed class Server : IDisposable
+		{
+			readonly HttpListener m_listener = new HttpListener();
+			readonly Queue<string> m_replies = new Queue<string>();
+			public readonly List<Dictionary<string, object>> Requests = new List<Dictionary<string, object>>();
+			public readonly string Url;
+
+			public Server()
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				Url = "http://127.0.0.1:" + port + "/";
+				m_listener.Prefixes.Add(Url);
+				m_listener.Start();
+				m_listener.BeginGetContext(OnContext, null);
+			}
+
+			public void Reply(string json)
+			{
+				lock (m_replies)
+				{
+					m_replies.Enqueue(json);
+				}
+			}
+
+			void OnContext(IAsyncResult ar)
+			{
+				HttpListenerContext ctx;
+				try
+				{
+					ctx = m_listener.EndGetContext(ar);
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				m_listener.BeginGetContext(OnContext, null);
+				string body = new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd();
+				Dictionary<string, object> param = new Dictionary<string, object>();
+				foreach (string pair in body.Split('&'))
+				{
+					int eq = pair.IndexOf('=');
+					if (eq > 0 && pair.Substring(0, eq) == "d")
+					{
+						// The request's parameters as the engine stand-in's encoder leaves them: hex of the JSON.
+						string hex = WebUtility.UrlDecode(pair.Substring(eq + 1));
+						byte[] bytes = Convert.FromHexString(hex);
+						param = (Dictionary<string, object>)MiniJSON.Json.Deserialize(Encoding.UTF8.GetString(bytes));
+					}
+				}
+				string reply;
+				lock (m_replies)
+				{
+					Requests.Add(param);
+					reply = m_replies.Count > 0 ? m_replies.Dequeue() : "{\"status\":\"0\",\"vp\":1}";
+				}
+				byte[] outBytes = Encoding.UTF8.GetBytes(reply);
+				ctx.Response.ContentLength64 = outBytes.Length;
+				ctx.Response.OutputStream.Write(outBytes, 0, outBytes.Length);
+				ctx.Response.Close();
+			}
+
+			public void Dispose()
+			{
+				m_listener.Close();
+			}
+		}
+
+		static Server s_server;
+
+		static Server StartServer()
+		{
+			s_server = new Server();
+			SingletonMonoBehaviour<SessionMng>.instance.persistentData.url = s_server.Url;
+			return s_server;
+		}
+
+		// A tap as the UI camera delivers it: OnClick sent to the object under the finger.
+		static void Tap(Transform trans, string path)
+		{
+			Transform button = trans.Find(path);
+			Assert.NotNull(button);
+			button.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		static Transform FindRow(euiScene scene, string name)
+		{
+			return scene.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
+		}
+
+		const string NoMoreReply = "{\"status\":\"0\",\"vp\":1}";
+
+		[Fact]
+		public void PresentBoxListsThePresentsOfTheReplyAndReceivesOne()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				server.Reply("{\"status\":\"0\",\"vp\":1,\"presentList\":["
+					+ "{\"presentId\":11,\"limitDt\":1900000000,\"title\":\"Welcome\",\"body\":\"Thanks for playing\"},"
+					+ "{\"presentId\":12,\"limitDt\":1900000000,\"title\":\"Gift\",\"body\":\"A gift\",\"itemId\":\"ITMG0002\",\"cnt\":5}]}");
+				server.Reply("{\"status\":\"0\",\"vp\":1,\"successList\":[{\"presentId\":12}]}");
+				euiPresent present = nguiMng.instance.StartMissingScene<euiPresent>();
+				present.OnClosePresentUIAction = () => { };
+				present.Disp();
+
+				euiSceneMng scenes = SingletonMonoBehaviour<euiSceneMng>.instance;
+				euiPresentList list = null;
+				Assert.True(RunUntil(() => (list = nguiMng.instance.GetScene<euiPresentList>()) != null && FindRow(list, "12") != null));
+				Assert.Equal(new long[] { 11, 12 }, scenes.PresentList.Keys.ToArray());
+
+				Tap(FindRow(list, "12"), "Offset/List_Button");
+				Assert.True(RunUntil(() => !scenes.PresentList.ContainsKey(12)));
+				Assert.Equal(2, server.Requests.Count);
+				Assert.Equal(new List<object> { 12L }, server.Requests[1]["presentIdList"]);
+				Assert.Equal(new long[] { 11 }, scenes.PresentList.Keys.ToArray());
+			}
+		}
+
+		// A master table as the server ships it: an array of maps keyed by column name.
+		static byte[] Table(params object[][] rows)
+		{
+			var ms = new System.IO.MemoryStream();
+			var w = new MsgPack.MsgPackWriter(ms);
+			w.WriteArrayHeader(rows.Length);
+			foreach (object[] row in rows)
+			{
+				w.WriteMapHeader(row.Length / 2);
+				for (int i = 0; i < row.Length; i += 2)
+				{
+					w.Write((string)row[i]);
+					if (row[i + 1] is string text)
+					{
+						w.Write(text);
+					}
+					else
+					{
+						w.Write(Convert.ToInt64(row[i + 1]));
+					}
+				}
+			}
+			return ms.ToArray();
+		}
+
+		static euiLoginRewardItem[] SheetItems(euiLoginRewardSheet sheet)
+		{
+			// The tiles in use stand in the sheet's tables; the pool's spare tiles wait under "hidden".
+			return sheet.GetComponentsInChildren<euiLoginRewardItem>(true).Where(item => item.transform.parent.name != "hidden").OrderBy(item => item.day).ToArray();
+		}
+
+		[Fact]
+		public void LoginBonusSheetMarksTheReceivedDaysAndStampsToday()
+		{
+			TestData.WritePersistent("dbm/login_bonus_card_mast", Table(
+				new object[] { "id", "CARD1", "valid", 1, "totalCnt", 5, "sortOrder", 1 }));
+			TestData.WritePersistent("dbm/login_bonus_stamp_mast", Table(
+				new object[] { "cardId", "CARD1", "day", 1, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 100 },
+				new object[] { "cardId", "CARD1", "day", 2, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 200 },
+				new object[] { "cardId", "CARD1", "day", 3, "valid", 1, "itemId1", "ITMG0002", "itemCnt1", 5 },
+				new object[] { "cardId", "CARD1", "day", 4, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 400 },
+				new object[] { "cardId", "CARD1", "day", 5, "valid", 1, "itemId1", "ITMG0002", "itemCnt1", 10 }));
+			// The skill table always holds its "none" row, which the reward icons fall back to.
+			TestData.WritePersistent("dbm/active_skill_mast", Table(new object[] { "id", "ac000" }));
+			LoadScene();
+			Assert.True(SingletonMonoBehaviour<dbTriggerSkill>.instance.LoadMessagePack("dbm/active_skill_mast"));
+			Assert.True(SingletonMonoBehaviour<dbLoginReward>.instance.LoadMessagePack("dbm/login_bonus_stamp_mast"));
+			Assert.True(SingletonMonoBehaviour<dbLoginRewardSet>.instance.LoadMessagePack("dbm/login_bonus_card_mast"));
+
+			// The login reply's card: the third stamp of CARD1 is today's.
+			bool closed = false;
+			Earth.LoginUI.LoginBonus.Open(new List<Earth.Login.ApiInfo> { new Earth.Login.ApiInfo("CARD1") { totalStampCount = 3 } }, () => closed = true);
+
+			euiLoginRewardSheet sheet = null;
+			Assert.True(RunUntil(() => (sheet = nguiMng.instance.GetScenes<euiLoginRewardSheet>().FirstOrDefault(s => SheetItems(s).Length > 0)) != null));
+			euiLoginRewardItem[] items = SheetItems(sheet);
+			Assert.Equal(new[] { 1, 2, 3, 4, 5 }, items.Select(item => item.day));
+			// The days received before are marked; today's waits for its stamp.
+			Assert.Equal(new[] { true, true, false, false, false }, items.Select(item => item.isStamp));
+
+			// The stamp, as the screen presses it after showing the card (its timings asset isn't in the project: see the report).
+			Assert.Equal(3, sheet.AddStamp());
+			Assert.Equal(new[] { true, true, true, false, false }, items.Select(item => item.isStamp));
+			Assert.False(closed);
+		}
+
+		[Fact]
+		public void PresentBoxKeepsAPresentTheServerRefusesForTheLimitAndShowsWhy()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				server.Reply("{\"status\":\"0\",\"vp\":1,\"presentList\":["
+					+ "{\"presentId\":21,\"limitDt\":1900000000,\"title\":\"Gems\",\"body\":\"Gems\",\"itemId\":\"ITMG0002\",\"cnt\":50}]}");
+				// The one asked for fails: the player holds as many as allowed.
+				server.Reply("{\"status\":\"0\",\"vp\":1,\"failList\":[{\"presentId\":21,\"status\":\"SYS_PRESENT_LIMIT_OVER\"}]}");
+				euiPresent present = nguiMng.instance.StartMissingScene<euiPresent>();
+				present.OnClosePresentUIAction = () => { };
+				present.Disp();
+
+				euiSceneMng scenes = SingletonMonoBehaviour<euiSceneMng>.instance;
+				euiPresentList list = null;
+				Assert.True(RunUntil(() => (list = nguiMng.instance.GetScene<euiPresentList>()) != null && FindRow(list, "21") != null));
+				Tap(FindRow(list, "21"), "Offset/List_Button");
+
+				euiDialog dialog = null;
+				Assert.True(RunUntil(() => server.Requests.Count == 2 && (dialog = nguiMng.instance.GetScene<euiDialog>()) != null));
+				RunUntil(() => false, 5);
+				string why = SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_PRESENT_LIMIT_OVER");
+				Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == why);
+				Assert.Null(nguiMng.instance.GetScene<euiPresentConfirm>());
+				Assert.Equal(new long[] { 21 }, scenes.PresentList.Keys.ToArray());
+			}
+		}
+
+		[Fact]
+		public void NoticeBoardListsTheNoticesOfTheReplyAndMarksTheUnreadOnes()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				server.Reply("{\"status\":\"0\",\"vp\":1,\"totalResults\":2,\"entry\":["
+					+ "{\"infoId\":101,\"infoCategoryId\":1,\"infoTitle\":\"Maintenance done\",\"startAt\":\"2020-01-01 10:00:00\"},"
+					+ "{\"infoId\":102,\"infoCategoryId\":2,\"infoTitle\":\"New event\",\"startAt\":\"2020-01-02 10:00:00\"}]}");
+				// The player has read the first one before.
+				SingletonMonoBehaviour<SessionMng>.instance.persistentData.newNotice["101"] = true;
+				Earth.NoticeUI.NoticeTop.Disp(false);
+
+				euiNoticeList list = null;
+				Assert.True(RunUntil(() => (list = nguiMng.instance.GetScene<euiNoticeList>()) != null && FindRow(list, "102") != null));
+				RunUntil(() => false, 5);
+				Transform read = FindRow(list, "101");
+				Transform unread = FindRow(list, "102");
+				Assert.NotNull(read);
+				Assert.Equal("Maintenance done", read.Find("Offset/Panel_Set/txt_Label").GetComponent<EarthUILabel>().text);
+				Assert.Equal("New event", unread.Find("Offset/Panel_Set/txt_Label").GetComponent<EarthUILabel>().text);
+				Assert.False(read.Find("Offset/Panel_Set/Info_Icon/Icon_New").gameObject.activeSelf);
+				Assert.True(unread.Find("Offset/Panel_Set/Info_Icon/Icon_New").gameObject.activeSelf);
+				Assert.Single(server.Requests);
+			}
+		}
+	}
+}
