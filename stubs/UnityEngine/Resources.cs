@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources and AssetBundle. Data files come from the folder "Resources"
-// beside the running assembly (a TextAsset from a file with any extension); art the project doesn't hold
+// beside the running assembly (a TextAsset from a file with any extension, a settings ScriptableObject from a JSON
+// object of its fields); art the project doesn't hold
 // (prefabs, textures, materials, sprites, fonts, animator controllers...) is a blank placeholder.
 using System;
 using System.Collections.Generic;
@@ -60,6 +61,10 @@ namespace UnityEngine
 			{
 				result = new TextAsset(File.ReadAllBytes(file));
 				result.name = Path.GetFileNameWithoutExtension(file);
+			}
+			else if (file != null && typeof(ScriptableObject).IsAssignableFrom(type))
+			{
+				result = LoadScriptableObject(file, type);
 			}
 			else
 			{
@@ -154,6 +159,25 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			return new AsyncOperation();
+		}
+
+		// A settings asset: the file holds its serialized fields as a JSON object ({"field": value, ...}).
+		private static Object LoadScriptableObject(string file, Type type)
+		{
+			ScriptableObject asset = ScriptableObject.CreateInstance(type);
+			using (System.Text.Json.JsonDocument doc = System.Text.Json.JsonDocument.Parse(File.ReadAllBytes(file)))
+			{
+				foreach (System.Text.Json.JsonProperty p in doc.RootElement.EnumerateObject())
+				{
+					System.Reflection.FieldInfo f = type.GetField(p.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+					if (f != null)
+					{
+						f.SetValue(asset, System.Text.Json.JsonSerializer.Deserialize(p.Value, f.FieldType));
+					}
+				}
+			}
+			asset.name = Path.GetFileNameWithoutExtension(file);
+			return asset;
 		}
 
 		// A blank stand-in for art the project doesn't hold; null for what Unity would not find

@@ -79,12 +79,19 @@ namespace Earth.Tests
 				m_listener.BeginGetContext(OnContext, null);
 			}
 
-			public void Reply(string json)
+			// A reply of the game server: success, the version check passed, the server's clock, and the fields given.
+			public void Reply(string fields)
 			{
 				lock (m_replies)
 				{
-					m_replies.Enqueue(json);
+					m_replies.Enqueue(Envelope(fields.Substring(1, fields.Length - 2)));
 				}
+			}
+
+			static string Envelope(string fields)
+			{
+				string head = "{\"status\":\"0\",\"vp\":1,\"time\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+				return fields.Length == 0 ? head + "}" : head + "," + fields + "}";
 			}
 
 			void OnContext(IAsyncResult ar)
@@ -116,7 +123,7 @@ namespace Earth.Tests
 				lock (m_replies)
 				{
 					Requests.Add(param);
-					reply = m_replies.Count > 0 ? m_replies.Dequeue() : "{\"status\":\"0\",\"vp\":1}";
+					reply = m_replies.Count > 0 ? m_replies.Dequeue() : Envelope("");
 				}
 				byte[] outBytes = Encoding.UTF8.GetBytes(reply);
 				ctx.Response.ContentLength64 = outBytes.Length;
@@ -130,13 +137,12 @@ namespace Earth.Tests
 			}
 		}
 
-		static Server s_server;
-
+		// The game's requests go to the saved server address; the paths come from the hidden module, so they are empty.
 		static Server StartServer()
 		{
-			s_server = new Server();
-			SingletonMonoBehaviour<SessionMng>.instance.persistentData.url = s_server.Url;
-			return s_server;
+			Server server = new Server();
+			SingletonMonoBehaviour<SessionMng>.instance.persistentData.url = server.Url;
+			return server;
 		}
 
 		// A tap as the UI camera delivers it: OnClick sent to the object under the finger.
@@ -152,18 +158,16 @@ namespace Earth.Tests
 			return scene.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
 		}
 
-		const string NoMoreReply = "{\"status\":\"0\",\"vp\":1}";
-
 		[Fact]
 		public void PresentBoxListsThePresentsOfTheReplyAndReceivesOne()
 		{
 			LoadScene();
 			using (Server server = StartServer())
 			{
-				server.Reply("{\"status\":\"0\",\"vp\":1,\"presentList\":["
+				server.Reply("{\"presentList\":["
 					+ "{\"presentId\":11,\"limitDt\":1900000000,\"title\":\"Welcome\",\"body\":\"Thanks for playing\"},"
 					+ "{\"presentId\":12,\"limitDt\":1900000000,\"title\":\"Gift\",\"body\":\"A gift\",\"itemId\":\"ITMG0002\",\"cnt\":5}]}");
-				server.Reply("{\"status\":\"0\",\"vp\":1,\"successList\":[{\"presentId\":12}]}");
+				server.Reply("{\"successList\":[{\"presentId\":12}]}");
 				euiPresent present = nguiMng.instance.StartMissingScene<euiPresent>();
 				present.OnClosePresentUIAction = () => { };
 				present.Disp();
@@ -253,10 +257,10 @@ namespace Earth.Tests
 			LoadScene();
 			using (Server server = StartServer())
 			{
-				server.Reply("{\"status\":\"0\",\"vp\":1,\"presentList\":["
+				server.Reply("{\"presentList\":["
 					+ "{\"presentId\":21,\"limitDt\":1900000000,\"title\":\"Gems\",\"body\":\"Gems\",\"itemId\":\"ITMG0002\",\"cnt\":50}]}");
 				// The one asked for fails: the player holds as many as allowed.
-				server.Reply("{\"status\":\"0\",\"vp\":1,\"failList\":[{\"presentId\":21,\"status\":\"SYS_PRESENT_LIMIT_OVER\"}]}");
+				server.Reply("{\"failList\":[{\"presentId\":21,\"status\":\"SYS_PRESENT_LIMIT_OVER\"}]}");
 				euiPresent present = nguiMng.instance.StartMissingScene<euiPresent>();
 				present.OnClosePresentUIAction = () => { };
 				present.Disp();
@@ -266,11 +270,7 @@ namespace Earth.Tests
 				Assert.True(RunUntil(() => (list = nguiMng.instance.GetScene<euiPresentList>()) != null && FindRow(list, "21") != null));
 				Tap(FindRow(list, "21"), "Offset/List_Button");
 
-				euiDialog dialog = null;
-				Assert.True(RunUntil(() => server.Requests.Count == 2 && (dialog = nguiMng.instance.GetScene<euiDialog>()) != null));
-				RunUntil(() => false, 5);
-				string why = SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_PRESENT_LIMIT_OVER");
-				Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == why);
+				Assert.True(RunUntil(() => server.Requests.Count == 2 && DialogShows("SYS_PRESENT_LIMIT_OVER")));
 				Assert.Null(nguiMng.instance.GetScene<euiPresentConfirm>());
 				Assert.Equal(new long[] { 21 }, scenes.PresentList.Keys.ToArray());
 			}
@@ -282,7 +282,7 @@ namespace Earth.Tests
 			LoadScene();
 			using (Server server = StartServer())
 			{
-				server.Reply("{\"status\":\"0\",\"vp\":1,\"totalResults\":2,\"entry\":["
+				server.Reply("{\"totalResults\":2,\"entry\":["
 					+ "{\"infoId\":101,\"infoCategoryId\":1,\"infoTitle\":\"Maintenance done\",\"startAt\":\"2020-01-01 10:00:00\"},"
 					+ "{\"infoId\":102,\"infoCategoryId\":2,\"infoTitle\":\"New event\",\"startAt\":\"2020-01-02 10:00:00\"}]}");
 				// The player has read the first one before.
@@ -300,6 +300,91 @@ namespace Earth.Tests
 				Assert.False(read.Find("Offset/Panel_Set/Info_Icon/Icon_New").gameObject.activeSelf);
 				Assert.True(unread.Find("Offset/Panel_Set/Info_Icon/Icon_New").gameObject.activeSelf);
 				Assert.Single(server.Requests);
+			}
+		}
+
+		// The dialog up shows the message of the key.
+		static bool DialogShows(string key)
+		{
+			string text = SingletonMonoBehaviour<msgMng>.instance.GetMsg(key);
+			Assert.False(string.IsNullOrEmpty(text));
+			euiDialog dialog = nguiMng.instance.GetScene<euiDialog>();
+			return dialog != null && dialog.GetComponentsInChildren<EarthUILabel>(true).Any(label => label.text == text);
+		}
+
+		// Opens the gem shop from the top status bar's button as the game does, on a store list of one product.
+		static euiGemShop OpenGemShop(Server server)
+		{
+			TestData.WritePersistent("dbm/variable_mast", Table(
+				new object[] { "id", "PLAYER_AGE_ADULT", "valid", 1, "i", 20 },
+				new object[] { "id", "PLAYER_AGE_CHILD", "valid", 1, "i", 15 },
+				new object[] { "id", "ITEM_GEM_MAX", "valid", 1, "i", 99999 }));
+			Assert.True(SingletonMonoBehaviour<dbVariableMast>.instance.LoadMessagePack("dbm/variable_mast"));
+			server.Reply("{\"storeItemList\":[{\"itemId\":\"GEMSET100\",\"productId\":\"earth.gem.100\",\"yen\":1000,\"coin\":100,\"deviceType\":1}]}");
+			Earth.GemShop.Open();
+			euiGemShop shop = nguiMng.instance.GetScene<euiGemShop>();
+			Assert.True(RunUntil(() => shop.isInit && SingletonMonoBehaviour<dbProduct>.instance.Get("GEMSET100") != null));
+			// Next the shop reads the player's registered birth date: the player's data needs the hidden module
+			// (dbUser wakes through GAMEDEFINE), so the age stays unknown and no list or buy window opens.
+			RunUntil(() => false, 10);
+			Assert.Equal(-1, shop.GetPlayerAge());
+			Assert.Null(nguiMng.instance.GetScene<euiGemShopList>());
+			Assert.Null(nguiMng.instance.GetScene<euiGemShopBuy>());
+
+			// The store's products, as the shop asks for them after the age step; the server holds no open transaction.
+			server.Reply("{\"transIdList\":[]}");
+			shop.SetPurchaseInfoList();
+			Assert.True(RunUntil(() => shop.GetProductInfoDictionary() != null && server.Requests.Count == 2));
+			RunUntil(() => false, 5);
+			shop.SetBuyEntityPurchase("GEMSET100");
+			return shop;
+		}
+
+		[Fact]
+		public void GemShopRefusesABirthDateThatIsUnsetOrToComeAndAMinorOverTheMonthlyLimitAndBuysNothing()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				euiGemShop shop = OpenGemShop(server);
+				int year = EarthUtil.NowDateTime().Year;
+				// The birth date input's rule: an unset month, a year before 1900 and a date to come are refused.
+				Assert.False(shop.SetPlayerAge(0, 0, true));
+				Assert.False(shop.SetPlayerAge(1899, 5, true));
+				Assert.False(shop.SetPlayerAge(year + 1, 1, true));
+				// The birthday counts from the month after the birth month.
+				Assert.True(shop.SetPlayerAge(year - 12, 12, true));
+				Assert.Equal(EarthUtil.NowDateTime().Month > 12 ? 12 : 11, shop.GetPlayerAge());
+
+				// A twelve-year-old with 4,950 of this month's 5,000 spent: the 100-gem set is over what is left.
+				shop.SetMonthlySumLimit(5000);
+				shop.SetMonthlySum(4950);
+				Assert.False(shop.CheckMonthlySumLimit(100));
+				Assert.True(shop.CheckMonthlySumLimit(50));
+				shop.PurchaseReady2();
+				Assert.True(RunUntil(() => DialogShows("ERROR_MENU_GSP_0006")));
+
+				// Nothing was bought: no server transaction, no store purchase, no gems.
+				Assert.Equal(2, server.Requests.Count);
+				Assert.Empty(GooglePlayBilling.BillingStore.QueryPurchases());
+				Assert.Equal(0, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0002"));
+			}
+		}
+
+		[Fact]
+		public void GemShopPurchaseOfAnAdultEndsUnpaidWhileTheStoreAnswersUnpaid()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				euiGemShop shop = OpenGemShop(server);
+				Assert.True(shop.SetPlayerAge(EarthUtil.NowDateTime().Year - 30, 1));
+				shop.PurchaseReady2();
+				Assert.True(RunUntil(() => DialogShows("ERROR_MENU_GSP_0014")));
+				// No deposit was sent and the store holds nothing to finish.
+				Assert.Equal(2, server.Requests.Count);
+				Assert.Empty(GooglePlayBilling.BillingStore.QueryPurchases());
+				Assert.Equal(0, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0002"));
 			}
 		}
 	}

@@ -114,11 +114,6 @@ namespace Earth.Tests
 			return frames;
 		}
 
-		static string Hex(string text)
-		{
-			return BitConverter.ToString(Encoding.UTF8.GetBytes(text)).Replace("-", "").ToLowerInvariant();
-		}
-
 		static string FromHex(string hex)
 		{
 			return Encoding.UTF8.GetString(Convert.FromHexString(hex));
