@@ -233,8 +233,8 @@ public class nguiListTable : euiListTableInterface
 
 					// Vertical paging stacks the pages downward by adding rows; otherwise pages
 					// sit side by side and add columns.
-					int colCount = (info.movement == eNguiListMovement.Vertical) ? info.xNum * groupCount : info.xNum;
-					int rowCount = (info.movement == eNguiListMovement.Vertical) ? info.yNum : info.yNum * groupCount;
+					int colCount = (info.movement == eNguiListMovement.Vertical) ? info.xNum : info.xNum * groupCount;
+					int rowCount = (info.movement == eNguiListMovement.Vertical) ? info.yNum * groupCount : info.yNum;
 
 					Bounds[,] listPoints = new Bounds[rowCount, colCount];
 					Bounds[] colBounds = new Bounds[colCount];

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using MsgPack;
 using Scenario;
 using Scenario.Command;
@@ -35,7 +34,7 @@ namespace Earth.Tests
 		}
 
 		// The scene's roots that these jobs stand on: the managers on "System" and the UI prefab nguiMng instantiates.
-		static GameObject Roots()
+		static GameObject Roots(bool afterTitle = true)
 		{
 			EngineLoop.Reset();
 			GameObject system = new GameObject("System");
@@ -57,6 +56,17 @@ namespace Earth.Tests
 			system.AddComponent<ScenarioMng>();
 			system.SetActive(true);
 			EngineLoop.RunFrame();
+			if (!afterTitle)
+			{
+				return system;
+			}
+			// After the title: the UI's first data, and the screens start switching.
+			SingletonMonoBehaviour<euiSceneMng>.instance.EndTitleSeq();
+			SingletonMonoBehaviour<nguiMng>.instance.LoadAfterTitle();
+			for (int i = 0; i < 30 && !SingletonMonoBehaviour<nguiMng>.instance.isInit; i++)
+			{
+				EngineLoop.RunFrame();
+			}
 			return system;
 		}
 
@@ -70,48 +80,204 @@ namespace Earth.Tests
 		}
 
 		[Fact]
-		public void AScenarioShowsItsLineInTheMessageWindowAndBranchesOnTheFlagItsInitSet()
+		public void AScenarioShowsItsLineInTheMessageWindowAndBranchesOnTheFlagItsInitListSet()
 		{
 			Roots();
 			// The message window's prefabs, as a download leaves the UI bundle.
 			TestData.WritePersistent("ui/prefab/uipfab_ui.unity3d", new byte[] { 1 });
-			var sb = new StringBuilder();
-			bool finished = false;
-			SceneCmdInfo scene = Scene("TEST_SCENE",
+			ScenarioMng scenario = ScenarioMng.instance;
+			// Every unlock starts on; the init list turns one off before the build list is made.
+			Assert.True(scenario.IsUnlock(eUnlock.MonsterGenerator));
+			SceneCmdInfo scene = Scene("TEST_TALK",
 				args => new Cmd[] { new LoadWnd(), new SetUnlock(eUnlock.MonsterGenerator, false) },
 				args =>
 				{
-					var p = new euiMsgParam();
-					p.msgId = ScenarioMng.instance.IsUnlock(eUnlock.MonsterGenerator) ? "APP_RETRY" : "APP_OK";
-					return new Cmd[] { new PushWnd(euiMsgCommand.Open, p), new WaitForTapMsgWindowOK(euiMsgCommand.Open) };
+					var line = new euiMsgParam();
+					line.msgId = scenario.IsUnlock(eUnlock.MonsterGenerator) ? "APP_RETRY" : "APP_OK";
+					line.btnMsgId = "APP_OK";
+					return new Cmd[] { new PushWnd(euiMsgCommand.Open, line), new WaitForTapMsgWindowOK(euiMsgCommand.Open) };
 				});
+			bool finished = false;
 			var a = new ScenarioArgs();
 			a.finishCallback = () => finished = true;
-			Coroutine c = ScenarioMng.instance.ExecCmd(scene, a);
-			sb.AppendLine("coroutine " + (c != null));
-			for (int i = 0; i < 60 && !finished; i++)
+
+			Assert.NotNull(scenario.ExecCmd(scene, a));
+			EngineLoop.Run(10);
+
+			// The line is on the window's label and waits for its OK button; the same scenario is not started twice meanwhile.
+			euiMsgWindow window = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiMsg>().windowUI;
+			EarthUILabel label = window.GetComponentsInChildren<EarthUILabel>(true)[0];
+			Assert.Equal(SingletonMonoBehaviour<msgMng>.instance.GetMsg("APP_OK"), label.text);
+			Assert.True(Earth.MsgUI.IsRequestWindow());
+			Assert.False(finished);
+			Assert.Null(scenario.ExecCmd(scene, a));
+
+			window.OnTouchOK(null);
+			for (int i = 0; i < 30 && !finished; i++)
 			{
 				EngineLoop.RunFrame();
-				euiMsg msg = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiMsg>();
-				sb.AppendLine(i + " msg " + (msg != null) + " win " + (msg != null && msg.windowUI != null) + " loaded " + (msg != null && msg.IsLoaded()) + " err " + (msg != null && msg.IsError()) + " req " + Earth.MsgUI.IsRequestWindow());
-				if (msg != null && msg.windowUI != null)
-				{
-					var w = msg.windowUI;
-					var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-					foreach (var f in typeof(euiMsgWindow).GetFields(bf))
-					{
-						if (f.FieldType == typeof(bool) || f.FieldType == typeof(int) || f.FieldType == typeof(byte)) sb.Append(f.Name + "=" + f.GetValue(w) + " ");
-					}
-					sb.AppendLine();
-					sb.AppendLine("   canupd " + w.CanUpdateWindow() + " dlg " + Earth.Dialog.IsDisp() + " " + Earth.Dialog.isError + " chg " + Earth.UI.IsSceneChanging() + " rank " + Earth.RankUp.ExistsUnlock() + " anim " + w.IsPlayingAnim() + " typing " + (EarthUIText.typingLabel != null) + " wl " + w.isLoaded);
-					foreach (var l in msg.GetComponentsInChildren<EarthUILabel>(true))
-					{
-						sb.AppendLine("   " + l.name + " [" + l.text + "] " + l.gameObject.activeInHierarchy);
-					}
-				}
 			}
-			sb.AppendLine("finished " + finished);
-			File.WriteAllText("/tmp/tests-avatars-probe.txt", sb.ToString());
+
+			Assert.False(Earth.MsgUI.IsRequestWindow());
+			Assert.True(finished);
+			// Once it has ended it may run again.
+			EngineLoop.RunFrame();
+			Assert.NotNull(scenario.ExecCmd(scene, a));
+		}
+
+		[Fact]
+		public void SoundMngSwitchesBGMBySceneAndAppliesTheVolumeSetting()
+		{
+			TestData.WritePersistent("dbm/cacheSound", Table(
+				new object[] { "filename", "bgm/title.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 0.8f, "includeApp", 1 },
+				new object[] { "filename", "bgm/earth.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 1f, "includeApp", 1 }));
+			TestData.WritePersistent("dbm/cacheSoundId", Table(
+				new object[] { "soundId", "bgmTITLE", "valid", 1, "play", 1, "filename", "bgm/title.scd" },
+				new object[] { "soundId", "bgmEARTH", "valid", 1, "play", 1, "filename", "bgm/earth.scd" }));
+			TestData.WritePersistent("dbm/cacheSoundRegist", Table(
+				new object[] { "id", "1", "valid", 1, "soundId", "bgmTITLE" }));
+			// Reading a table wakes the file map, which reads the hidden module: without it the game quits two seconds
+			// (60 frames) later and the sound engine is released, so this job runs within that.
+			Roots(false);
+			Assert.True(SingletonMonoBehaviour<dbSound>.instance.LoadMessagePack("dbm/cacheSound"));
+			Assert.True(SingletonMonoBehaviour<dbSoundId>.instance.LoadMessagePack("dbm/cacheSoundId"));
+			Assert.True(SingletonMonoBehaviour<dbSoundRegist>.instance.LoadMessagePack("dbm/cacheSoundRegist"));
+			SoundMng sound = SoundMng.instance;
+			// Once the tables are in, SoundMng registers their sounds and preloads the opening's.
+			EngineLoop.Run(3);
+			AudioClipInfo title = sound.audioDict["bgmTITLE"];
+			AudioClipInfo earth = sound.audioDict["bgmEARTH"];
+			Assert.True(title.isLoaded);
+			Assert.False(earth.isLoaded);
+
+			// The title screen's BGM: master 1 x BGM 0.5 x the clip's own 0.8.
+			sound.PushBGM("bgmTITLE", false, 1100);
+			EngineLoop.Run(20);
+			int titleId = title.GetLatestSoundID();
+			Assert.True(sound.IsPlayingBGM());
+			Assert.Equal(0.4f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(titleId), 3);
+
+			// Entering the earth (a quick switch, as battles make it): the title pauses, the earth's BGM plays.
+			sound.PushBGM("bgmEARTH", true, 10);
+			EngineLoop.Run(20);
+			int earthId = earth.GetLatestSoundID();
+			Assert.True(sound.CheckPlayingBGMTag("bgmEARTH"));
+			Assert.Equal(1, SoundUtil.SdSoundSystem_SoundCtrl_IsPaused(titleId));
+			Assert.Equal(0, SoundUtil.SdSoundSystem_SoundCtrl_IsPaused(earthId));
+			Assert.Equal(0.5f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(earthId), 3);
+
+			// The volume setting, saved as 0..255 in the user's works, as the scene applies it: every unit follows.
+			sound.BGMVolume = 51 / 255f;
+			Assert.Equal(0.2f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(earthId), 3);
+			Assert.Equal(0.16f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(titleId), 3);
+		}
+
+		// The equipment master: a sword, a shield, and armour whose mail names a set for the lower body.
+		static void WriteEquipment()
+		{
+			TestData.WritePersistent("dbm/equipment", Table(
+				new object[] { "id", "EQ_SWORD", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.WP_SWORD, "position", (int)eEQUIPMENT_PART.WEAPON, "abId", "0101", "setAbId", "" },
+				new object[] { "id", "EQ_SHIELD", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_SHIELD, "position", (int)eEQUIPMENT_PART.SHIELD, "abId", "0102", "setAbId", "" },
+				new object[] { "id", "EQ_HELM", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_LIGHT_HELMET, "position", (int)eEQUIPMENT_PART.HEAD, "abId", "0103", "setAbId", "" },
+				new object[] { "id", "EQ_MAIL", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_LIGHT_UP_ARMOR, "position", (int)eEQUIPMENT_PART.UPBODY, "abId", "0104", "setAbId", "0105" },
+				new object[] { "id", "EQ_PANTS", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_LIGHT_LOW_ARMOR, "position", (int)eEQUIPMENT_PART.LOWBODY, "abId", "0106", "setAbId", "" },
+				new object[] { "id", "EQ_RING", "valid", 1, "category", 0, "position", (int)eEQUIPMENT_PART.ACCESSORY, "abId", "0107", "setAbId", "" }));
+		}
+
+		static AvatarBase.DESC Hero()
+		{
+			return new AvatarBase.DESC("plb_0000", 1, 1, 2, 3, 1, 2,
+				new string[] { "EQ_SWORD", "EQ_SHIELD", "EQ_HELM", "EQ_MAIL", "EQ_PANTS", "EQ_RING", null }, false);
+		}
+
+		[Fact]
+		public void AnAvatarAsksForThePartsItsEquipmentNamesAndWaitsWhileTheirDownloadIsMissing()
+		{
+			WriteEquipment();
+			Roots();
+			Assert.True(SingletonMonoBehaviour<dbEquipment>.instance.LoadMessagePack("dbm/equipment"));
+
+			// The parts come from the equipment master: the weapon's category, the mail's set for the lower body.
+			AvatarBase.AvatarInfo info = AvatarUtil.CreateAvatarInfo(Hero());
+			Assert.Equal("plb_0000_01", info.GetHairBundleName());
+			Assert.Equal("plb_0000_02", info.GetFaceBundleName());
+			Assert.Equal("plb_0103", info.GetHeadBundleName());
+			Assert.Equal("plb_0104", info.GetUpperBundleName());
+			Assert.Equal("plb_0105", info.GetLowerBundleName());
+			Assert.Equal("wep01_0101", info.GetWeaponBundleName());
+			Assert.Equal("weps_0102", info.GetShieldBundleName());
+			Assert.Equal("acs01_0107", info.GetAccessoryBundleName(0));
+			Assert.Equal("", info.GetAccessoryBundleName(1));
+
+			// None of the part bundles is on the device: each goes to the realtime download, which brings nothing.
+			var asked = new List<string>();
+			ExternalMng.instance.cbDownloadBegin = path => asked.Add(path);
+			ExternalMng.instance.cbDownloadEnd = path => true;
+			new GameObject("Avatar_Chara");
+			new GameObject("AvatarMng").AddComponent<AvatarMng>();
+			EngineLoop.RunFrame();
+			AvatarModel avatar = AvatarMng.instance.GetAvatar(0);
+			avatar.SetAvatarInfo(info);
+			avatar.StartCreate();
+			EngineLoop.Run(90);
+
+			foreach (string part in new[] {
+				"object_chara/skins/plb_0000_characterbase.assetbundle",
+				"object_chara/equipments/plb_0103.assetbundle",
+				"object_chara/equipments/plb_0104.assetbundle",
+				"object_chara/equipments/plb_0105.assetbundle",
+				"object_chara/weapons/wep01_0101.assetbundle",
+				"object_chara/weapons/weps_0102.assetbundle",
+				"object_chara/accessories/acs01_0107.assetbundle" })
+			{
+				Assert.True(asked.Contains(part), part + " not in: " + string.Join(", ", asked));
+			}
+			Assert.DoesNotContain(asked, path => path.Contains("plb_0106"));
+			// Without its body the avatar is never assembled: still processing, not ready.
+			Assert.True(avatar.IsProcessing());
+			Assert.False(avatar.IsReady());
+		}
+
+		[Fact]
+		public void ShorteningACraftFinishesTheHeadNowAndChainsTheRestByTheirRecipeTimes()
+		{
+			EngineLoop.Reset();
+			EngineLoop.Run(2);
+			// The server's clock.
+			long now = 1700000000;
+			EarthUtil.SetupTime(now);
+			dbPlantUser plants = SingletonMonoBehaviour<dbPlantUser>.instance;
+			var products = new List<entityPlantUser.productData>();
+			foreach (int minutes in new[] { 10, 20, 30 })
+			{
+				var recipe = new entityRecipe();
+				recipe.id = "RCP_" + minutes;
+				recipe.time = new TimeSpan(0, minutes, 0);
+				products.Add(new entityPlantUser.productData(minutes, recipe, EarthUtil.FromUnixTime(now + 3600 * minutes)));
+			}
+			plants.Add(new entityPlantUser("0", "PLT_ITEM", 0, 2, products, new List<entityPlantUser.productData>(), entityPlantUser.SLOT_STATE.RUN));
+
+			// Nothing is done before its time.
+			plants.CompleteProduct(0);
+			Assert.False(plants.IsCompleteCurrentProduct(0));
+			Assert.Equal(0, plants.GetCompletedNum(0));
+
+			// The slot's own rule; dbPlantUser.CurrentProductShorten runs it, then reads a tutorial flag whose
+			// range check is in the hidden module (GAMEDEFINE.FLAGS_MAX), where it stops.
+			plants.Get(0).CurrentProductShorten();
+			long done = EarthUtil.NowUnixTime();
+			Assert.InRange(done, now - 1, now + 1);
+			Assert.Equal(done, EarthUtil.ToUnixTime(products[0].comp_time));
+			Assert.Equal(done + 20 * 60, EarthUtil.ToUnixTime(products[1].comp_time));
+			Assert.Equal(done + 50 * 60, EarthUtil.ToUnixTime(products[2].comp_time));
+
+			// Only the head is finished, and it moves to the completed list once.
+			Assert.True(plants.IsCompleteCurrentProduct(0));
+			plants.CompleteProduct(0);
+			plants.CompleteProduct(0);
+			Assert.Equal(1, plants.GetCompletedNum(0));
+			Assert.True(plants.IsProduct(0));
+			Assert.Equal("RCP_20", plants.Get(0).GetProduct().recipe.id);
 		}
 	}
 }

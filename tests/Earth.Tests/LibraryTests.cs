@@ -1,0 +1,188 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+namespace Earth.Tests
+{
+	public class LibraryTests
+	{
+		// Runs frames until the condition holds (at most two seconds of wall time, for the loopback socket).
+		static void RunUntil(Func<bool> done)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 2000)
+			{
+				EngineLoop.RunFrame();
+				Thread.Yield();
+			}
+		}
+
+		// A Lua state set up as LuaMng sets up each script's: the game's glue registered, and a read-only
+		// table of defines as RegisterGlobalDefines makes them (its GAMEDEFINE values are in the hidden module).
+		static LuaInterface.Lua GameLua()
+		{
+			var lua = new LuaInterface.Lua();
+			Earth.Lua.RegisterROTable(lua.luaState, "OS_KIND",
+				new Dictionary<string, int>() {
+				{ "ANDROID", 1 },
+				{ "IPHONE", 2 },
+			});
+			LuaMng.RegistCommonFunctions(lua);
+			return lua;
+		}
+
+		[Fact]
+		public void AScriptReadsTheReadOnlyTableAndCallsTheGamesGlue()
+		{
+			EngineLoop.Reset();
+			using (LuaInterface.Lua lua = GameLua())
+			{
+				object[] result = lua.DoString(
+					"UI_ButtonCtrl(false)\n" +
+					"return OS_KIND.IPHONE, UI_IsButtonCtrl(), Obj_FlagGet('no_such_object', 3), Obj_FlagGet('no_such_object')");
+
+				// Numbers come back as double, as Lua 5.1 gave them.
+				Assert.Equal(2.0, result[0]);
+				// The glue reached the game's button manager, and read it back.
+				Assert.Equal(false, result[1]);
+				Assert.False(euiButtonMng.instance.callbackEnabled);
+				// A stack glue function: no object answers false; a missing argument answers nothing.
+				Assert.Equal(false, result[2]);
+				Assert.Equal(3, result.Length);
+
+				lua.DoString("UI_ButtonCtrl(true)");
+				Assert.True(euiButtonMng.instance.callbackEnabled);
+			}
+		}
+
+		[Fact]
+		public void WritingOrMisreadingTheReadOnlyTableIsALuaErrorThatReachesOnError()
+		{
+			EngineLoop.Reset();
+			var errors = new List<string>();
+			LuaInterface.Lua.onError = errors.Add;
+			try
+			{
+				using (LuaInterface.Lua lua = GameLua())
+				{
+					Assert.Null(lua.DoString("OS_KIND.IPHONE = 5"));
+					Assert.Null(lua.DoString("return OS_KIND.WINDOWS"));
+					// setmetatable can't strip the guard either.
+					Assert.Null(lua.DoString("setmetatable(OS_KIND, nil)"));
+
+					Assert.Equal(3, errors.Count);
+					Assert.Contains("Attempt to modify read-only table", errors[0]);
+					Assert.Contains("Attempt to access undefined key:WINDOWS", errors[1]);
+					Assert.Equal(2.0, lua.DoString("return OS_KIND.IPHONE")[0]);
+				}
+			}
+			finally
+			{
+				LuaInterface.Lua.onError = null;
+			}
+		}
+
+		// A multiplayer room server on this machine: answers the first message with the replies given, then
+		// waits for the client to close.
+		sealed class RoomServer : IDisposable
+		{
+			readonly HttpListener m_listener = new HttpListener();
+			public readonly string url;
+			readonly TaskCompletionSource<string> m_received = new TaskCompletionSource<string>();
+			public readonly Task serving;
+
+			public RoomServer(params string[] replies)
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				m_listener.Start();
+				url = "ws://127.0.0.1:" + port + "/multibattle/room";
+				serving = Task.Run(() => Serve(replies));
+			}
+
+			// The first message the client sent.
+			public Task<string> received
+			{
+				get { return m_received.Task; }
+			}
+
+			async Task Serve(string[] replies)
+			{
+				HttpListenerContext context = await m_listener.GetContextAsync();
+				WebSocket ws = (await context.AcceptWebSocketAsync(null)).WebSocket;
+				var buffer = new byte[8192];
+				WebSocketReceiveResult r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+				m_received.SetResult(Encoding.UTF8.GetString(buffer, 0, r.Count));
+				foreach (string reply in replies)
+				{
+					await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(reply)), WebSocketMessageType.Text, true, CancellationToken.None);
+				}
+				r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+				if (r.MessageType == WebSocketMessageType.Close)
+				{
+					await ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+				}
+			}
+
+			public void Dispose()
+			{
+				m_listener.Close();
+			}
+		}
+
+		[Fact]
+		public void MultiPlayMngSendsAProtocolToTheRoomAndHandsTheRepliesToItsCallback()
+		{
+			using (var server = new RoomServer(
+				"{\"pid\":\"SS_PLAYER_LIVE\",\"userCode\":\"u2\"}",
+				"{\"pid\":\"SS_PLAYER_JOIN\",\"userCode\":\"u2\"}"))
+			{
+				EngineLoop.Reset();
+				MultiPlayMng mng = SingletonMonoBehaviour<MultiPlayMng>.instance;
+				mng.url = server.url;
+				var replies = new List<IDictionary>();
+				bool opened = false;
+				mng.Connect(replies.Add, () => opened = true);
+				RunUntil(() => opened);
+				Assert.Equal(MultiPlayMng.eNetState.Open, mng.NetState);
+
+				mng.CreateProtocol("SS_TEST", d => mng.AddParam(d, "turn", 3));
+				mng.SendMsg();
+				RunUntil(() => replies.Count == 2);
+
+				// The message as the room gets it: {m:{uid}, d:{pid, ...}}.
+				Assert.True(server.received.Wait(2000));
+				var sent = (IDictionary<string, object>)MiniJSON.Json.Deserialize(server.received.Result);
+				var m = (IDictionary<string, object>)sent["m"];
+				var d = (IDictionary<string, object>)sent["d"];
+				Assert.Equal(32, ((string)m["uid"]).Length);
+				Assert.Equal("SS_TEST", d["pid"]);
+				Assert.Equal(3L, d["turn"]);
+
+				// Every reply reaches the callback in order; the heartbeat is kept out of the log and the count.
+				Assert.Equal("SS_PLAYER_LIVE", replies[0]["pid"]);
+				Assert.Equal("SS_PLAYER_JOIN", replies[1]["pid"]);
+				Assert.Equal(1, mng.GetLogCount());
+				Assert.Single(mng.GetMessageLog());
+
+				// Closing: the room sees the close and ends.
+				mng.Close();
+				Assert.Equal(MultiPlayMng.eNetState.Close, mng.NetState);
+				RunUntil(() => server.serving.IsCompleted);
+				Assert.True(server.serving.IsCompletedSuccessfully);
+			}
+		}
+	}
+}
