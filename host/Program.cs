@@ -79,7 +79,7 @@ public static class Program
 	}
 
 	// The UI prefab: its layout was made in the editor, so it is a placeholder that grows what the code looks up.
-	static GameObject UIPrefab()
+	public static GameObject UIPrefab()
 	{
 		GameObject ui = GameObject.CreatePlaceholder("UI");
 		ui.transform.Find("Root (2D)").gameObject.AddComponent<UIRoot>();

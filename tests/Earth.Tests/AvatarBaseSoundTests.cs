@@ -41,12 +41,7 @@ namespace Earth.Tests
 			system.SetActive(false);
 			system.AddComponent<msgMng>();
 			nguiMng ngui = system.AddComponent<nguiMng>();
-			GameObject ui = GameObject.CreatePlaceholder("UI");
-			ui.transform.Find("Root (2D)").gameObject.AddComponent<UIRoot>();
-			GameObject camera2D = ui.transform.Find("Root (2D)/UICamera_Default").gameObject;
-			camera2D.AddComponent<Camera>();
-			camera2D.AddComponent<UICamera>();
-			ngui.prefabUI = ui;
+			ngui.prefabUI = Program.UIPrefab();
 			ngui.prefabPanel = GameObject.CreatePlaceholder("Panel");
 			ngui.prefabFade = GameObject.CreatePlaceholder("Fade");
 			ngui.prefabSprite = GameObject.CreatePlaceholder("Sprite");
