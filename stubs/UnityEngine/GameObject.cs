@@ -230,9 +230,21 @@ namespace UnityEngine
 			}
 			if (grow && m_placeholder && CanGrow(type))
 			{
-				return AddComponent(type);
+				return Grow(type);
 			}
 			return null;
+		}
+
+		// A component the editor-made prefab held: added blank; an animator gets a blank controller, as missing art does.
+		internal Component Grow(Type type)
+		{
+			Component c = AddComponent(type);
+			Animator animator = c as Animator;
+			if (animator != null && animator.runtimeAnimatorController == null)
+			{
+				animator.runtimeAnimatorController = new RuntimeAnimatorController();
+			}
+			return c;
 		}
 
 		internal static bool CanGrow(Type type)
@@ -350,7 +362,7 @@ namespace UnityEngine
 			}
 			if (m_placeholder && CanGrow(type))
 			{
-				return AddComponent(type);
+				return Grow(type);
 			}
 			return null;
 		}

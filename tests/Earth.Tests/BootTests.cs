@@ -23,7 +23,7 @@ namespace Earth.Tests
 			Assert.NotNull(dialog);
 			string bootError = SingletonMonoBehaviour<msgMng>.instance.GetMsg("APP_ERR_BOOT_NOUSER");
 			Assert.False(string.IsNullOrEmpty(bootError));
-			Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == bootError);
+			Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == bootError && label.gameObject.activeInHierarchy);
 		}
 
 		[Fact]
