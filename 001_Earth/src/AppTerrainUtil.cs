@@ -101,10 +101,6 @@ public static class AppTerrainUtil
     /// </summary>
     public static void SplitMaterialCorrect(ref Material mat, string texName, Rect rect, int width, int height)
     {
-        if (mat == null || width <= 0 || height <= 0)
-        {
-            return;
-        }
         Vector2 scale = mat.GetTextureScale(texName);
         Vector2 offset = mat.GetTextureOffset(texName);
         Vector2 partScale = new Vector2(rect.width / width, rect.height / height);

@@ -231,9 +231,7 @@ public enum eCOMMTYPE {
 public enum eParamEnc {
 	Encode,
 	MultiEncode,
-	None,
-
-	Default = Encode
+	None
 }
 
 public enum ROUTE_TYPE {

@@ -3335,12 +3335,12 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		// never sent, so its callback never fires.
 		switch (SystemUtil.os)
 		{
-			case eOSKind.iPhone:
+			case eOSKind.IPHONE:
 				data.AddParam("transId", transId);
 				data.AddParam("receiptData", receiptData);
 				m_listCommData.Add(data);
 				break;
-			case eOSKind.Android:
+			case eOSKind.ANDROID:
 				data.AddParam("transId", transId);
 				data.AddParam("purchaseData", purchaseData);
 				data.AddParam("dataSignature", dataSignature);

@@ -135,10 +135,10 @@ public class system : SingletonMonoBehaviour<system> {
         base.Awake();
 
 		switch( SystemUtil.os ) {
-		case eOSKind.iPhone:
+		case eOSKind.IOS:
 			deviceType	= 1;	//	iOS
 			break;
-		case eOSKind.Android:
+		case eOSKind.ANDROID:
 			deviceType	= 2;	//	Android
 			break;
 		// Any platform other than iOS is reported with the Android device type 2.

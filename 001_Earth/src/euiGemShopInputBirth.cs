@@ -106,9 +106,9 @@ public class euiGemShopInputBirth : euiScene
 		m_keyboard2 = AddInput(false);
 		// While either button is held, both keyboards are hidden and then shown again on release,
 		// so a press on a button does not open a keyboard.
-		euiButton.AddTouchEvent(m_win.btn[0].btn, EarthUIButton.Trigger.OnClick, OnClickStopKeyboardOff);
+		euiButton.AddTouchEvent(m_win.btn[0].btn, EarthUIButton.Trigger.OnPress, OnClickStopKeyboardOff);
 		euiButton.AddTouchEvent(m_win.btn[0].btn, EarthUIButton.Trigger.OnRelease, OnClickStopKeyboardOn);
-		euiButton.AddTouchEvent(m_win.btn[1].btn, EarthUIButton.Trigger.OnClick, OnClickStopKeyboardOff);
+		euiButton.AddTouchEvent(m_win.btn[1].btn, EarthUIButton.Trigger.OnPress, OnClickStopKeyboardOff);
 		euiButton.AddTouchEvent(m_win.btn[1].btn, EarthUIButton.Trigger.OnRelease, OnClickStopKeyboardOn);
 	}
 

@@ -171,8 +171,8 @@ public class euiMenuMain : euiScene
 		euiButton.AddTouchEvent(m_btnClose.btn, OnTouchBack);
 		euiButton.SetBackButton(m_btnClose.btn);
 
-		// This loop relies on PLAY being the first value and ALL the end marker of eMENU. Each
-		// value from PLAY up to ALL gets one AddBtn call.
+		// This loop relies on PLAY being the first value and ALL coming after the last button. Each
+		// value from PLAY up to, not including, ALL gets one AddBtn call; FRIEND and ALL2 get none.
 		for(euiMenu.eMENU eType=euiMenu.eMENU.PLAY; eType<euiMenu.eMENU.ALL; eType++) {
 			AddBtn(eType);
 		}

@@ -652,7 +652,7 @@ public partial class euiSkillBuildup : euiBaseCommon
     /// </summary>
     private void Refresh_UI()
     {
-        // States above SKILL_BUILDUP_SET_SELECT_EQUIP are popup states shown through
+        // States above SKILL_BUILDUP_SELECT_SET_EQUIP are popup states shown through
         // m_buildupSkillInfo, not panels; they are left untouched here.
         if (m_state > STATE.SKILL_BUILDUP_SELECT_SET_EQUIP)
         {
@@ -663,7 +663,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         // Every panel callback runs with true only for the current state and false for the rest,
         // so the panel that was shown before gets hidden in the same pass. This relies on the
         // panel states being contiguous from SKILL_BUILDUP_SELECT_EQUIP to
-        // SKILL_BUILDUP_SET_SELECT_EQUIP.
+        // SKILL_BUILDUP_SELECT_SET_EQUIP.
         for (STATE state = STATE.SKILL_BUILDUP_SELECT_EQUIP; state <= STATE.SKILL_BUILDUP_SELECT_SET_EQUIP; state++)
         {
             if (setDispCBList[(int)state] != null)

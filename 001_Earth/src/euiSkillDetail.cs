@@ -541,7 +541,7 @@ public class euiSkillDetail : euiScene
 				flag = true;
 			}
 		}
-		else if (m_euiListBook != null && m_skillId != null && m_euiListBook.GetNextId(m_skillId, true) != null)
+		else if (m_euiListBook != null && m_skillId != null && m_euiListBook.GetNextId(m_skillId) != null)
 		{
 			flag = true;
 		}

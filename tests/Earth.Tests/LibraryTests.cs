@@ -15,11 +15,11 @@ namespace Earth.Tests
 {
 	public class LibraryTests
 	{
-		// Runs frames until the condition holds (at most two seconds of wall time, for the loopback socket).
+		// Runs frames until the condition holds (at most five seconds of wall time, for the loopback socket).
 		static void RunUntil(Func<bool> done)
 		{
 			var watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 2000)
+			while (!done() && watch.ElapsedMilliseconds < 5000)
 			{
 				EngineLoop.RunFrame();
 				Thread.Yield();

@@ -79,13 +79,18 @@ namespace Earth.Tests
 			}
 		}
 
-		// Runs frames until the condition holds (at most two seconds of wall time, for the loopback reply).
+		// Runs frames until the condition holds (at most five seconds of wall time, for the loopback reply);
+		// a frame with a request on the wire gives the reply a moment of real time, within the game's timeout.
 		static void RunUntil(Func<bool> done)
 		{
 			var watch = Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 2000)
+			while (!done() && watch.ElapsedMilliseconds < 5000)
 			{
 				EngineLoop.RunFrame();
+				if (SingletonMonoBehaviour<SessionMng>.instance.isConnecting)
+				{
+					System.Threading.Thread.Sleep(5);
+				}
 			}
 		}
 

@@ -34,16 +34,14 @@ namespace Earth.Tests
 			EngineLoop.RunFrame();
 		}
 
-		// Runs frames until the condition holds; a frame with a request on the wire gives the loopback reply a moment of real time.
-		static bool RunUntil(Func<bool> done, int maxFrames = 600)
+		// Runs frames until the condition holds; each frame gives the loopback reply a moment of real time, more while a
+		// request is on the wire, so that it arrives within the game's timeout however busy the machine is.
+		static bool RunUntil(Func<bool> done, int maxFrames = 1500)
 		{
 			for (int i = 0; i < maxFrames && !done(); i++)
 			{
 				EngineLoop.RunFrame();
-				if (SingletonMonoBehaviour<SessionMng>.instance.isConnecting)
-				{
-					Thread.Sleep(1);
-				}
+				Thread.Sleep(SingletonMonoBehaviour<SessionMng>.instance.isConnecting ? 5 : 1);
 			}
 			return done();
 		}

@@ -126,7 +126,7 @@ namespace Earth
 							entityPassiveSkill passiveEntity = dbPassiveSkill.instance.Get(item.id);
 							if (passiveEntity != null)
 							{
-								// Passive skills whose content is RESIST get the PASSIVE_UP icon;
+								// Passive skills whose content is StatusContent get the PASSIVE_UP icon;
 								// all other passives get PASSIVE_DOWN.
 								if (passiveEntity.content == (int)ePassiveContent.StatusContent)
 								{
