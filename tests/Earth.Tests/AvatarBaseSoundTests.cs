@@ -11,28 +11,6 @@ namespace Earth.Tests
 {
 	public class AvatarBaseSoundTests
 	{
-		// A master table as the server ships it: an array of maps, each row given as name/value pairs.
-		static byte[] Table(params object[][] rows)
-		{
-			var ms = new MemoryStream();
-			var w = new MsgPackWriter(ms);
-			w.WriteArrayHeader(rows.Length);
-			foreach (object[] r in rows)
-			{
-				w.WriteMapHeader(r.Length / 2);
-				for (int i = 0; i < r.Length; i += 2)
-				{
-					w.Write((string)r[i]);
-					object v = r[i + 1];
-					if (v == null) w.WriteNil();
-					else if (v is string s) w.Write(s);
-					else if (v is float f) w.Write(f);
-					else w.Write(Convert.ToInt64(v));
-				}
-			}
-			return ms.ToArray();
-		}
-
 		// The scene's roots that these jobs stand on: the managers on "System" and the UI prefab nguiMng instantiates.
 		static GameObject Roots(bool afterTitle = true)
 		{
@@ -123,13 +101,13 @@ namespace Earth.Tests
 		[Fact]
 		public void SoundMngSwitchesBGMBySceneAndAppliesTheVolumeSetting()
 		{
-			TestData.WritePersistent("dbm/cacheSound", Table(
+			TestData.WritePersistent("dbm/cacheSound", TestData.Table(
 				new object[] { "filename", "bgm/title.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 0.8f, "includeApp", 1 },
 				new object[] { "filename", "bgm/earth.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 1f, "includeApp", 1 }));
-			TestData.WritePersistent("dbm/cacheSoundId", Table(
+			TestData.WritePersistent("dbm/cacheSoundId", TestData.Table(
 				new object[] { "soundId", "bgmTITLE", "valid", 1, "play", 1, "filename", "bgm/title.scd" },
 				new object[] { "soundId", "bgmEARTH", "valid", 1, "play", 1, "filename", "bgm/earth.scd" }));
-			TestData.WritePersistent("dbm/cacheSoundRegist", Table(
+			TestData.WritePersistent("dbm/cacheSoundRegist", TestData.Table(
 				new object[] { "id", "1", "valid", 1, "soundId", "bgmTITLE" }));
 			// Reading a table wakes the file map, which reads the hidden module: without it the game quits two seconds
 			// (60 frames) later and the sound engine is released, so this job runs within that.
@@ -170,7 +148,7 @@ namespace Earth.Tests
 		// The equipment master: a sword, a shield, and armour whose mail names a set for the lower body.
 		static void WriteEquipment()
 		{
-			TestData.WritePersistent("dbm/equipment", Table(
+			TestData.WritePersistent("dbm/equipment", TestData.Table(
 				new object[] { "id", "EQ_SWORD", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.WP_SWORD, "position", (int)eEQUIPMENT_PART.WEAPON, "abId", "0101", "setAbId", "" },
 				new object[] { "id", "EQ_SHIELD", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_SHIELD, "position", (int)eEQUIPMENT_PART.SHIELD, "abId", "0102", "setAbId", "" },
 				new object[] { "id", "EQ_HELM", "valid", 1, "category", (int)eEQUIPMENT_CATEGORY.EQ_LIGHT_HELMET, "position", (int)eEQUIPMENT_PART.HEAD, "abId", "0103", "setAbId", "" },

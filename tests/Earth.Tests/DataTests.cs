@@ -9,43 +9,6 @@ namespace Earth.Tests
 {
 	public class DataTests
 	{
-		/// <summary>
-		/// A master table as the server ships it: an array of maps keyed by column name. Each row is written
-		/// as column, value, column, value, …
-		/// </summary>
-		static byte[] Table(params object[][] rows)
-		{
-			var ms = new MemoryStream();
-			var w = new MsgPackWriter(ms);
-			w.WriteArrayHeader(rows.Length);
-			foreach (object[] row in rows)
-			{
-				w.WriteMapHeader(row.Length / 2);
-				for (int i = 0; i < row.Length; i += 2)
-				{
-					w.Write((string)row[i]);
-					object value = row[i + 1];
-					if (value == null)
-					{
-						w.WriteNil();
-					}
-					else if (value is string)
-					{
-						w.Write((string)value);
-					}
-					else if (value is float)
-					{
-						w.Write((float)value);
-					}
-					else
-					{
-						w.Write(Convert.ToInt64(value));
-					}
-				}
-			}
-			return ms.ToArray();
-		}
-
 		static object[] Item(string id, eITEMCATEGORY category, int rare, int referenceBookNo)
 		{
 			return new object[] { "id", id, "valid", 1, "category", (int)category, "iconFilename", "icon_" + id, "referenceBookNo", referenceBookNo, "max", 99, "rare", rare };
@@ -67,7 +30,7 @@ namespace Earth.Tests
 		[Fact]
 		public void TheItemTableLoadsOneEntityPerRowAndALaterLoadReplacesIt()
 		{
-			TestData.WritePersistent("dbm/item_mast", Table(
+			TestData.WritePersistent("dbm/item_mast", TestData.Table(
 				Item("ITM0001", eITEMCATEGORY.TOOL, 2, 11),
 				Item("ITM0002", eITEMCATEGORY.EQUIPMENT, 4, 0)));
 			EngineLoop.Reset();
@@ -83,7 +46,7 @@ namespace Earth.Tests
 			Assert.True(db.Is("ITM0002"));
 			Assert.Null(db.Get("ITM9999"));
 
-			TestData.WritePersistent("dbm/item_mast", Table(Item("ITM0003", eITEMCATEGORY.FOOD, 1, 0)));
+			TestData.WritePersistent("dbm/item_mast", TestData.Table(Item("ITM0003", eITEMCATEGORY.FOOD, 1, 0)));
 			Assert.True(db.LoadMessagePack("dbm/item_mast"));
 			Assert.False(db.Is("ITM0001"));
 			Assert.True(db.Is("ITM0003"));
@@ -92,7 +55,7 @@ namespace Earth.Tests
 		[Fact]
 		public void TheVariableTableAnswersByIdAndGivesTheSessionItsTimeouts()
 		{
-			TestData.WritePersistent("dbm/variable_mast", Table(
+			TestData.WritePersistent("dbm/variable_mast", TestData.Table(
 				Variable("DL_CNT", 3, 0f, null),
 				Variable("COMM_TIMEOUT_SECONDS", 0, 12.5f, null),
 				Variable("COMM_TIMEOUT_RETRY", 4, 0f, null),
@@ -119,8 +82,8 @@ namespace Earth.Tests
 		[Fact]
 		public void EachRankEndsWhereTheNextRowStartsAndTheTopIsCappedByTheVariableTable()
 		{
-			TestData.WritePersistent("dbm/variable_mast", Table(Variable("RANK_MAX", 3, 0f, null)));
-			TestData.WritePersistent("dbm/rank_mast", Table(
+			TestData.WritePersistent("dbm/variable_mast", TestData.Table(Variable("RANK_MAX", 3, 0f, null)));
+			TestData.WritePersistent("dbm/rank_mast", TestData.Table(
 				Rank(1, 0, 10),
 				Rank(2, 100, 12),
 				Rank(3, 250, 14),
@@ -149,7 +112,7 @@ namespace Earth.Tests
 		[Fact]
 		public void DroppedItemsArePutWeaponsFirstAndTheSpecialItemsLast()
 		{
-			TestData.WritePersistent("dbm/item_mast", Table(
+			TestData.WritePersistent("dbm/item_mast", TestData.Table(
 				Item("ITM0001", eITEMCATEGORY.TOOL, 1, 0),
 				Item("ITM0002", eITEMCATEGORY.WEAPON, 1, 0),
 				Item("ITMG1500", eITEMCATEGORY.TOOL, 1, 0),

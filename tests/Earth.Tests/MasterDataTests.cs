@@ -1,36 +1,17 @@
-using System.IO;
-using MsgPack;
 using Xunit;
 
 namespace Earth.Tests
 {
 	public class MasterDataTests
 	{
-		// A master table as the server ships it: an array of maps keyed by column name.
-		static byte[] LevelTable(params long[][] rows)
-		{
-			var ms = new MemoryStream();
-			var w = new MsgPackWriter(ms);
-			w.WriteArrayHeader(rows.Length);
-			foreach (long[] r in rows)
-			{
-				w.WriteMapHeader(4);
-				w.Write("classId"); w.Write(r[0]);
-				w.Write("level"); w.Write(r[1]);
-				w.Write("point"); w.Write(r[2]);
-				w.Write("maxHp"); w.Write(r[3]);
-			}
-			return ms.ToArray();
-		}
-
 		[Fact]
 		public void LevelTableLoadsThroughTheGamesOwnReaderAndLooksUpByExperience()
 		{
 			long beginner = (long)eCLASS.BEGINNER;
-			TestData.WritePersistent("dbm/level", LevelTable(
-				new long[] { beginner, 1, 0, 30 },
-				new long[] { beginner, 2, 100, 42 },
-				new long[] { beginner, 3, 250, 55 }));
+			TestData.WritePersistent("dbm/level", TestData.Table(
+				new object[] { "classId", beginner, "level", 1, "point", 0, "maxHp", 30 },
+				new object[] { "classId", beginner, "level", 2, "point", 100, "maxHp", 42 },
+				new object[] { "classId", beginner, "level", 3, "point", 250, "maxHp", 55 }));
 
 			UnityEngine.EngineLoop.Reset();
 			dbLevel db = SingletonMonoBehaviour<dbLevel>.instance;
