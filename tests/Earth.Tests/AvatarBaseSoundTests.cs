@@ -96,6 +96,9 @@ namespace Earth.Tests
 			// Once it has ended it may run again.
 			EngineLoop.RunFrame();
 			Assert.NotNull(scenario.ExecCmd(scene, a));
+			// The window left the buttons' callbacks off; the scene's end clears that in the game, so the test does it
+			// for the tests after it (euiButtonMng is no game object: EngineLoop.Reset leaves it as it is).
+			euiButtonMng.ClearInstance();
 		}
 
 		[Fact]

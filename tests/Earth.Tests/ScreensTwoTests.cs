@@ -172,31 +172,6 @@ namespace Earth.Tests
 			}
 		}
 
-		// A master table as the server ships it: an array of maps keyed by column name.
-		static byte[] Table(params object[][] rows)
-		{
-			var ms = new System.IO.MemoryStream();
-			var w = new MsgPack.MsgPackWriter(ms);
-			w.WriteArrayHeader(rows.Length);
-			foreach (object[] row in rows)
-			{
-				w.WriteMapHeader(row.Length / 2);
-				for (int i = 0; i < row.Length; i += 2)
-				{
-					w.Write((string)row[i]);
-					if (row[i + 1] is string text)
-					{
-						w.Write(text);
-					}
-					else
-					{
-						w.Write(Convert.ToInt64(row[i + 1]));
-					}
-				}
-			}
-			return ms.ToArray();
-		}
-
 		static euiLoginRewardItem[] SheetItems(euiLoginRewardSheet sheet)
 		{
 			// The tiles in use stand in the sheet's tables; the pool's spare tiles wait under "hidden".
@@ -206,16 +181,16 @@ namespace Earth.Tests
 		[Fact]
 		public void LoginBonusSheetMarksTheReceivedDaysAndStampsToday()
 		{
-			TestData.WritePersistent("dbm/login_bonus_card_mast", Table(
+			TestData.WritePersistent("dbm/login_bonus_card_mast", TestData.Table(
 				new object[] { "id", "CARD1", "valid", 1, "totalCnt", 5, "sortOrder", 1 }));
-			TestData.WritePersistent("dbm/login_bonus_stamp_mast", Table(
+			TestData.WritePersistent("dbm/login_bonus_stamp_mast", TestData.Table(
 				new object[] { "cardId", "CARD1", "day", 1, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 100 },
 				new object[] { "cardId", "CARD1", "day", 2, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 200 },
 				new object[] { "cardId", "CARD1", "day", 3, "valid", 1, "itemId1", "ITMG0002", "itemCnt1", 5 },
 				new object[] { "cardId", "CARD1", "day", 4, "valid", 1, "itemId1", "ITMG0001", "itemCnt1", 400 },
 				new object[] { "cardId", "CARD1", "day", 5, "valid", 1, "itemId1", "ITMG0002", "itemCnt1", 10 }));
 			// The skill table always holds its "none" row, which the reward icons fall back to.
-			TestData.WritePersistent("dbm/active_skill_mast", Table(new object[] { "id", "ac000" }));
+			TestData.WritePersistent("dbm/active_skill_mast", TestData.Table(new object[] { "id", "ac000" }));
 			LoadScene();
 			Assert.True(SingletonMonoBehaviour<dbTriggerSkill>.instance.LoadMessagePack("dbm/active_skill_mast"));
 			Assert.True(SingletonMonoBehaviour<dbLoginReward>.instance.LoadMessagePack("dbm/login_bonus_stamp_mast"));
@@ -302,7 +277,7 @@ namespace Earth.Tests
 		// Opens the gem shop from the top status bar's button as the game does, on a store list of one product.
 		static euiGemShop OpenGemShop(Server server)
 		{
-			TestData.WritePersistent("dbm/variable_mast", Table(
+			TestData.WritePersistent("dbm/variable_mast", TestData.Table(
 				new object[] { "id", "PLAYER_AGE_ADULT", "valid", 1, "i", 20 },
 				new object[] { "id", "PLAYER_AGE_CHILD", "valid", 1, "i", 15 },
 				new object[] { "id", "ITEM_GEM_MAX", "valid", 1, "i", 99999 }));
