@@ -249,19 +249,7 @@ public class AssetDownloader : SingletonMonoBehaviour<AssetDownloader>
 				finish = true;
 				return;
 			}
-			// 止まっている取得は、答えを待ってから同じファイルを取り直す
-			Dialog.ErrorRetry("APP_ERR_CONNECT_2", eMsgKind.SYSTEM_ERROR_CONTINUE, delegate(bool retry)
-			{
-				if (retry)
-				{
-					synchronizer.blockingOff();
-				}
-				else
-				{
-					Scene.InitializeBootMode();
-					EarthUtil.SoftResetImmediate();
-				}
-			});
+			AskRetry();
 		}, true, true, priority);
 
 		while (!finish)
@@ -274,6 +262,25 @@ public class AssetDownloader : SingletonMonoBehaviour<AssetDownloader>
 		m_downloadedSize += size;
 		m_needFiles.Remove(priority);
 		m_loaded[pIdx] = true;
+	}
+
+	/// <summary>
+	/// 止まっている取得は、答えを待ってから同じファイルを取り直す。取り直さなければタイトルからやり直す。
+	/// </summary>
+	private void AskRetry()
+	{
+		Dialog.ErrorRetry("APP_ERR_CONNECT_2", eMsgKind.SYSTEM_ERROR_CONTINUE, delegate(bool retry)
+		{
+			if (retry)
+			{
+				SingletonMonoBehaviour<AssetSynchronizer>.instance.blockingOff();
+			}
+			else
+			{
+				Scene.InitializeBootMode();
+				EarthUtil.SoftResetImmediate();
+			}
+		});
 	}
 
 	//------------------------------------------------------------------------
@@ -632,18 +639,7 @@ public class AssetDownloader : SingletonMonoBehaviour<AssetDownloader>
 				finish = true;
 				return;
 			}
-			Dialog.ErrorRetry("APP_ERR_CONNECT_2", eMsgKind.SYSTEM_ERROR_CONTINUE, delegate(bool retry)
-			{
-				if (retry)
-				{
-					synchronizer.blockingOff();
-				}
-				else
-				{
-					Scene.InitializeBootMode();
-					EarthUtil.SoftResetImmediate();
-				}
-			});
+			AskRetry();
 		}, true, true);
 		while (!finish)
 		{
