@@ -46,9 +46,9 @@ public enum eACHIEVEMENT_TYPE {
     BUILDUP_SKILLORB  =  3,
     GET_GOLD  =  4,
     GET_SILVER_TREASUREBOX  =  5,
-    DISCOVERY  =  6,
-    ITEM_6  =  7,
-    NUM  =  8,
+    NUM  =  6,
+    DISCOVERY  =  CLEAR_QUEST,
+    ITEM_6  =  GET_SILVER_TREASUREBOX,
     GOLD  =  GET_GOLD,
     BUILDUP_ARMOR  =  BUILDUP_PROTECTOR,
     SKILLBUILD  =  BUILDUP_SKILLORB,
@@ -338,7 +338,7 @@ public enum eBUILD_RESULT {
     LEVEL  =  3,
     SKILLBUILDCOST  =  4,
     BUILDUP_NEW  =  5,
-    NUM  =  6,
+    NUM  =  3,
     NORMAL  =  SUCCESS1,
     SUCCESS_NORMAL  =  SUCCESS1,
     GREAT  =  SUCCESS2,
@@ -382,7 +382,11 @@ public enum eDISCOVERY {
     UNKNOWN_OBJ  =  5,
     COMPLETED  =  6,
     HIDDEN  =  7,
-    DISCOVERY  =  8,
+    /// <summary>
+    /// objUnit loads the models from discovery 2 up and fades them in from DISCOVERY up, so the
+    /// stored states up to COMPLETED show.
+    /// </summary>
+    DISCOVERY  =  NONE_OBJ,
     DISCOVERED  =  9,
     FIXED  =  10,
     REGION_HIDDEN  =  11,
@@ -734,8 +738,8 @@ public enum eITEMCATEGORY {
     CHARACTER  =  7,
     FACE  =  8,
     TITLE  =  9,
-    KIZUNA  =  10,
-    GACHA_TICKET  =  11,
+    KIZUNA  =  IMPORTANT,
+    GACHA_TICKET  =  FOOD,
     /// <summary>
     /// DISK, SALES_GOODS, EXCHANGE and FREE: the item detail screen gives each its own icon or
     /// name display (euiItemDetail, written eITEM_CATEGORY there).
@@ -744,9 +748,12 @@ public enum eITEMCATEGORY {
     SALES_GOODS  =  13,
     EXCHANGE  =  14,
     FREE  =  15,
-    NUM  =  16,
+    NUM  =  7,
     NONE  =  -1,
-    ALL  =  -2,
+    /// <summary>
+    /// The item-sell screen's first tab, before MATERIAL (as the book's どうぐ tab).
+    /// </summary>
+    ALL  =  TOOL,
     WEAPON  =  EQUIPMENT,
     IT_EQUIP  =  EQUIPMENT,
     STANDARD_WEAPON  =  EQUIPMENT,

@@ -138,6 +138,23 @@ namespace Earth.Tests
 		}
 
 		//------------------------------------------------------------------------
+		// Buildup results
+		//------------------------------------------------------------------------
+		[Fact]
+		public void ABuildupResultGivesItsSuccessFactorAndLaterResultsClampToTheLast()
+		{
+			EngineLoop.Reset();
+			Scene scene = SingletonMonoBehaviour<Scene>.instance;
+			Assert.Equal(1.0f, scene.GetBuildSuccessFactor(eBUILD_RESULT.SUCCESS1));
+			Assert.Equal(1.5f, scene.GetBuildSuccessFactor(eBUILD_RESULT.SUCCESS2));
+			Assert.Equal(2.0f, scene.GetBuildSuccessFactor(eBUILD_RESULT.SUCCESS3));
+			// The evolution popup's LEVEL, the skill popup's default and a server's later value.
+			Assert.Equal(2.0f, scene.GetBuildSuccessFactor(eBUILD_RESULT.LEVEL));
+			Assert.Equal(2.0f, scene.GetBuildSuccessFactor(eBUILD_RESULT.BUILDUP_NEW));
+			Assert.Equal(2.0f, scene.GetBuildSuccessFactor((eBUILD_RESULT)4));
+		}
+
+		//------------------------------------------------------------------------
 		// Messages
 		//------------------------------------------------------------------------
 		[Fact]

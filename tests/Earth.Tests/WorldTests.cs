@@ -287,12 +287,21 @@ namespace Earth.Tests
 			users.RequestSync(new List<object>());
 			EngineLoop.Run(1);
 			Assert.True(users.IsValid());
+			// Each achieved quest counts toward the quest-clearing achievement.
+			TestData.WritePersistent("dbm/achievement_mast", TestData.Table(
+				new object[] { "id", "ACV_QUEST", "valid", 1, "clear", (int)eACHIEVEMENT_TYPE.CLEAR_QUEST, "clearNum", 10 }));
+			Assert.True(SingletonMonoBehaviour<dbAchievement>.instance.LoadMessagePack("dbm/achievement_mast"));
+			dbAchievementUser achievements = SingletonMonoBehaviour<dbAchievementUser>.instance;
+			achievements.RequestSync();
+			EngineLoop.Run(1);
 
 			entityQuestUser unread = users.Add(StoryQuest("q1"), eQUEST_PROGRESS.RECEIVE, eQUEST_NOTICE.RECEIVE);
 			entityQuestUser read = users.Add(StoryQuest("q2"), eQUEST_PROGRESS.RECEIVE, eQUEST_NOTICE.RECEIVE);
 			entityQuestUser shown = users.Add(StoryQuest("q3"), eQUEST_PROGRESS.DISP, eQUEST_NOTICE.RECEIVE);
+			entityQuestUser read2 = users.Add(StoryQuest("q4"), eQUEST_PROGRESS.RECEIVE, eQUEST_NOTICE.RECEIVE);
 			read.num[0] = 1;
 			shown.num[0] = 1;
+			read2.num[0] = 1;
 
 			QuestMng quests = SingletonMonoBehaviour<QuestMng>.instance;
 			var calls = new List<string>();
@@ -309,7 +318,9 @@ namespace Earth.Tests
 			Assert.Equal(eQUEST_PROGRESS.ACHIEVE, read.progress);
 			Assert.Equal(eQUEST_NOTICE.RECEIVE | eQUEST_NOTICE.ACHIEVE, read.notice);
 			Assert.Equal(eQUEST_PROGRESS.DISP, shown.progress);
-			Assert.Equal(new List<string> { "ACHIEVE q2" }, calls);
+			Assert.Equal(eQUEST_PROGRESS.ACHIEVE, read2.progress);
+			Assert.Equal(new List<string> { "ACHIEVE q2", "ACHIEVE q4" }, calls);
+			Assert.Equal(2, achievements.GetCount(eACHIEVEMENT_TYPE.CLEAR_QUEST));
 
 			// Only an achieved quest completes.
 			quests.Complete("q1");
@@ -319,7 +330,7 @@ namespace Earth.Tests
 			quests.Complete("q2");
 			Assert.Equal(eQUEST_PROGRESS.COMPLETE, read.progress);
 			Assert.Equal(eQUEST_NOTICE.NONE, read.notice);
-			Assert.Equal(new List<string> { "ACHIEVE q2", "COMPLETE q2" }, calls);
+			Assert.Equal(new List<string> { "ACHIEVE q2", "ACHIEVE q4", "COMPLETE q2" }, calls);
 		}
 	}
 }
