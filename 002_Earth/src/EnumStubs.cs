@@ -167,7 +167,7 @@ public enum eBAI_WHO {
 
 /// <summary>
 /// FRIEND_NUM and ENEMY_NUM are both 4 and share values with other members, so enemy slots start at
-/// 4; the guests and the enemy field follow them and NUM is 11. NONE is -1 for no slot.
+/// 4 and NUM is 8. NONE is -1 for no slot.
 /// </summary>
 public enum eBATTLE_INDEX {
     FRIEND1  =  0,
@@ -178,10 +178,10 @@ public enum eBATTLE_INDEX {
     ENEMY2  =  5,
     ENEMY3  =  6,
     ENEMY4  =  7,
-    GUEST1  =  8,
-    GUEST2  =  9,
-    ENEMYFIELD  =  10,
-    NUM  =  11,
+    GUEST1  =  ENEMY1,
+    GUEST2  =  ENEMY4,
+    ENEMYFIELD  =  ENEMY1,
+    NUM  =  8,
     FRIEND_NUM  =  4,
     ENEMY_NUM  =  4,
     NONE  =  -1,
@@ -1132,8 +1132,8 @@ public enum eMIT_ClearKind {
     Turn  =  3,
     SkillFinishCount  =  4,
     Quest  =  5,
-    BOSS_KILL_TURN  =  6,
-    ALL_KILL_TURN  =  7,
+    BOSS_KILL_TURN  =  BossTurn,
+    ALL_KILL_TURN  =  Turn,
     USE  =  UseItem,
     BOSS  =  BossTurn,
     TURN  =  Turn,
@@ -1233,10 +1233,10 @@ public enum eMULTI_LEAVE_ERROR {
     ROOM  =  4,
     ENTER  =  5,
     FULL  =  6,
-    HOST_INTERRUPTION  =  7,
-    MEMBER_LOBBY  =  8,
-    NOT_STATUS  =  9,
-    MAX  =  10,
+    HOST_INTERRUPTION  =  KICK,
+    MEMBER_LOBBY  =  ROOM,
+    NOT_STATUS  =  ENTER,
+    MAX  =  7,
     FIRST_PARTY_MEMBER_MAX  =  FULL,
     LEAVE  =  NONE,
     MEMBER_TIMEUP  =  TIMEOUT,

@@ -211,6 +211,26 @@ namespace Earth.Tests
 			Assert.Null(ai.ioData.id);
 		}
 
+		// ---- the turn-limit missions (SubMissionTarget) ----
+
+		[Fact]
+		public void TheBattleFindsTheTurnLimitMissionsOfTheMissionTable()
+		{
+			TestData.WritePersistent("dbm/mission_mast", TestData.Table(
+				new object[] { "id", "mit001", "valid", 1, "category", (long)eMIT_Category.CLR, "clrKind", 2, "clrNum", 5 },
+				new object[] { "id", "mit002", "valid", 1, "category", (long)eMIT_Category.CLR, "clrKind", 3, "clrNum", 8 }));
+			EngineLoop.Reset();
+			Assert.True(SingletonMonoBehaviour<dbMissionTarget>.instance.LoadMessagePack("dbm/mission_mast"));
+			var mission = new SubMissionTarget();
+			mission.Init(new List<string> { "mit001", "mit002" }, 4);
+
+			// The kinds SubBattle asks for at a battle's start: the boss battle's limit (kind 2), the battle's (kind 3).
+			Assert.True(mission.IsClearTurnMission(eMIT_ClearKind.BOSS_KILL_TURN, out int bossTurn));
+			Assert.Equal(5, bossTurn);
+			Assert.True(mission.IsClearTurnMission(eMIT_ClearKind.ALL_KILL_TURN, out int turn));
+			Assert.Equal(8, turn);
+		}
+
 		// ---- a battle event script through the game's Lua glue ----
 
 		const string EventScript =

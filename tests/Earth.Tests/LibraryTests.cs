@@ -184,5 +184,27 @@ namespace Earth.Tests
 				Assert.True(server.serving.IsCompletedSuccessfully);
 			}
 		}
+
+		[Fact]
+		public void EachReasonForLeavingTheRoomShowsItsOwnText()
+		{
+			foreach (var (reason, key) in new[] {
+				(eMULTI_LEAVE_ERROR.HOST_INTERRUPTION, "SYS_MULTI_LEAVE_KICK"),
+				(eMULTI_LEAVE_ERROR.MEMBER_LOBBY, "SYS_MULTI_LEAVE_ROOM"),
+				(eMULTI_LEAVE_ERROR.NOT_STATUS, "SYS_MULTI_ROOM_ENTER_NOT_STATUS") })
+			{
+				EngineLoop.Reset();
+				nguiMng.instance.prefabUI = Program.UIPrefab();
+				nguiMng.instance.prefabPanel = GameObject.CreatePlaceholder("Panel");
+				EngineLoop.RunFrame();
+				new GameObject("Multi").AddComponent<euiMulti>().MultiErrorEnd(reason);
+
+				// Only the app's own messages are loaded here, so the dialog shows the key itself.
+				string text = SingletonMonoBehaviour<msgMng>.instance.GetMsg(key);
+				EngineLoop.Run(5);
+				euiDialog dialog = nguiMng.instance.GetScene<euiDialog>();
+				Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == text);
+			}
+		}
 	}
 }
