@@ -329,9 +329,8 @@ public class SubResumeParty
     #region friend
 
     /// <summary>
-    /// These methods have the Conditional attribute, so without the EARTH_RESUME symbol every call
-    /// to them, including the friend read and write inside Serialize and Deserialize, is removed
-    /// from the build.
+    /// These methods have the Conditional attribute: a call to them stands only where EARTH_RESUME
+    /// is defined, which Earth.csproj does for the whole build.
     /// </summary>
     [System.Diagnostics.Conditional("EARTH_RESUME")]
     static private void FromBinary(Friend friend, BinaryReader br)
@@ -1081,9 +1080,8 @@ public class SubResumeParty
             }
             else
             {
-                // Writes progressId as an int, which is 4 bytes, and a second 0, giving 8 bytes in
-                // total. Deserialize reads an Int64 followed by an Int32, 12 bytes.
-                bw.Write(0);
+                // An empty progressId (Int64) and encounter count (Int32), as Deserialize reads them.
+                bw.Write(0L);
                 bw.Write(0);
             }
 
