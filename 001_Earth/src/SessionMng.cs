@@ -2826,13 +2826,12 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 
 	/// <summary>
 	/// ゲームオーバー推奨アイテム取得
-	/// The endpoint key list (URL_API) has no key for this request, so it is never sent: it ends
-	/// as a failed request and the game-over screen takes its error path.
 	/// </summary>
 	public CommData API_DungeonItemRecomDeed(string config)
 	{
-		CommData data = new CommData();
-		data.state = ConnectState.ERROR;
+		CommData data = CreateCommData(URL_API.DUNGEON_ITEMRECOMDEED);
+		data.AddParam("config", config);
+		m_listCommData.Add(data);
 		return data;
 	}
 

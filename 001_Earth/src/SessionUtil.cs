@@ -838,12 +838,24 @@ public class SessionUtil
 
 	/// <summary>
 	/// ゲームオーバー推奨アイテム：JSON→アイテムリスト
-	/// Its request is never sent (SessionMng.API_DungeonItemRecomDeed), so no reply format is known
-	/// and the list is empty.
 	/// </summary>
 	public static List<infoItem2> JsonToInfoItem2List(CommData data)
 	{
-		return new List<infoItem2>();
+		List<infoItem2> comm = new List<infoItem2>();
+
+		IDictionary dicRes = (IDictionary)Json.Deserialize(data.response);
+
+		if(dicRes.Contains("items"))
+		{
+			IList list = (IList)dicRes["items"];
+
+			foreach (IDictionary map in list)
+			{
+				comm.Add(new infoItem2(dbUtil.GetString(map, "itemId", null), dbUtil.GetInt(map, "itemCnt", 0)));
+			}
+		}
+
+		return comm;
 	}
 
 	/// <summary>

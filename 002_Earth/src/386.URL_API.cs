@@ -76,6 +76,7 @@ public struct URL_API {
 	public static string MISSION_DUNGEON_WIPEOUT 				{ get { return URL.Get("MISSION_DUNGEON_WIPEOUT");				} }
 	public static string MISSION_DUNGEON_RETURNALIVE 			{ get { return URL.Get("MISSION_DUNGEON_RETURNALIVE");			} }
 	public static string MISSION_DUNGEON_GIVEUP 				{ get { return URL.Get("MISSION_DUNGEON_GIVEUP");				} }
+	public static string DUNGEON_ITEMRECOMDEED					{ get { return URL.Get("DUNGEON_ITEMRECOMDEED");				} }
 	public static string ACHIEVEMENT_GETCLEARACHIEVEMENT		{ get { return URL.Get("ACHIEVEMENT_GETCLEARACHIEVEMENT");		} }
 	public static string STUDIO_GETSTUDIOINFO 					{ get { return URL.Get("STUDIO_GETSTUDIOINFO");					} }
 	public static string STUDIO_PRODUCE							{ get { return URL.Get("STUDIO_PRODUCE");						} }

@@ -229,6 +229,41 @@ namespace Earth.Tests
 				Assert.InRange(frames, 90, 200);
 			}
 		}
+
+		/// <summary>
+		/// The game-over screen's recommended items, as the screen asks for them (its party comes from
+		/// SubPartyMng, which reads the hidden module): the request carries the config it is handed and the
+		/// reply's items come back as the list the screen fills; an error reply goes the session's error way.
+		/// </summary>
+		[Fact]
+		public void TheGameOverRequestCarriesItsConfigAndItsReplyGivesTheItemList()
+		{
+			SessionMng session = NewSession();
+			TestData.WritePersistent("dbm/item_mast", TestData.Table(new object[] { "id", "ITM0001", "valid", 1 }, new object[] { "id", "ITM0002", "valid", 1 }));
+			Assert.True(SingletonMonoBehaviour<dbItem>.instance.LoadMessagePack("dbm/item_mast"));
+			string json = "{\"status\":\"0\",\"items\":[{\"itemId\":\"ITM0002\",\"itemCnt\":3},{\"itemId\":\"ITM0001\",\"itemCnt\":1}]}";
+			using (var server = new TestServer(r => TestServer.Reply.Text(json)))
+			{
+				session.persistentData.url = server.Url;
+				session.persistentData.sessionId = "session-1";
+				CommData data = session.API_DungeonItemRecomDeed("config-1");
+				RunUntil(() => !data.IsConnecting());
+
+				Assert.True(data.IsSuccess());
+				string param = FromHex(Assert.Single(server.Requests).Form["d"]);
+				Assert.Equal("config-1", ((IDictionary)MiniJSON.Json.Deserialize(param))["config"]);
+				List<infoItem2> items = SessionUtil.JsonToInfoItem2List(data);
+				Assert.Equal(2, items.Count);
+				Assert.Equal("ITM0002", items[0].id);
+				Assert.Equal(3, items[0].num);
+				Assert.Equal("ITM0001", items[1].id);
+
+				json = "{\"status\":\"HDQ-001-001\",\"handling\":0}";
+				data = session.API_DungeonItemRecomDeed("config-1");
+				RunUntil(() => session.IsError(), 300);
+				Assert.False(data.IsSuccess());
+			}
+		}
 	
 		//------------------------------------------------------------------------
 		// Asset files
