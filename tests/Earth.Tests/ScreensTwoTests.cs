@@ -265,6 +265,52 @@ namespace Earth.Tests
 			}
 		}
 
+		[Fact]
+		public void FriendSearchPopupShowsTheFoundUserWithTheApplyButton()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				server.Reply("{\"detail\":{\"userCode\":\"U0042\",\"name\":\"Alice\",\"classId\":1,\"equipment\":\"{}\"}}");
+				// The search as euiFriend makes it (the friend screen itself stops earlier, at the player's data, which
+				// needs the hidden module): the popup starts loading, and the reply's user fills it.
+				euiFriendPopup popup = nguiMng.instance.AddMissingScene<euiFriendPopup>();
+				popup.StartScene();
+				SingletonMonoBehaviour<SessionMng>.instance.FriendGetDetail(data => {
+					commMember user = null;
+					SessionUtil.JsonToFriendGetDetail(data, ref user);
+					popup.PopupType = (int)euiFriendPopup.eType.USER;
+					popup.UserInfo = user;
+					popup.Disp();
+				}, "U0042");
+
+				Assert.True(RunUntil(() => popup.IsActive()));
+				Transform trans = FindRow(popup, "Popup");
+				Assert.Equal("Alice", trans.Find("User_Set/Name_Label").GetComponent<EarthUILabel>().text);
+				Assert.True(trans.Find("Btn_Request").gameObject.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void BaseOpensTheProductionWindowOfAPlant()
+		{
+			TestData.WritePersistent("dbm/recipe_mast", TestData.Table(
+				new object[] { "id", "RCP_1", "valid", 1, "plantId", "PLT_ITEM" }));
+			LoadScene();
+			Assert.True(SingletonMonoBehaviour<dbRecipe>.instance.LoadMessagePack("dbm/recipe_mast"));
+
+			// The town starts its plant screen; a tap on the item workshop opens it for that plant, as BasePlant does.
+			BaseMng town = nguiMng.instance.AddMissingScene<BaseMng>();
+			euiBase plant = null;
+			Assert.True(RunUntil(() => (plant = nguiMng.instance.GetScene<euiBase>()) != null && plant.Ready));
+			town.PlantID = "PLT_ITEM";
+			town.SlotNo = 0;
+			plant.UIOpenStart(false);
+			// The production window stands under the plant screen; filling its slots reads the hidden module
+			// (GAMEDEFINE.PLNAT_EXPAND_MAX), where it stops.
+			Assert.True(RunUntil(() => plant.GetEuiProduct() != null));
+		}
+
 		// The dialog up shows the message of the key.
 		static bool DialogShows(string key)
 		{
