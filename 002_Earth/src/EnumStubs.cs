@@ -398,8 +398,8 @@ public enum eDISCOVERY {
     SECRET  =  17,
     READY  =  18,
     GET  =  19,
-    ALREADY  =  20,
-    NOT_VISIBLE  =  21,
+    ALREADY  =  NONE_ICON,
+    NOT_VISIBLE  =  NONE_OBJ,
     REVIVAL  =  22,
     ArrivalQuest  =  23,
     DepartureQuest  =  24,
@@ -410,7 +410,7 @@ public enum eDISCOVERY {
     CLEARED  =  COMPLETED,
     CLEAR  =  COMPLETED,
     DONE  =  COMPLETED,
-    TRUE  =  DISCOVERED,
+    TRUE  =  NONE_KIRA,
     exist  =  DISCOVERED,
 }
 
