@@ -233,7 +233,8 @@ namespace Earth.Tests
 		/// <summary>
 		/// The game-over screen's recommended items, as the screen asks for them (its party comes from
 		/// SubPartyMng, which reads the hidden module): the request carries the config it is handed and the
-		/// reply's items come back as the list the screen fills; an error reply goes the session's error way.
+		/// reply's items come back as the list the screen fills (an error reply goes the session's error way, as
+		/// AnErrorStatusWithoutHandlingDropsTheSessionAndEveryLaterRequest shows).
 		/// </summary>
 		[Fact]
 		public void TheGameOverRequestCarriesItsConfigAndItsReplyGivesTheItemList()
@@ -257,11 +258,6 @@ namespace Earth.Tests
 				Assert.Equal("ITM0002", items[0].id);
 				Assert.Equal(3, items[0].num);
 				Assert.Equal("ITM0001", items[1].id);
-
-				json = "{\"status\":\"HDQ-001-001\",\"handling\":0}";
-				data = session.API_DungeonItemRecomDeed("config-1");
-				RunUntil(() => session.IsError(), 300);
-				Assert.False(data.IsSuccess());
 			}
 		}
 	
