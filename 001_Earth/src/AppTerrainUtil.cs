@@ -537,7 +537,7 @@ public static class AppTerrainUtil
 		vtx.y = rot.eulerAngles.y;
 		EarthUtil.Revision180(ref vtx);
 		// Undoes the +180 degree offset added in BendVtxPos.
-		float revision = vtx.y >= 0.0f ? 180.0f : -180.0f;
+		float revision = vtx.y >= 0.0f ? -180.0f : 180.0f;
 		vtx.x = vtx.x / coeffA;
 		vtx.y = (vtx.y + revision) / coeffB;
 		return vtx;
