@@ -248,8 +248,16 @@ public class AssetSynchronizer : SingletonMonoBehaviour<AssetSynchronizer>
 
 					SingletonMonoBehaviour<FileExtractor>.instance.RequestExtract(finalFileName, (stat) =>
 					{
-						// Runs whatever the extraction status was. Only the optional hash check
-						// can turn this into an error.
+						// A failed extraction is reported as an error. Otherwise only the optional
+						// hash check can turn this into an error.
+						if (stat)
+						{
+							if (reqInfo.callback != null)
+							{
+								reqInfo.callback(ConnectState.ERROR, FileSynchronizeErrorReason.EXTRACT_FAIL, reqInfo.fileName);
+							}
+							return;
+						}
 						successOneFileDownload(reqInfo);
 					}, reqInfo.syncExtruct);
 				}
