@@ -71,7 +71,10 @@ public class AvatarEquipmentPart : AvatarBase
 	public void StopCreate()
 	{
 		LoadObj.StopAllCoroutines();
-		m_element = m_element_proc;
+		if (m_element_proc != null)
+		{
+			m_element = m_element_proc;
+		}
 		m_element_proc = null;
 		m_processing = false;
 	}
