@@ -746,9 +746,8 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
         Vector3 camera_pos = new Vector3(0, 0, -20);
         Vector3 v = new Vector3(0, m_partyAvatarDepth, 0.75f) * m_partyAvatarOffset;
 		// The offset vector is crossed with the x axis to get a vector in the y-z plane. The ring
-		// is turned about that vector's own normalized direction.
-		v = Vector3.Cross(Vector3.right, v);
-        Vector3 n = v.normalized;
+		// is turned about that vector's normalized direction, and the offset vector is kept as is.
+		Vector3 n = Vector3.Cross(Vector3.right, v).normalized;
 
         float dig = 360f / currentMemberCount;
         Vector3 base_pos = new Vector3(m_equipmentPosition.x, m_equipmentPosition.y, 0);
