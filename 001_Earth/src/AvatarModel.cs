@@ -689,7 +689,7 @@ public class AvatarModel : AvatarBase
 			ce_upper = ce_upper_proc;
 			ce_lower = ce_lower_proc;
 		}
-		if (m_faceDirtyFlag)
+		if (m_bodyDirtyFlag || m_faceDirtyFlag)
 		{
 			ce_face = ce_face_proc;
 			ce_hair = ce_hair_proc;
@@ -1835,6 +1835,11 @@ public class AvatarModel : AvatarBase
 		DestroyShield(true);
 
 		m_leftObject = ce_shield_proc.GetObject();
+		if(m_leftObject == null)
+		{
+			m_creEnd[2] = true;
+			yield break;
+		}
 
 		GraphicsUtil.ReplaceShaders(m_leftObject);
 
@@ -1893,11 +1898,11 @@ public class AvatarModel : AvatarBase
 		CElement proc = (n == 0) ? ce_accessory0_proc : ce_accessory1_proc;
 
 		//	アクセサリのロード
-		proc = new CElementItem(m_priority, LoadObj);
+		proc = m_elements_proc[(int)PARTS.ACCESSORY0 + n] = new CElementItem(m_priority, LoadObj);
 		yield return LoadObj.StartCoroutine(proc.LoadSingle("object_chara/accessories/" + m_info.GetAccessoryBundleName(n) + ".assetbundle"));
 
-		// Passing false keeps the element slot, so only the old object is destroyed.
-		DestroyAccessory(n, false);
+		// Passing true also unloads the old element, while the new one stays in the proc slot.
+		DestroyAccessory(n, true);
 
 		m_accessoryObject[n] = proc.GetObject();
 		if (m_accessoryObject[n] == null)
@@ -1957,10 +1962,10 @@ public class AvatarModel : AvatarBase
 															new CElement.cbLoad(this.LoadCBMotion), 1));
 
 		// tpo_motion
-		if(m_transporterDirtyFlag)
+		if(m_transporterDirtyFlag || m_motion_id > 0 || m_preMotionId > 0)
 		{
-			// The transporter motion loads only when the transporter changed and either the
-			// current or the previous motion is not walking.
+			// The transporter motion loads when either the current or the previous motion is
+			// not walking.
 			if(m_motion_id > 0 || m_preMotionId > 0)
 			{
 				ce_tpo_motion_proc = new CElementMotion(m_priority, LoadObj);
@@ -2095,7 +2100,7 @@ public class AvatarModel : AvatarBase
 
 					// Prefixing the element name keeps material names unique per part. The "_hide"
 					// test below and the name checks in Optimize both rely on these names.
-					if(ce.name != null) {
+					if(ce.name != null && tmp_mats[k] != null) {
 						tmp_mats[k].name = ce.name + "_" + tmp_mats[k].name;
 					}
 				}
@@ -2139,7 +2144,7 @@ public class AvatarModel : AvatarBase
 			var shader	= Shader.Find("Custom/NoopFixed");
 			foreach(var material in dest_smr.materials)
 			{
-				if(material.name.Contains("_hide"))
+				if(material != null && material.name.Contains("_hide"))
 				{
 					material.shader	= shader;
 				}
