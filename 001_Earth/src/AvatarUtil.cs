@@ -56,8 +56,7 @@ public class AvatarUtil{
 	/// </summary>
 	public static AvatarBase.AvatarInfo GetAvatarInfo( int partyNum, int partyOrder)
 	{
-		// "avatar15" and "avatar25" have no case in the member lookup below, so order 5 always
-		// resolves to the template.
+		// Kinds without a member in the lookup below resolve to the template.
 		return GetAvatarInfo( GetAvatarKind(partyNum, partyOrder));
 	}
 
@@ -80,6 +79,9 @@ public class AvatarUtil{
 		case "avatar14":
 			member = SingletonMonoBehaviour<dbMember>.instance.GetMember( 1, 4 );
 			break;
+		case "avatar15":
+			member = SingletonMonoBehaviour<dbMember>.instance.GetMember( 1, 5 );
+			break;
 		case "avatar21":
 			member = SingletonMonoBehaviour<dbMember>.instance.GetMember( 2, 1 );
 			break;
@@ -91,6 +93,9 @@ public class AvatarUtil{
 			break;
 		case "avatar24":
 			member = SingletonMonoBehaviour<dbMember>.instance.GetMember( 2, 4 );
+			break;
+		case "avatar25":
+			member = SingletonMonoBehaviour<dbMember>.instance.GetMember( 2, 5 );
 			break;
 		}
 		
