@@ -347,8 +347,14 @@ public class BaseAddSlot : MonoBehaviour
 					listPos[j] = moveList[j].transform.localPosition.y;
 				}
 				
-				while( startTime < during )
+				bool moving = true;
+				while( moving )
 				{
+					if( startTime >= during )
+					{
+						startTime = during;
+						moving = false;
+					}
 					for( int list_no = 0 ; list_no < list_count ; list_no ++ )
 					{
 						GameObject obj_move = moveList[ list_no ];
