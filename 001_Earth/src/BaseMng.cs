@@ -2118,8 +2118,8 @@ public class BaseMng : euiScene
 		}
 
 		{
-			for( int i = 0; i < leanPlantIDList.Count; i++ ) {
-				// This indexes recipeList by id position, so it assumes every id produced a sprite
+			for( int i = 0; i < recipeList.Count; i++ ) {
+				// This walks recipeList, which holds one sprite for each id that produced one
 				// above.
 				uiUtil.SetActive( recipeList[i].gameObject, false );
 			}
@@ -2159,7 +2159,7 @@ public class BaseMng : euiScene
 		}
 
 		if( leanPlantIDList.Count > 0 ) {
-			for( int i = leanPlantIDList.Count-1; 0 <= i; i-- ) {
+			for( int i = recipeList.Count-1; 0 <= i; i-- ) {
 				Object.Destroy( recipeList[i] );
 			}
 		}
