@@ -304,9 +304,8 @@ public class BaseNpcBuilder : MonoBehaviour
 				routeNode.Add(new RouteNode("CF", 1, 0, null, 0.0f, 1.3f));
 				routeNode.Add(new RouteNode("DA", 1, 1, null, 0.0f, 1.4f));
 				routeNode.Add(new RouteNode("EB", 1, 1, null, 0.0f, 1.4f));
-				// This entry repeats the "CF" state name with other values, and both matching
-				// entries are applied each frame while in that state.
-				routeNode.Add(new RouteNode("CF", 1, 1, null, 0.0f, 1.4f));
+				// This entry is the return transition from F back to C.
+				routeNode.Add(new RouteNode("FC", 1, 1, null, 0.0f, 1.4f));
 				// These two transitions take the inspector workType, so the work animation on them
 				// can be set per instance.
 				routeNode.Add(new RouteNode("AG", workType, 2, null, 0.0f, 1.5f));
@@ -390,6 +389,9 @@ public class BaseNpcBuilder : MonoBehaviour
 		
 		//	アニメーション遷移中はステート取得しない
 		stateInfo = routeAnimator.GetCurrentAnimatorStateInfo(0);
+		if( charAnimator == null ){
+			return;
+		}
 		// State reads are skipped during transitions so the walker never branches or resets timers
 		// from a blended state.
 		if( !routeAnimator.IsInTransition(0) ){
