@@ -315,8 +315,8 @@ public class BaseObjectPlant : BaseObject
 			} else {
 				//	工房.
 				BaseStartBuilding build = Instance.GetComponent<BaseStartBuilding>();
-				if(build != null) {
-					// A second BaseStartBuilding is added only when one already exists, and only
+				if(build == null) {
+					// A BaseStartBuilding is added only when none exists yet, and only
 					// the added one gets confirmedGrowth.
 					BaseStartBuilding add_build = Instance.AddComponent<BaseStartBuilding>();
 					add_build.confirmedGrowth = true;
@@ -1023,7 +1023,7 @@ public class BaseObjectPlant : BaseObject
 		bool is_reissue = equip_reissue != null;
 
 		//	表示切り替え.
-		uiUtil.SetActive(m_ui[(int)RES_PRO.RES_PROBABILITY].m_go, is_event);
+		uiUtil.SetActive(m_ui[(int)RES_PRO.RES_PROBABILITY].m_go, is_event || is_reissue);
 
 		if(is_event == true) {
 			//	情報更新.
