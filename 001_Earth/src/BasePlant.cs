@@ -424,6 +424,16 @@ public class BasePlant : MonoBehaviour {
 		m_isTapComplete = true;
 	}
 
+	// 取得中断時に表示とフラグを戻す
+	private void EndGetItemAborted()
+	{
+		Earth.TopUI.Menu.Disp();
+		Earth.TopUI.Status.Disp();
+		m_isGetComplete = true;
+		coroutineGetItem = null;
+		m_baseMng.EndGetItemFlag();
+	}
+
 	/// <summary>
 	/// 製作したアイテムを取得する
 	/// </summary>
@@ -445,12 +455,14 @@ public class BasePlant : MonoBehaviour {
 
 			// 通信エラー時はこちらで独自にダイアログを出さない。
 			if( !comm_data.IsSuccess()) {
+				EndGetItemAborted();
 				yield break;
 			}
 
 			// 取得処理
 			takeList = SessionUtil.JsonToStudioTake(comm_data);
 			if(takeList == null || takeList.Count <= 0) {
+				EndGetItemAborted();
 				yield break;
 			}
 		}
