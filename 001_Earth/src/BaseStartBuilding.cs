@@ -436,6 +436,7 @@ public class BaseStartBuilding : MonoBehaviour
         SetEasingAlpha(0, (int)ALPHA_OBJ.BG_BUILD, 1.0f, 0.0f, 1.0f, 1.0f);
         SetEasingAlpha(0, (int)ALPHA_OBJ.FRAME_CURTAIN, 1.0f, 0.0f, 1.0f, 1.0f);
         SetEasingAlpha(0, (int)ALPHA_OBJ.USAGI, 1.0f, 0.0f, 1.0f, 1.0f);
+        updateAlpha = true;
 
         // ウサギ動き開始
         startWork = true;
