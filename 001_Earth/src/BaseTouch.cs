@@ -100,7 +100,9 @@ public class BaseTouch
 
 		// 自動解除
 		if(!is_touch && TouchMode != TOUCH_MODE.NONE && !BaseMng.IsBasePlay(false, false, true)){
+			if(TouchMode == TOUCH_MODE.PINTCH) UpdateCamPos = true;
 			TouchMode = TOUCH_MODE.NONE;
+			NextTouchMode = TOUCH_MODE.NONE;
 		}
 		
 		// ステータスを更新
