@@ -41,11 +41,11 @@ public class BaseTutorial
 	}
 	
 	/// <summary>
-	/// This fills the cursor transform cache, not the touch cache, the same as IsReadyCursor.
+	/// This fills the touch transform cache, as IsReadyCursor fills the cursor cache.
 	/// </summary>
 	public bool IsReadyTouch( Transform root, string plant_id ){
-		if(IsServiceId(plant_id))	return IsReadyService(root, plant_id, ref m_cursorPlantTrans);
-		else return IsReady(root, plant_id, ref m_cursorPlantTrans);
+		if(IsServiceId(plant_id))	return IsReadyService(root, plant_id, ref m_touchPlantTrans);
+		else return IsReady(root, plant_id, ref m_touchPlantTrans);
 	}
 	public bool IsReadyCursor( Transform root, string plant_id ){
 		if(IsServiceId(plant_id))	return IsReadyService(root, plant_id, ref m_cursorPlantTrans);
