@@ -245,7 +245,7 @@ public class BattleLuaEventCheckModule : SingletonMonoBehaviour<BattleLuaEventCh
 		var playerSubParty = SingletonMonoBehaviour<SubPartyMng>.instance.Get( partyNum: 1 );
 		for( int i = 1; i <= GAMEDEFINE.PARTY_MEMBER_MAX; i++ ) {
 			var member = (playerSubParty != null) ? playerSubParty.GetMember( i ) : null;
-			goalMemberAliveList.Add( (member != null) ? member.IsDead() : false );
+			goalMemberAliveList.Add( (member != null) ? !member.IsDead() : false );
 
 			bool isOnline = Earth.Battle.Multi.GetPlayerOnline( i - 1 );
 			goalMemberOnlineList.Add( isOnline );
