@@ -402,8 +402,8 @@ public class CElement
 			}
 					
 			// Without a material, the path decides the suffix appended to shared texture names.
-			// These are shared assets, so every call appends again to the same textures. Textures
-			// with "_h" or "skin" in the name are left alone.
+			// These are shared assets, so a texture that already ends with the suffix is not changed
+			// again. Textures with "_h" or "skin" in the name are left alone.
 			if( materialRequest != null ) {
 				Material mat = materialRequest.asset as Material;
 				if( mat != null ) {
@@ -438,6 +438,7 @@ public class CElement
 					// hになっている奴以外
 					if( !mats[i].mainTexture.name.Contains( "_h")
 					&& !mats[i].mainTexture.name.Contains( "skin")
+					&& postfix != null && !mats[i].mainTexture.name.EndsWith( postfix )
 					){
 						mats[i].mainTexture.name += postfix;
 					}
