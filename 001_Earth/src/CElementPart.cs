@@ -106,12 +106,12 @@ public class CElementPart : CElement
 	}
 	
 	/// <summary>
-	/// Weapons return the single shared instance. Armour parts return a new instance on every call,
-	/// and the caller owns it.
+	/// Weapons and accessories return the single shared instance. Armour parts return a new
+	/// instance on every call, and the caller owns it.
 	/// </summary>
 	public GameObject GetPart()
 	{
-		if( isWeapon ){
+		if( isWeapon || ( abPath != null && abPath.Contains("acs") ) ){
 			
 			return GetObject();
 		}else{
