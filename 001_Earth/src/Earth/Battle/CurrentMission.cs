@@ -76,7 +76,7 @@ namespace Earth.Battle
 					// Type 3 contributes items only, no exp or gold; a box item id is left out of
 					// the own drop, and friend drops that are boxes are skipped one by one.
 					case 3:
-						if (Item.IsBox(entity.enemyid1) == false)
+						if (Item.IsBox(entity.itemid1) == false)
 						{
 							AddItemToList(ref treasureItems, ref gold, ref gem, ItemDrop(entity));
 						}
