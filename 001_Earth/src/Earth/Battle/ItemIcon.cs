@@ -113,8 +113,8 @@ namespace Earth.Battle
 			itemIconSet.bounds = new Bounds(Vector3.zero, new Vector3(117f, 108f));
 			itemIconSet.icon = itemIcon;
 			itemIconSet.gameObject = itemIcon.gameObject;
-			// Runs once the icon has loaded (see ItemIconSet.WaitLoadIcon). m_panel is read
-			// without a check for the button, so it must exist by this point.
+			// Runs once the icon has loaded (see ItemIconSet.WaitLoadIcon). m_panel may be
+			// absent if loading failed, in which case the button is left unset.
 			itemIconSet.OnLoadEndAction = delegate
 			{
 				if (itemIcon.m_panel != null)
@@ -142,7 +142,10 @@ namespace Earth.Battle
 					}
 				}
 				itemIconSet.showItemDetailModule = NGUITools.AddMissingComponent<BattleTreasureItemDetail>(itemIcon.gameObject);
-				itemIconSet.button = itemIcon.m_panel.collider.gameObject;
+				if (itemIcon.m_panel != null)
+				{
+					itemIconSet.button = itemIcon.m_panel.collider.gameObject;
+				}
 				if (onLoadEndAction != null)
 				{
 					onLoadEndAction(itemIconSet);
