@@ -29,7 +29,7 @@ public static class EnemyStatusUI {
 	public static EnemyStatus.Enemy GetEnemy( eBATTLE_INDEX index ) {
 		euiBattleEnemyStatus enemyStatusUI;
 		if( Get( 1, out enemyStatusUI ) ) {
-			enemyStatusUI.Pause ();
+			return enemyStatusUI.GetEnemy( index );
 		}
 		if( enemyStatusUI    != null ){
 			return enemyStatusUI.GetEnemy( index );
