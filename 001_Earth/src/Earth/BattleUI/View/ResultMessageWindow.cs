@@ -191,16 +191,20 @@ namespace Earth.BattleUI.View
 
 			if(!isActive)
 			{
-				// Closing disposes the runner; AddShowMessage creates a new one, so messages must
-				// be added again before the next start.
+				// Closing disposes the runner; AddShowMessage or StartShowMessage creates a new one
+				// before the next start.
 				this.coroutineRunner.DoFinalize();
+				this.showMessageIndex = -1;
 				this.coroutineRunner = null;				
 			}
 		}
 		
 		protected override void OnDispose()
 		{
-			this.coroutineRunner.DoFinalize();
+			if(this.coroutineRunner != null)
+			{
+				this.coroutineRunner.DoFinalize();
+			}
 			this.coroutineRunner = null;
 		}
 
@@ -259,6 +263,11 @@ namespace Earth.BattleUI.View
 				return ;
 			}
 			
+			if(this.coroutineRunner == null)
+			{
+				this.coroutineRunner = new CoroutineRunner();
+			}
+
 			// The index stays at 0 or more while the coroutine runs and is reset to -1 when the
 			// queue empties.
 			this.coroutineRunner.DoExec(this.DoShowMessage(), out this.showMessageIndex);
