@@ -240,6 +240,7 @@ namespace Earth
 				// removes 'value'; keeps 'key' for next iteration 
 				KopiLua.Lua.lua_pop(L, 1);
 			}
+			Debug.Log(str.ToString());
 			
 			return 0;
 		}
