@@ -101,6 +101,7 @@ namespace Earth.NoticeUI
                         if (www.error == null && tex != null) {
                             tex.mainTexture	= www.texture;
                             if (cacheable) {
+                                Directory.CreateDirectory(Path.GetDirectoryName(path));
                                 File.WriteAllBytes(path, www.bytes);
                             }
                         }
