@@ -116,7 +116,7 @@ namespace Earth
 
 		/// <summary>
 		/// Objects still loading sit in both initializeList and one of the other lists, so
-		/// onDispose can run twice for the same object.
+		/// onDispose runs for them only through the other lists.
 		/// </summary>
 		public void Dispose()
 		{
@@ -124,7 +124,10 @@ namespace Earth
 			{
 				for (int i = 0; i < this.initializeList.Count; ++i)
 				{
-					this.events.onDispose(this.initializeList[i]);
+					if (this.usedList.Contains(this.initializeList[i]) == false && this.unUsedList.Contains(this.initializeList[i]) == false)
+					{
+						this.events.onDispose(this.initializeList[i]);
+					}
 				}
 				this.initializeList = null;
 			}
