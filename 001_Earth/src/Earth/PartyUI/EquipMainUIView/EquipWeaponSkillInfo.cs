@@ -88,9 +88,9 @@ namespace Earth.PartyUI.EquipMainUIView
 									setSkillInfo( i, userCode_ );
 								}
 
-							// Called on info_ after the skill loop, so a null value fails here
-							// even though setSkillInfo tolerates null.
-							if( info_.IsEmpty() )
+							// A null value is shown as no equipment, as setSkillInfo also
+							// tolerates null.
+							if( info_ == null || info_.IsEmpty() )
 								{
 									uiUtil.SetActive( iconTrans, false );
 									uiUtil.SetActive( infoTrans, false );
@@ -271,6 +271,10 @@ namespace Earth.PartyUI.EquipMainUIView
 								{
 									uiUtil.SetActive( root, true );
 									uiUtil.PlayAnim( root, animTag );
+								}
+							else if( isActive )
+								{
+									uiUtil.SetActive( root, true );
 								}
 						}
 					else
