@@ -179,7 +179,7 @@ namespace Earth.PartyUI.Extentions {
 			}
 			
 			// 武器かどうかで物攻または物防のどっちかを表示する
-			if (isWeapon) {
+			if (!isWeapon) {
 				if (info.CalcLevelDef() > 0) {
 					list.Add(new KeyValuePair<int, string>(info.CalcLevelDef(), "SYS_EQUIP_LABEL_DEF"));
 					type = 9;
@@ -197,10 +197,10 @@ namespace Earth.PartyUI.Extentions {
 				return false;
 			}
 
-			// The sort is ascending, so rank 1 picks the smallest value; rank is clamped, so 0 or
+			// The sort is descending, so rank 1 picks the greatest value; rank is clamped, so 0 or
 			// too large picks the first or last entry.
 			list.Sort((KeyValuePair<int, string> x, KeyValuePair<int, string> y) => {
-				return x.Key - y.Key;
+				return y.Key - x.Key;
 			});
 
 			rank = Mathf.Clamp(rank, 1, list.Count);
