@@ -46,8 +46,9 @@ public class euiTitleConfirmDownload : euiScene
 
 		if( IsError() )
 		{
-			// On load error the coroutine stops without EndScene, leaving the scene alive with no
-			// UI.
+			// On load error the scene ends at once and reports a negative result to the callback.
+			SingletonMonoBehaviour<euiSceneMng>.instance.dialogResult = false;
+			EndScene();
 			yield break;
 		}
 
