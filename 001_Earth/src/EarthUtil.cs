@@ -257,7 +257,7 @@ public static class EarthUtil
 					anim.SetBool( szGuard, false );
 				}
 			}
-			if (animators != null) 
+			if (animators != null && animationName != szTalk) 
 			foreach( Animator anim in animators ){
 				if( anim.runtimeAnimatorController != null ){
 					anim.SetFloat( "Speed", 0.1f );
