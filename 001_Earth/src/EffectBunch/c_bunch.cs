@@ -325,13 +325,15 @@ namespace EffectBunch
 		
 		public override GameObject Create( euiScene scene, Desc desc )
 		{
-			// Assumes Load succeeded. If Load failed, loadedObject is null here.
+			// If Load failed, loadedObject is null and nothing is created.
+			if( this.loadedObject == null ) return null;
 			return this.loadedObject.Instantiate( scene.gameObject );
 		}
 
 		public override void OnCreate( GameObject createdObject, euiScene scene, Desc desc )
 		{
 			base.OnCreate(createdObject, scene, desc);
+			if( this.loadedObject == null ) return;
 			// Positions, scales and labels are applied through loadedObject, not createdObject.
 			this.loadedObject.transform.localScale = Vector3.one * uiUtil.screenScale;
 			
@@ -383,6 +385,7 @@ namespace EffectBunch
 		public override void OnCreate( GameObject createdObject, euiScene scene, Desc desc )
 		{
 			base.OnCreate( createdObject, scene, desc );
+			if( loadedObject == null ) return;
 			// The close animation fires the "close" tag, which then unloads the part.
 			uiUtil.RegisterAnimCallBack( loadedObject.transform
 			                            , delegate( GameObject sender, string tag ) { if( tag == "close" ) { this.Unload();} }
@@ -395,6 +398,7 @@ namespace EffectBunch
 			// callback.
 			if( this.isClosed ) return;
 			this.isClosed = true;
+			if( loadedObject == null ) return;
 			
 			//アニメ中
 			uiUtil.PlayAnim( loadedObject.gameObject, "close" );
@@ -413,6 +417,7 @@ namespace EffectBunch
 		public override void OnCreate( GameObject createdObject, euiScene scene, Desc desc )
 		{
 			base.OnCreate( createdObject, scene, desc );
+			if( this.loadedObject == null ) return;
 			this.loadedObject.transform.localScale = Vector3.one * uiUtil.screenScale;
 			
 			if( renderBack )
@@ -449,7 +454,7 @@ namespace EffectBunch
 		
 		public override IEnumerator Load( euiScene scene , int priority )
 		{
-			ExternalRequest request = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset( filepath, prefabname, typeof( GameObject ), priority, eLOAD_PATH.DEFAULT );
+			ExternalRequest request = SingletonMonoBehaviour<ExternalMng>.instance.LoadAsset( filepath, prefabname, typeof( GameObject ), priority, loadPathValue );
 			
 			while( !request.IsLoaded() )
 			{
