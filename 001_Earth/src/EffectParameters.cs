@@ -34,6 +34,7 @@ public class EffectParameters : MonoBehaviour
 		if( obj == null ){
 			return;
 		}
+		ssao = obj.GetComponent<SSAOEffectCustom>();
 		CopyParameters();
 	}
 }
