@@ -340,6 +340,9 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 			case 1:
 				m_bgSunFlare.SetActive(true);
 				m_bgMoon.SetActive(true);
+				m_seaLow.SetActive(true);
+				m_seaMid.SetActive(true);
+				m_seaHigh.SetActive(true);
 				RenderSettings.fog = m_fogDisp;
 				RenderSettings.fogColor = m_fogColor;
 				// Dolly scale index 0 maps to sea LOD 4 (high mesh) and index 4 to LOD 0. An index
@@ -355,6 +358,7 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 				// wave scale, whatever LOD was active before.
 				m_lod = -1;
 				m_seaLow.SetActive(false);
+				m_seaMid.SetActive(false);
 				m_seaHigh.SetActive(false);
 				break;
 			}
