@@ -370,8 +370,8 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 			//モデル作成
 			string equipment_id = AvatarUtil.GetEquipmentID(itemId);
 			// An item with no equipment id is dropped here, so m_itemData can be shorter than
-			// idList. After such a drop, m_itemIndex no longer matches the same position in
-			// m_GacyaInfo.idList, which EndRarlityUI and the skip loop both index.
+			// idList. EndRarlityUI and the skip loop therefore reach m_GacyaInfo.idList through
+			// each entry's index rather than through m_itemIndex.
 			if (!string.IsNullOrEmpty(equipment_id)) {
 				itemData.part = AvatarEquipmentPart.CreateInstance();
 				bool isBoy = true;
@@ -1235,7 +1235,7 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 		if (!isLast) {
 			//残りスキップするぶんのアイテムを登録しておく
 			for (int i = m_itemIndex; i < m_itemCount - 1; i++) {
-				 SingletonMonoBehaviour<dbUser>.instance.AddIdList(m_GacyaInfo.idList[i]);
+				 SingletonMonoBehaviour<dbUser>.instance.AddIdList(m_GacyaInfo.idList[m_itemData[i].index]);
 			}
 			m_itemIndex = m_itemCount - 1;
 			m_itemData[m_itemIndex].part.SetLoadPriority(10);
@@ -1314,7 +1314,7 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 	private void EndRarlityUI () {
 		// This adds the current item to the user's list. Each call path must reach it exactly once
 		// per item.
-		SingletonMonoBehaviour<dbUser>.instance.AddIdList(m_GacyaInfo.idList[m_itemIndex]);
+		SingletonMonoBehaviour<dbUser>.instance.AddIdList(m_GacyaInfo.idList[m_itemData[m_itemIndex].index]);
 		Earth.GacyaUI.GacyaEffect.End();
 		Earth.GacyaUI.GacyaTouchNext.End();
 		m_isDispRarlityUI = false;
