@@ -1600,59 +1600,59 @@ public class GraphicsUtil
 		float temp;
 		// This is the trace of the rotation part plus 1. When it is >= 1, w is the dominant
 		// component and the division by temp is well conditioned.
-		float temp2 = mat.m11 + mat.m22 + mat.m33 + 1;
-		// This uses m11, m22, m33 as the diagonal. Unity's Matrix4x4 starts indices at m00, so
-		// these fields are offset by one from the usual 3x3 rotation block.
+		float temp2 = mat.m00 + mat.m11 + mat.m22 + 1;
+		// This uses m00, m11, m22 as the diagonal, which is the 3x3 rotation block of Unity's
+		// Matrix4x4.
 		if (temp2 >= 1f)
 		{
 			temp = 0.5f / Mathf.Sqrt( temp2 );
 			q.w = 0.25f / temp;
-			q.x = ( mat.m23 - mat.m32 ) * temp;
-			q.y = ( mat.m31 - mat.m13 ) * temp;
-			q.z = ( mat.m12 - mat.m21 ) * temp;
+			q.x = ( mat.m21 - mat.m12 ) * temp;
+			q.y = ( mat.m02 - mat.m20 ) * temp;
+			q.z = ( mat.m10 - mat.m01 ) * temp;
 			return q;
 		}
 
 		float temp3;
 		// Otherwise it builds from the largest diagonal element, so the square root argument stays
 		// positive and the divisor stays away from zero.
-		if (mat.m22 > mat.m33)
+		if (mat.m11 > mat.m22)
 		{
-			temp3 = mat.m22;
+			temp3 = mat.m11;
 		}
 		else
 		{
-			temp3 = mat.m33;
+			temp3 = mat.m22;
 		}			
-		if( temp3 < mat.m11 )
+		if( temp3 < mat.m00 )
 		{
-			temp = Mathf.Sqrt( (mat.m11 - ( mat.m22 + mat.m33 )) + 1f );
+			temp = Mathf.Sqrt( (mat.m00 - ( mat.m11 + mat.m22 )) + 1f );
 			float num4 = temp * 0.5f;
 			temp = 0.5f / temp;
 			q.x = num4;
-			q.y = (mat.m12 + mat.m21) * temp;
-			q.z = (mat.m31 + mat.m13) * temp;
-			q.w = (mat.m23 - mat.m32) * temp;
+			q.y = (mat.m01 + mat.m10) * temp;
+			q.z = (mat.m20 + mat.m02) * temp;
+			q.w = (mat.m21 - mat.m12) * temp;
 		}
-		else if (temp3 == mat.m22)
+		else if (temp3 == mat.m11)
 		{
-			temp = Mathf.Sqrt( (mat.m22 - ( mat.m33 + mat.m11 )) + 1f );
+			temp = Mathf.Sqrt( (mat.m11 - ( mat.m22 + mat.m00 )) + 1f );
 			float num3 = temp * 0.5f;
 			temp = 0.5f / temp;
-			q.x = (mat.m12 + mat.m21) * temp;
+			q.x = (mat.m01 + mat.m10) * temp;
 			q.y = num3;
-			q.z = (mat.m23 + mat.m32) * temp;
-			q.w = (mat.m31 - mat.m13) * temp;
+			q.z = (mat.m12 + mat.m21) * temp;
+			q.w = (mat.m02 - mat.m20) * temp;
 		}
 		else
 		{
-			temp = Mathf.Sqrt( (mat.m33 - ( mat.m11 + mat.m22 )) + 1f );
+			temp = Mathf.Sqrt( (mat.m22 - ( mat.m00 + mat.m11 )) + 1f );
 			float num2 = temp * 0.5f;
 			temp = 0.5f / temp;
-			q.x = (mat.m31 + mat.m13) * temp;
-			q.y = (mat.m23 + mat.m32) * temp;
+			q.x = (mat.m20 + mat.m02) * temp;
+			q.y = (mat.m12 + mat.m21) * temp;
 			q.z = num2;
-			q.w = (mat.m12 - mat.m21) * temp;
+			q.w = (mat.m10 - mat.m01) * temp;
 		}
 		return q;
     }
