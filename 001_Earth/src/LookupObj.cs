@@ -440,6 +440,7 @@ public class LookupObj : MonoBehaviour
 	public void SetMode(LookupObj.Mode mode)
 	{
 		this.mode = mode;
+		this.elapsedTime = 0f;
 	}
 
 	private void OnDestroy()
