@@ -861,6 +861,11 @@ public class LuaMng : SingletonMonoBehaviour<LuaMng>
 		// ここで返ったものをLuaMngのLuaInfo.returnsで返すことで
 		public int			TestExecFunction(string functionName, object[] args = null)
 		{
+			if(this.lua == null)
+			{
+				return -1;
+			}
+
 			LuaInterface.LuaFunction func = this.lua.GetFunction(functionName);
 			if(func == null)
 			{
