@@ -89,7 +89,7 @@ public class MemoryCounter {
             Texture2D tex2d = (obj as Texture2D);
             int byteSize = PictureUtil.CalculateTextureSizeBytes(tex2d);
             return byteSize;
-        }else if(type == typeof(Texture)){  // Renderコンポーネントにアタッチされるテクスチャ
+        }else if(obj is Texture){  // Renderコンポーネントにアタッチされるテクスチャ
             Texture tex = (obj as Texture);
             int byteSize = PictureUtil.CalculateTextureSizeBytes(tex);
             return byteSize;
