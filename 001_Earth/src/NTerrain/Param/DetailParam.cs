@@ -90,16 +90,16 @@ namespace NTerrain.Param
 			{
 				int h = detailHeight;
 
-				// The result can equal h, one past the last index; for example f = 1 with h = 64
-				// gives 64.
-				return (Mathf.Clamp(((int)((h) * f)), 0, h));
+				// The result stays within the last index; for example f = 1 with h = 64
+				// gives 63.
+				return (Mathf.Clamp(((int)((h) * f)), 0, h - 1));
 			}
 
 			public int GetMapX(float f)
 			{
 				int w = detailWidth;
 
-				return (Mathf.Clamp(((int)((w) * f)), 0, w));
+				return (Mathf.Clamp(((int)((w) * f)), 0, w - 1));
 			}
 		}
 		//--------
