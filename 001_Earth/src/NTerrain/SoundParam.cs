@@ -46,7 +46,7 @@ namespace NTerrain
 					string	param = GetTagText(sound_param, TAG_PARAM);
 					// Each line of the [param] block is one "name=value" pair, and names that are
 					// not listed below are ignored.
-					string[]	param_result = param.Split('\n');
+					string[]	param_result = (param != null) ? param.Split('\n') : new string[0];
 					foreach (string one in param_result)
 					{
 						Match	matches = GetParameters(one);
