@@ -50,7 +50,7 @@ namespace NTerrain
 				if (tree_inst_text != null) {
 					// パラメータ
 					string[]	param_texts = GetTagTexts(tree_inst_text, TAG_PARAM);
-					foreach (string one in param_texts) {
+					foreach (string one in param_texts ?? new string[0]) {
 						Match	matches = GetParameters(one);
 						string	tag = matches.Groups["name"].Value;
 						string	value = matches.Groups["param"].Value;
