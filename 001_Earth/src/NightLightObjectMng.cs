@@ -50,7 +50,6 @@ public class NightLightObjectMng : SingletonMonoBehaviour<NightLightObjectMng>
       MeshFilter mf = this.gameObject.GetComponent<MeshFilter>();
       mf.mesh.Optimize();
       mf.mesh.UploadMeshData(true);
-      mesh.Clear();
       mesh = null;
     }
     //---------------------
