@@ -68,7 +68,8 @@ public class NotificationMng : SingletonMonoBehaviour<NotificationMng>{
     }
     private int getTagToID(string tag){
         int tagId = 0;
-        // A tag that was never registered gets ID 0, so all such tags share that one ID.
+        // A tag that was never registered is registered here, so it gets its own ID.
+        redistTagName(tag);
         tagNameDict.TryGetValue(tag, out tagId);
         return tagId;
     }
@@ -395,6 +396,10 @@ public class NotificationMng : SingletonMonoBehaviour<NotificationMng>{
         DateTime nowDate = EarthUtil.NowDateTime();
         // 指定時刻を生成
         DateTime notfyDate = new DateTime(nowDate.Year, nowDate.Month, nowDate.Day, absHour, absMinuit, 0);
+        if (notfyDate <= nowDate)
+        {
+            notfyDate = notfyDate.AddDays(1);
+        }
 
         // 差分を取得して
         TimeSpan deltaDate = notfyDate - nowDate;
