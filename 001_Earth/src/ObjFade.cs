@@ -48,8 +48,8 @@ public class ObjFade
 		// stops the fade without stepping.
 		GraphicsUtil.SetObjectAlpha(obj, alphaNow);
 
-		// func is set and then cleared so the Update call runs once with any callback from a
-		// previous Disp; that callback may fire here.
+		// func is set and then cleared so the Update call runs once with the callback of a
+		// previous Disp that has not finished; that callback fires here.
 		func = true;
 		Update(obj);
 		func = false;
@@ -140,7 +140,9 @@ public class ObjFade
 			{
 				if(callback != null)
 				{
-					callback();
+					OnEndFade cb = callback;
+					callback = null;
+					cb();
 				}
 			}
 		}
