@@ -66,7 +66,7 @@ public class ParticleController : MonoBehaviour {
 
         public bool IsAlive(){
             // 再生中もしくはDelay中
-            return (ps != null && ps.IsAlive() && (ps.isPaused || time != ps.time || elapsedTime < ps.startDelay));
+            return (ps != null && ps.IsAlive() && (ps.isPaused || Time.timeScale == 0.0f || time != ps.time || elapsedTime < ps.startDelay));
         }
 
         public void UpdateTime(){
@@ -284,6 +284,16 @@ public class ParticleController : MonoBehaviour {
         else{
             SetParticleEmission(true);
             SetEnable(true);
+            // 終了済みのシステムは再始動する
+            if(state == PlayState.Stop && ptclSystems != null){
+                for(int i = 0, max = ptclSystems.Length; i < max; i++){
+                    ParticleSystem ps = ptclSystems[i].ps;
+                    if(ps != null && !ps.isPlaying){
+                        ps.Play(false);
+                        ptclSystems[i] = new ParticleSystemEx(ps);
+                    }
+                }
+            }
         }
 
         state = PlayState.Playing;
@@ -459,7 +469,7 @@ public class ParticleController : MonoBehaviour {
                 prevSize = size;
                 break;
             case Type.WorldScaleY:
-                prevSize = _transform.lossyScale.y;
+                prevSize = Mathf.Max(_transform.lossyScale.y, 0.001f);
                 break;
             }
 
