@@ -468,10 +468,10 @@ public class PartyTopModelController : MonoBehaviour {
 
 	void StartPreloadBG( bool useUniqueBG = false )
 	{
-		// Only one preload runs at a time. A second call while loading keeps the first coroutine
-		// along with its useUniqueBG value.
+		// Only one preload runs at a time. A second call while loading stops the first coroutine
+		// and starts a new one with its own useUniqueBG value.
 		if( doPreloadBG_ != null ) {
-			return;
+			StopPreloadBG();
 		}
 		doPreloadBG_ = DoPreloadBG( useUniqueBG );
 
