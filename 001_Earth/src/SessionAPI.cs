@@ -343,7 +343,9 @@ public static class SessionAPI
 					break;
 			}
 			// When the part is unsupported or the add fails, info is null here.
-			beforeChangeData.Apply(info);
+			if (info != null) {
+				beforeChangeData.Apply(info);
+			}
 			return info;
 		}
 	}
