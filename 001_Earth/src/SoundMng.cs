@@ -57,6 +57,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
     public LabelQueue debugQueueSE = new LabelQueue(30);
 
     private float muteVolumeFactor = 1.0f;
+    private Dictionary<eSOUNDKIND, float> kindMuteFactors = new Dictionary<eSOUNDKIND, float>();
     private Dictionary<eSOUNDKIND, float> volumes = new Dictionary<eSOUNDKIND, float>();
     private Dictionary<eSOUNDSCENE, string> names = new Dictionary<eSOUNDSCENE, string>();
     private Dictionary<string, AudioClipInfo> audioClips = new Dictionary<string, AudioClipInfo>();
@@ -417,6 +418,18 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
         this.JingleRefCnt--;
     }
 
+    private void ReleaseJingleRef(Unit unit)
+    {
+        if(unit.IsJingle() == true)
+        {
+            this.SubJingleRefCnt();
+            if(this.IsJingle(true) == false)
+            {
+                this.nowPlayingJingle = false;
+            }
+        }
+    }
+
     public bool IsJingle(bool includeFade = true)
     {
         if (includeFade)
@@ -716,6 +729,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
                 SoundUtil.SdSoundSystem_SoundCtrl_Stop(soundID, 0);
                 unit.Destroy();
                 this.dictUnit.Remove(soundID);
+                this.ReleaseJingleRef(unit);
             }
         }
         else
@@ -749,7 +763,10 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
 
             if(remove == true)
             {
-                this.dictUnit.Remove(soundID);
+                if(this.dictUnit.Remove(soundID) == true)
+                {
+                    this.ReleaseJingleRef(unit);
+                }
             }
         }
     }
@@ -783,7 +800,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
             }
             else
             {
-                unit.Play(this.masterVolume * this.volumes[unit.kind] * unit.audioInfo.volume * this.muteVolumeFactor, fadems);
+                unit.Play(this.masterVolume * this.volumes[unit.kind] * unit.audioInfo.volume * this.muteVolumeFactor * this.GetKindMuteFactor(unit.kind), fadems);
             }
         }
     }
@@ -1518,7 +1535,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
     /// <param name="kind">Kind.</param>
     public void Mute( eSOUNDKIND kind, bool isExclude )
     {
-        this.muteVolumeFactor = 0;
+        this.SetKindMuteFactor( kind, isExclude, 0.0f );
         this.SetVolumeAllUnit( kind, isExclude, SOUND_MUTE_MS );
     }
 
@@ -1539,7 +1556,25 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
     public void Unmute( eSOUNDKIND kind, bool isExclude )
     {
         this.muteVolumeFactor = 1.0f;
+        this.SetKindMuteFactor( kind, isExclude, 1.0f );
         this.SetVolumeAllUnit(kind, isExclude, SOUND_UNMUTE_MS);
+    }
+
+    private void SetKindMuteFactor(eSOUNDKIND kind, bool isExclude, float factor)
+    {
+        foreach(eSOUNDKIND k in this.volumes.Keys)
+        {
+            if((k == kind) != isExclude)
+            {
+                this.kindMuteFactors[k] = factor;
+            }
+        }
+    }
+
+    private float GetKindMuteFactor(eSOUNDKIND kind)
+    {
+        float factor;
+        return this.kindMuteFactors.TryGetValue(kind, out factor) ? factor : 1.0f;
     }
 
     /// <summary>
@@ -1558,7 +1593,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
     {
         foreach(var item in this.dictUnit)
         {
-            float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor;
+            float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor * this.GetKindMuteFactor(item.Value.kind);
             item.Value.SetVolume(volume, msec);
         }
     }
@@ -1574,7 +1609,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
             {
                 if(item.Value.kind != kind)
                 {
-                    float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor;
+                    float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor * this.GetKindMuteFactor(item.Value.kind);
                     item.Value.SetVolume(volume, msec);
                 }
             }
@@ -1585,7 +1620,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
             {
                 if(item.Value.kind == kind)
                 {
-                    float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor;
+                    float volume = this.masterVolume * this.volumes[item.Value.kind] * item.Value.audioInfo.volume * this.muteVolumeFactor * this.GetKindMuteFactor(item.Value.kind);
                     item.Value.SetVolume(volume, msec);
                 }
             }
