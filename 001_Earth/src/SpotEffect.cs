@@ -44,11 +44,12 @@ public class SpotEffect : MonoBehaviour
             bool flag2 = this._step == 0;
             if (flag2)
             {
+                this._material.SetFloat(this._alphaID, 1f);
             }
             else
             {
                 // Only a finished fade-out disables the component and renderer. A finished fade-in
-                // simply stops changing alpha.
+                // is held at full alpha.
                 bool flag3 = this._step == 1;
                 if (flag3)
                 {
