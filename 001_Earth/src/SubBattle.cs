@@ -1435,7 +1435,7 @@ public class SubBattle : SubScene
 
 	public bool BattleStartDirectionIsLoaded()
 	{
-		return bossCamera.IsLoaded();
+		return null == bossCamera || bossCamera.IsLoaded();
 	}
 
 	public void BattleStartDirectionStart(SubParty party)
