@@ -426,7 +426,7 @@ public class SubBattleDirector
 			{
 				// Hp is zeroed in the battle work first, then the target cursor and UI are updated
 				// before the death animation runs.
-				svBattleMng.instance.GetWorkObject((eBATTLE_INDEX)index).hp = 0;
+				svBattleMng.instance.GetWorkObject(GetIndex(index)).hp = 0;
 				SubPartyUI.IgnoreTargetCursor(_party.partyNum, chara.index);
 				SubPartyUI.KillCharacter(_party.partyNum, chara.index);
 				chara.skillOrderEffect.Clear();
