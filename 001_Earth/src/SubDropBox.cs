@@ -99,11 +99,14 @@ public class SubDropBox
 			SubPartyData.GetParam( SubModel.eType.TreasureBox
 									, 1
 									, out pos, out rot, out scale );
-			// Reassigns the box defaults without the slot offset and after Load has already run;
-			// this block also uses iNum whether or not the box above was created.
-			m_dropBox[iNum].defaultPos = pos;
-			m_dropBox[iNum].defaultRot = rot;
-			m_dropBox[iNum].defaultScale = scale;
+			// Reassigns the same box defaults, slot offset included, only when the box above was created.
+			pos += dropPosList[iNum];
+			if( m_dropBox[iNum] != null )
+			{
+				m_dropBox[iNum].defaultPos = pos;
+				m_dropBox[iNum].defaultRot = rot;
+				m_dropBox[iNum].defaultScale = scale;
+			}
 
 			GameObject obj = (GameObject)Resources.Load( "Shadow/shadow_00" );
 			m_shadow[iNum] = GameObject.Instantiate( obj ) as GameObject;
