@@ -346,11 +346,11 @@ public class SubModel : SubUnit
 		defaultRot.y = y;
 		defaultRot.z = z;
 
-		if( m_isCameraPos )
+		if( m_isCameraPos && transform != null )
 		{
 			tempRot = defaultRot;
 			// This turns toward the camera as seen from the origin, not from the current position.
-			// It throws if the instance was destroyed after the camera position was recorded.
+			// Nothing is rotated while no instance exists.
 			tempRot.y += Mathf.Atan2(m_cameraPos.x, m_cameraPos.z) * Mathf.Rad2Deg;
 			transform.localRotation = Quaternion.Euler(tempRot);
 		}
