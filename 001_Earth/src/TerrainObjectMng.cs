@@ -631,6 +631,8 @@ public partial class TerrainObjectMng : MonoBehaviour
 
         // Spreads per-instance culling across frames: at most two in-range points are recalculated
         // per frame, resuming from procIndex next frame. loopCount caps the scan at one full pass.
+        if (procIndex >= num)
+            procIndex = 0;
         while (processed < 2 && loopCount < num){
             
             if( genPoints[procIndex].isInRange == true ){
@@ -641,8 +643,8 @@ public partial class TerrainObjectMng : MonoBehaviour
             loopCount++;
 
             procIndex++;
-            // procIndex wraps to stay below num; if genPoints shrinks, it may be past the end
-            // before the loop runs.
+            // procIndex wraps to stay below num; an index left past the end after genPoints
+            // shrinks is reset before the loop runs.
             if (procIndex >= num)
                 procIndex = 0;
         }
@@ -694,6 +696,10 @@ public partial class TerrainObjectMng : MonoBehaviour
             for( int j=0; j<arrayLen; j++ ){
                 // Fully transparent instances are not drawn at all.
                 if (dataArray[j].rotAndAlpha.z <= 0.0f)
+                {
+                    continue;
+                }
+                if (meshes[dataArray[j].protIndex] == null || materials[dataArray[j].protIndex] == null)
                 {
                     continue;
                 }
@@ -812,7 +818,7 @@ public partial class TerrainObjectMng : MonoBehaviour
             modelInstances[i].renderer.castShadows = false;
             
             // Prototypes whose prefab material has no main texture get no mesh or material entry;
-            // their instances would hit null entries in Draw.
+            // their instances are skipped in Draw.
             if (prefab.renderer.material.mainTexture != null)
             {
                 //prefabのマテリアルとテクスチャを複製、throughシェーダを設定
