@@ -1100,33 +1100,29 @@ public class TerrainRootNode : MonoBehaviour {
     /// Sort order: nodes whose parent has no mesh yet go last, because a child drawn before its
     /// parent would leave a hole. Next comes the node under the last look grid cell, then nodes
     /// whose cull sphere contains the camera (negative distance), then the smaller view angle, then
-    /// the deeper LOD level. The early returns check a before b, so the comparison is not symmetric
-    /// when both nodes match the same rule.
+    /// the deeper LOD level. When both nodes match the same rule, the next rule decides.
     /// </summary>
     private static int compare(TerrainNode a, TerrainNode b) {
-        if (a.nodeParent != null && !a.nodeParent.isGeneratedMesh) {
-            return 1;
-        }
-        if (b.nodeParent != null && !b.nodeParent.isGeneratedMesh) {
-            return -1;
+        bool aWait = a.nodeParent != null && !a.nodeParent.isGeneratedMesh;
+        bool bWait = b.nodeParent != null && !b.nodeParent.isGeneratedMesh;
+        if (aWait != bWait) {
+            return aWait ? 1 : -1;
         }
         // Integer division maps the look grid at dispMaxLodLevel down to this node's level. For
         // example, with dispMaxLodLevel 5, a level-3 node has a row of 4, so look grid x 13 falls
         // in posX 3.
         int aNode_row = (int)Mathf.Pow(2, a.baseInfo.dispMaxLodLevel - a.info.lodLevel);
-        if (a.info.posX == a.rootNode.lastLookGrid_x / aNode_row && a.info.posY == a.rootNode.lastLookGrid_y / aNode_row) {
-            return -1;
-        }
+        bool aLook = a.info.posX == a.rootNode.lastLookGrid_x / aNode_row && a.info.posY == a.rootNode.lastLookGrid_y / aNode_row;
         int bNode_row = (int)Mathf.Pow(2, b.baseInfo.dispMaxLodLevel - b.info.lodLevel);
-        if (b.info.posX == b.rootNode.lastLookGrid_x / bNode_row && b.info.posY == b.rootNode.lastLookGrid_y / bNode_row) {
-            return 1;
+        bool bLook = b.info.posX == b.rootNode.lastLookGrid_x / bNode_row && b.info.posY == b.rootNode.lastLookGrid_y / bNode_row;
+        if (aLook != bLook) {
+            return aLook ? -1 : 1;
         }
 
-        if (a.genPriority_distance < 0f) {
-            return -1;
-        }
-        if (b.genPriority_distance < 0f) {
-            return 1;
+        bool aInside = a.genPriority_distance < 0f;
+        bool bInside = b.genPriority_distance < 0f;
+        if (aInside != bInside) {
+            return aInside ? -1 : 1;
         }
         if (a.genPriority_angle < b.genPriority_angle) {
             return -1;
