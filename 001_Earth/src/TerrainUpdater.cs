@@ -794,9 +794,9 @@ public class TerrainUpdater : SingletonMonoBehaviour<TerrainUpdater>
 			{
 				if (saveIsCreateTree)
 				{
-					// nearestNodeIdx is -1 when no root node is visible, so this index depends on
-					// a visible node existing whenever saveIsCreateTree is true.
-					if (rootNodeList[nearestNodeIdx].objMng)
+					// nearestNodeIdx is -1 when no root node is visible, so the index is checked
+					// before it is used.
+					if (nearestNodeIdx >= 0 && rootNodeList[nearestNodeIdx].objMng)
 					{
 						CoroutineMng.Start(rootNodeList[nearestNodeIdx].objMng.ReInitialize());
 					}
@@ -805,7 +805,7 @@ public class TerrainUpdater : SingletonMonoBehaviour<TerrainUpdater>
 				{
 					// This uses the previous frame's nearest index, so the objects that are
 					// released belong to the region that was detailed before.
-					if (rootNodeList[lastLoadLODRootNodeIdx].objMng != null)
+					if (lastLoadLODRootNodeIdx >= 0 && rootNodeList[lastLoadLODRootNodeIdx].objMng != null)
 					{
 						//切り詰め的な
 						rootNodeList[lastLoadLODRootNodeIdx].objMng.SafeDestroy();
