@@ -872,9 +872,9 @@ public class workObject
 
             if (pSkill.content < PASSIVE_CONTENT_EQUIP_LIMIT)
             {
-                // This reads uniqueEquips[0] directly, so it needs equipment to be set before it
-                // is called.
-                var weapon = dbUser.instance.GetEquipmentWeapon( this.userCode, this.uniqueEquips[ 0 ] );
+                // This reads uniqueEquips[0] when equipment is set; without equipment there is no
+                // weapon to check.
+                var weapon = this.uniqueEquips != null ? dbUser.instance.GetEquipmentWeapon( this.userCode, this.uniqueEquips[ 0 ] ) : null;
                 if( weapon != null )
                 {
                     if( !pSkill.IsSkillEquip( (eEQUIPMENT_CATEGORY)(weapon.mEquipment.category) ) )
