@@ -434,11 +434,11 @@ public class commMultiGorlGet
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         // idList and luckyList are appended through their default ToString, so the text is the
         // collection's type name, not their elements.
-        sb.Append("\"idList\":");
+        sb.Append("\"idList\":\"");
         sb.Append(idList);
         sb.Append("\"");
         sb.Append(",");
-        sb.Append("\"luckyList\":");
+        sb.Append("\"luckyList\":\"");
         sb.Append(luckyList);
         sb.Append("\"");
         sb.Append(",");
