@@ -24,9 +24,9 @@ public class entityDungeonDispMast : ObjectBase
   {
     id = raw.id;
     index = (int)raw.index;
-    // The int cast truncates values beyond the int range before they are widened back to long.
-    startDt = (int)raw.startDt;
-    endDt = (int)raw.endDt;
+    // Dates are kept at full long width.
+    startDt = (long)raw.startDt;
+    endDt = (long)raw.endDt;
     days[(int)System.DayOfWeek.Sunday] = (int)raw.sun;
     days[(int)System.DayOfWeek.Monday] = (int)raw.mon;
     days[(int)System.DayOfWeek.Tuesday] = (int)raw.tue;
@@ -238,8 +238,7 @@ public class dbDungeonDispMast : SingletonMonoBehaviour<dbDungeonDispMast>
       entityDungeonDispMast entity = entitys[i];
       if (entity != null)
       {
-        // The index argument is passed on but never compared in the window check, so any window
-        // under the ID can match.
+        // The window check also compares the index, so only windows of that index can match.
         if (IsWithinThePeriod(nowUnixTime, index, entity))
         {
           return true;
@@ -289,6 +288,11 @@ public class dbDungeonDispMast : SingletonMonoBehaviour<dbDungeonDispMast>
   /// </summary>
   private bool IsWithinThePeriod(long nowUnixTime, int index, entityDungeonDispMast data)
   {
+    if (data.index != index)
+    {
+      return false;
+    }
+
     // 日付が期間内にあるか
     if (nowUnixTime < data.startDt || data.endDt < nowUnixTime)
     {
