@@ -255,8 +255,7 @@ public class dbEncounterEnemy : SingletonMonoBehaviour<dbEncounterEnemy>
 		Dictionary<string, entityIdFloat>	averageTable	= new Dictionary<string, entityIdFloat>();
 		List<entityIdFloat>					averageList		= new List<entityIdFloat>();
 
-		// groupTotal is never reset between groups, so each later group divides by the running
-		// total of all groups so far.
+		// groupTotal is reset for each group, so each group divides by its own total weight.
 		int			groupTotal = 0;
 		foreach(var val in groupIds) {
 			// 存在しなければ無視.
@@ -266,6 +265,7 @@ public class dbEncounterEnemy : SingletonMonoBehaviour<dbEncounterEnemy>
 
 			// アイテム重み.
 			averageTable.Clear();
+			groupTotal = 0;
 
 			// リスト内を調べる.
 			List<entityEncounterEnemy>	list	= GetGroup(val);
