@@ -196,6 +196,10 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			{
 				continue;
 			}
+			if (nowUnixTime < lm.startDt || lm.endDt < nowUnixTime)
+			{
+				continue;
+			}
 			condCnt = 1;
 
 
@@ -205,8 +209,8 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			// matches, condCnt becomes 2.
 			for (int j = 1; j < num; j++)
 			{
-				// A set outside its start and end window never advances condCnt, so it matches
-				// only when it has exactly one food.
+				// A set outside its start and end window never advances condCnt; such sets are
+				// already skipped before this loop.
 				if (nowUnixTime < lm.startDt)
 				{
 					continue;
