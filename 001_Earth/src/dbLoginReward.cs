@@ -203,9 +203,8 @@ public class entityLoginRewardSet {
 		imagePath	= raw.imagePath;
 		nextCardId	= raw.nextCardId;
 		sortOrder	= (int)raw.sortOrder;
-		// Casting to int truncates timestamps that do not fit in 32 bits before they are widened
-		// back to long.
-		beginDt		= (int)raw.beginDt;
-		endDt		= (int)raw.endDt;
+		// Timestamps are cast to long so values that do not fit in 32 bits are kept whole.
+		beginDt		= (long)raw.beginDt;
+		endDt		= (long)raw.endDt;
 	}
 }
