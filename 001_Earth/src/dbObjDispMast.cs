@@ -607,11 +607,11 @@ public class dbObjDispMast : SingletonMonoBehaviour<dbObjDispMast>
 		return this.GetUnixTimeAM0(EarthUtil.ToUnixTime(timeDT));
 	}
 	/// <summary>
-	/// Midnight of the day in UTC+9; e.g. 86400 gives 86400 - 0 - 32400 = 54000, which is 00:00 at
+	/// Midnight of the day in UTC+9; e.g. 86400 gives 86400 - 32400 = 54000, which is 00:00 at
 	/// UTC+9 on that date.
 	/// </summary>
 	private long GetUnixTimeAM0(long timeUT)
 	{
-		return timeUT - timeUT % 86400 - 32400;
+		return timeUT - (timeUT + 32400) % 86400;
 	}
 }
