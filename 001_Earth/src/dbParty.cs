@@ -143,6 +143,9 @@ public class dbParty : SingletonMonoBehaviour<dbParty> {
 		// The first yield delays the work by one frame.
 		yield return null;
 
+		string syncUserid = dbUser.instance.GetUserCode();
+		list.RemoveAll( e => e.userid == syncUserid );
+
 		if( null != dicParty )
 		{
 			// --------------------------------------------------
@@ -163,8 +166,7 @@ public class dbParty : SingletonMonoBehaviour<dbParty> {
 			entity1.eFloor			= 1;
 			entity1.objectid		= null;
 			entity1.progressid		= null;
-			// Entries are appended without clearing, so repeated syncs accumulate duplicate party
-			// 1 entries.
+			// The local user's earlier entries were removed above, so each sync replaces them.
 			list.Add( entity1 );
 		}
 		else
