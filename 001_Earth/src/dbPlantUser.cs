@@ -455,12 +455,9 @@ public class dbPlantUser : dbTemplate<dbPlantUser, entityPlantUser, dummy_mast_r
 			{
 				entityPlantUser entityUser = Get(no);
 
-				if(isAnzuFlag)
+				if((i == 0 && isFirstGrowth) || (i >= basesize))
 				{
-					if((i == 0 && isFirstGrowth) || (i >= basesize))
-					{
-						setState = entityPlantUser.SLOT_STATE.NOT_GROWTH;
-					}
+					setState = entityPlantUser.SLOT_STATE.NOT_GROWTH;
 				}
 				
 				if(entityUser != null)
