@@ -229,7 +229,7 @@ public class dbQuestUser : SingletonMonoBehaviour<dbQuestUser>
 					entityChapterMast mChapterMast = SingletonMonoBehaviour<dbChapterMast>.instance.Get((int)eCHAPTER.EVENT, chapter);
 					SingletonMonoBehaviour<objMng>.instance.AddEventButton(mChapterMast);
 
-					if (!string.IsNullOrEmpty(mChapterMast.lookObjectId))
+					if (mChapterMast != null && !string.IsNullOrEmpty(mChapterMast.lookObjectId))
 					{
 						objUnit unit = SingletonMonoBehaviour<objMng>.instance.GetUnit(mChapterMast.lookObjectId);
 						if (unit != null)
