@@ -675,7 +675,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				infoItem.num += num2;
 				if (id == "ITMG0002")
 				{
-					user.hasFreeGem -= num2;
+					user.hasFreeGem += num2;
 				}
 			}
 		}
@@ -751,7 +751,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		if (user.items.ContainsKey(itemId) && user.items[itemId].num > 0)
 		{
 			infoItem infoItem = user.items[itemId];
-			if (addNum > 0)
+			if (addNum > 0 && entityItem.max > 0)
 			{
 				if (infoItem.num == entityItem.max)
 				{
