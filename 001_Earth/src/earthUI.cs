@@ -788,6 +788,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
 			{
 				setTarget_Rot(rot);
 			}
+			this.target = true;
 			UpdateCam_Warp();
 		}
 	}
