@@ -261,7 +261,7 @@ public class entityDungeon
 
 	public int	GetInterval( int pos ){
 		// Out-of-range positions give 0, but a negative pos throws. An empty list makes
-		// GetLastInterval pass -1 and throw.
+		// GetLastInterval return 0 without calling here.
 		if( intervals.Count <= pos ){
 			return 0;
 		}
@@ -269,6 +269,9 @@ public class entityDungeon
 	}
 
 	public int	GetLastInterval(){
+		if( intervals.Count == 0 ){
+			return 0;
+		}
 		return GetInterval( intervals.Count-1 );
 	}
 	
