@@ -25,9 +25,9 @@ public class entityQuestDispMast : ObjectBase
 	public void SetFromRaw(quest_disp_mast_raw raw)
 	{
 		id = raw.id;
-		// The (int) cast cuts the values to 32 bits before they are stored in the long fields.
-		startDt = (int) raw.startDt;
-		endDt = (int) raw.endDt;
+		// The values are kept at full 64-bit width in the long fields.
+		startDt = (long) raw.startDt;
+		endDt = (long) raw.endDt;
 		days[0] = (int) raw.sun;
 		days[1] = (int) raw.mon;
 		days[2] = (int) raw.tue;
