@@ -195,6 +195,11 @@ public class entityUser
 		copy.referenceBookItem = SystemUtil.CloneList<ReferenceBook>(this.referenceBookItem);
 		copy.referenceBookEquipment = SystemUtil.CloneList<ReferenceBook>(this.referenceBookEquipment);
 		copy.referenceBookSkillOrb = SystemUtil.CloneList<ReferenceBook>(this.referenceBookSkillOrb);
+		copy.referenceBookMonster = new ReferenceBook();
+		foreach (ReferenceBook.Item bookItem in this.referenceBookMonster.Get())
+		{
+			copy.referenceBookMonster.Add(bookItem.no, bookItem.id, bookItem.state);
+		}
 		// Empty bag slots are stored as null, so the clone must keep nulls at their positions for
 		// slot indexes to stay the same.
 		copy.baggageItems = SystemUtil.CloneList<infoItem>(this.baggageItems);
