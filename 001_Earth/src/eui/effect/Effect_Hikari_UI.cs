@@ -13,7 +13,7 @@ namespace eui.effect
 			base.Initialize( scene, "ef_item_hikari_ui", priority, this.OnNewTask );
 		}
 		/// <summary>
-		/// Sorts the particles around the parent panel's depth. Ones named in frontNames draw just
+		/// Sorts the particles around the parent panel's render queue. Ones named in frontNames draw just
 		/// in front of it, and all others draw just behind it.
 		/// </summary>
 		private void OnNewTask( nguiObject newTask, GameObject parent )
@@ -26,7 +26,7 @@ namespace eui.effect
 				UIPanel pannel = parent.GetComponentInParent<UIPanel>();
 				if( pannel != null )
 				{
-					parentRenderQueue = pannel.depth;
+					parentRenderQueue = pannel.startingRenderQueue;
 				}
 			}
 			
