@@ -491,7 +491,7 @@ public class euiBase : euiBaseCommon {
 		// データマスター取得
 		IEnumerator coroutine = SettingProcProduct();
 		coroutineSetupList.Add( coroutine );
-		CoroutineMng.Start( coroutine );
+		StartCoroutine( coroutine );
 	}
 
 	/**
@@ -1044,8 +1044,8 @@ public class euiBase : euiBaseCommon {
 			// Cleared so a stale sequence number from an earlier start is never read while this
 			// request is pending; CBStudioProduce fills it from the reply.
 			produceProcessSeqno = 0;
-			// When the plant user or recipe is missing no request is sent, so the state stays COMM
-			// and only a later successful start can move it on.
+			// When the plant user is missing no request is sent, so the state stays COMM
+			// and only a later successful start can move it on; a missing recipe is reset below.
 			if( plant_user != null && desc_recipe != null ) {
 				// サーバへの通知
 				SingletonMonoBehaviour<SessionMng>.instance.StudioProduce(
@@ -1056,9 +1056,10 @@ public class euiBase : euiBaseCommon {
 			}
 		}
 
-		// A null recipe ends the start here, after the server step; the process state already set
-		// above is left as is.
+		// A null recipe ends the start here, after the server step; the process state is reset
+		// so later starts are accepted.
 		if( desc_recipe == null ) {
+			isProduceProcess = PRODUCE_PROCESS_NONE;
 			this.SetProductExecState( true );
 			if( _co_short != null ) {
 				_co_short.UICloseStart();
@@ -1079,6 +1080,7 @@ public class euiBase : euiBaseCommon {
 			euiBaseUtil.DelItem( desc_recipe.mat1_id, desc_recipe.mat1_num );
 			euiBaseUtil.DelItem( desc_recipe.mat2_id, desc_recipe.mat2_num );
 			euiBaseUtil.DelItem( desc_recipe.mat3_id, desc_recipe.mat3_num );
+			euiBaseUtil.DelItem( desc_recipe.mat4_id, desc_recipe.mat4_num );
 
 			int num = 1;
 			euiScatterEffect.Desc desc = euiScatterEffect.GenerateDesc.Item.GenerateOther(
@@ -1100,12 +1102,13 @@ public class euiBase : euiBaseCommon {
 			UpdateListDark();
 		}
 
-		// With no free slot the warning popup is shown and the buttons are re-enabled, but the
-		// process state set above is left untouched.
+		// With no free slot the warning popup is shown and the buttons are re-enabled; the reserve
+		// coroutine finds no slot to fill and resets the process state once the start is answered.
 		if( slot == null ) {
 			// スロットが無い場合エラー表示
 			OpenPopupUI( euiBaseConfirmPopup.TYPE.WAR_SLOT );
 			SetProductExecState( true );
+			StartCoroutine( CoroutineAddReserve( product, desc_recipe ) );
 		}
 		if( _co_short != null ) {
 			_co_short.UICloseStart();
