@@ -320,7 +320,7 @@ public class euiBaseConfirmPopup : euiBaseCommon
 		SetupConfirm(m_type, req_g, have_g);
 		// The current remaining time is shown next to a green 0 minutes, which is the time after
 		// shortening.
-		uiUtil.SetUILabelTimeSpan(m_go_PopupUI.transform, "Offset/Pro_popup_001/Info_Set/Time_Offset/Time01_Label", prod_time, 0, false);
+		uiUtil.SetUILabelTimeSpan(m_go_PopupUI.transform, "Offset/Pro_popup_001/Info_Set/Time_Offset/Time01_Label", estimatedTime - EarthUtil.NowDateTime(), 0, false);
 		uiUtil.SetLabelColor(m_go_PopupUI.transform, "Offset/Pro_popup_001/Info_Set/Time_Offset/Time02_Label", Color.green);
 		uiUtil.SetLabelMsg(m_go_PopupUI.transform, "Offset/Pro_popup_001/Info_Set/Time_Offset/Time02_Label", "0分");
 
