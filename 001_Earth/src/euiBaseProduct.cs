@@ -594,7 +594,7 @@ public class euiBaseProduct: MonoBehaviour
 			}
 
 			//予約時間分の加算時刻時検索
-			UseNum = GetGoldNumTimeCrunchCurrentSlot( slot_list[0].EstinatedTime );
+			UseNum = ( slot_list.Count > 0 ) ? GetGoldNumTimeCrunchCurrentSlot( slot_list[0].EstinatedTime ) : 0;
 			this.Enable = is_expantionable;
 		}
 		// 消費数設定
@@ -876,15 +876,15 @@ public class euiBaseProduct: MonoBehaviour
 		{
 			if( slot.Enable && slot.Reserve ){
 				// The first reserved slot is timed from now. Each later slot is timed from the
-				// completion time stored in it, so the queue keeps its own timing after the head
-				// is shortened.
+				// completion time of the reserved slot before it, so the queue chains after the
+				// head is shortened.
 				if( first ){
 					first = false;	//先頭のスロットは現在時刻を使用して更新
-				} else {	//先頭スロット以外はスロットの日時を使用して更新
-					baseTime = slot.EstinatedTime;
+				} else {	//先頭スロット以外は前のスロットの完了予定時刻を使用して更新
 				}
 				//生産アイテム登録
 				slot.SetEstinatedTime( baseTime, slot.Recipe.time );
+				baseTime = slot.EstinatedTime;
 			}
 		}
 	}
