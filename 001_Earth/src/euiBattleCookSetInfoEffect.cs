@@ -101,6 +101,7 @@ public class euiBattleCookSetInfoEffect : euiLayout {
 		UnloadObject(ref cookInfoUI);
 		if(!string.IsNullOrEmpty(this.iconName)) {
 			UnloadSprite(this.iconName);
+			this.iconName = null;
 		}
 		base.Unload();
 	}
