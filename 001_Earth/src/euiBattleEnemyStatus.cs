@@ -252,6 +252,8 @@ public class euiBattleEnemyStatus : euiScene
 		// gaugeKind is above zero. If no such enemy exists, the sentinel turns back into -1, which
 		// is the same value the field starts with.
 		firstBoss = eBATTLE_INDEX.MAX;
+		isMultiGaugeCount = 0;
+		bossNameList.Clear();
 		foreach (KeyValuePair<eBATTLE_INDEX, Dictionary<string, object>> info2 in infos)
 		{
 			SubChara data = info2.Value["subChara"] as SubChara;
@@ -483,7 +485,7 @@ public class euiBattleEnemyStatus : euiScene
 		if (OnUseEnemySkill != null)
 		{
 			eBATTLE_INDEX target = (eBATTLE_INDEX)(-1);
-			AddSkillOrder(skillId, string.Empty, user, target, onUseSkillCallback);
+			AddSkillOrder(skillId, aiId, user, target, onUseSkillCallback);
 		}
 	}
 
