@@ -49,6 +49,7 @@ public class euiBattleResult : euiScene {
 
 	Flow firstExecuteFlow = null;
 	Flow lastAddedFlow = null;
+	List<Flow> addedFlowList = new List<Flow>();
 
 	public override int loadPriority {
 		get { return 10; }
@@ -1035,6 +1036,7 @@ public class euiBattleResult : euiScene {
 		Flow workAdded = new Flow(this, action);
 		workAdded.tag = tag;
 		workAdded.onEndAction = onEndAction;
+		addedFlowList.Add(workAdded);
 		if (firstExecuteFlow == null) {
 			firstExecuteFlow = workAdded;
 		}
@@ -1049,11 +1051,10 @@ public class euiBattleResult : euiScene {
 			return;
 		}
 		lastAddedFlow = null;
-		for (var flow = firstExecuteFlow; flow != null;) {
-			var nextFlow = flow.next;
+		foreach (var flow in addedFlowList) {
 			flow.Dispose();
-			flow = nextFlow;
 		}
+		addedFlowList.Clear();
 	}
 
 	// 獲得したアイテム
@@ -1190,8 +1191,8 @@ public class euiBattleResult : euiScene {
 				onEndAction = null;	// Dispose時にも実行しないように
 				workCallBack();
 			}
-			// Each step disposes itself once it ends, which clears next. FinalizeResultFlow reads
-			// next before disposing, so a chain that has already run through stays safe to walk.
+			// Each step disposes itself once it ends, which clears next. FinalizeResultFlow disposes
+			// every added step from its own list, and a second Dispose does nothing harmful.
 			Dispose();
 		}
 	}
