@@ -292,7 +292,7 @@ public class euiBattleResultTarget : euiScene {
         //アイテム画像のひも付けが終わってから読み込ませないとエラー発生
         foreach (var sprite in m_spriteList)
         {
-            if (string.IsNullOrEmpty(sprite) == false && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(sprite) == false)
+            while (string.IsNullOrEmpty(sprite) == false && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(sprite) == false)
             {
                 yield return new WaitForEndOfFrame();
             }
