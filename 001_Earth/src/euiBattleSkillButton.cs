@@ -827,7 +827,7 @@ public class euiBattleSkillButton : euiLayout
 
 			// The loop ends when the gauge passes full or the requested amount is reached.
 			if( ( recastTime < realTime      ) ) { break; }
-			if( ( quickChargeTotalTime < charge ) ) { break; }
+			if( ( Mathf.Abs( quickChargeTotalTime ) < Mathf.Abs( charge ) ) ) { break; }
 			yield return 0;			// 1フレ待機
 		}
 
