@@ -227,6 +227,7 @@ public class euiBattleSwitch : euiScene {
 			if(tag == "open"){
 				// Touch is enabled only when the open animation ends, so buttons cannot be pressed
 				// mid-animation.
+				canTouch = false;
 				canTouch = Earth.User.FlagIsOn(eFLAGID.MISSION_MENU);
 				UpdateAIAnim();
 				UpdateSpeedAnim();
