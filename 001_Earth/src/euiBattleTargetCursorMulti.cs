@@ -227,6 +227,7 @@ public class euiBattleTargetCursorMulti : euiLayout
         }
         else
         {
+            currentCursorSize = size;
             Disp();
         }
     }
