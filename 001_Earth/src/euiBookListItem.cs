@@ -85,6 +85,11 @@ public class euiBookListItem : euiItemIconList
 	/// </summary>
 	List<string> m_spriteList = new List<string>();
 
+	/// <summary>
+	/// 表示中のモンスターパネルが使っているイメージデータ.
+	/// </summary>
+	Dictionary<int, string> m_dispMonsterSprite = new Dictionary<int, string>();
+
 	float m_listWidth = 530f;
 	float m_listHeight = 490f;
 	float m_listY = -25f;
@@ -835,6 +840,7 @@ public class euiBookListItem : euiItemIconList
 		
 		string spriteName = SingletonMonoBehaviour<dbMonster>.instance.GetKindIdFromMonsterId(m_allItemList[index - 1].id);
 		LoadSpriteAddList(spriteName);
+		m_dispMonsterSprite[index] = spriteName;
 		EarthUISprite monsterSprite = euiLayoutBase.FindComponent<EarthUISprite>(trans, "Offset/Btn_Item/Icon_Item");
 		if (monsterSprite != null) {
 			uiUtil.SetSprite(monsterSprite, spriteName);
@@ -873,9 +879,9 @@ public class euiBookListItem : euiItemIconList
 		}
 
 		string spriteName = SingletonMonoBehaviour<dbMonster>.instance.GetKindIdFromMonsterId(m_allItemList[index - 1].id);
-		// Releases the sprite as soon as any panel using it scrolls out; another visible panel
-		// showing the same monster kind reloads it on its next OnDispIn3.
-		if (m_spriteList.Contains(spriteName)) {
+		// Releases the sprite only when no other visible panel shows the same monster kind.
+		m_dispMonsterSprite.Remove(index);
+		if (m_spriteList.Contains(spriteName) && !m_dispMonsterSprite.ContainsValue(spriteName)) {
 			UnloadSprite(spriteName);
 			m_spriteList.Remove(spriteName);
 		}
