@@ -1363,7 +1363,7 @@ public class euiBuildupUtil{
 			switch(mode){
 			case euiBuildupUtil.eSCENE_MODE.SKILL_SELECT_EQUIP: list_num = 1;	break; // 武器のみ
 			case euiBuildupUtil.eSCENE_MODE.BRK_LIST:			list_num = 1;	break; // 武器のみ
-			case euiBuildupUtil.eSCENE_MODE.SKILL_LIST:			list_num = 11;	break; // 全リスト
+			case euiBuildupUtil.eSCENE_MODE.SKILL_LIST:			list_num = 6;	break; // 全リスト
 			default:											list_num = 6;	break; // ★立状態で全表示
 			}
 		
@@ -1454,7 +1454,7 @@ public class euiBuildupUtil{
 					euiEquipIconList ic = m_iconListEquip[i];
 					ic.SetUpdateCompleteCB(cbUpdateDispList);
 					ic.StartUpdateItemList();
-					if(m_iconListEquip.Count == list_num) break; // 入手武器と防具だけの場合等
+					if(i + 1 >= m_iconListEquip.Count) break; // 入手武器と防具だけの場合等
 				}
 				// スキルリスト生成
 				if( mode == euiBuildupUtil.eSCENE_MODE.SKILL_LIST ){
@@ -1777,6 +1777,7 @@ public class euiBuildupUtil{
 			uiUtil.SetActive(m_anim_TabProtector,	false);
 			uiUtil.SetActive(m_anim_TabSkill,		false);
 			m_isWeapon = true;
+			m_isSkill = false;
 			PlayTabAnimEquip(eEQUIPMENT_PART.WEAPON);
 			DispEquipList(eEQUIPMENT_PART.WEAPON);
 			DispOffSkillList();
@@ -1788,6 +1789,7 @@ public class euiBuildupUtil{
 			uiUtil.SetActive(m_anim_TabProtector,	true);
 			uiUtil.SetActive(m_anim_TabSkill,		false);
 			m_isWeapon = false;
+			m_isSkill = false;
 			PlayTabAnimEquip(m_oldSubTabE);
 			DispEquipList(m_oldSubTabE);
 			DispOffSkillList();
@@ -1795,6 +1797,11 @@ public class euiBuildupUtil{
 		
 		// サブタブの4番目（ヘルム）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab4(GameObject obj){
+			uiUtil.SetActive(m_anim_TabWeapon,	false);
+			uiUtil.SetActive(m_anim_TabProtector,	true);
+			uiUtil.SetActive(m_anim_TabSkill,		false);
+			m_isWeapon = false;
+			m_isSkill = false;
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.FACE_MASK);
@@ -1803,6 +1810,11 @@ public class euiBuildupUtil{
 		}
 		// サブタブの1番目（防具）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab1(GameObject obj){
+			uiUtil.SetActive(m_anim_TabWeapon,	false);
+			uiUtil.SetActive(m_anim_TabProtector,	true);
+			uiUtil.SetActive(m_anim_TabSkill,		false);
+			m_isWeapon = false;
+			m_isSkill = false;
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.ARMOR);
@@ -1811,6 +1823,11 @@ public class euiBuildupUtil{
 		}
 		// サブタブの2番目（籠手）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab2(GameObject obj){
+			uiUtil.SetActive(m_anim_TabWeapon,	false);
+			uiUtil.SetActive(m_anim_TabProtector,	true);
+			uiUtil.SetActive(m_anim_TabSkill,		false);
+			m_isWeapon = false;
+			m_isSkill = false;
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.GAUNTLET);
@@ -1819,6 +1836,11 @@ public class euiBuildupUtil{
 		}
 		// サブタブの3番目（具足）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab3(GameObject obj){
+			uiUtil.SetActive(m_anim_TabWeapon,	false);
+			uiUtil.SetActive(m_anim_TabProtector,	true);
+			uiUtil.SetActive(m_anim_TabSkill,		false);
+			m_isWeapon = false;
+			m_isSkill = false;
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.BOOTS);
@@ -1827,6 +1849,11 @@ public class euiBuildupUtil{
 		}
 		// サブタブの5番目（アクセサリー）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab5(GameObject obj){
+			uiUtil.SetActive(m_anim_TabWeapon,	false);
+			uiUtil.SetActive(m_anim_TabProtector,	true);
+			uiUtil.SetActive(m_anim_TabSkill,		false);
+			m_isWeapon = false;
+			m_isSkill = false;
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.ACCESSORY);
