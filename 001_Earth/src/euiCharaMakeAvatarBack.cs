@@ -412,7 +412,7 @@ public class euiCharaMakeAvatarBack : euiScene
 			{
 				SingletonMonoBehaviour<AvatarMng>.instance.SetEquipmentAvatarCenter(uiUtil.screenWidth / 2f, 515f * m_parent.Scale.y);
 			}
-			if (!usagiChat)
+			if (!m_parent.saloonMode || !usagiChat)
 			{
 				yield return null;
 				euiButton.SetTouchEventEnable(m_transform, true, true);
