@@ -201,6 +201,7 @@ public class euiCharaMakeZoom : euiScene
 
 		// アニメーションの更新.
 		uiUtil.SetActive(m_win, m_visible);
+		m_col.enabled = m_visible;
 
 		// ズームバースタートとストップ.
 		if (m_visible)
