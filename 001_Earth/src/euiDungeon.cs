@@ -1997,6 +1997,17 @@ public class euiDungeon : euiScene {
 
         while (isConnect) yield return null;
 
+        if (!isSuccess)
+        {
+            SingletonMonoBehaviour<nguiMng>.instance.canTouch = true;
+
+            Earth.Dialog.Disp("ERROR_MULTI_0003", delegate(bool ok) {
+                Earth.UI.SceneMode = eUISceneMode.Party;
+                EndScene();
+            });
+            yield break;
+        }
+
         // -----------------------
 
         SingletonMonoBehaviour<nguiMng>.instance.canTouch = true;
