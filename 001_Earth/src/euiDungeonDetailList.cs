@@ -415,8 +415,8 @@ public class euiDungeonDetailList : euiScene
             item.dispSetting.dispNew = false;
             item.Load();
             item.UpdateIconPanel(Earth.Item.GetItemId(idList[i]));
-            // Icons are keyed by item id, so a repeated id in one list makes Add throw.
-            m_ItemIconList.Add(idList[i], item);
+            // Icons are keyed by slot index, so UpdateReward can read each slot's count.
+            m_ItemIconList.Add(i.ToString(), item);
         }
     }
     private bool isRewardItemIconLoaded
@@ -975,9 +975,10 @@ public class euiDungeonDetailList : euiScene
         uiUtil.SetLabelMsg(rewardInfo, "Gold/Unit Label", Earth.Item.GetUnitMsgID("ITMG0001"));
 
         int itemNum = 0;
-        foreach (var itemIcon in m_ItemIconList.Values)
+        foreach (var pair in m_ItemIconList)
         {
-            itemNum++;
+            var itemIcon = pair.Value;
+            itemNum = int.Parse(pair.Key);
             var itemData = SingletonMonoBehaviour<dbItem>.instance.Get(itemIcon.GetItemId);
             if (itemData != null)
             {
@@ -991,8 +992,8 @@ public class euiDungeonDetailList : euiScene
                     if (itemData.category == (int)eITEMCATEGORY.G)
                     {
                         itemIcon.dispSetting.dispCount = false;
-                        // itemNum is raised before use, so the first icon reads slot 1, which is
-                        // the first slot after Gold1.
+                        // itemNum is the icon's own slot index, so each icon reads its own slot
+                        // after Gold1.
                         itemIcon.dispSetting.countNum = numList[itemNum];
                     }
                     else
@@ -1025,6 +1026,10 @@ public class euiDungeonDetailList : euiScene
             SessionUtil.commTreasure comm = SessionUtil.JsonToExplorationCheckBossDrop(data);
 
             LoadRareItemIcon(Earth.Item.GetItemId(comm.itemId1));
+            if (m_RareItemIcon == null)
+            {
+                yield break;
+            }
             while (!isRareItemIconLoaded)
             {
                 yield return null;
