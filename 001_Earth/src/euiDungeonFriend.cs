@@ -209,6 +209,7 @@ public class euiDungeonFriend : euiScene
 			if ( IsMultiMode ) {
 				m_listPanel.SetTouchEnable(false);
 			}
+			m_MemberList.Clear();
 			SelectMemberList();
 
 			m_listPanel.Disp(false);
