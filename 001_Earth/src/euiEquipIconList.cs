@@ -1788,6 +1788,11 @@ public class euiEquipIconList : euiScene
 		{
 			return;
 		}
+		// OnDispInRemove calls this again with the kept state once the remove row comes into view.
+		if (disp && m_removeBtnTrans == null)
+		{
+			return;
+		}
 
         if (disp)
         {
