@@ -2843,7 +2843,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 		}
 		if (m_infoEquip.skillOrbIds[i] > 0) {
 			infoSkillOrb info = m_skillListBe[i];
-			if (info.exp < info.mExp.GetExp(info.GetLevelMax())) {
+			if (info != null && info.exp < info.mExp.GetExp(info.GetLevelMax())) {
 				return info.skillId;
 			}
 		}
@@ -2867,12 +2867,14 @@ public class euiEquipmentEvolution : euiBaseCommon
 				pData.id = info.initialSkillId;
 				pData.category = eSKILL_CATEGORY.ACTIVE;
 				pData.rank = info.initialSkillLevel;
+				m_slotData.Add(pData);
 			}
 			if (info.initialSkillLevel2 != 0) {
 				SLOT_DATA pData = new SLOT_DATA();
 				pData.id = info.initialSkillId2;
 				pData.category = eSKILL_CATEGORY.ACTIVE;
 				pData.rank = info.initialSkillLevel2;
+				m_slotData.Add(pData);
 			}
 		} else if (SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Is(m_evoId)) {
 			entityEquipmentWeapon info = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(m_evoId);
