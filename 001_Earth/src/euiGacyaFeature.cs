@@ -19,6 +19,7 @@ public class euiGacyaFeature : euiScene
 	/// </summary>
 	private IEnumerator m_UpdateCor;
 	private IEnumerator m_UpdateWaitCor;
+	private List<string> m_PendingIdList;
     
     public Transform cachedTransform{ get {return mTrans;} }
     
@@ -92,6 +93,11 @@ public class euiGacyaFeature : euiScene
 			{
 				m_DispWaitCor = DispWait();
 				CoroutineMng.Start(m_DispWaitCor);
+			}
+			if (m_PendingIdList != null && m_UpdateCor == null)
+			{
+				m_UpdateCor = UpdateRenderTexture(m_PendingIdList);
+				CoroutineMng.Start(m_UpdateCor);
 			}
 		}
 		else
@@ -257,6 +263,7 @@ public class euiGacyaFeature : euiScene
 	{
 		// The preview is scaled to zero while the old texture is destroyed and the new one
 		// renders, so no stale or blank frame is seen.
+		m_PendingIdList = idList;
 		CloseRenderTex();
 		
 		AvatarMng.instance.DestroyItemTexture();
@@ -299,6 +306,7 @@ public class euiGacyaFeature : euiScene
 
 		OpenRenderTex();
 
+		m_PendingIdList = null;
 		m_UpdateCor = null;
 	}
 
