@@ -156,11 +156,16 @@ public class euiGacyaTop : euiScene {
 		ChangeFeatureList();
 		if( m_FeatureCnt != 0 ) {
 			m_InfoUi.UpdateFutureInfo( m_FeatureIdx, m_FeatureCnt );
-			if( m_IsSetEquip ) {
-				// In set mode the first pages are the sets, so index 0 is always a set here.
+			if( m_IsSetEquip && m_FeatureIdx < m_InfoList[SelIdx].setList.Count ) {
+				// In set mode the first pages are the sets, then the single features.
 				var setId = m_SetList[m_FeatureIdx];
 				m_InfoUi.UpdateSetFutureInfo( setId, m_InfoList[SelIdx].setList[setId] );
 				m_FeatureUi.UpdateFutureInfo( m_InfoList[SelIdx].setList[setId] );
+			}
+			else if( m_IsSetEquip ) {
+				int singleIdx = m_FeatureIdx - m_InfoList[SelIdx].setList.Count;
+				m_InfoUi.UpdateSingleFutureInfo( m_FeatureList[singleIdx] );
+				m_FeatureUi.UpdateFutureInfo( m_FeatureList[singleIdx] );
 			}
 			else {
 				m_InfoUi.UpdateSingleFutureInfo( m_FeatureList[m_FeatureIdx] );
