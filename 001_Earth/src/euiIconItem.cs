@@ -3248,7 +3248,7 @@ public class euiIconItem : euiLayout
                     m_skillSlotCategory[i] = (eSKILL_CATEGORY)ew.skillCategory[i];
                     m_skillSlotRank[i] = ew.skillRank[i];
                 }
-                if (ew.skillCategory[i] != 0 && ew.skillCategory[i] != (int)eBATTLE_SKILL_CATEGORY.SPEC_BONUS_START)
+                else if (ew.skillCategory[i] != 0 && ew.skillCategory[i] != (int)eBATTLE_SKILL_CATEGORY.SPEC_BONUS_START)
                 {
                     m_skillSlotCount++;
                     m_skillSlotCategory[i] = (eSKILL_CATEGORY)ew.skillCategory[i];
