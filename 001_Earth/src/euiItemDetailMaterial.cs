@@ -282,7 +282,7 @@ public class euiItemDetailMaterial : euiScene
 		for (int i = 0; i < id.Length; i++)
 		{
 			m_entRecipe= SingletonMonoBehaviour<dbRecipe>.instance.GetRecipeFromProductId(id[i], m_parent.m_itemId);
-			if(m_entRecipe==null)
+			if(m_entRecipe==null && i == id.Length - 1)
 			{
 				// Falls back to the accessory plant with "_01" added to the item id; e.g. item "X"
 				// is looked up as "X_01".
