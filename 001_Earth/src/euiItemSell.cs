@@ -101,6 +101,8 @@ public class euiItemSell : euiBaseCommon
 
 	private euiLadelFadeAnimControler m_pointFadeControler;
 
+	private Transform m_warningLayoutWin;
+
 	private eITEMCATEGORY[] cateList = new eITEMCATEGORY[]
 	{
 		eITEMCATEGORY.ALL,
@@ -956,13 +958,17 @@ public class euiItemSell : euiBaseCommon
 			Transform transform5 = transform4.FindChild("Have_Info");
 			uiUtil.SetLocalPositionY(transform5, (float)((!flag3) ? -120 : -230));
 			// The trade point row is a copy of the gold row, placed below it and relabelled.
-			GameObject gameObject = Object.Instantiate(transform5.gameObject) as GameObject;
-			Transform transform6 = gameObject.transform;
+			Transform transform6 = transform5.parent.FindChild("Have_Info_TradePoint");
+			if (transform6 == null)
+			{
+				GameObject gameObject = Object.Instantiate(transform5.gameObject) as GameObject;
+				transform6 = gameObject.transform;
+				uiUtil.SetParent(transform6, transform5.parent);
+				gameObject.name = "Have_Info_TradePoint";
+			}
 			Transform transform7 = transform6.FindChild("Have_Label");
 			Transform transform8 = transform6.FindChild("Num_Label");
 			Transform transform9 = transform6.FindChild("Static_Label");
-			uiUtil.SetParent(transform6, transform5.parent);
-			gameObject.name = "Have_Info_TradePoint";
 			uiUtil.SetLocalPositionY(transform6, (float)((!flag3) ? -178 : -288));
 			uiUtil.SetLabelMsg(transform9, "SYS_SELL_TRADE_POINT_TITLE");
 			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num3);
@@ -1243,10 +1249,14 @@ public class euiItemSell : euiBaseCommon
 
 	private Transform CloneGameObject(Transform obj, string AddName, float x, float y)
 	{
-		GameObject gameObject = Object.Instantiate(obj.gameObject) as GameObject;
-		Transform transform = gameObject.transform;
-		uiUtil.SetParent(transform, obj.parent);
-		gameObject.name = obj.name + AddName;
+		Transform transform = obj.parent.FindChild(obj.name + AddName);
+		if (transform == null)
+		{
+			GameObject gameObject = Object.Instantiate(obj.gameObject) as GameObject;
+			transform = gameObject.transform;
+			uiUtil.SetParent(transform, obj.parent);
+			gameObject.name = obj.name + AddName;
+		}
 		transform.localPosition = new Vector3(x, y);
 		return transform;
 	}
@@ -1296,14 +1306,18 @@ public class euiItemSell : euiBaseCommon
 				Transform transform6 = this.GetTransform("popupWarning1WinIn");
 				float num3 = -num;
 				float num4 = num2;
-				this.AddPosY(transform3, num4);
-				this.AddPosY(transform4, num3 + 10f);
-				this.AddPosY(transform, num3 + 35f);
-				this.AddPosY(transform2, num3 + 35f);
-				this.AddPosY(transform5, num3 / 2f + 25f);
-				this.AddPosY(transform6, num3 / 2f + 25f);
-				this.AddSpriteHeight(transform5, (int)num);
-				this.AddSpriteHeight(transform6, (int)num);
+				if (transform5 != this.m_warningLayoutWin)
+				{
+					this.AddPosY(transform3, num4);
+					this.AddPosY(transform4, num3 + 10f);
+					this.AddPosY(transform, num3 + 35f);
+					this.AddPosY(transform2, num3 + 35f);
+					this.AddPosY(transform5, num3 / 2f + 25f);
+					this.AddPosY(transform6, num3 / 2f + 25f);
+					this.AddSpriteHeight(transform5, (int)num);
+					this.AddSpriteHeight(transform6, (int)num);
+					this.m_warningLayoutWin = transform5;
+				}
 			}
 			this.SetMsg("popupWarning1Text1", text);
 			this.SetMsg("popupWarning1Text2", key);
