@@ -243,10 +243,9 @@ public class euiItemSellPopup : euiBaseCommon
         m_go_Popup2 = base_obj.m_go;
         m_go_Popup2.SetActive(false);
 
-        // This looks up children of the first popup, so it relies on AB_ALCHEMY_POPUP being set up
-        // before this one; if m_go_Popup is still null here this throws.
-        Transform tr_base_1 = m_go_Popup.transform.FindChild("Popup_Select");
-        Transform tr_base_2 = m_go_Popup.transform.FindChild("Popup_TrainConfirm");
+        // This looks up children of this popup only, so it does not depend on the load order.
+        Transform tr_base_1 = m_go_Popup2.transform.FindChild("Popup_Select");
+        Transform tr_base_2 = m_go_Popup2.transform.FindChild("Popup_TrainConfirm");
         if(tr_base_1 != null) 
         {
             Destroy(tr_base_1.gameObject);
