@@ -376,7 +376,11 @@ public class euiItemSort : euiScene
         rareBtn.spr2.gameObject.transform.localScale = Vector3.one * 1;
         rareBtn.spr2.SetDimensions(136, 168);
         euiLayoutBase.FindComponent<BoxCollider>(rareBtn.spr2.transform, null).size = Vector3.one * 126;
-        var itemSort = rareBtn.spr2.gameObject.AddComponent<ItemSortBTN>(); ;
+        var itemSort = rareBtn.spr2.gameObject.GetComponent<ItemSortBTN>();
+        if (itemSort == null)
+        {
+            itemSort = rareBtn.spr2.gameObject.AddComponent<ItemSortBTN>();
+        }
         itemSort.num = nowNum - 1;
         itemSort.on = true;
         euiButton.AddTouchEvent(rareBtn.spr2.gameObject, TouchRankBtn2);
