@@ -192,7 +192,7 @@ public partial class euiListTable : euiListTableInterface {
 						m_itemGroups.Insert( i, result );
 
 						result = new euiListItemGroup();
-						result.goid  = goid;
+						result.goid  = item.goid;
 						result.count = item.count - ( n-index+1 );
 						m_itemGroups.Insert( i, result );
 						item.count -= result.count;
@@ -459,7 +459,7 @@ public partial class euiListTable : euiListTableInterface {
 					break;
 					
 				default:
-					amount = -b.center.x - num / 2f;
+					amount = b.center.x - num / 2f;
 					break;
 				}
 				
@@ -492,7 +492,7 @@ public partial class euiListTable : euiListTableInterface {
 
 			case eNguiListAddPos.TopLeft 	: 
 			case eNguiListAddPos.BottomLeft : 
-				pos.x = -offsetX - b.extents.x + b.center.x;
+				pos.x = -offsetX - b.extents.x - b.center.x;
 				if ( b != bRow ) {
 					pos.x -= b.min.x - bRow.min.x;
 				}
