@@ -653,11 +653,12 @@ public class euiLoginIconItem : euiLayout
 
 	private void UnloadIconSprites()
 	{
-		// The flag is not cleared here, so Load after Unload does not queue the sprites again.
+		// The flag is cleared here, so Load after Unload queues the sprites again.
 		if (!isLoadStartIconSprite)
 		{
 			return;
 		}
+		isLoadStartIconSprite = false;
 		foreach (string name in SpriteNames)
 		{
 			UnloadSprite(name);
