@@ -80,12 +80,13 @@ public class euiLoginRewardItem : euiLayout
 
 
 	/// <summary>
-	/// This overload drops the data when not loaded; the other overload keeps it.
+	/// Like the other overload, this keeps the data when not loaded.
 	/// </summary>
 	public void Initialize( string itemId, int num, int day, bool bStamp, bool visibleCount, bool setLoginBG = false)
 	{
 		if (!isLoaded)
 		{
+			this.rewardData = new LoginReward(itemId, num, day, bStamp);
 			return;
 		}
 
