@@ -65,11 +65,11 @@ public class euiMapObjGradeUp : euiBaseCommon {
 		// requested per remaining grade; with 4 grades, 3 panels load.
 		for(int i = 0; i < entity_list.Count - 1; ++i) {
 			StartCoroutine(EntryObject(new BaseObject(), AB_LIST_ITEM));
-			if(!string.IsNullOrEmpty(entity_list[i].itemId)) {
-				Instances.EntryLoadSprite(entity_list[i].itemId, 10);
+			if(!string.IsNullOrEmpty(entity_list[i + 1].itemId)) {
+				Instances.EntryLoadSprite(entity_list[i + 1].itemId, 10);
 			}
-			if(!string.IsNullOrEmpty(entity_list[i].rareItemId)) {
-				Instances.EntryLoadSprite(entity_list[i].rareItemId, 10);
+			if(!string.IsNullOrEmpty(entity_list[i + 1].rareItemId)) {
+				Instances.EntryLoadSprite(entity_list[i + 1].rareItemId, 10);
 			}
 		}
 		//
