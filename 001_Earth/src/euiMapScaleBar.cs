@@ -570,7 +570,7 @@ public class euiMapScaleBar : euiScene
 							// 下にスワイプで200->240に回したとき→下にスワイプで40回したときの値
 							if( pitchButton_pressRot < ADDROT_MAX && nowCamRot > 360.0f - ADDROT_MAX )
 							{
-								tempRot = 360.0f - ( pitchButton_pressRot - tempRot );
+								tempRot = 360.0f + ( pitchButton_pressRot + tempRot );
 							}
 							else if( pitchButton_pressRot > 360.0f - ADDROT_MAX && nowCamRot < ADDROT_MAX )
 							{
