@@ -124,7 +124,7 @@ public class euiMultiModel : euiScene
 		// Puts the avatars back into field mode before the lobby camera goes off.
 		AvatarMng.instance.ChangeDispMode( AvatarModel.DispMode.Field );
 
-		m_ModelCtrl.CameraDeactivate();
+		if( m_ModelCtrl != null ) m_ModelCtrl.CameraDeactivate();
 	}
 
 	private void Load()
@@ -133,6 +133,7 @@ public class euiMultiModel : euiScene
 
 	private void Unload()
 	{
+		if( m_ModelCtrl == null ) return;
 		// Restores the default background before unloading, so the controller is left in its usual
 		// state for whoever uses it next.
 		m_ModelCtrl.UnloadBackground();
