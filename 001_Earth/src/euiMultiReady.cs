@@ -219,6 +219,7 @@ public class euiMultiReady : euiScene {
           if ( null != member ) {
             // m_memberList is still null when the first slot is filled by an NPC, for example with
             // zero players.
+            if ( null != m_memberList )
             foreach ( entityMember m in m_memberList ) {
               if ( member.characterId == m.characterId ) {
                 m_npc++;
