@@ -57,7 +57,9 @@ public class euiMultiStampSetting : euiScene {
 		// The saved list must hold exactly m_pageMax * 8 IDs (3 pages of 8 = 24); any other count
 		// counts as changed, so the list is sent even if the player swapped nothing.
 		List<string> stampIdList = SingletonMonoBehaviour<dbEmotionalStampMast>.instance.emotionalStamp;
-		if (stampIdList.Count != m_pageMax * 8) {
+		if (!this.isInit) {
+			// InitStamp never ran, so nothing was edited and nothing is saved.
+		} else if (stampIdList.Count != m_pageMax * 8) {
 			isSame = false;
 		} else {
 			for (int i = 0; i < stampIdList.Count; i++) {
