@@ -301,9 +301,9 @@ public class euiMultiStampWindow : euiScene {
 				m_stampIdList.Add(itemId);
 			}
 		}else{
-			// This is the shared saved list itself, so the Clear below also empties the stored
-			// customization.
-			m_stampIdList = SingletonMonoBehaviour<dbEmotionalStampMast>.instance.emotionalStamp;
+			// This is a copy of the shared saved list, so the Clear below leaves the stored
+			// customization intact.
+			m_stampIdList = new List<string>(SingletonMonoBehaviour<dbEmotionalStampMast>.instance.emotionalStamp);
 			//!< @brief カスタマイズスタンプがない場合は持っているスタンプアイテムを全て表示する
 			if (m_stampIdList.Count != m_pageMax * 8) {
 				// 現在セットできているスタンプのIDリストを作成
@@ -312,9 +312,8 @@ public class euiMultiStampWindow : euiScene {
 					return;
 				}
 				m_stampIdList.Clear();
-				// This reads the first 32 owned stamps (4 pages of 8) by index, so fewer owned
-				// stamps throws.
-				for (int i = 0; i < m_pageMax * 8; i++) {
+				// This reads up to the first 32 owned stamps (4 pages of 8) by index.
+				for (int i = 0; i < m_pageMax * 8 && i < haveStamp.Count; i++) {
 					entityEmotionalStampMast item = haveStamp[i];
 					m_stampIdList.Add(item.id);
 				}
