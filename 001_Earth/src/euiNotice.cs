@@ -193,8 +193,8 @@ public class euiNotice : euiScene
                 if (SingletonMonoBehaviour<SessionMng>.instance.persistentData.nondispAttention.TryGetValue(info.infoId.ToString(), out unixTime)) {
                     DateTime saveTime = EarthUtil.FromUnixTime(unixTime);
                     // A notice dismissed earlier counts as dismissed today when the saved time has
-                    // the same day of month and month as now.
-                    if (nowDt.Day == saveTime.Day && nowDt.Month == saveTime.Month) {
+                    // the same date as now.
+                    if (nowDt.Day == saveTime.Day && nowDt.Month == saveTime.Month && nowDt.Year == saveTime.Year) {
                         continue;
                     }
                 }
@@ -225,7 +225,7 @@ public class euiNotice : euiScene
             DateTime nowDt  = EarthUtil.NowDateTime();
             long    unixTime= SingletonMonoBehaviour<SessionMng>.instance.persistentData.nondispNoticeList;
             DateTime saveTime = EarthUtil.FromUnixTime(unixTime);
-            if (nowDt.Day == saveTime.Day && nowDt.Month == saveTime.Month) {
+            if (nowDt.Day == saveTime.Day && nowDt.Month == saveTime.Month && nowDt.Year == saveTime.Year) {
                 EndScene();
                 yield break;
             }
