@@ -121,9 +121,9 @@ public class euiNoticeDetail : euiScene
 			{
 				yield return null;
 			}
-			// A handled response sets NONE without filling m_NoticeDetail, so it passes this check
-			// with the detail still null.
-			if (!isSuccess)
+			// A handled response sets NONE without filling m_NoticeDetail, so the detail is checked
+			// for null as well.
+			if (!isSuccess || m_NoticeDetail == null)
 			{
 				EndScene();
 				yield break;
