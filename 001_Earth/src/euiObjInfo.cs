@@ -376,7 +376,7 @@ public class euiObjInfo : euiScene
         {
             objType = nguiInfoWinData.ObjType.ObjModel,
             startPos = start,
-            goalPos = obj.pos,
+            goalPos = vector,
             objId = objectId
         };
 
