@@ -836,7 +836,12 @@ public sealed class euiPartyEquipMainUI : euiLayout, ICheckViewType
 				return false;
 			}
 
-			if (homeSelectWeaponSkillInfoUI != null && !homeStatusInfoUI.isLoaded)
+			if (homeStatusInfoUI != null && !homeStatusInfoUI.isLoaded)
+			{
+				return false;
+			}
+
+			if (homeSelectWeaponSkillInfoUI != null && !homeSelectWeaponSkillInfoUI.isLoaded)
 			{
 				return false;
 			}
@@ -1289,7 +1294,7 @@ public sealed class euiPartyEquipMainUI : euiLayout, ICheckViewType
 		bool valid;
 		valid = visible && !ignoreButtonList.Contains(Button.Equip);
 		updateButtonState(currentEquipButtonMode, valid);
-		valid = visible && !ignoreButtonList.Contains(Button.DressUp);
+		valid = visible && !ignoreButtonList.Contains(currentEquipButtonMode);
 		updateButtonState(currentEquipButtonMode, valid);
 		valid = visible && !ignoreButtonList.Contains(Button.Back);
 		uiUtil.SetActive(backButtonTrans, valid);
@@ -1729,9 +1734,9 @@ public sealed class euiPartyEquipMainUI : euiLayout, ICheckViewType
 
 			// Children go back to the screen root before the panel is destroyed, so moved
 			// backgrounds are not destroyed with it.
-			foreach (Transform trans in profile3DPanelTrans)
+			for (int i = profile3DPanelTrans.childCount - 1; i >= 0; i--)
 			{
-				uiUtil.SetParent(trans as Transform, uiRoot);
+				uiUtil.SetParent(profile3DPanelTrans.GetChild(i), uiRoot);
 			}
 
 			SystemUtil.Destroy(before3DPanel.gameObject, false);
