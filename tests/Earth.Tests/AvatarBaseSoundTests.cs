@@ -102,14 +102,16 @@ namespace Earth.Tests
 		}
 
 		[Fact]
-		public void SoundMngSwitchesBGMBySceneAndAppliesTheVolumeSetting()
+		public void SoundMngSwitchesBGMBySceneAppliesTheVolumeSettingAndMutesOnlyTheKindAsked()
 		{
 			TestData.WritePersistent("dbm/cacheSound", TestData.Table(
 				new object[] { "filename", "bgm/title.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 0.8f, "includeApp", 1 },
-				new object[] { "filename", "bgm/earth.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 1f, "includeApp", 1 }));
+				new object[] { "filename", "bgm/earth.scd", "valid", 1, "kind", (int)eSOUNDKIND.BGM, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 1f, "includeApp", 1 },
+				new object[] { "filename", "se/ok.scd", "valid", 1, "kind", (int)eSOUNDKIND.SE, "loadType", (int)eSOUNDLOADTYPE.STREAM, "volume", 0.8f, "includeApp", 1 }));
 			TestData.WritePersistent("dbm/cacheSoundId", TestData.Table(
 				new object[] { "soundId", "bgmTITLE", "valid", 1, "play", 1, "filename", "bgm/title.scd" },
-				new object[] { "soundId", "bgmEARTH", "valid", 1, "play", 1, "filename", "bgm/earth.scd" }));
+				new object[] { "soundId", "bgmEARTH", "valid", 1, "play", 1, "filename", "bgm/earth.scd" },
+				new object[] { "soundId", "seOK", "valid", 1, "play", 1, "filename", "se/ok.scd" }));
 			TestData.WritePersistent("dbm/cacheSoundRegist", TestData.Table(
 				new object[] { "id", "1", "valid", 1, "soundId", "bgmTITLE" }));
 			// Reading a table wakes the file map, which reads the hidden module: without it the game quits two seconds
@@ -146,6 +148,14 @@ namespace Earth.Tests
 			sound.BGMVolume = 51 / 255f;
 			Assert.Equal(0.2f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(earthId), 3);
 			Assert.Equal(0.16f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(titleId), 3);
+
+			// The opening mission mutes the BGM kind only (SubEvent): a sound effect played then still sounds at
+			// master 1 x SE 0.5 x its own 0.8.
+			sound.Mute(eSOUNDKIND.BGM, false);
+			sound.PlaySE("seOK");
+			EngineLoop.Run(5);
+			Assert.Equal(0f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(earthId), 3);
+			Assert.Equal(0.4f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(sound.audioDict["seOK"].GetLatestSoundID()), 3);
 		}
 
 		// The equipment master: a sword, a shield, and armour whose mail names a set for the lower body.
