@@ -395,5 +395,19 @@ namespace Earth.Tests
 				Assert.Equal(0, SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0002"));
 			}
 		}
+
+		[Fact]
+		public void NoticeDetailEndsWhenTheServerHandlesTheRequestWithADialog()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				// The server answers the detail with a status the game handles by showing a dialog, as for a withdrawn notice.
+				server.Reply("{\"handling\":1}");
+				Earth.NoticeUI.NoticeDetail.Disp(101, euiNoticeDetail.eDispMode.NORMAL);
+
+				Assert.True(RunUntil(() => server.Requests.Count == 1 && nguiMng.instance.GetScene<euiNoticeDetail>() == null));
+			}
+		}
 	}
 }
