@@ -409,5 +409,26 @@ namespace Earth.Tests
 				Assert.True(RunUntil(() => server.Requests.Count == 1 && nguiMng.instance.GetScene<euiNoticeDetail>() == null));
 			}
 		}
+
+		[Fact]
+		public void StampWindowOfAMultiBattleShowsThePlayersFewStamps()
+		{
+			LoadScene();
+			// The player owns two stamps and has saved no favourites, so the two become the favourites.
+			dbEmotionalStampMast stamps = SingletonMonoBehaviour<dbEmotionalStampMast>.instance;
+			stamps.Add(new entityEmotionalStampMast { id = "ITMP00001" });
+			stamps.Add(new entityEmotionalStampMast { id = "ITMP00002" });
+			stamps.Registers(new List<string> { "ITMP00001", "ITMP00002" });
+			stamps.UpdateFavorite(null);
+
+			// The stamp button of the battle opens the window as euiBattleMultiSwitch does.
+			euiMultiStampWindow window = nguiMng.instance.AddScene<euiMultiStampWindow>();
+			window.m_mode = euiMultiStampWindow.eMode.Stamp;
+			window.m_pageMax = 3;
+			window.StartScene();
+
+			Assert.True(RunUntil(() => window.isInit));
+			Assert.Equal(new List<string> { "ITMP00001", "ITMP00002" }, window.m_stampIdList);
+		}
 	}
 }
