@@ -201,10 +201,7 @@ namespace Earth.BattleUI.View
 		
 		protected override void OnDispose()
 		{
-			if(this.coroutineRunner != null)
-			{
-				this.coroutineRunner.DoFinalize();
-			}
+			this.coroutineRunner.DoFinalize();
 			this.coroutineRunner = null;
 		}
 
