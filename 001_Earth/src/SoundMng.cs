@@ -423,6 +423,8 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
         if(unit.IsJingle() == true)
         {
             this.SubJingleRefCnt();
+
+            // ジングル再生が終わったらnowPlayingJingleをリセット
             if(this.IsJingle(true) == false)
             {
                 this.nowPlayingJingle = false;
@@ -654,16 +656,7 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
                 this.tempDictUnitRemoveList.Add(it.Current.Key);
 
                 // ジングルならリファレンスのカウントをデクリメント
-                if(it.Current.Value.IsJingle() == true)
-                {
-                    this.SubJingleRefCnt();
-
-                    // ジングル再生が終わったらnowPlayingJingleをリセット
-                    if(this.IsJingle(true) == false)
-                    {
-                        this.nowPlayingJingle = false;
-                    }
-                }
+                this.ReleaseJingleRef(it.Current.Value);
 
                 //実質解放処理
                 it.Current.Value.Destroy();
