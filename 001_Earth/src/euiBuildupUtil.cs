@@ -1783,13 +1783,18 @@ public class euiBuildupUtil{
 			DispOffSkillList();
 		}
 		
-		// 防具タブが押された際の処理（イベント用）
-		private void OnTouchTab_Protector(GameObject obj){
+		// 防具タブを選択状態にする
+		private void SelectProtectorTab(){
 			uiUtil.SetActive(m_anim_TabWeapon,	false);
 			uiUtil.SetActive(m_anim_TabProtector,	true);
 			uiUtil.SetActive(m_anim_TabSkill,		false);
 			m_isWeapon = false;
 			m_isSkill = false;
+		}
+		
+		// 防具タブが押された際の処理（イベント用）
+		private void OnTouchTab_Protector(GameObject obj){
+			SelectProtectorTab();
 			PlayTabAnimEquip(m_oldSubTabE);
 			DispEquipList(m_oldSubTabE);
 			DispOffSkillList();
@@ -1797,11 +1802,7 @@ public class euiBuildupUtil{
 		
 		// サブタブの4番目（ヘルム）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab4(GameObject obj){
-			uiUtil.SetActive(m_anim_TabWeapon,	false);
-			uiUtil.SetActive(m_anim_TabProtector,	true);
-			uiUtil.SetActive(m_anim_TabSkill,		false);
-			m_isWeapon = false;
-			m_isSkill = false;
+			SelectProtectorTab();
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.FACE_MASK);
@@ -1810,11 +1811,7 @@ public class euiBuildupUtil{
 		}
 		// サブタブの1番目（防具）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab1(GameObject obj){
-			uiUtil.SetActive(m_anim_TabWeapon,	false);
-			uiUtil.SetActive(m_anim_TabProtector,	true);
-			uiUtil.SetActive(m_anim_TabSkill,		false);
-			m_isWeapon = false;
-			m_isSkill = false;
+			SelectProtectorTab();
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.ARMOR);
@@ -1823,11 +1820,7 @@ public class euiBuildupUtil{
 		}
 		// サブタブの2番目（籠手）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab2(GameObject obj){
-			uiUtil.SetActive(m_anim_TabWeapon,	false);
-			uiUtil.SetActive(m_anim_TabProtector,	true);
-			uiUtil.SetActive(m_anim_TabSkill,		false);
-			m_isWeapon = false;
-			m_isSkill = false;
+			SelectProtectorTab();
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.GAUNTLET);
@@ -1836,11 +1829,7 @@ public class euiBuildupUtil{
 		}
 		// サブタブの3番目（具足）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab3(GameObject obj){
-			uiUtil.SetActive(m_anim_TabWeapon,	false);
-			uiUtil.SetActive(m_anim_TabProtector,	true);
-			uiUtil.SetActive(m_anim_TabSkill,		false);
-			m_isWeapon = false;
-			m_isSkill = false;
+			SelectProtectorTab();
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.BOOTS);
@@ -1849,11 +1838,7 @@ public class euiBuildupUtil{
 		}
 		// サブタブの5番目（アクセサリー）が押された際の処理（イベント用）
 		private void OnTouchTab_ProtectorTab5(GameObject obj){
-			uiUtil.SetActive(m_anim_TabWeapon,	false);
-			uiUtil.SetActive(m_anim_TabProtector,	true);
-			uiUtil.SetActive(m_anim_TabSkill,		false);
-			m_isWeapon = false;
-			m_isSkill = false;
+			SelectProtectorTab();
 			uiUtil.PlayAnim(m_anim_TabWP, "tab2");
 			uiUtil.PlayAnim(m_anim_TabWP, m_tabAnimName[1]);
 			PlayTabAnimEquip(eEQUIPMENT_PART.ACCESSORY);
