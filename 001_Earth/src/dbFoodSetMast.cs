@@ -196,6 +196,7 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			{
 				continue;
 			}
+			// A set outside its start and end window cannot match.
 			if (nowUnixTime < lm.startDt || lm.endDt < nowUnixTime)
 			{
 				continue;
@@ -209,17 +210,6 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			// matches, condCnt becomes 2.
 			for (int j = 1; j < num; j++)
 			{
-				// A set outside its start and end window never advances condCnt; such sets are
-				// already skipped before this loop.
-				if (nowUnixTime < lm.startDt)
-				{
-					continue;
-				}
-				if (lm.endDt < nowUnixTime)
-				{
-					continue;
-				}
-
 				if(condCnt < ids && list[j] == lm.foodId[condCnt])
 				{
 					++condCnt;
