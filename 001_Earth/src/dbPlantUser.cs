@@ -437,12 +437,10 @@ public class dbPlantUser : dbTemplate<dbPlantUser, entityPlantUser, dummy_mast_r
 		entityRank myrank_data = SingletonMonoBehaviour<dbUser>.instance.GetRank();
 		int basesize = (myrank_data != null) ? myrank_data.basesize : 1;
 		bool isFirstGrowth = IsFirstGrowth();
-		bool isAnzuFlag    = false;
 
 		if(SingletonMonoBehaviour<dbUser>.instance.userFlags.Get(30) == true)
 		{
 			basesize--;
-			isAnzuFlag = true;
 		}
 
 		int maxCount = ids.Length;
