@@ -451,7 +451,7 @@ public class euiPartyTop : euiScene
                     isClosedLoginUI = true;
                 });
                 // シーン終了までは、待機する.
-                while( isClosedLoginUI ) yield return null;
+                while( !isClosedLoginUI ) yield return null;
 
                 // ログインボーナスが終了したら、値を消す.
                 euiSceneMng.instance.LoginApiInfoList = null;
@@ -505,7 +505,9 @@ public class euiPartyTop : euiScene
 
 		// Unload and release of the controller come before UnloadUI. After this, any callback that
 		// reaches modelController would see null.
-		this.modelController.Unload();
+		if( this.modelController != null ){
+			this.modelController.Unload();
+		}
 		this.modelController = null;
 
 		this.UnloadUI();
