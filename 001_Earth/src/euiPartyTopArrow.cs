@@ -70,7 +70,8 @@ public class euiPartyTopArrow : euiLayout
             return;
         }
 
-        m_visible = false;
+        m_visible = visible;
+        uiUtil.SetActive(charaSelArrowUI, visible);
     }
 
     public override void Unload()
