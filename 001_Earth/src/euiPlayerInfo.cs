@@ -109,10 +109,9 @@ public class euiPlayerInfo : euiScene {
 			playerInfoListUI.mainUI = this;
 			playerInfoListUI.StartScene();
 		}
-		while (playerInfoListUI != null && !playerInfoListUI.isInit)
+		while ((object)playerInfoListUI != null && !playerInfoListUI.isInit)
 		{
-			// Never true, since the loop condition already needs the list to be non-null; a list
-			// that becomes null only ends the loop.
+			// True when the list scene was destroyed after it was added.
 			if (playerInfoListUI == null)
 			{
 				// プレイヤー情報表示の読み込みが中断されていたら、
