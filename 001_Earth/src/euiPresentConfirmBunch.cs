@@ -156,9 +156,9 @@ public class euiPresentConfirmBunch : euiScene
 			yield return null;
 		}
 
-		// Must run before the labels are filled; the labels are built only from m_DispList. Every
-		// call adds counts to the existing totals, so showing the popup a second time doubles
-		// them.
+		// Must run before the labels are filled; the labels are built only from m_DispList. The
+		// list is emptied first so each showing starts from fresh totals.
+		m_DispList.Clear();
 		PickupViewData();
 
 		// プレゼント受取メッセージ作成.
