@@ -16,6 +16,8 @@ public class euiPresentConfirmList : euiScene
 	private nguiListPanel m_listPanel;
 	// 表示待ちコルーチン.
 	private System.Collections.IEnumerator m_DispWaitCor;
+	// テキストをリストへ追加済みか.
+	private bool m_isTextAdded;
 #endregion
 
 
@@ -127,9 +129,12 @@ public class euiPresentConfirmList : euiScene
 			// The single item's area fits inside the list's clip range (470 by 210 around y=-83),
 			// with the centre offset to match.
 			UnityEngine.Bounds area = new UnityEngine.Bounds(new UnityEngine.Vector3(0, -80), new UnityEngine.Vector3(470, 200));
-			// Each show adds the text object to the list again and does not clear the previous
-			// entry.
-			m_listPanel.Add(m_TextUi.gameObject, area, 0);
+			// The text object is added to the list only on the first show.
+			if (!m_isTextAdded)
+			{
+				m_listPanel.Add(m_TextUi.gameObject, area, 0);
+				m_isTextAdded = true;
+			}
 
 			// Body is set before the object joins the list, so the first frame already has the
 			// final text.
@@ -228,6 +233,7 @@ public class euiPresentConfirmList : euiScene
 
 		// 初期リストを作成.
 		m_listPanel = Earth.ListUI.Create("PresentConfirmList", transform, info);
+		m_isTextAdded = false;
 
 		// 当たり判定無しにしておく.
 		m_listPanel.colliderDepth = 0;
