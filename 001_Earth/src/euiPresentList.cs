@@ -123,6 +123,7 @@ public class euiPresentList : euiScene
             {
                 if (m_listPanel != null)
                 {
+                    m_listPanel.RemoveAll();
                     AddPresentPanel();
                     m_listPanel.Disp();
                     m_listPanel.Reposition(); // Listの再配置
