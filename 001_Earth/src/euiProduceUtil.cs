@@ -372,7 +372,7 @@ public class euiProduceUtil
 				setIdx		= i-startIndex;
 				// The update callback fires only when a list is actually shown, not for lists
 				// being hidden.
-				if(i == (int)cate)
+				if(i == (int)cate && cate < dbRecipe.CATEGORY.MAX)
 				{
 					m_iconListItem[setIdx].Disp();
 					m_iconListItemNow	= m_iconListItem[setIdx];
