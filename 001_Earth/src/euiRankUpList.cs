@@ -259,6 +259,14 @@ public class euiRankUpList : euiScene {
             ListPanelCreate();
             yield return null;  // reposition
         }
+        if (m_icons != null) {
+            for (int i = 0; i < m_icons.Count; i++) {
+                if (m_icons[i] != null && m_icons[i].obj != null) {
+                    GameObject.Destroy(m_icons[i].obj);
+                }
+            }
+            m_icons.Clear();
+        }
         LoadRankUpObj();
         InitRankUpObj();
 
