@@ -972,8 +972,9 @@ public class euiScatterEffect : euiScene
 				rp.boArr[nowCount].del   = desc.callbackBullet;
 
 				// The particle is built by the one-particle helper system and copied into the
-				// shared cache at the claimed slot, so each bullet owns exactly one cache entry.
-				targetPS.pCache[rp.boArr[nowCount].index] = targetPS.SpawnOneParticle(desc.srcPos);
+				// shared cache at the claimed slot, so each bullet with a slot owns exactly one cache entry.
+				if(index.output >= 0)
+					targetPS.pCache[rp.boArr[nowCount].index] = targetPS.SpawnOneParticle(desc.srcPos);
 				++nowCount;
 				if(nowCount >= num)
 				{
