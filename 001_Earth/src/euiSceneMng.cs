@@ -1610,6 +1610,7 @@ public class euiSceneMng : SingletonMonoBehaviour<euiSceneMng> {
 		// The dictionary is created before the request, so repeated calls during the request do
 		// not send it again.
 		m_PresentList = new Dictionary<long, commPresentInfo> ();
+		Dictionary<long, commPresentInfo> presentList = m_PresentList;
 		SingletonMonoBehaviour<SessionMng>.instance.PresentGetList (new CBCommData ((CommData data) => {
 			if (data.IsSuccess () == true) {
 				List<commPresentInfo> presents = SessionUtil.JsonToPresentGetList (data);
@@ -1623,7 +1624,7 @@ public class euiSceneMng : SingletonMonoBehaviour<euiSceneMng> {
 						comm.body = comm.body.Replace( "%itemCnt%" , comm.cnt.ToString () + SingletonMonoBehaviour<msgMng>.instance.GetMsg (Earth.Item.GetUnitMsgID(itemId) ));
 					}
 					// Add throws if the reply contains the same id twice.
-					m_PresentList.Add (comm.id, comm);
+					presentList.Add (comm.id, comm);
 				});
 			}
 			if(onEndAction != null) onEndAction(data.IsSuccess());
@@ -1648,6 +1649,7 @@ public class euiSceneMng : SingletonMonoBehaviour<euiSceneMng> {
 		}
 		
 		m_HistoryList = new Dictionary<long, commPresentInfo> ();
+		Dictionary<long, commPresentInfo> historyList = m_HistoryList;
 		SingletonMonoBehaviour<SessionMng>.instance.PresentGetHistoryList (new CBCommData ((CommData data) => {
 			if (data.IsSuccess () == true) {
 				List<commPresentInfo> presents = SessionUtil.JsonToPresentGetList (data);
@@ -1660,7 +1662,7 @@ public class euiSceneMng : SingletonMonoBehaviour<euiSceneMng> {
 						comm.body = comm.body.Replace( "%itemName%" , itemName );
 						comm.body = comm.body.Replace( "%itemCnt%" , comm.cnt.ToString () + SingletonMonoBehaviour<msgMng>.instance.GetMsg (Earth.Item.GetUnitMsgID(itemId) ));
 					}
-					m_HistoryList.Add (comm.id, comm);
+					historyList.Add (comm.id, comm);
 				});
 			}
 			if(onEndAction != null) onEndAction(data.IsSuccess());
