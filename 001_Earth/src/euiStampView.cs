@@ -13,7 +13,7 @@ public class euiStampView : euiScene
 		public string _stampId;
 		public bool _cursor;
 		public string _labelText;
-		public StampData (string stampId, bool cursor, string labelText) {
+		public StampData (string stampId, bool cursor, string labelText) : this() {
 			this.stampId = stampId;
 			this.cursor = cursor;
 			this.labelText = labelText;
@@ -327,8 +327,8 @@ public class euiStampView : euiScene
 	}
 
 	/// <summary>
-	/// Fills one table with 8 stamp panels. Page index 1, slot 3 reads stamp 1 * 8 + 3 = 11, so
-	/// m_stampList and m_stampData must hold an entry for every slot on the page.
+	/// Fills one table with 8 stamp panels. Page index 1, slot 3 reads stamp 1 * 8 + 3 = 11; a
+	/// slot past the end of m_stampList is hidden, so the last page may be partly filled.
 	/// </summary>
 	void SetListItem(Transform trans, int index) {
 		if (m_stampList != null) {
@@ -344,6 +344,10 @@ public class euiStampView : euiScene
 					panel.parent = table.gameObject.transform;
 					panel.localScale = originalObj.transform.localScale;
 					int stampIndex = index * 8 + i;
+					if (stampIndex >= m_stampList.Count) {
+						uiUtil.SetActive (panel, false);
+						continue;
+					}
 					entityEmotionalStampMast mast = null;
 					mast = SingletonMonoBehaviour<dbEmotionalStampMast>.instance.Get(m_stampList[stampIndex]);
 					euiStampListItem stampListItem = NGUITools.AddMissingComponent<euiStampListItem>(panel.gameObject);
@@ -413,8 +417,8 @@ public class euiStampView : euiScene
 
 	/// <summary>
 	/// Flat index to page and slot. Index 13 is page 1, slot 5. Only tables currently built for
-	/// that page are updated, and the rest pick up the new id from m_stampData when they are
-	/// created.
+	/// that page are updated, and the rest read the new id from m_stampList, which the caller
+	/// has changed first, when they are created.
 	/// </summary>
 	public void ChangeStamp(int index, string id) {
 		if (m_stampData == null)
