@@ -688,10 +688,10 @@ public class euiTradePointPopup : euiBaseCommon {
         {
             return;
         }
-        // Both limits are checked against the count already reached, so with a limit of 3 and one
-        // unit per trade the count stops at 3. The per-trade units are not added in before the
-        // check, so one press can go past the limit when a trade uses more than one unit.
-        if (m_tradeNum * m_increaseNum1 >= m_tradeNumMax1 || m_tradeNum * m_increaseNum2 >= m_tradeNumMax2)
+        // Both limits are checked against the count the next press would reach, so with a limit of
+        // 3 and one unit per trade the count stops at 3. The per-trade units are added in before
+        // the check, so one press never goes past the limit when a trade uses more than one unit.
+        if ((m_tradeNum + 1) * m_increaseNum1 > m_tradeNumMax1 || (m_tradeNum + 1) * m_increaseNum2 > m_tradeNumMax2)
         {
             return;
         }
@@ -757,7 +757,7 @@ public class euiTradePointPopup : euiBaseCommon {
                 }
             }
         }
-        else if (m_tradeNum * m_increaseNum2 >= m_tradeNumMax2)
+        else if ((m_tradeNum + 1) * m_increaseNum2 > m_tradeNumMax2)
         {
             m_num.sprBtnP.color = Color.gray;
             m_num.boxBtnP.enabled = false;
@@ -931,7 +931,7 @@ public class euiTradePointPopup : euiBaseCommon {
                 {
                     // This repeats the bounds check from OnTouchNumPlus so the click sound only
                     // plays when the count will actually change.
-                    if (m_tradeNum * m_increaseNum1 < m_tradeNumMax1 && m_tradeNum * m_increaseNum2 < m_tradeNumMax2)
+                    if ((m_tradeNum + 1) * m_increaseNum1 <= m_tradeNumMax1 && (m_tradeNum + 1) * m_increaseNum2 <= m_tradeNumMax2)
                     {
                         SingletonMonoBehaviour<SoundMng>.instance.PlaySE("seCOMMAND", -1f, -1f);
                         OnTouchNumPlus(null);
