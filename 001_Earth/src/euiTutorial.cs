@@ -484,7 +484,7 @@ public class euiTutorial : euiScene
                 {
                     // Moves the anchor up into the sprite by 30% of its height, scaled; e.g.
                     // height 400 at scale 1 adds 120 to y.
-                    result.y += (-widget.height * 0.3f) * uiUtil.screenScale;
+                    result.y += (widget.height * 0.3f) * uiUtil.screenScale;
                 }
                 return result;
             }
