@@ -552,15 +552,15 @@ public class infoEquipmentUnique
         {
             if (isWeapon)
             {
-                // Only the first occupied sub slot is checked; the loop stops there whether it is
-                // locked or not. Protectors check only their main slots.
+                // Every occupied sub slot is checked; the loop stops at the first locked one.
+                // Protectors check only their main slots.
                 for (int i = 1; i < GAMEDEFINE.EQUIPMENT_SKILL_NUM_MAX; ++i)
                 {
                     var orb = GetSkill(userCode, i);
                     if (null != orb)
                     {
                         ret = (orb.favorite > 0);
-                        break;
+                        if (ret) { break; }
                     }
                 }
             }
