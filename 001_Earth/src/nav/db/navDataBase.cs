@@ -60,6 +60,7 @@ namespace nav.db
                 TBASE tmp = this.cache[id];
                 this.cache.Add(new_id, tmp);
                 this.cache.Remove(id);
+                tmp.id = new_id;
 
                 if (tmp.gameObject != null)
                 {
