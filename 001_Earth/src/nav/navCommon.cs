@@ -175,12 +175,13 @@ namespace nav
 
         /// <summary>
         /// Writes the position back to the entity and recomputes edge lengths from the cached xyz
-        /// values. It does not refresh pos2xyz itself.
+        /// values. It refreshes pos2xyz from pos first.
         /// </summary>
         public void Update()
         {
 
             this.SetupPosInitial();
+            this.pos2xyz = EarthUtil.NWH2XYZ(this.pos);
 
             if (this.gameObject != null)
             {
