@@ -109,7 +109,7 @@ public class nguiListPanelBase<View, Drag> : euiListPanelImpl<View, Drag, nguiLi
 		else if (0 < index)
 		{			
 			// Scans from the back, so an item goes after existing items with a smaller index; if
-			// none is smaller, lastItem stays null and the item is appended at line 121.
+			// none is smaller, lastItem stays null and the item is inserted at the front.
 			for (int i = count - 1; 0 <= i; --i)
 			{
 				if (m_lists[i].index < index)
@@ -129,7 +129,7 @@ public class nguiListPanelBase<View, Drag> : euiListPanelImpl<View, Drag, nguiLi
 			item.index = index;
 			if (null == lastItem)
 			{
-				m_lists.Add(item);
+				m_lists.Insert(0, item);
 			}
 		}
 		else
@@ -159,7 +159,7 @@ public class nguiListPanelBase<View, Drag> : euiListPanelImpl<View, Drag, nguiLi
 				// the chain moves with it.
 				if (0 < count)
 				{
-					SetParentItem(m_lists[0], item);
+					SetParentItem(m_lists[1], item);
 				}
 			}
 		}
@@ -213,7 +213,7 @@ public class nguiListPanelBase<View, Drag> : euiListPanelImpl<View, Drag, nguiLi
 				}
 				else
 				{
-					uiUtil.SetParent(item.childItem.trans, transform);
+					uiUtil.SetParent(item.childItem.trans, m_tableObj.transform);
 					item.childItem.parentItem = null;
 				}
 			}
