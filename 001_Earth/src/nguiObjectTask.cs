@@ -126,6 +126,7 @@ public class nguiObjectTask
 		if( obj != null ) {
 			// Only copies made by this task are unloaded; any other object is ignored.
 			if( taskList.Contains( obj ) ) {
+				taskList.Remove( obj );
 				obj.Unload();
 			}
 		}
