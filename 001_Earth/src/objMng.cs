@@ -1158,7 +1158,7 @@ public class objMng : SingletonMonoBehaviour<objMng>
                                     // 生成判定可能だったら生成
                                     // 距離とかが問題なくて、位置や時間を意識しなくていいオブジェクト
                                     // 常時描画オブジェクト
-                                    if (map.absolute || ( // 常時描画の場合は画面外でもHit判定が可能
+                                    if ((map.absolute && !(map.isLimited && !map.isWithinThePeriod)) || ( // 常時描画の場合は画面外でもHit判定が可能
                                         !noCreate &&      // 表示モード
                                         map.isAlive &&    // 描画可能
                                         inner_c >= pop_angle &&  // 角度内にいるか
