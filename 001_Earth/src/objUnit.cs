@@ -1170,8 +1170,8 @@ public class objUnit : MonoBehaviour
                             // draw range and fades it in.
                             m_lodObj[i].SetActive( false );
 
-                            SkinnedMeshRenderer skin = m_lodObj[i].GetComponentInChildren<SkinnedMeshRenderer>();
-                            Animator anim = m_lodObj[i].GetComponentInChildren<Animator>();
+                            SkinnedMeshRenderer skin = m_lodObj[i].GetComponentInChildren<SkinnedMeshRenderer>(true);
+                            Animator anim = m_lodObj[i].GetComponentInChildren<Animator>(true);
                             if(skin != null && anim != null) {
                                 // objModelVisibleEvent通知イベント挿入
                                 objModelVisibleEvent visiEvent = skin.gameObject.AddComponent<objModelVisibleEvent>();
