@@ -405,6 +405,7 @@ public class objUnit_enemy_mission : objUnitExtension
 				{
 					Disp(Kind.Shadow, false);
 				}
+				StartCoroutine(cor_Play(Kind.Appear));
 				if (isExist(Kind.MoveShadow))
 				{
 					StartCoroutine(cor_Play(Kind.MoveShadow));
