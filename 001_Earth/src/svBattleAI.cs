@@ -792,7 +792,7 @@ public class svBattleAI
 				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.mp && num > num2)
 				{
 					num = num2;
-					ioData.action = eBAI_ACTION.SKILL;
+					ioData.action = eBAI_ACTION.ITEM;
 					ioData.id = entityTriggerSkill.id;
 					result = true;
 				}
