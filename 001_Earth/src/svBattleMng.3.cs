@@ -75,8 +75,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				if(stAdd != null)
 				{
 					// Critical guard scales the damage and then adds a flat amount. A negative add
-					// can bring the result below zero, and this path has no later clamp to zero.
+					// can bring the result below zero, so it is clamped to zero here.
 					damage = EarthUtil.RoundToInt(damage*stAdd.GetValueRate()+stAdd.GetValueAdd());
+					if(damage < 0)damage = 0;
 				}
 			}
 			
@@ -224,6 +225,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					// special damage or when the skill targets PC.
 					if(own.specialAdd > 0 ||  skillAction.target==ePHENOTYPE.PC){
 						own.patk_widt = 0;
+						patk = own.patk_base * own.patk_widt / 100f + 1f;
 					}
 				}
 				
