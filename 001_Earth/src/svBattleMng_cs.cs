@@ -969,7 +969,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				// the player's own stock; a player marked npc does not trigger this.
 				for (int i = 0; i < friendWork.Length; ++i) {
                     workObject w = friendWork[i];
-                    if (w.IsDead()) {
+                    if (w != null && w.IsDead()) {
                         var find_start = false;
                         infoItem find_cell = null;
 						entityTriggerSkill use_skill = null;
@@ -1070,7 +1070,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				if (skill != null) {
 					bool cond = true;
 					for (int i = 0; i < friendWork.Length; ++i) {
-						if (!friendWork[i].IsDead()) {
+						if (friendWork[i] != null && !friendWork[i].IsDead()) {
 							cond = false;
 							break;
 						}
