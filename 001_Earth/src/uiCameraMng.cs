@@ -47,6 +47,7 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 	/// then hold it until they finish.
 	/// </summary>
 	bool m_used = false;	// 撮影用レイヤーは一つしかないので
+	bool m_itemUsed = false;	// アイテム撮影がレイヤーを保持中
 	private IEnumerator m_captureRoutine = null;
 	private IEnumerator m_captureAvatar = null;
 	private List<Texture2D> m_captureAvatarTex = null;		// 撮影対象のアバターテクスチャリスト
@@ -338,12 +339,13 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 				{
 					if(m_captureAvatarTex[i] == captureTex)
 					{
-						// Removing at i without decrementing i skips the next element when
+						// Removing at i and stepping i back keeps the next element checked when
 						// duplicates are adjacent.
 						m_captureAvatarTex.RemoveAt(i);
 						m_captureAvatarInfo[0] = m_captureAvatarInfo[i];
 						m_captureAvatarInfo.RemoveAt(i);
 						arraySize--;
+						i--;
 					}
 				}
 			}
@@ -502,7 +504,11 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 		}
 
 		// 解放
-		m_used = false;
+		if( m_itemUsed )
+		{
+			m_used = false;
+		}
+		m_itemUsed = false;
 		if( m_captureRoutine != null )
 		{
 			StopCoroutine( m_captureRoutine );
@@ -521,6 +527,7 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 
 		// The flag is taken only after waiting, so two item captures never share the layer.
 		m_used = true;
+		m_itemUsed = true;
 
 		m_itemCaptureTex = destTex;
 		m_part = AvatarEquipmentPart.CreateInstance();
@@ -598,6 +605,7 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 		}
 
 		m_used = true;
+		m_itemUsed = true;
 
 		m_itemCaptureTex = destTex;
 
