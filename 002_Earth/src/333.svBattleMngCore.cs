@@ -154,6 +154,9 @@ public class svBattleMngCore {
 	//=========================================
 	public static void calcSurprise( ref int pdex, ref int mdex, object[] friends, object[] enemies )
 	{
-		Call("calcSurprise", pdex, mdex, friends, enemies);
+		object[] args = new object[] { pdex, mdex, friends, enemies };
+		Call("calcSurprise", args);
+		pdex = (int)args[0];
+		mdex = (int)args[1];
 	}
 }
