@@ -224,9 +224,8 @@ public class Bullet : ObjectBase
 
 				for( int i = 0, imax = checkCoountMax; i < imax; i++ )
 				{
-					// Samples sit at t = 1, 1/2, 1/3, ..., so they bunch up near prevPosition
-					// instead of being spread evenly.
-					Vector2 lerpPos = Vector2.Lerp( prevPosition, position, 1.0f / (i + 1));
+					// Samples are spread evenly from prevPosition to position, ending at t = 1.
+					Vector2 lerpPos = Vector2.Lerp( prevPosition, position, (i + 1) / (float)imax);
 
 					// The sampled test allows twice the squared radius, about 1.41 times the
 					// radius, which is wider than the single-point test below.
@@ -434,8 +433,6 @@ public class Bullet : ObjectBase
 		// multiSpeed of 1 leaves speed unchanged.
 		speed = Mathf.Min( speed + (speed * desc.multiSpeed - speed) * deltaTime, desc.maxSpeed );
 
-		elapsedTime += deltaTime;
-
 		return 0;
 	}
 
@@ -483,9 +480,8 @@ public class Bullet : ObjectBase
 	{
 		Update_Common( deltaTime, ref desc );
 
-		// This points from the target to the bullet, so the movement below is negated and radian
-		// holds the reverse of the travel direction.
-		Vector2 toTarget = ( (position - targetPosition).normalized );
+		// This points from the bullet to the target, and radian holds the travel direction.
+		Vector2 toTarget = ( (targetPosition - position).normalized );
 		Vector2 addHomingForcs = RadianToVector( radian );
 
 		// The weight of the current heading fades from 1 to 0 as elapsedTime goes from 0 to 1.
@@ -501,7 +497,7 @@ public class Bullet : ObjectBase
 		tempMoveDir = RadianToVector( radian );
 
 
-		position += -tempMoveDir * speed * deltaTime;
+		position += tempMoveDir * speed * deltaTime;
 
 		return 0;
 	}
