@@ -263,6 +263,7 @@ public class EarthUISprite : UI2DSprite
 			{
 				base.sprite2D = value;
 				m_spriteInfo = GetSpriteInfo(value);
+				m_pivotOffset = null;
 			}
 		}
 	}
@@ -275,11 +276,11 @@ public class EarthUISprite : UI2DSprite
 	Vector2 m_sizeLog = Vector2.zero;
 
 	[SerializeField][HideInInspector] protected float m_pivotX = 0.5f;
-	public float pivotX { get { return m_pivotX; } set { m_pivotX = value; } }
+	public float pivotX { get { return m_pivotX; } set { m_pivotX = value; m_pivotOffset = null; } }
 	[SerializeField][HideInInspector] protected float m_pivotY = 0.5f;
-	public float pivotY { get { return m_pivotY; } set { m_pivotY = value; } }
+	public float pivotY { get { return m_pivotY; } set { m_pivotY = value; m_pivotOffset = null; } }
 	[SerializeField][HideInInspector] protected bool m_useOriginalPivot;
-	public bool useOriginalPivot { get { return m_useOriginalPivot; } set { m_useOriginalPivot = value; } }
+	public bool useOriginalPivot { get { return m_useOriginalPivot; } set { m_useOriginalPivot = value; m_pivotOffset = null; } }
 	Vector4 m_cutBorder = Vector4.zero;
 	public Vector4 cutBorder { get { return m_cutBorder; } set { m_cutBorder = value; } }
 	Color m_spriteColor = Color.white;
@@ -315,8 +316,8 @@ public class EarthUISprite : UI2DSprite
 				{
 					Bounds b = sprite2D.bounds;
 					// Gives the pivot as a fraction of the bounds, e.g. extents 50, center 0, size
-					// 100 gives 0.5. A center of 50 gives 0, the left edge. The result is computed
-					// once and cached.
+					// 100 gives 0.5. A center of 50 gives 0, the left edge. The result is cached
+					// until the sprite or pivot settings change.
 					v = new Vector2((b.extents.x - b.center.x) / b.size.x, (b.extents.y - b.center.y) / b.size.y);
 				}
 				else
@@ -612,6 +613,7 @@ public class EarthUISprite : UI2DSprite
 		{
 			UpdateMaterial();
 			base.OnUpdate();
+			if(isChangeSprite) m_pivotOffset = null;
 		}
 		else if(isChangeParam)
 		{
