@@ -450,6 +450,7 @@ public class MathUtil : System.Object
 			Vector3 qr_b;
 			Vector3 qr_c;
 			int tl = triangles.Length;
+			float best_local_sqr = float.MaxValue;
 			for ( int i = 0; i < tl; i+=3 ) {
 				int t1 = triangles[i];
 				int t2 = triangles[i+1];
@@ -458,14 +459,13 @@ public class MathUtil : System.Object
 				n = Vector3.Cross( vertices[t2]-vertices[t1], vertices[t3]-vertices[t1] );
 				
 				qr_o= o-a;
-				// Squared perpendicular distance from the origin to the triangle plane. It is used
-				// to rank hits, and the nearest plane wins. NRaycastHit.distance must start large
-				// for any hit to pass.
+				// Squared perpendicular distance from the origin to the triangle plane. It never
+				// exceeds the squared distance along the ray, so planes beyond the best hit are skipped.
 				float op_sqr = Mathf.Abs(Vector3.Dot( n, qr_o ));
 				
 				op_sqr = op_sqr*op_sqr;
 				op_sqr /= n.sqrMagnitude;
-				if ( !( op_sqr < tmp_raycastHit.distance ) ) {
+				if ( !( op_sqr < best_local_sqr ) ) {
 					continue;
 				}
 				
@@ -495,12 +495,16 @@ public class MathUtil : System.Object
 				// The point is inside when all three edge tests share a sign, which accepts either
 				// winding.
 				if ( ( a1_n < 0.0f && a2_n < 0.0f && a3_n < 0.0f ) || ( 0 <= a1_n && 0 <= a2_n && 0 <= a3_n ) ) {
-					qr_point = localToWorldMatrix.MultiplyPoint( qr_point );
-					tmp_raycastHit.transform = meshTrans;
-					tmp_raycastHit.point = qr_point;
-					// Stored as squared plane distance, not as distance along the ray.
-					tmp_raycastHit.distance = op_sqr;
-					tmp_raycastHit.intersect = true;
+					float local_sqr = ( qr_point - o ).sqrMagnitude;
+					if ( local_sqr < best_local_sqr ) {
+						best_local_sqr = local_sqr;
+						qr_point = localToWorldMatrix.MultiplyPoint( qr_point );
+						tmp_raycastHit.transform = meshTrans;
+						tmp_raycastHit.point = qr_point;
+						// Stored as distance along the ray.
+						tmp_raycastHit.distance = distance * aa / ( aa + bb );
+						tmp_raycastHit.intersect = true;
+					}
 				}
 			}
 		}// ポインティング終わり
