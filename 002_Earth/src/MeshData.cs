@@ -9,14 +9,14 @@ public class MeshData
 	public MeshData(){}
 
 	/// <summary>
-	/// Sizes triangles by vertex count and uvs by (n-2)*3, e.g. 6 vertices give 6 triangle indices
-	/// and 12 uvs.
+	/// Sizes uvs by vertex count and triangles by (n-2)*3, e.g. 6 vertices give 6 uvs
+	/// and 12 triangle indices.
 	/// </summary>
 	public MeshData(int vtxNum)
 	{
 		this.vertices = new Vector3[vtxNum];
-		this.triangles = new int[vtxNum];
-		this.uvs = new Vector2[(vtxNum-2) * 3];
+		this.triangles = new int[(vtxNum-2) * 3];
+		this.uvs = new Vector2[vtxNum];
 	}
 
 	/// <summary>
