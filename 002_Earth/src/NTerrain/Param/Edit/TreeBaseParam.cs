@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace NTerrain.Param.Edit
@@ -56,14 +57,14 @@ namespace NTerrain.Param.Edit
 					// constructor.
 					case "kind": output.kind = (TreeBase_Kind)(int.Parse(param.param)); break;
 					case "shader": output.shader = (TreeBase_ShaderKind)(int.Parse(param.param)); break;
-					case "shadowSizeX": output.shadowSizeX = float.Parse(param.param); break;
-					case "shadowSizeY": output.shadowSizeY = float.Parse(param.param); break;
-					case "shadowAlpha": output.shadowAlpha = float.Parse(param.param); break;
+					case "shadowSizeX": output.shadowSizeX = float.Parse(param.param, CultureInfo.InvariantCulture); break;
+					case "shadowSizeY": output.shadowSizeY = float.Parse(param.param, CultureInfo.InvariantCulture); break;
+					case "shadowAlpha": output.shadowAlpha = float.Parse(param.param, CultureInfo.InvariantCulture); break;
 					case "lodLevel": output.lodLevel = int.Parse(param.param); break;
-					case "CrossDetectOffset": output.CrossDetectOffset = float.Parse(param.param); break;
-					case "CrossDetectScale": output.CrossDetectScale = float.Parse(param.param); break;
-					case "WindPower": output.WindPower = float.Parse(param.param); break;
-					case "WindInterval": output.WindInterval = float.Parse(param.param); break;
+					case "CrossDetectOffset": output.CrossDetectOffset = float.Parse(param.param, CultureInfo.InvariantCulture); break;
+					case "CrossDetectScale": output.CrossDetectScale = float.Parse(param.param, CultureInfo.InvariantCulture); break;
+					case "WindPower": output.WindPower = float.Parse(param.param, CultureInfo.InvariantCulture); break;
+					case "WindInterval": output.WindInterval = float.Parse(param.param, CultureInfo.InvariantCulture); break;
 				}
 			}
 		}
