@@ -262,7 +262,7 @@ public class NetworkUtil
             
 			// A string value comes before any following brace, so this branch reads a quoted value
 			// instead of an object.
-			if (valueStartIndex < 0 || valueStartIndex > EndIndex) 
+			if (valueStartIndex < 0 || (EndIndex >= 0 && valueStartIndex > EndIndex)) 
             {
                 valueStartIndex = EndIndex;
 				isBreak = true;
