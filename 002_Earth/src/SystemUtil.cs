@@ -495,13 +495,15 @@ public class SystemUtil
 	{
 		string ext = ".txt";
         // ".txt" is always added to the path. With OpenOrCreate an existing file is written from
-        // the start, and its old bytes beyond the new text are kept.
+        // the start, and its old bytes beyond the new text are cut off.
         using (FileStream fstream = new FileStream(filepath + ext, mode, FileAccess.Write))
         {
 			using (StreamWriter fwriter = new StreamWriter(fstream))
 			{
 				//書き込むテキスト
 				fwriter.WriteLine(output);
+				fwriter.Flush();
+				fstream.SetLength(fstream.Position);
 				fwriter.Close();
 			}
 		}
