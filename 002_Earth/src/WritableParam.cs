@@ -27,7 +27,11 @@ public class WritableParam<T>
 
 	public void Add(T data)
 	{
-		Add(ref m_prm, data);
+		object src = m_prm;
+		if (typeof(T) == typeof(int)) { int v = (int)src; Add(ref v, (int)(object)data); m_prm = (T)(object)v; }
+		else if (typeof(T) == typeof(float)) { float v = (float)src; Add(ref v, (float)(object)data); m_prm = (T)(object)v; }
+		else if (typeof(T) == typeof(string)) { string v = (string)src; Add(ref v, (string)(object)data); m_prm = (T)(object)v; }
+		else Add(ref m_prm, data);
 	}
 	private void Add(ref int src, int data)
 	{ src += data; }
