@@ -24,6 +24,7 @@ public class dbEmotionalStampMast : SingletonMonoBehaviour<dbEmotionalStampMast>
 	public void Clear()
 	{
 		m_cache.Clear();
+		m_have.Clear();
 	}
 
 
@@ -61,7 +62,7 @@ public class dbEmotionalStampMast : SingletonMonoBehaviour<dbEmotionalStampMast>
 	{
 		// Validity is dropped before loading, so a missing file leaves IsValid false.
 		m_valid = false;
-		m_cache.Clear();
+		Clear();
 
 		string path = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.COMMON, false);
 
@@ -123,6 +124,8 @@ public class dbEmotionalStampMast : SingletonMonoBehaviour<dbEmotionalStampMast>
 				}
 			}
 		}
+
+		m_valid = true;
 	}
 
 
