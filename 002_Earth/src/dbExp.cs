@@ -133,17 +133,18 @@ public class entityExp
 
 	/// <summary>
 	/// Returns the level just below the first threshold above exp, e.g. with exps {0,10,30}, exp 15
-	/// gives 1. An exp at or above every threshold falls through to 0, not the top level.
+	/// gives 1. An exp at or above the highest threshold gives the top level; a threshold lower than
+	/// the one before it (the zero padding past a curve's end) ends the table.
 	/// </summary>
 	public int GetLevel( int exp )
 	{
 		int cnt = this.exps.Length;
 		for( int i=1; i<cnt; ++i ) {
-			if( exp < this.exps[i] ) {
+			if( exp < this.exps[i] || this.exps[i] < this.exps[i-1] ) {
 				return (i - 1);
 			}
 		}
-		return 0;
+		return (cnt - 1);
 	}
 
 	/// <summary>
