@@ -170,11 +170,12 @@ where ENTITY : entityTemplate, new()
 	{
 		ENTITY entity = null;
 		List<ENTITY> entityList = null;
-        // Only removes the entity from its sort list; the entry stays in the cache.
+        // Removes the entity from its sort list, then from the cache.
         if (m_cache.TryGetValue(id, out entity) && entity.SortID != null && m_id_list.TryGetValue(entity.SortID, out entityList))
         {
             entityList.Remove(entity);
         }
+        m_cache.Remove(id);
 	}
 	/// <summary>
 	///  Is Valid
