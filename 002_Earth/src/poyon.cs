@@ -77,8 +77,6 @@ public class Poyon : MonoBehaviour
 	{
 		if (poyonFunc)
 		{
-			Vector3 scale = transform.localScale;
-
 			// Adds 24 degrees per frame at 60 fps, whatever the frame rate. From 90 to 720 takes
 			// about 26 frames.
 			poyonTime += 24 * t /0.016667f;
@@ -90,11 +88,11 @@ public class Poyon : MonoBehaviour
 			}
 			else
 			{
-				// A sine wave that fades out as time nears 720. It multiplies the current scale,
-				// so each frame builds on the last one.
+				// A sine wave that fades out as time nears 720. It multiplies the initial scale,
+				// so frames do not build on one another.
 				float sc = 1.0f + 0.3f * ScaleFactor * ((720 - poyonTime) / 720) * Mathf.Sin(poyonTime * Mathf.Deg2Rad);
 
-				transform.localScale = scale * sc;
+				transform.localScale = new Vector3(defScale, defScale, defScale) * sc;
 			}
 
 			if (syncTrans != null)
