@@ -1359,7 +1359,7 @@ public static class uiUtil
 			}
 			else
 			{
-				PlayAnim(trans, tag);
+				ResetfAlpha(trans, tag);
 			}
 		}
 	}
