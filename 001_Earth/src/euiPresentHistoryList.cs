@@ -163,6 +163,7 @@ public class euiPresentHistoryList : euiScene
 			// リストパネル 成功
 			if (ret == true && m_listPanel != null)
 			{
+				m_listPanel.RemoveAll();
 				// リスト上でループする中身
 				AddPresentPanel();
 				// ボタンアニメ
