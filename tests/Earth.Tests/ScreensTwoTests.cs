@@ -239,6 +239,15 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void HomeScreenWithoutItsModelControllerEndsAndLeavesTheSceneList()
+		{
+			LoadScene();
+			// Without the hidden module nguiMng holds no 3D model controller, so the home screen ends at once.
+			nguiMng.instance.StartScene<euiPartyTop>();
+			Assert.True(RunUntil(() => nguiMng.instance.GetScene<euiPartyTop>() == null, 100));
+		}
+
+		[Fact]
 		public void NoticeBoardListsTheNoticesOfTheReplyAndMarksTheUnreadOnes()
 		{
 			LoadScene();
