@@ -248,6 +248,25 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void PresentListLeftWhileItsRequestIsOnTheWireTakesTheLateReplyAndAsksAgainNextTime()
+		{
+			LoadScene();
+			using (Server server = StartServer())
+			{
+				server.Reply("{\"presentList\":[{\"presentId\":31,\"limitDt\":1900000000,\"title\":\"Late\",\"body\":\"Late\"}]}");
+				euiSceneMng scenes = SingletonMonoBehaviour<euiSceneMng>.instance;
+				bool? answered = null;
+				scenes.RequestPresentList(ret => answered = ret);
+				// Leaving the party screen clears the lists while the request is on the wire.
+				scenes.AllClearPresentList();
+
+				Assert.True(RunUntil(() => answered != null));
+				Assert.True(answered);
+				Assert.Null(scenes.PresentList);
+			}
+		}
+
+		[Fact]
 		public void NoticeBoardListsTheNoticesOfTheReplyAndMarksTheUnreadOnes()
 		{
 			LoadScene();
