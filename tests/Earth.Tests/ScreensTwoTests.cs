@@ -457,6 +457,8 @@ namespace Earth.Tests
 
 			Assert.True(RunUntil(() => window.isInit));
 			Assert.Equal(new List<string> { "ITMP00001", "ITMP00002" }, window.m_stampIdList);
+			// Its one page of eight slots is built, the six past the player's stamps hidden.
+			Assert.True(RunUntil(() => window.m_stampList.isInit));
 		}
 	}
 }
