@@ -99,6 +99,25 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void RecipeTabsShowTheOpeningTabsListAndHideEveryListWhenTheWindowCloses()
+		{
+			LoadScene();
+			// The food tabs of a cooking plant, built as euiBase builds its recipe window.
+			var tabs = new euiProduceUtil.TabList();
+			tabs.m_fadeControler = new GameObject("Fade").AddComponent<euiLadelFadeAnimControler>();
+			tabs.SetupList(eITEMCATEGORY.MATERIAL, GameObject.CreatePlaceholder("Window"), null, 3000, null, null);
+			EngineLoop.Run(3);
+			euiItemIconList[] lists = SingletonMonoBehaviour<nguiMng>.instance.GetScenes<euiItemIconList>();
+			Assert.Equal(5, lists.Length);
+			// The first tab's list opens, as none has a learned recipe.
+			Assert.True(lists[0].IsDisp());
+
+			// Closing the window hides them all, the opening tab's too.
+			tabs.ListDispOff();
+			Assert.All(lists, list => Assert.False(list.IsDisp()));
+		}
+
+		[Fact]
 		public void FitToWidgetPutsOnePointOfAWidgetOnAPointOfAnotherThroughScaledParents()
 		{
 			EngineLoop.Reset();
