@@ -98,6 +98,34 @@ namespace Earth.Tests
 			Assert.Same(list.GetItem(3), list.table.GetNearItem(near).trans);
 		}
 
+		static nguiListItem ChainItem(nguiListPanel list, int index)
+		{
+			var obj = new GameObject("Item" + index);
+			new GameObject("Child_Offset").transform.parent = obj.transform;
+			return list.Add(obj, new Bounds(Vector3.zero, new Vector3(100f, 100f, 0f)), index);
+		}
+
+		[Fact]
+		public void AChainedListHangsItemsInIndexOrderAndKeepsTheRestInTheTableWhenTheFirstGoes()
+		{
+			LoadScene();
+			// A list as the base screens make theirs: each item hangs at the Child_Offset of the one before.
+			GameObject parent = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject("Parent");
+			nguiListPanel list = euiBaseCommon.CreateListObject<euiBase>("List", parent, 400f, 400f, 0f, 0f, 1, 0);
+			nguiListItem five = ChainItem(list, 5), seven = ChainItem(list, 7), two = ChainItem(list, 2), six = ChainItem(list, 6);
+
+			Assert.Same(list.table.transform, two.trans.parent);
+			Assert.Same(two.childOffset, five.trans.parent);
+			Assert.Same(five.childOffset, six.trans.parent);
+			Assert.Same(six.childOffset, seven.trans.parent);
+
+			// Without the first, the next one heads the chain in the table.
+			list.Remove(two);
+			list.Reposition();
+			Assert.Same(list.table.transform, five.trans.parent);
+			Assert.Same(five.trans, list.GetItem(1));
+		}
+
 		[Fact]
 		public void RecipeTabsShowTheOpeningTabsListAndHideEveryListWhenTheWindowCloses()
 		{
