@@ -225,6 +225,30 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void AnItemPreviewEndedWhileAFaceIsBeingCapturedLeavesTheCaptureLayerToTheFace()
+		{
+			WriteEquipment();
+			GameObject system = Roots();
+			Assert.True(SingletonMonoBehaviour<dbEquipment>.instance.LoadMessagePack("dbm/equipment"));
+			system.AddComponent<uiCameraMng>();
+			new GameObject("Avatar_Chara");
+			new GameObject("AvatarMng").AddComponent<AvatarMng>();
+			EngineLoop.RunFrame();
+
+			// The face waits for its parts, which never come, and holds the one capture layer meanwhile.
+			AvatarMng.instance.CreateFaceTexture(AvatarUtil.CreateAvatarInfo(Hero()));
+			EngineLoop.Run(5);
+			Assert.True(uiCameraMng.instance.IsCapture());
+
+			// A gacha preview of an item starts, waits for the layer, and ends.
+			AvatarMng.instance.CreateItemTexture("EQ_SWORD", true);
+			EngineLoop.Run(5);
+			AvatarMng.instance.DestroyItemTexture();
+			EngineLoop.Run(1);
+			Assert.True(uiCameraMng.instance.IsCapture());
+		}
+
+		[Fact]
 		public void ShorteningACraftFinishesTheHeadNowAndChainsTheRestByTheirRecipeTimes()
 		{
 			EngineLoop.Reset();
