@@ -206,5 +206,47 @@ namespace Earth.Tests
 				Assert.Contains(dialog.GetComponentsInChildren<EarthUILabel>(true), label => label.text == text);
 			}
 		}
+
+		// ---- the scatter effect's bullets (Bullet) ----
+
+		static Bullet.DESC Straight(float targetTime)
+		{
+			return new Bullet.DESC { kind = Bullet.eKIND.STRAIGHT, initRadian = 0f, initSpeed = 100f, maxSpeed = 100f, multiSpeed = 1f, targetTime = targetTime };
+		}
+
+		[Fact]
+		public void ABulletHitsATargetItPassesInOneStepAndOtherwiseFliesForItsStagesWholeTime()
+		{
+			// One step of a second carries it from 0 to 100 along x, past the target at 70.
+			var bullet = new Bullet();
+			bullet.Initialize(Vector2.zero, new Vector2(70f, 0f), 5f, new[] { Straight(10f) });
+			bullet.Update(1f);
+			Assert.False(bullet.IsEnable());
+
+			// Off its path, the bullet ends with its one-second stage: at the fourth quarter second.
+			bullet.Initialize(Vector2.zero, new Vector2(0f, 500f), 5f, new[] { Straight(1f) });
+			Assert.Equal(new[] { -1, -1, -1, 1 }, new[] { bullet.Update(0.25f), bullet.Update(0.25f), bullet.Update(0.25f), bullet.Update(0.25f) });
+		}
+
+		// ---- the game's sprite widget (EarthUISprite) ----
+
+		[Fact]
+		public void ASpriteWidgetIsDrawnAroundThePivotOfItsCurrentSprite()
+		{
+			EngineLoop.Reset();
+			var texture = new Texture2D(64, 64);
+			EarthUISprite widget = new GameObject("Sprite").AddComponent<EarthUISprite>();
+			widget.width = 64;
+			widget.height = 64;
+			widget.sprite2D = Sprite.Create(texture, new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f));
+			Assert.Equal(new Vector4(-32f, -32f, 32f, 32f), widget.drawingDimensions);
+
+			// The same art with its pivot at the bottom left corner, then the widget's own pivot.
+			widget.sprite2D = Sprite.Create(texture, new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+			Assert.Equal(new Vector4(0f, 0f, 64f, 64f), widget.drawingDimensions);
+			widget.useOriginalPivot = true;
+			widget.pivotX = 1f;
+			Assert.Equal(new Vector4(-64f, -32f, 0f, 32f), widget.drawingDimensions);
+		}
 	}
 }
