@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace NTerrain.Param
@@ -53,8 +54,7 @@ namespace NTerrain.Param
 		/// <summary>
 		/// Maps each key to one field and ignores unknown keys. TryParse writes 0 to the field when
 		/// the text does not parse, so a malformed value replaces the default with 0 instead of
-		/// keeping it. Parsing uses the current culture, so a value like "0.3" can fail where the
-		/// decimal separator is a comma.
+		/// keeping it. Decimals are read with a point whatever the current culture.
 		/// </summary>
 		[System.Reflection.Obfuscation(Exclude = true)]
 		private void DelLayers<T>(ref T output, ExternalParam.DelParam param, ExternalParam.DelTag tag) where T : TerrainLayerParam.Param
@@ -67,28 +67,28 @@ namespace NTerrain.Param
 					output.name = param.param;
 					break;
 				case "radius":
-					float.TryParse(param.param, out output.radius);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.radius);
 					break;
 				case "groundHeight":
-					float.TryParse(param.param, out output.groundHeight);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.groundHeight);
 					break;
 				case "camFollowDistance":
-					float.TryParse(param.param, out output.camFollowDistance);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.camFollowDistance);
 					break;
 				case "camFollowElevation":
-					float.TryParse(param.param, out output.camFollowElevation);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.camFollowElevation);
 					break;
 				case "camFadeDistance":
-					float.TryParse(param.param, out output.camFadeDistance);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.camFadeDistance);
 					break;
 				case "camFadeElevation":
-					float.TryParse(param.param, out output.camFadeElevation);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.camFadeElevation);
 					break;
 				case "ssaoRadius":
-					float.TryParse(param.param, out output.ssaoRadius);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.ssaoRadius);
 					break;
 				case "ssaoIntensity":
-					float.TryParse(param.param, out output.ssaoIntensity);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.ssaoIntensity);
 					break;
 				case "ssaoBlur":
 					int.TryParse(param.param, out output.ssaoBlur);
@@ -97,10 +97,10 @@ namespace NTerrain.Param
 					int.TryParse(param.param, out output.ssaoDownSampling);
 					break;
 				case "ssaoAttenuation":
-					float.TryParse(param.param, out output.ssaoAttenuation);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.ssaoAttenuation);
 					break;
 				case "ssaoMinZ":
-					float.TryParse(param.param, out output.ssaoMinZ);
+					float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.ssaoMinZ);
 					break;
 				}
 			}
