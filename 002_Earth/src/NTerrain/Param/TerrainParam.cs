@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace NTerrain.Param
@@ -113,12 +114,12 @@ namespace NTerrain.Param
 						case "heightmapResolution": int.TryParse(param, out heightmapResolution); break;
 
 						case "textureChipResolution": int.TryParse(param, out textureChipResolution); break;
-						case "sizeX": float.TryParse(param, out sizeX); break;
-						case "sizeY": float.TryParse(param, out sizeY); break;
-						case "sizeZ": float.TryParse(param, out sizeZ); break;
-						case "sizeFactor": float.TryParse(param, out sizeFactor); break;
-						case "textureMarginX": float.TryParse(param, out textureMarginX); break;
-						case "textureMarginY": float.TryParse(param, out textureMarginY); break;
+						case "sizeX": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out sizeX); break;
+						case "sizeY": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out sizeY); break;
+						case "sizeZ": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out sizeZ); break;
+						case "sizeFactor": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out sizeFactor); break;
+						case "textureMarginX": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out textureMarginX); break;
+						case "textureMarginY": float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out textureMarginY); break;
 					}
 				}
 			}
@@ -139,13 +140,13 @@ namespace NTerrain.Param
 					// textureScale is a field of a class instance, so the out argument writes its
 					// x in place.
 					case "textureScaleX":
-						float.TryParse(param.param, out output.textureScale.x); break;
+						float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.textureScale.x); break;
 					case "textureScaleY":
-						float.TryParse(param.param, out output.textureScale.y); break;
+						float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.textureScale.y); break;
 					case "textureOffsetX":
-						float.TryParse(param.param, out output.textureOffset.x); break;
+						float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.textureOffset.x); break;
 					case "textureOffsetY":
-						float.TryParse(param.param, out output.textureOffset.y); break;
+						float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.textureOffset.y); break;
 				}
 			}
 		}
