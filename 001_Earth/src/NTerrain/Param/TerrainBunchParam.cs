@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace NTerrain.Param
@@ -63,13 +64,13 @@ namespace NTerrain.Param
 				switch(param.name)
 				{
 					case "path": output.path = param.param.Trim(); break;
-					case "eulerX": float.TryParse(param.param, out output.euler.x); break;
-					case "eulerY": float.TryParse(param.param, out output.euler.y); break;
-					case "eulerZ": float.TryParse(param.param, out output.euler.z); break;
-					case "scale": float.TryParse(param.param, out output.scale); break;
-					case "cullingEulerX": float.TryParse(param.param, out output.cullingEuler.x); break;
-					case "cullingEulerY": float.TryParse(param.param, out output.cullingEuler.y); break;
-					case "cullingEulerZ": float.TryParse(param.param, out output.cullingEuler.z); break;
+					case "eulerX": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.euler.x); break;
+					case "eulerY": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.euler.y); break;
+					case "eulerZ": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.euler.z); break;
+					case "scale": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.scale); break;
+					case "cullingEulerX": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.cullingEuler.x); break;
+					case "cullingEulerY": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.cullingEuler.y); break;
+					case "cullingEulerZ": float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.cullingEuler.z); break;
 				}
 			}
 		}
