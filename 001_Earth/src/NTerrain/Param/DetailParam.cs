@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace NTerrain.Param
@@ -39,10 +40,10 @@ namespace NTerrain.Param
 								case	"texturePath":				p.texturePath = v;													break;
 								case	"detailWidth":				int.TryParse	(v, out p.detailWidth);			break;
 								case	"detailHeight":				int.TryParse	(v, out p.detailHeight);		break;
-								case	"minWidth":					float.TryParse	(v, out p.minWidth);			break;
-								case	"minHeight":				float.TryParse	(v, out p.minHeight);			break;
-								case	"maxWidth":					float.TryParse	(v, out p.maxWidth);			break;
-								case	"maxHeight":				float.TryParse	(v, out p.maxHeight);			break;
+								case	"minWidth":					float.TryParse	(v, NumberStyles.Float, CultureInfo.InvariantCulture, out p.minWidth);			break;
+								case	"minHeight":				float.TryParse	(v, NumberStyles.Float, CultureInfo.InvariantCulture, out p.minHeight);			break;
+								case	"maxWidth":					float.TryParse	(v, NumberStyles.Float, CultureInfo.InvariantCulture, out p.maxWidth);			break;
+								case	"maxHeight":				float.TryParse	(v, NumberStyles.Float, CultureInfo.InvariantCulture, out p.maxHeight);			break;
 							}
 						}
 
