@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -57,7 +58,7 @@ namespace NTerrain
 						break;
 
 					case "distance":
-						float.TryParse(param.param, out output.distance);
+						float.TryParse(param.param, NumberStyles.Float, CultureInfo.InvariantCulture, out output.distance);
 						break;
 
 					default:
