@@ -244,6 +244,29 @@ namespace Earth.Tests
 			Assert.Null(tiny.meshData.mesh);
 		}
 
+		[Fact]
+		public void ARayOnATerrainMeshHitsItsNearestTriangleAndTellsHowFarAlongTheRayItIs()
+		{
+			EngineLoop.Reset();
+			// The first triangle stands across the ray at x=1; the second crosses it at x=2, tilted so
+			// that its plane passes nearer the ray's start. The mesh is drawn at twice its size.
+			var vertices = new[] {
+				new Vector3(1f, -1f, -1f), new Vector3(1f, 1f, -1f), new Vector3(1f, 0f, 1f),
+				new Vector3(1f, -1f, 0.1f), new Vector3(1f, 1f, 0.1f), new Vector3(3f, 0f, -0.1f) };
+			int[] triangles = { 0, 1, 2, 3, 4, 5 };
+			var mesh = new Mesh { vertices = vertices, triangles = triangles };
+			mesh.RecalculateBounds();
+			var terrain = new GameObject("terrain");
+			terrain.AddComponent<MeshFilter>().sharedMesh = mesh;
+			terrain.AddComponent<MeshRenderer>();
+			terrain.transform.localScale = new Vector3(2f, 2f, 2f);
+
+			NRaycastHit hit;
+			Assert.True(MathUtil.RaycastMesh(terrain.transform, new Ray(Vector3.zero, Vector3.right), out hit, 10f, vertices, triangles));
+			Assert.Equal(2f, hit.point.x, 4);
+			Assert.Equal(2f, hit.distance, 4);
+		}
+
 		// Any behaviour runs a coroutine; GenerateTerrainMesh only asks its owner for one.
 		class TerrainNodeOwnerStandIn : MonoBehaviour { }
 
