@@ -374,8 +374,8 @@ public class euiPresentHistoryList : euiScene
 
 			uiUtil.SetLabelMsg(trans, "Offset/List_Set/Label03", "SYS_PRESENT_GET_TIME");
 
-			// The row's Transform is reused, so each time the row comes into view another touch
-			// handler is added.
+			// The row's Transform is reused; adding the touch handler again replaces the earlier
+			// one, so a tap still calls OnTouchHistory once.
 			euiButton.AddTouchEvent(trans, "Offset/List_Button", OnTouchHistory);
 			uiUtil.SetLabelMsg(trans, "Offset/List_Button/Btn Label", "SYS_CONFIRM");
 			// システム表示初期化
