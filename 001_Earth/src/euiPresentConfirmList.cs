@@ -16,8 +16,6 @@ public class euiPresentConfirmList : euiScene
 	private nguiListPanel m_listPanel;
 	// 表示待ちコルーチン.
 	private System.Collections.IEnumerator m_DispWaitCor;
-	// テキストをリストへ追加済みか.
-	private bool m_isTextAdded;
 #endregion
 
 
@@ -130,10 +128,9 @@ public class euiPresentConfirmList : euiScene
 			// with the centre offset to match.
 			UnityEngine.Bounds area = new UnityEngine.Bounds(new UnityEngine.Vector3(0, -80), new UnityEngine.Vector3(470, 200));
 			// The text object is added to the list only on the first show.
-			if (!m_isTextAdded)
+			if (m_listPanel.Count == 0)
 			{
 				m_listPanel.Add(m_TextUi.gameObject, area, 0);
-				m_isTextAdded = true;
 			}
 
 			// Body is set before the object joins the list, so the first frame already has the
@@ -233,7 +230,6 @@ public class euiPresentConfirmList : euiScene
 
 		// 初期リストを作成.
 		m_listPanel = Earth.ListUI.Create("PresentConfirmList", transform, info);
-		m_isTextAdded = false;
 
 		// 当たり判定無しにしておく.
 		m_listPanel.colliderDepth = 0;
