@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Earth.Tests
 {
-	public class ScreensOneTests
+	public class CharaMakeTests
 	{
 		// A game server on this machine: takes each request's form and answers with the reply the test gives.
 		sealed class LoopbackServer : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Earth.Tests
 {
-	public class ScreensTwoTests
+	public class MenuScreensTests
 	{
 		// The scene's roots the screens stand on: the managers on "System" and nguiMng's prefabs, as the host sets them.
 		static void LoadScene()
