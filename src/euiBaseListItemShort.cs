@@ -93,17 +93,17 @@ public class euiBaseListItemShort : euiBaseCommon
 	}
 	protected override void Load()
 	{
-		string empty = string.Empty;
-		int num = 0;
+		string matItemId = string.Empty;
+		int matCount = 0;
 		entityRecipe recipe = this.Recipe;
 		// Material slots are numbered 1 to 3, and the panel arrays are indexed from 0. An empty id
 		// leaves that slot's icon null, so SetupMat skips the icon.
 		for (int i = 1; i <= 3; i++)
 		{
-			recipe.GetMatData(i, ref empty, ref num);
-			if (!string.IsNullOrEmpty(empty))
+			recipe.GetMatData(i, ref matItemId, ref matCount);
+			if (!string.IsNullOrEmpty(matItemId))
 			{
-				this.m_matPanel[i - 1] = Instances.EntryLoadIcon(empty, 10);
+				this.m_matPanel[i - 1] = Instances.EntryLoadIcon(matItemId, 10);
 			}
 		}
 		this.m_proPanel = Instances.EntryLoadIcon(recipe.ProductItemId, 40);
@@ -247,17 +247,17 @@ public class euiBaseListItemShort : euiBaseCommon
 		{
 			return;
 		}
-		// flag means production is possible, flag2 means the slot can take a reservation, and
-		// flag3 means the recipe is full. The warning text is chosen from these values later, so
-		// flag2 and flag3 keep their defaults when materials are short.
-		bool flag = true;
-		bool flag2 = true;
-		bool flag3 = false;
-		string text = null;
+		// canProduce means production is possible, canReserve means the slot can take a
+		// reservation, and isFull means the recipe is full. The warning text is chosen from these
+		// values later, so canReserve and isFull keep their defaults when materials are short.
+		bool canProduce = true;
+		bool canReserve = true;
+		bool isFull = false;
+		string matItemId = null;
 		// Half the scaled screen height, negated, so the panel is anchored at the bottom edge. For
 		// example, a screen height of 1280 at scale 1 gives a y of -640.
-		float num = uiUtil.screenHeight / euiLayoutBase.screenScale / 2f * -1f;
-		this.m_go_ShortUI.transform.localPosition = new Vector3(0f, num, 0f);
+		float bottomY = uiUtil.screenHeight / euiLayoutBase.screenScale / 2f * -1f;
+		this.m_go_ShortUI.transform.localPosition = new Vector3(0f, bottomY, 0f);
 		// Opening a recipe clears its new mark. The list darkening and the plant's new-recipe
 		// marks are refreshed so other screens stop showing it as new.
 		if (SingletonMonoBehaviour<dbRecipe>.instance.IsNew(recipe.id))
@@ -284,65 +284,65 @@ public class euiBaseListItemShort : euiBaseCommon
 		this.SetupProduct(this.m_go_ShortUI, this.Recipe);
 		for (int i = 1; i <= 3; i++)
 		{
-			int num2 = 0;
-			int num3 = 0;
-			recipe.GetMatData(i, ref text, ref num3);
-			if (!string.IsNullOrEmpty(text))
+			int haveCount = 0;
+			int needCount = 0;
+			recipe.GetMatData(i, ref matItemId, ref needCount);
+			if (!string.IsNullOrEmpty(matItemId))
 			{
-				num2 = SingletonMonoBehaviour<dbUser>.instance.CountItem(text);
+				haveCount = SingletonMonoBehaviour<dbUser>.instance.CountItem(matItemId);
 				// A single short material is enough to block production. Slots with no material
 				// count as satisfied.
-				if (num2 < num3)
+				if (haveCount < needCount)
 				{
-					flag = false;
+					canProduce = false;
 				}
 			}
-			this.SetupMat(this.m_go_ShortUI, i, num2, num3, text, ref this.m_co_gemBtn[i - 1]);
+			this.SetupMat(this.m_go_ShortUI, i, haveCount, needCount, matItemId, ref this.m_co_gemBtn[i - 1]);
 		}
 		// Reservation and capacity are checked only when materials suffice. A materials shortage
 		// therefore always falls through to the last warning label.
-		if (flag)
+		if (canProduce)
 		{
-			flag2 = SingletonMonoBehaviour<dbPlantUser>.instance.IsPossibleReserve(this.SlotNo);
-			flag3 = this.Recipe.IsFull();
-			flag = (flag2 && !flag3);
+			canReserve = SingletonMonoBehaviour<dbPlantUser>.instance.IsPossibleReserve(this.SlotNo);
+			isFull = this.Recipe.IsFull();
+			canProduce = (canReserve && !isFull);
 		}
 		// The button's validity and the warning are set only on the first setup, while the button
 		// is still null. Later calls do not update them, even when the counts change.
 		if (this.m_co_CreateButton == null)
 		{
 			this.m_co_CreateButton = euiButton.AddTouchEvent(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break").gameObject, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchButtonOK));
-			euiBaseCommon.SetButtonValid(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break"), euiButton.eType.Yellow, flag, true);
-			if (!flag)
+			euiBaseCommon.SetButtonValid(this.m_go_ShortUI.transform.FindChild("Offset/Button_Break"), euiButton.eType.Yellow, canProduce, true);
+			if (!canProduce)
 			{
-				Transform transform = this.m_co_CreateButton.transform;
+				Transform createBtn = this.m_co_CreateButton.transform;
 				// The balloon is parented to the create button so that it follows it. Its local
 				// position and scale come from SetupObjectProc_WarningBalloon.
-				uiUtil.SetParent(this.m_go_WarningBalloon.transform, transform);
-				uiUtil.SetActive(transform, true);
-				string text2;
+				uiUtil.SetParent(this.m_go_WarningBalloon.transform, createBtn);
+				uiUtil.SetActive(createBtn, true);
+				string warningMsgId;
 				// Warning priority is no free reservation slot first, then a full category
 				// (accessory or other), and otherwise missing materials.
-				if (!flag2)
+				if (!canReserve)
 				{
-					text2 = "SYS_PRODUCT_WARNING_LABEL_01";
+					warningMsgId = "SYS_PRODUCT_WARNING_LABEL_01";
 				}
-				else if (flag3)
+				else if (isFull)
 				{
 					if (this.Recipe.GetCategory() == dbRecipe.CATEGORY.ACCESSORY)
 					{
-						text2 = "SYS_PRODUCT_WARNING_LABEL_02";
+						warningMsgId = "SYS_PRODUCT_WARNING_LABEL_02";
 					}
 					else
 					{
-						text2 = "SYS_PRODUCT_WARNING_LABEL_03";
+						warningMsgId = "SYS_PRODUCT_WARNING_LABEL_03";
 					}
 				}
 				else
 				{
-					text2 = "SYS_PRODUCT_WARNING_LABEL_04";
+					warningMsgId = "SYS_PRODUCT_WARNING_LABEL_04";
 				}
-				uiUtil.SetLabelMsg(this.m_go_WarningBalloon.transform, "Img_comment/Label", text2);
+				uiUtil.SetLabelMsg(this.m_go_WarningBalloon.transform, "Img_comment/Label", warningMsgId);
 			}
 		}
 	}
@@ -352,129 +352,128 @@ public class euiBaseListItemShort : euiBaseCommon
 		{
 			return;
 		}
-		Transform transform = go.transform.FindChild("Offset/Name Label");
-		Transform transform2 = go.transform.FindChild("Offset/Time_Offset/Time Label");
-		if (transform == null || transform2 == null)
+		Transform nameLabel = go.transform.FindChild("Offset/Name Label");
+		Transform timeLabel = go.transform.FindChild("Offset/Time_Offset/Time Label");
+		if (nameLabel == null || timeLabel == null)
 		{
 			return;
 		}
 		string productItemId = recipe.ProductItemId;
-		bool flag = Earth.Item.IsEquipment(recipe.ProductId);
-		int num = 0;
-		string sourceText = null;
-		Transform transform3 = go.transform;
-		uiUtil.SetLabelMsg(transform, Earth.Item.GetNameMsgId(productItemId));
-		uiUtil.SetUILabelTimeSpan(transform2, recipe.time, 0, false);
-		uiUtil.SetActive(transform3, "Offset/Time_Offset2", false);
-		if (flag)
+		bool isEquipment = Earth.Item.IsEquipment(recipe.ProductId);
+		int haveCount = 0;
+		string haveHeadMsgId = null;
+		Transform root = go.transform;
+		uiUtil.SetLabelMsg(nameLabel, Earth.Item.GetNameMsgId(productItemId));
+		uiUtil.SetUILabelTimeSpan(timeLabel, recipe.time, 0, false);
+		uiUtil.SetActive(root, "Offset/Time_Offset2", false);
+		if (isEquipment)
 		{
-			sourceText = "SYS_PRODUCT_COMF_LABEL_01";
-			Transform transform4 = transform3.FindChild("Offset/Dtl_Offset/Param_Offset");
-			if (transform4 != null)
+			haveHeadMsgId = "SYS_PRODUCT_COMF_LABEL_01";
+			Transform paramOffset = root.FindChild("Offset/Dtl_Offset/Param_Offset");
+			if (paramOffset != null)
 			{
-				num = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryCnt(eITEMCATEGORY.EQUIPMENT);
-				entityEquipment entityEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(Earth.Item.GetItemId(recipe.ProductId));
-				string sourceText2 = null;
-				string sourceText3 = null;
-				int num2 = 0;
-				int num3 = 0;
+				haveCount = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryCnt(eITEMCATEGORY.EQUIPMENT);
+				entityEquipment equipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(Earth.Item.GetItemId(recipe.ProductId));
+				string mainParamMsgId = null;
+				string topParamMsgId = null;
+				int mainParamValue = 0;
+				int topParamValue = 0;
 				// Six slots are allocated, but at most three are filled. The loop stops at the
 				// first empty entry, so skills after a gap are never shown.
-				string[] array = new string[6];
-				string empty = string.Empty;
-				if (entityEquipment != null)
+				string[] skillIds = new string[6];
+				string skillText = string.Empty;
+				if (equipment != null)
 				{
-					if (entityEquipment.position == eEQUIPMENT_PART.WEAPON)
+					if (equipment.position == eEQUIPMENT_PART.WEAPON)
 					{
-						entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(recipe.ProductId);
-						if (entityEquipmentWeapon != null)
+						entityEquipmentWeapon weapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(recipe.ProductId);
+						if (weapon != null)
 						{
-							entityEquipment.GetMainParameter(ref sourceText2, ref num2);
-							entityEquipment.GetTopParameter(ref sourceText3, ref num3);
-							array[0] = entityEquipmentWeapon.initialSkillId[0];
-							array[1] = entityEquipmentWeapon.initialSkillId[1];
-							array[2] = entityEquipmentWeapon.initialSkillId[2];
+							equipment.GetMainParameter(ref mainParamMsgId, ref mainParamValue);
+							equipment.GetTopParameter(ref topParamMsgId, ref topParamValue);
+							skillIds[0] = weapon.initialSkillId[0];
+							skillIds[1] = weapon.initialSkillId[1];
+							skillIds[2] = weapon.initialSkillId[2];
 						}
 						// The slot after the last skill is cleared so the list always ends there.
 						// A weapon has up to three skills and a protector up to two.
-						array[3] = null;
+						skillIds[3] = null;
 					}
 					else
 					{
-						entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(recipe.ProductId, entityEquipment.position);
-						if (entityEquipmentProtectors != null)
+						entityEquipmentProtectors protector = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(recipe.ProductId, equipment.position);
+						if (protector != null)
 						{
-							entityEquipment.GetMainParameter(ref sourceText2, ref num2);
-							entityEquipment.GetTopParameter(ref sourceText3, ref num3);
-							array[0] = entityEquipmentProtectors.initialSkillId;
-							array[1] = entityEquipmentProtectors.initialSkillId2;
+							equipment.GetMainParameter(ref mainParamMsgId, ref mainParamValue);
+							equipment.GetTopParameter(ref topParamMsgId, ref topParamValue);
+							skillIds[0] = protector.initialSkillId;
+							skillIds[1] = protector.initialSkillId2;
 						}
-						array[2] = null;
-						array[3] = null;
+						skillIds[2] = null;
+						skillIds[3] = null;
 					}
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < skillIds.Length; i++)
 					{
-						if (string.IsNullOrEmpty(array[i]))
+						if (string.IsNullOrEmpty(skillIds[i]))
 						{
 							break;
 						}
-						string str = empty;
-						string nameMsgId = Earth.Item.GetNameMsgId(array[i]);
-						empty = str + SingletonMonoBehaviour<msgMng>.instance.GetMsg(nameMsgId) + "\n";
+						string nameMsgId = Earth.Item.GetNameMsgId(skillIds[i]);
+						skillText = skillText + SingletonMonoBehaviour<msgMng>.instance.GetMsg(nameMsgId) + "\n";
 					}
 				}
-				uiUtil.SetActive(transform4, "Param1", !string.IsNullOrEmpty(sourceText2));
-				uiUtil.SetLabelMsg(transform4, "Param1/Head Label", sourceText2);
-				uiUtil.SetLabelNum(transform4, "Param1/Num Label", num2);
-				uiUtil.SetActive(transform4, "Param2", !string.IsNullOrEmpty(sourceText3));
-				uiUtil.SetLabelMsg(transform4, "Param2/Head Label", sourceText3);
-				uiUtil.SetLabelNum(transform4, "Param2/Num Label", num3);
-				uiUtil.SetActive(transform4, "Skill", !string.IsNullOrEmpty(empty));
-				uiUtil.SetLabelText(transform4, "Skill/Head Label", empty);
+				uiUtil.SetActive(paramOffset, "Param1", !string.IsNullOrEmpty(mainParamMsgId));
+				uiUtil.SetLabelMsg(paramOffset, "Param1/Head Label", mainParamMsgId);
+				uiUtil.SetLabelNum(paramOffset, "Param1/Num Label", mainParamValue);
+				uiUtil.SetActive(paramOffset, "Param2", !string.IsNullOrEmpty(topParamMsgId));
+				uiUtil.SetLabelMsg(paramOffset, "Param2/Head Label", topParamMsgId);
+				uiUtil.SetLabelNum(paramOffset, "Param2/Num Label", topParamValue);
+				uiUtil.SetActive(paramOffset, "Skill", !string.IsNullOrEmpty(skillText));
+				uiUtil.SetLabelText(paramOffset, "Skill/Head Label", skillText);
 			}
 		}
 		else
 		{
-			string sourceText4;
-			string text = null;
-			sourceText = "SYS_PRODUCT_COMF_LABEL_02";
-			Transform transform5 = transform3.FindChild("Offset/Dtl_Offset/Ex_Offset");
-			if (transform5 != null)
+			string exHeadMsgId;
+			string exMsgId = null;
+			haveHeadMsgId = "SYS_PRODUCT_COMF_LABEL_02";
+			Transform exOffset = root.FindChild("Offset/Dtl_Offset/Ex_Offset");
+			if (exOffset != null)
 			{
 				// Categories up to EXT_FOOD are the foods. Their description comes from the
 				// food master, and every other item uses its id plus "_TEXT" as the message id.
 				if (recipe.GetCategory() <= dbRecipe.CATEGORY.EXT_FOOD)
 				{
-					entityFoodMaster entityFoodMaster = SingletonMonoBehaviour<dbFoodMaster>.instance.Get(productItemId);
-					if (entityFoodMaster != null)
+					entityFoodMaster food = SingletonMonoBehaviour<dbFoodMaster>.instance.Get(productItemId);
+					if (food != null)
 					{
-						text = entityFoodMaster.invokeMsgId;
+						exMsgId = food.invokeMsgId;
 					}
-					sourceText4 = "SYS_PRODUCT_COMF_LABEL_03";
+					exHeadMsgId = "SYS_PRODUCT_COMF_LABEL_03";
 				}
 				else
 				{
-					text = productItemId + "_TEXT";
-					sourceText4 = "SYS_PRODUCT_COMF_LABEL_04";
+					exMsgId = productItemId + "_TEXT";
+					exHeadMsgId = "SYS_PRODUCT_COMF_LABEL_04";
 				}
 				// For non-equipment, the owned count is the count of this exact item. For
 				// equipment, it is the total equipment owned.
-				num = SingletonMonoBehaviour<dbUser>.instance.CountItem(productItemId);
-				uiUtil.SetLabelMsg(transform5, "Head Label", sourceText4);
-				uiUtil.SetLabelMsg(transform5, "Label", text);
+				haveCount = SingletonMonoBehaviour<dbUser>.instance.CountItem(productItemId);
+				uiUtil.SetLabelMsg(exOffset, "Head Label", exHeadMsgId);
+				uiUtil.SetLabelMsg(exOffset, "Label", exMsgId);
 			}
 		}
-		uiUtil.SetDepth(transform3, "Offset/Dtl_Offset/Have_Offset/Head Label", 50);
-		uiUtil.SetLabelMsg(transform3, "Offset/Dtl_Offset/Have_Offset/Head Label", sourceText);
-		uiUtil.SetLabelNum(transform3, "Offset/Dtl_Offset/Have_Offset/Num Label", num);
-		uiUtil.SetActive(transform3, "Offset/Dtl_Offset/Param_Offset", flag);
-		uiUtil.SetActive(transform3, "Offset/Dtl_Offset/Ex_Offset", !flag);
+		uiUtil.SetDepth(root, "Offset/Dtl_Offset/Have_Offset/Head Label", 50);
+		uiUtil.SetLabelMsg(root, "Offset/Dtl_Offset/Have_Offset/Head Label", haveHeadMsgId);
+		uiUtil.SetLabelNum(root, "Offset/Dtl_Offset/Have_Offset/Num Label", haveCount);
+		uiUtil.SetActive(root, "Offset/Dtl_Offset/Param_Offset", isEquipment);
+		uiUtil.SetActive(root, "Offset/Dtl_Offset/Ex_Offset", !isEquipment);
 		if (this.m_proPanel != null)
 		{
-			Transform transform6 = go.transform.FindChild("Offset");
-			if (transform6 != null)
+			Transform offset = go.transform.FindChild("Offset");
+			if (offset != null)
 			{
-				uiUtil.SetParent(this.m_proPanel.gameObject, transform6.gameObject);
+				uiUtil.SetParent(this.m_proPanel.gameObject, offset.gameObject);
 			}
 			this.m_proPanel.gameObject.name = "produceItemPanel";
 			this.m_proPanel.transform.localPosition = new Vector3(-192f, 176f, 0f);
@@ -493,45 +492,45 @@ public class euiBaseListItemShort : euiBaseCommon
 	private Transform SetupMat(GameObject go, int no, int have, int request, string item_id, ref EarthUIButton btn)
 	{
 		string text = no.ToString();
-		Transform transform = go.transform.FindChild("Offset/Head" + text);
+		Transform head = go.transform.FindChild("Offset/Head" + text);
 		if (!string.IsNullOrEmpty(item_id))
 		{
-			uiUtil.SetLabelText(transform, "Num Label1", request.ToString());
+			uiUtil.SetLabelText(head, "Num Label1", request.ToString());
 			if (request > have)
 			{
-				uiUtil.SetLabelColor(transform, "Num Label2", Color.red);
+				uiUtil.SetLabelColor(head, "Num Label2", Color.red);
 			}
 			else
 			{
-				uiUtil.SetLabelColor(transform, "Num Label2", Color.white);
+				uiUtil.SetLabelColor(head, "Num Label2", Color.white);
 			}
-			uiUtil.SetLabelText(transform, "Num Label2", have.ToString());
-			uiUtil.SetLabelMsg(transform, "Name Label", item_id);
-			int num = no - 1;
-			if (this.m_matPanel[num] != null)
+			uiUtil.SetLabelText(head, "Num Label2", have.ToString());
+			uiUtil.SetLabelMsg(head, "Name Label", item_id);
+			int matIndex = no - 1;
+			if (this.m_matPanel[matIndex] != null)
 			{
-				Transform transform2 = go.transform.FindChild("Offset");
-				if (transform2 != null)
+				Transform offset = go.transform.FindChild("Offset");
+				if (offset != null)
 				{
-					uiUtil.SetParent(this.m_matPanel[num].gameObject, transform2.gameObject);
+					uiUtil.SetParent(this.m_matPanel[matIndex].gameObject, offset.gameObject);
 				}
 				// Material icons are stacked 86 units apart. Slot 1 sits at y -14, slot 2 at -100
 				// and slot 3 at -186.
-				this.m_matPanel[num].transform.localPosition = new Vector3(-196f, -14f - (float)num * 86f, 0f);
-				this.m_matPanel[num].transform.localScale = new Vector3(0.8f, 0.8f, 0.8f);
-				this.m_matPanel[num].dispSetting.touchEnable = false;
-				this.m_matPanel[num].SetTouchEvent(null, true);
-				this.m_matPanel[num].SetTouchEventLong(null, true);
-				this.m_matPanel[num].Disp();
+				this.m_matPanel[matIndex].transform.localPosition = new Vector3(-196f, -14f - (float)matIndex * 86f, 0f);
+				this.m_matPanel[matIndex].transform.localScale = new Vector3(0.8f, 0.8f, 0.8f);
+				this.m_matPanel[matIndex].dispSetting.touchEnable = false;
+				this.m_matPanel[matIndex].SetTouchEvent(null, true);
+				this.m_matPanel[matIndex].SetTouchEventLong(null, true);
+				this.m_matPanel[matIndex].Disp();
 			}
 		}
 		else
 		{
 			// An unused material row is hidden. Its row stays hidden if the recipe changes later,
 			// because nothing here reactivates it.
-			transform.gameObject.SetActive(false);
+			head.gameObject.SetActive(false);
 		}
-		return transform;
+		return head;
 	}
 	public void OnTouchButtonBack(GameObject obj)
 	{
