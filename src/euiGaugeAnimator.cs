@@ -153,11 +153,11 @@ public class euiGaugeAnimator : euiLayout
 	{
 		if (!(trans == null))
 		{
-			EarthUISprite component = uiUtil.FindComponent<EarthUISprite>(trans, pathGauge);
-			EarthUISprite component2 = uiUtil.FindComponent<EarthUISprite>(trans, pathFrame);
-			EarthUISprite component3 = uiUtil.FindComponent<EarthUISprite>(trans, pathBack);
-			EarthUISprite component4 = uiUtil.FindComponent<EarthUISprite>(trans, pathGloss);
-			Init(trans.FindChild(pathOffset), component, component2, component3, component4);
+			EarthUISprite mainGauge = uiUtil.FindComponent<EarthUISprite>(trans, pathGauge);
+			EarthUISprite gaugeFrame = uiUtil.FindComponent<EarthUISprite>(trans, pathFrame);
+			EarthUISprite gaugeFrameBack = uiUtil.FindComponent<EarthUISprite>(trans, pathBack);
+			EarthUISprite gaugeFrameGloss = uiUtil.FindComponent<EarthUISprite>(trans, pathGloss);
+			Init(trans.FindChild(pathOffset), mainGauge, gaugeFrame, gaugeFrameBack, gaugeFrameGloss);
 		}
 	}
 
@@ -170,9 +170,9 @@ public class euiGaugeAnimator : euiLayout
 	{
 		if (!(trans == null))
 		{
-			EarthUISprite component = uiUtil.FindComponent<EarthUISprite>(trans, pathGauge);
-			EarthUISprite component2 = uiUtil.FindComponent<EarthUISprite>(trans, pathFrame);
-			Init(null, component, component2);
+			EarthUISprite mainGauge = uiUtil.FindComponent<EarthUISprite>(trans, pathGauge);
+			EarthUISprite gaugeFrame = uiUtil.FindComponent<EarthUISprite>(trans, pathFrame);
+			Init(null, mainGauge, gaugeFrame);
 		}
 	}
 
@@ -337,13 +337,13 @@ public class euiGaugeAnimator : euiLayout
 		}
 		// Distance to travel in segment units; going from count 1 at 0.5 to count 3 at 0.25 gives
 		// 2.75, so time 2 gives a speed of 1.375 per second.
-		float f = (float)m_nowCount + m_nowPercent - ((float)m_oldCount + m_oldPercent);
+		float distance = (float)m_nowCount + m_nowPercent - ((float)m_oldCount + m_oldPercent);
 		if (time <= 0f)
 		{
 			EndAnimation();
 			return;
 		}
-		GaugeMoveSpeed = Mathf.Abs(f) / time;
+		GaugeMoveSpeed = Mathf.Abs(distance) / time;
 		isPlayAnim = true;
 		OnStartAnimation();
 	}
@@ -356,7 +356,7 @@ public class euiGaugeAnimator : euiLayout
 			EndAnimation();
 			return;
 		}
-		float f = (float)m_nowCount + m_nowPercent - ((float)m_oldCount + m_oldPercent);
+		float distance = (float)m_nowCount + m_nowPercent - ((float)m_oldCount + m_oldPercent);
 		if (speed <= 0f)
 		{
 			EndAnimation();
@@ -369,9 +369,9 @@ public class euiGaugeAnimator : euiLayout
 		{
 			// A fixed speed is used unless the move would take longer than timeMax; then the speed
 			// is raised so it finishes in exactly timeMax.
-			if (Mathf.Abs(f) / speed > timeMax)
+			if (Mathf.Abs(distance) / speed > timeMax)
 			{
-				GaugeMoveSpeed = Mathf.Abs(f) / timeMax;
+				GaugeMoveSpeed = Mathf.Abs(distance) / timeMax;
 			}
 			else
 			{
@@ -434,14 +434,14 @@ public class euiGaugeAnimator : euiLayout
 			}
 			// A non-zero percent always draws at least 1 pixel, so a tiny remainder stays visible
 			// instead of vanishing.
-			int num = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
+			int gaugeWidth = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
 			if (m_gaugeSpr[0] != null)
 			{
-				SetWidth(m_gaugeSpr[0], num);
+				SetWidth(m_gaugeSpr[0], gaugeWidth);
 			}
 			if (m_gaugeSpr[1] != null)
 			{
-				SetWidth(m_gaugeSpr[1], num);
+				SetWidth(m_gaugeSpr[1], gaugeWidth);
 			}
 			if (m_gaugeSpr[2] != null)
 			{
@@ -550,16 +550,16 @@ public class euiGaugeAnimator : euiLayout
 
 	private void SetPercentAndCount()
 	{
-		int num = 0;
+		int segmentSize = 0;
 		if (m_valueMax > 0 && m_countMax > 0)
 		{
 			// Integer segment size; when valueMax is not a multiple of countMax the remainder is
 			// dropped, so the last segment's top is below valueMax and the clamp further down
 			// takes over.
-			num = m_valueMax / m_countMax;
-			if (m_valueNow > num)
+			segmentSize = m_valueMax / m_countMax;
+			if (m_valueNow > segmentSize)
 			{
-				m_nowCount = m_valueNow / num + 1;
+				m_nowCount = m_valueNow / segmentSize + 1;
 			}
 			else
 			{
@@ -568,7 +568,7 @@ public class euiGaugeAnimator : euiLayout
 			// Percent within the current segment; with max 300 and 3 segments (100 each), 250
 			// gives count 3 and 0.5, and an exact multiple like 200 gives 0 here before the next
 			// step turns it into count 2 at 1.0.
-			m_nowPercent = (float)(m_valueNow % num) / (float)num;
+			m_nowPercent = (float)(m_valueNow % segmentSize) / (float)segmentSize;
 			// An exact segment boundary is shown as a full previous segment rather than an empty
 			// next one.
 			if (m_nowPercent == 0f && m_valueNow >= 0)
@@ -616,24 +616,24 @@ public class euiGaugeAnimator : euiLayout
 		// Before the max changes, the displayed (old) position is turned back into an absolute
 		// value under the old max and count, so the animation can resume from the same value under
 		// the new layout.
-		int num = 0;
-		int num2 = 0;
+		int segmentSize = 0;
+		int shownValue = 0;
 		if (m_valueMax > 0 && m_countMax > 0)
 		{
-			num = m_valueMax / m_countMax;
-			int num3 = m_oldCount;
-			if (num3 < 0)
+			segmentSize = m_valueMax / m_countMax;
+			int shownCount = m_oldCount;
+			if (shownCount < 0)
 			{
-				num3 = m_nowCount;
+				shownCount = m_nowCount;
 			}
-			float num4 = m_oldPercent;
-			if (num4 < 0f)
+			float shownPercent = m_oldPercent;
+			if (shownPercent < 0f)
 			{
-				num4 = m_nowPercent;
+				shownPercent = m_nowPercent;
 			}
 			// With segment size 100, old count 3 and old percent 0.5, this gives 100 * 2 + 50 =
 			// 250.
-			num2 = num * (num3 - 1) + (int)((float)num * num4);
+			shownValue = segmentSize * (shownCount - 1) + (int)((float)segmentSize * shownPercent);
 		}
 		if (valueMax != -1 && m_valueMax != valueMax)
 		{
@@ -653,17 +653,17 @@ public class euiGaugeAnimator : euiLayout
 		}
 		// The saved absolute value is split again into count and percent under the new segment
 		// size, with the same boundary, clamp and zero rules as SetPercentAndCount.
-		num = 0;
+		segmentSize = 0;
 		if (m_valueMax > 0 && m_countMax > 0)
 		{
-			num = m_valueMax / m_countMax;
+			segmentSize = m_valueMax / m_countMax;
 			// Old count and percent are recomputed only when an animation start point is already
 			// recorded; -1 means none is recorded.
 			if (m_oldCount != -1)
 			{
-				if (m_valueNow > num)
+				if (m_valueNow > segmentSize)
 				{
-					m_oldCount = num2 / num + 1;
+					m_oldCount = shownValue / segmentSize + 1;
 				}
 				else
 				{
@@ -672,9 +672,9 @@ public class euiGaugeAnimator : euiLayout
 			}
 			if (m_oldPercent != -1f)
 			{
-				m_oldPercent = (float)(num2 % num) / (float)num;
+				m_oldPercent = (float)(shownValue % segmentSize) / (float)segmentSize;
 			}
-			if (m_oldPercent == 0f && num2 >= 0)
+			if (m_oldPercent == 0f && shownValue >= 0)
 			{
 				m_oldPercent = 1f;
 				m_oldCount--;
@@ -683,17 +683,17 @@ public class euiGaugeAnimator : euiLayout
 			{
 				m_oldPercent = 1f;
 				m_oldCount = m_countMax;
-				num2 = m_valueMax;
+				shownValue = m_valueMax;
 			}
 			if (m_nowCount > m_countMax)
 			{
 				m_nowCount = m_countMax;
 			}
-			if (num2 <= 0)
+			if (shownValue <= 0)
 			{
 				m_oldPercent = 0f;
 				m_oldCount = 1;
-				num2 = 0;
+				shownValue = 0;
 			}
 			if (m_oldCount < 1)
 			{
@@ -792,8 +792,8 @@ public class euiGaugeAnimator : euiLayout
 		// number counts up or down with the bar.
 		if (m_GaugeAnimationCor != null && m_oldCount != -1 && m_oldPercent != -1f)
 		{
-			int num = m_valueMax / m_countMax;
-			valueNow = num * (m_oldCount - 1) + (int)((float)num * m_oldPercent);
+			int segmentSize = m_valueMax / m_countMax;
+			valueNow = segmentSize * (m_oldCount - 1) + (int)((float)segmentSize * m_oldPercent);
 		}
 		// The label is rebuilt only when the shown numbers change, avoiding a message build every
 		// frame.
@@ -830,10 +830,10 @@ public class euiGaugeAnimator : euiLayout
 		int valueNow = m_valueNow;
 		if (m_GaugeAnimationCor != null && m_oldCount != -1 && m_oldPercent != -1f)
 		{
-			int num = m_valueMax / m_countMax;
+			int segmentSize = m_valueMax / m_countMax;
 			// Here the value is rounded rather than truncated, so the remaining amount reaches its
 			// final value exactly.
-			valueNow = num * (m_oldCount - 1) + (int)Mathf.Round((float)num * m_oldPercent);
+			valueNow = segmentSize * (m_oldCount - 1) + (int)Mathf.Round((float)segmentSize * m_oldPercent);
 		}
 		if (oldNOW == valueNow && oldMAX == valueMax)
 		{
@@ -842,14 +842,14 @@ public class euiGaugeAnimator : euiLayout
 		oldNOW = valueNow;
 		oldMAX = valueMax;
 		// Remaining amount is max minus the shown value.
-		int num2 = valueMax - valueNow;
+		int leftValue = valueMax - valueNow;
 		if (m_cbUpdateGaugeLabel != null)
 		{
 			m_cbUpdateGaugeLabel(valueNow, valueMax);
 		}
 		if (m_gaugelabel[1] == null)
 		{
-			uiUtil.SetLabelNum(m_gaugelabel[0], num2);
+			uiUtil.SetLabelNum(m_gaugelabel[0], leftValue);
 		}
 	}
 
@@ -874,64 +874,64 @@ public class euiGaugeAnimator : euiLayout
 		return force / (float)frameRate;
 	}
 
-	private void SetActiveGauge(int num, bool active)
+	private void SetActiveGauge(int gaugeNumber, bool active)
 	{
-		if (!(m_gaugeSpr[num] == null) && m_gaugeSpr[num].gameObject.activeSelf != active)
+		if (!(m_gaugeSpr[gaugeNumber] == null) && m_gaugeSpr[gaugeNumber].gameObject.activeSelf != active)
 		{
-			uiUtil.SetActive(m_gaugeSpr[num].gameObject, active);
+			uiUtil.SetActive(m_gaugeSpr[gaugeNumber].gameObject, active);
 		}
 	}
 
 	private void SetActiveAllGauge()
 	{
-		int num = 0;
-		if (m_gaugeSpr[num] != null)
+		int gaugeNumber = 0;
+		if (m_gaugeSpr[gaugeNumber] != null)
 		{
 			// The main bar is hidden at zero unless it is the only sprite left to show a loss from
 			// a positive old value.
 			if (m_nowPercent == 0f && (m_gaugeSpr[1] != null || !(m_oldPercent > 0f) || m_colorType[1] != ColorType.MINUS))
 			{
-				SetActiveGauge(num, false);
-				m_colorType[num] = ColorType.NONE;
+				SetActiveGauge(gaugeNumber, false);
+				m_colorType[gaugeNumber] = ColorType.NONE;
 			}
 			else
 			{
-				SetActiveGauge(num, true);
-				m_colorType[num] = ColorType.NORMAL;
+				SetActiveGauge(gaugeNumber, true);
+				m_colorType[gaugeNumber] = ColorType.NORMAL;
 			}
 		}
-		num = 1;
-		if (m_gaugeSpr[num] != null)
+		gaugeNumber = 1;
+		if (m_gaugeSpr[gaugeNumber] != null)
 		{
 			if (m_nowPercent == 0f)
 			{
-				SetActiveGauge(num, false);
-				m_colorType[num] = ColorType.NONE;
+				SetActiveGauge(gaugeNumber, false);
+				m_colorType[gaugeNumber] = ColorType.NONE;
 			}
 			else if (m_nowCount < m_oldCount || (m_nowPercent < m_oldPercent && m_nowCount == m_oldCount))
 			{
-				SetActiveGauge(num, true);
-				m_colorType[num] = ColorType.MINUS;
+				SetActiveGauge(gaugeNumber, true);
+				m_colorType[gaugeNumber] = ColorType.MINUS;
 			}
 			else
 			{
-				SetActiveGauge(num, true);
-				m_colorType[num] = ColorType.PLUS;
+				SetActiveGauge(gaugeNumber, true);
+				m_colorType[gaugeNumber] = ColorType.PLUS;
 			}
 		}
-		num = 2;
-		if (m_gaugeSpr[num] != null)
+		gaugeNumber = 2;
+		if (m_gaugeSpr[gaugeNumber] != null)
 		{
 			// The back bar appears only when there is a full segment below the current one.
 			if (m_nowCount <= 1)
 			{
-				SetActiveGauge(num, false);
-				m_colorType[num] = ColorType.NONE;
+				SetActiveGauge(gaugeNumber, false);
+				m_colorType[gaugeNumber] = ColorType.NONE;
 			}
 			else
 			{
-				SetActiveGauge(num, true);
-				m_colorType[num] = ColorType.NORMAL;
+				SetActiveGauge(gaugeNumber, true);
+				m_colorType[gaugeNumber] = ColorType.NORMAL;
 			}
 		}
 		if (m_ColorChangeCallBack != null)
@@ -1075,9 +1075,9 @@ public class euiGaugeAnimator : euiLayout
 		m_colorCount[0] = m_oldCount;
 		m_colorCount[1] = m_oldCount;
 		m_colorCount[2] = m_oldCount - 1;
-		int[] array = new int[3];
-		array[0] = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
-		array[1] = ((!(0f < m_oldPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_oldPercent)));
+		int[] widths = new int[3];
+		widths[0] = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
+		widths[1] = ((!(0f < m_oldPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_oldPercent)));
 		// When moving down a segment, the loss bar is drawn above the main bar while dropping by
 		// exactly one; a larger drop keeps its normal depth.
 		if (m_nowCount < m_oldCount)
@@ -1119,7 +1119,7 @@ public class euiGaugeAnimator : euiLayout
 		}
 		if (isPlayAnim && GaugeMove_Minus())
 		{
-			array[1] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 1f);
+			widths[1] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 1f);
 			m_colorCount[1] = m_oldCount;
 			if (m_nowCount == m_oldCount)
 			{
@@ -1137,9 +1137,9 @@ public class euiGaugeAnimator : euiLayout
 		// Without a sub gauge the main sprite draws the shrinking old width.
 		if (m_gaugeSpr[1] == null)
 		{
-			array[0] = array[1];
+			widths[0] = widths[1];
 		}
-		AnimationCommon(array);
+		AnimationCommon(widths);
 	}
 
 	private bool GaugeMove_Minus()
@@ -1180,9 +1180,9 @@ public class euiGaugeAnimator : euiLayout
 		m_colorCount[0] = m_oldCount;
 		m_colorCount[1] = m_nowCount;
 		m_colorCount[2] = m_oldCount - 1;
-		int[] array = new int[3];
-		array[0] = ((!(0f < m_oldPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_oldPercent)));
-		array[1] = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
+		int[] widths = new int[3];
+		widths[0] = ((!(0f < m_oldPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_oldPercent)));
+		widths[1] = ((!(0f < m_nowPercent)) ? 0 : Mathf.Max(1, Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * m_nowPercent)));
 		if (m_oldPercent == 1f || m_oldPercent == 0f)
 		{
 			m_colorType[0] = ColorType.NONE;
@@ -1212,7 +1212,7 @@ public class euiGaugeAnimator : euiLayout
 		if (m_oldPercent == 0f && m_oldCount == 1 && isPlayAnim)
 		{
 			// Starting from empty, the main bar is shown at 1 percent so it has a visible start.
-			array[0] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 0.01f);
+			widths[0] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 0.01f);
 		}
 		if (isPlayAnim && GaugeMove_Plus())
 		{
@@ -1222,7 +1222,7 @@ public class euiGaugeAnimator : euiLayout
 			}
 			if (!(m_oldPercent >= m_nowPercent) || m_oldCount < m_nowCount)
 			{
-				array[0] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 0.01f);
+				widths[0] = Mathf.FloorToInt((float)(m_frameW - m_gaugeDW) * 0.01f);
 				if (m_nowCount <= m_oldCount + 1)
 				{
 					m_colorType[0] = ColorType.NORMAL;
@@ -1235,7 +1235,7 @@ public class euiGaugeAnimator : euiLayout
 				}
 			}
 		}
-		AnimationCommon(array);
+		AnimationCommon(widths);
 	}
 
 	private bool GaugeMove_Plus()
