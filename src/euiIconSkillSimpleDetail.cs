@@ -73,23 +73,23 @@ public class euiIconSkillSimpleDetail : euiLayout
 		UnloadObject(ref m_skillPanel[1]);
 		m_skillPanel[0] = null;
 		m_skillPanel[1] = null;
-		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator = m_skillIconSprite1.Values.GetEnumerator();
-		while (enumerator.MoveNext())
+		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator iconEnumerator = m_skillIconSprite1.Values.GetEnumerator();
+		while (iconEnumerator.MoveNext())
 		{
-			string current = enumerator.Current;
-			UnloadSprite(current);
+			string iconSprite = iconEnumerator.Current;
+			UnloadSprite(iconSprite);
 		}
-		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator2 = m_skillIconSprite2.Values.GetEnumerator();
-		while (enumerator2.MoveNext())
+		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator slotEnumerator = m_skillIconSprite2.Values.GetEnumerator();
+		while (slotEnumerator.MoveNext())
 		{
-			string current2 = enumerator2.Current;
-			UnloadSprite(current2);
+			string slotSprite = slotEnumerator.Current;
+			UnloadSprite(slotSprite);
 		}
-		Dictionary<int, string>.ValueCollection.Enumerator enumerator3 = m_skillRankSprite.Values.GetEnumerator();
-		while (enumerator3.MoveNext())
+		Dictionary<int, string>.ValueCollection.Enumerator rankEnumerator = m_skillRankSprite.Values.GetEnumerator();
+		while (rankEnumerator.MoveNext())
 		{
-			string current3 = enumerator3.Current;
-			UnloadSprite(current3);
+			string rankSprite = rankEnumerator.Current;
+			UnloadSprite(rankSprite);
 		}
 		base.Unload();
 	}
@@ -97,9 +97,8 @@ public class euiIconSkillSimpleDetail : euiLayout
 	public void Load(infoSkillOrb infoSkill = null, bool _isWeapon = true)
 	{
 		m_infoSkill = infoSkill;
-		bool flag = true;
-		flag = ((m_infoSkill == null) ? _isWeapon : m_infoSkill.isWeapon);
-		if (!flag)
+		bool isWeapon = ((m_infoSkill == null) ? _isWeapon : m_infoSkill.isWeapon);
+		if (!isWeapon)
 		{
 			if (m_skillPanel[0] == null)
 			{
@@ -112,21 +111,21 @@ public class euiIconSkillSimpleDetail : euiLayout
 		}
 		// Load adds to these dictionaries without clearing them, so calling Load a second time
 		// throws on the duplicate keys.
-		for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.COMMON; eSKILL_CATEGORY < eSKILL_CATEGORY.CATEGORYMAX; eSKILL_CATEGORY++)
+		for (eSKILL_CATEGORY category = eSKILL_CATEGORY.COMMON; category < eSKILL_CATEGORY.CATEGORYMAX; category++)
 		{
 			// Index 1 is the weapon layout and index 0 is the armour layout; the category and rank
 			// sprites are shared by both.
-			string text = "button_skill0" + (int)eSKILL_CATEGORY;
-			LoadSprite(text);
-			m_skillIconSprite1.Add(eSKILL_CATEGORY, text);
-			LoadSprite(text + "_slot");
-			m_skillIconSprite2.Add(eSKILL_CATEGORY, text + "_slot");
+			string iconSprite = "button_skill0" + (int)category;
+			LoadSprite(iconSprite);
+			m_skillIconSprite1.Add(category, iconSprite);
+			LoadSprite(iconSprite + "_slot");
+			m_skillIconSprite2.Add(category, iconSprite + "_slot");
 		}
 		for (int i = 0; i <= 4; i++)
 		{
-			string text2 = "yk_skill_rank_text_" + i;
-			LoadSprite(text2);
-			m_skillRankSprite.Add(i, text2);
+			string rankSprite = "yk_skill_rank_text_" + i;
+			LoadSprite(rankSprite);
+			m_skillRankSprite.Add(i, rankSprite);
 		}
 		// Clearing this flag makes the next UpdateIconPanel instantiate any panel that has
 		// finished loading.
@@ -141,49 +140,49 @@ public class euiIconSkillSimpleDetail : euiLayout
 	{
 		if (!isInit)
 		{
-			bool flag = true;
-			int num = 1;
-			if (m_skillPanel[num] != null)
+			bool allReady = true;
+			int panelId = 1;
+			if (m_skillPanel[panelId] != null)
 			{
-				if (m_skillPanel[num].isLoaded && m_skillPanel[num].isEnable && !m_skillPanel[num].isError)
+				if (m_skillPanel[panelId].isLoaded && m_skillPanel[panelId].isEnable && !m_skillPanel[panelId].isError)
 				{
 					InitWeapon();
 				}
 				else
 				{
-					flag = false;
+					allReady = false;
 				}
 			}
-			num = 0;
-			if (m_skillPanel[num] != null)
+			panelId = 0;
+			if (m_skillPanel[panelId] != null)
 			{
-				if (m_skillPanel[num].isLoaded && m_skillPanel[num].isEnable && !m_skillPanel[num].isError)
+				if (m_skillPanel[panelId].isLoaded && m_skillPanel[panelId].isEnable && !m_skillPanel[panelId].isError)
 				{
 					InitProtector();
 				}
 				else
 				{
-					flag = false;
+					allReady = false;
 				}
 			}
 			// A panel that was already instantiated is instantiated again on a retry, because Init
 			// is not reentrancy-guarded per panel.
-			isInit = flag;
+			isInit = allReady;
 		}
 	}
 
 	private void InitWeapon()
 	{
-		int num = 1;
-		Transform transform = base.transform;
-		if (m_skillPanel[num] != null)
+		int panelId = 1;
+		Transform parent = base.transform;
+		if (m_skillPanel[panelId] != null)
 		{
-			m_objSkillPanel[num] = m_skillPanel[num].Instantiate(transform);
+			m_objSkillPanel[panelId] = m_skillPanel[panelId].Instantiate(parent);
 			// The weapon panel sits 59 units below the origin and the armour panel 59 units above
 			// it. Each collider is 450x54 and centred on its panel.
-			m_objSkillPanel[num].transform.localPosition = new Vector3(162f, -59f);
+			m_objSkillPanel[panelId].transform.localPosition = new Vector3(162f, -59f);
 			GetObjectPartsSkillPanelWeapon();
-			BoxCollider boxCollider = m_objSkillPanel[num].AddComponent<BoxCollider>();
+			BoxCollider boxCollider = m_objSkillPanel[panelId].AddComponent<BoxCollider>();
 			boxCollider.size = new Vector3(450f, 54f);
 			boxCollider.center = new Vector3(0f, 0f);
 		}
@@ -191,29 +190,29 @@ public class euiIconSkillSimpleDetail : euiLayout
 
 	private void GetObjectPartsSkillPanelWeapon()
 	{
-		int num = 1;
-		Transform transform = m_objSkillPanel[num].transform.Find("Weapon_Dtl_Skill_Offset");
-		m_objSkillEmpty[num] = euiLayoutBase.FindGameObject(transform, "Skill_Empty");
-		m_objSkillBack[num] = euiLayoutBase.FindGameObject(transform, "Skill_Set/Background_Default");
-		m_sprSkillOrb[num] = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Set/Skill_Icon_Set/Skill_Icon");
-		m_sprSkillRank[num] = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Set/Skill_Icon_Set/Skill_Rank");
-		m_labelSkillName[num] = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Set/Skill_Name");
-		m_labelSkillEffect[num] = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Set/Skill_Info");
-		m_objSkillMain[num] = euiLayoutBase.FindGameObject(transform, "Mainskill");
-		m_objSkillCT[num] = euiLayoutBase.FindGameObject(transform, "Skill_Set/CT_Icon");
-		m_labelSkillCT[num] = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Set/CT_Icon/CT_Info_Label");
+		int panelId = 1;
+		Transform offset = m_objSkillPanel[panelId].transform.Find("Weapon_Dtl_Skill_Offset");
+		m_objSkillEmpty[panelId] = euiLayoutBase.FindGameObject(offset, "Skill_Empty");
+		m_objSkillBack[panelId] = euiLayoutBase.FindGameObject(offset, "Skill_Set/Background_Default");
+		m_sprSkillOrb[panelId] = euiLayoutBase.FindComponent<EarthUISprite>(offset, "Skill_Set/Skill_Icon_Set/Skill_Icon");
+		m_sprSkillRank[panelId] = euiLayoutBase.FindComponent<EarthUISprite>(offset, "Skill_Set/Skill_Icon_Set/Skill_Rank");
+		m_labelSkillName[panelId] = euiLayoutBase.FindComponent<EarthUILabel>(offset, "Skill_Set/Skill_Name");
+		m_labelSkillEffect[panelId] = euiLayoutBase.FindComponent<EarthUILabel>(offset, "Skill_Set/Skill_Info");
+		m_objSkillMain[panelId] = euiLayoutBase.FindGameObject(offset, "Mainskill");
+		m_objSkillCT[panelId] = euiLayoutBase.FindGameObject(offset, "Skill_Set/CT_Icon");
+		m_labelSkillCT[panelId] = euiLayoutBase.FindComponent<EarthUILabel>(offset, "Skill_Set/CT_Icon/CT_Info_Label");
 	}
 
 	private void InitProtector()
 	{
-		int num = 0;
-		Transform transform = base.transform;
-		if (m_skillPanel[num] != null)
+		int panelId = 0;
+		Transform parent = base.transform;
+		if (m_skillPanel[panelId] != null)
 		{
-			m_objSkillPanel[num] = m_skillPanel[num].Instantiate(transform);
-			m_objSkillPanel[num].transform.localPosition = new Vector3(162f, 59f);
+			m_objSkillPanel[panelId] = m_skillPanel[panelId].Instantiate(parent);
+			m_objSkillPanel[panelId].transform.localPosition = new Vector3(162f, 59f);
 			GetObjectPartsSkillPanelProtector();
-			BoxCollider boxCollider = m_objSkillPanel[num].AddComponent<BoxCollider>();
+			BoxCollider boxCollider = m_objSkillPanel[panelId].AddComponent<BoxCollider>();
 			boxCollider.size = new Vector3(450f, 54f);
 			boxCollider.center = new Vector3(0f, 0f);
 		}
@@ -221,15 +220,15 @@ public class euiIconSkillSimpleDetail : euiLayout
 
 	private void GetObjectPartsSkillPanelProtector()
 	{
-		int num = 0;
+		int panelId = 0;
 		// The armour prefab uses the same offset node name as the weapon prefab. It has no rank,
 		// main or CT parts, so those entries stay null at index 0.
-		Transform transform = m_objSkillPanel[num].transform.Find("Weapon_Dtl_Skill_Offset");
-		m_objSkillEmpty[num] = euiLayoutBase.FindGameObject(transform, "Skill_Empty");
-		m_objSkillBack[num] = euiLayoutBase.FindGameObject(transform, "Skill_Set");
-		m_sprSkillOrb[num] = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Set/Skill_Icon");
-		m_labelSkillName[num] = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Set/Skill_Name");
-		m_labelSkillEffect[num] = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Set/Skill_Info");
+		Transform offset = m_objSkillPanel[panelId].transform.Find("Weapon_Dtl_Skill_Offset");
+		m_objSkillEmpty[panelId] = euiLayoutBase.FindGameObject(offset, "Skill_Empty");
+		m_objSkillBack[panelId] = euiLayoutBase.FindGameObject(offset, "Skill_Set");
+		m_sprSkillOrb[panelId] = euiLayoutBase.FindComponent<EarthUISprite>(offset, "Skill_Set/Skill_Icon");
+		m_labelSkillName[panelId] = euiLayoutBase.FindComponent<EarthUILabel>(offset, "Skill_Set/Skill_Name");
+		m_labelSkillEffect[panelId] = euiLayoutBase.FindComponent<EarthUILabel>(offset, "Skill_Set/Skill_Info");
 	}
 
 	public override bool isLoaded
@@ -246,20 +245,20 @@ public class euiIconSkillSimpleDetail : euiLayout
 			}
 			// Only the slot-variant icon sprites are checked; the plain icon sprites in
 			// m_skillIconSprite1 are not part of the load, enable or error state.
-			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator = m_skillIconSprite2.Values.GetEnumerator();
-			while (enumerator.MoveNext())
+			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator slotEnumerator = m_skillIconSprite2.Values.GetEnumerator();
+			while (slotEnumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				if (!string.IsNullOrEmpty(current) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(current))
+				string slotSprite = slotEnumerator.Current;
+				if (!string.IsNullOrEmpty(slotSprite) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(slotSprite))
 				{
 					return false;
 				}
 			}
-			Dictionary<int, string>.ValueCollection.Enumerator enumerator2 = m_skillRankSprite.Values.GetEnumerator();
-			while (enumerator2.MoveNext())
+			Dictionary<int, string>.ValueCollection.Enumerator rankEnumerator = m_skillRankSprite.Values.GetEnumerator();
+			while (rankEnumerator.MoveNext())
 			{
-				string current2 = enumerator2.Current;
-				if (!string.IsNullOrEmpty(current2) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(current2))
+				string rankSprite = rankEnumerator.Current;
+				if (!string.IsNullOrEmpty(rankSprite) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(rankSprite))
 				{
 					return false;
 				}
@@ -283,20 +282,20 @@ public class euiIconSkillSimpleDetail : euiLayout
 			{
 				return false;
 			}
-			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator = m_skillIconSprite2.Values.GetEnumerator();
-			while (enumerator.MoveNext())
+			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator slotEnumerator = m_skillIconSprite2.Values.GetEnumerator();
+			while (slotEnumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				if (!string.IsNullOrEmpty(current) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(current))
+				string slotSprite = slotEnumerator.Current;
+				if (!string.IsNullOrEmpty(slotSprite) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(slotSprite))
 				{
 					return false;
 				}
 			}
-			Dictionary<int, string>.ValueCollection.Enumerator enumerator2 = m_skillRankSprite.Values.GetEnumerator();
-			while (enumerator2.MoveNext())
+			Dictionary<int, string>.ValueCollection.Enumerator rankEnumerator = m_skillRankSprite.Values.GetEnumerator();
+			while (rankEnumerator.MoveNext())
 			{
-				string current2 = enumerator2.Current;
-				if (!string.IsNullOrEmpty(current2) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(current2))
+				string rankSprite = rankEnumerator.Current;
+				if (!string.IsNullOrEmpty(rankSprite) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(rankSprite))
 				{
 					return false;
 				}
@@ -317,20 +316,20 @@ public class euiIconSkillSimpleDetail : euiLayout
 			{
 				return true;
 			}
-			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator = m_skillIconSprite2.Values.GetEnumerator();
-			while (enumerator.MoveNext())
+			Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator slotEnumerator = m_skillIconSprite2.Values.GetEnumerator();
+			while (slotEnumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				if (!string.IsNullOrEmpty(current) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(current))
+				string slotSprite = slotEnumerator.Current;
+				if (!string.IsNullOrEmpty(slotSprite) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(slotSprite))
 				{
 					return true;
 				}
 			}
-			Dictionary<int, string>.ValueCollection.Enumerator enumerator2 = m_skillRankSprite.Values.GetEnumerator();
-			while (enumerator2.MoveNext())
+			Dictionary<int, string>.ValueCollection.Enumerator rankEnumerator = m_skillRankSprite.Values.GetEnumerator();
+			while (rankEnumerator.MoveNext())
 			{
-				string current2 = enumerator2.Current;
-				if (!string.IsNullOrEmpty(current2) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(current2))
+				string rankSprite = rankEnumerator.Current;
+				if (!string.IsNullOrEmpty(rankSprite) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(rankSprite))
 				{
 					return true;
 				}
@@ -349,22 +348,22 @@ public class euiIconSkillSimpleDetail : euiLayout
 		{
 			m_skillPanel[1].ChangeLoadPriority(pri);
 		}
-		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator enumerator = m_skillIconSprite2.Values.GetEnumerator();
-		while (enumerator.MoveNext())
+		Dictionary<eSKILL_CATEGORY, string>.ValueCollection.Enumerator slotEnumerator = m_skillIconSprite2.Values.GetEnumerator();
+		while (slotEnumerator.MoveNext())
 		{
-			string current = enumerator.Current;
-			if (!string.IsNullOrEmpty(current))
+			string slotSprite = slotEnumerator.Current;
+			if (!string.IsNullOrEmpty(slotSprite))
 			{
-				SingletonMonoBehaviour<nguiSpriteMng>.instance.ChangePriority(current, pri);
+				SingletonMonoBehaviour<nguiSpriteMng>.instance.ChangePriority(slotSprite, pri);
 			}
 		}
-		Dictionary<int, string>.ValueCollection.Enumerator enumerator2 = m_skillRankSprite.Values.GetEnumerator();
-		while (enumerator2.MoveNext())
+		Dictionary<int, string>.ValueCollection.Enumerator rankEnumerator = m_skillRankSprite.Values.GetEnumerator();
+		while (rankEnumerator.MoveNext())
 		{
-			string current2 = enumerator2.Current;
-			if (!string.IsNullOrEmpty(current2))
+			string rankSprite = rankEnumerator.Current;
+			if (!string.IsNullOrEmpty(rankSprite))
 			{
-				SingletonMonoBehaviour<nguiSpriteMng>.instance.ChangePriority(current2, pri);
+				SingletonMonoBehaviour<nguiSpriteMng>.instance.ChangePriority(rankSprite, pri);
 			}
 		}
 	}
@@ -396,21 +395,21 @@ public class euiIconSkillSimpleDetail : euiLayout
 		{
 			visible = false;
 		}
-		bool flag = false;
+		bool shouldApply = false;
 		if (visible)
 		{
 			if (isLoaded)
 			{
-				flag = true;
+				shouldApply = true;
 			}
 		}
 		else
 		{
 			// Hiding is applied only when the state actually changes, while showing waits until
 			// every asset is loaded.
-			flag = m_visible != visible;
+			shouldApply = m_visible != visible;
 		}
-		if (flag)
+		if (shouldApply)
 		{
 			m_visible = visible;
 			uiUtil.SetActive(m_transform, m_visible);
@@ -487,16 +486,16 @@ public class euiIconSkillSimpleDetail : euiLayout
 
 	public void UpdateIconPanel(string userCode, eEQUIPMENT_PART category, long id, int slot)
 	{
-		infoEquipmentUnique infoEquipmentUnique;
+		infoEquipmentUnique equipment;
 		if (category == eEQUIPMENT_PART.WEAPON)
 		{
-			infoEquipmentUnique = SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapon(userCode, id);
-			UpdateIconPanel(userCode, infoEquipmentUnique, slot);
+			equipment = SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapon(userCode, id);
+			UpdateIconPanel(userCode, equipment, slot);
 		}
 		else
 		{
-			infoEquipmentUnique = SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtector(userCode, category, id);
-			UpdateIconPanel(userCode, infoEquipmentUnique, slot);
+			equipment = SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtector(userCode, category, id);
+			UpdateIconPanel(userCode, equipment, slot);
 		}
 	}
 
@@ -507,10 +506,10 @@ public class euiIconSkillSimpleDetail : euiLayout
 			return;
 		}
 		// An out-of-range slot or an empty category leaves the current orb and panel unchanged.
-		eSKILL_CATEGORY eSKILL_CATEGORY = (slot >= 0 && info.skillOrbCategorys.Length > slot) ? info.skillOrbCategorys[slot] : eSKILL_CATEGORY.NONE;
-		if (slot >= 0 && info.skillOrbCategorys.Length > slot && eSKILL_CATEGORY > eSKILL_CATEGORY.NONE)
+		eSKILL_CATEGORY category = (slot >= 0 && info.skillOrbCategorys.Length > slot) ? info.skillOrbCategorys[slot] : eSKILL_CATEGORY.NONE;
+		if (slot >= 0 && info.skillOrbCategorys.Length > slot && category > eSKILL_CATEGORY.NONE)
 		{
-			m_infoSkill = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(userCode, eSKILL_CATEGORY, info.skillOrbIds[slot]);
+			m_infoSkill = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(userCode, category, info.skillOrbIds[slot]);
 			UpdateIconPanel(m_infoSkill);
 		}
 	}
@@ -542,15 +541,15 @@ public class euiIconSkillSimpleDetail : euiLayout
 
 	private void UpdatePanelWeapon()
 	{
-		int num = 1;
-		int num2 = 0;
-		if (UpdateSkill(num))
+		int panelId = 1;
+		int updatedCount = 0;
+		if (UpdateSkill(panelId))
 		{
-			num2++;
+			updatedCount++;
 		}
 		// The result of the first call is counted but never read, so the weapon panel is refreshed
 		// twice with the same data.
-		UpdateSkill(num);
+		UpdateSkill(panelId);
 	}
 
 	private void UpdatePanelProtector()
@@ -566,13 +565,12 @@ public class euiIconSkillSimpleDetail : euiLayout
 		{
 			return result;
 		}
-		infoSkillOrb infoSkillOrb = m_infoSkill;
-		if (infoSkillOrb == null)
+		infoSkillOrb skillOrb = m_infoSkill;
+		if (skillOrb == null)
 		{
 			return result;
 		}
-		eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.NONE;
-		eSKILL_CATEGORY = infoSkillOrb.uniqueCategory;
+		eSKILL_CATEGORY category = skillOrb.uniqueCategory;
 		// This condition is always true because of the null check above, so the empty-slot branch
 		// below is never reached.
 		if (m_infoSkill != null)
@@ -580,49 +578,49 @@ public class euiIconSkillSimpleDetail : euiLayout
 			uiUtil.SetActive(m_objSkillPanel[wpn], true);
 			uiUtil.SetActive(m_objSkillBack[wpn], true);
 			uiUtil.SetActive(m_objSkillEmpty[wpn], false);
-			SetSprite(m_sprSkillOrb[wpn], m_skillIconSprite1[eSKILL_CATEGORY]);
-			euiLayoutBase.SetLabelMsg(m_labelSkillName[wpn], infoSkillOrb.skillId);
-			euiLayoutBase.SetLabelMsg(m_labelSkillEffect[wpn], infoSkillOrb.skillId + "_TEXT");
+			SetSprite(m_sprSkillOrb[wpn], m_skillIconSprite1[category]);
+			euiLayoutBase.SetLabelMsg(m_labelSkillName[wpn], skillOrb.skillId);
+			euiLayoutBase.SetLabelMsg(m_labelSkillEffect[wpn], skillOrb.skillId + "_TEXT");
 			if (wpn == 1)
 			{
 				int skill_rank = 1;
 				uiUtil.SetActive(m_sprSkillRank[wpn].gameObject, true);
 				// The rank comes from the passive skill for DEFENCE and from the trigger skill
 				// otherwise; when that skill is missing, the rank defaults to 1.
-				if (infoSkillOrb.uniqueCategory == eSKILL_CATEGORY.DEFENCE)
+				if (skillOrb.uniqueCategory == eSKILL_CATEGORY.DEFENCE)
 				{
-					if (infoSkillOrb.mPassiveSkill != null)
+					if (skillOrb.mPassiveSkill != null)
 					{
-						skill_rank = infoSkillOrb.mPassiveSkill.skillRank;
+						skill_rank = skillOrb.mPassiveSkill.skillRank;
 					}
 				}
-				else if (infoSkillOrb.mTriggerSkill != null)
+				else if (skillOrb.mTriggerSkill != null)
 				{
-					skill_rank = infoSkillOrb.mTriggerSkill.skillRank;
+					skill_rank = skillOrb.mTriggerSkill.skillRank;
 				}
 				// The rank sprite table only holds keys 0 to 4, so a rank outside that range
 				// throws KeyNotFoundException here.
 				SetSprite(m_sprSkillRank[wpn], m_skillRankSprite[skill_rank]);
 				uiUtil.SetActive(m_objSkillMain[wpn], false);
 				uiUtil.SetActive(m_objSkillCT[wpn], true);
-				double value = 0.0;
-				if (infoSkillOrb.mTriggerSkill != null)
+				double recastTime = 0.0;
+				if (skillOrb.mTriggerSkill != null)
 				{
-					value = (double)infoSkillOrb.mTriggerSkill.recastTime;
-					value = euiIconSkillSimpleDetail.ToRoundDown(value, 1);
+					recastTime = (double)skillOrb.mTriggerSkill.recastTime;
+					recastTime = euiIconSkillSimpleDetail.ToRoundDown(recastTime, 1);
 				}
 				// The rounded recast time is inserted as the "s" message parameter before the
 				// label text is resolved, so this call must come before SetLabelMsg.
-				SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", string.Empty + value, eMsgKind.SYSTEM);
+				SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", string.Empty + recastTime, eMsgKind.SYSTEM);
 				uiUtil.SetLabelMsg(m_labelSkillCT[wpn], "SYS_RETIME_4");
 			}
 			result = true;
 		}
-		else if (eSKILL_CATEGORY != eSKILL_CATEGORY.NONE && eSKILL_CATEGORY != eSKILL_CATEGORY.CATEGORYMAX)
+		else if (category != eSKILL_CATEGORY.NONE && category != eSKILL_CATEGORY.CATEGORYMAX)
 		{
 			uiUtil.SetActive(m_objSkillPanel[wpn], true);
 			uiUtil.SetActive(m_objSkillEmpty[wpn], true);
-			SetSprite(m_sprSkillOrb[wpn], m_skillIconSprite2[eSKILL_CATEGORY]);
+			SetSprite(m_sprSkillOrb[wpn], m_skillIconSprite2[category]);
 			uiUtil.SetActive(m_objSkillBack[wpn], false);
 			euiLayoutBase.SetLabelMsg(m_labelSkillName[wpn], string.Empty);
 			euiLayoutBase.SetLabelMsg(m_labelSkillEffect[wpn], string.Empty);
@@ -643,9 +641,9 @@ public class euiIconSkillSimpleDetail : euiLayout
 
 	private static double ToRoundDown(double dValue, int iDigits)
 	{
-		double num = Math.Pow(10.0, (double)iDigits);
+		double scale = Math.Pow(10.0, (double)iDigits);
 		// This truncates toward zero at the given number of digits: 2.57 with one digit gives 2.5,
 		// and -2.57 gives -2.5.
-		return (dValue <= 0.0) ? (Math.Ceiling(dValue * num) / num) : (Math.Floor(dValue * num) / num);
+		return (dValue <= 0.0) ? (Math.Ceiling(dValue * scale) / scale) : (Math.Floor(dValue * scale) / scale);
 	}
 }
