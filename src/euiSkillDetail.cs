@@ -409,29 +409,29 @@ public class euiSkillDetail : euiScene
 		{
 			euiButton.AddTouchEvent(m_btnL, EarthUIButton.Trigger.OnClick, OnTouchLeft);
 			euiButton.SetSE(m_btnL, null);
-			BoxCollider boxCollider = euiLayoutBase.FindComponent<BoxCollider>(m_btnL.transform);
-			if (boxCollider != null)
+			BoxCollider leftCollider = euiLayoutBase.FindComponent<BoxCollider>(m_btnL.transform);
+			if (leftCollider != null)
 			{
-				boxCollider.size = new Vector3(100f, 430f);
-				boxCollider.center = new Vector3(0f, 0f);
-				m_btnLBox = boxCollider;
+				leftCollider.size = new Vector3(100f, 430f);
+				leftCollider.center = new Vector3(0f, 0f);
+				m_btnLBox = leftCollider;
 			}
 		}
 		if (m_btnR != null)
 		{
 			euiButton.AddTouchEvent(m_btnR, EarthUIButton.Trigger.OnClick, OnTouchRight);
 			euiButton.SetSE(m_btnR, null);
-			BoxCollider boxCollider2 = euiLayoutBase.FindComponent<BoxCollider>(m_btnR.transform);
-			if (boxCollider2 != null)
+			BoxCollider rightCollider = euiLayoutBase.FindComponent<BoxCollider>(m_btnR.transform);
+			if (rightCollider != null)
 			{
-				boxCollider2.size = new Vector3(100f, 430f);
-				boxCollider2.center = new Vector3(0f, 0f);
-				m_btnRBox = boxCollider2;
+				rightCollider.size = new Vector3(100f, 430f);
+				rightCollider.center = new Vector3(0f, 0f);
+				m_btnRBox = rightCollider;
 			}
 		}
 		InitGauge();
-		Transform transform = ((Component)m_winAnimator).transform.Find("Skill_Dtl_Obj");
-		uiUtil.SetParent(((Component)m_euiIcon).transform, transform);
+		Transform detailObj = ((Component)m_winAnimator).transform.Find("Skill_Dtl_Obj");
+		uiUtil.SetParent(((Component)m_euiIcon).transform, detailObj);
 		m_euiIcon.dispSetting.depth = 10;
 		m_euiIcon.dispSetting.touchEnable = false;
 		m_euiIcon.dispSetting.dispName = false;
@@ -444,7 +444,7 @@ public class euiSkillDetail : euiScene
 		m_euiIcon2.dispSetting.touchEnable = false;
 		((Component)m_euiIcon2).transform.localPosition = new Vector3(-195f, -195f);
 		((Component)m_euiIcon2).transform.localScale = new Vector3(0.8f, 0.8f);
-		uiUtil.SetParent(((Component)m_euiFotter).transform, transform);
+		uiUtil.SetParent(((Component)m_euiFotter).transform, detailObj);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.Back, OnTouchBack);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.FavOn, OnTouchFavorite);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.FavOff, OnTouchFavorite);
@@ -472,11 +472,11 @@ public class euiSkillDetail : euiScene
 			return;
 		}
 		m_expGauge = AddLayout<euiGaugeAnimator>(m_transform);
-		Transform transform = m_win.transform.Find("Skill_Dtl_Offset/Skill_Dtl_Obj/Performance_Info/Head2/Lv");
-		EarthUISprite earthUISprite = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Bar");
-		EarthUISprite earthUISprite2 = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Frame");
-		m_labelExpGauge = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Num Label");
-		m_expGauge.Init(transform, earthUISprite, earthUISprite2);
+		Transform levelRow = m_win.transform.Find("Skill_Dtl_Offset/Skill_Dtl_Obj/Performance_Info/Head2/Lv");
+		EarthUISprite barSprite = euiLayoutBase.FindComponent<EarthUISprite>(levelRow, "Bar");
+		EarthUISprite frameSprite = euiLayoutBase.FindComponent<EarthUISprite>(levelRow, "Frame");
+		m_labelExpGauge = euiLayoutBase.FindComponent<EarthUILabel>(levelRow, "Num Label");
+		m_expGauge.Init(levelRow, barSprite, frameSprite);
 		m_expGauge.InitLabel(m_labelExpGauge, true);
 	}
 
@@ -486,38 +486,38 @@ public class euiSkillDetail : euiScene
 	/// </summary>
 	private void GetObjectParts()
 	{
-		Transform transform = m_win.transform;
-		m_winAnimator = euiLayoutBase.FindComponent<EarthUIAnimator>(transform, "Skill_Dtl_Offset");
-		transform = ((Component)m_winAnimator).transform;
-		m_sprWin1 = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Dtl_Obj/Item_InsideWin1");
-		m_sprWin2 = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Dtl_Obj/Item_Win");
-		m_objSetItem = euiLayoutBase.FindGameObject(transform, "Skill_Dtl_Obj/Setitem_Info");
+		Transform root = m_win.transform;
+		m_winAnimator = euiLayoutBase.FindComponent<EarthUIAnimator>(root, "Skill_Dtl_Offset");
+		root = ((Component)m_winAnimator).transform;
+		m_sprWin1 = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Item_InsideWin1");
+		m_sprWin2 = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Item_Win");
+		m_objSetItem = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Setitem_Info");
 		m_labelSetItem = euiLayoutBase.FindComponent<EarthUILabel>(m_objSetItem.transform, "Equip_Name");
-		EarthUILabel earthUILabel = euiLayoutBase.FindComponent<EarthUILabel>(m_objSetItem.transform, "Equio_Label");
-		if (earthUILabel != null)
+		EarthUILabel equipLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_objSetItem.transform, "Equio_Label");
+		if (equipLabel != null)
 		{
-			uiUtil.SetLabelMsg(earthUILabel, "SYS_ITEM_DETL_0113");
-			((UIWidget)earthUILabel).SetDimensions(160, 200);
+			uiUtil.SetLabelMsg(equipLabel, "SYS_ITEM_DETL_0113");
+			((UIWidget)equipLabel).SetDimensions(160, 200);
 		}
-		m_btnL = euiLayoutBase.FindGameObject(transform, "Skill_Dtl_Obj/Arrow_L");
-		m_btnR = euiLayoutBase.FindGameObject(transform, "Skill_Dtl_Obj/Arrow_R");
-		m_objChara = euiLayoutBase.FindGameObject(transform, "Skill_Dtl_Obj/Chara_Offset");
+		m_btnL = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Arrow_L");
+		m_btnR = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Arrow_R");
+		m_objChara = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Chara_Offset");
 		m_objChara.transform.localPosition = new Vector3(240f, -200f);
-		m_labelName = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/ItemName_Label");
+		m_labelName = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/ItemName_Label");
 		((UIWidget)m_labelName).SetDimensions(350, 30);
-		m_labelInfo = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Window/Num Label");
+		m_labelInfo = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Window/Num Label");
 		((Component)m_labelInfo).transform.parent.localPosition = new Vector3(-116f, 68f);
 		((UIWidget)m_labelInfo).color = Color.yellow;
-		m_labelCategory = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Performance_Info/Head1/Head Label/Num Label");
-		m_labelLevelHead = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label");
-		m_labelLevel = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label/Num Label");
-		m_objTime = euiLayoutBase.FindGameObject(transform, "Skill_Dtl_Obj/Performance_Info/Head3");
-		m_labelTime = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Performance_Info/Head3/Head Label/Num Label");
+		m_labelCategory = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head1/Head Label/Num Label");
+		m_labelLevelHead = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label");
+		m_labelLevel = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label/Num Label");
+		m_objTime = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Performance_Info/Head3");
+		m_labelTime = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head3/Head Label/Num Label");
 		((UIWidget)m_labelTime).pivot = UIWidget.Pivot.Top;
-		m_labelEffect = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Performance_Info/Head4/Head Label/Num Label");
-		m_objSenyou = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Dtl_Obj/Skill_Category_BG");
-		m_sprSenyou = euiLayoutBase.FindComponent<EarthUISprite>(transform, "Skill_Dtl_Obj/Skill_Category_BG/Skill_Category");
-		m_labelSenyou = euiLayoutBase.FindComponent<EarthUILabel>(transform, "Skill_Dtl_Obj/Skill_Category_BG/Label");
+		m_labelEffect = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head4/Head Label/Num Label");
+		m_objSenyou = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Skill_Category_BG");
+		m_sprSenyou = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Skill_Category_BG/Skill_Category");
+		m_labelSenyou = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Skill_Category_BG/Label");
 	}
 
 	/// <summary>
@@ -532,32 +532,31 @@ public class euiSkillDetail : euiScene
 		}
 		// Both arrows share one flag: they are shown together whenever a further entry exists in
 		// the list or catalogue.
-		bool flag = false;
-		flag = false;
+		bool buttonActive = false;
 		if (m_euiList != null && m_info != null)
 		{
 			if (m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId) != null)
 			{
-				flag = true;
+				buttonActive = true;
 			}
 		}
 		else if (m_euiListBook != null && m_skillId != null && m_euiListBook.GetNextId(m_skillId) != null)
 		{
-			flag = true;
+			buttonActive = true;
 		}
-		uiUtil.SetActive(m_btnL, flag);
-		uiUtil.SetActive(m_btnR, flag);
+		uiUtil.SetActive(m_btnL, buttonActive);
+		uiUtil.SetActive(m_btnR, buttonActive);
 		// Favourites are offered only while an item scene is open, and only for an owned orb.
 		m_isDispFavorite = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiItem>() != null;
 		if (m_isDispFavorite && m_info != null)
 		{
-			flag = false;
+			buttonActive = false;
 			if (m_info.favorite > 0)
 			{
-				flag = true;
+				buttonActive = true;
 			}
-			m_euiFotter.SetBtnActive(euiItemDetailFotter.BtnType.FavOff, flag);
-			m_euiFotter.SetBtnActive(euiItemDetailFotter.BtnType.FavOn, !flag);
+			m_euiFotter.SetBtnActive(euiItemDetailFotter.BtnType.FavOff, buttonActive);
+			m_euiFotter.SetBtnActive(euiItemDetailFotter.BtnType.FavOn, !buttonActive);
 		}
 		else
 		{
@@ -568,8 +567,8 @@ public class euiSkillDetail : euiScene
 		// index 4 shows "No.5" before the name.
 		if (m_index + 1 > 0)
 		{
-			string msg = SingletonMonoBehaviour<msgMng>.instance.GetMsg(Earth.Item.GetNameMsgId(m_skillId));
-			uiUtil.SetLabelMsg(m_labelName, "No." + (m_index + 1) + "  " + msg);
+			string skillName = SingletonMonoBehaviour<msgMng>.instance.GetMsg(Earth.Item.GetNameMsgId(m_skillId));
+			uiUtil.SetLabelMsg(m_labelName, "No." + (m_index + 1) + "  " + skillName);
 		}
 		else
 		{
@@ -579,30 +578,30 @@ public class euiSkillDetail : euiScene
 		if ((int)m_category >= 0)
 		{
 			// Line breaks are stripped so the category fits on one line.
-			string msg2 = SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_SKILL_CATE_" + (int)m_category).Replace("\n", string.Empty).Replace("\r", string.Empty);
-			uiUtil.SetLabelText(m_labelCategory, msg2);
+			string categoryText = SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_SKILL_CATE_" + (int)m_category).Replace("\n", string.Empty).Replace("\r", string.Empty);
+			uiUtil.SetLabelText(m_labelCategory, categoryText);
 		}
-		// When there is no owned orb, the level shown is 1. num stays 0 if neither skill entry
+		// When there is no owned orb, the level shown is 1. maxLevel stays 0 if neither skill entry
 		// exists, and then the orb counts as max level.
-		int num = 0;
-		int i = 1;
+		int maxLevel = 0;
+		int level = 1;
 		if (m_info != null)
 		{
-			i = m_info.level;
+			level = m_info.level;
 		}
 		if (m_entTrigger != null)
 		{
-			num = m_entTrigger.maxLv;
+			maxLevel = m_entTrigger.maxLv;
 		}
 		if (m_entPassive != null)
 		{
-			num = m_entPassive.maxLv;
+			maxLevel = m_entPassive.maxLv;
 		}
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", i);
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", num);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", level);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", maxLevel);
 		uiUtil.SetLabelMsg(m_labelLevel, "SYS_NUM_2");
 		// The level text turns yellow at or above the maximum level.
-		if (i >= num)
+		if (level >= maxLevel)
 		{
 			((UIWidget)m_labelLevel).color = Color.yellow;
 			((UIWidget)m_labelLevelHead).color = Color.yellow;
@@ -614,61 +613,61 @@ public class euiSkillDetail : euiScene
 		}
 		// The gauge shows experience within the current level, not the total. For example, with
 		// GetExp(3)=100, GetExp(4)=250 and exp=160, the gauge reads 60 of 150.
-		int val = 0;
-		int val2 = 0;
+		int expNow = 0;
+		int expMax = 0;
 		if (m_info != null)
 		{
-			val = m_info.exp - m_info.mExp.GetExp(m_info.level);
-			val2 = m_info.mExp.GetExp(m_info.level + 1) - m_info.mExp.GetExp(m_info.level);
+			expNow = m_info.exp - m_info.mExp.GetExp(m_info.level);
+			expMax = m_info.mExp.GetExp(m_info.level + 1) - m_info.mExp.GetExp(m_info.level);
 		}
 		else
 		{
 			// Catalogue entries show the level 1 to level 2 span, starting from GetExp(1).
-			entityExp entityExp = null;
+			entityExp expTable = null;
 			if (m_entTrigger != null)
 			{
-				entityExp = SingletonMonoBehaviour<dbExp>.instance.Get(m_entTrigger.expType);
+				expTable = SingletonMonoBehaviour<dbExp>.instance.Get(m_entTrigger.expType);
 			}
 			if (m_entPassive != null)
 			{
-				entityExp = SingletonMonoBehaviour<dbExp>.instance.Get(m_entPassive.expType);
+				expTable = SingletonMonoBehaviour<dbExp>.instance.Get(m_entPassive.expType);
 			}
-			if (entityExp != null)
+			if (expTable != null)
 			{
-				val2 = entityExp.GetExp(2) - entityExp.GetExp(1);
+				expMax = expTable.GetExp(2) - expTable.GetExp(1);
 			}
-			if (entityExp != null)
+			if (expTable != null)
 			{
-				val = entityExp.GetExp(1);
+				expNow = expTable.GetExp(1);
 			}
 		}
 		// At max level the gauge is filled and labelled MAX instead of showing a span that would
 		// run past the table.
-		if (i >= num)
+		if (level >= maxLevel)
 		{
 			m_expGauge.SetValue(1, false);
 			euiLayoutBase.SetLabelText(m_labelExpGauge, "[00e000]MAX");
 		}
 		else
 		{
-			m_expGauge.SetValue(val, false, val2);
+			m_expGauge.SetValue(expNow, false, expMax);
 		}
 		// The message tags are set to the displayed level before the _INFO text is fetched, so
 		// that text reflects this level.
 		if (m_entTrigger != null)
 		{
-			m_entTrigger.SetMessageTag(i);
+			m_entTrigger.SetMessageTag(level);
 		}
 		if (m_entPassive != null)
 		{
-			m_entPassive.SetMessageTag(i);
+			m_entPassive.SetMessageTag(level);
 		}
-		string msg3 = SingletonMonoBehaviour<msgMng>.instance.GetMsg(m_skillId + "_INFO");
+		string effectText = SingletonMonoBehaviour<msgMng>.instance.GetMsg(m_skillId + "_INFO");
 		// A result equal to the key itself is treated as having no entry, and a fallback message
 		// is shown instead.
-		if (msg3 != m_skillId + "_INFO")
+		if (effectText != m_skillId + "_INFO")
 		{
-			uiUtil.SetLabelText(m_labelEffect, msg3);
+			uiUtil.SetLabelText(m_labelEffect, effectText);
 		}
 		else
 		{
@@ -677,21 +676,21 @@ public class euiSkillDetail : euiScene
 		// A trigger skill's category is an offset from NOT_EQUIPMENT. Among passive skills, only
 		// content 103 maps to ORNAMENT. Anything outside the open range NOT_EQUIPMENT to CSM_MAX
 		// hides the restriction badge.
-		eEQUIPMENT_CATEGORY eEQUIPMENT_CATEGORY = eEQUIPMENT_CATEGORY.NOT_EQUIPMENT;
+		eEQUIPMENT_CATEGORY equipCategory = eEQUIPMENT_CATEGORY.NOT_EQUIPMENT;
 		if (m_entTrigger != null)
 		{
-			eEQUIPMENT_CATEGORY = eEQUIPMENT_CATEGORY.NOT_EQUIPMENT + m_entTrigger.equipmentCategory;
+			equipCategory = eEQUIPMENT_CATEGORY.NOT_EQUIPMENT + m_entTrigger.equipmentCategory;
 		}
 		else if (m_entPassive != null && m_entPassive.content == 103)
 		{
-			eEQUIPMENT_CATEGORY = eEQUIPMENT_CATEGORY.ORNAMENT;
+			equipCategory = eEQUIPMENT_CATEGORY.ORNAMENT;
 		}
-		if (eEQUIPMENT_CATEGORY > eEQUIPMENT_CATEGORY.NOT_EQUIPMENT && eEQUIPMENT_CATEGORY < eEQUIPMENT_CATEGORY.CSM_MAX)
+		if (equipCategory > eEQUIPMENT_CATEGORY.NOT_EQUIPMENT && equipCategory < eEQUIPMENT_CATEGORY.CSM_MAX)
 		{
-			string spriteEquipIcon = GetSpriteEquipIcon(eEQUIPMENT_CATEGORY);
+			string spriteEquipIcon = GetSpriteEquipIcon(equipCategory);
 			LoadSpriteAddList(spriteEquipIcon);
 			SetSprite(m_sprSenyou, spriteEquipIcon);
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("msg", SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_EQUIPMENT_CATEGORY_" + ((int)eEQUIPMENT_CATEGORY).ToString("00")));
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("msg", SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_EQUIPMENT_CATEGORY_" + ((int)equipCategory).ToString("00")));
 			euiLayoutBase.SetLabelMsg(m_labelSenyou, SingletonMonoBehaviour<msgMng>.instance.GetMsg("SYS_ITEM_DETL_0106"));
 			uiUtil.SetActive(m_objSenyou.transform, active: true);
 		}
@@ -699,7 +698,7 @@ public class euiSkillDetail : euiScene
 		{
 			uiUtil.SetActive(m_objSenyou.transform, active: false);
 		}
-		if (eEQUIPMENT_CATEGORY == eEQUIPMENT_CATEGORY.ORNAMENT)
+		if (equipCategory == eEQUIPMENT_CATEGORY.ORNAMENT)
 		{
 			((UIWidget)m_objSenyou).color = new Color(0.47058824f, 0.7058824f, 1f);
 		}
@@ -709,30 +708,30 @@ public class euiSkillDetail : euiScene
 		}
 		// Passive orbs have no recast, so a dash is shown. Ornament passives take their recast
 		// from the trigger skill named by skillAction.
-		if (m_category == eSKILL_CATEGORY.PASSIVE && eEQUIPMENT_CATEGORY != eEQUIPMENT_CATEGORY.ORNAMENT)
+		if (m_category == eSKILL_CATEGORY.PASSIVE && equipCategory != eEQUIPMENT_CATEGORY.ORNAMENT)
 		{
 			uiUtil.SetActive(m_objTime, active: true);
 			uiUtil.SetLabelMsg(m_labelTime, "ー");
 		}
 		else
 		{
-			double num2 = 0.0;
-			entityTriggerSkill entityTriggerSkill = m_entTrigger;
-			if (entityTriggerSkill == null && m_entPassive != null)
+			double recastTime = 0.0;
+			entityTriggerSkill triggerSkill = m_entTrigger;
+			if (triggerSkill == null && m_entPassive != null)
 			{
-				entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(m_entPassive.skillAction);
+				triggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(m_entPassive.skillAction);
 			}
 			if (m_info != null)
 			{
-				num2 = entityTriggerSkill.GetRecastTimeWithLevel(m_info.level);
+				recastTime = triggerSkill.GetRecastTimeWithLevel(m_info.level);
 			}
 			else
 			{
-				num2 = entityTriggerSkill.recastTime;
+				recastTime = triggerSkill.recastTime;
 			}
 			// The recast is truncated to whole seconds. For example, 12.7 shows as 12.
-			num2 = ToRoundDown(num2);
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", string.Empty + num2);
+			recastTime = ToRoundDown(recastTime);
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", string.Empty + recastTime);
 			uiUtil.SetLabelMsg(m_labelTime, "SYS_RETIME_4");
 			uiUtil.SetActive(m_objTime, active: true);
 		}
@@ -773,27 +772,26 @@ public class euiSkillDetail : euiScene
 			m_btnRBox.size = new Vector3(100f, 430f);
 			((Component)m_euiFotter).transform.localPosition = new Vector3(0f, 70f);
 			m_win.transform.localPosition = new Vector3(0f, 40f);
-			bool flag = false;
 			// The equipped-item row appears only when the orb is fitted to an item and the caller
 			// asked for it.
-			flag = m_equipInfo != null && m_isDispEquip;
-			uiUtil.SetActive(m_objSetItem, flag);
-			if (flag)
+			bool show = m_equipInfo != null && m_isDispEquip;
+			uiUtil.SetActive(m_objSetItem, show);
+			if (show)
 			{
 				if (m_euiIcon2.isEnable)
 				{
 					m_euiIcon2.Disp();
 				}
-				string msg = SingletonMonoBehaviour<msgMng>.instance.GetMsg(m_equipInfo.mEquipment.id);
+				string equipName = SingletonMonoBehaviour<msgMng>.instance.GetMsg(m_equipInfo.mEquipment.id);
 				// A build-up level above zero is appended to the name. For example, level 3 gives
 				// "name+3".
 				if (m_equipInfo.buildup > 0)
 				{
-					uiUtil.SetLabelMsg(m_labelSetItem, msg + "+" + m_equipInfo.buildup);
+					uiUtil.SetLabelMsg(m_labelSetItem, equipName + "+" + m_equipInfo.buildup);
 				}
 				else
 				{
-					uiUtil.SetLabelMsg(m_labelSetItem, msg);
+					uiUtil.SetLabelMsg(m_labelSetItem, equipName);
 				}
 			}
 			else if (m_euiIcon2.isEnable)
@@ -801,8 +799,8 @@ public class euiSkillDetail : euiScene
 				m_euiIcon2.DispOff();
 			}
 			entityMember equipCharacter = GetEquipCharacter();
-			flag = equipCharacter != null && m_isDispEquip;
-			uiUtil.SetActive(m_objChara, flag);
+			show = equipCharacter != null && m_isDispEquip;
+			uiUtil.SetActive(m_objChara, show);
 			uiUtil.SetActive(m_objChara, active: false);
 		}
 	}
@@ -813,8 +811,8 @@ public class euiSkillDetail : euiScene
 	/// </summary>
 	private static double ToRoundDown(double dValue, int iDigits = 0)
 	{
-		double num = Math.Pow(10.0, iDigits);
-		return (!(dValue > 0.0)) ? (Math.Ceiling(dValue * num) / num) : (Math.Floor(dValue * num) / num);
+		double scale = Math.Pow(10.0, iDigits);
+		return (!(dValue > 0.0)) ? (Math.Ceiling(dValue * scale) / scale) : (Math.Floor(dValue * scale) / scale);
 	}
 
 	private void IconItemLoad()
@@ -860,38 +858,38 @@ public class euiSkillDetail : euiScene
 		{
 			return null;
 		}
-		eEQUIPMENT_SLOT eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.NONE;
+		eEQUIPMENT_SLOT slot = eEQUIPMENT_SLOT.NONE;
 		eEQUIPMENT_PART position = m_equipInfo.mEquipment.position;
 		if (position == eEQUIPMENT_PART.WEAPON)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.WEAPON;
+			slot = eEQUIPMENT_SLOT.WEAPON;
 		}
 		if (position == eEQUIPMENT_PART.HEAD)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.HEAD;
+			slot = eEQUIPMENT_SLOT.HEAD;
 		}
 		if (position == eEQUIPMENT_PART.BODY)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.BODY;
+			slot = eEQUIPMENT_SLOT.BODY;
 		}
 		if (position == eEQUIPMENT_PART.WRIST)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.WRIST;
+			slot = eEQUIPMENT_SLOT.WRIST;
 		}
 		if (position == eEQUIPMENT_PART.LEG)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.LEG;
+			slot = eEQUIPMENT_SLOT.LEG;
 		}
 		if (position == eEQUIPMENT_PART.ACCESSORY)
 		{
-			eEQUIPMENT_SLOT = eEQUIPMENT_SLOT.ACCESSORY;
+			slot = eEQUIPMENT_SLOT.ACCESSORY;
 		}
 		for (int i = 1; i < 4; i++)
 		{
 			entityMember user = SingletonMonoBehaviour<dbMember>.instance.GetUser(1, i);
 			if (user != null)
 			{
-				if (user.GetEquipmentUniqueId(eEQUIPMENT_SLOT) == m_info.equip)
+				if (user.GetEquipmentUniqueId(slot) == m_info.equip)
 				{
 					return user;
 				}
@@ -1133,27 +1131,27 @@ public class euiSkillDetail : euiScene
 	/// </summary>
 	private void OnTouchLeft(GameObject obj)
 	{
-		infoSkillOrb infoSkillOrb = null;
-		string text = null;
+		infoSkillOrb nextOrb = null;
+		string nextId = null;
 		if (m_euiList != null)
 		{
-			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, false);
+			nextOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, false);
 		}
 		else if (m_euiListBook != null)
 		{
-			text = m_euiListBook.GetNextId(ref m_index, false);
+			nextId = m_euiListBook.GetNextId(ref m_index, false);
 		}
-		if (text != null || infoSkillOrb != null)
+		if (nextId != null || nextOrb != null)
 		{
 			if (TryVisiblePlay())
 			{
-				if (text != null)
+				if (nextId != null)
 				{
-					SetInfo(text);
+					SetInfo(nextId);
 				}
-				if (infoSkillOrb != null)
+				if (nextOrb != null)
 				{
-					SetInfo(infoSkillOrb);
+					SetInfo(nextOrb);
 				}
 				uiUtil.SetActive(m_win.gameObject, active: false);
 				StartVisible(-1);
@@ -1164,27 +1162,27 @@ public class euiSkillDetail : euiScene
 
 	private void OnTouchRight(GameObject obj)
 	{
-		infoSkillOrb infoSkillOrb = null;
-		string text = null;
+		infoSkillOrb nextOrb = null;
+		string nextId = null;
 		if (m_euiList != null)
 		{
-			infoSkillOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, true);
+			nextOrb = m_euiList.GetNextItem(m_info.uniqueCategory, m_info.uniqueId, true);
 		}
 		else if (m_euiListBook != null)
 		{
-			text = m_euiListBook.GetNextId(ref m_index, true);
+			nextId = m_euiListBook.GetNextId(ref m_index, true);
 		}
-		if (text != null || infoSkillOrb != null)
+		if (nextId != null || nextOrb != null)
 		{
 			if (TryVisiblePlay())
 			{
-				if (text != null)
+				if (nextId != null)
 				{
-					SetInfo(text);
+					SetInfo(nextId);
 				}
-				if (infoSkillOrb != null)
+				if (nextOrb != null)
 				{
-					SetInfo(infoSkillOrb);
+					SetInfo(nextOrb);
 				}
 				uiUtil.SetActive(m_win.gameObject, active: false);
 				StartVisible(1);
