@@ -430,26 +430,26 @@ public class euiSkillDetail : euiScene
 			}
 		}
 		InitGauge();
-		Transform detailObj = ((Component)m_winAnimator).transform.Find("Skill_Dtl_Obj");
-		uiUtil.SetParent(((Component)m_euiIcon).transform, detailObj);
+		Transform detailObj = m_winAnimator.transform.Find("Skill_Dtl_Obj");
+		uiUtil.SetParent(m_euiIcon.transform, detailObj);
 		m_euiIcon.dispSetting.depth = 10;
 		m_euiIcon.dispSetting.touchEnable = false;
 		m_euiIcon.dispSetting.dispName = false;
 		m_euiIcon.dispSetting.dispSenyou = false;
-		((Component)m_euiIcon).transform.localPosition = new Vector3(-180f, 80f);
-		((Component)m_euiIcon).transform.localScale = new Vector3(1f, 1f);
-		uiUtil.SetParent(((Component)m_euiIcon2).transform, m_objSetItem.transform);
+		m_euiIcon.transform.localPosition = new Vector3(-180f, 80f);
+		m_euiIcon.transform.localScale = new Vector3(1f, 1f);
+		uiUtil.SetParent(m_euiIcon2.transform, m_objSetItem.transform);
 		m_euiIcon2.dispSetting.dispNew = false;
 		m_euiIcon2.dispSetting.dispName = false;
 		m_euiIcon2.dispSetting.touchEnable = false;
-		((Component)m_euiIcon2).transform.localPosition = new Vector3(-195f, -195f);
-		((Component)m_euiIcon2).transform.localScale = new Vector3(0.8f, 0.8f);
-		uiUtil.SetParent(((Component)m_euiFotter).transform, detailObj);
+		m_euiIcon2.transform.localPosition = new Vector3(-195f, -195f);
+		m_euiIcon2.transform.localScale = new Vector3(0.8f, 0.8f);
+		uiUtil.SetParent(m_euiFotter.transform, detailObj);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.Back, OnTouchBack);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.FavOn, OnTouchFavorite);
 		m_euiFotter.SetBtnEvent(euiItemDetailFotter.BtnType.FavOff, OnTouchFavorite);
 		m_euiFotter.SetBtnLabel(euiItemDetailFotter.BtnType.FavOn, "SYS_ITEM_DETL_0102");
-		((Component)m_euiFotter).transform.localPosition = new Vector3(0f, 70f);
+		m_euiFotter.transform.localPosition = new Vector3(0f, 70f);
 		m_euiFotter.Disp();
 	}
 
@@ -488,7 +488,7 @@ public class euiSkillDetail : euiScene
 	{
 		Transform root = m_win.transform;
 		m_winAnimator = euiLayoutBase.FindComponent<EarthUIAnimator>(root, "Skill_Dtl_Offset");
-		root = ((Component)m_winAnimator).transform;
+		root = m_winAnimator.transform;
 		m_sprWin1 = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Item_InsideWin1");
 		m_sprWin2 = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Item_Win");
 		m_objSetItem = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Setitem_Info");
@@ -497,23 +497,23 @@ public class euiSkillDetail : euiScene
 		if (equipLabel != null)
 		{
 			uiUtil.SetLabelMsg(equipLabel, "SYS_ITEM_DETL_0113");
-			((UIWidget)equipLabel).SetDimensions(160, 200);
+			equipLabel.SetDimensions(160, 200);
 		}
 		m_btnL = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Arrow_L");
 		m_btnR = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Arrow_R");
 		m_objChara = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Chara_Offset");
 		m_objChara.transform.localPosition = new Vector3(240f, -200f);
 		m_labelName = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/ItemName_Label");
-		((UIWidget)m_labelName).SetDimensions(350, 30);
+		m_labelName.SetDimensions(350, 30);
 		m_labelInfo = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Window/Num Label");
-		((Component)m_labelInfo).transform.parent.localPosition = new Vector3(-116f, 68f);
-		((UIWidget)m_labelInfo).color = Color.yellow;
+		m_labelInfo.transform.parent.localPosition = new Vector3(-116f, 68f);
+		m_labelInfo.color = Color.yellow;
 		m_labelCategory = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head1/Head Label/Num Label");
 		m_labelLevelHead = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label");
 		m_labelLevel = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head2/Head Label/Num Label");
 		m_objTime = euiLayoutBase.FindGameObject(root, "Skill_Dtl_Obj/Performance_Info/Head3");
 		m_labelTime = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head3/Head Label/Num Label");
-		((UIWidget)m_labelTime).pivot = UIWidget.Pivot.Top;
+		m_labelTime.pivot = UIWidget.Pivot.Top;
 		m_labelEffect = euiLayoutBase.FindComponent<EarthUILabel>(root, "Skill_Dtl_Obj/Performance_Info/Head4/Head Label/Num Label");
 		m_objSenyou = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Skill_Category_BG");
 		m_sprSenyou = euiLayoutBase.FindComponent<EarthUISprite>(root, "Skill_Dtl_Obj/Skill_Category_BG/Skill_Category");
@@ -603,13 +603,13 @@ public class euiSkillDetail : euiScene
 		// The level text turns yellow at or above the maximum level.
 		if (level >= maxLevel)
 		{
-			((UIWidget)m_labelLevel).color = Color.yellow;
-			((UIWidget)m_labelLevelHead).color = Color.yellow;
+			m_labelLevel.color = Color.yellow;
+			m_labelLevelHead.color = Color.yellow;
 		}
 		else
 		{
-			((UIWidget)m_labelLevel).color = Color.white;
-			((UIWidget)m_labelLevelHead).color = Color.white;
+			m_labelLevel.color = Color.white;
+			m_labelLevelHead.color = Color.white;
 		}
 		// The gauge shows experience within the current level, not the total. For example, with
 		// GetExp(3)=100, GetExp(4)=250 and exp=160, the gauge reads 60 of 150.
@@ -700,11 +700,11 @@ public class euiSkillDetail : euiScene
 		}
 		if (equipCategory == eEQUIPMENT_CATEGORY.ORNAMENT)
 		{
-			((UIWidget)m_objSenyou).color = new Color(0.47058824f, 0.7058824f, 1f);
+			m_objSenyou.color = new Color(0.47058824f, 0.7058824f, 1f);
 		}
 		else
 		{
-			((UIWidget)m_objSenyou).color = Color.white;
+			m_objSenyou.color = Color.white;
 		}
 		// Passive orbs have no recast, so a dash is shown. Ornament passives take their recast
 		// from the trigger skill named by skillAction.
@@ -747,13 +747,13 @@ public class euiSkillDetail : euiScene
 	{
 		if (m_info == null || m_euiListBook != null)
 		{
-			((UIWidget)m_sprWin1).SetDimensions(1000, 624);
-			((UIWidget)m_sprWin2).SetDimensions(1040, 667);
+			m_sprWin1.SetDimensions(1000, 624);
+			m_sprWin2.SetDimensions(1040, 667);
 			m_btnL.transform.localPosition = new Vector3(-254f, -8f);
 			m_btnR.transform.localPosition = new Vector3(254f, -8f);
 			m_btnLBox.size = new Vector3(100f, 320f);
 			m_btnRBox.size = new Vector3(100f, 320f);
-			((Component)m_euiFotter).transform.localPosition = new Vector3(0f, 158f);
+			m_euiFotter.transform.localPosition = new Vector3(0f, 158f);
 			m_win.transform.localPosition = new Vector3(0f, 0f);
 			uiUtil.SetActive(m_objSetItem, active: false);
 			uiUtil.SetActive(m_objChara, active: false);
@@ -764,13 +764,13 @@ public class euiSkillDetail : euiScene
 		}
 		else
 		{
-			((UIWidget)m_sprWin1).SetDimensions(1000, 788);
-			((UIWidget)m_sprWin2).SetDimensions(1040, 832);
+			m_sprWin1.SetDimensions(1000, 788);
+			m_sprWin2.SetDimensions(1040, 832);
 			m_btnL.transform.localPosition = new Vector3(-254f, -48f);
 			m_btnR.transform.localPosition = new Vector3(254f, -48f);
 			m_btnLBox.size = new Vector3(100f, 430f);
 			m_btnRBox.size = new Vector3(100f, 430f);
-			((Component)m_euiFotter).transform.localPosition = new Vector3(0f, 70f);
+			m_euiFotter.transform.localPosition = new Vector3(0f, 70f);
 			m_win.transform.localPosition = new Vector3(0f, 40f);
 			// The equipped-item row appears only when the orb is fitted to an item and the caller
 			// asked for it.
@@ -1055,7 +1055,7 @@ public class euiSkillDetail : euiScene
 		{
 			animName = "open3";
 		}
-		uiUtil.PlayAnim(((Component)m_winAnimator).transform, animName);
+		uiUtil.PlayAnim(m_winAnimator.transform, animName);
 	}
 
 	private void Close(int pageMove = 0)
@@ -1069,7 +1069,7 @@ public class euiSkillDetail : euiScene
 		{
 			animName = "close3";
 		}
-		uiUtil.PlayAnim(((Component)m_winAnimator).transform, animName);
+		uiUtil.PlayAnim(m_winAnimator.transform, animName);
 	}
 
 	/// <summary>
