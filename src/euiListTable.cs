@@ -137,30 +137,30 @@ public partial class euiListTable : euiListTableInterface {
 			m_itemGroups = new List<euiListItemGroup>();
 		}
 
-		int num2			= m_itemGroups.Count;
+		int groupCount		= m_itemGroups.Count;
 		int n				= 0;
 		euiListItemGroup result = null;
 		euiListItemGroup item = null;
-		euiListItemGroup item2 = null;
+		euiListItemGroup prevItem = null;
 
-		for ( int i=0; i<num2; i++ ) {
+		for ( int i=0; i<groupCount; i++ ) {
 			item = m_itemGroups[i];
 			// Null groups are dropped as they are met; i is stepped back so the next group is not
 			// skipped.
 			if ( item == null ) {
 				m_itemGroups.RemoveAt( i );
-				num2--;
+				groupCount--;
 				i--;
-				item = item2;
+				item = prevItem;
 
 			} else {
 				// The insert point falls on a group boundary, so the new items join the previous
 				// group or this one if the template matches, otherwise they go in as a new group
 				// between them.
 				if ( index == n+1 ) {
-					if ( item2 != null && item2.goid == goid ) {
-						item2.count += num;
-						result = item2;
+					if ( prevItem != null && prevItem.goid == goid ) {
+						prevItem.count += num;
+						result = prevItem;
 
 					} else if ( item != null && item.goid == goid ) {
 						item.count += num;
@@ -199,7 +199,7 @@ public partial class euiListTable : euiListTableInterface {
 					}
 					break;
 				}
-				item2 = item;
+				prevItem = item;
 			}
 		}
 
@@ -406,17 +406,17 @@ public partial class euiListTable : euiListTableInterface {
 
 	/// <summary>
 	/// Normalised scroll position in 0..1 that brings entry index to the given edge of the view.
-	/// num is first the visible length, then the scrollable length (content minus view); with no
-	/// room to scroll the result is 0.
+	/// length is first the visible length, then the scrollable length (content minus view); with
+	/// no room to scroll the result is 0.
 	/// </summary>
 	public bool GetScrollAmount( int index, UIWidget.Pivot pos, out float amount ) {
 		Bounds b;
 		if ( info != null && GetBounds( index, out b ) ) {
 			amount = 0f;
-			float num = 0f;
+			float length = 0f;
 
 			if ( info.movement == eNguiListMovement.Vertical ) {
-				num = info.clipRange.w - info.softness.y * 2f;
+				length = info.clipRange.w - info.softness.y * 2f;
 				
 				switch ( pos ) {
 				case UIWidget.Pivot.Top:
@@ -430,18 +430,18 @@ public partial class euiListTable : euiListTableInterface {
 				case UIWidget.Pivot.BottomLeft:
 				case UIWidget.Pivot.BottomRight:
 					Vector3 vmin = b.min;
-					amount = -vmin.y - num;
+					amount = -vmin.y - length;
 					break;
 					
 				default:
-					amount = -b.center.y - num / 2f;
+					amount = -b.center.y - length / 2f;
 					break;
 				}
 				
-				num = this.bounds.size.y - num;
+				length = this.bounds.size.y - length;
 
 			} else {
-				num = info.clipRange.z - info.softness.x * 2f;
+				length = info.clipRange.z - info.softness.x * 2f;
 				
 				switch ( pos ) {
 				case UIWidget.Pivot.Left:
@@ -455,18 +455,18 @@ public partial class euiListTable : euiListTableInterface {
 				case UIWidget.Pivot.TopRight:
 				case UIWidget.Pivot.BottomRight:
 					Vector3 vmax = b.max;
-					amount = vmax.x - num;
+					amount = vmax.x - length;
 					break;
 					
 				default:
-					amount = b.center.x - num / 2f;
+					amount = b.center.x - length / 2f;
 					break;
 				}
 				
-				num = this.bounds.size.x - num;
+				length = this.bounds.size.x - length;
 			}
 
-			amount = ( 0f < num ? Mathf.Clamp01( amount / num ) : 0f );
+			amount = ( 0f < length ? Mathf.Clamp01( amount / length ) : 0f );
 			return true;
 		}
 
