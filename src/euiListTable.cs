@@ -926,8 +926,8 @@ public partial class euiListTable : euiListTableInterface {
 			Vector3 min = b.min;
 			Vector3 max = b.max;
 
-			float xOffset = ( xMax-xMin ) * 0.5f;
-			float yOffset = ( yMax-yMin ) * 0.5f;
+			float xOffset = ( xMax-xMin ) * DispItemMargin;
+			float yOffset = ( yMax-yMin ) * DispItemMargin;
 
 			return ( xMin-xOffset <= max.x && min.x <= xMax+xOffset &&
 				     yMin-yOffset <= max.y && min.y <= yMax+yOffset );
@@ -944,8 +944,8 @@ public partial class euiListTable : euiListTableInterface {
 		if ( GetPanelClipRange( out xMin, out xMax, out yMin, out yMax ) ) {
 			Vector3 bMin = m_dispBounds.min;
 			Vector3 bMax = m_dispBounds.max;
-			float w = ( xMax-xMin ) * 0.5f;
-			float h = ( yMax-yMin ) * 0.5f;
+			float w = ( xMax-xMin ) * DispItemMargin;
+			float h = ( yMax-yMin ) * DispItemMargin;
 			
 			if ( ( m_updateBoundsFlag & UpdateMinX ) != 0 &&
 				 xMin-w < bMin.x ) {
