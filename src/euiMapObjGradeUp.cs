@@ -164,7 +164,7 @@ public class euiMapObjGradeUp : euiBaseCommon {
 		// SetWindowHeight must run before positioning, because CalcWindowPosYAligmentTop centers
 		// on the grown height.
 		int height = SetWindowHeight();
-		float center_height = CalcWindowPosYAligmentTop(height, TOP_WINDOW_SPACE, BOTTOM_WINDOW_SPACE);
+		CalcWindowPosYAligmentTop(height, TOP_WINDOW_SPACE, BOTTOM_WINDOW_SPACE);
 		//
 		uiUtil.SetSprite(m_go_UI.transform, "Offset/Place_Img", m_loadObjKindSprite);
 		if(m_map != null) {
@@ -249,7 +249,7 @@ public class euiMapObjGradeUp : euiBaseCommon {
 		//
 		string itemID		= entity.itemId;
 		int    itemCnt		= entity.itemCnt;
-		Color  m_ItemColor	= Color.white;
+		Color  itemColor	= Color.white;
 		bool   change_color	= false;
 		// A positive rareAppeal switches the row to show the rare item and its count instead of
 		// the normal one.
@@ -261,7 +261,7 @@ public class euiMapObjGradeUp : euiBaseCommon {
 		SetSizeItemNumWindow(obj, "Offset/Num_Offset/Num_Back", itemCnt, change_color);
 		//
 		msgMng.instance.InsertMsg("num", itemCnt);
-		uiUtil.SetLabelColor(obj.transform, "Offset/Num_Offset/Num_Label", m_ItemColor);
+		uiUtil.SetLabelColor(obj.transform, "Offset/Num_Offset/Num_Label", itemColor);
 		uiUtil.SetLabelMsg(obj.transform, "Offset/Num_Offset/Num_Label"	, "SYS_NUM_3");
 		//
 		msgMng.instance.InsertMsg("num", entity.gold);
@@ -361,7 +361,7 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	}
 	//Y位置を上から固定していい感じに調整する調整
 	private float CalcWindowPosYAligmentTop(int height, int top_space, int bottom_space) {
-		float v_height = (float)(uiUtil.screenHeight / uiUtil.screenScale);
+		float v_height = uiUtil.screenHeight / uiUtil.screenScale;
 		// Centers the window in the screen minus top and bottom margins; with a 1136 virtual
 		// height, 100 margins and height 400, this gives 468 - 200 + 100 = 368.
 		float center_height = (v_height - top_space - bottom_space) / 2.0f - (height / 2) + top_space;
@@ -461,15 +461,15 @@ public class euiMapObjGradeUp : euiBaseCommon {
 		// Anything not parsable or not in the grade table shows as locked.
 		if(obj == null || m_map == null) return eLIST_ITEM_STATE.LOCK;
 		eLIST_ITEM_STATE ret = eLIST_ITEM_STATE.LOCK;
-		int res;
+		int panelGrade;
 		entityObjGrade entity;
-		if(int.TryParse(obj.name, out res) && dbObjGrade.instance.TryGet(m_map.id, res, out entity)) {
+		if(int.TryParse(obj.name, out panelGrade) && dbObjGrade.instance.TryGet(m_map.id, panelGrade, out entity)) {
 			// Grades up to the current one show finished, only the next one is upgradable, and
 			// higher grades stay locked.
-			if(m_map.grade >= res) {
+			if(m_map.grade >= panelGrade) {
 				ret = eLIST_ITEM_STATE.UPGRADED;
 			}
-			else if(m_map.grade + 1 == res) {
+			else if(m_map.grade + 1 == panelGrade) {
 				ret = eLIST_ITEM_STATE.UPGRADE;
 			}
 		}
