@@ -243,7 +243,7 @@ public class euiMapObjGradeUpPopup : euiBaseCommon{
 	void cbCloseFinish() {
 		// Grade-up is started on the euiMapObjGradeUp scene after this popup has closed; if that
 		// scene is not open, nothing happens.
-		euiMapObjGradeUp map_grade = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiMapObjGradeUp>() as euiMapObjGradeUp;
+		euiMapObjGradeUp map_grade = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiMapObjGradeUp>();
 		if( map_grade != null ) {
 			map_grade.coroutineGreadUp = map_grade.StartGradeUp();
 			StartCoroutine( map_grade.coroutineGreadUp );
