@@ -234,18 +234,18 @@ public class euiGaugeAnimator : euiLayout
 		}
 	}
 
-	public void InitLabelLeft(EarthUILabel label1, UpdateGaugeLabelCB m_cb = null)
+	public void InitLabelLeft(EarthUILabel label1, UpdateGaugeLabelCB cbUpdateGaugeLabel = null)
 	{
 		m_gaugelabel[0] = label1;
 		m_dispLeft = true;
-		m_cbUpdateGaugeLabel = m_cb;
+		m_cbUpdateGaugeLabel = cbUpdateGaugeLabel;
 	}
 
-	public void InitLabelLeft(Transform trans, string path, UpdateGaugeLabelCB m_cb = null)
+	public void InitLabelLeft(Transform trans, string path, UpdateGaugeLabelCB cbUpdateGaugeLabel = null)
 	{
 		if (trans != null)
 		{
-			InitLabelLeft(uiUtil.FindComponent<EarthUILabel>(trans, path), m_cb);
+			InitLabelLeft(uiUtil.FindComponent<EarthUILabel>(trans, path), cbUpdateGaugeLabel);
 		}
 	}
 
