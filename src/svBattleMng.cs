@@ -7,7 +7,7 @@ using System.Collections.Generic;						// Listの利用
 
 /* Rルール：　計算用の型はfloat？、表示用の型はint？ */
 public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
-	// Second copy of eBattleScriptFlag: the build uses the one in svBattleMng.6.cs, which its callers use (README, "Files left out").
+	// Second copy of eBattleScriptFlag: the build uses the one in svBattleMng.Types.cs, which its callers use (README, "Files left out").
 #if EARTH_SECOND_COPY
 	public enum eBattleScriptFlag {
 		IsOutMsg = 0,		// メッセージ画面が常時出力
