@@ -29,37 +29,35 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 		FIRST,
 	}
 
-	private sealed partial class apc {
-		internal svBattleMng lnq;
+	private sealed partial class StatusCountLogger {
+		internal svBattleMng battleMng;
 		internal paramRequestBattle request;
 		internal TimeSpan timespan;
 		internal float speed;
 
-		internal void lnr(StatusAddition stAdd, int p_kind) {
+		internal void LogCountedStatus(StatusAddition stAdd, int p_kind) {
 			// Row 1 of statusMsg holds enemy-side messages and row 0 the rest.
-			int i = lnq.own.isEnemy ? 1 : 0;
+			int row = battleMng.own.isEnemy ? 1 : 0;
 			string text = null;
 			// Kind 0 reads message column 3; any other kind reads column 2.
 			if (p_kind == 0) {
-				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[i, 3];
+				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 3];
 			}
 			else {
-				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[i, 2];
+				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 2];
 			}
 
 			// Both branches log the same entry, stamped with the clock before the pause. Only the
 			// pause differs: a full message time when there is text, otherwise the minimum wait,
 			// both scaled by speed.
 			if (!string.IsNullOrEmpty(text)) {
-				int turn;
-				turn = stAdd.GetTurn();
-				lnq.GetLogBattle().Add(request.logid, new SubBattleTurn(this.timespan, SubBattleTurn.eCommand.EffectiveStatus, lnq.own.battle_index, 0, eBATTLE_SIDE.DF, lnq.own.battle_index, 0, p_kind, turn, stAdd.count, null, string.Empty, stAdd.id, 0, false, 0));
+				int turn = stAdd.GetTurn();
+				battleMng.GetLogBattle().Add(request.logid, new SubBattleTurn(this.timespan, SubBattleTurn.eCommand.EffectiveStatus, battleMng.own.battle_index, 0, eBATTLE_SIDE.DF, battleMng.own.battle_index, 0, p_kind, turn, stAdd.count, null, string.Empty, stAdd.id, 0, false, 0));
 				this.timespan += TimeSpan.FromSeconds(GAMEDEFINE.TIME_MESSAGE * this.speed);
 			}
 			else {
-				int turn2;
-				turn2 = stAdd.GetTurn();
-				lnq.GetLogBattle().Add(request.logid, new SubBattleTurn(this.timespan, SubBattleTurn.eCommand.EffectiveStatus, lnq.own.battle_index, 0, eBATTLE_SIDE.DF, lnq.own.battle_index, 0, p_kind, turn2, stAdd.count, null, string.Empty, stAdd.id, 0, false, 0));
+				int turn = stAdd.GetTurn();
+				battleMng.GetLogBattle().Add(request.logid, new SubBattleTurn(this.timespan, SubBattleTurn.eCommand.EffectiveStatus, battleMng.own.battle_index, 0, eBATTLE_SIDE.DF, battleMng.own.battle_index, 0, p_kind, turn, stAdd.count, null, string.Empty, stAdd.id, 0, false, 0));
 				this.timespan += TimeSpan.FromSeconds(GAMEDEFINE.TIME_WAIT_MIN * this.speed);
 			}
 		}
