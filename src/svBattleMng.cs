@@ -648,10 +648,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 		return false;
 	}
 
-	void DoTriggerAction(entityTriggerSkill skill, int skillLv, workObject own, workObject ene, List<workObject> targetList2, int actionNo, float damageRate, ref TimeSpan timespan, float speed, ref paramRequestBattle request) {
+	void DoTriggerAction(entityTriggerSkill skill, int skillLv, workObject own, workObject ene, List<workObject> targetList, int actionNo, float damageRate, ref TimeSpan timespan, float speed, ref paramRequestBattle request) {
 		entityTriggerSkillAction skillAction = skill.GetSkillAction(actionNo);
 
-		foreach(var target in targetList2) {
+		foreach(var target in targetList) {
 			if(target == null) {
 				continue;
 			}
@@ -707,9 +707,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 
 		if(CanUseSkillType(own, skill) == false) {
 			// スキルが使用できない
-			List<string> invokes3 = own.statusMng.GetInvokeMessage(eStatusChangeTiming.CantSkill, own.isEnemy);
-			for(int invokeIndex = 0; invokeIndex < invokes3.Count; invokeIndex++) {
-				GetLogBattle().Add(request.logid, new SubBattleTurn(timespan, SubBattleTurn.eCommand.DrawMessage, own.battle_index, eBATTLE_TARGET.Fir, eBATTLE_SIDE.Ene, ene.battle_index, 0, 0, 0, 0, invokes3[invokeIndex], "", "", 0, false, 0));
+			List<string> invokes = own.statusMng.GetInvokeMessage(eStatusChangeTiming.CantSkill, own.isEnemy);
+			for(int invokeIndex = 0; invokeIndex < invokes.Count; invokeIndex++) {
+				GetLogBattle().Add(request.logid, new SubBattleTurn(timespan, SubBattleTurn.eCommand.DrawMessage, own.battle_index, eBATTLE_TARGET.Fir, eBATTLE_SIDE.Ene, ene.battle_index, 0, 0, 0, 0, invokes[invokeIndex], "", "", 0, false, 0));
 				timespan += System.TimeSpan.FromSeconds(GAMEDEFINE.TIME_MESSAGE * speed);
 			}
 			return;
@@ -798,8 +798,8 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 				}
 
 				// 攻撃の発生
-				bool atkFlag1 = calcAction(skill, skillLv, skillAction, actionIndex, own, target, defDmg, ref timespan, speed, ref request);
-				if(atkFlag1) {
+				bool atkFlag = calcAction(skill, skillLv, skillAction, actionIndex, own, target, defDmg, ref timespan, speed, ref request);
+				if(atkFlag) {
 					if(ene.isEnemy == target.isEnemy && party != null) {
 						party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(target.battle_index), skill, eMIT_Scene.BATTLE);
 						target.receiveSkillId = skill.id;
@@ -812,19 +812,19 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 						if(actionData.content == eSKILL_CONTENT.none) {
 							continue;
 						}
-						List<workObject> targets2;
+						List<workObject> followTargets;
 						// If the follow-up has the same range as the first action, it strikes only
 						// the unit just hit, which may be the cover or parry unit. If the range
 						// differs, a fresh target list is built.
 						if(actionData.range != skillAction.range) {
-							targets2 = GetTargetList(skill, skillLv, actionData, own, ene, teams, enemys, 0);
+							followTargets = GetTargetList(skill, skillLv, actionData, own, ene, teams, enemys, 0);
 						} else {
-							targets2 = new List<workObject>();
-							targets2.Add(target);
+							followTargets = new List<workObject>();
+							followTargets.Add(target);
 						}
 
-						for(int targetIndex = 0; targetIndex < targets2.Count; targetIndex++) {
-							oneShotTarget = targets2[targetIndex];
+						for(int targetIndex = 0; targetIndex < followTargets.Count; targetIndex++) {
+							oneShotTarget = followTargets[targetIndex];
 							if(oneShotTarget == null) {
 								continue;
 							}
@@ -835,9 +835,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 							}
 
 							// 攻撃の発生
-							bool atkFlag2 = calcAction(skill, skillLv, actionData, actionIndex + 1, own, oneShotTarget, defDmg, ref timespan, speed, ref request);
+							bool followAtkFlag = calcAction(skill, skillLv, actionData, actionIndex + 1, own, oneShotTarget, defDmg, ref timespan, speed, ref request);
 
-							if(atkFlag2) {
+							if(followAtkFlag) {
 								if(ene.isEnemy == oneShotTarget.isEnemy) {
 									party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(oneShotTarget.battle_index), skill, eMIT_Scene.BATTLE);
 									oneShotTarget.receiveSkillId = skill.id;
@@ -855,8 +855,8 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 			if(skillAction.content == eSKILL_CONTENT.none) {
 				continue;
 			}
-			List<workObject> targetList2 = GetTargetList(skill, skillLv, skillAction, own, ene, teams, enemys, 1);
-			DoTriggerAction(skill, skillLv, own, ene, targetList2, actionIndex, 1.0f, ref timespan, speed, ref request);
+			List<workObject> targetList = GetTargetList(skill, skillLv, skillAction, own, ene, teams, enemys, 1);
+			DoTriggerAction(skill, skillLv, own, ene, targetList, actionIndex, 1.0f, ref timespan, speed, ref request);
 		}
 
 		for(int i = 0; i < state.Length; i++) {
