@@ -47,10 +47,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
         {
             // The zero-damage command is still issued because the display of this hit is driven by
             // the log entry. actionNo is passed as 0 here.
-            int dmgs = dmgStep;
             //ダメージが0でも必要なので自身のログ経由で表示処理をしないといけない
 
-            CreateAddDamageCommand(damage, combo,own, ene, ref timespan, speed, ref request, skill, 0, dmgs);
+            CreateAddDamageCommand(damage, combo,own, ene, ref timespan, speed, ref request, skill, 0, dmgStep);
             ene.isHit = false;
         }
         else
@@ -147,10 +146,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
         }
         else if (damage == 0 && refDamage==0 && absDamage == 0)
         {
-            int dmgs = dmgStep;
             //ダメージが0でも必要なので自身のログ経由で表示処理をしないといけない
 
-            CreateAddDamageCommand(damage, combo, own, ene, ref timespan, speed, ref request, skill, 0, dmgs);
+            CreateAddDamageCommand(damage, combo, own, ene, ref timespan, speed, ref request, skill, 0, dmgStep);
             ene.isHit = false;
         }
         else
