@@ -684,20 +684,20 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 		bool hitMag = (own.hit_hit > randomValue);
 
 		// プリロード
-		entityStatusChange extuk0 = null;
+		entityStatusChange statusEntity = null;
 		if(!String.IsNullOrEmpty(skillAction.statusId))
 		{
-			extuk0 = dbStatusChange.instance.Get(skillAction.statusId);
-			if(extuk0!=null)
+			statusEntity = dbStatusChange.instance.Get(skillAction.statusId);
+			if(statusEntity!=null)
 			{
-				string preload = extuk0.GetLoopEffect(1);
+				string preload = statusEntity.GetLoopEffect(1);
 				if(!String.IsNullOrEmpty(preload)){
 					// Both the positive and the negative loop effects of the status are preloaded
 					// before any branch can apply them.
 					party.effectManager.Load(preload, 20);
 				}
 				
-				preload = extuk0.GetLoopEffect(-1);
+				preload = statusEntity.GetLoopEffect(-1);
 				if(!String.IsNullOrEmpty(preload)){
 					party.effectManager.Load(preload, 20);
 				}
@@ -706,7 +706,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 		
 		//======= 状態異常系 ==============
 		if(skillAction.content == eSKILL_CONTENT.Resurrect
-			|| extuk0 != null && extuk0.IsParam(eSTATUS_CHANGE_KIND.DEATH) && skill.GetValueAddWithLevel(actionNo, skillLv) < 0f)
+			|| statusEntity != null && statusEntity.IsParam(eSTATUS_CHANGE_KIND.DEATH) && skill.GetValueAddWithLevel(actionNo, skillLv) < 0f)
 		{
 			// Revival needs both a hit and a dead target. Otherwise it returns false, showing the
 			// miss only when drawMiss is 1.
@@ -737,7 +737,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 			}
 			return false;
 		}
-		else if(extuk0 != null && extuk0.IsParam(eSTATUS_CHANGE_KIND.DEATH) && skill.GetValueAddWithLevel(actionNo, skillLv) > 0f && ene.IsDead() && skillAction.drawMiss == 1)
+		else if(statusEntity != null && statusEntity.IsParam(eSTATUS_CHANGE_KIND.DEATH) && skill.GetValueAddWithLevel(actionNo, skillLv) > 0f && ene.IsDead() && skillAction.drawMiss == 1)
 		{
 			// ミス表示、いわゆる魔法汎用ミス
 			SubBattleTurn turn = new SubBattleTurn(timespan,SubBattleTurn.eCommand.MissStatus,
@@ -821,12 +821,11 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				// スキルで効果ありの状態異常の同グループ分解除のリクエストを送る
 				if(cancelStAdd != null && cancelStAdd.Count > 0)
 				{
-					int index = 0;
 					// Only the first cleared status is logged, even when several were removed.
 					GetLogBattle().Add(request.logid, new SubBattleTurn(
 						timespan,SubBattleTurn.eCommand.AddStatus,
 						own.battle_index,eBATTLE_TARGET.TARGET0,eBATTLE_SIDE.DEFENCE,ene.battle_index,
-						1,0,-1,0,null,skill.id,cancelStAdd[index]));
+						1,0,-1,0,null,skill.id,cancelStAdd[0]));
 						
 					timespan = timespan + TimeSpan.FromSeconds(GAMEDEFINE.TIME_ADDSTATUS*speed);
 				}
@@ -834,10 +833,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				{
 					// グループ指定の効果がない
 					// 付与可能な状態異常取得
-					entityStatusChange extuk = dbStatusChange.instance.GetByGroup(group);
+					entityStatusChange groupStatusEntity = dbStatusChange.instance.GetByGroup(group);
 					// A null list means the content was not a delStatus type, so this shows a miss
 					// even if a matching entry exists.
-					if(cancelStAdd == null || extuk == null)
+					if(cancelStAdd == null || groupStatusEntity == null)
 					{
 						if(skillAction.drawMiss == 1){
 							SubBattleTurn turn = new SubBattleTurn(timespan,SubBattleTurn.eCommand.MissStatus,
@@ -849,7 +848,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					{
 						GetLogBattle().Add(request.logid,
 							new SubBattleTurn(timespan,SubBattleTurn.eCommand.AddStatus,own.battle_index,eBATTLE_TARGET.TARGET0,eBATTLE_SIDE.DEFENCE,ene.battle_index,
-								0,0,-1,actionNo,null,skill.id,extuk.id));
+								0,0,-1,actionNo,null,skill.id,groupStatusEntity.id));
 					}
 					// Time advances by actionTime even when no turn is logged.
 					timespan = timespan + TimeSpan.FromSeconds(skill.actionTime*speed);
