@@ -222,10 +222,8 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 
 			if (delGroup != null && delGroup.Count > 0)
 			{
-				int i = 0;
-
 				// 状態異常付加を表示する.
-				SubBattleTurn tmp = new SubBattleTurn(time: timespan, command: SubBattleTurn.eCommand.AddStatus, srcIdx: own.battle_index, targetType: eBATTLE_TARGET.TARGET_SIGLE, side: eBATTLE_SIDE.FRIEND, targetIdx: ene.battle_index, value: 1, num: 0, hitTarget: delGroup.Count, actionIdx: actionNo, srcID: skill.id, dataID: delGroup[i]);
+				SubBattleTurn tmp = new SubBattleTurn(time: timespan, command: SubBattleTurn.eCommand.AddStatus, srcIdx: own.battle_index, targetType: eBATTLE_TARGET.TARGET_SIGLE, side: eBATTLE_SIDE.FRIEND, targetIdx: ene.battle_index, value: 1, num: 0, hitTarget: delGroup.Count, actionIdx: actionNo, srcID: skill.id, dataID: delGroup[0]);
 
 				GetLogBattle().Add(request.logid, tmp);
 				// 表示倒したので少し後の処理にする。
@@ -469,7 +467,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				if (!string.IsNullOrEmpty(request.enemyid[i]))
 				{
 					//敵初期化
-					enemy[i] = new workObject((eBATTLE_INDEX)(eBATTLE_INDEX.ENEMY_0 + i), SingletonMonoBehaviour<dbMonster>.instance.Get(request.enemyid[i]));
+					enemy[i] = new workObject(eBATTLE_INDEX.ENEMY_0 + i, SingletonMonoBehaviour<dbMonster>.instance.Get(request.enemyid[i]));
 
 					//レベルアップ前のワークオブジェクトを残す
 					enemyWorkBase[i] = new workObject();
@@ -680,10 +678,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					continue;
 				}
 
-				int max1 = work.ownSkillId.Count;
+				int skillCount = work.ownSkillId.Count;
 
 				//ワークが持っているスキルを回す
-				for (int i = 0; i < max1; ++i)
+				for (int i = 0; i < skillCount; ++i)
 				{
 					entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(work.ownSkillId[i]);
 
@@ -692,10 +690,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 						continue;
 					}
 
-					int max2 = skill.seId.Length;
+					int seCount = skill.seId.Length;
 
 					// スキルが持っているSEを回す
-					for (int k = 0; k < max2; ++k)
+					for (int k = 0; k < seCount; ++k)
 					{
 						loopSe = skill.seId[k];
 						if (!string.IsNullOrEmpty(loopSe))
@@ -881,15 +879,15 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 	/// </summary>
 	public void BattleContinue()
 	{
-		workObject[] enemy = enemyWork;//敵作業データ
+		workObject[] enemies = enemyWork;//敵作業データ
 		SubResumeParty resume = SubResumeParty.instance;//打ち込み機能
 
 		//----------
 		//敵の残りHPを格納
 		//----------
-		for (int i = 0; i < enemy.Length; ++i)
+		for (int i = 0; i < enemies.Length; ++i)
 		{
-			workObject work = enemy[i];
+			workObject work = enemies[i];
 			if (work != null)
 			{
 				string loopID;
@@ -1000,11 +998,11 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 
 
 		//敵の死亡を反映
-		for (int i = 0; i < enemy.Length; i++)
+		for (int i = 0; i < enemies.Length; i++)
 		{
-			if (enemy[i] == null) continue;
-			SubChara subChara = this.party.GetSubCharaFromBattleID(enemy[i].battle_index);
-			if (enemy[i].IsDead())
+			if (enemies[i] == null) continue;
+			SubChara subChara = this.party.GetSubCharaFromBattleID(enemies[i].battle_index);
+			if (enemies[i].IsDead())
 			{
 				if (subChara != null)
 				{
