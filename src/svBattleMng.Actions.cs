@@ -74,28 +74,28 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				// Only the default skill logs a NormalAttack; other PHYSICS skills add no log
 				// entry or time here, and only CalcSkill runs for them.
 				if ( skill.IsDefaultSkill() ) {
-					GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.NormalAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+					GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.NormalAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 					timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				}
 				break;
 			// 物理攻撃
 			case eSKILL_ATK_TYPE.PHYSICS_USKILL:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				break;
 			// 魔法攻撃
 			case eSKILL_ATK_TYPE.MAGIC:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.MagicAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.MagicAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				break;
 			// 息
 			case eSKILL_ATK_TYPE.BREATH:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				break;
 			// 効果のみ攻撃ミス
 			case eSKILL_ATK_TYPE.STONE:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				break;
 			// アイテム使用
@@ -112,17 +112,17 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 						SingletonMonoBehaviour<dbProgressDetails>.instance.useItem(party.partyNum, battle.time, skill.id );
 					}
 				}
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.UseItem, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.SELF, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.UseItem, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.SELF, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_USEITEM * speed );
 				break;
 			// アクション
 			case eSKILL_ATK_TYPE.ACT:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 				break;
 			// 逃げる -----------------
 			case eSKILL_ATK_TYPE.ESCAPE:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_ACTION * speed );
 
 				// 逃げられる状態なら必ず成功
@@ -130,7 +130,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 
 					// 逃げる成功ログ.
 					this.GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.DrawMessage, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, own.battle_index, 0, 0, 0, 0, "RPT_BATTLE_ESCAPE", string.Empty, string.Empty, 0, false) );
-					GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.Escape, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.SELF, own.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+					GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.Escape, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.SELF, own.battle_index, 0, 0, 0, 0, null,skill.id ) );
 					timespan += TimeSpan.FromSeconds(GAMEDEFINE.TIME_WAIT_75 * speed);
 					// The Escape log entry is written before own.Escape() changes the unit's
 					// state.
@@ -154,7 +154,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 				break;
 			// 仲間を呼ぶ
 			case eSKILL_ATK_TYPE.CALL:
-				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, own.battle_index, 0, 0, 0, 0, (string)null,skill.id ) );
+				GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.SkillAttack, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, own.battle_index, 0, 0, 0, 0, null,skill.id ) );
 				timespan += TimeSpan.FromSeconds( GAMEDEFINE.TIME_WAIT_100 * speed );
 
 				// Only enemies can call allies; player units that use CALL only log the action.
@@ -400,8 +400,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 	// カウンターパック(CCL)
 	void CounterPack( string skillId, int skillLv, workObject own, workObject ene, ref TimeSpan timespan, float speed, ref svBattleMng.paramRequestBattle request, workObject[] teams, workObject[] enemys )
 	{
-		entityTriggerSkill skill;
-		skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get( skillId );
+		entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get( skillId );
 		GetLogBattle().Add( request.logid, new SubBattleTurn( timespan, SubBattleTurn.eCommand.ACTION_START, own.battle_index, eBATTLE_TARGET.SELF, eBATTLE_SIDE.ENEMY, ene.battle_index, skillLv, 0, 0, 0, null, skill.id ) );
 		// A counter adds only 1 ms around its start and end markers, so it follows the triggering
 		// hit with almost no gap.
@@ -769,8 +768,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 	// system
 	string DictToString(Dictionary<string, int> dict)
 	{
-		string json = MiniJSON.Json.Serialize(dict);
-		return json;
+		return MiniJSON.Json.Serialize(dict);
 	}
 
 	Dictionary<string, int> StringToDict(string json)
