@@ -209,12 +209,12 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
     				{
     					GetLogBattle().Add(request.logid,
     										new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChange,
-    											friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+    											friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
     												localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
     					timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_TURN_CHANGE * speed));
     					GetLogBattle().Add(request.logid,
                                            new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChangeEnd,
-    											friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+    											friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
     											localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
     					timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_WAIT_MIN * speed));
     					
@@ -228,12 +228,12 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
                 {
     				GetLogBattle().Add(request.logid,
                                        new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChange,
-    										friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+    										friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
     										localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
                     timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_TURN_CHANGE * speed));
                     GetLogBattle().Add(request.logid,
                                        new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChangeEnd,
-    										friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+    										friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
     										localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
                     timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_WAIT_MIN * speed));
                     
@@ -360,12 +360,12 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					{
 						GetLogBattle().Add(request.logid,
 						                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChange,
-						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
 						                                          localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
 						timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_TURN_CHANGE * speed));
 						GetLogBattle().Add(request.logid,
 						                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChangeEnd,
-						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
 						                                          localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
 						timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_WAIT_MIN * speed));
 						
@@ -395,12 +395,12 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					{
 						GetLogBattle().Add(request.logid,
 						                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChange,
-						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
 						                                          localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
 						timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_TURN_CHANGE * speed));
 						GetLogBattle().Add(request.logid,
 						                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.TurnChangeEnd,
-						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, (eBATTLE_INDEX)friendWork[0].battle_index,
+						                                          friendWork[0].battle_index, eBATTLE_TARGET.NORMAL, eBATTLE_SIDE.ENEMY, friendWork[0].battle_index,
 						                                          localTurn+1, 0, 0, 0, "RPT_BATTLE_TURN_BLANK"));
 						timespan += TimeSpan.FromSeconds((GAMEDEFINE.TIME_WAIT_MIN * speed));
 						
@@ -519,9 +519,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					List<string> clearStatusIds = own.statusMng.ClearStop();
 					if (clearStatusIds != null && clearStatusIds.Count > 0)
 					{	// 行動不能状態が解除されたらアイドルに戻す
-						SubChara work = party.GetSubCharaFromBattleID(own.battle_index);
-						work.ChangeIdleMotion();
-						work.ChangeStatusEffect(true);
+						SubChara subChara = party.GetSubCharaFromBattleID(own.battle_index);
+						subChara.ChangeIdleMotion();
+						subChara.ChangeStatusEffect(true);
 					}
 				}
 				
@@ -550,10 +550,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
                         {
                             // Guests take the host's AI key counters so AI choices made later run
                             // the same way on every device.
-                            Dictionary<string, int> dict1 = StringToDict(receive.aiKeyCount);
-                            if(dict1 != null)
+                            Dictionary<string, int> receivedAiKeyCount = StringToDict(receive.aiKeyCount);
+                            if(receivedAiKeyCount != null)
                             {
-                                battle.aiKeyCount = dict1;
+                                battle.aiKeyCount = receivedAiKeyCount;
                             }
                             
                             ene = state[(int)receive.target];
@@ -572,8 +572,7 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 						// A trump card that is not an item clears the statuses that block the
 						// default attack; only the first removed status is shown in the log.
 						if(!dbTriggerSkill.isItemSkill(cuttingSkillId)){
-							List<string> removeIds = new List<string>();
-							removeIds = own.statusMng.ClearStatusWithCantDefaultAttack();
+							List<string> removeIds = own.statusMng.ClearStatusWithCantDefaultAttack();
 							if (removeIds.Count > 0) {
 								GetLogBattle().Add(request.logid,
 								                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.EffectiveStatus,
@@ -853,9 +852,9 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 							{
 								counterStack.Add(state[i]);
 								
-								StatusAddition work = state[i].statusMng.GetActionStatusChange(eSTATUS_CHANGE_KIND.Counter);
-								if (work != null) {
-									string invokeMessage = work.entity.GetStatusMessage(state[i].isEnemy ? 1 : 0, eSTATUS_MESSAGE.invokeMsg);
+								StatusAddition counterStatus = state[i].statusMng.GetActionStatusChange(eSTATUS_CHANGE_KIND.Counter);
+								if (counterStatus != null) {
+									string invokeMessage = counterStatus.entity.GetStatusMessage(state[i].isEnemy ? 1 : 0, eSTATUS_MESSAGE.invokeMsg);
 									if (!String.IsNullOrEmpty(invokeMessage)) {
 										GetLogBattle().Add(request.logid,
 										                   new SubBattleTurn(timespan, SubBattleTurn.eCommand.DrawMessage,
@@ -952,10 +951,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
                 {
                     if(own != null)
                     {
-                        SubChara work = party.GetSubCharaFromBattleID(own.battle_index);
-                        if (work != null)
+                        SubChara subChara = party.GetSubCharaFromBattleID(own.battle_index);
+                        if (subChara != null)
                         {
-                            work.skillOrderEffect.Clear();
+                            subChara.skillOrderEffect.Clear();
                         }
                     }
                 }
@@ -1068,14 +1067,14 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 					}
 				}
 				if (skill != null) {
-					bool cond = true;
+					bool allDead = true;
 					for (int i = 0; i < friendWork.Length; ++i) {
 						if (friendWork[i] != null && !friendWork[i].IsDead()) {
-							cond = false;
+							allDead = false;
 							break;
 						}
 					}
-					if (cond) {
+					if (allDead) {
 						// The revive targets the leader slot; its effect is expected to raise
 						// everyone.
 						workObject to = friendWork[0];	// 結果的に蘇生アイテムを所持しているのは、行軍時のみで先頭部隊
