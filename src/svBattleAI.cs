@@ -424,9 +424,9 @@ public class svBattleAI
 			{
 				return false;
 			}
-			int num = (int)(targetList[i].battle_index - 4);
-			string text = ioData.useSkills[num];
-			if (!string.IsNullOrEmpty(text) && text == aiType.planId)
+			int useSkillIndex = (int)(targetList[i].battle_index - 4);
+			string useSkillId = ioData.useSkills[useSkillIndex];
+			if (!string.IsNullOrEmpty(useSkillId) && useSkillId == aiType.planId)
 			{
 				ioData.target = targetList[i];
 				return true;
@@ -454,8 +454,8 @@ public class svBattleAI
 		{
 			for (int j = 0; j < targetList.Count; j++)
 			{
-				entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(targetList[j].useSkillId);
-				if (entityTriggerSkill != null && entityTriggerSkill.IsAllRange())
+				entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(targetList[j].useSkillId);
+				if (skill != null && skill.IsAllRange())
 				{
 					ioData.target = targetList[j];
 					return true;
@@ -655,19 +655,19 @@ public class svBattleAI
 	/// </summary>
 	private bool doActionHpRecoverSkillMin(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 1000f;
+		float minRate = 1000f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				if (skillAction.skillKind == eSKILL_KIND.heal && num > skillAction.valueRate)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				if (skillAction.skillKind == eSKILL_KIND.heal && minRate > skillAction.valueRate)
 				{
-					num = skillAction.valueRate;
+					minRate = skillAction.valueRate;
 					ioData.action = eBAI_ACTION.SKILL;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -677,19 +677,19 @@ public class svBattleAI
 
 	private bool doActionHpRecoverSkillMax(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 0f;
+		float maxRate = 0f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				if (skillAction.skillKind == eSKILL_KIND.heal && num < skillAction.valueRate)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				if (skillAction.skillKind == eSKILL_KIND.heal && maxRate < skillAction.valueRate)
 				{
-					num = skillAction.valueRate;
+					maxRate = skillAction.valueRate;
 					ioData.action = eBAI_ACTION.SKILL;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -703,7 +703,7 @@ public class svBattleAI
 		ioData.action = eBAI_ACTION.ITEM;
 		if (ioData.baggageItems != null)
 		{
-			bool flag = true;
+			bool searching = true;
 			foreach (infoItem current in ioData.baggageItems)
 			{
 				switch (current.mItem.id)
@@ -712,11 +712,11 @@ public class svBattleAI
 				case "ITMT0012":
 				case "ITMT0013":
 					ioData.id = current.mItem.id;
-					flag = false;
+					searching = false;
 					result = true;
 					break;
 				}
-				if (!flag)
+				if (!searching)
 				{
 					break;
 				}
@@ -731,20 +731,20 @@ public class svBattleAI
 	/// </summary>
 	private bool doActionHpRecoverItemMin(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 1000f;
+		float minAmount = 1000f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				float num2 = (float)target.maxhp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
-				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.hp && num > num2)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				float amount = (float)target.maxhp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
+				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.hp && minAmount > amount)
 				{
-					num = num2;
+					minAmount = amount;
 					ioData.action = eBAI_ACTION.ITEM;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -754,20 +754,20 @@ public class svBattleAI
 
 	private bool doActionHpRecoverItemMax(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 0f;
+		float maxAmount = 0f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				float num2 = (float)target.maxhp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
-				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.hp && num < num2)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				float amount = (float)target.maxhp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
+				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.hp && maxAmount < amount)
 				{
-					num = num2;
+					maxAmount = amount;
 					ioData.action = eBAI_ACTION.ITEM;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -780,20 +780,20 @@ public class svBattleAI
 	/// </summary>
 	private bool doActionMpRecoverItemMin(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 1000f;
+		float minAmount = 1000f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				float num2 = (float)target.maxmp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
-				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.mp && num > num2)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				float amount = (float)target.maxmp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
+				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.mp && minAmount > amount)
 				{
-					num = num2;
+					minAmount = amount;
 					ioData.action = eBAI_ACTION.ITEM;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -803,20 +803,20 @@ public class svBattleAI
 
 	private bool doActionMpRecoverItemMax(entityBattleAI aiType, workObject own, workObject target, IOData ioData)
 	{
-		float num = 0f;
+		float maxAmount = 0f;
 		bool result = false;
 		for (int i = 0; i < own.ownSkillId.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(own.ownSkillId[i]);
 			for (int j = 0; j < 2; j++)
 			{
-				entityTriggerSkillAction skillAction = entityTriggerSkill.GetSkillAction(j);
-				float num2 = (float)target.maxmp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
-				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.mp && num < num2)
+				entityTriggerSkillAction skillAction = skill.GetSkillAction(j);
+				float amount = (float)target.maxmp * (skillAction.valueRate - 1f) + skillAction.valueAdd;
+				if (skillAction.skillKind == eSKILL_KIND.healItem && skillAction.content == eSKILL_CONTENT.mp && maxAmount < amount)
 				{
-					num = num2;
+					maxAmount = amount;
 					ioData.action = eBAI_ACTION.ITEM;
-					ioData.id = entityTriggerSkill.id;
+					ioData.id = skill.id;
 					result = true;
 				}
 			}
@@ -836,11 +836,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsAttack() && !dbTriggerSkill.IsDefaultSkill(entityTriggerSkill.id))
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsAttack() && !dbTriggerSkill.IsDefaultSkill(skill.id))
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -855,11 +855,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsHealSkill())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsHealSkill())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -874,11 +874,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsResurrection())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsResurrection())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -893,11 +893,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportFriendAdd())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportFriendAdd())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -912,11 +912,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportEnemyAdd())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportEnemyAdd())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -931,11 +931,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportActionFriend())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportActionFriend())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -950,11 +950,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportActionEnemy())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportActionEnemy())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -969,11 +969,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsGuardSkill())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsGuardSkill())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -988,11 +988,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportEtcFriend())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportEtcFriend())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -1007,11 +1007,11 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsSupportEtcEnemy())
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsSupportEtcEnemy())
 			{
 				ioData.action = eBAI_ACTION.SKILL;
-				ioData.id = entityTriggerSkill.id;
+				ioData.id = skill.id;
 				return true;
 			}
 		}
@@ -1043,10 +1043,10 @@ public class svBattleAI
 		}
 		for (int i = 0; i < ioData.skills.Count; i++)
 		{
-			entityTriggerSkill entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
-			if (entityTriggerSkill.IsAttack() && !dbTriggerSkill.IsDefaultSkill(entityTriggerSkill.id))
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(ioData.skills[i]);
+			if (skill.IsAttack() && !dbTriggerSkill.IsDefaultSkill(skill.id))
 			{
-				list.Add(entityTriggerSkill.id);
+				list.Add(skill.id);
 			}
 		}
 		if (list.Count > 0)
@@ -1077,16 +1077,16 @@ public class svBattleAI
 			{
 				ioData.id = ioData.skills[i];
 				ioData.action = eBAI_ACTION.SKILL;
-				bool flag = true;
+				bool notUsed = true;
 				for (int j = 0; j < ioData.useSkills.Count; j++)
 				{
 					if (ioData.id == ioData.useSkills[j])
 					{
-						flag = false;
+						notUsed = false;
 						break;
 					}
 				}
-				if (flag)
+				if (notUsed)
 				{
 					return true;
 				}
@@ -1227,18 +1227,16 @@ public class svBattleAI
 		{
 			for (int m = 0; m < teams.Count; m++)
 			{
-				int battle_id = (int)teams[m].battle_index;
-				SubChara subCharaFromBattleID = SingletonMonoBehaviour<SubPartyMng>.instance.Get(1).GetSubCharaFromBattleID((eBATTLE_INDEX)battle_id);
-				if (subCharaFromBattleID != null && subCharaFromBattleID.isBoss)
+				SubChara subChara = SingletonMonoBehaviour<SubPartyMng>.instance.Get(1).GetSubCharaFromBattleID(teams[m].battle_index);
+				if (subChara != null && subChara.isBoss)
 				{
 					list.Add(teams[m]);
 				}
 			}
 			for (int n = 0; n < enemys.Count; n++)
 			{
-				int battle_id2 = (int)enemys[n].battle_index;
-				SubChara subCharaFromBattleID2 = SingletonMonoBehaviour<SubPartyMng>.instance.Get(1).GetSubCharaFromBattleID((eBATTLE_INDEX)battle_id2);
-				if (subCharaFromBattleID2 != null && subCharaFromBattleID2.isBoss)
+				SubChara subChara = SingletonMonoBehaviour<SubPartyMng>.instance.Get(1).GetSubCharaFromBattleID(enemys[n].battle_index);
+				if (subChara != null && subChara.isBoss)
 				{
 					list.Add(enemys[n]);
 				}
@@ -1261,8 +1259,8 @@ public class svBattleAI
 			ioData.target = null;
 			return false;
 		}
-		List<workObject> aITargetList = GetAITargetList(aiType.who, own, teams, enemys);
-		if (aITargetList.Count == 0)
+		List<workObject> targetList = GetAITargetList(aiType.who, own, teams, enemys);
+		if (targetList.Count == 0)
 		{
 			return false;
 		}
@@ -1272,7 +1270,7 @@ public class svBattleAI
 		{
 			return false;
 		}
-		if (!svBattleAI.checkAIConditional[(int)aiType.plan](aiType, own, aITargetList, ioData))
+		if (!svBattleAI.checkAIConditional[(int)aiType.plan](aiType, own, targetList, ioData))
 		{
 			return false;
 		}
@@ -1281,8 +1279,8 @@ public class svBattleAI
 			List<entityBattleAI> list = SingletonMonoBehaviour<dbBattleAI>.instance.Get(aiType.id, eBAI_TYPE.NORMAL);
 			// doNum is a 1-based rule number within the same AI id; doNum 3 selects list[2]. A
 			// doNum of 0 or one past the list end throws.
-			entityBattleAI aiType2 = list[aiType.doNum - 1];
-			return this.CheckProb(aiType2, own, teams, enemys, ioData);
+			entityBattleAI jumpAiType = list[aiType.doNum - 1];
+			return this.CheckProb(jumpAiType, own, teams, enemys, ioData);
 		}
 		if (aiType.doAction == eBAI_DOACTION.WORKCLAER_CONDITIONAL_AI)
 		{
@@ -1290,9 +1288,9 @@ public class svBattleAI
 			{
 				own.ownAI[i] = aiType.doAI;
 			}
-			List<entityBattleAI> list2 = SingletonMonoBehaviour<dbBattleAI>.instance.Get(aiType.id, eBAI_TYPE.NORMAL);
-			entityBattleAI aiType3 = list2[aiType.doNum - 1];
-			return this.CheckProb(aiType3, own, teams, enemys, ioData);
+			List<entityBattleAI> list = SingletonMonoBehaviour<dbBattleAI>.instance.Get(aiType.id, eBAI_TYPE.NORMAL);
+			entityBattleAI jumpAiType = list[aiType.doNum - 1];
+			return this.CheckProb(jumpAiType, own, teams, enemys, ioData);
 		}
 		return this.selectAIAction(aiType, own, ioData.target, ioData);
 	}
@@ -1315,10 +1313,10 @@ public class svBattleAI
 		{
 			return false;
 		}
-		entityBattleAI entityBattleAI = aiTypeList[check];
+		entityBattleAI aiType = aiTypeList[check];
 		// prob is a percent chance: Rand(0, 99) gives 0..99, so prob 30 passes for rolls 0..29 (30
 		// in 100). A prob of 0 never passes and 100 or more always passes.
-		if (entityBattleAI.prob <= svBattleMng.Rand(0, 99))
+		if (aiType.prob <= svBattleMng.Rand(0, 99))
 		{
 			// Clears any target left by an earlier rule so a failed roll does not carry it
 			// forward.
@@ -1326,64 +1324,64 @@ public class svBattleAI
 			check++;
 			return false;
 		}
-		List<workObject> aITargetList = GetAITargetList(entityBattleAI.who, own, teams, enemys);
+		List<workObject> targetList = GetAITargetList(aiType.who, own, teams, enemys);
 		// DIE rules look only at dead units; every other plan looks only at units that CanTarget
 		// allows, so a rule cannot pick a dead unit unless it is a DIE rule.
-		if (entityBattleAI.plan != eBAI_PLAN.DIE)
+		if (aiType.plan != eBAI_PLAN.DIE)
 		{
 			// Walks backwards so RemoveAt does not shift the indices still to be checked.
-			for (int i = aITargetList.Count - 1; i >= 0; i--)
+			for (int i = targetList.Count - 1; i >= 0; i--)
 			{
-				if (!aITargetList[i].CanTarget())
+				if (!targetList[i].CanTarget())
 				{
-					aITargetList.RemoveAt(i);
+					targetList.RemoveAt(i);
 				}
 			}
 		}
 		else
 		{
-			for (int j = aITargetList.Count - 1; j >= 0; j--)
+			for (int j = targetList.Count - 1; j >= 0; j--)
 			{
-				if (!aITargetList[j].IsDead())
+				if (!targetList[j].IsDead())
 				{
-					aITargetList.RemoveAt(j);
+					targetList.RemoveAt(j);
 				}
 			}
 		}
-		if (aITargetList.Count == 0)
+		if (targetList.Count == 0)
 		{
 			check++;
 			return false;
 		}
-		if (svBattleAI.checkAIConditional[(int)entityBattleAI.plan] == null)
+		if (svBattleAI.checkAIConditional[(int)aiType.plan] == null)
 		{
 			check++;
 			return false;
 		}
-		if (svBattleAI.checkAIConditional[(int)entityBattleAI.plan](entityBattleAI, own, aITargetList, ioData))
+		if (svBattleAI.checkAIConditional[(int)aiType.plan](aiType, own, targetList, ioData))
 		{
-			if (entityBattleAI.doAction == eBAI_DOACTION.AI)
+			if (aiType.doAction == eBAI_DOACTION.AI)
 			{
 				// Jump: the caller's loop resumes at rule doNum - 1 (0-based) without a new prob
 				// roll here, so rules can loop back and rely on the attempt cap in CalcAI.
-				check = entityBattleAI.doNum - 1;
+				check = aiType.doNum - 1;
 				return false;
 			}
-			if (entityBattleAI.doAction == eBAI_DOACTION.WORKCLAER_CONDITIONAL_AI)
+			if (aiType.doAction == eBAI_DOACTION.WORKCLAER_CONDITIONAL_AI)
 			{
 				// Every slot of own.ownAI is overwritten with doAI, so the fighter's later turns
 				// use the new AI id.
 				for (int k = 0; k < 5; k++)
 				{
-					own.ownAI[k] = entityBattleAI.doAI;
+					own.ownAI[k] = aiType.doAI;
 				}
-				check = entityBattleAI.doNum - 1;
+				check = aiType.doNum - 1;
 				// Recurses with the list for doAI, starting at rule doNum - 1 of that list, while
 				// check still indexes into it afterwards; the caller's loop keeps using its own
 				// list with that index.
-				return this.CheckProb(entityBattleAI.doAI, ref check, own, teams, enemys, ioData);
+				return this.CheckProb(aiType.doAI, ref check, own, teams, enemys, ioData);
 			}
-			if (this.selectAIAction(entityBattleAI, own, ioData.target, ioData))
+			if (this.selectAIAction(aiType, own, ioData.target, ioData))
 			{
 				return true;
 			}
@@ -1405,22 +1403,22 @@ public class svBattleAI
 	public bool CalcAI(workObject own, string aiID, List<workObject> teams, List<workObject> enemys, IOData ioData)
 	{
 		List<entityBattleAI> list = SingletonMonoBehaviour<dbBattleAI>.instance.Get(aiID, eBAI_TYPE.NORMAL);
-		int num = 0;
-		int num2 = 0;
-		while (num < list.Count)
+		int ruleIndex = 0;
+		int attempts = 0;
+		while (ruleIndex < list.Count)
 		{
-			if (this.CheckProb(list, ref num, own, teams, enemys, ioData))
+			if (this.CheckProb(list, ref ruleIndex, own, teams, enemys, ioData))
 			{
 				ioData.aiId = aiID;
-				// aiNo is reported as 1-based: num 0 becomes rule 1.
-				ioData.aiNo = num + 1;
+				// aiNo is reported as 1-based: ruleIndex 0 becomes rule 1.
+				ioData.aiNo = ruleIndex + 1;
 				return true;
 			}
 			// Counts attempts, not rules. Jumps can send check backwards, so without this cap a
 			// table whose jumps form a cycle would loop forever; after 101 attempts the turn is
 			// abandoned with an error log.
-			num2++;
-			if (num2 > 100)
+			attempts++;
+			if (attempts > 100)
 			{
 				Debug.LogError("AIの試行回数が100を超えました!!データに何かしらの不備があります。ＡＩ担当にご連絡ください。：" + aiID);
 				return false;
@@ -1443,15 +1441,15 @@ public class svBattleAI
 		{
 			return false;
 		}
-		int num = 0;
-		// Each failed rule advances num or jumps, so the loop ends only if the table has no jump
-		// cycle.
-		while (num < aiTypeList.Count)
+		int ruleIndex = 0;
+		// Each failed rule advances ruleIndex or jumps, so the loop ends only if the table has no
+		// jump cycle.
+		while (ruleIndex < aiTypeList.Count)
 		{
-			if (this.CheckProb(aiTypeList, ref num, own, teams, enemys, ioData))
+			if (this.CheckProb(aiTypeList, ref ruleIndex, own, teams, enemys, ioData))
 			{
 				ioData.aiId = aiID;
-				ioData.aiNo = num + 1;
+				ioData.aiNo = ruleIndex + 1;
 				return true;
 			}
 		}
