@@ -206,14 +206,14 @@ public class SubBattleTurn : ObjectBase
 		// negative value falls back to the default tag.
 		if (!chara.isEnemy)
 		{
-			int num = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(skillId).motionKind;
-			if (num < 0)
+			int motionKind = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get(skillId).motionKind;
+			if (motionKind < 0)
 			{
 				chara.PlayAnim(defa);
 			}
 			else
 			{
-				chara.PlayAnim((SubModelAnimator.eTag)num);
+				chara.PlayAnim((SubModelAnimator.eTag)motionKind);
 			}
 		}
 		else
@@ -276,27 +276,27 @@ public class SubBattleTurn : ObjectBase
 		case eCommand.ACTION_START:
 		{
 			totalDmg.Clear();
-			entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
-			if (entityTriggerSkill.IsAllRange())
+			entityTriggerSkill skill = skillIDToentityTriggerSkill;
+			if (skill.IsAllRange())
 			{
 				// The all-range total message applies only when more than one target is alive on
 				// the side being hit.
-				int num;
+				int aliveCount;
 				if (chara2 != null && !chara2.isEnemy)
 				{
-					num = party.GetAliveMemberCount();
+					aliveCount = party.GetAliveMemberCount();
 				}
 				else
 				{
-					num = party.GetAliveEnemyCount();
+					aliveCount = party.GetAliveEnemyCount();
 				}
-				if (num > 1)
+				if (aliveCount > 1)
 				{
 					totalDmg.isAllRange = true;
 					totalDmg.isTotalMsg = true;
 				}
 			}
-			else if (entityTriggerSkill.IsManyAttack(value1))
+			else if (skill.IsManyAttack(value1))
 			{
 				totalDmg.isAllRange = false;
 				totalDmg.isTotalMsg = true;
@@ -355,11 +355,11 @@ public class SubBattleTurn : ObjectBase
 			break;
 		case eCommand.CuttingSkillUse:
 		{
-			entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
+			entityTriggerSkill skill = skillIDToentityTriggerSkill;
 			chara1.skillOrderEffect.Clear();
-			if (entityTriggerSkill != null)
+			if (skill != null)
 			{
-				party.effectManager.PlayEffect(entityTriggerSkill.GetWaitEndEffectName(), chara1.offsetHit.position);
+				party.effectManager.PlayEffect(skill.GetWaitEndEffectName(), chara1.offsetHit.position);
 				SubPartyUI.TriggerSkillEffect(1, skillID, chara1.m_TransList[2]);
 			}
 			break;
@@ -382,15 +382,15 @@ public class SubBattleTurn : ObjectBase
 		case eCommand.MagicHeal:
 		case eCommand.MagicSupport:
 		{
-			entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
-			if (entityTriggerSkill.atkType == eSKILL_ATK_TYPE.MGC)
+			entityTriggerSkill skill = skillIDToentityTriggerSkill;
+			if (skill.atkType == eSKILL_ATK_TYPE.MGC)
 			{
-				PlaySkillMotion(chara1, entityTriggerSkill.id, SubModelAnimator.eTag.Magic);
+				PlaySkillMotion(chara1, skill.id, SubModelAnimator.eTag.Magic);
 				battle.StartActionMotion(chara1);
 				if (chara1.gameObject != null)
 				{
-					List<BattleEventArgs> list = new List<BattleEventArgs>();
-					BattleEventArgs battleEventArgs = new BattleEventArgs(party);
+					List<BattleEventArgs> effects = new List<BattleEventArgs>();
+					BattleEventArgs effectArgs = new BattleEventArgs(party);
 					float effectScale = 1f;
 					if (chara1.gameObject.collider != null)
 					{
@@ -398,52 +398,52 @@ public class SubBattleTurn : ObjectBase
 						// 20%. Example: a width of 3 gives 1.4.
 						effectScale += (chara1.gameObject.collider.bounds.size.x - 1f) * 0.2f;
 					}
-					battleEventArgs.Effect((!battle.isCriticalMagic) ? "ef_magic01" : "ef_magic02", (!battle.isCriticalMagic) ? "seMAGIC" : "MAGIC_KAISHIN", chara1.GetEffectPosition("ef_magic01"), effectScale);
-					list.Add(battleEventArgs);
-					SubBattleEvent.PlayEffect(party, list.ToArray());
+					effectArgs.Effect((!battle.isCriticalMagic) ? "ef_magic01" : "ef_magic02", (!battle.isCriticalMagic) ? "seMAGIC" : "MAGIC_KAISHIN", chara1.GetEffectPosition("ef_magic01"), effectScale);
+					effects.Add(effectArgs);
+					SubBattleEvent.PlayEffect(party, effects.ToArray());
 				}
 				// The critical-magic flag lasts for one cast only.
 				battle.isCriticalMagic = false;
 			}
-			else if (entityTriggerSkill.atkType == eSKILL_ATK_TYPE.END)
+			else if (skill.atkType == eSKILL_ATK_TYPE.END)
 			{
-				PlaySkillMotion(chara1, entityTriggerSkill.id, SubModelAnimator.eTag.Skill);
+				PlaySkillMotion(chara1, skill.id, SubModelAnimator.eTag.Skill);
 				battle.StartActionMotion(chara1);
 			}
 			else
 			{
-				PlaySkillMotion(chara1, entityTriggerSkill.id, SubModelAnimator.eTag.Attack);
+				PlaySkillMotion(chara1, skill.id, SubModelAnimator.eTag.Attack);
 				battle.StartActionMotion(chara1);
 			}
-			if (!string.IsNullOrEmpty(entityTriggerSkill.fireSeId))
+			if (!string.IsNullOrEmpty(skill.fireSeId))
 			{
-				SingletonMonoBehaviour<SoundMng>.instance.PlaySE(entityTriggerSkill.fireSeId);
+				SingletonMonoBehaviour<SoundMng>.instance.PlaySE(skill.fireSeId);
 			}
-			if (!string.IsNullOrEmpty(entityTriggerSkill.fireEffectId))
+			if (!string.IsNullOrEmpty(skill.fireEffectId))
 			{
-				List<BattleEventArgs> list2 = new List<BattleEventArgs>();
-				BattleEventArgs battleEventArgs2 = new BattleEventArgs(party);
-				battleEventArgs2.Effect(entityTriggerSkill.fireEffectId, null, chara1.GetEffectPosition(entityTriggerSkill.fireEffectId));
-				entityEffect entityEffect = SingletonMonoBehaviour<dbEffect>.instance.Get(entityTriggerSkill.fireEffectId);
+				List<BattleEventArgs> fireEffects = new List<BattleEventArgs>();
+				BattleEventArgs fireEffectArgs = new BattleEventArgs(party);
+				fireEffectArgs.Effect(skill.fireEffectId, null, chara1.GetEffectPosition(skill.fireEffectId));
+				entityEffect effectEntity = SingletonMonoBehaviour<dbEffect>.instance.Get(skill.fireEffectId);
 				// basePos 5 attaches the effect to a named child node at a local zero offset, so
 				// it follows that bone.
-				if (entityEffect != null && entityEffect.basePos == 5 && !string.IsNullOrEmpty(entityEffect.nodeName))
+				if (effectEntity != null && effectEntity.basePos == 5 && !string.IsNullOrEmpty(effectEntity.nodeName))
 				{
-					battleEventArgs2.target = chara1.transform.FindChild(entityEffect.nodeName);
-					battleEventArgs2.effectPosition = Vector3.zero;
-					battleEventArgs2.worldPositionStays = false;
+					fireEffectArgs.target = chara1.transform.FindChild(effectEntity.nodeName);
+					fireEffectArgs.effectPosition = Vector3.zero;
+					fireEffectArgs.worldPositionStays = false;
 				}
-				list2.Add(battleEventArgs2);
-				SubBattleEvent.PlayEffect(party, list2.ToArray());
+				fireEffects.Add(fireEffectArgs);
+				SubBattleEvent.PlayEffect(party, fireEffects.ToArray());
 			}
 			Camera camera = party.GetCamera();
-			SubCamera component = camera.GetComponent<SubCamera>();
-			component.SetFovFromType();
-			component.SetYaw();
-			SpotEffect component2 = party.GetCamera().transform.GetChild(0).GetComponent<SpotEffect>();
-			if (component2.enabled)
+			SubCamera subCamera = camera.GetComponent<SubCamera>();
+			subCamera.SetFovFromType();
+			subCamera.SetYaw();
+			SpotEffect spotEffect = party.GetCamera().transform.GetChild(0).GetComponent<SpotEffect>();
+			if (spotEffect.enabled)
 			{
-				component2.Hide();
+				spotEffect.Hide();
 			}
 			break;
 		}
@@ -462,9 +462,9 @@ public class SubBattleTurn : ObjectBase
 			break;
 		case eCommand.PlayStatusEffect:
 		{
-			List<BattleEventArgs> list3 = new List<BattleEventArgs>();
-			battle.PlayStatusEffect(party, this, list3, statusChangeID, value2, value3);
-			SubBattleEvent.PlayEffect(party, list3.ToArray());
+			List<BattleEventArgs> statusEffects = new List<BattleEventArgs>();
+			battle.PlayStatusEffect(party, this, statusEffects, statusChangeID, value2, value3);
+			SubBattleEvent.PlayEffect(party, statusEffects.ToArray());
 			break;
 		}
 		case eCommand.Dead:
@@ -507,8 +507,8 @@ public class SubBattleTurn : ObjectBase
 			}
 			else if (chara1.isEnemy && chara1.hasSpecialSkill)
 			{
-				entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
-				Earth.BattleUI.EnemyStatusUI.RequestSkillRecastLockRelease(1, chara1.index, entityTriggerSkill.id);
+				entityTriggerSkill skill = skillIDToentityTriggerSkill;
+				Earth.BattleUI.EnemyStatusUI.RequestSkillRecastLockRelease(1, chara1.index, skill.id);
 				Earth.BattleUI.EnemyStatusUI.Disp(party.partyNum, chara1.index);
 			}
 			SkillCastSpeedReset();
@@ -525,31 +525,31 @@ public class SubBattleTurn : ObjectBase
 			// sFinishCt.
 			if ((value2 & 4) == 4)
 			{
-				entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
+				entityTriggerSkill skill = skillIDToentityTriggerSkill;
 				if (!battle.isSkillFinish)
 				{
 					battle.isSkillFinish = true;
 					if (battle.IsBossEvent())
 					{
-						party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(chara2.index), entityTriggerSkill, eMIT_Scene.BATTLEFINISHASSIST);
+						party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(chara2.index), skill, eMIT_Scene.BATTLEFINISHASSIST);
 					}
 					party.resultData.sFinishCt++;
 				}
 			}
 			else if (battle.IsBossEvent())
 			{
-				entityTriggerSkill entityTriggerSkill;
+				entityTriggerSkill skill;
 				if (chara1.isEnemy)
 				{
 					// An enemy's finishing blow is checked against the fixed "ac001" skill and not
 					// against the enemy's own skill.
-					entityTriggerSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get("ac001");
+					skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get("ac001");
 				}
 				else
 				{
-					entityTriggerSkill = skillIDToentityTriggerSkill;
+					skill = skillIDToentityTriggerSkill;
 				}
-				party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(chara2.index), entityTriggerSkill, eMIT_Scene.BATTLEFINISHASSIST);
+				party.resultData.CheckBattleMission(party.GetSubCharaFromBattleID(chara2.index), skill, eMIT_Scene.BATTLEFINISHASSIST);
 			}
 			break;
 		case eCommand.Finish:
@@ -567,7 +567,7 @@ public class SubBattleTurn : ObjectBase
 				SubPartyUI.SpeedClearEffect(party.partyNum, party.resultData.turnCt);
 			}
 			battle.isFinish = true;
-			float num = 0f;
+			float gaugeCharge = 0f;
 			// A skill finish turns the overkill HP of the last enemy into a bonus gauge charge for
 			// every living member.
 			if (battle.isSkillFinish)
@@ -582,7 +582,7 @@ public class SubBattleTurn : ObjectBase
 					}
 				}
 				Earth.BattleUI.Window.MasterSkillCastSpeedRate.Set(party.partyNum, 0f);
-				int num2 = 0;
+				int overKillHp = 0;
 				for (int j = 0; j < party.m_enemies.Count; j++)
 				{
 					if (party.m_enemies[j] != null)
@@ -592,13 +592,13 @@ public class SubBattleTurn : ObjectBase
 						{
 							// If more than one enemy is flagged last, the last one in the list
 							// wins.
-							num2 = Mathf.Abs(party.m_enemies[j].GetWorkObject().overKillHp);
+							overKillHp = Mathf.Abs(party.m_enemies[j].GetWorkObject().overKillHp);
 						}
 					}
 				}
-				num = SingletonMonoBehaviour<svBattleMng>.instance.GetHealGaugeWithDmg(num2);
+				gaugeCharge = SingletonMonoBehaviour<svBattleMng>.instance.GetHealGaugeWithDmg(overKillHp);
 			}
-			if (num > 0f)
+			if (gaugeCharge > 0f)
 			{
 				euiBattleChara battleChara = null;
 				int count = 0;
@@ -609,7 +609,7 @@ public class SubBattleTurn : ObjectBase
 					if (Earth.BattleUI.Chara.Get(battle.partyNum, (eBATTLE_INDEX)k, out battleChara) && battleChara.isAlive)
 					{
 						count++;
-						battleChara.AllSkillQuickCharge(num, 0f, delegate
+						battleChara.AllSkillQuickCharge(gaugeCharge, 0f, delegate
 						{
 							count--;
 							if (count == 0)
@@ -626,7 +626,7 @@ public class SubBattleTurn : ObjectBase
 					}
 				}
 				// Converts the charge to a rounded percentage. Example: 0.456 becomes 46.
-				SubPartyUI.SkillChargeTimeBonusEffect(battle.partyNum, (int)(num * 100f + 0.5f));
+				SubPartyUI.SkillChargeTimeBonusEffect(battle.partyNum, (int)(gaugeCharge * 100f + 0.5f));
 			}
 			else
 			{
@@ -652,11 +652,11 @@ public class SubBattleTurn : ObjectBase
 			// killed by a hit.
 			for (int m = 0; m < party.m_enemies.Count; m++)
 			{
-				SubChara subChara2 = party.m_enemies[m];
-				if (!(subChara2 == null) && !subChara2.isFadeOut)
+				SubChara subChara = party.m_enemies[m];
+				if (!(subChara == null) && !subChara.isFadeOut)
 				{
-					subChara2.isOverKill = false;
-					subChara2.OnDead();
+					subChara.isOverKill = false;
+					subChara.OnDead();
 				}
 			}
 			battle.SetOverKillFlag(false);
@@ -666,15 +666,15 @@ public class SubBattleTurn : ObjectBase
 			{
 				SingletonMonoBehaviour<SoundMng>.instance.PlayJingle("jingleBATTLEWIN");
 				battle.jinglePlayedTime = Time.realtimeSinceStartup;
-				int memberCount2 = party.GetMemberCount();
-				for (int n = 0; n < memberCount2; n++)
+				int memberCount = party.GetMemberCount();
+				for (int n = 0; n < memberCount; n++)
 				{
-					SubChara member2 = party.GetMember(n + 1);
-					if (!(member2 == null))
+					SubChara member = party.GetMember(n + 1);
+					if (!(member == null))
 					{
-						member2.ChangeIdleMotion();
-						member2.ChangeStatusEffect(true);
-						member2.PlayAnim(SubModelAnimator.eTag.Win);
+						member.ChangeIdleMotion();
+						member.ChangeStatusEffect(true);
+						member.PlayAnim(SubModelAnimator.eTag.Win);
 					}
 				}
 			}
@@ -682,13 +682,13 @@ public class SubBattleTurn : ObjectBase
 			break;
 		}
 		case eCommand.FriendAllDead:
-			for (int num3 = 0; num3 < party.m_enemies.Count; num3++)
+			for (int i = 0; i < party.m_enemies.Count; i++)
 			{
-				if (party.m_enemies[num3] != null && party.m_enemies[num3].isOverKill)
+				if (party.m_enemies[i] != null && party.m_enemies[i].isOverKill)
 				{
-					party.m_enemies[num3].isFinish = false;
-					party.m_enemies[num3].isOverKill = false;
-					party.m_enemies[num3].OnDead();
+					party.m_enemies[i].isFinish = false;
+					party.m_enemies[i].isOverKill = false;
+					party.m_enemies[i].OnDead();
 				}
 			}
 			break;
@@ -706,10 +706,10 @@ public class SubBattleTurn : ObjectBase
 				{
 					party.resultData.itemUseCt++;
 				}
-				entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
+				entityTriggerSkill skill = skillIDToentityTriggerSkill;
 				SubPartyUI.OnUseSkill(1, chara1.index, chara2.index, skillID);
 				chara1.ClearUseOrb();
-				SubPartyUI.TriggerSkillEffect(1, entityTriggerSkill.id, chara1.m_TransList[2]);
+				SubPartyUI.TriggerSkillEffect(1, skill.id, chara1.m_TransList[2]);
 			}
 			break;
 		case eCommand.CallEnemy:
@@ -721,7 +721,7 @@ public class SubBattleTurn : ObjectBase
 			break;
 		case eCommand.ActionFailed:
 		{
-			entityTriggerSkill entityTriggerSkill = skillIDToentityTriggerSkill;
+			entityTriggerSkill skill = skillIDToentityTriggerSkill;
 			if (chara1.m_useOrb != null)
 			{
 				if (chara2 != null)
@@ -739,15 +739,15 @@ public class SubBattleTurn : ObjectBase
 			}
 			else if (chara1.isEnemy && chara1.hasSpecialSkill)
 			{
-				entityTriggerSkill = skillIDToentityTriggerSkill;
-				Earth.BattleUI.EnemyStatusUI.RequestSkillRecastLockRelease(1, chara1.index, entityTriggerSkill.id);
+				skill = skillIDToentityTriggerSkill;
+				Earth.BattleUI.EnemyStatusUI.RequestSkillRecastLockRelease(1, chara1.index, skill.id);
 				Earth.BattleUI.EnemyStatusUI.Disp(party.partyNum, chara1.index);
 			}
 			SkillCastSpeedReset();
 			chara1.skillOrderEffect.Clear();
-			if (entityTriggerSkill != null)
+			if (skill != null)
 			{
-				party.effectManager.PlayEffect(entityTriggerSkill.GetWaitEndEffectName(), chara1.offsetHit.position);
+				party.effectManager.PlayEffect(skill.GetWaitEndEffectName(), chara1.offsetHit.position);
 				SubPartyUI.TriggerSkillEffect(1, skillID, chara1.m_TransList[2]);
 			}
 			break;
@@ -993,11 +993,11 @@ public class SubBattleTurn : ObjectBase
 
 	public void AddBattleReport(int partyNum, SubBattle.TotalDamage totalDmg)
 	{
-		entityReport entityReport = new entityReport();
-		entityTriggerSkill entityTriggerSkill = null;
-		entityReport.partynum = partyNum;
-		entityReport.msgid = null;
-		int num = 0;
+		entityReport report = new entityReport();
+		entityTriggerSkill skill = null;
+		report.partynum = partyNum;
+		report.msgid = null;
+		int row = 0;
 		switch (command)
 		{
 		case eCommand.FirstAttack:
@@ -1005,66 +1005,66 @@ public class SubBattleTurn : ObjectBase
 			{
 				if (value2 == 0)
 				{
-					SetReportCharaNameID(entityReport, 1, "enemy", entityReport.partynum, chara2);
-					entityReport.msgid = "RPT_BATTLE_FIRSTATTACK01";
+					SetReportCharaNameID(report, 1, "enemy", report.partynum, chara2);
+					report.msgid = "RPT_BATTLE_FIRSTATTACK01";
 				}
 				else if (value2 == 1)
 				{
-					SetReportCharaNameID(entityReport, 1, "enemy", entityReport.partynum, chara2);
-					entityReport.msgid = "RPT_BATTLE_FIRSTATTACK02";
+					SetReportCharaNameID(report, 1, "enemy", report.partynum, chara2);
+					report.msgid = "RPT_BATTLE_FIRSTATTACK02";
 				}
 				else if (value2 == 2)
 				{
-					entityReport.msgid = "RPT_BATTLE_FIRSTATTACK03";
+					report.msgid = "RPT_BATTLE_FIRSTATTACK03";
 				}
 			}
 			else
 			{
-				SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara2);
-				entityReport.msgid = "RPT_BATTLE_FIRSTATTACK04";
+				SetReportCharaName(report, 1, "own", report.partynum, chara2);
+				report.msgid = "RPT_BATTLE_FIRSTATTACK04";
 			}
 			break;
 		case eCommand.NormalAttack:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage("RPT_BATTLE_NORMALATTACK");
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage("RPT_BATTLE_NORMALATTACK");
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
 			break;
 		case eCommand.SkillAttack:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage();
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "skill";
-			entityReport.ins3_msg = entityTriggerSkill.GetSkillNameID();
-			entityReport.ins3_kind = 0;
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage();
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "skill";
+			report.ins3_msg = skill.GetSkillNameID();
+			report.ins3_kind = 0;
 			break;
 		case eCommand.MagicAttack:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage();
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "skill";
-			entityReport.ins3_msg = entityTriggerSkill.GetSkillNameID();
-			entityReport.ins3_kind = 0;
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage();
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "skill";
+			report.ins3_msg = skill.GetSkillNameID();
+			report.ins3_kind = 0;
 			break;
 		case eCommand.MagicHeal:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage();
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "skill";
-			entityReport.ins3_msg = entityTriggerSkill.GetSkillNameID();
-			entityReport.ins3_kind = 0;
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage();
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "skill";
+			report.ins3_msg = skill.GetSkillNameID();
+			report.ins3_kind = 0;
 			break;
 		case eCommand.MagicSupport:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage();
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "skill";
-			entityReport.ins3_msg = entityTriggerSkill.GetSkillNameID();
-			entityReport.ins3_kind = 0;
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage();
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "skill";
+			report.ins3_msg = skill.GetSkillNameID();
+			report.ins3_kind = 0;
 			break;
 		case eCommand.EffectiveHP:
 			if (string.IsNullOrEmpty(statusChangeID))
@@ -1073,13 +1073,13 @@ public class SubBattleTurn : ObjectBase
 				{
 					if (value1 != 0)
 					{
-						entityReport.msgid = "SYS_RECOVERY";
-						SetReportCharaName(entityReport, 1, "own", party.partyNum, chara2);
+						report.msgid = "SYS_RECOVERY";
+						SetReportCharaName(report, 1, "own", party.partyNum, chara2);
 					}
 					else
 					{
-						entityReport.msgid = "SYS_EXCESS_RECOVERY";
-						SetReportCharaName(entityReport, 1, "own", party.partyNum, chara2);
+						report.msgid = "SYS_EXCESS_RECOVERY";
+						SetReportCharaName(report, 1, "own", party.partyNum, chara2);
 					}
 				}
 				else if (totalDmg.isTotalMsg)
@@ -1104,40 +1104,40 @@ public class SubBattleTurn : ObjectBase
 				}
 				else if (value1 != 0)
 				{
-					entityReport.msgid = "RPT_BATTLE_DAMAGE";
-					SetReportCharaName(entityReport, 2, "enemy", party.partyNum, chara2);
-					entityReport.ins3_tag = "damage";
-					entityReport.ins3_msg = value1.ToString();
-					entityReport.ins3_kind = 1;
+					report.msgid = "RPT_BATTLE_DAMAGE";
+					SetReportCharaName(report, 2, "enemy", party.partyNum, chara2);
+					report.ins3_tag = "damage";
+					report.ins3_msg = value1.ToString();
+					report.ins3_kind = 1;
 				}
 				else
 				{
-					entityReport.msgid = "RPT_BATTLE_ZERODAMAGE";
-					SetReportCharaName(entityReport, 2, "enemy", party.partyNum, chara2);
-					entityReport.ins3_tag = "damage";
-					entityReport.ins3_msg = value1.ToString();
-					entityReport.ins3_kind = 1;
+					report.msgid = "RPT_BATTLE_ZERODAMAGE";
+					SetReportCharaName(report, 2, "enemy", party.partyNum, chara2);
+					report.ins3_tag = "damage";
+					report.ins3_msg = value1.ToString();
+					report.ins3_kind = 1;
 				}
 			}
 			else
 			{
 				if (chara1.isEnemy)
 				{
-					num = 1;
+					row = 1;
 				}
 				// Row 0 of statusMsg holds the friend-side texts and row 1 the enemy-side texts,
 				// chosen by the attacker's side.
-				entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 2];
-				SetReportCharaName(entityReport, 1, "own", party.partyNum, chara1);
-				SetReportCharaName(entityReport, 2, "enemy", party.partyNum, chara2);
+				report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 2];
+				SetReportCharaName(report, 1, "own", party.partyNum, chara1);
+				SetReportCharaName(report, 2, "enemy", party.partyNum, chara2);
 			}
 			break;
 		case eCommand.EffectiveMP:
-			entityReport.msgid = "SYS_RECOVERY_MP";
-			SetReportCharaName(entityReport, 2, "enemy", party.partyNum, chara2);
-			entityReport.ins3_tag = "damage";
-			entityReport.ins3_msg = value1.ToString();
-			entityReport.ins3_kind = 1;
+			report.msgid = "SYS_RECOVERY_MP";
+			SetReportCharaName(report, 2, "enemy", party.partyNum, chara2);
+			report.ins3_tag = "damage";
+			report.ins3_msg = value1.ToString();
+			report.ins3_kind = 1;
 			break;
 		case eCommand.AddStatus:
 			if (chara2 == null)
@@ -1150,7 +1150,7 @@ public class SubBattleTurn : ObjectBase
 			}
 			if (chara2.isEnemy)
 			{
-				num = 1;
+				row = 1;
 			}
 			// value1 is the old rank and value2 the new rank. A positive difference means the
 			// status was raised, a negative one lowered, and zero means no change. The second
@@ -1161,44 +1161,44 @@ public class SubBattleTurn : ObjectBase
 				// to neutral from below.
 				if (value2 == 0)
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 3];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 3];
 				}
 				else if (value2 >= 2 || value3 >= 2)
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 4];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 4];
 				}
 				else
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 0];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 0];
 				}
 			}
 			else if (value2 - value1 < 0)
 			{
 				if (value2 == 0)
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 3];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 3];
 				}
 				else if (value2 <= -2 || value3 <= -2)
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 5];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 5];
 				}
 				else
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 1];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 1];
 				}
 			}
 			else if (value4 == 0)
 			{
 				if (value2 > 0)
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 6];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 6];
 				}
 				else
 				{
-					entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 7];
+					report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 7];
 				}
 			}
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara2);
+			SetReportCharaName(report, 1, "own", report.partynum, chara2);
 			if (chara2 != null)
 			{
 				chara2.ChangeIdleMotion();
@@ -1225,29 +1225,29 @@ public class SubBattleTurn : ObjectBase
 			{
 				break;
 			}
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			workObject workObject = chara2.GetWorkObject();
-			if (workObject != null && entityTriggerSkill != null)
+			skill = skillIDToentityTriggerSkill;
+			workObject work = chara2.GetWorkObject();
+			if (work != null && skill != null)
 			{
 				// CHARGE02 is used when either the rate or the flat amount at this level is
 				// positive, CHARGE01 otherwise.
-				string msgid = ((!(entityTriggerSkill.GetValueRateWithLevel(value4, value3) > 0f) && !(entityTriggerSkill.GetValueAddWithLevel(value4, value3) > 0f)) ? "RPT_BATTLE_CHARGE01" : "RPT_BATTLE_CHARGE02");
-				entityReport.msgid = msgid;
-				SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-				SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-				entityReport.ins3_tag = "skill";
-				entityReport.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
-				entityReport.ins3_kind = 0;
-				if (workObject.isEnemy)
+				string msgid = ((!(skill.GetValueRateWithLevel(value4, value3) > 0f) && !(skill.GetValueAddWithLevel(value4, value3) > 0f)) ? "RPT_BATTLE_CHARGE01" : "RPT_BATTLE_CHARGE02");
+				report.msgid = msgid;
+				SetReportCharaName(report, 1, "own", report.partynum, chara1);
+				SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+				report.ins3_tag = "skill";
+				report.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
+				report.ins3_kind = 0;
+				if (work.isEnemy)
 				{
-					float skillGaugeChargedTime = Earth.BattleUI.EnemyStatusUI.GetSkillGaugeChargedTime(partyNum, workObject.battle_index);
+					float skillGaugeChargedTime = Earth.BattleUI.EnemyStatusUI.GetSkillGaugeChargedTime(partyNum, work.battle_index);
 					// Writes back the value it just read, so the gauge is redrawn without its
 					// charge changing.
-					Earth.BattleUI.EnemyStatusUI.SetSkillGaugeChargedTime(partyNum, workObject.battle_index, skillGaugeChargedTime);
+					Earth.BattleUI.EnemyStatusUI.SetSkillGaugeChargedTime(partyNum, work.battle_index, skillGaugeChargedTime);
 				}
 				else
 				{
-					Earth.BattleUI.Chara.Get(partyNum, workObject.battle_index, out euiBattleChara battleChara);
+					Earth.BattleUI.Chara.Get(partyNum, work.battle_index, out euiBattleChara battleChara);
 					if ((bool)battleChara)
 					{
 						battleChara.ChangeSkillRecastAll(0f, 0f);
@@ -1259,49 +1259,49 @@ public class SubBattleTurn : ObjectBase
 		case eCommand.EffectiveStatus:
 			if (value2 == 0)
 			{
-				num = 0;
+				row = 0;
 				if (chara2 != null && chara2.isEnemy)
 				{
-					num = 1;
+					row = 1;
 				}
-				entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 3];
+				report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 3];
 				UpdateStatusIcon(partyNum, chara2, statusChangeID, value2);
 			}
 			else
 			{
-				num = 0;
+				row = 0;
 				if (chara2 != null && chara2.isEnemy)
 				{
-					num = 1;
+					row = 1;
 				}
-				entityReport.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[num, 2];
+				report.msgid = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).statusMsg[row, 2];
 				if (value3 > 0 && chara2 != null)
 				{
-					workObject workObject2 = chara2.GetWorkObject();
-					if (workObject2 != null)
+					workObject work = chara2.GetWorkObject();
+					if (work != null)
 					{
-						StatusAddition statusChangeData = workObject2.statusMng.GetStatusChangeData(statusChangeID);
+						StatusAddition statusChangeData = work.statusMng.GetStatusChangeData(statusChangeID);
 						if (statusChangeData != null && statusChangeData.entity != null && !string.IsNullOrEmpty(statusChangeData.entity.iconId))
 						{
 							StatusAddition statusAddition = new StatusAddition(statusChangeData);
 							statusAddition.count = value4;
-							SubPartyUI.OnChangeStatus(partyNum, workObject2, statusAddition);
+							SubPartyUI.OnChangeStatus(partyNum, work, statusAddition);
 						}
 					}
 					if (SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusChangeID).motionPattern == 1)
 					{
-						float num2 = 0.25f;
+						float minSize = 0.25f;
 						// Fraction of the status's duration left, with value3 as the starting
 						// count and value4 as the count remaining. Example: value3 = 4, value4 = 1
 						// gives 0.75.
-						float num3 = (float)(value3 - value4) / (float)value3;
+						float size = (float)(value3 - value4) / (float)value3;
 						// Maps that fraction onto 0.25..1 so the effect never shrinks below a
 						// quarter of full size. Example: 0.75 becomes 0.25 + 0.75 * 0.75 = 0.8125.
 						// value3 is above zero here, so the division cannot be by zero.
-						num3 = num2 + (1f - num2) * num3;
+						size = minSize + (1f - minSize) * size;
 						if (chara2 != null && chara2.effectDict.ContainsKey(statusChangeID) && chara2.effectDict[statusChangeID].effect != null)
 						{
-							chara2.effectDict[statusChangeID].effect.size = num3;
+							chara2.effectDict[statusChangeID].effect.size = size;
 						}
 					}
 				}
@@ -1310,7 +1310,7 @@ public class SubBattleTurn : ObjectBase
 			{
 				break;
 			}
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara2);
+			SetReportCharaName(report, 1, "own", report.partynum, chara2);
 			if (chara2 != null)
 			{
 				chara2.ChangeIdleMotion();
@@ -1320,31 +1320,31 @@ public class SubBattleTurn : ObjectBase
 		case eCommand.CriticalAttack:
 			if (!chara1.isEnemy)
 			{
-				entityReport.msgid = "RPT_BATTLE_CRITICALATTACK01";
+				report.msgid = "RPT_BATTLE_CRITICALATTACK01";
 			}
 			else
 			{
-				entityReport.msgid = "RPT_BATTLE_CRITICALATTACK02";
+				report.msgid = "RPT_BATTLE_CRITICALATTACK02";
 			}
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "damage";
-			entityReport.ins3_msg = value1.ToString();
-			entityReport.ins3_kind = 1;
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "damage";
+			report.ins3_msg = value1.ToString();
+			report.ins3_kind = 1;
 			break;
 		case eCommand.MissAttack:
-			entityReport.msgid = "RPT_BATTLE_MISSATTACK";
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
+			report.msgid = "RPT_BATTLE_MISSATTACK";
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
 			break;
 		case eCommand.MissStatus:
 			break;
 		case eCommand.Dead:
 			if (chara2 != null)
 			{
-				entityReport.msgid = str1;
-				SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara2);
-				SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
+				report.msgid = str1;
+				SetReportCharaName(report, 1, "own", report.partynum, chara2);
+				SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
 				chara2.ChangeStatusEffect(true);
 			}
 			break;
@@ -1353,58 +1353,58 @@ public class SubBattleTurn : ObjectBase
 			{
 				if (value2 == 0)
 				{
-					SetReportCharaNameID(entityReport, 1, "enemy", entityReport.partynum, chara2);
-					entityReport.msgid = "RPT_BATTLE_DEADALLENEMY01";
+					SetReportCharaNameID(report, 1, "enemy", report.partynum, chara2);
+					report.msgid = "RPT_BATTLE_DEADALLENEMY01";
 				}
 				else if (value2 == 1)
 				{
-					SetReportCharaNameID(entityReport, 1, "enemy", entityReport.partynum, chara2);
-					entityReport.msgid = "RPT_BATTLE_DEADALLENEMY02";
+					SetReportCharaNameID(report, 1, "enemy", report.partynum, chara2);
+					report.msgid = "RPT_BATTLE_DEADALLENEMY02";
 				}
 				else if (value2 == 2)
 				{
-					entityReport.msgid = "RPT_BATTLE_DEADALLENEMY03";
+					report.msgid = "RPT_BATTLE_DEADALLENEMY03";
 				}
 			}
 			else
 			{
-				entityReport.msgid = "RPT_BATTLE_DEADALLFRIEND";
-				entityReport.SetInsertMsg(1, "own", GetBattleFriendName(entityReport.partynum, eBATTLE_INDEX.FRIEND_0), eMsgKind.NAME);
+				report.msgid = "RPT_BATTLE_DEADALLFRIEND";
+				report.SetInsertMsg(1, "own", GetBattleFriendName(report.partynum, eBATTLE_INDEX.FRIEND_0), eMsgKind.NAME);
 			}
 			break;
 		case eCommand.Resurrection:
-			entityReport.msgid = "RPT_BATTLE_RESURRECT";
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
+			report.msgid = "RPT_BATTLE_RESURRECT";
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
 			break;
 		case eCommand.UseItem:
-			entityTriggerSkill = skillIDToentityTriggerSkill;
-			entityReport.msgid = entityTriggerSkill.GetSkillStartMessage();
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
-			entityReport.ins3_tag = "skill";
-			entityReport.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
-			entityReport.ins3_kind = 0;
+			skill = skillIDToentityTriggerSkill;
+			report.msgid = skill.GetSkillStartMessage();
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
+			report.ins3_tag = "skill";
+			report.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
+			report.ins3_kind = 0;
 			break;
 		case eCommand.DrawMessage:
-			entityReport.msgid = str1;
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
+			report.msgid = str1;
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
 			if (!string.IsNullOrEmpty(skillID))
 			{
-				entityReport.ins3_tag = "skill";
-				entityReport.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
-				entityReport.ins3_kind = 0;
+				report.ins3_tag = "skill";
+				report.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
+				report.ins3_kind = 0;
 			}
 			break;
 		case eCommand.CriticalMagic:
-			entityReport.msgid = str1;
-			SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-			SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, chara2);
+			report.msgid = str1;
+			SetReportCharaName(report, 1, "own", report.partynum, chara1);
+			SetReportCharaName(report, 2, "enemy", report.partynum, chara2);
 			if (!string.IsNullOrEmpty(skillID))
 			{
-				entityReport.ins3_tag = "skill";
-				entityReport.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
-				entityReport.ins3_kind = 0;
+				report.ins3_tag = "skill";
+				report.ins3_msg = skillIDToentityTriggerSkill.GetSkillNameID();
+				report.ins3_kind = 0;
 			}
 			break;
 		case eCommand.ACTION_END:
@@ -1422,51 +1422,51 @@ public class SubBattleTurn : ObjectBase
 					int count = totalDmg.dmgIndex.Count;
 					if (totalDmg.totalDamag != 0)
 					{
-						entityReport.msgid = "RPT_BATTLE_ALL_DAMAGE";
+						report.msgid = "RPT_BATTLE_ALL_DAMAGE";
 					}
 					else
 					{
-						entityReport.msgid = "RPT_BATTLE_ZERODAMAGE2";
+						report.msgid = "RPT_BATTLE_ZERODAMAGE2";
 					}
-					SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-					SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, totalDmg.totalFirst);
-					entityReport.ins3_tag = "damage";
+					SetReportCharaName(report, 1, "own", report.partynum, chara1);
+					SetReportCharaName(report, 2, "enemy", report.partynum, totalDmg.totalFirst);
+					report.ins3_tag = "damage";
 					// An all-range hit reports the average per target, not the sum. Example: 300
 					// total over 3 targets prints 100. Integer division drops the remainder.
-					entityReport.ins3_msg = (totalDmg.totalDamag / count).ToString();
-					entityReport.ins3_kind = 1;
+					report.ins3_msg = (totalDmg.totalDamag / count).ToString();
+					report.ins3_kind = 1;
 					break;
 				}
 				if (totalDmg.dmgIndex.Count > 1)
 				{
 					if (totalDmg.totalDamag != 0)
 					{
-						entityReport.msgid = "RPT_BATTLE_MULTI2_DAMAGE";
+						report.msgid = "RPT_BATTLE_MULTI2_DAMAGE";
 					}
 					else
 					{
-						entityReport.msgid = "RPT_BATTLE_ZERODAMAGE2";
+						report.msgid = "RPT_BATTLE_ZERODAMAGE2";
 					}
-					SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-					SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, totalDmg.totalFirst);
-					entityReport.ins3_tag = "damage";
-					entityReport.ins3_msg = totalDmg.totalDamag.ToString();
-					entityReport.ins3_kind = 1;
+					SetReportCharaName(report, 1, "own", report.partynum, chara1);
+					SetReportCharaName(report, 2, "enemy", report.partynum, totalDmg.totalFirst);
+					report.ins3_tag = "damage";
+					report.ins3_msg = totalDmg.totalDamag.ToString();
+					report.ins3_kind = 1;
 					break;
 				}
 				if (totalDmg.totalDamag != 0)
 				{
-					entityReport.msgid = "RPT_BATTLE_MULTI1_DAMAGE";
+					report.msgid = "RPT_BATTLE_MULTI1_DAMAGE";
 				}
 				else
 				{
-					entityReport.msgid = "RPT_BATTLE_ZERODAMAGE";
+					report.msgid = "RPT_BATTLE_ZERODAMAGE";
 				}
-				SetReportCharaName(entityReport, 1, "own", entityReport.partynum, chara1);
-				SetReportCharaName(entityReport, 2, "enemy", entityReport.partynum, totalDmg.totalFirst);
-				entityReport.ins3_tag = "damage";
-				entityReport.ins3_msg = totalDmg.totalDamag.ToString();
-				entityReport.ins3_kind = 1;
+				SetReportCharaName(report, 1, "own", report.partynum, chara1);
+				SetReportCharaName(report, 2, "enemy", report.partynum, totalDmg.totalFirst);
+				report.ins3_tag = "damage";
+				report.ins3_msg = totalDmg.totalDamag.ToString();
+				report.ins3_kind = 1;
 			}
 			// Runs for every ACTION_END, including the early break above, so the next action
 			// starts without a pending total message.
@@ -1476,9 +1476,9 @@ public class SubBattleTurn : ObjectBase
 			Earth.BattleUI.Message.EndStaying(partyNum);
 			break;
 		}
-		if (entityReport != null && !string.IsNullOrEmpty(entityReport.msgid))
+		if (report != null && !string.IsNullOrEmpty(report.msgid))
 		{
-			Earth.UI.AddReport(entityReport);
+			Earth.UI.AddReport(report);
 		}
 	}
 
@@ -1490,13 +1490,13 @@ public class SubBattleTurn : ObjectBase
 	{
 		if (targetChara != null)
 		{
-			entityStatusChange entityStatusChange = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusId);
-			if (!string.IsNullOrEmpty(entityStatusChange.iconId))
+			entityStatusChange statusEntity = SingletonMonoBehaviour<dbStatusChange>.instance.Get(statusId);
+			if (!string.IsNullOrEmpty(statusEntity.iconId))
 			{
-				workObject workObject = targetChara.GetWorkObject();
-				if (workObject != null)
+				workObject work = targetChara.GetWorkObject();
+				if (work != null)
 				{
-					StatusAddition statusChangeData = workObject.statusMng.GetStatusChangeData(statusId);
+					StatusAddition statusChangeData = work.statusMng.GetStatusChangeData(statusId);
 					if (statusChangeData == null)
 					{
 						statusChangeData = new StatusAddition();
@@ -1508,7 +1508,7 @@ public class SubBattleTurn : ObjectBase
 						statusChangeData = new StatusAddition(statusChangeData);
 					}
 					statusChangeData.rank = newRnak;
-					SubPartyUI.OnChangeStatus(partyNum, workObject, statusChangeData);
+					SubPartyUI.OnChangeStatus(partyNum, work, statusChangeData);
 				}
 			}
 		}
@@ -1521,19 +1521,19 @@ public class SubBattleTurn : ObjectBase
 	{
 		if (targetChara != null)
 		{
-			workObject workObject = targetChara.GetWorkObject();
-			if (workObject != null)
+			workObject work = targetChara.GetWorkObject();
+			if (work != null)
 			{
-				Earth.BattleUI.Chara.ClearChangeStatus(partyNum, workObject.battle_index);
-				foreach (string key in workObject.statusMng.status.Keys)
+				Earth.BattleUI.Chara.ClearChangeStatus(partyNum, work.battle_index);
+				foreach (string key in work.statusMng.status.Keys)
 				{
-					entityStatusChange entityStatusChange = SingletonMonoBehaviour<dbStatusChange>.instance.Get(key);
-					if (!string.IsNullOrEmpty(entityStatusChange.iconId))
+					entityStatusChange statusEntity = SingletonMonoBehaviour<dbStatusChange>.instance.Get(key);
+					if (!string.IsNullOrEmpty(statusEntity.iconId))
 					{
-						StatusAddition statusAddition = workObject.statusMng.status[key];
+						StatusAddition statusAddition = work.statusMng.status[key];
 						if (statusAddition != null)
 						{
-							SubPartyUI.OnChangeStatus(partyNum, workObject, statusAddition);
+							SubPartyUI.OnChangeStatus(partyNum, work, statusAddition);
 						}
 					}
 				}
@@ -1594,25 +1594,25 @@ public class SubBattleTurn : ObjectBase
 	{
 		if (SingletonMonoBehaviour<dbMember>.instance.IsValid())
 		{
-			int num = 0;
+			int memberNo = 0;
 			switch (index)
 			{
 			case eBATTLE_INDEX.FRIEND_0:
-				num = 1;
+				memberNo = 1;
 				break;
 			case eBATTLE_INDEX.FRIEND_1:
-				num = 2;
+				memberNo = 2;
 				break;
 			case eBATTLE_INDEX.FRIEND_2:
-				num = 3;
+				memberNo = 3;
 				break;
 			case eBATTLE_INDEX.FRIEND_3:
-				num = 4;
+				memberNo = 4;
 				break;
 			}
-			if (0 < num)
+			if (0 < memberNo)
 			{
-				entityMember member = SingletonMonoBehaviour<dbMember>.instance.GetMember(partyNum, num);
+				entityMember member = SingletonMonoBehaviour<dbMember>.instance.GetMember(partyNum, memberNo);
 				if (member != null)
 				{
 					return member.name;
