@@ -1,7 +1,6 @@
 /// <summary>
-/// Enums the code uses and nothing declared, written from their callers. Names spelt several ways
-/// for one meaning stand as aliases of the first spelling; NUM/MAX stay one past the last real
-/// member.
+/// Names spelt several ways for one meaning stand as aliases of the first spelling; NUM/MAX stay
+/// one past the last real member.
 /// </summary>
 
 /// <summary>
