@@ -104,10 +104,10 @@ public class dbKirakiraMast : SingletonMonoBehaviour<dbKirakiraMast> {
 		{// 指定した数のキラキラを配置
 			// Only the shortfall is placed. For example, with 5 owned items and 3 shown, 2 more
 			// are placed; a negative result places none.
-			int num = kirakiraMax - m_dispObjectId.Count;	//	出現数が持っている数を超えないように
+			int placeCount = kirakiraMax - m_dispObjectId.Count;	//	出現数が持っている数を超えないように
 			string objectId = null;
 			bool bDistributeAfter = false;// 再配置したかどうか
-			for(int i=0;i<num;i++){
+			for(int i=0;i<placeCount;i++){
 				objectId = null;
 				if( m_reserveObjectId.Count > 0 ) {
 					// Reserved ids are used first, in the order they were added.
@@ -166,10 +166,10 @@ public class dbKirakiraMast : SingletonMonoBehaviour<dbKirakiraMast> {
 	//	対象リストから候補群をランダムに選ぶ
 
 		if( group_list_all.Count > 0 ) {
-			int num1 = group_list_all.Count;
-			int idx1 = Random.Range( 0, num1 );
+			int groupCount = group_list_all.Count;
+			int groupIndex = Random.Range( 0, groupCount );
 
-			string kirakiraGroupId = group_list_all[ idx1];
+			string kirakiraGroupId = group_list_all[ groupIndex];
 			foreach(var oid in m_group[kirakiraGroupId] ) {
 				group_list_for_objectId.Add( oid );
 			}
@@ -184,13 +184,13 @@ public class dbKirakiraMast : SingletonMonoBehaviour<dbKirakiraMast> {
 			}
 		}
 	
-		int num = group_list_for_objectId.Count;
-		if(num <= 0){// 配置できる対象がない
+		int candidateCount = group_list_for_objectId.Count;
+		if(candidateCount <= 0){// 配置できる対象がない
 			return null;
 		}
-		int idx = Random.Range( 0, num);
+		int candidateIndex = Random.Range( 0, candidateCount);
 
-		string retObjectId = group_list_for_objectId[idx];//	最終的に選んだ対象
+		string retObjectId = group_list_for_objectId[candidateIndex];//	最終的に選んだ対象
 		return retObjectId;
 
 	}
@@ -209,8 +209,8 @@ public class dbKirakiraMast : SingletonMonoBehaviour<dbKirakiraMast> {
 		m_reserveObjectId.Add( objectId );// 強制表示リストに追加
 
 		// The cap is the count of owned ITMG0008 items.
-		int num = (int)SingletonMonoBehaviour<dbUser>.instance.CountItem( "ITMG0008" );//所持アイテム数 
-		SingletonMonoBehaviour<dbKirakiraMast>.instance.Choose(num);// 予約リストで入れ替え
+		int ownedCount = SingletonMonoBehaviour<dbUser>.instance.CountItem( "ITMG0008" );//所持アイテム数 
+		SingletonMonoBehaviour<dbKirakiraMast>.instance.Choose(ownedCount);// 予約リストで入れ替え
 	}
 	
 	public void Enable(bool enable){ // このイベントで使う時ON。ロビーとか他の場所ではOFF。一旦OFFしたら配置済みのデータはクリア
