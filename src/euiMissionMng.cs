@@ -158,9 +158,9 @@ public class euiMissionMng
 	}
 
 	// フラグを持っているか.
-	private bool IsFlag( eFlag flag1, eFlag flag2 )
+	private bool IsFlag( eFlag flags, eFlag flag )
 	{
-		return ((flag1 & flag2) == flag2);
+		return ((flags & flag) == flag);
 	}
 
 	// フラグを削除.
