@@ -59,41 +59,41 @@ public class dbQuestUser : SingletonMonoBehaviour<dbQuestUser>
 
 		foreach (IDictionary dic in listQuest) {
 		
-			entityQuestUser uUser = new entityQuestUser();
+			entityQuestUser uQuest = new entityQuestUser();
 			
-			uUser.mQuest = SingletonMonoBehaviour<dbQuest>.instance.Get(dbUtil.GetString(dic, "questId"));
+			uQuest.mQuest = SingletonMonoBehaviour<dbQuest>.instance.Get(dbUtil.GetString(dic, "questId"));
 			// Quests unknown to dbQuest are skipped, so the cache holds only entries with a
 			// non-null mQuest.
-			if (uUser.mQuest == null) {
+			if (uQuest.mQuest == null) {
 				continue;
 			}
 
 			switch (dbUtil.GetString(dic, "status", "ERROR")) {
 			case "RECEIVE":
-				uUser.progress = eQUEST_PROGRESS.RECEIVE;
+				uQuest.progress = eQUEST_PROGRESS.RECEIVE;
 				break;
 			case "ACHIEVE":
-				uUser.progress = eQUEST_PROGRESS.ACHIEVE;
+				uQuest.progress = eQUEST_PROGRESS.ACHIEVE;
 				break;
 			case "COMPLETE":
-				uUser.progress = eQUEST_PROGRESS.COMPLETE;
+				uQuest.progress = eQUEST_PROGRESS.COMPLETE;
 				break;
 			// An unknown or missing status counts as COMPLETE, so such a quest reads as cleared.
 			default:
-				uUser.progress = eQUEST_PROGRESS.COMPLETE;
+				uQuest.progress = eQUEST_PROGRESS.COMPLETE;
 				break;
 			}
 
-			uUser.notice = (eQUEST_NOTICE)dbUtil.GetInt(dic, "generic", 0);
+			uQuest.notice = (eQUEST_NOTICE)dbUtil.GetInt(dic, "generic", 0);
 			
 			// One counter per clear_num entry, read from "num1", "num2", ... and defaulting to 0;
 			// e.g. three clear_num entries read num1..num3.
-			int maxCount = uUser.mQuest.clear_num.Count;
+			int maxCount = uQuest.mQuest.clear_num.Count;
 			for (int i = 0; i < maxCount; i++) {
-				uUser.num.Add(dbUtil.GetInt(dic, "num" + (1+i), 0));
+				uQuest.num.Add(dbUtil.GetInt(dic, "num" + (1+i), 0));
 			}
 
-			iAdd(uUser);
+			iAdd(uQuest);
 		}
 		
 		m_valid = true;
@@ -402,8 +402,8 @@ public class dbQuestUser : SingletonMonoBehaviour<dbQuestUser>
 	/// </summary>
 	public int GetPercentCompleteSub(string areaId)
 	{
-		int cnt = 0;
-		int maxCnt = 0;
+		int completeCount = 0;
+		int subQuestCount = 0;
 		foreach (entityQuest mQuest in SingletonMonoBehaviour<dbQuest>.instance.Get().Values) {
 			if (mQuest.category != (int)eQUEST_CATEGORY.SUB) {
 				continue;
@@ -419,24 +419,24 @@ public class dbQuestUser : SingletonMonoBehaviour<dbQuestUser>
 					}
 					if (mapMark != null) {
 						if (mapMark.areaid == areaId) {
-							maxCnt++;
+							subQuestCount++;
 						}
 					}
 				}
 			}
 		}
 
-		if (maxCnt > 0) {
+		if (subQuestCount > 0) {
 			List<entityQuestUser> dispSubList = GetDispSub(areaId);
 			if (dispSubList != null) {
-				foreach (entityQuestUser mq in dispSubList) {
-					if (mq.progress >= eQUEST_PROGRESS.COMPLETE) {
-						cnt++;
+				foreach (entityQuestUser uQuest in dispSubList) {
+					if (uQuest.progress >= eQUEST_PROGRESS.COMPLETE) {
+						completeCount++;
 					}
 				}
 			}
 
-			return 100 * cnt / maxCnt;
+			return 100 * completeCount / subQuestCount;
 		}
 
 		return 0;
