@@ -790,99 +790,99 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		case eLISTSORT.RARITY_HIGH:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemRareAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortItemRareAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRBAsc(a, b);
+					result = this.iSortItemRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemObtainingAsc(b, a);
+					result = this.iSortItemObtainingAsc(b, a);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.RARITY_LOW:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemRareAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortItemRareAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRBAsc(a, b);
+					result = this.iSortItemRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemObtainingAsc(b, a);
+					result = this.iSortItemObtainingAsc(b, a);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DATE:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemObtainingAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortItemObtainingAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRareAsc(b, a);
+					result = this.iSortItemRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemRBAsc(a, b);
+					result = this.iSortItemRBAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DEX_NO_REF:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemRBAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortItemRBAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRareAsc(b, a);
+					result = this.iSortItemRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemObtainingAsc(b, a);
+					result = this.iSortItemObtainingAsc(b, a);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.MATERIAL_COUNT_DESC:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemHaveCntAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortItemHaveCntAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRareAsc(b, a);
+					result = this.iSortItemRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemRBAsc(a, b);
+					result = this.iSortItemRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemObtainingAsc(b, a);
+					result = this.iSortItemObtainingAsc(b, a);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.MATERIAL_COUNT_ASC:
 			items.Sort(delegate(infoItem a, infoItem b)
 			{
-				int num2 = this.iSortItemHaveCntAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortItemHaveCntAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortItemRareAsc(b, a);
+					result = this.iSortItemRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemRBAsc(a, b);
+					result = this.iSortItemRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortItemObtainingAsc(b, a);
+					result = this.iSortItemObtainingAsc(b, a);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		}
@@ -1118,171 +1118,171 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		case eLISTSORT.EQUIP_LIST_RANK_HIGH:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(b, a);
+					result = this.iSortSkillOrbRankAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_RANK_LOW:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(a, b);
+					result = this.iSortSkillOrbRankAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL_HIGH:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbLvAsc(b, a);
+					result = this.iSortSkillOrbLvAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(b, a);
+					result = this.iSortSkillOrbRankAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL_LOW:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbLvAsc(a, b);
+					result = this.iSortSkillOrbLvAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(b, a);
+					result = this.iSortSkillOrbRankAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DATE:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(b, a);
+					result = this.iSortSkillOrbRankAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DEX_NO_REF:
 			items.Sort(delegate(infoSkillOrb a, infoSkillOrb b)
 			{
-				int num2 = 0;
+				int result = 0;
 				if (sort.GetSortPriority() && cbFunc != null)
 				{
-					num2 = cbFunc(a, b);
+					result = cbFunc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRBAsc(a, b);
+					result = this.iSortSkillOrbRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbRankAsc(b, a);
+					result = this.iSortSkillOrbRankAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbObtainingAsc(b, a);
+					result = this.iSortSkillOrbObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortSkillOrbUniqueIdAsc(a, b);
+					result = this.iSortSkillOrbUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		}
@@ -1564,256 +1564,256 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		case eLISTSORT.EQUIP_LIST_ATTACK_HIGH:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentAtkAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortEquipmentAtkAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_DEFFENCE_HIGH:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentDefAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortEquipmentDefAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.RARITY_HIGH:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentRareAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortEquipmentRareAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
 					if (a.isWeapon)
 					{
-						num2 = this.iSortEquipmentAtkAsc(b, a);
+						result = this.iSortEquipmentAtkAsc(b, a);
 					}
 					else
 					{
-						num2 = this.iSortEquipmentDefAsc(b, a);
+						result = this.iSortEquipmentDefAsc(b, a);
 					}
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.RARITY_LOW:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentRareAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentRareAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
 					if (a.isWeapon)
 					{
-						num2 = this.iSortEquipmentAtkAsc(b, a);
+						result = this.iSortEquipmentAtkAsc(b, a);
 					}
 					else
 					{
-						num2 = this.iSortEquipmentDefAsc(b, a);
+						result = this.iSortEquipmentDefAsc(b, a);
 					}
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL_HIGH:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentMainSkillLvDesc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentMainSkillLvDesc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL_LOW:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentMainSkillLvAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentMainSkillLvAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL5_HIGH:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentBuildupAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortEquipmentBuildupAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.EQUIP_LIST_LEVEL5_LOW:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentBuildupAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentBuildupAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(b, a);
+					result = this.iSortEquipmentObtainingAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DATE_OLD:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentObtainingAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentObtainingAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DATE:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentObtainingAsc(b, a);
-				if (num2 == 0)
+				int result = this.iSortEquipmentObtainingAsc(b, a);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRBAsc(a, b);
+					result = this.iSortEquipmentRBAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		case eLISTSORT.DEX_NO_REF:
 			items.Sort(delegate(infoEquipmentUnique a, infoEquipmentUnique b)
 			{
-				int num2 = this.iSortEquipmentRBAsc(a, b);
-				if (num2 == 0)
+				int result = this.iSortEquipmentRBAsc(a, b);
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentRareAsc(b, a);
+					result = this.iSortEquipmentRareAsc(b, a);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentObtainingAsc(a, b);
+					result = this.iSortEquipmentObtainingAsc(a, b);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					num2 = this.iSortEquipmentUniqueIdAsc(a, b);
+					result = this.iSortEquipmentUniqueIdAsc(a, b);
 				}
-				return num2;
+				return result;
 			});
 			break;
 		}
