@@ -118,25 +118,25 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		}
 		else
 		{
-			int num = excludeItemIdArr.Length;
+			int excludeCount = excludeItemIdArr.Length;
 			for (int k = 0; k < 7; k++)
 			{
-				List<infoItem> items2 = this.GetItems((eITEMCATEGORY)k, null);
-				int count2 = items2.Count;
-				for (int l = 0; l < count2; l++)
+				List<infoItem> categoryItems = this.GetItems((eITEMCATEGORY)k, null);
+				int categoryItemCount = categoryItems.Count;
+				for (int l = 0; l < categoryItemCount; l++)
 				{
-					bool flag = true;
-					for (int m = 0; m < num; m++)
+					bool notExcluded = true;
+					for (int m = 0; m < excludeCount; m++)
 					{
-						if (excludeItemIdArr[m] == items2[l].mItem.id)
+						if (excludeItemIdArr[m] == categoryItems[l].mItem.id)
 						{
-							flag = false;
+							notExcluded = false;
 							break;
 						}
 					}
-					if (flag)
+					if (notExcluded)
 					{
-						this.EmptyItem(items2[l].mItem.id);
+						this.EmptyItem(categoryItems[l].mItem.id);
 					}
 				}
 			}
@@ -388,35 +388,35 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public int GetNonEquipItemCnt()
 	{
-		int num = 0;
+		int kindCount = 0;
 		entityUser user = this.GetUser();
 		if (user != null)
 		{
-			foreach (var current in user.items)
+			foreach (var entry in user.items)
 			{
-				infoItem value = current.Value;
-				if (value.num > 0)
+				infoItem item = entry.Value;
+				if (item.num > 0)
 				{
-					if (value.mItem.category == 1)
+					if (item.mItem.category == 1)
 					{
-						num++;
+						kindCount++;
 					}
-					else if (value.mItem.category == 5)
+					else if (item.mItem.category == 5)
 					{
-						num++;
+						kindCount++;
 					}
-					else if (value.mItem.category == 2)
+					else if (item.mItem.category == 2)
 					{
-						num++;
+						kindCount++;
 					}
-					else if (value.mItem.category == 4)
+					else if (item.mItem.category == 4)
 					{
-						num++;
+						kindCount++;
 					}
 				}
 			}
 		}
-		return num;
+		return kindCount;
 	}
 
 	/// <summary>
@@ -436,7 +436,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public int CountItem(string id)
 	{
-		int num = 0;
+		int count = 0;
 		entityUser user = this.GetUser();
 		if (user != null)
 		{
@@ -448,17 +448,17 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			if (entityEquipmentWeapon != null)
 			{
 				List<infoEquipmentUnique> equipmentWeapons = this.GetEquipmentWeapons(user.userCode, null);
-				using (List<infoEquipmentUnique>.Enumerator enumerator = equipmentWeapons.GetEnumerator())
+				using (List<infoEquipmentUnique>.Enumerator weaponEnumerator = equipmentWeapons.GetEnumerator())
 				{
-					while (enumerator.MoveNext())
+					while (weaponEnumerator.MoveNext())
 					{
-						infoEquipmentUnique current = enumerator.Current;
-						if (current.mEquipmentWeapon != null && current.mEquipmentWeapon.itemId == entityEquipmentWeapon.itemId)
+						infoEquipmentUnique weapon = weaponEnumerator.Current;
+						if (weapon.mEquipmentWeapon != null && weapon.mEquipmentWeapon.itemId == entityEquipmentWeapon.itemId)
 						{
-							num++;
+							count++;
 						}
 					}
-					return num;
+					return count;
 				}
 			}
 			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
@@ -468,48 +468,48 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				for (eEQUIPMENT_PART part = eEQUIPMENT_PART.EQUIPMENT_WEAPON; part < eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_WAIST; part++)
 				{
 					List<infoEquipmentUnique> equipmentProtectors = this.GetEquipmentProtectors(user.userCode, part, null);
-					using (List<infoEquipmentUnique>.Enumerator enumerator2 = equipmentProtectors.GetEnumerator())
+					using (List<infoEquipmentUnique>.Enumerator protectorEnumerator = equipmentProtectors.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (protectorEnumerator.MoveNext())
 						{
-							infoEquipmentUnique current2 = enumerator2.Current;
-							if (current2.mEquipmentProtector != null && current2.mEquipmentProtector.itemId == entityEquipmentProtectors.itemId)
+							infoEquipmentUnique protector = protectorEnumerator.Current;
+							if (protector.mEquipmentProtector != null && protector.mEquipmentProtector.itemId == entityEquipmentProtectors.itemId)
 							{
-								num++;
+								count++;
 							}
 						}
 						continue;
 					}
 				}
-				return num;
+				return count;
 			}
-			bool flag = SingletonMonoBehaviour<dbTriggerSkill>.instance.Is(id);
-			if (!flag)
+			bool isSkill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Is(id);
+			if (!isSkill)
 			{
-				flag = SingletonMonoBehaviour<dbPassiveSkill>.instance.Is(id);
+				isSkill = SingletonMonoBehaviour<dbPassiveSkill>.instance.Is(id);
 			}
-			if (flag)
+			if (isSkill)
 			{
 				for (eSKILL_CATEGORY skillCategory = eSKILL_CATEGORY.TRIGGER_HEAD; skillCategory <= eSKILL_CATEGORY.PASSIVE; skillCategory++)
 				{
 					List<infoSkillOrb> skillOrbs = this.GetSkillOrbs(user.userCode, skillCategory, null, null);
-					using (List<infoSkillOrb>.Enumerator enumerator3 = skillOrbs.GetEnumerator())
+					using (List<infoSkillOrb>.Enumerator skillOrbEnumerator = skillOrbs.GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (skillOrbEnumerator.MoveNext())
 						{
-							infoSkillOrb current3 = enumerator3.Current;
-							if (current3.skillId == id)
+							infoSkillOrb skillOrb = skillOrbEnumerator.Current;
+							if (skillOrb.skillId == id)
 							{
-								num++;
+								count++;
 							}
 						}
 						continue;
 					}
 				}
-				return num;
+				return count;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -533,18 +533,18 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public int NumberThatCanHaveItem(string id)
 	{
-		int num = -1;
+		int canHaveCount = -1;
 		entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
 		if (entityEquipmentWeapon != null)
 		{
-			num = 1;
+			canHaveCount = 1;
 		}
 		else
 		{
 			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
 			if (entityEquipmentProtectors != null)
 			{
-				num = 1;
+				canHaveCount = 1;
 			}
 			else
 			{
@@ -556,7 +556,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 					{
 						if (entityItem.max == 0)
 						{
-							num = 2147483647;
+							canHaveCount = 2147483647;
 						}
 						else
 						{
@@ -567,7 +567,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 							{
 								int itemMax = entityItem.max;
 								int itemCount = this.CountItem(id);
-								num = Mathf.Max(0, itemMax - itemCount);
+								canHaveCount = Mathf.Max(0, itemMax - itemCount);
 							}
 							else
 							{
@@ -579,14 +579,14 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 								int categoryCount = user.itemCategoryCount[entityItem.category];
 								int itemMax = entityItem.max;
 								int itemCount = this.CountItem(id);
-								num = Mathf.Min(categoryMax - categoryCount, itemMax - itemCount);
+								canHaveCount = Mathf.Min(categoryMax - categoryCount, itemMax - itemCount);
 							}
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return canHaveCount;
 	}
 
 	/// <summary>
@@ -605,18 +605,18 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		{
 			return;
 		}
-		int num = user.items[id].num;
-		this.AddItem(id, -num, 0L);
+		int heldNum = user.items[id].num;
+		this.AddItem(id, -heldNum, 0L);
 	}
 
 	/// <summary>
-	/// num is a signed delta, and num2 is the amount actually applied after clamping. A zero
+	/// num is a signed delta, and appliedNum is the amount actually applied after clamping. A zero
 	/// lastAvailableDt means "now". The rank-point item is clamped twice: first by the item max,
 	/// then by the rank cap.
 	/// </summary>
 	public void AddItem(string id, int num, long lastAvailableDt = 0L)
 	{
-		int num2 = 0;
+		int appliedNum = 0;
 		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
 		if (entityItem == null)
 		{
@@ -638,23 +638,23 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			infoItem infoItem = user.items[id];
 			if (num > 0)
 			{
-				num2 = this.AddableItemNum(id, num);
+				appliedNum = this.AddableItemNum(id, num);
 				// Rank points are additionally clamped so the total cannot pass the top rank's
 				// point value (see AddableRankPoint).
 				if (id == "ITMG0004")
 				{
-					num2 = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(num2);
+					appliedNum = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(appliedNum);
 				}
-				infoItem.num += num2;
+				infoItem.num += appliedNum;
 				infoItem.lastAvailableDt = lastAvailableDt;
 				// hasFreeGem tracks the gem item by the same applied delta in both directions.
 				if (id == "ITMG0002")
 				{
-					user.hasFreeGem += num2;
+					user.hasFreeGem += appliedNum;
 				}
 				if (id == "ITMG0001" && SingletonMonoBehaviour<dbAchievementUser>.instance.IsValid())
 				{
-					SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, num2);
+					SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, appliedNum);
 					SingletonMonoBehaviour<dbAchievementUser>.instance.StartSyncSorcialAchievement();
 				}
 			}
@@ -665,67 +665,67 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				// keeps returning false afterwards.
 				if (infoItem.num + num <= 0)
 				{
-					num2 = -infoItem.num;
+					appliedNum = -infoItem.num;
 					user.itemCategorys[entityItem.category].Remove(infoItem);
 				}
 				else
 				{
-					num2 = num;
+					appliedNum = num;
 				}
-				infoItem.num += num2;
+				infoItem.num += appliedNum;
 				if (id == "ITMG0002")
 				{
-					user.hasFreeGem += num2;
+					user.hasFreeGem += appliedNum;
 				}
 			}
 		}
 		else if (num > 0)
 		{
-			num2 = num;
+			appliedNum = num;
 			if (id == "ITMG0004")
 			{
-				num2 = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(num2);
+				appliedNum = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(appliedNum);
 			}
-			infoItem infoItem2 = null;
+			infoItem infoItem = null;
 			if (user.items.ContainsKey(id))
 			{
-				infoItem2 = user.items[id];
-				infoItem2.num = num2;
+				infoItem = user.items[id];
+				infoItem.num = appliedNum;
 			}
 			else
 			{
 				// A brand-new item is recorded in the collection book as discovered. The category
 				// list receives it below in both sub-cases.
-				infoItem2 = new infoItem();
-				infoItem2.mItem = entityItem;
-				infoItem2.mEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(id);
-				infoItem2.num = num2;
-				infoItem2.lastAvailableDt = lastAvailableDt;
-				infoItem2.ticket = 0;
-				user.items.Add(id, infoItem2);
+				infoItem = new infoItem();
+				infoItem.mItem = entityItem;
+				infoItem.mEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(id);
+				infoItem.num = appliedNum;
+				infoItem.lastAvailableDt = lastAvailableDt;
+				infoItem.ticket = 0;
+				user.items.Add(id, infoItem);
 				user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
 			}
 			if (id == "ITMG0002")
 			{
-				user.hasFreeGem += num2;
+				user.hasFreeGem += appliedNum;
 			}
 			if (id == "ITMG0001" && SingletonMonoBehaviour<dbAchievementUser>.instance.IsValid())
 			{
-				SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, num2);
+				SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, appliedNum);
 				SingletonMonoBehaviour<dbAchievementUser>.instance.StartSyncSorcialAchievement();
 			}
-			user.itemCategorys[entityItem.category].Add(infoItem2);
+			user.itemCategorys[entityItem.category].Add(infoItem);
 		}
 		else
 		{
 			user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
 		}
-		if (num2 != 0)
+		if (appliedNum != 0)
 		{
 			// Items with max 0 (unlimited) never add to the category occupancy count.
 			if (entityItem.max > 0)
 			{
-				user.itemCategoryCount[(int)entityItem.category] += num2;
+				user.itemCategoryCount[(int)entityItem.category] += appliedNum;
 			}
 			this.OnChangeItemCount(id, this.CountItem(id), (eITEMCATEGORY)entityItem.category);
 		}
@@ -941,16 +941,16 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		if (user != null && user.itemCategorys.ContainsKey((int)category))
 		{
 			List<infoItem> list = new List<infoItem>();
-			foreach (infoItem current in user.itemCategorys[(int)category])
+			foreach (infoItem item in user.itemCategorys[(int)category])
 			{
 				if (sort != null)
 				{
-					if (!sort.GetFilter((eITEMSORTFILTER)(current.mItem.rare - 1)))
+					if (!sort.GetFilter((eITEMSORTFILTER)(item.mItem.rare - 1)))
 					{
 						continue;
 					}
 				}
-				list.Add(current);
+				list.Add(item);
 			}
 			if (sort != null)
 			{
@@ -1334,17 +1334,17 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	private int iSortSkillOrbRBAsc(infoSkillOrb a, infoSkillOrb b)
 	{
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(a.skillId);
-		entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(b.skillId);
-		if (entityItem != null && entityItem2 != null)
+		entityItem itemA = SingletonMonoBehaviour<dbItem>.instance.Get(a.skillId);
+		entityItem itemB = SingletonMonoBehaviour<dbItem>.instance.Get(b.skillId);
+		if (itemA != null && itemB != null)
 		{
-			if (entityItem.referenceBookNo != 0 && entityItem2.referenceBookNo != 0)
+			if (itemA.referenceBookNo != 0 && itemB.referenceBookNo != 0)
 			{
-				return entityItem.referenceBookNo - entityItem2.referenceBookNo;
+				return itemA.referenceBookNo - itemB.referenceBookNo;
 			}
-			if (entityItem.referenceBookNo == 0)
+			if (itemA.referenceBookNo == 0)
 			{
-				if (entityItem2.referenceBookNo == 0)
+				if (itemB.referenceBookNo == 0)
 				{
 					return 0;
 				}
@@ -1352,7 +1352,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			else
 			{
-				if (entityItem2.referenceBookNo == 0)
+				if (itemB.referenceBookNo == 0)
 				{
 					return -1;
 				}
@@ -1373,31 +1373,31 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	{
 		userCode = this.GetUserCode(userCode);
 		List<infoSkillOrb> list = new List<infoSkillOrb>();
-		foreach (infoSkillOrb current in this.GetUserSkillOrbs(userCode, category).Values)
+		foreach (infoSkillOrb skillOrb in this.GetUserSkillOrbs(userCode, category).Values)
 		{
-			if (current.mTriggerSkill != null)
+			if (skillOrb.mTriggerSkill != null)
 			{
-				if (current.mTriggerSkill.skillOrb == 0)
+				if (skillOrb.mTriggerSkill.skillOrb == 0)
 				{
 					continue;
 				}
-				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)current.mTriggerSkill.skillRank))
+				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)skillOrb.mTriggerSkill.skillRank))
 				{
 					continue;
 				}
 			}
-			else if (current.mPassiveSkill != null)
+			else if (skillOrb.mPassiveSkill != null)
 			{
-				if (current.mPassiveSkill.skillOrb == 0)
+				if (skillOrb.mPassiveSkill.skillOrb == 0)
 				{
 					continue;
 				}
-				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)current.mPassiveSkill.skillRank))
+				if (sort != null && !sort.GetFilter((eITEMSORTFILTER)skillOrb.mPassiveSkill.skillRank))
 				{
 					continue;
 				}
 			}
-			list.Add(current);
+			list.Add(skillOrb);
 		}
 		if (sort != null)
 		{
@@ -1460,10 +1460,10 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		}
 		else
 		{
-			Dictionary<long, infoSkillOrb> userSkillOrbs2 = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.PASSIVE);
-			if (userSkillOrbs2 != null && userSkillOrbs2.ContainsKey(num))
+			Dictionary<long, infoSkillOrb> passiveSkillOrbs = this.GetUserSkillOrbs(userCode, eSKILL_CATEGORY.PASSIVE);
+			if (passiveSkillOrbs != null && passiveSkillOrbs.ContainsKey(num))
 			{
-				return userSkillOrbs2[num];
+				return passiveSkillOrbs[num];
 			}
 		}
 		return null;
@@ -1839,25 +1839,25 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	private int iSortEquipmentRareAsc(infoEquipmentUnique a, infoEquipmentUnique b)
 	{
-		int rare = 0;
-		int rare2 = 0;
+		int rareA = 0;
+		int rareB = 0;
 		if (a.isWeapon)
 		{
-			rare = a.mEquipmentWeapon.rare;
+			rareA = a.mEquipmentWeapon.rare;
 		}
 		else
 		{
-			rare = a.mEquipmentProtector.rare;
+			rareA = a.mEquipmentProtector.rare;
 		}
 		if (b.isWeapon)
 		{
-			rare2 = b.mEquipmentWeapon.rare;
+			rareB = b.mEquipmentWeapon.rare;
 		}
 		else
 		{
-			rare2 = b.mEquipmentProtector.rare;
+			rareB = b.mEquipmentProtector.rare;
 		}
-		return rare - rare2;
+		return rareA - rareB;
 	}
 
 	/// <summary>
@@ -1875,21 +1875,21 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	private int iSortEquipmentMainSkillLvAsc(infoEquipmentUnique a, infoEquipmentUnique b)
 	{
-		int levelEquipmentMainSkill = this.GetLevelEquipmentMainSkill(a);
-		int levelEquipmentMainSkill2 = this.GetLevelEquipmentMainSkill(b);
-		if (levelEquipmentMainSkill2 == 0 && levelEquipmentMainSkill == 0)
+		int levelA = this.GetLevelEquipmentMainSkill(a);
+		int levelB = this.GetLevelEquipmentMainSkill(b);
+		if (levelB == 0 && levelA == 0)
 		{
 			return 0;
 		}
-		if (levelEquipmentMainSkill2 == 0)
+		if (levelB == 0)
 		{
 			return -1;
 		}
-		if (levelEquipmentMainSkill == 0)
+		if (levelA == 0)
 		{
 			return 1;
 		}
-		return levelEquipmentMainSkill - levelEquipmentMainSkill2;
+		return levelA - levelB;
 	}
 
 	/// <summary>
@@ -1922,17 +1922,17 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	private int iSortEquipmentRBAsc(infoEquipmentUnique a, infoEquipmentUnique b)
 	{
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(a.mEquipment.id);
-		entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(b.mEquipment.id);
-		if (entityItem != null && entityItem2 != null)
+		entityItem itemA = SingletonMonoBehaviour<dbItem>.instance.Get(a.mEquipment.id);
+		entityItem itemB = SingletonMonoBehaviour<dbItem>.instance.Get(b.mEquipment.id);
+		if (itemA != null && itemB != null)
 		{
-			if (entityItem.referenceBookNo != 0 && entityItem2.referenceBookNo != 0)
+			if (itemA.referenceBookNo != 0 && itemB.referenceBookNo != 0)
 			{
-				return entityItem.referenceBookNo - entityItem2.referenceBookNo;
+				return itemA.referenceBookNo - itemB.referenceBookNo;
 			}
-			if (entityItem.referenceBookNo == 0)
+			if (itemA.referenceBookNo == 0)
 			{
-				if (entityItem2.referenceBookNo == 0)
+				if (itemB.referenceBookNo == 0)
 				{
 					return 0;
 				}
@@ -1940,7 +1940,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			else
 			{
-				if (entityItem2.referenceBookNo == 0)
+				if (itemB.referenceBookNo == 0)
 				{
 					return -1;
 				}
@@ -1961,22 +1961,22 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	{
 		userCode = this.GetUserCode(userCode);
 		List<infoEquipmentUnique> list = new List<infoEquipmentUnique>();
-		foreach (infoEquipmentUnique current in this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON).Values)
+		foreach (infoEquipmentUnique weapon in this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON).Values)
 		{
-			if (current != null)
+			if (weapon != null)
 			{
-				if (current.mEquipment.category == 21)
+				if (weapon.mEquipment.category == 21)
 				{
 					continue;
 				}
 				if (sort != null)
 				{
-					if (!sort.GetFilter((eITEMSORTFILTER)(current.mEquipmentWeapon.rare - 1)))
+					if (!sort.GetFilter((eITEMSORTFILTER)(weapon.mEquipmentWeapon.rare - 1)))
 					{
 						continue;
 					}
 				}
-				list.Add(current);
+				list.Add(weapon);
 			}
 		}
 		if (sort != null)
@@ -2020,8 +2020,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		// slot to orb, and orb to equipment.
 		if (addSkill)
 		{
-			int num = infoEquipmentUnique.mEquipmentWeapon.initialSkillId.Length;
-			for (int i = 0; i < num; i++)
+			int initialSkillCount = infoEquipmentUnique.mEquipmentWeapon.initialSkillId.Length;
+			for (int i = 0; i < initialSkillCount; i++)
 			{
 				if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentWeapon.initialSkillId[i]))
 				{
@@ -2040,7 +2040,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		else
 		{
 			string path = ExternalUtil.CreateFullpath("scatterEffectErr", eLOAD_PATH.EXTERNAL, false);
-			string text = string.Concat(new object[]
+			string errorLog = string.Concat(new object[]
 			{
 				"userCode[",
 				userCode,
@@ -2052,12 +2052,12 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				weaponId,
 				"]が多重に追加されています。"
 			});
-			text += "■STACKTRACE■\n";
-			text += System.Environment.StackTrace;
-			text += "\n";
-			text += "//---------------------------------------------\n■SESSION LOG■\n";
-			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
-			SystemUtil.CreateTextFile(path, text, FileMode.OpenOrCreate);
+			errorLog += "■STACKTRACE■\n";
+			errorLog += System.Environment.StackTrace;
+			errorLog += "\n";
+			errorLog += "//---------------------------------------------\n■SESSION LOG■\n";
+			errorLog += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
+			SystemUtil.CreateTextFile(path, errorLog, FileMode.OpenOrCreate);
 			return null;
 		}
 		// Top-bar refresh uses the effective code, which may be temporary. Collection-book
@@ -2173,8 +2173,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			infoEquipmentUnique infoEquipmentUnique = userEquipWeapons[uniqueId];
 			if (infoEquipmentUnique != null)
 			{
-				int num = infoEquipmentUnique.skillOrbCategorys.Length;
-				for (int i = 0; i < num; i++)
+				int slotCount = infoEquipmentUnique.skillOrbCategorys.Length;
+				for (int i = 0; i < slotCount; i++)
 				{
 					// Every slot's orb is marked unequipped before the equipment is removed. Empty
 					// slots pass id 0, which the lookup ignores.
@@ -2194,22 +2194,22 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	{
 		userCode = this.GetUserCode(userCode);
 		List<infoEquipmentUnique> list = new List<infoEquipmentUnique>();
-		foreach (infoEquipmentUnique current in this.GetUserEquipProtectors(userCode, part).Values)
+		foreach (infoEquipmentUnique protector in this.GetUserEquipProtectors(userCode, part).Values)
 		{
-			if (current != null)
+			if (protector != null)
 			{
-				if (current.mEquipment.category == 21)
+				if (protector.mEquipment.category == 21)
 				{
 					continue;
 				}
 				if (sort != null)
 				{
-					if (!sort.GetFilter((eITEMSORTFILTER)(current.mEquipmentProtector.rare - 1)))
+					if (!sort.GetFilter((eITEMSORTFILTER)(protector.mEquipmentProtector.rare - 1)))
 					{
 						continue;
 					}
 				}
-				list.Add(current);
+				list.Add(protector);
 			}
 		}
 		if (sort != null)
@@ -2258,10 +2258,10 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentProtector.initialSkillId2))
 			{
-				infoSkillOrb infoSkillOrb2 = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId2);
-				infoSkillOrb2.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel2);
-				infoEquipmentUnique.SetSkillOrb(1, infoSkillOrb2.uniqueCategory, infoSkillOrb2.uniqueId);
-				infoSkillOrb2.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+				infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId2);
+				infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel2);
+				infoEquipmentUnique.SetSkillOrb(1, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
+				infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
 			}
 		}
 		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, infoEquipmentUnique.uniquePart);
@@ -2272,7 +2272,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		else
 		{
 			string path = ExternalUtil.CreateFullpath("scatterEffectErr", eLOAD_PATH.EXTERNAL, false);
-			string text = string.Concat(new object[]
+			string errorLog = string.Concat(new object[]
 			{
 				"userCode[",
 				userCode,
@@ -2284,12 +2284,12 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				protectorId,
 				"] が多重に追加されています。"
 			});
-			text += "■STACKTRACE■\n";
-			text += System.Environment.StackTrace;
-			text += "\n";
-			text += "//---------------------------------------------\n■SESSION LOG■\n";
-			text += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
-			SystemUtil.CreateTextFile(path, text, FileMode.OpenOrCreate);
+			errorLog += "■STACKTRACE■\n";
+			errorLog += System.Environment.StackTrace;
+			errorLog += "\n";
+			errorLog += "//---------------------------------------------\n■SESSION LOG■\n";
+			errorLog += SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
+			SystemUtil.CreateTextFile(path, errorLog, FileMode.OpenOrCreate);
 			return null;
 		}
 		if (userCode == this.GetUserCode(null))
@@ -2400,8 +2400,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			infoEquipmentUnique infoEquipmentUnique = userEquipProtectors[uniqueId];
 			if (infoEquipmentUnique != null)
 			{
-				int num = infoEquipmentUnique.skillOrbCategorys.Length;
-				for (int i = 0; i < num; i++)
+				int slotCount = infoEquipmentUnique.skillOrbCategorys.Length;
+				for (int i = 0; i < slotCount; i++)
 				{
 					this.UpdSkillOrbEquip(userCode, infoEquipmentUnique.skillOrbCategorys[i], infoEquipmentUnique.skillOrbIds[i], infoEquipmentUnique.uniquePart, 0L);
 				}
@@ -2435,52 +2435,52 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	public void ClearOthersData()
 	{
 		string userCode = this.m_currentUser.userCode;
-		foreach (var current in this.m_cache)
+		foreach (var cacheEntry in this.m_cache)
 		{
-			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = current.Value.equipmentWeapons;
-			List<string> list = new List<string>();
-			foreach (var current2 in equipmentWeapons)
+			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = cacheEntry.Value.equipmentWeapons;
+			List<string> otherWeaponCodes = new List<string>();
+			foreach (var weaponEntry in equipmentWeapons)
 			{
-				if (current2.Key != userCode)
+				if (weaponEntry.Key != userCode)
 				{
-					list.Add(current2.Key);
-					current2.Value.Clear();
+					otherWeaponCodes.Add(weaponEntry.Key);
+					weaponEntry.Value.Clear();
 				}
 			}
-			int count = list.Count;
-			for (int i = 0; i < count; i++)
+			int otherWeaponCodeCount = otherWeaponCodes.Count;
+			for (int i = 0; i < otherWeaponCodeCount; i++)
 			{
-				equipmentWeapons.Remove(list[i]);
+				equipmentWeapons.Remove(otherWeaponCodes[i]);
 			}
-			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = current.Value.equipmentProtectors;
-			List<string> list2 = new List<string>();
-			foreach (var current3 in equipmentProtectors)
+			Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = cacheEntry.Value.equipmentProtectors;
+			List<string> otherProtectorCodes = new List<string>();
+			foreach (var protectorEntry in equipmentProtectors)
 			{
-				if (current3.Key != userCode)
+				if (protectorEntry.Key != userCode)
 				{
-					list2.Add(current3.Key);
-					current3.Value.Clear();
+					otherProtectorCodes.Add(protectorEntry.Key);
+					protectorEntry.Value.Clear();
 				}
 			}
-			int count2 = list2.Count;
-			for (int j = 0; j < count2; j++)
+			int otherProtectorCodeCount = otherProtectorCodes.Count;
+			for (int j = 0; j < otherProtectorCodeCount; j++)
 			{
-				equipmentProtectors.Remove(list2[j]);
+				equipmentProtectors.Remove(otherProtectorCodes[j]);
 			}
-			Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = current.Value.skillOrbs;
-			List<string> list3 = new List<string>();
-			foreach (var current4 in skillOrbs)
+			Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = cacheEntry.Value.skillOrbs;
+			List<string> otherSkillOrbCodes = new List<string>();
+			foreach (var skillOrbEntry in skillOrbs)
 			{
-				if (current4.Key != userCode)
+				if (skillOrbEntry.Key != userCode)
 				{
-					list3.Add(current4.Key);
-					current4.Value.Clear();
+					otherSkillOrbCodes.Add(skillOrbEntry.Key);
+					skillOrbEntry.Value.Clear();
 				}
 			}
-			int count3 = list3.Count;
-			for (int k = 0; k < count3; k++)
+			int otherSkillOrbCodeCount = otherSkillOrbCodes.Count;
+			for (int k = 0; k < otherSkillOrbCodeCount; k++)
 			{
-				skillOrbs.Remove(list3[k]);
+				skillOrbs.Remove(otherSkillOrbCodes[k]);
 			}
 		}
 	}
@@ -2511,12 +2511,12 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		{
 			return 0;
 		}
-		entityRank rank2 = SingletonMonoBehaviour<dbRank>.instance.GetRank2(rank.rank);
-		if (rank2 == null)
+		entityRank rankByNum = SingletonMonoBehaviour<dbRank>.instance.GetRank2(rank.rank);
+		if (rankByNum == null)
 		{
 			return 0;
 		}
-		return rank2.next_point - this.GetRankPoint();
+		return rankByNum.next_point - this.GetRankPoint();
 	}
 
 	public bool IsRankMax()
@@ -2542,15 +2542,15 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	/// <summary>
 	/// Clamps an addition so the total stops at the top rank's point value. Example: top rank at
-	/// 10000 with 9900 held; adding 500 gives num 10400, so 500 + 10000 - 10400 = 100.
+	/// 10000 with 9900 held; adding 500 gives totalPoint 10400, so 500 + 10000 - 10400 = 100.
 	/// </summary>
 	public int AddableRankPoint(int add_point)
 	{
-		int num = add_point + this.GetRankPoint();
-		entityRank rank = SingletonMonoBehaviour<dbRank>.instance.GetRank(num);
+		int totalPoint = add_point + this.GetRankPoint();
+		entityRank rank = SingletonMonoBehaviour<dbRank>.instance.GetRank(totalPoint);
 		if (rank != null && rank.rank == SingletonMonoBehaviour<dbRank>.instance.MAX_VALUE)
 		{
-			add_point = add_point + rank.point - num;
+			add_point = add_point + rank.point - totalPoint;
 		}
 		return add_point;
 	}
@@ -2596,32 +2596,32 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			// CPU clock instead.
 			if (entityHardWare.initGraphicsLevel < 0)
 			{
-				bool flag = false;
-				float num = 0f;
+				bool readFailed = false;
+				float cpuClockGHz = 0f;
 				FileInfo fileInfo = new FileInfo("/sys/devices/system/cpu/cpu0/cpufreq/cpuinfo_max_freq");
 				try
 				{
 					using (StreamReader streamReader = new StreamReader(fileInfo.OpenRead()))
 					{
-						string s = streamReader.ReadToEnd();
+						string maxFreqText = streamReader.ReadToEnd();
 						// The file holds a frequency in kHz, and two factors of 0.001 turn it into
 						// GHz. Example: 1800000 becomes 1.8. A missing file or text that does not
 						// parse takes the fallback below.
-						num = (float)int.Parse(s) * 0.001f * 0.001f;
+						cpuClockGHz = (float)int.Parse(maxFreqText) * 0.001f * 0.001f;
 					}
 				}
 				catch (Exception)
 				{
-					flag = true;
+					readFailed = true;
 				}
-				if (!flag)
+				if (!readFailed)
 				{
 					// Up to 2 cores choose level 0 or 1. Up to 4 cores choose 0, 1 or 2. More
 					// cores choose 1 or 2. The thresholds come from master variables and default
 					// to 0.
 					if (SystemInfo.processorCount <= 2)
 					{
-						if (num < SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C2", 0f))
+						if (cpuClockGHz < SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C2", 0f))
 						{
 							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 0);
 						}
@@ -2632,11 +2632,11 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 					}
 					else if (SystemInfo.processorCount <= 4)
 					{
-						if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C4", 0f))
+						if (cpuClockGHz >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C4", 0f))
 						{
 							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 2);
 						}
-						else if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C4", 0f))
+						else if (cpuClockGHz >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV1_THRESHOLD_CPU_CLOCK_C4", 0f))
 						{
 							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 1);
 						}
@@ -2645,7 +2645,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 							this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 0);
 						}
 					}
-					else if (num >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C8", 0f))
+					else if (cpuClockGHz >= SingletonMonoBehaviour<dbVariableMast>.instance.GetFloat("GRAPHICS_LV2_THRESHOLD_CPU_CLOCK_C8", 0f))
 					{
 						this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, 2);
 					}
@@ -2743,28 +2743,28 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			else if (id == "ITMG0001")
 			{
-				euiTopStatus scene2 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
-				if (scene2 != null)
+				euiTopStatus statusScene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (statusScene != null)
 				{
-					scene2.ChangeCount(euiScatterEffect.eTYPE.GOLD, count, true);
+					statusScene.ChangeCount(euiScatterEffect.eTYPE.GOLD, count, true);
 					return;
 				}
 			}
 			else if (id == "ITMG0002")
 			{
-				euiTopStatus scene3 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
-				if (scene3 != null)
+				euiTopStatus statusScene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (statusScene != null)
 				{
-					scene3.ChangeCount(euiScatterEffect.eTYPE.GEM, count, true);
+					statusScene.ChangeCount(euiScatterEffect.eTYPE.GEM, count, true);
 					return;
 				}
 			}
 			else if (id == "ITMG0004")
 			{
-				euiTopStatus scene4 = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
-				if (scene4 != null)
+				euiTopStatus statusScene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiTopStatus>();
+				if (statusScene != null)
 				{
-					scene4.ChangeCount(euiScatterEffect.eTYPE.RANK, count, true);
+					statusScene.ChangeCount(euiScatterEffect.eTYPE.RANK, count, true);
 				}
 			}
 		}
@@ -2777,26 +2777,26 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public void AddIdList(List<commUniqueItem> idList)
 	{
-		foreach (commUniqueItem current in idList)
+		foreach (commUniqueItem uniqueItem in idList)
 		{
-			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(current.itemId));
+			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
 			switch ((eITEMCATEGORY)entityItem.category)
 			{
 			case eITEMCATEGORY.STANDARD_WEAPON:
-				if (SessionAPI.Util.IsWeapon(current))
+				if (SessionAPI.Util.IsWeapon(uniqueItem))
 				{
-					SessionAPI.Util.AddLocalItemFromCommUniqueItemWeapon(current);
+					SessionAPI.Util.AddLocalItemFromCommUniqueItemWeapon(uniqueItem);
 				}
 				else
 				{
-					SessionAPI.Util.AddLocalItemFromCommUniqueItemProtector(current);
+					SessionAPI.Util.AddLocalItemFromCommUniqueItemProtector(uniqueItem);
 				}
 				break;
 			case eITEMCATEGORY.SKILL_ORB:
-				this.AddSkillOrb(null, current.id, current.itemId, 0, 0, current.lastAvailableDt);
+				this.AddSkillOrb(null, uniqueItem.id, uniqueItem.itemId, 0, 0, uniqueItem.lastAvailableDt);
 				break;
 			default:
-				this.AddItem(entityItem.id, current.cnt, 0L);
+				this.AddItem(entityItem.id, uniqueItem.cnt, 0L);
 				break;
 			}
 		}
