@@ -517,13 +517,12 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public int CountItemItems(string id)
 	{
-		int result = 0;
 		entityUser user = this.GetUser();
 		if (user.items.ContainsKey(id))
 		{
 			return user.items[id].num;
 		}
-		return result;
+		return 0;
 	}
 
 	/// <summary>
@@ -556,7 +555,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 					{
 						if (entityItem.max == 0)
 						{
-							canHaveCount = 2147483647;
+							canHaveCount = int.MaxValue;
 						}
 						else
 						{
@@ -725,7 +724,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			// Items with max 0 (unlimited) never add to the category occupancy count.
 			if (entityItem.max > 0)
 			{
-				user.itemCategoryCount[(int)entityItem.category] += appliedNum;
+				user.itemCategoryCount[entityItem.category] += appliedNum;
 			}
 			this.OnChangeItemCount(id, this.CountItem(id), (eITEMCATEGORY)entityItem.category);
 		}
@@ -1085,8 +1084,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		userCode = this.GetUserCode(userCode);
 		entityUser user = this.GetUser();
 		user.InitSkillOrbFromUserCode(userCode);
-		Dictionary<string, List<Dictionary<long, infoSkillOrb>>> skillOrbs = user.skillOrbs;
-		return skillOrbs[userCode][(int)category];
+		return user.skillOrbs[userCode][(int)category];
 	}
 
 	private Dictionary<long, infoEquipmentUnique> GetUserEquipWeapons(string userCode, eEQUIPMENT_PART part)
@@ -1094,8 +1092,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		userCode = this.GetUserCode(userCode);
 		entityUser user = this.GetUser();
 		user.InitEquipmentWeaponFromUserCode(userCode);
-		Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentWeapons = user.equipmentWeapons;
-		return equipmentWeapons[userCode][(int)part];
+		return user.equipmentWeapons[userCode][(int)part];
 	}
 
 	private Dictionary<long, infoEquipmentUnique> GetUserEquipProtectors(string userCode, eEQUIPMENT_PART part)
@@ -1103,8 +1100,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		userCode = this.GetUserCode(userCode);
 		entityUser user = this.GetUser();
 		user.InitEquipmentProtectorsFromUserCode(userCode);
-		Dictionary<string, List<Dictionary<long, infoEquipmentUnique>>> equipmentProtectors = user.equipmentProtectors;
-		return equipmentProtectors[userCode][(int)part];
+		return user.equipmentProtectors[userCode][(int)part];
 	}
 
 	/// <summary>
@@ -2582,7 +2578,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			{
 				for (int j = 1; j <= 5; j++)
 				{
-					this.userFlags.Set((eFLAGID)(50 + 7 * i + j), true);
+					this.userFlags.Set(eFLAGID.SORTSCENE_HOME_EQUIP_WEAPON + 7 * i + j, true);
 				}
 			}
 			this.userFlags.Set(eFLAGID.HELP_DEF_MISSION, true);
