@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Second copy of ROUTE_TYPE: the build uses the fuller copy in Converted2.cs (README, "Files left out").
+// Second copy of ROUTE_TYPE: the build uses the fuller copy in QuestSkillAndFlagEnums.cs (README, "Files left out").
 #if EARTH_SECOND_COPY
 public enum ROUTE_TYPE
 {

@@ -9,7 +9,7 @@ using System.Runtime.Serialization;						// シリアライズ / デシリアラ
 //! dbの設定
 // ==============================
 
-// Second copy of the eBAI_* enums: the build uses the fuller copy in EnumStubs.cs (README, "Files left out").
+// Second copy of the eBAI_* enums: the build uses the fuller copy in BattleEquipmentAndItemEnums.cs (README, "Files left out").
 #if EARTH_SECOND_COPY
 public enum eBAI_TYPE{
 	NORMAL = 0,
