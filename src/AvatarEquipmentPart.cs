@@ -58,9 +58,9 @@ public class AvatarEquipmentPart : AvatarBase
 		{
 			prefab = (Resources.Load("Prefab/AvatarEquipmentPart", typeof(GameObject)) as GameObject);
 		}
-		GameObject gameObject = Object.Instantiate(prefab) as GameObject;
-		AvatarEquipmentPart result = gameObject.GetComponent<AvatarEquipmentPart>();
-		gameObject.transform.parent = SingletonMonoBehaviour<AvatarMng>.instance.root;
+		GameObject instance = Object.Instantiate(prefab);
+		AvatarEquipmentPart result = instance.GetComponent<AvatarEquipmentPart>();
+		instance.transform.parent = SingletonMonoBehaviour<AvatarMng>.instance.root;
 		return result;
 	}
 
@@ -104,15 +104,13 @@ public class AvatarEquipmentPart : AvatarBase
 		if (m_ready)
 		{
 			m_object.SetActive(true);
-			SkinnedMeshRenderer[] componentsInChildren = m_object.GetComponentsInChildren<SkinnedMeshRenderer>();
-			SkinnedMeshRenderer[] array = componentsInChildren;
-			foreach (SkinnedMeshRenderer skinnedMeshRenderer in array)
+			foreach (SkinnedMeshRenderer skinnedMeshRenderer in m_object.GetComponentsInChildren<SkinnedMeshRenderer>())
 			{
-				if (((Object)skinnedMeshRenderer).name.Contains("upbody"))
+				if (skinnedMeshRenderer.name.Contains("upbody"))
 				{
 					skinnedMeshRenderer.enabled = false;
 				}
-				else if (((Object)skinnedMeshRenderer).name.Contains("lowbody"))
+				else if (skinnedMeshRenderer.name.Contains("lowbody"))
 				{
 					skinnedMeshRenderer.enabled = false;
 				}
@@ -175,8 +173,7 @@ public class AvatarEquipmentPart : AvatarBase
 		if (!m_isWeapon && !m_isAccessory)
 		{
 			AvatarModel avatar = SingletonMonoBehaviour<AvatarMng>.instance.GetAvatar(0);
-			GameObject characterBase = null;
-			characterBase = avatar.GetSkinElement().GetNewObject();
+			GameObject characterBase = avatar.GetSkinElement().GetNewObject();
 			// Leaves m_processing true and m_ready false, and unlike the weapon branch does not
 			// call OnError.
 			if (characterBase == null)
@@ -231,13 +228,13 @@ public class AvatarEquipmentPart : AvatarBase
 				OnError();
 				yield break;
 			}
-			Transform trans2 = m_object.transform;
-			trans2.localPosition = Vector3.zero;
+			Transform trans = m_object.transform;
+			trans.localPosition = Vector3.zero;
 			// Weapons and accessories are turned -90 degrees about X and placed at the offset
 			// transform's origin.
-			trans2.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-			trans2.localScale = Vector3.one;
-			trans2.parent = GetOffsetTransform();
+			trans.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+			trans.localScale = Vector3.one;
+			trans.parent = GetOffsetTransform();
 			anim = m_object.GetComponent<Animator>();
 			SkinnedMeshRenderer[] rens = m_object.GetComponentsInChildren<SkinnedMeshRenderer>(true);
 			// Prefers the first skinned renderer, including inactive ones, and falls back to the
@@ -279,10 +276,9 @@ public class AvatarEquipmentPart : AvatarBase
 	/// </summary>
 	private void Generate(GameObject root, CElement[] addObjects)
 	{
-		ArrayList arrayList = new ArrayList();
-		ArrayList arrayList2 = new ArrayList();
-		CElement[] array = addObjects;
-		foreach (CElement cElement in array)
+		ArrayList combineList = new ArrayList();
+		ArrayList materialList = new ArrayList();
+		foreach (CElement cElement in addObjects)
 		{
 			SkinnedMeshRenderer skinnedMeshRenderer = cElement.GetSkinnedMeshRenderer();
 			if (skinnedMeshRenderer == null)
@@ -292,10 +288,10 @@ public class AvatarEquipmentPart : AvatarBase
 			Material[] materials = skinnedMeshRenderer.materials;
 			if (materials != null)
 			{
-				int num = materials.Length;
-				for (int j = 0; j < num; j++)
+				int materialCount = materials.Length;
+				for (int j = 0; j < materialCount; j++)
 				{
-					if (materials[j] != null && ((Object)materials[j]).name.ToLower().Contains("skin"))
+					if (materials[j] != null && materials[j].name.ToLower().Contains("skin"))
 					{
 						materials[j].color = GetSkinColor();
 						materials[j].SetColor("_SubColor", GetSkinColor());
@@ -304,41 +300,40 @@ public class AvatarEquipmentPart : AvatarBase
 					// also match element names.
 					if (cElement.name != null)
 					{
-						((Object)materials[j]).name = cElement.name + "_" + ((Object)materials[j]).name;
+						materials[j].name = cElement.name + "_" + materials[j].name;
 					}
 				}
-				arrayList2.AddRange(materials);
+				materialList.AddRange(materials);
 			}
 			int subMeshCount = skinnedMeshRenderer.sharedMesh.subMeshCount;
 			for (int k = 0; k < subMeshCount; k++)
 			{
-				CombineInstance item;
-				item = default(CombineInstance);
-				item.mesh = skinnedMeshRenderer.sharedMesh;
-				item.subMeshIndex = k;
-				arrayList.Add(item);
+				CombineInstance combine = default(CombineInstance);
+				combine.mesh = skinnedMeshRenderer.sharedMesh;
+				combine.subMeshIndex = k;
+				combineList.Add(combine);
 			}
 			// The source renderer's object is destroyed once its mesh and materials have been
 			// collected.
-			Object.Destroy(((Component)skinnedMeshRenderer).gameObject);
+			Object.Destroy(skinnedMeshRenderer.gameObject);
 		}
-		SkinnedMeshRenderer skinnedMeshRenderer2 = root.GetComponent<SkinnedMeshRenderer>();
-		if (skinnedMeshRenderer2.sharedMesh != null)
+		SkinnedMeshRenderer rootRenderer = root.GetComponent<SkinnedMeshRenderer>();
+		if (rootRenderer.sharedMesh != null)
 		{
 			// Frees the root's previous mesh before replacing it, so repeated merges do not pile
 			// up meshes.
-			SystemUtil.Destroy(skinnedMeshRenderer2.sharedMesh, true);
+			SystemUtil.Destroy(rootRenderer.sharedMesh, true);
 		}
-		skinnedMeshRenderer2.sharedMesh = new Mesh();
-		((Object)skinnedMeshRenderer2.sharedMesh).name = "AvatarEquipmentMesh(Script)";
+		rootRenderer.sharedMesh = new Mesh();
+		rootRenderer.sharedMesh.name = "AvatarEquipmentMesh(Script)";
 		// mergeSubMeshes is false, so each source submesh keeps its own material slot.
-		skinnedMeshRenderer2.sharedMesh.CombineMeshes((CombineInstance[])arrayList.ToArray(typeof(CombineInstance)), false, false);
-		skinnedMeshRenderer2.materials = (Material[])arrayList2.ToArray(typeof(Material));
-		((Renderer)skinnedMeshRenderer2).castShadows = false;
-		((Renderer)skinnedMeshRenderer2).receiveShadows = false;
-		((Renderer)skinnedMeshRenderer2).castShadows = true;
-		((Renderer)skinnedMeshRenderer2).receiveShadows = true;
-		m_renderer = skinnedMeshRenderer2;
+		rootRenderer.sharedMesh.CombineMeshes((CombineInstance[])combineList.ToArray(typeof(CombineInstance)), false, false);
+		rootRenderer.materials = (Material[])materialList.ToArray(typeof(Material));
+		rootRenderer.castShadows = false;
+		rootRenderer.receiveShadows = false;
+		rootRenderer.castShadows = true;
+		rootRenderer.receiveShadows = true;
+		m_renderer = rootRenderer;
 		GraphicsUtil.ReplaceSkinShaders(root, false);
 		GraphicsUtil.ReplaceShaders(root, false);
 		Optimize();
@@ -350,61 +345,59 @@ public class AvatarEquipmentPart : AvatarBase
 	/// </summary>
 	public void Optimize()
 	{
-		Texture texture = null;
-		Texture texture2 = null;
-		Texture texture3 = null;
-		bool flag = true;
+		Texture headTexture = null;
+		Texture upperTexture = null;
+		Texture lowerTexture = null;
+		bool composite = true;
 		// Only the first texture found for each region is kept, and textures matching none of the
 		// regions are ignored.
-		Material[] sharedMaterials = m_renderer.sharedMaterials;
-		foreach (Material material in sharedMaterials)
+		foreach (Material material in m_renderer.sharedMaterials)
 		{
 			if (material.mainTexture == null)
 			{
 				continue;
 			}
-			if (((Object)material.mainTexture).name.Contains("_head"))
+			if (material.mainTexture.name.Contains("_head"))
 			{
-				if (texture == null)
+				if (headTexture == null)
 				{
-					texture = material.mainTexture;
+					headTexture = material.mainTexture;
 				}
 			}
-			else if (((Object)material.mainTexture).name.Contains("_upper"))
+			else if (material.mainTexture.name.Contains("_upper"))
 			{
-				if (texture2 == null)
+				if (upperTexture == null)
 				{
-					texture2 = material.mainTexture;
+					upperTexture = material.mainTexture;
 				}
 			}
 			else
 			{
-				if (!((Object)material.mainTexture).name.Contains("_lower"))
+				if (!material.mainTexture.name.Contains("_lower"))
 				{
 					continue;
 				}
-				if (texture3 == null)
+				if (lowerTexture == null)
 				{
-					texture3 = material.mainTexture;
+					lowerTexture = material.mainTexture;
 				}
 			}
 		}
-		if (flag)
+		if (composite)
 		{
-			Texture2D texture2D = EquipmentTextureComposit(m_id, (Texture2D)texture, (Texture2D)texture2, (Texture2D)texture3);
-			texture3 = null;
-			texture2 = null;
-			texture = null;
-			Material[] sharedMaterials2 = m_renderer.sharedMaterials;
-			foreach (Material material2 in sharedMaterials2)
+			Texture2D compositeTexture = EquipmentTextureComposit(m_id, (Texture2D)headTexture, (Texture2D)upperTexture, (Texture2D)lowerTexture);
+			lowerTexture = null;
+			upperTexture = null;
+			headTexture = null;
+			foreach (Material material in m_renderer.sharedMaterials)
 			{
-				if (material2.mainTexture == null || ((Object)material2.mainTexture).name.Contains("skin"))
+				if (material.mainTexture == null || material.mainTexture.name.Contains("skin"))
 				{
 					continue;
 				}
-				if (((Object)material2.mainTexture).name.Contains("_head") || ((Object)material2.mainTexture).name.Contains("_upper") || ((Object)material2.mainTexture).name.Contains("_lower"))
+				if (material.mainTexture.name.Contains("_head") || material.mainTexture.name.Contains("_upper") || material.mainTexture.name.Contains("_lower"))
 				{
-					material2.mainTexture = texture2D;
+					material.mainTexture = compositeTexture;
 				}
 			}
 		}
@@ -417,10 +410,9 @@ public class AvatarEquipmentPart : AvatarBase
 	{
 		if (!(m_renderer == null))
 		{
-			Material[] materials = m_renderer.materials;
-			foreach (Material material in materials)
+			foreach (Material material in m_renderer.materials)
 			{
-				if (!((Object)material).name.Contains("skin"))
+				if (!material.name.Contains("skin"))
 				{
 					material.shader = Shader.Find("Custom/Toon/Outline Unit Icon");
 				}
@@ -433,8 +425,7 @@ public class AvatarEquipmentPart : AvatarBase
 	/// </summary>
 	public void ForceReplaceShader()
 	{
-		Material[] materials = m_renderer.materials;
-		foreach (Material material in materials)
+		foreach (Material material in m_renderer.materials)
 		{
 			material.shader = Shader.Find("Custom/Toon/Outline Unit");
 		}
@@ -444,8 +435,7 @@ public class AvatarEquipmentPart : AvatarBase
 	{
 		if (!(m_renderer == null))
 		{
-			Material[] materials = m_renderer.materials;
-			foreach (Material material in materials)
+			foreach (Material material in m_renderer.materials)
 			{
 				material.SetColor("_SubColor", Color.black);
 			}
@@ -460,10 +450,9 @@ public class AvatarEquipmentPart : AvatarBase
 	{
 		if (!(m_renderer == null))
 		{
-			Material[] materials = m_renderer.materials;
-			foreach (Material material in materials)
+			foreach (Material material in m_renderer.materials)
 			{
-				if (((Object)material).name.Contains("skin"))
+				if (material.name.Contains("skin"))
 				{
 					material.color = GetSkinColor();
 					material.SetColor("_SubColor", GetSkinColor());
@@ -476,10 +465,9 @@ public class AvatarEquipmentPart : AvatarBase
 	{
 		if (!(m_renderer == null))
 		{
-			Material[] materials = m_renderer.materials;
-			foreach (Material material in materials)
+			foreach (Material material in m_renderer.materials)
 			{
-				if (((Object)material).name.Contains("skin"))
+				if (material.name.Contains("skin"))
 				{
 					material.color = GetInvisibleColor();
 					material.SetColor("_SubColor", GetInvisibleColor());
@@ -494,8 +482,8 @@ public class AvatarEquipmentPart : AvatarBase
 	/// </summary>
 	public void ForceAnimEvent()
 	{
-		Animator component = m_object.GetComponent<Animator>();
-		if (!(component != null) || !m_isWeapon)
+		Animator animator = m_object.GetComponent<Animator>();
+		if (!(animator != null) || !m_isWeapon)
 		{
 			return;
 		}
@@ -515,8 +503,8 @@ public class AvatarEquipmentPart : AvatarBase
 	/// </summary>
 	public Transform GetOffsetTransform()
 	{
-		Transform transform = GetTransform();
-		return (transform.childCount <= 0) ? transform : transform.GetChild(0);
+		Transform ownTransform = GetTransform();
+		return (ownTransform.childCount <= 0) ? ownTransform : ownTransform.GetChild(0);
 	}
 
 	public bool IsWeapon()
@@ -524,9 +512,9 @@ public class AvatarEquipmentPart : AvatarBase
 		return m_isWeapon;
 	}
 
-	public void SetAccessory(bool flag)
+	public void SetAccessory(bool isAccessory)
 	{
-		m_isAccessory = flag;
+		m_isAccessory = isAccessory;
 	}
 
 	public void SetID(string id, bool isWeapon, bool isBoy = true)
@@ -558,13 +546,13 @@ public class AvatarEquipmentPart : AvatarBase
 		Transform offsetTransform = GetOffsetTransform();
 		m_scl = offsetTransform.localScale;
 		offsetTransform.localScale = m_scl * 0f;
-		Animator component = m_object.GetComponent<Animator>();
-		if (component != null)
+		Animator animator = m_object.GetComponent<Animator>();
+		if (animator != null)
 		{
-			component.Play("Base Layer.Idle", 0, 0f);
-			component.Update(0f);
-			component.speed = 0f;
-			component.Update(0f);
+			animator.Play("Base Layer.Idle", 0, 0f);
+			animator.Update(0f);
+			animator.speed = 0f;
+			animator.Update(0f);
 		}
 	}
 
@@ -580,15 +568,15 @@ public class AvatarEquipmentPart : AvatarBase
 			m_timer += Time.deltaTime;
 			// Eases with sin(t·π/2). At half the time (t=0.5) the scale is about 0.71 of the
 			// target, and it is clamped to exactly 1 at the end.
-			float num = m_timer / m_time;
+			float rate = m_timer / m_time;
 			if (m_timer >= m_time)
 			{
 				m_isPop = false;
-				num = 1f;
+				rate = 1f;
 			}
 			Transform offsetTransform = GetOffsetTransform();
-			float num2 = Mathf.Sin(num * Mathf.PI * 0.5f);
-			offsetTransform.localScale = m_scl * num2;
+			float scale = Mathf.Sin(rate * Mathf.PI * 0.5f);
+			offsetTransform.localScale = m_scl * scale;
 		}
 	}
 }
