@@ -71,18 +71,18 @@ public class euiObjInfo : euiScene
 
         public void SetButtonEvent(int index, EarthUIButton.TouchAction action)
         {
-            Transform transform = GetThis();
-            if (transform == null)
+            Transform node = GetThis();
+            if (node == null)
             {
                 return;
             }
 
             // Button objects are named Btn1 to Btn3, so a zero-based index is shifted by one; a
             // missing button is skipped.
-            transform = GetThis().FindChild("Obj_Info_Anim/Obj_Info_Offset/Btn" + (index + 1));
-            if (transform != null)
+            node = GetThis().FindChild("Obj_Info_Anim/Obj_Info_Offset/Btn" + (index + 1));
+            if (node != null)
             {
-                euiButton.AddTouchEvent(transform.gameObject, EarthUIButton.Trigger.OnClick, action);
+                euiButton.AddTouchEvent(node.gameObject, EarthUIButton.Trigger.OnClick, action);
             }
         }
 
@@ -110,8 +110,8 @@ public class euiObjInfo : euiScene
         {
             // Any earlier icon is removed first so each button holds at most one ItemSprite child.
             DeleteSprite(kind);
-            Transform gameObject = Get((int)kind);
-            EarthUISprite earth_ui_sprite = uiUtil.CreateSpriteObject("ItemSprite", gameObject.gameObject, uiUtil.GetSprite(sprite));
+            Transform button = Get((int)kind);
+            EarthUISprite earth_ui_sprite = uiUtil.CreateSpriteObject("ItemSprite", button.gameObject, uiUtil.GetSprite(sprite));
             if (earth_ui_sprite != null)
             {
                 // Depth 3 draws the item icon above the button base.
@@ -121,11 +121,11 @@ public class euiObjInfo : euiScene
 
         public void DeleteSprite(euiObjInfo.EUIObjInfo.Kind kind)
         {
-            Transform gameObject = Get((int)kind);
-            Transform transform = gameObject.FindChild("ItemSprite");
-            if (transform != null)
+            Transform button = Get((int)kind);
+            Transform itemSprite = button.FindChild("ItemSprite");
+            if (itemSprite != null)
             {
-                UnityEngine.Object.Destroy(transform.gameObject);
+                UnityEngine.Object.Destroy(itemSprite.gameObject);
             }
         }
     }
@@ -173,9 +173,9 @@ public class euiObjInfo : euiScene
 
     protected override IEnumerator SceneMain()
     {
-        foreach (string item in SpriteNameList)
+        foreach (string spriteName in SpriteNameList)
         {
-            spriteList.Add(item);
+            spriteList.Add(spriteName);
         }
 
         base.SceneMain();
@@ -208,15 +208,15 @@ public class euiObjInfo : euiScene
         {
             while (enumerator.MoveNext())
             {
-                euiNavBaseContent current = enumerator.Current;
-                current.Load(this, 50);
-                euiList.Add(current);
+                euiNavBaseContent content = enumerator.Current;
+                content.Load(this, 50);
+                euiList.Add(content);
             }
         }
 
-        foreach (string current2 in this.spriteList)
+        foreach (string spriteName in this.spriteList)
         {
-            this.LoadSprite(current2, 50);
+            this.LoadSprite(spriteName, 50);
         }
         // Loading finishes in a coroutine; the handle is kept so Unload can stop it partway.
         this.m_updateLoad = this.CoLoading();
@@ -233,22 +233,22 @@ public class euiObjInfo : euiScene
             yield break;
         }
 
-        foreach (euiNavBaseContent current in euiList)
+        foreach (euiNavBaseContent content in euiList)
         {
-            if (!current.IsLoaded())
+            if (!content.IsLoaded())
             {
-                yield return CoroutineMng.Start(current.WaitLoad());
+                yield return CoroutineMng.Start(content.WaitLoad());
             }
             // Setup runs after each content finishes loading, because it looks up child objects of
             // the loaded prefab.
-            current.Setup(base.gameObject, 0);
+            content.Setup(base.gameObject, 0);
         }
 
-        foreach (string current2 in this.spriteList)
+        foreach (string spriteName in this.spriteList)
         {
-            if (!this.IsLoadedSprite(current2))
+            if (!this.IsLoadedSprite(spriteName))
             {
-                yield return this.WaitLoadSprite(current2);
+                yield return this.WaitLoadSprite(spriteName);
             }
         }
         this.isLoadFinish = true;
@@ -268,15 +268,15 @@ public class euiObjInfo : euiScene
             this.m_updateLoad = null;
         }
 
-        foreach (euiNavBaseContent current in euiList)
+        foreach (euiNavBaseContent content in euiList)
         {
-            current.Destroy();
+            content.Destroy();
         }
         this.euiList.Clear();
 
-        foreach (string current2 in this.spriteList)
+        foreach (string spriteName in this.spriteList)
         {
-            this.UnloadSprite(current2);
+            this.UnloadSprite(spriteName);
         }
 
         if (this.exSpriteName != null)
@@ -336,14 +336,14 @@ public class euiObjInfo : euiScene
             return;
         }
 
-        objMap type = SingletonMonoBehaviour<dbObjMap>.instance.Get(resInfoData.objId);
+        objMap infoObjMap = SingletonMonoBehaviour<dbObjMap>.instance.Get(resInfoData.objId);
 
         // For a label kind of 7 the object id is cleared and the goal becomes the object's
         // position, so later id lookups find no object.
-        if (type != null && type.labelkind == 7)
+        if (infoObjMap != null && infoObjMap.labelkind == 7)
         {
             resInfoData.objId = null;
-            resInfoData.goalPos = EarthUtil.NWH2XYZ(type.pos);
+            resInfoData.goalPos = EarthUtil.NWH2XYZ(infoObjMap.pos);
         }
 
         unit = tapUnit;
@@ -356,9 +356,9 @@ public class euiObjInfo : euiScene
 
     public void Disp(string objectId)
     {
-        objMap obj = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
+        objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
 
-        if (obj == null)
+        if (map == null)
         {
             return;
         }
@@ -370,13 +370,13 @@ public class euiObjInfo : euiScene
 
         entityParty user = SingletonMonoBehaviour<dbParty>.instance.GetUser(1);
         Vector3 start = EarthUtil.NWH2XYZ(new Vector3(user.tx, user.ty, user.tz));
-        Vector3 vector = EarthUtil.NWH2XYZ(obj.pos);
-        this.positionUI = SingletonMonoBehaviour<nguiMng>.instance.PositionW2U(vector);
+        Vector3 goal = EarthUtil.NWH2XYZ(map.pos);
+        this.positionUI = SingletonMonoBehaviour<nguiMng>.instance.PositionW2U(goal);
         this.infoData = new nguiInfoWinData
         {
             objType = nguiInfoWinData.ObjType.ObjModel,
             startPos = start,
-            goalPos = vector,
+            goalPos = goal,
             objId = objectId
         };
 
@@ -424,9 +424,9 @@ public class euiObjInfo : euiScene
         // Opening raises the load priority of the content and sprites from the 50 used by Load to
         // 10.
         uiInfo.LoadPriority(10);
-        foreach (string current in this.spriteList)
+        foreach (string spriteName in this.spriteList)
         {
-            euiLayoutBase.ChangeSpriteLoadPriority(current, 10);
+            euiLayoutBase.ChangeSpriteLoadPriority(spriteName, 10);
         }
 
         string produce_item_id = SingletonMonoBehaviour<dbObjMap>.instance.GetProduceItemId(this.infoData.objId, false);
@@ -552,12 +552,12 @@ public class euiObjInfo : euiScene
             yield break;
         }
 
-        euiObjInfo.EUIObjInfo.Kind[] array = new[]{
+        euiObjInfo.EUIObjInfo.Kind[] buttonKinds = new[]{
 			euiObjInfo.EUIObjInfo.Kind.BUTTON1,
 			euiObjInfo.EUIObjInfo.Kind.BUTTON2,
 			euiObjInfo.EUIObjInfo.Kind.BUTTON3
 		};
-        euiObjInfo.EUIObjInfo.Kind[] array2 = new[]{
+        euiObjInfo.EUIObjInfo.Kind[] labelKinds = new[]{
 			euiObjInfo.EUIObjInfo.Kind.LABEL1,
 			euiObjInfo.EUIObjInfo.Kind.LABEL2,
 			euiObjInfo.EUIObjInfo.Kind.LABEL3
@@ -572,15 +572,15 @@ public class euiObjInfo : euiScene
                 // Both production buttons show the produce item's icon, which OpenWin loaded into
                 // exSpriteName; other buttons have any leftover ItemSprite child removed so a
                 // reused slot shows no stale icon.
-                this.uiInfo.CreateSprite(array[i], this.exSpriteName);
+                this.uiInfo.CreateSprite(buttonKinds[i], this.exSpriteName);
             }
             else
             {
-                this.uiInfo.DeleteSprite(array[i]);
+                this.uiInfo.DeleteSprite(buttonKinds[i]);
             }
 
-            this.uiInfo.SetSprite(array[i], this.itemList[i].sprite);
-            this.uiInfo.SetLabel(array2[i], this.itemList[i].msgid);
+            this.uiInfo.SetSprite(buttonKinds[i], this.itemList[i].sprite);
+            this.uiInfo.SetLabel(labelKinds[i], this.itemList[i].msgid);
             this.uiInfo.SetButtonEvent(i, this.itemList[i].action);
         }
 
@@ -613,8 +613,7 @@ public class euiObjInfo : euiScene
             // unit is set.
             if (this.unit != null)
             {
-                Vector3 vector = SingletonMonoBehaviour<nguiMng>.instance.PositionW2U(EarthUtil.NWH2XYZ(this.unit.GetMap().pos));
-                this.positionUI = vector;
+                this.positionUI = SingletonMonoBehaviour<nguiMng>.instance.PositionW2U(EarthUtil.NWH2XYZ(this.unit.GetMap().pos));
             }
             else
             {
@@ -666,13 +665,13 @@ public class euiObjInfo : euiScene
             return;
         }
 
-        objMap obj = SingletonMonoBehaviour<dbObjMap>.instance.Get(this.infoData.objId);
+        objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(this.infoData.objId);
 
-        if (obj != null)
+        if (map != null)
         {
             // Dungeon and RB objects start the mission and leave the popup open; all others close
             // it.
-            switch ((eDISCOVERY)obj.discovery)
+            switch ((eDISCOVERY)map.discovery)
             {
                 case eDISCOVERY.DUNGEON:
                 case eDISCOVERY.RB:
