@@ -473,7 +473,7 @@ public class euiObjInfo : euiScene
                 // Only objects whose discovery value is 6 get the touch handling and production
                 // buttons; any other value offers only the travel button when a dungeon entry
                 // exists.
-                if (map.discovery == 6)
+                if (map.discovery == (int)eDISCOVERY.COMPLETED)
                 {
                     bool isProduce = map.IsProduce();
 
@@ -836,7 +836,7 @@ public class euiObjInfo : euiScene
             return false;
         }
         // A discovery value below 6 means the dungeon cannot be entered from here.
-        if (map.discovery < 6)
+        if (map.discovery < (int)eDISCOVERY.COMPLETED)
         {
             return false;
         }
