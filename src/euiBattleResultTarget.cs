@@ -80,14 +80,14 @@ public class euiBattleResultTarget : euiScene {
             
             // Sum of current stock and this reward. It is compared with the item's cap to see
             // whether part of the reward will not fit.
-            int max = userItemInfo.num + itemNum;
+            int total = userItemInfo.num + itemNum;
             int limit = userItemInfo.mItem.max;
-            if (max > limit)
+            if (total > limit)
             {
                 // With current stock s, reward n and cap L, and s + n > L, this works out to L -
                 // s, the part of the reward that still fits. For example s=95, n=10, L=100 gives
                 // 5.
-                realNum = -(max - limit - itemNum);
+                realNum = -(total - limit - itemNum);
                 return true;
             }
     
@@ -383,24 +383,24 @@ public class euiBattleResultTarget : euiScene {
     {
         m_nobjTitle.Instantiate(m_transform);
         uiUtil.SetActive(m_nobjTitle.gameObject, false);
-        var m_title = euiLayoutBase.FindComponent<EarthUILabel>(m_nobjTitle.transform, "Offset1/Dg_Label");//ラベル受け取る
-        euiLayoutBase.SetLabelMsg(m_title, "SYS_RSLT_TRGT_0101");
+        var titleLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_nobjTitle.transform, "Offset1/Dg_Label");//ラベル受け取る
+        euiLayoutBase.SetLabelMsg(titleLabel, "SYS_RSLT_TRGT_0101");
         // This sets up the window animator again, not the title.
         uiUtil.InitAnim(m_win.anim.transform, new string[] { "idle_out", "open", "close" });
         m_nobjTitle.transform.localPosition = m_vecTitle;
     }
     private void InitTargetPanels()
     {
-        // a counts only targets found in dbMissionTarget. i indexes the dungeon arrays, so the two
-        // can differ when an ID is missing from the table.
-        int a = 0;
+        // panelIndex counts only targets found in dbMissionTarget. i indexes the dungeon arrays, so
+        // the two can differ when an ID is missing from the table.
+        int panelIndex = 0;
         if (m_entDungeon == null) return;
         
-        var num = m_entDungeon.missionTargets.Count; //エンティティ内ミッションターゲット数
+        var targetCount = m_entDungeon.missionTargets.Count; //エンティティ内ミッションターゲット数
 
         // Starts as true when there is at least one target. Any unachieved target, or a missing
         // all-complete reward, clears it.
-        if (num > 0) isComplete = true;
+        if (targetCount > 0) isComplete = true;
 
         var sod = SingletonMonoBehaviour<svProgressMng>.instance.sessionData;
         if (sod == null) return;
@@ -409,18 +409,18 @@ public class euiBattleResultTarget : euiScene {
         if (sod.missionTargetItems != null && sod.missionTargetItems.isExist)
         {
             //ミッションターゲット数分ループ
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < targetCount; ++i)
             {
-                var num2 = sod.missionTargetItems.itemArr.Length;
-                var t2 = new commMissionItem();
+                var itemCount = sod.missionTargetItems.itemArr.Length;
+                var sessionItem = new commMissionItem();
                 // Searches for the session item whose ID matches this target. If nothing matches,
-                // t2 is left as the last element scanned, or as a new empty item when the array is
-                // empty.
-                for (int j = 0; j < num2; ++j)
+                // sessionItem is left as the last element scanned, or as a new empty item when the
+                // array is empty.
+                for (int j = 0; j < itemCount; ++j)
                 {
-                    t2 = sod.missionTargetItems.itemArr[j];
+                    sessionItem = sod.missionTargetItems.itemArr[j];
                     //同じIDのものが有ればループをぬける
-                    if (string.Equals(t2.missionTargetId, m_entDungeon.missionTargets[i]))
+                    if (string.Equals(sessionItem.missionTargetId, m_entDungeon.missionTargets[i]))
                     {
                         break;
                     }
@@ -428,12 +428,12 @@ public class euiBattleResultTarget : euiScene {
                 //エンティティ内のid一致するミッションターゲットがあるか
                 if (SingletonMonoBehaviour<dbMissionTarget>.instance.Is(m_entDungeon.missionTargets[i]))
                 {
-                    var t = SingletonMonoBehaviour<dbMissionTarget>.instance.Get(m_entDungeon.missionTargets[i]);
-                    m_entTarget.Add(t);
-                    InitCup(a);
-                    InitTarget(a);
+                    var missionTarget = SingletonMonoBehaviour<dbMissionTarget>.instance.Get(m_entDungeon.missionTargets[i]);
+                    m_entTarget.Add(missionTarget);
+                    InitCup(panelIndex);
+                    InitTarget(panelIndex);
 
-                    var target = m_target[a];
+                    var target = m_target[panelIndex];
                     //クリア状態
                     if (i < m_entDungeon.missionTargetsProgress.Count)//ダンジョンのミッションターゲット進行の数をこえてないか
                     {
@@ -463,28 +463,27 @@ public class euiBattleResultTarget : euiScene {
                     }
 
                     // ユニーク品
-                    if (t2.isUnique) target.uniqueItem = t2.uniqueItem;
+                    if (sessionItem.isUnique) target.uniqueItem = sessionItem.uniqueItem;
 
                     // 報酬画像
                     if (target.progress < 2)
                     {
-                        LoadItemPicture(a, target.itemID);			
+                        LoadItemPicture(panelIndex, target.itemID);			
                     }
 
-                    target.msg = t.message;
-                    ++a;
+                    target.msg = missionTarget.message;
+                    ++panelIndex;
                 }
             }
         }
         if (sod.missionTargetAllCompleteItem.isExist)
         {
-            var i = 0;
             // Only the first all-complete reward item is used.
-            var t2 = sod.missionTargetAllCompleteItem.itemArr[i];
+            var completeItem = sod.missionTargetAllCompleteItem.itemArr[0];
             m_targetComp = new TARGET();
-            m_targetComp.itemID = t2.itemId;
-            m_targetComp.itemNum = t2.itemCnt;
-            m_targetComp.itemPic = Earth.Item.GetItemId(t2.itemId);
+            m_targetComp.itemID = completeItem.itemId;
+            m_targetComp.itemNum = completeItem.itemCnt;
+            m_targetComp.itemPic = Earth.Item.GetItemId(completeItem.itemId);
             m_targetComp.progress = 1;
             if (m_targetComp.CheckLimitOver())
             {
@@ -493,9 +492,9 @@ public class euiBattleResultTarget : euiScene {
                         
                 limitOverMsgData.Add(m_targetComp.itemID);
             }
-            if (t2.isUnique)
+            if (completeItem.isUnique)
             {
-                m_targetComp.uniqueItem = t2.uniqueItem;
+                m_targetComp.uniqueItem = completeItem.uniqueItem;
             }
         }else
         {
@@ -535,7 +534,7 @@ public class euiBattleResultTarget : euiScene {
         }
         else
         {
-            m_cup[i].obj = Instantiate(m_cup[0].obj.gameObject) as GameObject;
+            m_cup[i].obj = Instantiate(m_cup[0].obj.gameObject);
             uiUtil.SetParent(m_cup[i].obj.transform, m_transform);
         }
         uiUtil.SetActive(m_cup[i].obj, false);
@@ -561,7 +560,7 @@ public class euiBattleResultTarget : euiScene {
         }
         else
         {
-            m_target[i].obj = Instantiate(m_target[0].obj) as GameObject;
+            m_target[i].obj = Instantiate(m_target[0].obj);
             uiUtil.SetParent(m_target[i].obj.transform, m_win.anim.transform);
         }
 
@@ -605,10 +604,10 @@ public class euiBattleResultTarget : euiScene {
             m_win.msg = string.Empty;
             if (!string.IsNullOrEmpty(m_entDungeon.objectId))
             {
-                var om = SingletonMonoBehaviour<dbObjMap>.instance.Get(m_entDungeon.objectId);
+                var map = SingletonMonoBehaviour<dbObjMap>.instance.Get(m_entDungeon.objectId);
                 // プレイヤーの洞窟名称
                 var nameMsgID = string.Empty;
-                if(om != null) nameMsgID = om.labelid;
+                if(map != null) nameMsgID = map.labelid;
                 // These two label IDs get no dungeon name. Only the floor caption is shown for
                 // them.
                 if (nameMsgID != "user_own_party1" && nameMsgID != "debugDungeon")
@@ -906,9 +905,9 @@ public class euiBattleResultTarget : euiScene {
             {
                 if (m_visible == false)
                 {
-                    foreach (TARGET tage in m_target)
+                    foreach (TARGET target in m_target)
                     {
-                        RewardAnimation(tage);
+                        RewardAnimation(target);
                     }
                     // フレーム回すのに失敗することがあるので一回かます
                     yield return 0;
@@ -1036,7 +1035,7 @@ public class euiBattleResultTarget : euiScene {
     {
         if (tag == "open")
         {
-            bool b = false;
+            bool cupStarted = false;
             // Cups are opened one at a time for targets with progress 1. OnEndCupAnim continues
             // from animNum+1.
             for (int i = 0; i < m_cup.Count; ++i)
@@ -1045,11 +1044,11 @@ public class euiBattleResultTarget : euiScene {
                 {
                     animNum = i;
                     StartCupOpen();
-                    b = true;
+                    cupStarted = true;
                     break;
                 }
             }
-            if (!b)
+            if (!cupStarted)
             {
                 //OKボタン表示する前にアニメーション
                 uiUtil.SetActive(m_win.btn, true);
@@ -1073,7 +1072,7 @@ public class euiBattleResultTarget : euiScene {
     {
         if (tag == "open")
         {
-            bool b = false;
+            bool cupStarted = false;
             uiUtil.PlayAnim(m_cup[animNum].anim.transform, "idle2");
             for (int i = animNum + 1; i < m_cup.Count; ++i)
             {
@@ -1081,23 +1080,23 @@ public class euiBattleResultTarget : euiScene {
                 {
                     animNum = i;
                     StartCupOpen();
-                    b = true;
+                    cupStarted = true;
                     break;
                 }
             }
-            if (!b)
+            if (!cupStarted)
             {
                 uiUtil.SetActive(m_win.btn, true);
                 SetEnabledColliders(true);
                 touchOK = true;
-                bool a = true;
-                foreach (TARGET tage in m_target)
+                bool allAchieved = true;
+                foreach (TARGET target in m_target)
                 {
                     // Targets with progress 1 or 2 both count. The complete sound plays when every
                     // target is achieved, whether new or old.
-                    if (tage.progress < 1) a = false;
+                    if (target.progress < 1) allAchieved = false;
                 }
-                if (a)
+                if (allAchieved)
                 {
                     SingletonMonoBehaviour<SoundMng>.instance.PlaySEOneShotBySec("MISSION_TARGET_COMPLETE", 4.2f, 10);
                 }
@@ -1124,12 +1123,12 @@ public class euiBattleResultTarget : euiScene {
         }
     }
 	
-    public void RewardAnimation(TARGET tage)
+    public void RewardAnimation(TARGET target)
     {
-        if (tage == null) return;
-        if (tage.progress != 1) return;
-        if (tage.itemNum <= 0) return;
-        if (!SingletonMonoBehaviour<dbItem>.instance.Is(tage.itemPic)) return;
+        if (target == null) return;
+        if (target.progress != 1) return;
+        if (target.itemNum <= 0) return;
+        if (!SingletonMonoBehaviour<dbItem>.instance.Is(target.itemPic)) return;
         scatterEffect = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiScatterEffect>();
         // -99 means no baseline yet. The first reward records how many effects were already
         // playing.
@@ -1140,48 +1139,48 @@ public class euiBattleResultTarget : euiScene {
 
         if (scatterEffect != null)
         {
-            var itemId = tage.itemID;
-            var num = tage.itemNum;
+            var itemId = target.itemID;
+            var scatterCount = target.itemNum;
             // Currencies scatter only the amount that fits under the cap. Other items scatter the
             // full itemNum.
             if (Earth.Item.IsCurrency(itemId))
             {
-                num = tage.realNum;
+                scatterCount = target.realNum;
             }
             var worldV = Vector3.zero;
-            if (tage.skillSpr != null && tage.skillSpr.isActiveAndEnabled)
+            if (target.skillSpr != null && target.skillSpr.isActiveAndEnabled)
             {
-                worldV = tage.skillSpr.transform.position;
+                worldV = target.skillSpr.transform.position;
             }
             // The skill icon's position is preferred. The item icon is used when the skill icon is
             // inactive or missing.
-            if (tage.itemSpr != null && worldV == Vector3.zero)
+            if (target.itemSpr != null && worldV == Vector3.zero)
             {
-                worldV = tage.itemSpr.transform.position;
+                worldV = target.itemSpr.transform.position;
             }
-            if(num > 0)
+            if(scatterCount > 0)
             {
-                var desc = euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(itemId), worldV, null, itemId, num);
-                if (tage.isUnique)
-                    desc.SetUnique(tage.uniqueItem);
+                var desc = euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(itemId), worldV, null, itemId, scatterCount);
+                if (target.isUnique)
+                    desc.SetUnique(target.uniqueItem);
                 scatterEffect.CreateFromUI(desc);
             }
-            if (tage.itemSpr != null)
+            if (target.itemSpr != null)
             {
                 var isActive = false;
-                if (tage.skillSpr != null && tage.itemSpr.isActiveAndEnabled && tage.skillSpr.isActiveAndEnabled)
+                if (target.skillSpr != null && target.itemSpr.isActiveAndEnabled && target.skillSpr.isActiveAndEnabled)
                 {
                     isActive = true;
                 }
-                uiUtil.SetActive(tage.itemSpr.transform, isActive);
+                uiUtil.SetActive(target.itemSpr.transform, isActive);
             }
-            if (tage.skillSpr != null)
+            if (target.skillSpr != null)
             {
-                uiUtil.SetActive(tage.skillSpr.transform, false);
+                uiUtil.SetActive(target.skillSpr.transform, false);
             }
-            if (tage.skillRank != null)
+            if (target.skillRank != null)
             {
-                uiUtil.SetActive(tage.skillRank.transform, false);
+                uiUtil.SetActive(target.skillRank.transform, false);
             }
         }
     }
