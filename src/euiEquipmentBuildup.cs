@@ -2331,8 +2331,8 @@ public class euiEquipmentBuildup : euiBaseCommon
 			m_listFooter2UI.UpdateMsgPoint();
 
 			// 消費ゴールド更新
-			int num = selectList != null ? selectList.iconSelectCount : 0;
-			int cost = GetCost(m_SelectEquipmentUnique, num);
+			int matCount = selectList != null ? selectList.iconSelectCount : 0;
+			int cost = GetCost(m_SelectEquipmentUnique, matCount);
 			m_listFooter2UI.CostGold = cost;
 			m_listFooter2UI.UpdateMsgNumCost();
 		}
@@ -2620,9 +2620,9 @@ public class euiEquipmentBuildup : euiBaseCommon
 			string point = Mathf.CeilToInt(pointExp).ToString();
 
 			animLabel.ResetContents();
-			string str1 = null;
-			string str2 = null;
-			animLabel.AddContents(icon.GetItemNameString(ref str1, ref str2, true));
+			string nameId = null;
+			string plusText = null;
+			animLabel.AddContents(icon.GetItemNameString(ref nameId, ref plusText, true));
 			animLabel.AddContents(point);
 		}
 
@@ -2632,10 +2632,10 @@ public class euiEquipmentBuildup : euiBaseCommon
 		// reused by finding the child by name.
 		if (m_SelectEquipmentUnique != null && info.uniqueId == m_SelectEquipmentUnique.uniqueId) {
 			if (selectedLabelTrans == null) {
-				GameObject obj = Instantiate(m_go_SelectLabel) as GameObject;
-				obj.name = m_go_SelectLabel.name;
-				selectedLabelTrans = obj.transform;
-				uiUtil.SetDepth(obj, 320);
+				GameObject labelObj = Instantiate(m_go_SelectLabel);
+				labelObj.name = m_go_SelectLabel.name;
+				selectedLabelTrans = labelObj.transform;
+				uiUtil.SetDepth(labelObj, 320);
 
 				selectList = m_SelectEquipmentUnique.isWeapon ? m_iconListEquipMultiSelectW : m_iconListEquipMultiSelectP;
 				float posY = 0.0f;
@@ -2647,7 +2647,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 					}
 				}
 				
-				SetPosY(obj, posY);
+				SetPosY(labelObj, posY);
 			}
 
 			uiUtil.SetParent(selectedLabelTrans, icon.transform);
@@ -2858,7 +2858,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 				ofs = new Vector3(width, 0, 0);
 
 				// 名前をコピーして表示する
-				name_copy = Instantiate(parent.gameObject) as GameObject;
+				name_copy = Instantiate(parent.gameObject);
 				if (name_copy != null) {
 					uiUtil.SetParent(name_copy.transform, parent.parent);
 					Poyon poyon = NGUITools.AddMissingComponent<Poyon>(name_copy);
@@ -3148,8 +3148,8 @@ public class euiEquipmentBuildup : euiBaseCommon
 		}
 		// Cost, exp and the material positions are all read before the materials are deleted and
 		// the list is cleared at the end. After this method the list is empty.
-		int num = GetSelectMatCount();
-		int cost = GetCost(m_SelectEquipmentUnique, num);
+		int matCount = GetSelectMatCount();
+		int cost = GetCost(m_SelectEquipmentUnique, matCount);
 		CalcBuildupExpAll(m_SelectEquipmentUnique, FixSelectMaterials, out m_BuildupExp);
 
 		SetButtonEventEnableAll(false);
