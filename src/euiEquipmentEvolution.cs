@@ -711,7 +711,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 
 			GameObject obj = FindGameObject(offset, "Empty_Set/Empty_Box" + (i+1));
 			if (obj == null && i>0) {
-				obj = Instantiate(m_material.objSlot[0]) as GameObject;
+				obj = Instantiate(m_material.objSlot[0]);
 				uiUtil.SetParent(obj.transform, m_iconParent);
 			}
 			m_material.objSlot[i] = obj;
@@ -731,13 +731,13 @@ public class euiEquipmentEvolution : euiBaseCommon
 		m_material.arrow = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj2/Arrow");
 
 		// ゴミ削除
-		GameObject obje = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj/Strengthening_Obj");
-		if (obje != null) {
-			Destroy(obje);
+		GameObject strengtheningObj = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj/Strengthening_Obj");
+		if (strengtheningObj != null) {
+			Destroy(strengtheningObj);
 		}
-		GameObject obj2 = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj2/Strengthening_Obj2");
-		if (obj2 != null) {
-			Destroy(obj2);
+		GameObject strengtheningObj2 = FindGameObject(offset, "Weapon_Train_Offset/Weapon_Obj2/Strengthening_Obj2");
+		if (strengtheningObj2 != null) {
+			Destroy(strengtheningObj2);
 		}
 		Transform tran = offset.Find("Weapon_Train_Offset/Weapon_Obj");
 		if (tran != null) {
@@ -773,29 +773,29 @@ public class euiEquipmentEvolution : euiBaseCommon
 		uiUtil.SetActive(m_nguiEvolve, false);
 		m_evolve.obj.transform.localPosition = new Vector3(0f, -456f);
 
-		GameObject obje = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Point_Info");
-		if (obje != null) {
-			Destroy(obje);
+		GameObject pointInfo = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Point_Info");
+		if (pointInfo != null) {
+			Destroy(pointInfo);
 		}
-		GameObject obj2 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Skill_Up_Offset");
-		if (obj2 != null) {
-			Destroy(obj2);
+		GameObject skillUpOffset = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Skill_Up_Offset");
+		if (skillUpOffset != null) {
+			Destroy(skillUpOffset);
 		}
-		GameObject obj3 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Attack_Obj");
-		if (obj3 != null) {
-			Destroy(obj3);
+		GameObject attackObj = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Attack_Obj");
+		if (attackObj != null) {
+			Destroy(attackObj);
 		}
-		GameObject obj4 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Exp_Obj");
-		if (obj4 != null) {
-			Destroy(obj4);
+		GameObject expObj = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Exp_Obj");
+		if (expObj != null) {
+			Destroy(expObj);
 		}
-		GameObject obj5 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Strengthening_Obj");
-		if (obj5 != null) {
-			Destroy(obj5);
+		GameObject strengtheningObj = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Strengthening_Obj");
+		if (strengtheningObj != null) {
+			Destroy(strengtheningObj);
 		}
-		GameObject obj6 = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Weapon_Icon");
-		if (obj6 != null) {
-			Destroy(obj6);
+		GameObject weaponIcon = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Weapon_Obj/Weapon_Icon");
+		if (weaponIcon != null) {
+			Destroy(weaponIcon);
 		}
 
 		m_evolve.objUsagi = uiUtil.FindGameObject(m_evolve.obj.transform, "Offset/Popup_TrainFinish/Info_Set");
@@ -842,9 +842,9 @@ public class euiEquipmentEvolution : euiBaseCommon
 		m_header.btn = FindComponent<EarthUISprite>(m_header.obj.transform, "Offset/Btn_Sort");
 		m_header.label = FindComponent<EarthUILabel>(m_header.obj.transform, "Offset/Btn_Sort/Sort_Label");
 
-		GameObject objp = uiUtil.FindGameObject(m_header.obj.transform, "Offset/Point_Obj");
-		if (objp != null) {
-			Destroy(objp);
+		GameObject pointObj = uiUtil.FindGameObject(m_header.obj.transform, "Offset/Point_Obj");
+		if (pointObj != null) {
+			Destroy(pointObj);
 		}
 		euiButton.AddTouchEvent(m_header.btn.gameObject,
 			EarthUIButton.Trigger.OnClick, OnTouchReseSelectMaterial);
@@ -865,7 +865,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 				uiUtil.SetDepthMin(m_skill[i].obj, 250);
 				uiUtil.SetActive(m_nguiSkill, false);
 			} else {
-				m_skill[i].obj = Instantiate(m_nguiSkill.gameObject) as GameObject;
+				m_skill[i].obj = Instantiate(m_nguiSkill.gameObject);
 				uiUtil.SetParent(m_skill[i].obj.transform, m_iconAf.m_detail.collider.transform);
 			}
 			m_skill[i].obj.name = "skillEffect" + i;
@@ -895,16 +895,16 @@ public class euiEquipmentEvolution : euiBaseCommon
 		uiUtil.SetActive(m_hukidashi.obj.transform, "Offset/Comment_Label3", true);
 		uiUtil.InitAnim(m_hukidashi.obj.transform, new string[] {"idle", "idle2"}  );
 
-		((UILabel)m_hukidashi.label).gradientBottom = Color.red;
-		((UILabel)m_hukidashi.label).effectColor = new Color(0.3137255f, 0f, 0f);
+		m_hukidashi.label.gradientBottom = Color.red;
+		m_hukidashi.label.effectColor = new Color(0.3137255f, 0f, 0f);
 
-		GameObject obj3 = uiUtil.FindGameObject(m_hukidashi.obj.transform, "Offset/Success_Img");
-		if (obj3 != null) {
-			Destroy(obj3);
+		GameObject successImg = uiUtil.FindGameObject(m_hukidashi.obj.transform, "Offset/Success_Img");
+		if (successImg != null) {
+			Destroy(successImg);
 		}
-		GameObject obj4 = uiUtil.FindGameObject(m_hukidashi.obj.transform, "Offset/Comment_Label");
-		if (obj4 != null) {
-			Destroy(obj4);
+		GameObject commentLabel = uiUtil.FindGameObject(m_hukidashi.obj.transform, "Offset/Comment_Label");
+		if (commentLabel != null) {
+			Destroy(commentLabel);
 		}
 	}
 
@@ -940,7 +940,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 		// deactivating it, so the next show makes a fresh one.
 		if (active) {
 			if (m_selectCopy == null) {
-				m_selectCopy = Instantiate(m_nguiSelect.gameObject) as GameObject;
+				m_selectCopy = Instantiate(m_nguiSelect.gameObject);
 			}
 			uiUtil.SetActive(m_selectCopy, true);
 		} else if (m_selectCopy != null) {
@@ -1570,19 +1570,19 @@ public class euiEquipmentEvolution : euiBaseCommon
 	/// other character gives 0. Example: an id ending in 'C' gives 3.
 	/// </summary>
 	public int GetEvolveNum(infoEquipmentUnique info) {
-		int num = 0;
-		int rarity = info.id.Length;
-		char rare = info.id[rarity-1];
-		if (rare >= 'A' && rare <= 'Z') {
-			num = 1;
+		int evolveNum = 0;
+		int idLength = info.id.Length;
+		char stageChar = info.id[idLength-1];
+		if (stageChar >= 'A' && stageChar <= 'Z') {
+			evolveNum = 1;
 			for (int i=0; i<26; i++) {
-				if (rare == ('A' + i)) {
-					num += i;
+				if (stageChar == ('A' + i)) {
+					evolveNum += i;
 					break;
 				}
 			}
 		}
-		return num;
+		return evolveNum;
 	}
 
 	////////////////////////////////////////////////
@@ -1739,7 +1739,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 			return 0;
 		}
 
-		int num = 0;
+		int count = 0;
 
 		// 素材となる何か
 		List<infoEquipmentUnique> listM = null;
@@ -1752,9 +1752,9 @@ public class euiEquipmentEvolution : euiBaseCommon
 			if (info.mCommon.mEquipment.id != Earth.Item.GetItemId(infoE.mCommon.mEquipment.id)) {
 				continue;
 			}
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 	private void DispIconEvolve() {
 
@@ -1921,10 +1921,10 @@ public class euiEquipmentEvolution : euiBaseCommon
 
 		DispOffIconMaterial();
 
-		int num = -1;
+		int slotIndex = -1;
 		// The slot index comes from the icon name set in LoadAll. Parsing fails to 0.
-		Int32.TryParse(((UnityEngine.Object)icon).name, out num);
-		nowSelect = num;
+		Int32.TryParse(icon.name, out slotIndex);
+		nowSelect = slotIndex;
 
 		StartChangeStep(2);
 	}
@@ -2971,7 +2971,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 				}
 			} else {
 				if (m_infoEquip.skillOrbIds[i] > 0) {
-					infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb((string)null, m_infoEquip.skillOrbCategorys[i], m_infoEquip.skillOrbIds[i]);
+					infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(null, m_infoEquip.skillOrbCategorys[i], m_infoEquip.skillOrbIds[i]);
 					uiUtil.SetLabelMsg(m_skill[i].labelName, info.skillId);
 					m_skill[i].labelName.enabled = true;
 				} else {
@@ -3090,7 +3090,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 		// 後
 		int levelAf = 0;
 		if (m_infoEquipAf.skillOrbIds[i] > 0) {
-			infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb((string)null, m_infoEquipAf.skillOrbCategorys[i], m_infoEquipAf.skillOrbIds[i]);
+			infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(null, m_infoEquipAf.skillOrbCategorys[i], m_infoEquipAf.skillOrbIds[i]);
 			if (info != null) {
 				levelAf = info.level;
 			}
@@ -3114,7 +3114,7 @@ public class euiEquipmentEvolution : euiBaseCommon
 		if (infoEquip.skillOrbCategorys[slotNum] == eSKILL_CATEGORY.NONE || infoEquip.skillOrbCategorys[slotNum] == eSKILL_CATEGORY.TRIGGER) {
 			return null;
 		}
-		infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb((string)null, infoEquip.skillOrbCategorys[slotNum], infoEquip.skillOrbIds[slotNum]);
+		infoSkillOrb info = SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(null, infoEquip.skillOrbCategorys[slotNum], infoEquip.skillOrbIds[slotNum]);
 		if (info == null) {
 			return null;
 		}
