@@ -349,9 +349,9 @@ public class euiRankUp : euiScene
 		if(m_euiList.list_rewardNum.Count==m_euiList.list_reward.Count)
 		{
 			euiScatterEffect scatter = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiScatterEffect>();
-			int num = m_euiList.list_reward.Count;
+			int rewardCount = m_euiList.list_reward.Count;
 			int iconBegin = m_euiList.GetItemIconBeginIdx();
-			for(int i = 0;i<num;i++)
+			for(int i = 0;i<rewardCount;i++)
 			{
 				if(scatter!=null){
 
