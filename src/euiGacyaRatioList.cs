@@ -118,9 +118,9 @@ public class euiGacyaRatioList : euiScene
 		m_mysteryList = SessionUtil.JsonToMysteryGetItemList (data);
 		// The tier lists are filled here and never cleared, so this callback must run only once
 		// per scene.
-		for (int num = 1; num <= 5; num ++) {
-			m_itemList.Add (num, new List<string> ());
-			m_medamaList.Add (num, new List<string> ());
+		for (int tier = 1; tier <= 5; tier ++) {
+			m_itemList.Add (tier, new List<string> ());
+			m_medamaList.Add (tier, new List<string> ());
 		}
 		foreach (string item in m_mysteryList.itemList) {
 			string itemID = Earth.Item.GetItemId (item);
@@ -165,21 +165,21 @@ public class euiGacyaRatioList : euiScene
 		m_transform.localScale = Vector3.one * euiLayoutBase.screenScale;
 		m_transform.localPosition = Vector3.zero;
 		GetObjectParts ();
-		EarthUILabel earthUILabel = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Title1/Label");
-		uiUtil.SetLabelMsg (earthUILabel, "SYS_GACHA_RATIO_01");
-		GameObject gameObject = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Button_Back");
-		euiButton.AddTouchEventOnce (gameObject, new EarthUIButton.TouchAction (OnTouchBack));
-		euiButton.SetBackButton (gameObject);
+		EarthUILabel titleLabel = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Title1/Label");
+		uiUtil.SetLabelMsg (titleLabel, "SYS_GACHA_RATIO_01");
+		GameObject backButton = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Button_Back");
+		euiButton.AddTouchEventOnce (backButton, new EarthUIButton.TouchAction (OnTouchBack));
+		euiButton.SetBackButton (backButton);
 		// The collider covers the window area so touches there are caught by the window.
 		BoxCollider boxCollider = m_nguiWin.gameObject.AddComponent<BoxCollider> ();
 		boxCollider.size = new Vector3 (490f, 610f);
 		boxCollider.center = new Vector3 (0f, -310f);
 		m_nguiWin.transform.localPosition = new Vector3 (0f, 350f);
-		gameObject.transform.localPosition = new Vector3 (-160f, -475f);
-		EarthUISprite earthUISprite = euiLayoutBase.FindComponent<EarthUISprite> (m_nguiWin.transform, "Offset/Window_Offset/Inside_Win");
-		((UIWidget)earthUISprite).SetDimensions (852, 1040);
-		EarthUISprite earthUISprite2 = euiLayoutBase.FindComponent<EarthUISprite> (m_nguiWin.transform, "Offset/Window_Offset/Window");
-		((UIWidget)earthUISprite2).SetDimensions (880, 1180);
+		backButton.transform.localPosition = new Vector3 (-160f, -475f);
+		EarthUISprite insideWin = euiLayoutBase.FindComponent<EarthUISprite> (m_nguiWin.transform, "Offset/Window_Offset/Inside_Win");
+		insideWin.SetDimensions (852, 1040);
+		EarthUISprite window = euiLayoutBase.FindComponent<EarthUISprite> (m_nguiWin.transform, "Offset/Window_Offset/Window");
+		window.SetDimensions (880, 1180);
 		CreatList ();
 		InitPercent ();
 		InitItemList ();
@@ -193,36 +193,36 @@ public class euiGacyaRatioList : euiScene
 		m_subTitle.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Title2");
 		m_subTitle.label = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Title2/Label");
 		m_subTitle.label.transform.localPosition = new Vector3 (5f, 7f);
-		PERCENT pERCENT = new PERCENT ();
-		pERCENT.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line1");
-		pERCENT.star.Add (euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line1/Icon"));
-		pERCENT.label = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Line1/Label");
-		m_percent.Add (pERCENT);
-		STAR sTAR = new STAR ();
-		sTAR.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line2");
-		sTAR.icon = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line2/Icon");
-		m_star.Add (sTAR);
-		ITEM iTEM = new ITEM ();
-		iTEM.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line3");
-		iTEM.label = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Line3/Label");
-		m_item.Add (iTEM);
+		PERCENT percentRow = new PERCENT ();
+		percentRow.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line1");
+		percentRow.star.Add (euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line1/Icon"));
+		percentRow.label = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Line1/Label");
+		m_percent.Add (percentRow);
+		STAR starRow = new STAR ();
+		starRow.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line2");
+		starRow.icon = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line2/Icon");
+		m_star.Add (starRow);
+		ITEM itemRow = new ITEM ();
+		itemRow.offset = euiLayoutBase.FindGameObject (m_nguiWin.transform, "Offset/Line3");
+		itemRow.label = euiLayoutBase.FindComponent<EarthUILabel> (m_nguiWin.transform, "Offset/Line3/Label");
+		m_item.Add (itemRow);
 	}
 
 	void CreatList ()
 	{
-		nguiListInfo nguiListInfo = new nguiListInfo ();
-		nguiListInfo.clipRange = new Vector4 (0f, -170f, 420f, 510f);
-		nguiListInfo.xNum = 1;
-		nguiListInfo.softness = new Vector2 (0f, 8f);
-		nguiListInfo.movement = eNguiListMovement.Vertical;
-		nguiListInfo.addPos = eNguiListAddPos.BottomRight;
-		nguiListInfo.padding = Vector2.zero;
-		nguiListInfo.pivot = UIWidget.Pivot.Top;
-		nguiListInfo.sortByIndex = true;
-		nguiListInfo.fitItem = false;
-		nguiListInfo.scrollBar = true;
-		nguiListInfo.scrollBarScale = 1f;
-		m_list = Earth.ListUI.Create<euiItemListPanel> ("GatyaList", m_nguiWin.transform.Find ("Offset"), nguiListInfo);
+		nguiListInfo listInfo = new nguiListInfo ();
+		listInfo.clipRange = new Vector4 (0f, -170f, 420f, 510f);
+		listInfo.xNum = 1;
+		listInfo.softness = new Vector2 (0f, 8f);
+		listInfo.movement = eNguiListMovement.Vertical;
+		listInfo.addPos = eNguiListAddPos.BottomRight;
+		listInfo.padding = Vector2.zero;
+		listInfo.pivot = UIWidget.Pivot.Top;
+		listInfo.sortByIndex = true;
+		listInfo.fitItem = false;
+		listInfo.scrollBar = true;
+		listInfo.scrollBarScale = 1f;
+		m_list = Earth.ListUI.Create<euiItemListPanel> ("GatyaList", m_nguiWin.transform.Find ("Offset"), listInfo);
 		m_list.colliderDepth = 1;
 		// The list renders above the scene's own queue so its rows draw over the window art.
 		m_list.renderQueue = renderQueue + 50;
@@ -231,164 +231,164 @@ public class euiGacyaRatioList : euiScene
 
 	void InitPercent ()
 	{
-		float num = 0f;
+		float totalPoint = 0f;
 		foreach (commMysteryRareList rare in m_mysteryList.rareList) {
-			num += rare.point;
+			totalPoint += rare.point;
 		}
 		uiUtil.SetLabelMsg (m_subTitle.label, "SYS_GACHA_RATIO_02");
 		m_list.Add (m_subTitle.offset, new Bounds (new Vector3 (10f, 20f), new Vector3 (400f, 100f)), 0);
 		Bounds bounds = new Bounds (new Vector3 (0f, 0f), new Vector3 (400f, 30f));
-		for (int num2 = 1; num2 <= 5; num2 ++) {
-			PERCENT pERCENT = null;
-			if (num2 == 1) {
-				pERCENT = m_percent [0];
+		for (int tier = 1; tier <= 5; tier ++) {
+			PERCENT percentRow = null;
+			if (tier == 1) {
+				percentRow = m_percent [0];
 			} else {
-				pERCENT = new PERCENT ();
-				pERCENT.offset = (UnityEngine.Object.Instantiate (m_percent [0].offset) as GameObject);
-				pERCENT.label = euiLayoutBase.FindComponent<EarthUILabel> (pERCENT.offset.transform, "Label");
-				pERCENT.star.Add (euiLayoutBase.FindGameObject (pERCENT.offset.transform, "Icon"));
-				m_percent.Add (pERCENT);
+				percentRow = new PERCENT ();
+				percentRow.offset = UnityEngine.Object.Instantiate (m_percent [0].offset);
+				percentRow.label = euiLayoutBase.FindComponent<EarthUILabel> (percentRow.offset.transform, "Label");
+				percentRow.star.Add (euiLayoutBase.FindGameObject (percentRow.offset.transform, "Icon"));
+				m_percent.Add (percentRow);
 			}
 			// Row n shows n stars. Missing icons are cloned from the first one, and each star sits
 			// 30 units further left, so three stars land at -30, -60 and -90.
-			for (int num3 = 0; num3 < num2; num3 ++) {
-				GameObject gameObject = null;
-				if (num3 < pERCENT.star.Count) {
-					gameObject = pERCENT.star [num3];
+			for (int starIndex = 0; starIndex < tier; starIndex ++) {
+				GameObject starIcon = null;
+				if (starIndex < percentRow.star.Count) {
+					starIcon = percentRow.star [starIndex];
 				} else {
-					gameObject = (UnityEngine.Object.Instantiate (pERCENT.star [0]) as GameObject);
-					gameObject.name = "Icon" + num3 + 1;
-					uiUtil.SetParent (gameObject.transform, pERCENT.offset.transform);
-					pERCENT.star.Add (gameObject);
+					starIcon = UnityEngine.Object.Instantiate (percentRow.star [0]);
+					starIcon.name = "Icon" + starIndex + 1;
+					uiUtil.SetParent (starIcon.transform, percentRow.offset.transform);
+					percentRow.star.Add (starIcon);
 				}
-				gameObject.transform.localPosition = new Vector3 (-30f - 30f * (float)num3, -10f);
+				starIcon.transform.localPosition = new Vector3 (-30f - 30f * (float)starIndex, -10f);
 			}
 			// Each tier's share is its point over the sum of all tier points; rare points of 5, 15
 			// and 80 give 5.0%, 15.0% and 80.0% with "P1". If every point is zero the division
 			// yields NaN rather than throwing, and the label is white because NaN <= 0 is false.
-			float num4 = m_mysteryList.rareList [num2 - 1].point / num;
-			if (num4 <= 0f) {
-				pERCENT.label.color = new Color (0.3137255f, 0.3137255f, 0.3137255f);
+			float ratio = m_mysteryList.rareList [tier - 1].point / totalPoint;
+			if (ratio <= 0f) {
+				percentRow.label.color = new Color (0.3137255f, 0.3137255f, 0.3137255f);
 			} else {
-				pERCENT.label.color = Color.white;
+				percentRow.label.color = Color.white;
 			}
-			euiLayoutBase.SetLabelMsg (pERCENT.label, num4.ToString ("P1"));
+			euiLayoutBase.SetLabelMsg (percentRow.label, ratio.ToString ("P1"));
 		}
 		// Rows are built from one star up to five stars but added in reverse, so the five-star
 		// tier comes first in the list.
-		for (int num5 = m_percent.Count - 1; num5 >= 0; num5 --) {
-			m_list.Add (m_percent [num5].offset, bounds, 0);
+		for (int row = m_percent.Count - 1; row >= 0; row --) {
+			m_list.Add (m_percent [row].offset, bounds, 0);
 		}
 	}
 
 	void InitItemList ()
 	{
-		SUBTITLE sUBTITLE = new SUBTITLE ();
-		sUBTITLE.offset = (UnityEngine.Object.Instantiate (m_subTitle.offset) as GameObject);
-		sUBTITLE.label = euiLayoutBase.FindComponent<EarthUILabel> (sUBTITLE.offset.transform, "Label");
-		uiUtil.SetLabelMsg (sUBTITLE.label, "SYS_GACHA_RATIO_03");
-		m_list.Add (sUBTITLE.offset, new Bounds (new Vector3 (10f, 20f), new Vector3 (400f, 100f)), 0);
-		bool flag = false;
-		for (int num = 0; num < 5; num ++) {
+		SUBTITLE itemSubTitle = new SUBTITLE ();
+		itemSubTitle.offset = UnityEngine.Object.Instantiate (m_subTitle.offset);
+		itemSubTitle.label = euiLayoutBase.FindComponent<EarthUILabel> (itemSubTitle.offset.transform, "Label");
+		uiUtil.SetLabelMsg (itemSubTitle.label, "SYS_GACHA_RATIO_03");
+		m_list.Add (itemSubTitle.offset, new Bounds (new Vector3 (10f, 20f), new Vector3 (400f, 100f)), 0);
+		bool prefabRowUsed = false;
+		for (int step = 0; step < 5; step ++) {
 			Bounds bounds = new Bounds (new Vector3 (0f, 10f), new Vector3 (400f, 40f));
-			if (num == 0) {
+			if (step == 0) {
 				m_list.Add (m_star [0].offset, bounds, 0);
 			} else {
-				STAR sTAR = new STAR ();
-				sTAR.offset = (UnityEngine.Object.Instantiate (m_star [0].offset) as GameObject);
-				sTAR.icon = euiLayoutBase.FindGameObject (sTAR.offset.transform, "Icon");
-				m_star.Add (sTAR);
-				m_list.Add (sTAR.offset, bounds, 0);
+				STAR starRow = new STAR ();
+				starRow.offset = UnityEngine.Object.Instantiate (m_star [0].offset);
+				starRow.icon = euiLayoutBase.FindGameObject (starRow.offset.transform, "Icon");
+				m_star.Add (starRow);
+				m_list.Add (starRow.offset, bounds, 0);
 			}
-			Bounds bounds2 = new Bounds (new Vector3 (0f, -5f), new Vector3 (400f, 50f));
+			Bounds itemBounds = new Bounds (new Vector3 (0f, -5f), new Vector3 (400f, 50f));
 			// The list runs from the top tier down, so loop step 0 is tier 5 in the dictionaries
 			// and rareList[4]. rareList must hold at least five entries, in tier order from 1 to
 			// 5.
-			if (m_mysteryList.rareList [4 - num].point != 0) {
-				for (int num2 = 0; num2 < m_medamaList [5 - num].Count; num2 ++) {
-					ITEM iTEM = null;
+			if (m_mysteryList.rareList [4 - step].point != 0) {
+				for (int medamaIndex = 0; medamaIndex < m_medamaList [5 - step].Count; medamaIndex ++) {
+					ITEM itemRow = null;
 					// The row from the prefab is used once, by whichever row comes first in the
 					// whole list. Every later row is a clone of it, so this flag is shared by all
 					// three row kinds.
-					if (!flag) {
-						iTEM = m_item [0];
-						flag = true;
+					if (!prefabRowUsed) {
+						itemRow = m_item [0];
+						prefabRowUsed = true;
 					} else {
-						iTEM = new ITEM ();
-						iTEM.offset = (UnityEngine.Object.Instantiate (m_item [0].offset) as GameObject);
-						iTEM.label = euiLayoutBase.FindComponent<EarthUILabel> (iTEM.offset.transform, "Label");
-						m_item.Add (iTEM);
+						itemRow = new ITEM ();
+						itemRow.offset = UnityEngine.Object.Instantiate (m_item [0].offset);
+						itemRow.label = euiLayoutBase.FindComponent<EarthUILabel> (itemRow.offset.transform, "Label");
+						m_item.Add (itemRow);
 					}
-					uiUtil.SetLabelMsg (iTEM.label, m_medamaList [5 - num] [num2]);
-					m_list.Add (iTEM.offset, bounds2, 0);
-					iTEM.label.color = Color.yellow;
-					iTEM.label.pivot = UIWidget.Pivot.Center;
+					uiUtil.SetLabelMsg (itemRow.label, m_medamaList [5 - step] [medamaIndex]);
+					m_list.Add (itemRow.offset, itemBounds, 0);
+					itemRow.label.color = Color.yellow;
+					itemRow.label.pivot = UIWidget.Pivot.Center;
 				}
-				for (int num3 = 0; num3 < m_itemList [5 - num].Count; num3 ++) {
-					ITEM iTEM2 = null;
-					if (!flag) {
-						iTEM2 = m_item [0];
-						flag = true;
+				for (int itemIndex = 0; itemIndex < m_itemList [5 - step].Count; itemIndex ++) {
+					ITEM itemRow = null;
+					if (!prefabRowUsed) {
+						itemRow = m_item [0];
+						prefabRowUsed = true;
 					} else {
-						iTEM2 = new ITEM ();
-						iTEM2.offset = (UnityEngine.Object.Instantiate (m_item [0].offset) as GameObject);
-						iTEM2.label = euiLayoutBase.FindComponent<EarthUILabel> (iTEM2.offset.transform, "Label");
-						m_item.Add (iTEM2);
+						itemRow = new ITEM ();
+						itemRow.offset = UnityEngine.Object.Instantiate (m_item [0].offset);
+						itemRow.label = euiLayoutBase.FindComponent<EarthUILabel> (itemRow.offset.transform, "Label");
+						m_item.Add (itemRow);
 					}
-					uiUtil.SetLabelMsg (iTEM2.label, m_itemList [5 - num] [num3]);
-					m_list.Add (iTEM2.offset, bounds2, 0);
-					iTEM2.label.color = Color.white;
-					iTEM2.label.pivot = UIWidget.Pivot.Center;
+					uiUtil.SetLabelMsg (itemRow.label, m_itemList [5 - step] [itemIndex]);
+					m_list.Add (itemRow.offset, itemBounds, 0);
+					itemRow.label.color = Color.white;
+					itemRow.label.pivot = UIWidget.Pivot.Center;
 				}
 			}
 			// A placeholder row is shown when the tier has no prizes or its point is zero or
 			// below. With a zero point the prize rows above are skipped, so only this row appears.
-			if ((m_medamaList [5 - num].Count == 0 && m_itemList [5 - num].Count == 0) || m_mysteryList.rareList [4 - num].point <= 0) {
-				ITEM iTEM3 = null;
-				if (!flag) {
-					iTEM3 = m_item [0];
-					flag = true;
+			if ((m_medamaList [5 - step].Count == 0 && m_itemList [5 - step].Count == 0) || m_mysteryList.rareList [4 - step].point <= 0) {
+				ITEM itemRow = null;
+				if (!prefabRowUsed) {
+					itemRow = m_item [0];
+					prefabRowUsed = true;
 				} else {
-					iTEM3 = new ITEM ();
-					iTEM3.offset = (UnityEngine.Object.Instantiate (m_item [0].offset) as GameObject);
-					iTEM3.label = euiLayoutBase.FindComponent<EarthUILabel> (iTEM3.offset.transform, "Label");
-					m_item.Add (iTEM3);
+					itemRow = new ITEM ();
+					itemRow.offset = UnityEngine.Object.Instantiate (m_item [0].offset);
+					itemRow.label = euiLayoutBase.FindComponent<EarthUILabel> (itemRow.offset.transform, "Label");
+					m_item.Add (itemRow);
 				}
-				uiUtil.SetLabelMsg (iTEM3.label, "SYS_GACHA_RATIO_04");
-				iTEM3.label.pivot = UIWidget.Pivot.Center;
-				iTEM3.label.color = new Color (0.43137255f, 0.43137255f, 0.43137255f);
-				m_list.Add (iTEM3.offset, bounds2, 0);
+				uiUtil.SetLabelMsg (itemRow.label, "SYS_GACHA_RATIO_04");
+				itemRow.label.pivot = UIWidget.Pivot.Center;
+				itemRow.label.color = new Color (0.43137255f, 0.43137255f, 0.43137255f);
+				m_list.Add (itemRow.offset, itemBounds, 0);
 			}
 		}
-		for (int num4 = 0; num4 < 5; num4 ++) {
-			for (int num5 = 5; num5 > num4; num5 --) {
-				GameObject gameObject = null;
-				if (num5 == 5) {
-					gameObject = m_star [num4].icon;
+		for (int row = 0; row < 5; row ++) {
+			for (int starSlot = 5; starSlot > row; starSlot --) {
+				GameObject starIcon = null;
+				if (starSlot == 5) {
+					starIcon = m_star [row].icon;
 				} else {
-					gameObject = (UnityEngine.Object.Instantiate (m_star [num4].icon) as GameObject);
-					uiUtil.SetParent (gameObject.transform, m_star [num4].offset.transform);
+					starIcon = UnityEngine.Object.Instantiate (m_star [row].icon);
+					uiUtil.SetParent (starIcon.transform, m_star [row].offset.transform);
 				}
-				// Row num4 shows 5 - num4 stars. The 15 * (4 - num4) term moves shorter rows right
+				// Each row shows 5 - row stars. The 15 * (4 - row) term moves shorter rows right
 				// so the stars stay centred; row 0 spans from 60 to -60.
-				gameObject.transform.localPosition = new Vector3 ((float)(-30 * (5 - num5)) + (float)(15 * (4 - num4)), 0f);
-				EarthUISprite component = euiLayoutBase.FindComponent<EarthUISprite> (gameObject.transform, null);
+				starIcon.transform.localPosition = new Vector3 ((float)(-30 * (5 - starSlot)) + (float)(15 * (4 - row)), 0f);
+				EarthUISprite starSprite = euiLayoutBase.FindComponent<EarthUISprite> (starIcon.transform, null);
 				// This rule must match the placeholder rule in the first loop, so a tier that
 				// shows "no prizes" also gets grey stars in both the item list and the odds list.
-				if ((m_medamaList [5 - num4].Count == 0 && m_itemList [5 - num4].Count == 0) || m_mysteryList.rareList [4 - num4].point <= 0) {
-					component.color = new Color (0.47058824f, 0.47058824f, 0.47058824f);
+				if ((m_medamaList [5 - row].Count == 0 && m_itemList [5 - row].Count == 0) || m_mysteryList.rareList [4 - row].point <= 0) {
+					starSprite.color = new Color (0.47058824f, 0.47058824f, 0.47058824f);
 				} else {
-					component.color = Color.white;
+					starSprite.color = Color.white;
 				}
 			}
-			// m_percent was filled from one star to five, so entry 4 - num4 holds the same tier as
-			// m_star[num4].
-			foreach (GameObject current in m_percent[4 - num4].star) {
-				EarthUISprite component2 = euiLayoutBase.FindComponent<EarthUISprite> (current.transform, null);
-				if ((m_medamaList [5 - num4].Count == 0 && m_itemList [5 - num4].Count == 0) || m_mysteryList.rareList [4 - num4].point <= 0) {
-					component2.color = new Color (0.47058824f, 0.47058824f, 0.47058824f);
+			// m_percent was filled from one star to five, so entry 4 - row holds the same tier as
+			// m_star[row].
+			foreach (GameObject starIcon in m_percent[4 - row].star) {
+				EarthUISprite starSprite = euiLayoutBase.FindComponent<EarthUISprite> (starIcon.transform, null);
+				if ((m_medamaList [5 - row].Count == 0 && m_itemList [5 - row].Count == 0) || m_mysteryList.rareList [4 - row].point <= 0) {
+					starSprite.color = new Color (0.47058824f, 0.47058824f, 0.47058824f);
 				} else {
-					component2.color = Color.white;
+					starSprite.color = Color.white;
 				}
 			}
 		}
