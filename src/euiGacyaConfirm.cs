@@ -625,7 +625,7 @@ public class euiGacyaConfirm : euiScene
 					if( GacyaId == Earth.GacyaSession.TutorialGacyaID )
 					{
 						// チュチュガチャを開封フラグを更新
-						SingletonMonoBehaviour<dbUser>.instance.userFlags.Set( 1, true );
+						SingletonMonoBehaviour<dbUser>.instance.userFlags.Set( eFLAGID.TUTORIAL_GACYA, true );
 					}
 				}
 				else
