@@ -167,7 +167,7 @@ public class euiGemShopList : euiScene {
 	/// </summary>
 	private void AddProduct() {
 		euiGemShop.PANEL p = new euiGemShop.PANEL();
-		p.offset = Instantiate( m_product.offset ) as GameObject;
+		p.offset = Instantiate( m_product.offset );
 		uiUtil.SetParent(p.offset.transform, m_product.offset.transform.parent );
 
 		Transform parent = p.offset.transform;
