@@ -251,17 +251,17 @@ public class euiItemSell : euiBaseCommon
 	protected override void PreLoad()
 	{
 		this.ChangePreloadPriority();
-		string[] aB_LIST = this.AB_LIST;
-		for (int i = 0; i < aB_LIST.Length; i++)
+		string[] bundleList = this.AB_LIST;
+		for (int i = 0; i < bundleList.Length; i++)
 		{
-			string bundleName = aB_LIST[i];
+			string bundleName = bundleList[i];
 			Resources.EntryLoadObject(bundleName, 40);
 		}
-		string[] aB_SPRITE_LIST = this.AB_SPRITE_LIST;
-		for (int j = 0; j < aB_SPRITE_LIST.Length; j++)
+		string[] spriteList = this.AB_SPRITE_LIST;
+		for (int j = 0; j < spriteList.Length; j++)
 		{
-			string bundleName2 = aB_SPRITE_LIST[j];
-			Resources.EntryLoadSprite(bundleName2, 40);
+			string spriteName = spriteList[j];
+			Resources.EntryLoadSprite(spriteName, 40);
 		}
 		// The indices 0 to 6 follow the STATE enum (SELECT, CONFIRM, RESULT, WARNING, SELECT_NUM,
 		// WARNING2, WARNING3), because Refresh_UI indexes this array with the state value.
@@ -280,17 +280,17 @@ public class euiItemSell : euiBaseCommon
 		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
 		this.m_popupUI = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiItemSellPopup>(-1);
 		this.m_popupUI.m_Type = this.m_Type;
-		string[] aB_LIST = this.AB_LIST;
-		for (int i = 0; i < aB_LIST.Length; i++)
+		string[] bundleList = this.AB_LIST;
+		for (int i = 0; i < bundleList.Length; i++)
 		{
-			string bundleName = aB_LIST[i];
+			string bundleName = bundleList[i];
 			base.StartCoroutine(base.EntryObject(new euiBaseCommon.BaseObject(), bundleName, false));
 		}
-		string[] aB_SPRITE_LIST = this.AB_SPRITE_LIST;
-		for (int j = 0; j < aB_SPRITE_LIST.Length; j++)
+		string[] spriteList = this.AB_SPRITE_LIST;
+		for (int j = 0; j < spriteList.Length; j++)
 		{
-			string name = aB_SPRITE_LIST[j];
-			Instances.EntryLoadSprite(name, 10);
+			string spriteName = spriteList[j];
+			Instances.EntryLoadSprite(spriteName, 10);
 		}
 		if (this.m_listFooter1UI == null)
 		{
@@ -320,9 +320,9 @@ public class euiItemSell : euiBaseCommon
 		}
 		if (this.m_iconListItem != null)
 		{
-			foreach (euiItemIconList current in this.m_iconListItem)
+			foreach (euiItemIconList itemList in this.m_iconListItem)
 			{
-				current.EndScene();
+				itemList.EndScene();
 			}
 			this.m_iconListItem.Clear();
 		}
@@ -353,11 +353,11 @@ public class euiItemSell : euiBaseCommon
 			// The base menu is reopened only after this screen's close animation finishes.
 			this.m_cbUICloseFinish = new euiBaseCommon.cbUICloseFinish(() =>
 				{
-					euiBaseMenu euiBaseMenu = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiBaseMenu>(-1);
-					if (euiBaseMenu != null)
+					euiBaseMenu baseMenu = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiBaseMenu>(-1);
+					if (baseMenu != null)
 					{
-						euiBaseMenu.SetAnim(false);
-						euiBaseMenu.UIOpenStart(false);
+						baseMenu.SetAnim(false);
+						baseMenu.UIOpenStart(false);
 					}
 				});
 			this.isEndScene = false;
@@ -368,25 +368,24 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		euiItemSellPopup euiItemSellPopup = this.m_popupUI;
-		if (euiItemSellPopup != null && !euiItemSellPopup.Updating)
+		euiItemSellPopup popup = this.m_popupUI;
+		if (popup != null && !popup.Updating)
 		{
-			euiItemSellPopup popupTarget = euiItemSellPopup;
-			int type;
+			int layoutType;
 			// WARNING2 and WARNING3 use popup layout type 1; every other popup uses type 0.
 			if (this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2 || this.m_state == euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3)
 			{
-				type = 1;
+				layoutType = 1;
 			}
 			else
 			{
-				type = 0;
+				layoutType = 0;
 			}
-			popupTarget.m_type = type;
-			euiItemSellPopup.m_cbBack = new EarthUIButton.TouchAction(this.OnTouchBack);
-			euiItemSellPopup.m_cbSetupPrefab = new euiItemSellPopup.SetupPrefab(this.SetupPopupUI);
-			euiItemSellPopup.FadeValue = 0.9f;
-			euiItemSellPopup.UIOpenStart(this.IsLastStatePopup());
+			popup.m_type = layoutType;
+			popup.m_cbBack = new EarthUIButton.TouchAction(this.OnTouchBack);
+			popup.m_cbSetupPrefab = new euiItemSellPopup.SetupPrefab(this.SetupPopupUI);
+			popup.FadeValue = 0.9f;
+			popup.UIOpenStart(this.IsLastStatePopup());
 		}
 	}
 
@@ -476,8 +475,7 @@ public class euiItemSell : euiBaseCommon
 			return;
 		}
 		base.CacheTransform(base_obj.m_go, this.m_cacheTransformList);
-		string name = base_obj.m_go.name;
-		switch (name)
+		switch (base_obj.m_go.name)
 		{
 		case "Alchemy_UI":
 			this.SetupObjectProc_UI(base_obj);
@@ -497,43 +495,43 @@ public class euiItemSell : euiBaseCommon
 
 	private void Refresh_UI()
 	{
-		Dictionary<euiItemSell.TYPE, string> dictionary = new Dictionary<euiItemSell.TYPE, string>();
-		dictionary[euiItemSell.TYPE.WEAPON] = "SYS_SELL_INFO_W";
-		dictionary[euiItemSell.TYPE.PROTECTOR] = "SYS_SELL_INFO_P";
-		dictionary[euiItemSell.TYPE.SKILL] = "SYS_SELL_INFO_S";
-		dictionary[euiItemSell.TYPE.ITEM] = "SYS_SELL_INFO_I";
-		string text = null;
+		Dictionary<euiItemSell.TYPE, string> infoKeys = new Dictionary<euiItemSell.TYPE, string>();
+		infoKeys[euiItemSell.TYPE.WEAPON] = "SYS_SELL_INFO_W";
+		infoKeys[euiItemSell.TYPE.PROTECTOR] = "SYS_SELL_INFO_P";
+		infoKeys[euiItemSell.TYPE.SKILL] = "SYS_SELL_INFO_S";
+		infoKeys[euiItemSell.TYPE.ITEM] = "SYS_SELL_INFO_I";
+		string infoKey = null;
 		if (this.m_state == euiItemSell.STATE.ITEM_SELL_SELECT)
 		{
-			text = dictionary[this.m_Type];
+			infoKey = infoKeys[this.m_Type];
 		}
 		else
 		{
-			text = null;
+			infoKey = null;
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(infoKey))
 		{
-			this.SetMsg("titleText", text);
+			this.SetMsg("titleText", infoKey);
 		}
-		euiItemSell.STATE state = euiItemSell.STATE.ITEM_SELL_SELECT;
-		euiItemSell.STATE state2 = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
+		euiItemSell.STATE firstState = euiItemSell.STATE.ITEM_SELL_SELECT;
+		euiItemSell.STATE endState = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
 		if (this.m_state >= euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM)
 		{
-			state = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
-			state2 = euiItemSell.STATE.MAX;
+			firstState = euiItemSell.STATE.ITEM_SELL_POPUP_CONFIRM;
+			endState = euiItemSell.STATE.MAX;
 		}
 		// The loop casts each STATE to an index into setDispCBList, so the order of the STATE enum
 		// and the order of the callbacks registered in PreLoad must stay the same. The select page
 		// covers only state 0; the popup group covers CONFIRM up to MAX, not including MAX.
-		for (euiItemSell.STATE state3 = state; state3 < state2; state3++)
+		for (euiItemSell.STATE dispState = firstState; dispState < endState; dispState++)
 		{
-			if (this.setDispCBList[(int)state3] != null)
+			if (this.setDispCBList[(int)dispState] != null)
 			{
-				bool flag = this.m_state == state3;
+				bool isCurrent = this.m_state == dispState;
 				// Each state's display callback is called with true only for the current state and
 				// false for the others, so exactly one page or popup of the active group stays
 				// visible.
-				this.setDispCBList[(int)state3](flag);
+				this.setDispCBList[(int)dispState](isCurrent);
 			}
 		}
 	}
@@ -546,9 +544,9 @@ public class euiItemSell : euiBaseCommon
 
 	private void SetFotterUIPosY(Transform footer_object, int listNo = 1)
 	{
-		Vector3 vector = footer_object.localPosition;
-		vector = euiBaseCommon.GetAligmentPosition(new Vector3(0f, euiBaseCommon.GetTopUIHeight(), 0f), euiBaseCommon.RESOLUTION_ALIGN.BOTTOM);
-		footer_object.localPosition = vector;
+		Vector3 position = footer_object.localPosition;
+		position = euiBaseCommon.GetAligmentPosition(new Vector3(0f, euiBaseCommon.GetTopUIHeight(), 0f), euiBaseCommon.RESOLUTION_ALIGN.BOTTOM);
+		footer_object.localPosition = position;
 	}
 
 	private void SetupObjectProc_ListUI(euiBaseCommon.BaseObject base_obj)
@@ -616,54 +614,54 @@ public class euiItemSell : euiBaseCommon
 
 	public void DispConfirm(bool disp)
 	{
-		Transform transform = this.GetTransform((!this.isItem) ? "popupConfirm1" : "popupConfirm2");
-		if (transform == null)
+		Transform popup = this.GetTransform((!this.isItem) ? "popupConfirm1" : "popupConfirm2");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(disp);
-		transform = this.GetTransform((!this.isItem) ? "popupConfirm2" : "popupConfirm1");
-		if (transform == null)
+		popup.gameObject.SetActive(disp);
+		popup = this.GetTransform((!this.isItem) ? "popupConfirm2" : "popupConfirm1");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(false);
+		popup.gameObject.SetActive(false);
 	}
 
 	public void DispResult(bool disp)
 	{
-		Transform transform = this.GetTransform("popupComplete1");
-		if (transform == null)
+		Transform popup = this.GetTransform("popupComplete1");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(disp);
+		popup.gameObject.SetActive(disp);
 	}
 
 	public void DispWarning(bool disp)
 	{
-		Transform transform = this.GetTransform((!this.isItem) ? "popupWarning1" : "popupWarning2");
-		if (transform == null)
+		Transform popup = this.GetTransform((!this.isItem) ? "popupWarning1" : "popupWarning2");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(disp);
-		transform = this.GetTransform((!this.isItem) ? "popupWarning2" : "popupWarning1");
-		if (transform == null)
+		popup.gameObject.SetActive(disp);
+		popup = this.GetTransform((!this.isItem) ? "popupWarning2" : "popupWarning1");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(false);
+		popup.gameObject.SetActive(false);
 	}
 
 	public void DisSelectNum(bool disp)
 	{
-		Transform transform = this.GetTransform("popupSelectNum");
-		if (transform == null)
+		Transform popup = this.GetTransform("popupSelectNum");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(disp);
+		popup.gameObject.SetActive(disp);
 		if (!disp)
 		{
 			// Closing the quantity popup also hides the item detail panel it opened.
@@ -673,12 +671,12 @@ public class euiItemSell : euiBaseCommon
 
 	public void DispWarning2(bool disp)
 	{
-		Transform transform = this.GetTransform("popupWarningOver");
-		if (transform == null)
+		Transform popup = this.GetTransform("popupWarningOver");
+		if (popup == null)
 		{
 			return;
 		}
-		transform.gameObject.SetActive(disp);
+		popup.gameObject.SetActive(disp);
 	}
 
 	public void DispWarning3(bool disp)
@@ -687,131 +685,131 @@ public class euiItemSell : euiBaseCommon
 
 	private void SetupSelect()
 	{
-		float num = 0f;
-		float num2 = 0f;
-		euiBuildupUtil.eSCENE_MODE eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
+		float listHeight = 0f;
+		float listY = 0f;
+		euiBuildupUtil.eSCENE_MODE sceneMode = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
 		uiUtil.SetParent(this.m_listFooter1UI.gameObject, this.m_offset);
 		if (this.isEquip)
 		{
-			euiEquipIconList euiEquipIconList = this.m_iconListEquip;
-			if (euiEquipIconList == null)
+			euiEquipIconList equipList = this.m_iconListEquip;
+			if (equipList == null)
 			{
 				// The lists are added one hundred above this screen's render queue, so they draw
 				// over its background.
-				euiEquipIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiEquipIconList>(this.renderQueue + 100);
-				this.m_iconListEquip = euiEquipIconList;
-				euiEquipIconList.m_isDark = true;
-				euiEquipIconList.useLabelPoint = true;
-				euiEquipIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+				equipList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiEquipIconList>(this.renderQueue + 100);
+				this.m_iconListEquip = equipList;
+				equipList.m_isDark = true;
+				equipList.useLabelPoint = true;
+				equipList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
 				if (this.isWeapon)
 				{
-					eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
-					euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
-					euiEquipIconList.SetSortScene(eSORTSCENE.WEAPON_SELECT_SELL);
-					euiEquipIconList.m_category = eEQUIPMENT_PART.WEAPON;
-					euiEquipIconList.SetWeaponListRectInfo(530f, num, num2);
-					euiEquipIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
-					euiEquipIconList.StartScene();
-					euiEquipIconList.DispOff();
-					euiEquipIconList.SetUpdateCompleteCB(delegate
+					sceneMode = euiBuildupUtil.eSCENE_MODE.SELL_WEAPON;
+					euiBuildupUtil.SetupListSize(sceneMode, euiBuildupUtil.eLIST_TYPE.NUM, out listHeight, out listY);
+					equipList.SetSortScene(eSORTSCENE.WEAPON_SELECT_SELL);
+					equipList.m_category = eEQUIPMENT_PART.WEAPON;
+					equipList.SetWeaponListRectInfo(530f, listHeight, listY);
+					equipList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
+					equipList.StartScene();
+					equipList.DispOff();
+					equipList.SetUpdateCompleteCB(delegate
 					{
 						this.UpdateListCB();
 					});
-					euiEquipIconList.StartUpdateItemList(null);
+					equipList.StartUpdateItemList(null);
 				}
 				else if (this.isProtector)
 				{
-					eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_PROTECTOR;
-					euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
-					euiEquipIconList.SetSortScene(eSORTSCENE.PROTECTOR_SELECT_SELL);
-					euiEquipIconList.m_category = eEQUIPMENT_PART.PROTECTOR_HEAD;
-					euiEquipIconList.m_isProtectorAll = true;
-					euiEquipIconList.SetProtectorListRectInfo(530f, num, num2);
-					euiEquipIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
-					euiEquipIconList.StartScene();
-					euiEquipIconList.DispOff();
-					euiEquipIconList.SetUpdateCompleteCB(delegate
+					sceneMode = euiBuildupUtil.eSCENE_MODE.SELL_PROTECTOR;
+					euiBuildupUtil.SetupListSize(sceneMode, euiBuildupUtil.eLIST_TYPE.NUM, out listHeight, out listY);
+					equipList.SetSortScene(eSORTSCENE.PROTECTOR_SELECT_SELL);
+					equipList.m_category = eEQUIPMENT_PART.PROTECTOR_HEAD;
+					equipList.m_isProtectorAll = true;
+					equipList.SetProtectorListRectInfo(530f, listHeight, listY);
+					equipList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectEquip));
+					equipList.StartScene();
+					equipList.DispOff();
+					equipList.SetUpdateCompleteCB(delegate
 					{
 						this.UpdateListCB();
 					});
-					euiEquipIconList.StartUpdateItemList(null);
+					equipList.StartUpdateItemList(null);
 				}
 				this.m_listFooter1UI.SetSelectList(this.m_iconListEquip);
 				this.m_listFooter1UI.AddSortList(this.m_iconListEquip);
 				// The window size is only set when the list is first created. Later visits just
 				// reload the contents.
-				euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List.transform);
+				euiBuildupUtil.SetupWinListSize(sceneMode, this.m_go_List.transform);
 			}
 			else
 			{
-				euiEquipIconList.SetUpdateCompleteCB(delegate
+				equipList.SetUpdateCompleteCB(delegate
 				{
 					this.UpdateListCB();
 				});
-				euiEquipIconList.StartUpdateItemList(null);
+				equipList.StartUpdateItemList(null);
 			}
 		}
 		else if (this.isSkill)
 		{
-			eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_SKILL;
-			euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
-			euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List.transform);
-			euiSkillIconList euiSkillIconList = this.m_iconListSkill;
-			if (euiSkillIconList == null)
+			sceneMode = euiBuildupUtil.eSCENE_MODE.SELL_SKILL;
+			euiBuildupUtil.SetupListSize(sceneMode, euiBuildupUtil.eLIST_TYPE.NUM, out listHeight, out listY);
+			euiBuildupUtil.SetupWinListSize(sceneMode, this.m_go_List.transform);
+			euiSkillIconList skillList = this.m_iconListSkill;
+			if (skillList == null)
 			{
-				euiSkillIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiSkillIconList>(this.renderQueue + 100);
-				this.m_iconListSkill = euiSkillIconList;
-				euiSkillIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
-				euiSkillIconList.SetSortScene(eSORTSCENE.SKILL_SELECT_SELL);
-				euiSkillIconList.m_category = eSKILL_CATEGORY.MAIN;
-				euiSkillIconList.SetListRectInfo(530f, num, num2);
-				euiSkillIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectSkill));
-				euiSkillIconList.m_isAll = true;
-				euiSkillIconList.isDarkAuto = true;
-				euiSkillIconList.StartScene();
-				euiSkillIconList.DispOff();
-				euiSkillIconList.SetUpdateCompleteCB(delegate
+				skillList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiSkillIconList>(this.renderQueue + 100);
+				this.m_iconListSkill = skillList;
+				skillList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+				skillList.SetSortScene(eSORTSCENE.SKILL_SELECT_SELL);
+				skillList.m_category = eSKILL_CATEGORY.MAIN;
+				skillList.SetListRectInfo(530f, listHeight, listY);
+				skillList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectSkill));
+				skillList.m_isAll = true;
+				skillList.isDarkAuto = true;
+				skillList.StartScene();
+				skillList.DispOff();
+				skillList.SetUpdateCompleteCB(delegate
 				{
 					this.UpdateListCB();
 				});
-				euiSkillIconList.StartUpdateItemList(null);
+				skillList.StartUpdateItemList(null);
 				this.m_listFooter1UI.SetSelectList(this.m_iconListSkill);
 				this.m_listFooter1UI.AddSortList(this.m_iconListSkill);
 			}
 			else
 			{
-				euiSkillIconList.SetUpdateCompleteCB(delegate
+				skillList.SetUpdateCompleteCB(delegate
 				{
 					this.UpdateListCB();
 				});
-				euiSkillIconList.StartUpdateItemList(null);
+				skillList.StartUpdateItemList(null);
 			}
 		}
 		else if (this.isItem)
 		{
-			eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SELL_ITEM;
-			euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.NUM, out num, out num2);
-			euiBuildupUtil.SetupWinListSize(eSCENE_MODE, this.m_go_List2.transform);
+			sceneMode = euiBuildupUtil.eSCENE_MODE.SELL_ITEM;
+			euiBuildupUtil.SetupListSize(sceneMode, euiBuildupUtil.eLIST_TYPE.NUM, out listHeight, out listY);
+			euiBuildupUtil.SetupWinListSize(sceneMode, this.m_go_List2.transform);
 			if (this.m_iconListItem == null)
 			{
 				this.m_iconListItem = new List<euiItemIconList>();
 				for (int i = 0; i < this.cateList.Length; i++)
 				{
-					euiItemIconList euiItemIconList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemIconList>(this.renderQueue + 100);
-					euiItemIconList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
-					this.m_iconListItem.Add(euiItemIconList);
-					euiItemIconList.SetSortScene(eSORTSCENE.ITEM_SELECT_SELL);
-					euiItemIconList.m_category = this.cateList[i];
-					euiItemIconList.dispSelectCount = 0;
-					euiItemIconList.SetListRectInfo(530f, num, num2, 0f);
-					euiItemIconList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectItem));
-					euiItemIconList.StartScene();
-					euiItemIconList.SetUpdateCompleteCB(delegate
+					euiItemIconList itemList = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemIconList>(this.renderQueue + 100);
+					itemList.m_cbPointFadeAnimAlpha = new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha);
+					this.m_iconListItem.Add(itemList);
+					itemList.SetSortScene(eSORTSCENE.ITEM_SELECT_SELL);
+					itemList.m_category = this.cateList[i];
+					itemList.dispSelectCount = 0;
+					itemList.SetListRectInfo(530f, listHeight, listY, 0f);
+					itemList.SetTouchEventInfo(new euiIconItem.cbTouch(this.OnTouchSelectItem));
+					itemList.StartScene();
+					itemList.SetUpdateCompleteCB(delegate
 					{
 						this.UpdateListCB();
 					});
-					euiItemIconList.StartUpdateItemList(null);
-					this.m_listFooter1UI.AddSortList(euiItemIconList);
+					itemList.StartUpdateItemList(null);
+					this.m_listFooter1UI.AddSortList(itemList);
 				}
 				// Refresh shows the first tab of the new lists right away, through DispSelect and
 				// ChangeItemListTab INIT.
@@ -819,20 +817,20 @@ public class euiItemSell : euiBaseCommon
 			}
 			else
 			{
-				foreach (euiItemIconList current in this.m_iconListItem)
+				foreach (euiItemIconList itemList in this.m_iconListItem)
 				{
-					current.SetUpdateCompleteCB(delegate
+					itemList.SetUpdateCompleteCB(delegate
 					{
 						this.UpdateListCB();
 					});
-					current.StartUpdateItemList(null);
+					itemList.StartUpdateItemList(null);
 				}
 			}
 			// The cursor is cleared every time the select page is set up, so no item remains
 			// picked from an earlier popup.
 			this.m_iconListItemNow.ResetCursorSelect();
 		}
-		euiBuildupUtil.SetupObjDisp(this.m_listFooter1UI.Trans, this.m_go_ButtonClear.transform, this.m_go_UI.transform, eSCENE_MODE, false);
+		euiBuildupUtil.SetupObjDisp(this.m_listFooter1UI.Trans, this.m_go_ButtonClear.transform, this.m_go_UI.transform, sceneMode, false);
 		this.UpdateSelectFooterData();
 		this.UpdateMaterialListDark();
 		euiBuildupUtil.SetGoldLabel(this.m_listFooter1UI.Trans, this.GetPrice(), 0, null, null, true);
@@ -873,373 +871,372 @@ public class euiItemSell : euiBaseCommon
 
 	private void SetupConfirm(GameObject obj)
 	{
-		int num = 0;
+		int panelNo = 0;
 		// These prices and the current gold and trade points are stored here so the result popup
 		// can show the amounts from before the sale.
-		int num2 = this.m_SellPrice = this.GetPrice();
-		int num3 = this.m_SellPriceTradePoint = this.GetPriceTradePoint();
+		int sellPrice = this.m_SellPrice = this.GetPrice();
+		int sellTradePoint = this.m_SellPriceTradePoint = this.GetPriceTradePoint();
 		this.m_HaveMoneyBefor = euiBaseUtil.GetHaveMoney();
 		this.m_HaveTradePointBefor = euiBaseUtil.GetHaveTradePoint();
 		this.SetPosY(obj, this.UI_OFS_Y_LIST[2]);
-		Transform transform = null;
+		Transform iconParent = null;
 		if (!this.isItem)
 		{
-			transform = this.GetTransform("popupConfirm1IconOfs");
+			iconParent = this.GetTransform("popupConfirm1IconOfs");
 		}
 		else
 		{
-			transform = this.GetTransform("popupConfirm2");
+			iconParent = this.GetTransform("popupConfirm2");
 		}
-		if (transform == null)
+		if (iconParent == null)
 		{
 			return;
 		}
 		if (this.isEquip && this.m_iconListEquip != null)
 		{
-			euiIconItem euiIconItem = null;
+			euiIconItem iconPanel = null;
 			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
 			using (List<infoEquipmentUnique>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					infoEquipmentUnique current = enumerator.Current;
-					euiIconItem = this.m_popupUI.m_SelectEquipPanels[num];
-					if (current != null && euiIconItem != null && euiIconItem.isEnable)
+					infoEquipmentUnique equip = enumerator.Current;
+					iconPanel = this.m_popupUI.m_SelectEquipPanels[panelNo];
+					if (equip != null && iconPanel != null && iconPanel.isEnable)
 					{
-						euiIconItem.UpdateIconPanel(current, true);
-						uiUtil.SetParent(euiIconItem.transform, transform);
-						euiIconItem.transform.localPosition = this.ConfirmPanelPos(num);
-						euiIconItem.transform.localScale = Vector3.one;
-						euiIconItem.transform.localRotation = Quaternion.identity;
-						euiIconItem.dispSetting.dispName = true;
-						euiIconItem.dispSetting.dispRare = true;
-						euiIconItem.dispSetting.dispFavorite = true;
-						euiIconItem.dispSetting.dispCount = true;
-						euiIconItem.dispSetting.dispNew = false;
-						euiIconItem.dispSetting.dispFace = true;
-						euiIconItem.Disp();
+						iconPanel.UpdateIconPanel(equip, true);
+						uiUtil.SetParent(iconPanel.transform, iconParent);
+						iconPanel.transform.localPosition = this.ConfirmPanelPos(panelNo);
+						iconPanel.transform.localScale = Vector3.one;
+						iconPanel.transform.localRotation = Quaternion.identity;
+						iconPanel.dispSetting.dispName = true;
+						iconPanel.dispSetting.dispRare = true;
+						iconPanel.dispSetting.dispFavorite = true;
+						iconPanel.dispSetting.dispCount = true;
+						iconPanel.dispSetting.dispNew = false;
+						iconPanel.dispSetting.dispFace = true;
+						iconPanel.Disp();
 					}
-					num++;
+					panelNo++;
 				}
 			}
 			this.m_SellNum = this.m_iconListEquip.iconSelectCount;
-			while (num < this.m_popupUI.m_SelectEquipPanels.Count)
+			while (panelNo < this.m_popupUI.m_SelectEquipPanels.Count)
 			{
-				this.m_popupUI.m_SelectEquipPanels[num].DispOff();
-				num++;
+				this.m_popupUI.m_SelectEquipPanels[panelNo].DispOff();
+				panelNo++;
 			}
-			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
-			entityItem entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0009");
+			entityItem goldItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			entityItem tradePointItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0009");
 			// The payout goes over the cap when the held count plus the price exceeds the item's
 			// max. In that case the amount is drawn in red and a caution message is shown.
-			bool flag = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem.max;
-			bool flag2 = num3 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0009") > entityItem2.max;
-			bool flag3 = flag || flag2;
-			Color color = (!flag) ? Color.yellow : Color.red;
-			Color color2 = (!flag2) ? Color.yellow : Color.red;
+			bool isGoldOver = sellPrice + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > goldItem.max;
+			bool isTradePointOver = sellTradePoint + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0009") > tradePointItem.max;
+			bool isOver = isGoldOver || isTradePointOver;
+			Color goldColor = (!isGoldOver) ? Color.yellow : Color.red;
+			Color tradePointColor = (!isTradePointOver) ? Color.yellow : Color.red;
 			this.SetMsg("popupConfirm1Info", (!this.isWeapon) ? "SYS_SELL_CONF_INFO_P" : "SYS_SELL_CONF_INFO_W");
-			Transform transform2 = this.GetTransform("popupConfirm1GetGold");
-			Transform transform3 = null;
-			if (transform2 != null)
+			Transform goldLabel = this.GetTransform("popupConfirm1GetGold");
+			Transform goldUnitLabel = null;
+			if (goldLabel != null)
 			{
-				transform3 = transform2.parent.FindChild("Num_Label");
+				goldUnitLabel = goldLabel.parent.FindChild("Num_Label");
 			}
 			// "num" must be inserted right before the SYS_NUM_3 label that uses it. The trade
 			// point insert further down replaces it for the second row.
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
-			uiUtil.SetLabelColor(transform2, color);
-			uiUtil.SetLabelMsg(transform2, "SYS_NUM_3");
-			uiUtil.SetLabelColor(transform3, color);
-			uiUtil.SetLabelMsg(transform3, "SYS_Tool_UNIT_1");
-			Transform transform4 = this.GetTransform("popupConfirm1");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", sellPrice);
+			uiUtil.SetLabelColor(goldLabel, goldColor);
+			uiUtil.SetLabelMsg(goldLabel, "SYS_NUM_3");
+			uiUtil.SetLabelColor(goldUnitLabel, goldColor);
+			uiUtil.SetLabelMsg(goldUnitLabel, "SYS_Tool_UNIT_1");
+			Transform popup = this.GetTransform("popupConfirm1");
 			// The popup, its rows and its buttons move down by fixed amounts when the caution
 			// image is shown, to make room for it.
-			uiUtil.SetLocalPositionY(transform4, (float)((!flag3) ? 43 : 92));
-			Transform transform5 = transform4.FindChild("Have_Info");
-			uiUtil.SetLocalPositionY(transform5, (float)((!flag3) ? -120 : -230));
+			uiUtil.SetLocalPositionY(popup, (float)((!isOver) ? 43 : 92));
+			Transform haveInfo = popup.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(haveInfo, (float)((!isOver) ? -120 : -230));
 			// The trade point row is a copy of the gold row, placed below it and relabelled.
-			Transform transform6 = transform5.parent.FindChild("Have_Info_TradePoint");
-			if (transform6 == null)
+			Transform tradePointInfo = haveInfo.parent.FindChild("Have_Info_TradePoint");
+			if (tradePointInfo == null)
 			{
-				GameObject gameObject = Object.Instantiate(transform5.gameObject) as GameObject;
-				transform6 = gameObject.transform;
-				uiUtil.SetParent(transform6, transform5.parent);
-				gameObject.name = "Have_Info_TradePoint";
+				GameObject tradePointInfoObj = Object.Instantiate(haveInfo.gameObject) as GameObject;
+				tradePointInfo = tradePointInfoObj.transform;
+				uiUtil.SetParent(tradePointInfo, haveInfo.parent);
+				tradePointInfoObj.name = "Have_Info_TradePoint";
 			}
-			Transform transform7 = transform6.FindChild("Have_Label");
-			Transform transform8 = transform6.FindChild("Num_Label");
-			Transform transform9 = transform6.FindChild("Static_Label");
-			uiUtil.SetLocalPositionY(transform6, (float)((!flag3) ? -178 : -288));
-			uiUtil.SetLabelMsg(transform9, "SYS_SELL_TRADE_POINT_TITLE");
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num3);
-			uiUtil.SetLabelColor(transform7, color2);
-			uiUtil.SetLabelColor(transform8, color2);
-			uiUtil.SetLabelMsg(transform7, "SYS_NUM_3");
-			uiUtil.SetLabelMsg(transform8, "SYS_Tool_UNIT_0");
-			uiUtil.SetLocalPositionY(transform4, "Button_Back", (float)((!flag3) ? -335 : -433));
-			uiUtil.SetLocalPositionY(transform4, "Popup_TrainFinish/Button_Sell", (float)((!flag3) ? -290 : -400));
-			Transform transform10 = transform4.FindChild("Popup_TrainFinish/Message_InsideWin");
-			Transform transform11 = transform4.FindChild("Popup_TrainFinish/Message_Win");
-			uiUtil.SetLocalPositionY(transform10, 48f);
-			uiUtil.SetLocalPositionY(transform11, (float)((!flag3) ? -25 : -74));
-			uiUtil.SetSpriteSize(transform11, 1030, (!flag3) ? 1264 : 1460);
-			string text = null;
+			Transform tradePointLabel = tradePointInfo.FindChild("Have_Label");
+			Transform tradePointUnitLabel = tradePointInfo.FindChild("Num_Label");
+			Transform tradePointTitle = tradePointInfo.FindChild("Static_Label");
+			uiUtil.SetLocalPositionY(tradePointInfo, (float)((!isOver) ? -178 : -288));
+			uiUtil.SetLabelMsg(tradePointTitle, "SYS_SELL_TRADE_POINT_TITLE");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", sellTradePoint);
+			uiUtil.SetLabelColor(tradePointLabel, tradePointColor);
+			uiUtil.SetLabelColor(tradePointUnitLabel, tradePointColor);
+			uiUtil.SetLabelMsg(tradePointLabel, "SYS_NUM_3");
+			uiUtil.SetLabelMsg(tradePointUnitLabel, "SYS_Tool_UNIT_0");
+			uiUtil.SetLocalPositionY(popup, "Button_Back", (float)((!isOver) ? -335 : -433));
+			uiUtil.SetLocalPositionY(popup, "Popup_TrainFinish/Button_Sell", (float)((!isOver) ? -290 : -400));
+			Transform insideWin = popup.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform win = popup.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(insideWin, 48f);
+			uiUtil.SetLocalPositionY(win, (float)((!isOver) ? -25 : -74));
+			uiUtil.SetSpriteSize(win, 1030, (!isOver) ? 1264 : 1460);
+			string cautionKey = null;
 			// The message key depends on which cap is passed: gold only, trade points only, or
 			// both.
-			if (flag3)
+			if (isOver)
 			{
-				if (flag && !flag2)
+				if (isGoldOver && !isTradePointOver)
 				{
-					text = "SYS_SELL_WARNING_INFO_OVER1";
+					cautionKey = "SYS_SELL_WARNING_INFO_OVER1";
 				}
-				else if (!flag && flag2)
+				else if (!isGoldOver && isTradePointOver)
 				{
-					text = "SYS_SELL_WARNING_INFO_OVER2";
+					cautionKey = "SYS_SELL_WARNING_INFO_OVER2";
 				}
 				else
 				{
-					text = "SYS_SELL_WARNING_INFO_OVER3";
+					cautionKey = "SYS_SELL_WARNING_INFO_OVER3";
 				}
 			}
-			uiUtil.SetLocalPositionY(transform4, "Img_Caution", -145f);
-			uiUtil.SetActive(transform4, "Img_Caution", flag3);
-			uiUtil.SetLabelMsg(transform4, "Img_Caution/label_Txt", text);
+			uiUtil.SetLocalPositionY(popup, "Img_Caution", -145f);
+			uiUtil.SetActive(popup, "Img_Caution", isOver);
+			uiUtil.SetLabelMsg(popup, "Img_Caution/label_Txt", cautionKey);
 		}
 		else if (this.isSkill && this.m_iconListSkill != null)
 		{
-			euiIconItem euiIconItem2 = null;
-			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
-			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			euiIconItem iconPanel = null;
+			List<infoSkillOrb> selectInfoList = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoSkillOrb current2 = enumerator2.Current;
-					euiIconItem2 = this.m_popupUI.m_SelectSkillOrbPanels[num];
-					if (current2 != null && euiIconItem2 != null && euiIconItem2.isEnable)
+					infoSkillOrb skill = enumerator.Current;
+					iconPanel = this.m_popupUI.m_SelectSkillOrbPanels[panelNo];
+					if (skill != null && iconPanel != null && iconPanel.isEnable)
 					{
-						euiIconItem2.UpdateIconPanel(current2, true);
-						uiUtil.SetParent(euiIconItem2.transform, transform);
-						euiIconItem2.transform.localPosition = this.ConfirmPanelPos(num);
-						euiIconItem2.transform.localScale = Vector3.one;
-						euiIconItem2.transform.localRotation = Quaternion.identity;
-						euiIconItem2.Disp();
+						iconPanel.UpdateIconPanel(skill, true);
+						uiUtil.SetParent(iconPanel.transform, iconParent);
+						iconPanel.transform.localPosition = this.ConfirmPanelPos(panelNo);
+						iconPanel.transform.localScale = Vector3.one;
+						iconPanel.transform.localRotation = Quaternion.identity;
+						iconPanel.Disp();
 					}
-					num++;
+					panelNo++;
 				}
 			}
 			this.m_SellNum = this.m_iconListSkill.iconSelectCount;
-			while (num < this.m_popupUI.m_SelectSkillOrbPanels.Count)
+			while (panelNo < this.m_popupUI.m_SelectSkillOrbPanels.Count)
 			{
-				this.m_popupUI.m_SelectSkillOrbPanels[num].DispOff();
-				num++;
+				this.m_popupUI.m_SelectSkillOrbPanels[panelNo].DispOff();
+				panelNo++;
 			}
 			this.SetMsg("popupConfirm1Info", "SYS_SELL_CONF_INFO_S");
-			this.SetMsg("popupConfirm1GetGold", num2.ToString());
-			entityItem entityItem3 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
-			bool flag4 = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem3.max;
-			bool flag5 = flag4;
-			Color color3 = (!flag4) ? Color.yellow : Color.red;
-			Transform transform12 = this.GetTransform("popupConfirm1GetGold");
-			Transform transform13 = null;
-			if (transform12 != null)
+			this.SetMsg("popupConfirm1GetGold", sellPrice.ToString());
+			entityItem goldItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			bool isGoldOver = sellPrice + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > goldItem.max;
+			Color goldColor = (!isGoldOver) ? Color.yellow : Color.red;
+			Transform goldLabel = this.GetTransform("popupConfirm1GetGold");
+			Transform goldUnitLabel = null;
+			if (goldLabel != null)
 			{
-				transform13 = transform12.parent.FindChild("Num_Label");
+				goldUnitLabel = goldLabel.parent.FindChild("Num_Label");
 			}
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
-			uiUtil.SetLabelColor(transform12, color3);
-			uiUtil.SetLabelMsg(transform12, "SYS_NUM_3");
-			uiUtil.SetLabelColor(transform13, color3);
-			uiUtil.SetLabelMsg(transform13, "SYS_Tool_UNIT_1");
-			Transform transform14 = this.GetTransform("popupConfirm1");
-			Transform transform15 = transform14.FindChild("Have_Info");
-			uiUtil.SetLocalPositionY(transform15, (float)((!flag5) ? -120 : -230));
-			uiUtil.SetLocalPositionY(transform14, "Button_Back", (float)((!flag5) ? -275 : -373));
-			uiUtil.SetLocalPositionY(transform14, "Popup_TrainFinish/Button_Sell", (float)((!flag5) ? -230 : -340));
-			Transform transform16 = transform14.FindChild("Popup_TrainFinish/Message_InsideWin");
-			Transform transform17 = transform14.FindChild("Popup_TrainFinish/Message_Win");
-			uiUtil.SetLocalPositionY(transform16, 48f);
-			uiUtil.SetLocalPositionY(transform17, (float)((!flag5) ? 5 : -44));
-			uiUtil.SetSpriteSize(transform17, 1030, (!flag5) ? 1144 : 1340);
-			string text2 = null;
-			if (flag5)
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", sellPrice);
+			uiUtil.SetLabelColor(goldLabel, goldColor);
+			uiUtil.SetLabelMsg(goldLabel, "SYS_NUM_3");
+			uiUtil.SetLabelColor(goldUnitLabel, goldColor);
+			uiUtil.SetLabelMsg(goldUnitLabel, "SYS_Tool_UNIT_1");
+			Transform popup = this.GetTransform("popupConfirm1");
+			Transform haveInfo = popup.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(haveInfo, (float)((!isGoldOver) ? -120 : -230));
+			uiUtil.SetLocalPositionY(popup, "Button_Back", (float)((!isGoldOver) ? -275 : -373));
+			uiUtil.SetLocalPositionY(popup, "Popup_TrainFinish/Button_Sell", (float)((!isGoldOver) ? -230 : -340));
+			Transform insideWin = popup.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform win = popup.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(insideWin, 48f);
+			uiUtil.SetLocalPositionY(win, (float)((!isGoldOver) ? 5 : -44));
+			uiUtil.SetSpriteSize(win, 1030, (!isGoldOver) ? 1144 : 1340);
+			string cautionKey = null;
+			if (isGoldOver)
 			{
-				text2 = "SYS_SELL_WARNING_INFO_OVER1";
+				cautionKey = "SYS_SELL_WARNING_INFO_OVER1";
 			}
-			uiUtil.SetLocalPositionY(transform14, "Img_Caution", -145f);
-			uiUtil.SetActive(transform14, "Img_Caution", flag5);
-			uiUtil.SetLabelMsg(transform14, "Img_Caution/label_Txt", text2);
+			uiUtil.SetLocalPositionY(popup, "Img_Caution", -145f);
+			uiUtil.SetActive(popup, "Img_Caution", isGoldOver);
+			uiUtil.SetLabelMsg(popup, "Img_Caution/label_Txt", cautionKey);
 		}
 		else if (this.isItem)
 		{
-			euiIconItem euiIconItem3 = null;
-			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
-			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			euiIconItem iconPanel = null;
+			List<infoItem> selectInfoList = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoItem current3 = enumerator3.Current;
-					euiIconItem3 = this.m_popupUI.m_SelectItemPanels[num];
-					if (current3 != null && euiIconItem3 != null && euiIconItem3.isEnable)
+					infoItem item = enumerator.Current;
+					iconPanel = this.m_popupUI.m_SelectItemPanels[panelNo];
+					if (item != null && iconPanel != null && iconPanel.isEnable)
 					{
-						euiIconItem3.UpdateIconPanel(current3, true);
-						uiUtil.SetParent(euiIconItem3.transform, transform);
-						euiIconItem3.transform.localPosition = this.ConfirmPanelPos(num);
-						euiIconItem3.transform.localScale = Vector3.one;
-						euiIconItem3.transform.localRotation = Quaternion.identity;
-						euiIconItem3.dispSetting.dispName = true;
-						euiIconItem3.dispSetting.dispRare = true;
-						euiIconItem3.dispSetting.dispFavorite = true;
-						euiIconItem3.dispSetting.dispNew = false;
-						euiIconItem3.dispSetting.dispFace = true;
-						euiIconItem3.dispSetting.dispCount = false;
-						euiIconItem3.Disp();
+						iconPanel.UpdateIconPanel(item, true);
+						uiUtil.SetParent(iconPanel.transform, iconParent);
+						iconPanel.transform.localPosition = this.ConfirmPanelPos(panelNo);
+						iconPanel.transform.localScale = Vector3.one;
+						iconPanel.transform.localRotation = Quaternion.identity;
+						iconPanel.dispSetting.dispName = true;
+						iconPanel.dispSetting.dispRare = true;
+						iconPanel.dispSetting.dispFavorite = true;
+						iconPanel.dispSetting.dispNew = false;
+						iconPanel.dispSetting.dispFace = true;
+						iconPanel.dispSetting.dispCount = false;
+						iconPanel.Disp();
 					}
-					num++;
+					panelNo++;
 					// Only the first selected item is shown. Items allow a single selection.
 					break;
 				}
 			}
-			while (num < this.m_popupUI.m_SelectItemPanels.Count)
+			while (panelNo < this.m_popupUI.m_SelectItemPanels.Count)
 			{
-				this.m_popupUI.m_SelectItemPanels[num].DispOff();
-				num++;
+				this.m_popupUI.m_SelectItemPanels[panelNo].DispOff();
+				panelNo++;
 			}
-			entityItem entityItem4 = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
-			bool flag6 = num2 + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > entityItem4.max;
-			Color color4 = (!flag6) ? Color.yellow : Color.red;
+			entityItem goldItem = SingletonMonoBehaviour<dbItem>.instance.Get("ITMG0001");
+			bool isGoldOver = sellPrice + SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0001") > goldItem.max;
+			Color goldColor = (!isGoldOver) ? Color.yellow : Color.red;
 			// For items, the quantity label is filled first and then "num" is replaced by the
 			// price for the gold label.
 			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellNum);
 			this.SetMsg("popupConfirm2SellNum", "SYS_NUM_3");
-			Transform transform18 = this.GetTransform("popupConfirm2GetGold");
-			Transform transform19 = null;
-			if (transform18 != null)
+			Transform goldLabel = this.GetTransform("popupConfirm2GetGold");
+			Transform goldUnitLabel = null;
+			if (goldLabel != null)
 			{
-				transform19 = transform18.parent.FindChild("Num_Label");
+				goldUnitLabel = goldLabel.parent.FindChild("Num_Label");
 			}
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
-			uiUtil.SetLabelColor(transform18, color4);
-			uiUtil.SetLabelMsg(transform18, "SYS_NUM_3");
-			uiUtil.SetLabelColor(transform19, color4);
-			uiUtil.SetLabelMsg(transform19, "SYS_Tool_UNIT_1");
-			Transform transform20 = this.GetTransform("popupConfirm2");
-			Transform transform21 = transform20.FindChild("Img_Caution");
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", sellPrice);
+			uiUtil.SetLabelColor(goldLabel, goldColor);
+			uiUtil.SetLabelMsg(goldLabel, "SYS_NUM_3");
+			uiUtil.SetLabelColor(goldUnitLabel, goldColor);
+			uiUtil.SetLabelMsg(goldUnitLabel, "SYS_Tool_UNIT_1");
+			Transform popup = this.GetTransform("popupConfirm2");
+			Transform caution = popup.FindChild("Img_Caution");
 			// The item confirm layout has no caution image of its own, so one is copied once from
 			// the equipment confirm popup and reused on later openings.
-			if (transform21 == null)
+			if (caution == null)
 			{
-				Transform transform22 = this.GetTransform("popupConfirm1");
-				transform21 = transform22.FindChild("Img_Caution");
-				GameObject gameObject2 = Object.Instantiate(transform21.gameObject) as GameObject;
-				gameObject2.name = transform21.name;
-				transform21 = gameObject2.transform;
-				uiUtil.SetParent(transform21, transform20);
+				Transform equipPopup = this.GetTransform("popupConfirm1");
+				caution = equipPopup.FindChild("Img_Caution");
+				GameObject cautionObj = Object.Instantiate(caution.gameObject) as GameObject;
+				cautionObj.name = caution.name;
+				caution = cautionObj.transform;
+				uiUtil.SetParent(caution, popup);
 			}
-			Transform transform23 = transform20.FindChild("Have_Info");
-			uiUtil.SetLocalPositionY(transform23, (float)((!flag6) ? -120 : -230));
-			uiUtil.SetLocalPositionY(transform20, "Button_Back", (float)((!flag6) ? -185 : -303));
-			uiUtil.SetLocalPositionY(transform20, "Button_Break", (float)((!flag6) ? -185 : -303));
-			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Message2", (float)((!flag6) ? -159 : -279));
-			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Num2", (float)((!flag6) ? -152 : -272));
-			uiUtil.SetLocalPositionY(transform20, "Label_set/label_Panel2", (float)((!flag6) ? -164 : -284));
-			uiUtil.SetLocalPositionY(transform20, "Label_set/Num_Label", (float)((!flag6) ? -162 : -282));
-			Transform transform24 = transform20.FindChild("Popup_TrainFinish/Message_InsideWin");
-			Transform transform25 = transform20.FindChild("Popup_TrainFinish/Message_Win");
-			uiUtil.SetLocalPositionY(transform24, 88f);
-			uiUtil.SetLocalPositionY(transform25, (float)((!flag6) ? 39 : -9));
-			uiUtil.SetSpriteSize(transform25, 1030, (!flag6) ? 1024 : 1220);
-			string text3 = null;
-			if (flag6)
+			Transform haveInfo = popup.FindChild("Have_Info");
+			uiUtil.SetLocalPositionY(haveInfo, (float)((!isGoldOver) ? -120 : -230));
+			uiUtil.SetLocalPositionY(popup, "Button_Back", (float)((!isGoldOver) ? -185 : -303));
+			uiUtil.SetLocalPositionY(popup, "Button_Break", (float)((!isGoldOver) ? -185 : -303));
+			uiUtil.SetLocalPositionY(popup, "Label_set/label_Message2", (float)((!isGoldOver) ? -159 : -279));
+			uiUtil.SetLocalPositionY(popup, "Label_set/label_Num2", (float)((!isGoldOver) ? -152 : -272));
+			uiUtil.SetLocalPositionY(popup, "Label_set/label_Panel2", (float)((!isGoldOver) ? -164 : -284));
+			uiUtil.SetLocalPositionY(popup, "Label_set/Num_Label", (float)((!isGoldOver) ? -162 : -282));
+			Transform insideWin = popup.FindChild("Popup_TrainFinish/Message_InsideWin");
+			Transform win = popup.FindChild("Popup_TrainFinish/Message_Win");
+			uiUtil.SetLocalPositionY(insideWin, 88f);
+			uiUtil.SetLocalPositionY(win, (float)((!isGoldOver) ? 39 : -9));
+			uiUtil.SetSpriteSize(win, 1030, (!isGoldOver) ? 1024 : 1220);
+			string cautionKey = null;
+			if (isGoldOver)
 			{
-				text3 = "SYS_SELL_WARNING_INFO_OVER1";
+				cautionKey = "SYS_SELL_WARNING_INFO_OVER1";
 			}
-			uiUtil.SetLocalPositionY(transform20, "Img_Caution", -145f);
-			uiUtil.SetActive(transform20, "Img_Caution", flag6);
-			uiUtil.SetLabelMsg(transform20, "Img_Caution/label_Txt", text3);
+			uiUtil.SetLocalPositionY(popup, "Img_Caution", -145f);
+			uiUtil.SetActive(popup, "Img_Caution", isGoldOver);
+			uiUtil.SetLabelMsg(popup, "Img_Caution/label_Txt", cautionKey);
 		}
 	}
 
 	private void SetupResult(GameObject obj)
 	{
 		this.SetPosY(obj, this.UI_OFS_Y_LIST[3]);
-		string text;
+		string infoKey;
 		if (this.isWeapon)
 		{
-			text = "SYS_SELL_COMP_INFO_W";
+			infoKey = "SYS_SELL_COMP_INFO_W";
 		}
 		else if (this.isProtector)
 		{
-			text = "SYS_SELL_COMP_INFO_P";
+			infoKey = "SYS_SELL_COMP_INFO_P";
 		}
 		else if (this.isSkill)
 		{
-			text = "SYS_SELL_COMP_INFO_S";
+			infoKey = "SYS_SELL_COMP_INFO_S";
 		}
 		else
 		{
-			text = "SYS_SELL_COMP_INFO_I";
+			infoKey = "SYS_SELL_COMP_INFO_I";
 		}
 		// OK starts disabled and is enabled by CountupHaveMoney when it finishes.
 		euiBaseCommon.SetButtonValid(this.GetTransform("popupComplete1BtnOk"), euiButton.eType.Yellow, false, true);
 		// Each InsertMsg sets the "num" value for the very next SetMsg, so every insert must stay
 		// directly before the label it fills.
 		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellNum.ToString());
-		this.SetMsg("popupComplete1Info", text);
+		this.SetMsg("popupComplete1Info", infoKey);
 		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellPrice.ToString());
 		this.SetMsg("popupComplete1GetGold", "SYS_NUM_3");
 		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_HaveMoneyBefor.ToString());
 		this.SetMsg("popupComplete1HaveGold", "SYS_NUM_3");
 		if (this.isEquip)
 		{
-			Transform transform = this.GetTransform("popupComplete1");
-			Transform transform2 = transform.FindChild("Popup_SlotError");
-			uiUtil.SetLocalPositionY(transform2, "Button_OK", -290f);
-			Transform transform3 = transform2.FindChild("label_Num1");
-			Transform transform4 = transform2.FindChild("label_Num2");
-			Transform transform5 = transform2.FindChild("label_Message1");
-			Transform transform6 = transform2.FindChild("label_Message2");
-			Transform transform7 = transform2.FindChild("label_Panel1");
-			Transform transform8 = transform2.FindChild("label_Panel2");
-			Transform transform9 = transform2.FindChild("Num_Label1");
-			Transform transform10 = transform2.FindChild("Num_Label2");
-			transform3.localPosition = new Vector3(175f, 24f);
-			transform4.localPosition = new Vector3(175f, -36f);
-			transform5.localPosition = new Vector3(-190f, 19f);
-			transform6.localPosition = new Vector3(-190f, -42f);
-			transform7.localPosition = new Vector3(-208f, 14f);
-			transform8.localPosition = new Vector3(-208f, -47f);
-			transform9.localPosition = new Vector3(190f, 16f);
-			transform10.localPosition = new Vector3(190f, -43f);
-			uiUtil.SetSpriteSize(transform7, 820, 100);
-			uiUtil.SetSpriteSize(transform8, 820, 100);
-			Transform transform11 = this.CloneGameObject(transform3, "_TradePoint", 175f, -140f);
-			Transform transform12 = this.CloneGameObject(transform4, "_TradePoint", 175f, -201f);
-			Transform transform13 = this.CloneGameObject(transform5, "_TradePoint", -190f, -147f);
-			Transform transform14 = this.CloneGameObject(transform6, "_TradePoint", -190f, -208f);
-			Transform transform15 = this.CloneGameObject(transform7, "_TradePoint", -208f, -152f);
-			Transform transform16 = this.CloneGameObject(transform8, "_TradePoint", -208f, -213f);
-			Transform transform17 = this.CloneGameObject(transform9, "_TradePoint", 194f, -150f);
-			Transform transform18 = this.CloneGameObject(transform10, "_TradePoint", 194f, -208f);
-			uiUtil.SetSpriteSize(transform11, 180, 24);
-			uiUtil.SetSpriteSize(transform12, 180, 24);
-			uiUtil.SetSpriteSize(transform13, 820, 100);
-			uiUtil.SetSpriteSize(transform14, 820, 100);
-			uiUtil.SetSpriteSize(transform15, 820, 100);
-			uiUtil.SetSpriteSize(transform16, 820, 100);
-			uiUtil.SetLabelMsg(transform13, "SYS_SELL_TRADE_POINT_TITLE");
-			uiUtil.SetLabelMsg(transform14, "SYS_SELL_TRADE_POINT_TITLE2");
-			uiUtil.SetLabelMsg(transform17, "SYS_Tool_UNIT_0");
-			uiUtil.SetLabelMsg(transform18, "SYS_Tool_UNIT_0");
+			Transform popup = this.GetTransform("popupComplete1");
+			Transform slotError = popup.FindChild("Popup_SlotError");
+			uiUtil.SetLocalPositionY(slotError, "Button_OK", -290f);
+			Transform getGoldLabel = slotError.FindChild("label_Num1");
+			Transform haveGoldLabel = slotError.FindChild("label_Num2");
+			Transform getMessage = slotError.FindChild("label_Message1");
+			Transform haveMessage = slotError.FindChild("label_Message2");
+			Transform getPanel = slotError.FindChild("label_Panel1");
+			Transform havePanel = slotError.FindChild("label_Panel2");
+			Transform getUnitLabel = slotError.FindChild("Num_Label1");
+			Transform haveUnitLabel = slotError.FindChild("Num_Label2");
+			getGoldLabel.localPosition = new Vector3(175f, 24f);
+			haveGoldLabel.localPosition = new Vector3(175f, -36f);
+			getMessage.localPosition = new Vector3(-190f, 19f);
+			haveMessage.localPosition = new Vector3(-190f, -42f);
+			getPanel.localPosition = new Vector3(-208f, 14f);
+			havePanel.localPosition = new Vector3(-208f, -47f);
+			getUnitLabel.localPosition = new Vector3(190f, 16f);
+			haveUnitLabel.localPosition = new Vector3(190f, -43f);
+			uiUtil.SetSpriteSize(getPanel, 820, 100);
+			uiUtil.SetSpriteSize(havePanel, 820, 100);
+			Transform getPointLabel = this.CloneGameObject(getGoldLabel, "_TradePoint", 175f, -140f);
+			Transform havePointLabel = this.CloneGameObject(haveGoldLabel, "_TradePoint", 175f, -201f);
+			Transform getPointMessage = this.CloneGameObject(getMessage, "_TradePoint", -190f, -147f);
+			Transform havePointMessage = this.CloneGameObject(haveMessage, "_TradePoint", -190f, -208f);
+			Transform getPointPanel = this.CloneGameObject(getPanel, "_TradePoint", -208f, -152f);
+			Transform havePointPanel = this.CloneGameObject(havePanel, "_TradePoint", -208f, -213f);
+			Transform getPointUnitLabel = this.CloneGameObject(getUnitLabel, "_TradePoint", 194f, -150f);
+			Transform havePointUnitLabel = this.CloneGameObject(haveUnitLabel, "_TradePoint", 194f, -208f);
+			uiUtil.SetSpriteSize(getPointLabel, 180, 24);
+			uiUtil.SetSpriteSize(havePointLabel, 180, 24);
+			uiUtil.SetSpriteSize(getPointMessage, 820, 100);
+			uiUtil.SetSpriteSize(havePointMessage, 820, 100);
+			uiUtil.SetSpriteSize(getPointPanel, 820, 100);
+			uiUtil.SetSpriteSize(havePointPanel, 820, 100);
+			uiUtil.SetLabelMsg(getPointMessage, "SYS_SELL_TRADE_POINT_TITLE");
+			uiUtil.SetLabelMsg(havePointMessage, "SYS_SELL_TRADE_POINT_TITLE2");
+			uiUtil.SetLabelMsg(getPointUnitLabel, "SYS_Tool_UNIT_0");
+			uiUtil.SetLabelMsg(havePointUnitLabel, "SYS_Tool_UNIT_0");
 			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_SellPriceTradePoint.ToString());
-			uiUtil.SetLabelMsg(transform11, "SYS_NUM_3");
+			uiUtil.SetLabelMsg(getPointLabel, "SYS_NUM_3");
 			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", this.m_HaveTradePointBefor.ToString());
-			uiUtil.SetLabelMsg(transform12, "SYS_NUM_3");
-			Transform transform19 = transform.FindChild("Popup_Window/Message_InsideWin");
-			Transform transform20 = transform.FindChild("Popup_Window/Message_Win");
-			uiUtil.SetLocalPositionY(transform19, -80f);
-			uiUtil.SetLocalPositionY(transform20, -47f);
-			uiUtil.SetSpriteSize(transform19, 952, 880);
-			uiUtil.SetSpriteSize(transform20, 980, 1030);
+			uiUtil.SetLabelMsg(havePointLabel, "SYS_NUM_3");
+			Transform insideWin = popup.FindChild("Popup_Window/Message_InsideWin");
+			Transform win = popup.FindChild("Popup_Window/Message_Win");
+			uiUtil.SetLocalPositionY(insideWin, -80f);
+			uiUtil.SetLocalPositionY(win, -47f);
+			uiUtil.SetSpriteSize(insideWin, 952, 880);
+			uiUtil.SetSpriteSize(win, 980, 1030);
 		}
 		// The before values were captured in SetupConfirm, before ExecSell added the payout. The
 		// after values are read now.
@@ -1249,84 +1246,83 @@ public class euiItemSell : euiBaseCommon
 
 	private Transform CloneGameObject(Transform obj, string AddName, float x, float y)
 	{
-		Transform transform = obj.parent.FindChild(obj.name + AddName);
-		if (transform == null)
+		Transform clone = obj.parent.FindChild(obj.name + AddName);
+		if (clone == null)
 		{
-			GameObject gameObject = Object.Instantiate(obj.gameObject) as GameObject;
-			transform = gameObject.transform;
-			uiUtil.SetParent(transform, obj.parent);
-			gameObject.name = obj.name + AddName;
+			GameObject cloneObj = Object.Instantiate(obj.gameObject) as GameObject;
+			clone = cloneObj.transform;
+			uiUtil.SetParent(clone, obj.parent);
+			cloneObj.name = obj.name + AddName;
 		}
-		transform.localPosition = new Vector3(x, y);
-		return transform;
+		clone.localPosition = new Vector3(x, y);
+		return clone;
 	}
 
 	private void SetupWarning(GameObject obj)
 	{
 		if (!this.isItem)
 		{
-			string text;
-			string key;
-			string key2;
-			float num = 0f;
-			float num2 = 0f;
+			string messageKey1;
+			string messageKey2;
+			string messageKey3;
+			float extraHeight = 0f;
+			float text2OffsetY = 0f;
 			if (this.isWeapon)
 			{
-				text = "SYS_SELL_WARNING_INFO1_W";
-				key = "SYS_SELL_WARNING_INFO2";
-				key2 = "SYS_SELL_WARNING_INFO3_W";
-				num = 92f;
-				num2 = 15f;
+				messageKey1 = "SYS_SELL_WARNING_INFO1_W";
+				messageKey2 = "SYS_SELL_WARNING_INFO2";
+				messageKey3 = "SYS_SELL_WARNING_INFO3_W";
+				extraHeight = 92f;
+				text2OffsetY = 15f;
 			}
 			else if (this.isProtector)
 			{
-				text = "SYS_SELL_WARNING_INFO1_P";
-				key = "SYS_SELL_WARNING_INFO2";
-				key2 = "SYS_SELL_WARNING_INFO3_P";
-				num = 92f;
-				num2 = 15f;
+				messageKey1 = "SYS_SELL_WARNING_INFO1_P";
+				messageKey2 = "SYS_SELL_WARNING_INFO2";
+				messageKey3 = "SYS_SELL_WARNING_INFO3_P";
+				extraHeight = 92f;
+				text2OffsetY = 15f;
 			}
 			else
 			{
-				text = "SYS_SELL_WARNING_INFO1_S";
-				key = "SYS_SELL_WARNING_INFO2_S";
-				key2 = "SYS_SELL_WARNING_INFO3_S";
+				messageKey1 = "SYS_SELL_WARNING_INFO1_S";
+				messageKey2 = "SYS_SELL_WARNING_INFO2_S";
+				messageKey3 = "SYS_SELL_WARNING_INFO3_S";
 			}
-			if (num > 0f)
+			if (extraHeight > 0f)
 			{
 				// Weapons and protectors need more space for the third warning line. The lower
 				// texts and buttons move down by 92, and the windows grow by the same amount,
 				// centred with half of it plus 25.
 				this.GetTransform("popupWarning1").Find("Popup_SlotError/Img_Caution").localPosition = new Vector3(-186f, -122f);
-				Transform transform = this.GetTransform("popupWarning1BtnSell");
-				Transform transform2 = this.GetTransform("popupWarning1BtnBack");
-				Transform transform3 = this.GetTransform("popupWarning1Text2");
-				Transform transform4 = this.GetTransform("popupWarning1Text3");
-				Transform transform5 = this.GetTransform("popupWarning1Win");
-				Transform transform6 = this.GetTransform("popupWarning1WinIn");
-				float num3 = -num;
-				float num4 = num2;
-				if (transform5 != this.m_warningLayoutWin)
+				Transform btnSell = this.GetTransform("popupWarning1BtnSell");
+				Transform btnBack = this.GetTransform("popupWarning1BtnBack");
+				Transform text2Label = this.GetTransform("popupWarning1Text2");
+				Transform text3Label = this.GetTransform("popupWarning1Text3");
+				Transform win = this.GetTransform("popupWarning1Win");
+				Transform insideWin = this.GetTransform("popupWarning1WinIn");
+				float lowerOffsetY = -extraHeight;
+				if (win != this.m_warningLayoutWin)
 				{
-					this.AddPosY(transform3, num4);
-					this.AddPosY(transform4, num3 + 10f);
-					this.AddPosY(transform, num3 + 35f);
-					this.AddPosY(transform2, num3 + 35f);
-					this.AddPosY(transform5, num3 / 2f + 25f);
-					this.AddPosY(transform6, num3 / 2f + 25f);
-					this.AddSpriteHeight(transform5, (int)num);
-					this.AddSpriteHeight(transform6, (int)num);
-					this.m_warningLayoutWin = transform5;
+					this.AddPosY(text2Label, text2OffsetY);
+					this.AddPosY(text3Label, lowerOffsetY + 10f);
+					this.AddPosY(btnSell, lowerOffsetY + 35f);
+					this.AddPosY(btnBack, lowerOffsetY + 35f);
+					this.AddPosY(win, lowerOffsetY / 2f + 25f);
+					this.AddPosY(insideWin, lowerOffsetY / 2f + 25f);
+					this.AddSpriteHeight(win, (int)extraHeight);
+					this.AddSpriteHeight(insideWin, (int)extraHeight);
+					this.m_warningLayoutWin = win;
 				}
 			}
-			this.SetMsg("popupWarning1Text1", text);
-			this.SetMsg("popupWarning1Text2", key);
-			this.SetMsg("popupWarning1Text3", key2);
+			this.SetMsg("popupWarning1Text1", messageKey1);
+			this.SetMsg("popupWarning1Text2", messageKey2);
+			this.SetMsg("popupWarning1Text3", messageKey3);
 		}
 		else
 		{
-			string text = "SYS_SELL_WARNING_INFO1_I";
-			this.SetMsg("popupWarning2", text);
+			string messageKey = "SYS_SELL_WARNING_INFO1_I";
+			this.SetMsg("popupWarning2", messageKey);
 		}
 		// Each popup is set up hidden. Refresh then shows only the one that matches the current
 		// state.
@@ -1345,25 +1341,25 @@ public class euiItemSell : euiBaseCommon
 
 	private void SetupWarning3(GameObject obj)
 	{
-		Transform transform = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_Win");
-		Transform transform2 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_InsideWin");
-		Transform transform3 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Message");
-		Transform transform4 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Confirm");
-		Transform transform5 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Back");
-		Transform transform6 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Img_Title");
-		Transform transform7 = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Title");
-		uiUtil.SetSpriteHeight(transform, 358);
-		uiUtil.SetSpriteHeight(transform2, 204);
-		uiUtil.SetLocalPositionY(transform3, 0f);
-		uiUtil.SetLocalPositionY(transform6, 100f);
-		uiUtil.SetLocalPositionY(transform7, 67f);
-		uiUtil.SetActive(transform4, false);
-		uiUtil.SetActive(transform5, true);
+		Transform win = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_Win");
+		Transform insideWin = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/Message_InsideWin");
+		Transform message = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Message");
+		Transform btnConfirm = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Confirm");
+		Transform btnBack = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Button_Back");
+		Transform titleImg = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Img_Title");
+		Transform titleLabel = uiUtil.FindTransform(obj.transform, "Alchemy_Popup_Offset/Popup_TextOnly/label_Title");
+		uiUtil.SetSpriteHeight(win, 358);
+		uiUtil.SetSpriteHeight(insideWin, 204);
+		uiUtil.SetLocalPositionY(message, 0f);
+		uiUtil.SetLocalPositionY(titleImg, 100f);
+		uiUtil.SetLocalPositionY(titleLabel, 67f);
+		uiUtil.SetActive(btnConfirm, false);
+		uiUtil.SetActive(btnBack, true);
 		// WARNING3 keeps only the back button; the confirm button is hidden.
-		uiUtil.SetLabelMsg(transform3, "SYS_WARNING_LOCK_SKILL");
-		euiButton.AddTouchEvent(transform5, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchBack));
-		euiButton.SetBackButton(transform5);
-		uiUtil.SetLocalPositionY(transform5, -80f);
+		uiUtil.SetLabelMsg(message, "SYS_WARNING_LOCK_SKILL");
+		euiButton.AddTouchEvent(btnBack, EarthUIButton.Trigger.OnClick, new EarthUIButton.TouchAction(this.OnTouchBack));
+		euiButton.SetBackButton(btnBack);
+		uiUtil.SetLocalPositionY(btnBack, -80f);
 		uiUtil.SetActive(obj, false);
 	}
 
@@ -1406,38 +1402,38 @@ public class euiItemSell : euiBaseCommon
 		this.SetupBackButton("popupWarning2BtnBack");
 		this.SetupBackButton("popupSelectNumBtnBack");
 		this.SetupBackButton("popupConfirm2BtnBack");
-		Transform transform = this.GetTransform("popupSelectNumBtnPlus");
-		if (transform != null)
+		Transform btnPlus = this.GetTransform("popupSelectNumBtnPlus");
+		if (btnPlus != null)
 		{
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumPlusLong));
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+			euiButton.AddTouchEvent(btnPlus, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumPlusLong));
+			euiButton.AddTouchEvent(btnPlus, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
 		}
 		// PRESS_STAY starts a repeat coroutine and PRESS_RELEASE sets touchtime to 0, which is the
 		// only thing that makes LongPressPlusMinus leave its loops; the minus button is wired the
 		// same way.
-		Transform transform2 = this.GetTransform("popupSelectNumBtnMinus");
-		if (transform2 != null)
+		Transform btnMinus = this.GetTransform("popupSelectNumBtnMinus");
+		if (btnMinus != null)
 		{
-			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumMinusLong));
-			euiButton.AddTouchEvent(transform2, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
+			euiButton.AddTouchEvent(btnMinus, EarthUIButton.Trigger.OnLongPress, new EarthUIButton.TouchAction(this.OnTouchNumMinusLong));
+			euiButton.AddTouchEvent(btnMinus, EarthUIButton.Trigger.OnRelease, new EarthUIButton.TouchAction(this.OnTouchNumResetTime));
 		}
 	}
 
 	private void SetupButtonEvent(string name, EarthUIButton.TouchAction action)
 	{
-		Transform transform = this.GetTransform(name);
-		if (transform != null)
+		Transform button = this.GetTransform(name);
+		if (button != null)
 		{
-			euiButton.AddTouchEvent(transform, EarthUIButton.Trigger.OnClick, action);
+			euiButton.AddTouchEvent(button, EarthUIButton.Trigger.OnClick, action);
 		}
 	}
 
 	private void SetupBackButton(string name)
 	{
-		Transform transform = this.GetTransform(name);
-		if (transform != null)
+		Transform button = this.GetTransform(name);
+		if (button != null)
 		{
-			euiButton.SetBackButton(transform);
+			euiButton.SetBackButton(button);
 		}
 	}
 
@@ -1447,7 +1443,7 @@ public class euiItemSell : euiBaseCommon
 
 	private void OnTouchBack(GameObject obj)
 	{
-		bool flag = false;
+		bool closePopup = false;
 		if (!base.IsPlay())
 		{
 			return;
@@ -1458,8 +1454,8 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		euiItemSell.STATE state = euiItemSell.STATE.MAX;
-		bool flag2 = false;
+		euiItemSell.STATE nextState = euiItemSell.STATE.MAX;
+		bool skipSetup = false;
 		switch (this.m_state)
 		{
 		case euiItemSell.STATE.ITEM_SELL_SELECT:
@@ -1470,31 +1466,31 @@ public class euiItemSell : euiBaseCommon
 			{
 				this.m_iconListItemNow.ResetCursorSelect();
 			}
-			flag = true;
-			flag2 = true;
-			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			closePopup = true;
+			skipSetup = true;
+			nextState = euiItemSell.STATE.ITEM_SELL_SELECT;
 			break;
 		case euiItemSell.STATE.ITEM_SELL_POPUP_RESULT:
 			// m_AddMoneyLimit is set by ExecSell when the gold cap cut the payout. In that case
 			// closing the result shows the have-limit popup before returning to the list.
 			if (this.m_AddMoneyLimit)
 			{
-				state = euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2;
+				nextState = euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2;
 			}
 			else
 			{
-				state = euiItemSell.STATE.ITEM_SELL_SELECT;
+				nextState = euiItemSell.STATE.ITEM_SELL_SELECT;
 			}
-			flag = true;
+			closePopup = true;
 			break;
 		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING:
-			state = euiItemSell.STATE.ITEM_SELL_SELECT;
+			nextState = euiItemSell.STATE.ITEM_SELL_SELECT;
 			if (this.m_iconListItemNow != null)
 			{
 				this.m_iconListItemNow.ResetCursorSelect();
 			}
-			flag = true;
-			flag2 = true;
+			closePopup = true;
+			skipSetup = true;
 			break;
 		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING2:
 		case euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3:
@@ -1502,33 +1498,33 @@ public class euiItemSell : euiBaseCommon
 			{
 				this.m_iconListItemNow.ResetCursorSelect();
 			}
-			state = euiItemSell.STATE.ITEM_SELL_SELECT;
-			flag = true;
-			flag2 = true;
+			nextState = euiItemSell.STATE.ITEM_SELL_SELECT;
+			closePopup = true;
+			skipSetup = true;
 			break;
 		case euiItemSell.STATE.ITEM_SELL_POPUP_SELECT_NUM:
 			if (this.m_iconListItemNow != null)
 			{
 				this.m_iconListItemNow.ResetCursorSelect();
 			}
-			state = euiItemSell.STATE.ITEM_SELL_SELECT;
-			flag = true;
-			flag2 = true;
+			nextState = euiItemSell.STATE.ITEM_SELL_SELECT;
+			closePopup = true;
+			skipSetup = true;
 			break;
 		}
-		if (!this.isEndScene && state != euiItemSell.STATE.MAX)
+		if (!this.isEndScene && nextState != euiItemSell.STATE.MAX)
 		{
-			// The setup argument is !flag2. Going back from a popup that did not sell keeps the
+			// The setup argument is !skipSetup. Going back from a popup that did not sell keeps the
 			// current list and selection without rebuilding it. Going back from RESULT runs
 			// SetupSelect, which reloads the lists after the sale.
-			this.ChangeState(state, true, !flag2);
+			this.ChangeState(nextState, true, !skipSetup);
 		}
-		if (flag)
+		if (closePopup)
 		{
-			euiItemSellPopup euiItemSellPopup = this.m_popupUI;
-			if (euiItemSellPopup != null)
+			euiItemSellPopup popup = this.m_popupUI;
+			if (popup != null)
 			{
-				euiItemSellPopup.UICloseStart(this.IsNextStatePopup());
+				popup.UICloseStart(this.IsNextStatePopup());
 				this.DispOffItemDetail();
 			}
 		}
@@ -1540,17 +1536,17 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		infoEquipmentUnique getInfoEquip = icon.GetInfoEquip;
+		infoEquipmentUnique equipInfo = icon.GetInfoEquip;
 		// Equipment with a locked skill opens the WARNING3 popup instead of being selected.
 		if (icon.GetInfoEquip.IsLockSkill(null))
 		{
 			this.ChangeState(euiItemSell.STATE.ITEM_SELL_POPUP_WARNING3, true, true);
 			return;
 		}
-		int num = 0;
+		int acceNum = 0;
 		// Pieces worn by a character, used for a character's looks, or marked favorite cannot be
 		// selected. They are also faded in the list.
-		if (icon.GetEquipCharacter(out num) != null)
+		if (icon.GetEquipCharacter(out acceNum) != null)
 		{
 			return;
 		}
@@ -1558,51 +1554,51 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		if (getInfoEquip == null || getInfoEquip.favorite > 0)
+		if (equipInfo == null || equipInfo.favorite > 0)
 		{
 			return;
 		}
-		bool flag = true;
+		bool isNewSelect = true;
 		// Touching an already selected icon always deselects it, even when the selection is full.
 		// Only new selections are blocked at the maximum.
 		if (icon.dispSetting.cursorSelect >= 0)
 		{
-			flag = false;
+			isNewSelect = false;
 		}
-		if (flag && this.m_iconListEquip.iconSelectCount >= this.GetSelectMax())
+		if (isNewSelect && this.m_iconListEquip.iconSelectCount >= this.GetSelectMax())
 		{
-			flag = false;
+			isNewSelect = false;
 			return;
 		}
-		this.m_iconListEquip.OnTouchIconCursorSelect(getInfoEquip);
+		this.m_iconListEquip.OnTouchIconCursorSelect(equipInfo);
 		this.UpdateSelectFooterData();
 		this.UpdateMaterialListDark();
 	}
 
 	private void OnTouchSelectSkill(euiIconItem icon)
 	{
-		infoSkillOrb getInfoSkill = icon.GetInfoSkill;
+		infoSkillOrb skillInfo = icon.GetInfoSkill;
 		// Equipped or favorite orbs are skipped. This is the same rule UpdateMaterialListDark uses
 		// to fade them.
-		if (getInfoSkill.equip > 0L)
+		if (skillInfo.equip > 0L)
 		{
 			return;
 		}
-		if (getInfoSkill.favorite > 0)
+		if (skillInfo.favorite > 0)
 		{
 			return;
 		}
-		bool flag = true;
+		bool isNewSelect = true;
 		if (icon.dispSetting.cursorSelect >= 0)
 		{
-			flag = false;
+			isNewSelect = false;
 		}
-		if (flag && this.m_iconListSkill.iconSelectCount >= this.GetSelectMax())
+		if (isNewSelect && this.m_iconListSkill.iconSelectCount >= this.GetSelectMax())
 		{
-			flag = false;
+			isNewSelect = false;
 			return;
 		}
-		this.m_iconListSkill.OnTouchIconCursorSelect(getInfoSkill.uniqueCategory, getInfoSkill.uniqueId);
+		this.m_iconListSkill.OnTouchIconCursorSelect(skillInfo.uniqueCategory, skillInfo.uniqueId);
 		this.UpdateSelectFooterData();
 		this.UpdateMaterialListDark();
 	}
@@ -1762,8 +1758,8 @@ public class euiItemSell : euiBaseCommon
 		{
 			while (enumerator.MoveNext())
 			{
-				infoItem current = enumerator.Current;
-				if (current != null && current.mItem != null && SingletonMonoBehaviour<dbUser>.instance.CountItem(current.mItem.id) > this.m_SellNum)
+				infoItem item = enumerator.Current;
+				if (item != null && item.mItem != null && SingletonMonoBehaviour<dbUser>.instance.CountItem(item.mItem.id) > this.m_SellNum)
 				{
 					return true;
 				}
@@ -1899,10 +1895,10 @@ public class euiItemSell : euiBaseCommon
 
 	private void PopupClose()
 	{
-		euiItemSellPopup euiItemSellPopup = this.m_popupUI;
-		if (euiItemSellPopup != null)
+		euiItemSellPopup popup = this.m_popupUI;
+		if (popup != null)
 		{
-			euiItemSellPopup.UICloseStart(this.IsNextStatePopup());
+			popup.UICloseStart(this.IsNextStatePopup());
 			this.DispOffItemDetail();
 		}
 	}
@@ -1915,56 +1911,56 @@ public class euiItemSell : euiBaseCommon
 
 	private int GetEquipmentHaveNum()
 	{
-		int num = 0;
-		for (eEQUIPMENT_PART eEQUIPMENT_PART = eEQUIPMENT_PART.WEAPON; eEQUIPMENT_PART < eEQUIPMENT_PART.MAX; eEQUIPMENT_PART++)
+		int haveNum = 0;
+		for (eEQUIPMENT_PART part = eEQUIPMENT_PART.WEAPON; part < eEQUIPMENT_PART.MAX; part++)
 		{
 			// The owned count adds together weapons and every protector part, to compare against
 			// the equipment category max.
-			List<infoEquipmentUnique> list = (eEQUIPMENT_PART != eEQUIPMENT_PART.WEAPON) ? SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtectors(null, eEQUIPMENT_PART, null) : SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapons(null, null);
+			List<infoEquipmentUnique> list = (part != eEQUIPMENT_PART.WEAPON) ? SingletonMonoBehaviour<dbUser>.instance.GetEquipmentProtectors(null, part, null) : SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapons(null, null);
 			if (list != null)
 			{
-				num += list.Count;
+				haveNum += list.Count;
 			}
 		}
-		return num;
+		return haveNum;
 	}
 
 	private int GetSkillOrbHaveNum()
 	{
-		int num = 0;
+		int haveNum = 0;
 		// Skill orb categories are counted from MAIN up to, but not including, WEAPON.
-		for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.MAIN; eSKILL_CATEGORY < eSKILL_CATEGORY.WEAPON; eSKILL_CATEGORY++)
+		for (eSKILL_CATEGORY category = eSKILL_CATEGORY.MAIN; category < eSKILL_CATEGORY.WEAPON; category++)
 		{
-			List<infoSkillOrb> list = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, eSKILL_CATEGORY, null, null));
+			List<infoSkillOrb> list = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, category, null, null));
 			if (list != null)
 			{
-				num += list.Count;
+				haveNum += list.Count;
 			}
 		}
-		return num;
+		return haveNum;
 	}
 
 	private List<infoSkillOrb> GetGoodsSkills()
 	{
-		List<infoSkillOrb> list = new List<infoSkillOrb>();
-		for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.MAIN; eSKILL_CATEGORY < eSKILL_CATEGORY.WEAPON; eSKILL_CATEGORY++)
+		List<infoSkillOrb> goodsSkills = new List<infoSkillOrb>();
+		for (eSKILL_CATEGORY category = eSKILL_CATEGORY.MAIN; category < eSKILL_CATEGORY.WEAPON; category++)
 		{
-			List<infoSkillOrb> list2 = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, eSKILL_CATEGORY, null, null));
-			entityItem entityItem = null;
-			using (List<infoSkillOrb>.Enumerator enumerator = list2.GetEnumerator())
+			List<infoSkillOrb> orbs = new List<infoSkillOrb>(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrbs(null, category, null, null));
+			entityItem itemData = null;
+			using (List<infoSkillOrb>.Enumerator enumerator = orbs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					infoSkillOrb current = enumerator.Current;
-					entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(current.skillId);
-					if (current.equip == 0L && entityItem != null && entityItem.IsSell())
+					infoSkillOrb orb = enumerator.Current;
+					itemData = SingletonMonoBehaviour<dbItem>.instance.Get(orb.skillId);
+					if (orb.equip == 0L && itemData != null && itemData.IsSell())
 					{
-						list.Add(current);
+						goodsSkills.Add(orb);
 					}
 				}
 			}
 		}
-		return list;
+		return goodsSkills;
 	}
 
 	private void ChangeItemListTab(euiItemSell.CHANGE_TAB_MODE mode, int selectNo = -1)
@@ -1975,8 +1971,8 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		bool flag = selectNo >= 0 && selectNo < this.cateList.Length;
-		bool flag2 = false;
+		bool isValidNo = selectNo >= 0 && selectNo < this.cateList.Length;
+		bool isInitMode = false;
 		switch (mode)
 		{
 		case euiItemSell.CHANGE_TAB_MODE.INIT:
@@ -1986,10 +1982,10 @@ public class euiItemSell : euiBaseCommon
 				this.m_SelectItemListNo = 0;
 			}
 			selectNo = this.m_SelectItemListNo;
-			flag2 = true;
+			isInitMode = true;
 			break;
 		case euiItemSell.CHANGE_TAB_MODE.CHANGE:
-			if (flag)
+			if (isValidNo)
 			{
 				this.m_SelectItemListNo = selectNo;
 			}
@@ -2000,7 +1996,7 @@ public class euiItemSell : euiBaseCommon
 		}
 		// The tab animation replays only when the tab actually changes or on INIT. DISPOFF has
 		// selectNo set to -1, so every list is hidden.
-		if (flag && (this.m_SelectItemListNo != selectNo || flag2))
+		if (isValidNo && (this.m_SelectItemListNo != selectNo || isInitMode))
 		{
 			base.SetTransPlayAnim("listBgTabAnimator", "Tab" + (selectNo + 1).ToString());
 		}
@@ -2024,25 +2020,25 @@ public class euiItemSell : euiBaseCommon
 		int price = this.GetPrice();
 		this.m_listFooter1UI.PointNum = price;
 		this.m_listFooter1UI.UpdateMsgPoint();
-		int num;
+		int haveNum;
 		int itemCategoryMax;
 		if (this.isEquip)
 		{
-			num = this.GetEquipmentHaveNum();
+			haveNum = this.GetEquipmentHaveNum();
 			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.EQUIPMENT);
 		}
 		else if (this.isSkill)
 		{
-			num = this.GetSkillOrbHaveNum();
+			haveNum = this.GetSkillOrbHaveNum();
 			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.SKILL_ORB);
 		}
 		else
 		{
 			// Items always count as 1 against the category max in the footer.
-			num = 1;
+			haveNum = 1;
 			itemCategoryMax = SingletonMonoBehaviour<dbUser>.instance.GetItemCategoryMax(eITEMCATEGORY.ALL);
 		}
-		this.m_listFooter1UI.SetMsgNum(null, num, itemCategoryMax);
+		this.m_listFooter1UI.SetMsgNum(null, haveNum, itemCategoryMax);
 		if (this.m_listFooter1UI.m_btnDecision != null)
 		{
 			// The decision button is enabled only while something is selected.
@@ -2088,25 +2084,25 @@ public class euiItemSell : euiBaseCommon
 			{
 				return;
 			}
-			foreach (euiItemIconList current in iconListItem)
+			foreach (euiItemIconList itemList in iconListItem)
 			{
 				// Each pass overwrites isMax, so the last list in m_iconListItem decides the
 				// value.
-				this.isMax = (current.iconSelectCount >= this.GetSelectMax());
-				current.SetDsipInCB(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
-				current.ActionToAllDispIcon(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
+				this.isMax = (itemList.iconSelectCount >= this.GetSelectMax());
+				itemList.SetDsipInCB(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
+				itemList.ActionToAllDispIcon(new euiItemIconList.DispInCB(this.UpdateMaterialListDark));
 			}
 		}
-		int num = 0;
+		int selectCount = 0;
 		if (this.isEquip)
 		{
-			num = this.m_iconListEquip.iconSelectCount;
+			selectCount = this.m_iconListEquip.iconSelectCount;
 		}
 		else if (this.isSkill)
 		{
-			num = this.m_iconListSkill.iconSelectCount;
+			selectCount = this.m_iconListSkill.iconSelectCount;
 		}
-		euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, num, 8);
+		euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, selectCount, 8);
 	}
 
 	private void UpdateMaterialListDark(euiIconItem icon, int index)
@@ -2115,86 +2111,86 @@ public class euiItemSell : euiBaseCommon
 		{
 			return;
 		}
-		bool flag = false;
-		infoEquipmentUnique getInfoEquip = null;
-		int num = 0;
-		entityItem entityItem = null;
+		bool isFade = false;
+		infoEquipmentUnique equipInfo = null;
+		int unitPrice = 0;
+		entityItem itemData = null;
 		if (this.isEquip)
 		{
-			getInfoEquip = icon.GetInfoEquip;
-			if (getInfoEquip == null)
+			equipInfo = icon.GetInfoEquip;
+			if (equipInfo == null)
 			{
 				return;
 			}
-			if (!flag)
+			if (!isFade)
 			{
-				flag = (getInfoEquip.favorite > 0);
+				isFade = (equipInfo.favorite > 0);
 			}
-			if (!flag)
+			if (!isFade)
 			{
-				int num2 = 0;
-				flag = (icon.GetEquipCharacter(out num2) != null);
+				int acceNum = 0;
+				isFade = (icon.GetEquipCharacter(out acceNum) != null);
 			}
-			if (!flag)
+			if (!isFade)
 			{
-				flag = (icon.GetEquipCharacterLooks() != null);
+				isFade = (icon.GetEquipCharacterLooks() != null);
 			}
 			// Weapon data takes priority; otherwise the protector's item id is used for the price.
-			entityItem = SingletonMonoBehaviour<dbItem>.instance.Get((getInfoEquip.mEquipmentWeapon != null) ? getInfoEquip.mEquipmentWeapon.itemId : getInfoEquip.mEquipmentProtector.itemId);
-			num = entityItem.GetSellGoldPrice();
+			itemData = SingletonMonoBehaviour<dbItem>.instance.Get((equipInfo.mEquipmentWeapon != null) ? equipInfo.mEquipmentWeapon.itemId : equipInfo.mEquipmentProtector.itemId);
+			unitPrice = itemData.GetSellGoldPrice();
 		}
 		else if (this.isSkill)
 		{
-			infoSkillOrb getInfoSkill = icon.GetInfoSkill;
-			if (getInfoSkill == null)
+			infoSkillOrb skillInfo = icon.GetInfoSkill;
+			if (skillInfo == null)
 			{
 				return;
 			}
-			if (!flag)
+			if (!isFade)
 			{
-				flag = (getInfoSkill.favorite > 0);
+				isFade = (skillInfo.favorite > 0);
 			}
-			entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(getInfoSkill.skillId);
-			num = entityItem.GetSellGoldPrice();
+			itemData = SingletonMonoBehaviour<dbItem>.instance.Get(skillInfo.skillId);
+			unitPrice = itemData.GetSellGoldPrice();
 		}
 		else
 		{
-			infoItem getInfoItem = icon.GetInfoItem;
-			if (getInfoItem == null)
+			infoItem itemInfo = icon.GetInfoItem;
+			if (itemInfo == null)
 			{
 				return;
 			}
-			if (!flag)
+			if (!isFade)
 			{
-				flag = !getInfoItem.mItem.IsSell();
+				isFade = !itemInfo.mItem.IsSell();
 			}
-			num = getInfoItem.mItem.GetSellGoldPrice();
+			unitPrice = itemInfo.mItem.GetSellGoldPrice();
 		}
-		if (!flag)
+		if (!isFade)
 		{
 			// Icons that are not selected also fade when the selection is full. They stay
 			// clickable for deselection only if they are already selected.
-			flag = (icon.dispSetting.cursorSelect < 0 && this.isMax);
+			isFade = (icon.dispSetting.cursorSelect < 0 && this.isMax);
 		}
 		// The panel is redrawn only when the fade state changes, since this runs for every visible
 		// icon.
-		if (icon.dispSetting.fadeForced != flag)
+		if (icon.dispSetting.fadeForced != isFade)
 		{
-			icon.dispSetting.fadeForced = flag;
+			icon.dispSetting.fadeForced = isFade;
 			icon.UpdateIconPanel(false);
 		}
-		if (getInfoEquip != null)
+		if (equipInfo != null)
 		{
-			int priceTradePointOne = this.GetPriceTradePointOne(getInfoEquip);
-			string text = "SYS_SELL_ITEM_TRADE_POINT";
+			int priceTradePointOne = this.GetPriceTradePointOne(equipInfo);
+			string pointKey = "SYS_SELL_ITEM_TRADE_POINT";
 			// The trade point label appears only on equipment that gives points.
-			bool flag2 = priceTradePointOne > 0;
-			if (flag2)
+			bool hasTradePoint = priceTradePointOne > 0;
+			if (hasTradePoint)
 			{
 				SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", priceTradePointOne);
-				uiUtil.SetLabelMsg(icon.m_panel.labelPoint, text);
+				uiUtil.SetLabelMsg(icon.m_panel.labelPoint, pointKey);
 			}
-			uiUtil.SetActive(icon.m_panel.labelPoint.gameObject, flag2);
+			uiUtil.SetActive(icon.m_panel.labelPoint.gameObject, hasTradePoint);
 		}
 		if (this.isEquip)
 		{
@@ -2217,35 +2213,35 @@ public class euiItemSell : euiBaseCommon
 			List<euiItemIconList> iconListItem = this.m_iconListItem;
 			if (iconListItem != null)
 			{
-				foreach (euiItemIconList current in iconListItem)
+				foreach (euiItemIconList itemList in iconListItem)
 				{
-					current.StartPointFadeMng();
+					itemList.StartPointFadeMng();
 				}
 			}
 		}
-		euiLabelFadeAnim euiLabelFadeAnim = uiUtil.FindComponent<euiLabelFadeAnim>(icon.m_panel.obj.transform, null);
-		if (euiLabelFadeAnim != null)
+		euiLabelFadeAnim labelFadeAnim = uiUtil.FindComponent<euiLabelFadeAnim>(icon.m_panel.obj.transform, null);
+		if (labelFadeAnim != null)
 		{
 			if (!this.isEquip && !this.isSkill)
 			{
-				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
+				labelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
 			}
 			else if (icon.dispSetting.detailMode)
 			{
-				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(euiLadelFadeAnimControler.GetAlphaZero), null, null);
+				labelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(euiLadelFadeAnimControler.GetAlphaZero), null, null);
 			}
 			else
 			{
-				euiLabelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
+				labelFadeAnim.SetupAlphaCB(new euiLadelFadeAnimControler.cbAlpha(this.m_pointFadeControler.GetAlpha), new euiLadelFadeAnimControler.cbAlphaReset(this.m_pointFadeControler.ResetAlpha), new euiLadelFadeAnimControler.cbIsAdd(this.m_pointFadeControler.IsAdd));
 			}
 			// The label alternates between the item name and its unit gold price, for example
 			// "120G".
-			string text2 = num.ToString() + "G";
-			euiLabelFadeAnim.ResetContents();
-			string text3 = null;
-			string text4 = null;
-			euiLabelFadeAnim.AddContents(icon.GetItemNameString(ref text3, ref text4, true));
-			euiLabelFadeAnim.AddContents(text2);
+			string priceText = unitPrice.ToString() + "G";
+			labelFadeAnim.ResetContents();
+			string nameId = null;
+			string namePlus = null;
+			labelFadeAnim.AddContents(icon.GetItemNameString(ref nameId, ref namePlus, true));
+			labelFadeAnim.AddContents(priceText);
 		}
 	}
 
@@ -2257,49 +2253,49 @@ public class euiItemSell : euiBaseCommon
 
 	private Vector3 ConfirmPanelPos(int no)
 	{
-		Vector3 zero = Vector3.zero;
+		Vector3 pos = Vector3.zero;
 		if (!this.isItem)
 		{
 			// Panels sit in rows of 4, with 120 units between each one. For example, no = 5 gives
 			// x = 1 * 120 - 180 = -60 and y = -1 * 120 + 60 = -60, so the second row is 120 below
 			// the first.
-			zero.x = (float)(no % 4 * 120) - 180f;
-			zero.y = (float)(-(float)(no / 4)) * 120f + 60f;
+			pos.x = (float)(no % 4 * 120) - 180f;
+			pos.y = (float)(-(float)(no / 4)) * 120f + 60f;
 		}
 		else
 		{
 			// Items only ever show one panel, so it is centred.
-			zero.x = 0f;
-			zero.y = 60f;
+			pos.x = 0f;
+			pos.y = 60f;
 		}
-		return zero;
+		return pos;
 	}
 
 	private void DispItemDetail()
 	{
-		euiItemDetail euiItemDetail = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiItemDetail>();
-		if (euiItemDetail == null)
+		euiItemDetail itemDetail = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiItemDetail>();
+		if (itemDetail == null)
 		{
-			euiItemDetail = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemDetail>(-1);
-			euiItemDetail.m_isDispImplant = true;
-			euiItemDetail.StartScene();
+			itemDetail = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiItemDetail>(-1);
+			itemDetail.m_isDispImplant = true;
+			itemDetail.StartScene();
 		}
-		if (euiItemDetail != null)
+		if (itemDetail != null)
 		{
-			if (!euiItemDetail.IsDisp())
+			if (!itemDetail.IsDisp())
 			{
-				Transform transform = euiItemDetail.transform;
+				Transform detailTrans = itemDetail.transform;
 				// The detail panel is drawn one queue below the lists (renderQueue + 100), so it
 				// sits under them.
-				GraphicsUtil.SetRenderQueue(euiItemDetail.gameObject, this.renderQueue + 99);
-				euiItemDetail.m_euiList = null;
-				euiItemDetail.SetInfo(this.m_SelectItemInfo);
-				euiItemDetail.m_isDispCount = true;
-				euiItemDetail.m_isDispImplant = true;
-				euiItemDetail.Disp();
+				GraphicsUtil.SetRenderQueue(itemDetail.gameObject, this.renderQueue + 99);
+				itemDetail.m_euiList = null;
+				itemDetail.SetInfo(this.m_SelectItemInfo);
+				itemDetail.m_isDispCount = true;
+				itemDetail.m_isDispImplant = true;
+				itemDetail.Disp();
 				// Items with category 5 place the detail panel higher (250 instead of 185), scaled
 				// to the screen.
-				transform.localPosition = new Vector3(0f, (float)((this.m_SelectItemInfo.mItem.category != 5) ? 185 : 250) * uiUtil.screenScale, 0f);
+				detailTrans.localPosition = new Vector3(0f, (float)((this.m_SelectItemInfo.mItem.category != 5) ? 185 : 250) * uiUtil.screenScale, 0f);
 			}
 		}
 	}
@@ -2315,65 +2311,65 @@ public class euiItemSell : euiBaseCommon
 
 	private int GetPrice()
 	{
-		int num = 0;
+		int price = 0;
 		if (this.isEquip)
 		{
-			entityItem entityItem = null;
+			entityItem itemData = null;
 			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
-			foreach (infoEquipmentUnique current in selectInfoList)
+			foreach (infoEquipmentUnique equip in selectInfoList)
 			{
-				entityItem = SingletonMonoBehaviour<dbItem>.instance.Get((current.mEquipmentWeapon != null) ? current.mEquipmentWeapon.itemId : current.mEquipmentProtector.itemId);
-				if (entityItem != null)
+				itemData = SingletonMonoBehaviour<dbItem>.instance.Get((equip.mEquipmentWeapon != null) ? equip.mEquipmentWeapon.itemId : equip.mEquipmentProtector.itemId);
+				if (itemData != null)
 				{
-					num += entityItem.GetSellGoldPrice();
+					price += itemData.GetSellGoldPrice();
 				}
 			}
 		}
 		else if (this.isSkill)
 		{
-			entityItem entityItem2 = null;
-			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
-			foreach (infoSkillOrb current2 in selectInfoList2)
+			entityItem itemData = null;
+			List<infoSkillOrb> selectInfoList = this.m_iconListSkill.GetSelectInfoList();
+			foreach (infoSkillOrb skill in selectInfoList)
 			{
-				entityItem2 = SingletonMonoBehaviour<dbItem>.instance.Get(current2.skillId);
-				if (entityItem2 != null)
+				itemData = SingletonMonoBehaviour<dbItem>.instance.Get(skill.skillId);
+				if (itemData != null)
 				{
-					num += entityItem2.GetSellGoldPrice();
+					price += itemData.GetSellGoldPrice();
 				}
 			}
 		}
 		else if (this.m_iconListItemNow != null)
 		{
-			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
-			foreach (infoItem current3 in selectInfoList3)
+			List<infoItem> selectInfoList = this.m_iconListItemNow.GetSelectInfoList();
+			foreach (infoItem item in selectInfoList)
 			{
-				if (current3 != null && current3.mItem != null)
+				if (item != null && item.mItem != null)
 				{
 					// For items the unit price is multiplied by the chosen quantity. For example,
 					// a unit price of 15 with m_SellNum 4 gives 60. Weapons, protectors and skills
 					// add one price per selected piece.
-					num += current3.mItem.GetSellGoldPrice() * this.m_SellNum;
+					price += item.mItem.GetSellGoldPrice() * this.m_SellNum;
 				}
 			}
 		}
-		return num;
+		return price;
 	}
 
 	private int GetPriceTradePoint()
 	{
-		int num = 0;
+		int tradePoint = 0;
 		if (this.isEquip)
 		{
 			using (List<infoEquipmentUnique>.Enumerator enumerator = this.m_iconListEquip.GetSelectInfoList().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					infoEquipmentUnique current = enumerator.Current;
-					num += this.GetPriceTradePointOne(current);
+					infoEquipmentUnique equip = enumerator.Current;
+					tradePoint += this.GetPriceTradePointOne(equip);
 				}
 			}
 		}
-		return num;
+		return tradePoint;
 	}
 
 	private int GetPriceTradePointOne(infoEquipmentUnique infoEquip)
@@ -2383,8 +2379,7 @@ public class euiItemSell : euiBaseCommon
 			return 0;
 		}
 		// The point value comes from the weapon when one is present, otherwise from the protector.
-		int result = (infoEquip.mEquipmentWeapon != null) ? infoEquip.mEquipmentWeapon.point : infoEquip.mEquipmentProtector.point;
-		return result;
+		return (infoEquip.mEquipmentWeapon != null) ? infoEquip.mEquipmentWeapon.point : infoEquip.mEquipmentProtector.point;
 	}
 
 	private void UpdateSelectNum()
@@ -2392,40 +2387,40 @@ public class euiItemSell : euiBaseCommon
 		int price = this.GetPrice();
 		this.SetMsg("popupSelectNumLabel", this.m_SellNum.ToString());
 		this.SetMsg("popupSelectNumGetGold", price.ToString());
-		Transform transform = this.GetTransform("popupSelectNumBtnPlus");
-		if (transform != null)
+		Transform btnPlus = this.GetTransform("popupSelectNumBtnPlus");
+		if (btnPlus != null)
 		{
-			bool enabled = this.IsSelectNumPlus();
-			if (enabled)
+			bool plusEnabled = this.IsSelectNumPlus();
+			if (plusEnabled)
 			{
-				transform.GetComponent<EarthUISprite>().color = Color.white;
+				btnPlus.GetComponent<EarthUISprite>().color = Color.white;
 			}
 			else
 			{
-				transform.GetComponent<EarthUISprite>().color = Color.gray;
+				btnPlus.GetComponent<EarthUISprite>().color = Color.gray;
 			}
 			// The collider follows the enabled state, so a grey button also ignores taps.
-			transform.GetComponent<BoxCollider>().enabled = enabled;
+			btnPlus.GetComponent<BoxCollider>().enabled = plusEnabled;
 		}
-		Transform transform2 = this.GetTransform("popupSelectNumBtnMinus");
-		if (transform2 != null)
+		Transform btnMinus = this.GetTransform("popupSelectNumBtnMinus");
+		if (btnMinus != null)
 		{
-			bool enabled2 = this.m_SellNum > 1;
-			if (enabled2)
+			bool minusEnabled = this.m_SellNum > 1;
+			if (minusEnabled)
 			{
-				transform2.GetComponent<EarthUISprite>().color = Color.white;
+				btnMinus.GetComponent<EarthUISprite>().color = Color.white;
 			}
 			else
 			{
-				transform2.GetComponent<EarthUISprite>().color = Color.gray;
+				btnMinus.GetComponent<EarthUISprite>().color = Color.gray;
 			}
-			transform2.GetComponent<BoxCollider>().enabled = enabled2;
+			btnMinus.GetComponent<BoxCollider>().enabled = minusEnabled;
 		}
 	}
 
 	private bool CheckSellWarning()
 	{
-		bool flag = false;
+		bool needWarning = false;
 		if (this.isEquip)
 		{
 			if (this.m_iconListEquip == null || this.m_iconListEquip.iconSelectCount <= 0)
@@ -2437,10 +2432,10 @@ public class euiItemSell : euiBaseCommon
 			{
 				while (enumerator.MoveNext())
 				{
-					infoEquipmentUnique current = enumerator.Current;
-					if (this.CheckSellWarningEquip(current))
+					infoEquipmentUnique equip = enumerator.Current;
+					if (this.CheckSellWarningEquip(equip))
 					{
-						flag = true;
+						needWarning = true;
 						break;
 					}
 				}
@@ -2452,15 +2447,15 @@ public class euiItemSell : euiBaseCommon
 			{
 				return false;
 			}
-			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
-			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			List<infoSkillOrb> selectInfoList = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoSkillOrb current2 = enumerator2.Current;
-					if (this.CheckSellWarningSkill(current2))
+					infoSkillOrb skill = enumerator.Current;
+					if (this.CheckSellWarningSkill(skill))
 					{
-						flag = true;
+						needWarning = true;
 						break;
 					}
 				}
@@ -2473,21 +2468,21 @@ public class euiItemSell : euiBaseCommon
 			{
 				return false;
 			}
-			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
-			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			List<infoItem> selectInfoList = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoItem current3 = enumerator3.Current;
-					if (this.CheckSellWarningItem(current3))
+					infoItem item = enumerator.Current;
+					if (this.CheckSellWarningItem(item))
 					{
-						flag = true;
+						needWarning = true;
 						break;
 					}
 				}
 			}
 		}
-		return flag;
+		return needWarning;
 	}
 
 	private bool CheckSellWarningEquip(infoEquipmentUnique infoEquip)
@@ -2511,8 +2506,8 @@ public class euiItemSell : euiBaseCommon
 		float b = (float)beforMoney;
 		float c = (float)(afterMoney - beforMoney);
 		float d = 0.5f;
-		float b2 = (float)beforTradePoint;
-		float c2 = (float)(afterTradePoint - beforTradePoint);
+		float b_trade = (float)beforTradePoint;
+		float c_trade = (float)(afterTradePoint - beforTradePoint);
 		Transform have_trade_point = this.GetTransform("popupComplete1").FindChild("Popup_SlotError/label_Num2_TradePoint");
 		// The trade point is animated only for equipment, and only when both values were passed.
 		// The -1 defaults turn it off.
@@ -2538,13 +2533,13 @@ public class euiItemSell : euiBaseCommon
 			this.SetMsg("popupComplete1HaveGold", i_val.ToString());
 			if (isTradePoint)
 			{
-				float val2 = Easing.CalcLinear(t, b2, c2, d);
-				int i_val2 = (int)val2;
-				if (i_val2 > afterTradePoint)
+				float val_trade = Easing.CalcLinear(t, b_trade, c_trade, d);
+				int i_val_trade = (int)val_trade;
+				if (i_val_trade > afterTradePoint)
 				{
-					i_val2 = afterTradePoint;
+					i_val_trade = afterTradePoint;
 				}
-				uiUtil.SetLabelMsg(have_trade_point, i_val2.ToString());
+				uiUtil.SetLabelMsg(have_trade_point, i_val_trade.ToString());
 			}
 			// t is clamped to d above, so the last frame shows the exact end value before the loop
 			// exits.
@@ -2574,71 +2569,71 @@ public class euiItemSell : euiBaseCommon
 		// session request is sent. The screen shows the new totals without waiting for the server.
 		euiBaseUtil.AddHaveMoney(price);
 		euiBaseUtil.AddHaveTradePoint(priceTradePoint);
-		int haveMoney2 = euiBaseUtil.GetHaveMoney();
+		int haveMoneyAfter = euiBaseUtil.GetHaveMoney();
 		// This is true only when adding the price left less gold than haveMoney + price, which
 		// means the cap clipped the payout. For example, with 990 held, a price of 20 and a cap of
 		// 1000: 990 + 20 = 1010 > 1000, so the flag is set.
-		this.m_AddMoneyLimit = (haveMoney + price > haveMoney2);
+		this.m_AddMoneyLimit = (haveMoney + price > haveMoneyAfter);
 		if (this.isEquip)
 		{
-			List<commPositionId> list = new List<commPositionId>();
+			List<commPositionId> positionIds = new List<commPositionId>();
 			List<infoEquipmentUnique> selectInfoList = this.m_iconListEquip.GetSelectInfoList();
 			using (List<infoEquipmentUnique>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					infoEquipmentUnique current = enumerator.Current;
-					if (current != null)
+					infoEquipmentUnique equip = enumerator.Current;
+					if (equip != null)
 					{
-						list.Add(new commPositionId((int)current.uniquePart, current.uniqueId));
-						euiBaseUtil.DelEquipment(current, true);
+						positionIds.Add(new commPositionId((int)equip.uniquePart, equip.uniqueId));
+						euiBaseUtil.DelEquipment(equip, true);
 					}
 				}
 			}
 			// The cursor selection is cleared only after the loop, because the loop reads
 			// GetSelectInfoList. The list is then reloaded because the sold entries were deleted.
 			this.m_iconListEquip.ResetCursorSelect();
-			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellEquipment(null, list);
+			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellEquipment(null, positionIds);
 			this.m_iconListEquip.StartUpdateItemList(null);
 		}
 		else if (this.isSkill)
 		{
-			List<commSkillOrb> list2 = new List<commSkillOrb>();
-			List<infoSkillOrb> selectInfoList2 = this.m_iconListSkill.GetSelectInfoList();
-			using (List<infoSkillOrb>.Enumerator enumerator2 = selectInfoList2.GetEnumerator())
+			List<commSkillOrb> skillOrbs = new List<commSkillOrb>();
+			List<infoSkillOrb> selectInfoList = this.m_iconListSkill.GetSelectInfoList();
+			using (List<infoSkillOrb>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoSkillOrb current2 = enumerator2.Current;
-					list2.Add(new commSkillOrb(current2.isWeapon, current2.uniqueId));
-					euiBaseUtil.DelSkillOrb(current2);
+					infoSkillOrb skill = enumerator.Current;
+					skillOrbs.Add(new commSkillOrb(skill.isWeapon, skill.uniqueId));
+					euiBaseUtil.DelSkillOrb(skill);
 				}
 			}
 			this.m_iconListSkill.ResetCursorSelect();
-			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellSkillOrb(null, false, 0L, list2);
+			SingletonMonoBehaviour<SessionMng>.instance.EquipmentSellSkillOrb(null, false, 0L, skillOrbs);
 			this.m_iconListSkill.StartUpdateItemList(null);
 		}
 		else
 		{
-			string text = null;
+			string itemId = null;
 			// The count is taken before the loop. Only the first selected entry is sold, matching
 			// GetSelectMax of 1 for items.
 			int sellNum = this.m_SellNum;
-			List<infoItem> selectInfoList3 = this.m_iconListItemNow.GetSelectInfoList();
-			using (List<infoItem>.Enumerator enumerator3 = selectInfoList3.GetEnumerator())
+			List<infoItem> selectInfoList = this.m_iconListItemNow.GetSelectInfoList();
+			using (List<infoItem>.Enumerator enumerator = selectInfoList.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					infoItem current3 = enumerator3.Current;
-					text = current3.mItem.id;
-					euiBaseUtil.DelItem(current3, this.m_SellNum);
+					infoItem item = enumerator.Current;
+					itemId = item.mItem.id;
+					euiBaseUtil.DelItem(item, this.m_SellNum);
 					// The break keeps this to a single item id, which is the one sent in
 					// ItemSellItem.
 					break;
 				}
 			}
 			this.m_iconListItemNow.ResetCursorSelect();
-			SingletonMonoBehaviour<SessionMng>.instance.ItemSellItem(null, text, sellNum);
+			SingletonMonoBehaviour<SessionMng>.instance.ItemSellItem(null, itemId, sellNum);
 			this.m_iconListItemNow.StartUpdateItemList(null);
 		}
 	}
