@@ -959,7 +959,7 @@ public class euiItemSell : euiBaseCommon
 			Transform tradePointInfo = haveInfo.parent.FindChild("Have_Info_TradePoint");
 			if (tradePointInfo == null)
 			{
-				GameObject tradePointInfoObj = Object.Instantiate(haveInfo.gameObject) as GameObject;
+				GameObject tradePointInfoObj = Object.Instantiate(haveInfo.gameObject);
 				tradePointInfo = tradePointInfoObj.transform;
 				uiUtil.SetParent(tradePointInfo, haveInfo.parent);
 				tradePointInfoObj.name = "Have_Info_TradePoint";
@@ -1127,7 +1127,7 @@ public class euiItemSell : euiBaseCommon
 			{
 				Transform equipPopup = this.GetTransform("popupConfirm1");
 				caution = equipPopup.FindChild("Img_Caution");
-				GameObject cautionObj = Object.Instantiate(caution.gameObject) as GameObject;
+				GameObject cautionObj = Object.Instantiate(caution.gameObject);
 				cautionObj.name = caution.name;
 				caution = cautionObj.transform;
 				uiUtil.SetParent(caution, popup);
@@ -1249,7 +1249,7 @@ public class euiItemSell : euiBaseCommon
 		Transform clone = obj.parent.FindChild(obj.name + AddName);
 		if (clone == null)
 		{
-			GameObject cloneObj = Object.Instantiate(obj.gameObject) as GameObject;
+			GameObject cloneObj = Object.Instantiate(obj.gameObject);
 			clone = cloneObj.transform;
 			uiUtil.SetParent(clone, obj.parent);
 			cloneObj.name = obj.name + AddName;
@@ -2260,7 +2260,7 @@ public class euiItemSell : euiBaseCommon
 			// x = 1 * 120 - 180 = -60 and y = -1 * 120 + 60 = -60, so the second row is 120 below
 			// the first.
 			pos.x = (float)(no % 4 * 120) - 180f;
-			pos.y = (float)(-(float)(no / 4)) * 120f + 60f;
+			pos.y = (-(float)(no / 4)) * 120f + 60f;
 		}
 		else
 		{
