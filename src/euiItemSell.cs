@@ -837,7 +837,7 @@ public class euiItemSell : euiBaseCommon
 		euiBuildupUtil.SetTradePointLabel(this.m_listFooter1UI.Trans, this.GetPriceTradePoint());
 		if (!this.isItem)
 		{
-			euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, this.m_listFooter1UI.SelectNum, 8);
+			euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, this.m_listFooter1UI.SelectNum, euiItemSell.SelectMax);
 		}
 	}
 
@@ -1906,7 +1906,7 @@ public class euiItemSell : euiBaseCommon
 	private int GetSelectMax()
 	{
 		// Equipment and skill orbs allow up to 8 selections; items allow exactly 1.
-		return (!this.isItem) ? 8 : 1;
+		return (!this.isItem) ? euiItemSell.SelectMax : 1;
 	}
 
 	private int GetEquipmentHaveNum()
@@ -2102,7 +2102,7 @@ public class euiItemSell : euiBaseCommon
 		{
 			selectCount = this.m_iconListSkill.iconSelectCount;
 		}
-		euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, selectCount, 8);
+		euiBuildupUtil.SetHeaderButtonLabel(this.m_go_ButtonClear.transform, selectCount, euiItemSell.SelectMax);
 	}
 
 	private void UpdateMaterialListDark(euiIconItem icon, int index)
