@@ -13,7 +13,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 	// 定数定義
 	//-------------------------------------------------------------------------
 	/// <summary> 状態 </summary>
-	// Second copy of STATE: the build uses the fuller one in euiSkillBuildup.8.cs (README, "Files left out").
+	// Second copy of STATE: the build uses the fuller one in euiSkillBuildup.StatesAndModes.cs (README, "Files left out").
 #if EARTH_SECOND_COPY
 	public enum STATE
 	{
