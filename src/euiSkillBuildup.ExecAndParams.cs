@@ -74,42 +74,42 @@ public partial class euiSkillBuildup : euiBaseCommon
 				label.SetupAlphaCB(m_pointFadeControler.GetAlpha, m_pointFadeControler.ResetAlpha, m_pointFadeControler.IsAdd);
 			}
 			float buildupExp = CalcBuildupExp(m_SelectSkillUnique, infoSkill);
-			string text = Mathf.CeilToInt(buildupExp).ToString();
+			string expText = Mathf.CeilToInt(buildupExp).ToString();
 			label.ResetContents();
-			string item = null;
-			string item2 = null;
-			label.AddContents(icon.GetItemNameString(ref item, ref item2, true));
-			label.AddContents(text);
+			string itemId = null;
+			string itemPlus = null;
+			label.AddContents(icon.GetItemNameString(ref itemId, ref itemPlus, true));
+			label.AddContents(expText);
 		}
 		// A "selected" label is created once per icon under the template's name, and it is reused
 		// on later passes. It is deactivated whenever this icon no longer matches the selected
 		// orb.
-		Transform transform = icon.transform.FindChild(m_go_SelectLabel.name);
-		bool flag = false;
+		Transform selectLabel = icon.transform.FindChild(m_go_SelectLabel.name);
+		bool showSelectLabel = false;
 		if (m_SelectSkillUnique != null && infoSkill.uniqueId == m_SelectSkillUnique.uniqueId)
 		{
-			if (transform == null)
+			if (selectLabel == null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(m_go_SelectLabel) as GameObject;
-				gameObject.name = m_go_SelectLabel.name;
-				transform = gameObject.transform;
-				uiUtil.SetDepth(gameObject, 320);
-				gameObject.transform.localPosition = new Vector3(0f, 3f);
-				EarthUILabel earthUILabel = FindComponent<EarthUILabel>(gameObject.transform, "Label");
-				if (earthUILabel != null)
+				GameObject labelObj = UnityEngine.Object.Instantiate(m_go_SelectLabel) as GameObject;
+				labelObj.name = m_go_SelectLabel.name;
+				selectLabel = labelObj.transform;
+				uiUtil.SetDepth(labelObj, 320);
+				labelObj.transform.localPosition = new Vector3(0f, 3f);
+				EarthUILabel labelText = FindComponent<EarthUILabel>(labelObj.transform, "Label");
+				if (labelText != null)
 				{
-					earthUILabel.fontSize = 19;
-					earthUILabel.SetDimensions(105, 20);
+					labelText.fontSize = 19;
+					labelText.SetDimensions(105, 20);
 				}
 			}
-			uiUtil.SetParent(transform, icon.transform);
-			uiUtil.SetActive(transform, true);
-			flag = true;
-			uiUtil.SetLabelMsg(transform, "Label", (!m_isSkillSet) ? "SYS_BLD_UP_SUBTITILE_S" : "SYS_BTN_SKILL_SET");
+			uiUtil.SetParent(selectLabel, icon.transform);
+			uiUtil.SetActive(selectLabel, true);
+			showSelectLabel = true;
+			uiUtil.SetLabelMsg(selectLabel, "Label", (!m_isSkillSet) ? "SYS_BLD_UP_SUBTITILE_S" : "SYS_BTN_SKILL_SET");
 		}
-		if (transform != null)
+		if (selectLabel != null)
 		{
-			uiUtil.SetActive(transform, flag);
+			uiUtil.SetActive(selectLabel, showSelectLabel);
 		}
 	}
 
@@ -179,10 +179,10 @@ public partial class euiSkillBuildup : euiBaseCommon
 	private void SetupInitialPageSkill()
 	{
 		isSetupPageSkill = true;
-		eSKILL_CATEGORY eSKILL_CATEGORY2;
+		eSKILL_CATEGORY category;
 		if (m_SelectSkillUnique != null)
 		{
-			eSKILL_CATEGORY2 = m_SelectSkillUnique.uniqueCategory;
+			category = m_SelectSkillUnique.uniqueCategory;
 		}
 		else
 		{
@@ -192,9 +192,9 @@ public partial class euiSkillBuildup : euiBaseCommon
 			{
 				return;
 			}
-			eSKILL_CATEGORY2 = m_SelectEquipmentUnique.GetSkillSlotCategory(m_selectSkillSlotNo);
+			category = m_SelectEquipmentUnique.GetSkillSlotCategory(m_selectSkillSlotNo);
 		}
-		switch (eSKILL_CATEGORY2)
+		switch (category)
 		{
 		case eSKILL_CATEGORY.CHARGE:
 			OnTouchTab_SkillTab1(null);
@@ -226,35 +226,35 @@ public partial class euiSkillBuildup : euiBaseCommon
 	/// </summary>
 	private bool IsSkillWarning()
 	{
-		int num = 0;
-		entityEquipmentProtectors mEquipmentProtector = m_SelectEquipmentUnique.mEquipmentProtector;
-		entityEquipmentWeapon mEquipmentWeapon = m_SelectEquipmentUnique.mEquipmentWeapon;
-		if (mEquipmentWeapon != null)
+		int slotCount = 0;
+		entityEquipmentProtectors protector = m_SelectEquipmentUnique.mEquipmentProtector;
+		entityEquipmentWeapon weapon = m_SelectEquipmentUnique.mEquipmentWeapon;
+		if (weapon != null)
 		{
-			for (int i = 0; i < mEquipmentWeapon.skillCategory.Length; i++)
+			for (int i = 0; i < weapon.skillCategory.Length; i++)
 			{
 				if (i == 0)
 				{
-					num++;
+					slotCount++;
 				}
-				else if (mEquipmentWeapon.skillCategory[i] != 0 && mEquipmentWeapon.skillCategory[i] != 6)
+				else if (weapon.skillCategory[i] != 0 && weapon.skillCategory[i] != 6)
 				{
-					num++;
+					slotCount++;
 				}
 			}
 		}
-		else if (mEquipmentProtector != null)
+		else if (protector != null)
 		{
-			if (!string.IsNullOrEmpty(mEquipmentProtector.initialSkillId))
+			if (!string.IsNullOrEmpty(protector.initialSkillId))
 			{
-				num++;
+				slotCount++;
 			}
-			if (!string.IsNullOrEmpty(mEquipmentProtector.initialSkillId2))
+			if (!string.IsNullOrEmpty(protector.initialSkillId2))
 			{
-				num++;
+				slotCount++;
 			}
 		}
-		return num == 0;
+		return slotCount == 0;
 	}
 
 	private bool IsMatSkillWarning()
@@ -299,16 +299,16 @@ public partial class euiSkillBuildup : euiBaseCommon
 
 	public void SetupSkillRemoveBtn(Transform footer, bool valid)
 	{
-		Transform transform = footer.FindChild("Alchemy_Footer_Offset/Button_Set");
+		Transform removeBtn = footer.FindChild("Alchemy_Footer_Offset/Button_Set");
 		if (valid)
 		{
-			uiUtil.SetSprite(transform, "wood_button_normal_lightgreen");
+			uiUtil.SetSprite(removeBtn, "wood_button_normal_lightgreen");
 		}
 		else
 		{
-			uiUtil.SetSprite(transform, "wood_button_normal_gray");
+			uiUtil.SetSprite(removeBtn, "wood_button_normal_gray");
 		}
-		uiUtil.SetSpriteSize(transform, 300, 156);
+		uiUtil.SetSpriteSize(removeBtn, 300, 156);
 	}
 
 	/// <summary>
@@ -322,17 +322,17 @@ public partial class euiSkillBuildup : euiBaseCommon
 		{
 			return;
 		}
-		int num = GetSelectMatCount();
-		int cost = GetCost(m_SelectSkillUnique, num);
+		int matCount = GetSelectMatCount();
+		int cost = GetCost(m_SelectSkillUnique, matCount);
 		CalcBuildupExpAll(m_SelectSkillUnique, FixSelectMaterials, out m_BuildupExp);
 		SetButtonEventEnableAll(false);
 		m_iconListSkillNow.ResetCursorSelect();
-		List<long> list = new List<long>();
-		foreach (infoSkillOrb fixSelectMaterial in FixSelectMaterials)
+		List<long> materialIds = new List<long>();
+		foreach (infoSkillOrb material in FixSelectMaterials)
 		{
-			list.Add(fixSelectMaterial.uniqueId);
+			materialIds.Add(material.uniqueId);
 		}
-		SingletonMonoBehaviour<SessionMng>.instance.EquipmentBuildupSkillOrb(CBCommData_Buildup, m_SelectSkillUnique.isWeapon, m_SelectSkillUnique.uniqueId, list);
+		SingletonMonoBehaviour<SessionMng>.instance.EquipmentBuildupSkillOrb(CBCommData_Buildup, m_SelectSkillUnique.isWeapon, m_SelectSkillUnique.uniqueId, materialIds);
 		euiSkillBuildupPopup scene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiSkillBuildupPopup>();
 		if (scene != null)
 		{
@@ -341,9 +341,9 @@ public partial class euiSkillBuildup : euiBaseCommon
 			scene.isWaitSession = true;
 		}
 		euiBaseUtil.SubHaveMoney(cost);
-		foreach (infoSkillOrb fixSelectMaterial2 in FixSelectMaterials)
+		foreach (infoSkillOrb material in FixSelectMaterials)
 		{
-			SingletonMonoBehaviour<dbUser>.instance.DelSkillOrb(null, fixSelectMaterial2.uniqueCategory, fixSelectMaterial2.uniqueId);
+			SingletonMonoBehaviour<dbUser>.instance.DelSkillOrb(null, material.uniqueCategory, material.uniqueId);
 		}
 		if (FixSelectMaterials != null)
 		{
@@ -358,22 +358,22 @@ public partial class euiSkillBuildup : euiBaseCommon
 			infoEquipmentUnique equip = m_SelectSkillUnique.GetEquip();
 			if (equip != null)
 			{
-				int num = 0;
+				int equippedSlotNo = 0;
 				// If the orb is already socketed on another weapon, it is removed from there
-				// first. A match in slot 0 gives num 0, so that orb is not removed by this step.
-				// Server slot numbers are 1-based, hence the +1.
+				// first. A match in slot 0 gives equippedSlotNo 0, so that orb is not removed by this
+				// step. Server slot numbers are 1-based, hence the +1.
 				for (int i = 0; i < GAMEDEFINE.EQUIPMENT_SKILL_NUM_MAX; i++)
 				{
 					infoSkillOrb skill = equip.GetSkill(null, i);
 					if (skill != null && m_SelectSkillUnique.uniqueCategory == skill.uniqueCategory && m_SelectSkillUnique.uniqueId == skill.uniqueId)
 					{
-						num = i;
+						equippedSlotNo = i;
 						break;
 					}
 				}
-				if (num > 0)
+				if (equippedSlotNo > 0)
 				{
-					SessionAPI.Regular.RemoveSkillOrb(equip.uniquePart, equip.uniqueId, num + 1);
+					SessionAPI.Regular.RemoveSkillOrb(equip.uniquePart, equip.uniqueId, equippedSlotNo + 1);
 				}
 			}
 		}
@@ -436,11 +436,10 @@ public partial class euiSkillBuildup : euiBaseCommon
 
 	public void CBCommData_Buildup(CommData data)
 	{
-		int buildResult = SessionUtil.JsonToEquipmentBuildupSkillOrb(data);
-		this.buildResult = (eBUILD_RESULT)buildResult;
+		this.buildResult = (eBUILD_RESULT)SessionUtil.JsonToEquipmentBuildupSkillOrb(data);
 		// The gained exp is the precomputed exp scaled by the server's success factor, rounded up.
 		// For example, 101 exp with a factor of 1.5 gives 151.5, which becomes 152.
-		int add_exp = Mathf.CeilToInt((float)m_BuildupExp * SingletonMonoBehaviour<Scene>.instance.GetBuildSuccessFactor(this.buildResult));
+		int add_exp = Mathf.CeilToInt(m_BuildupExp * SingletonMonoBehaviour<Scene>.instance.GetBuildSuccessFactor(this.buildResult));
 		m_SelectSkillUnique.AddExp(add_exp);
 		euiSkillBuildupPopup scene = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiSkillBuildupPopup>();
 		if (scene != null)
@@ -541,13 +540,13 @@ public partial class euiSkillBuildup : euiBaseCommon
 	/// </summary>
 	public int cbSortSkillOrbMaterial(infoSkillOrb a, infoSkillOrb b)
 	{
-		bool num = cbCheckMaterial(a);
-		bool flag = cbCheckMaterial(b);
-		if (num && !flag)
+		bool aValid = cbCheckMaterial(a);
+		bool bValid = cbCheckMaterial(b);
+		if (aValid && !bValid)
 		{
 			return -1;
 		}
-		if (!num && flag)
+		if (!aValid && bValid)
 		{
 			return 1;
 		}
@@ -582,13 +581,13 @@ public partial class euiSkillBuildup : euiBaseCommon
 
 	public int cbSortSkillOrbSet(infoSkillOrb a, infoSkillOrb b)
 	{
-		bool num = cbCheckSet(a);
-		bool flag = cbCheckSet(b);
-		if (num && !flag)
+		bool aValid = cbCheckSet(a);
+		bool bValid = cbCheckSet(b);
+		if (aValid && !bValid)
 		{
 			return -1;
 		}
-		if (!num && flag)
+		if (!aValid && bValid)
 		{
 			return 1;
 		}
@@ -735,36 +734,36 @@ public partial class euiSkillBuildup : euiBaseCommon
 	/// </summary>
 	private static void CreateBuildupParam(ref buildupParam[] bParam, infoSkillOrb info_equip_before, int add_exp, infoSkillOrb info_equip_after = null)
 	{
-		int exp = info_equip_before.mExp.GetExp(info_equip_before.level);
-		int exp2 = info_equip_before.mExp.GetExp(info_equip_before.level + 1);
-		int exp3 = info_equip_before.exp - exp;
-		int num = info_equip_before.exp + add_exp;
-		int num2 = info_equip_before.mExp.GetLevel(num);
+		int beforeMinExp = info_equip_before.mExp.GetExp(info_equip_before.level);
+		int beforeMaxExp = info_equip_before.mExp.GetExp(info_equip_before.level + 1);
+		int beforeExp = info_equip_before.exp - beforeMinExp;
+		int afterTotalExp = info_equip_before.exp + add_exp;
+		int afterLevel = info_equip_before.mExp.GetLevel(afterTotalExp);
 		// When the server result is known, the level from info_equip_after replaces the level
 		// predicted from before-exp plus add_exp.
 		if (info_equip_after != null)
 		{
-			num2 = info_equip_after.level;
+			afterLevel = info_equip_after.level;
 		}
-		int num3 = ((info_equip_before.mTriggerSkill != null) ? info_equip_before.mTriggerSkill.maxLv : info_equip_before.mPassiveSkill.maxLv);
+		int maxLevel = ((info_equip_before.mTriggerSkill != null) ? info_equip_before.mTriggerSkill.maxLv : info_equip_before.mPassiveSkill.maxLv);
 		bool maxlv = false;
 		// The level is clamped to the skill's maxLv, and total exp is pinned to that level's
 		// threshold. Without this clamp, exp past the cap would show as progress toward a level
 		// that can never be reached. Both entries then carry maxlv = true.
-		if (num2 >= num3)
+		if (afterLevel >= maxLevel)
 		{
-			num2 = num3;
-			num = info_equip_before.mExp.GetExp(num2);
+			afterLevel = maxLevel;
+			afterTotalExp = info_equip_before.mExp.GetExp(afterLevel);
 			maxlv = true;
 		}
-		int exp4 = info_equip_before.mExp.GetExp(num2);
-		int exp5 = info_equip_before.mExp.GetExp(num2 + 1);
-		int exp6 = num - exp4;
+		int afterMinExp = info_equip_before.mExp.GetExp(afterLevel);
+		int afterMaxExp = info_equip_before.mExp.GetExp(afterLevel + 1);
+		int afterExp = afterTotalExp - afterMinExp;
 		// The actual after-state exp is preferred over the predicted sum. It is not clamped here,
 		// so a value past the cap passes through as given.
 		if (info_equip_after != null)
 		{
-			exp6 = info_equip_after.exp - exp4;
+			afterExp = info_equip_after.exp - afterMinExp;
 		}
 		// Entries are created only when null, so callers can reuse the same array across updates.
 		// The array must hold at least two slots.
@@ -772,19 +771,19 @@ public partial class euiSkillBuildup : euiBaseCommon
 		{
 			bParam[0] = new buildupParam();
 		}
-		bParam[0].exp = exp3;
-		bParam[0].min_exp = exp;
-		bParam[0].max_exp = exp2;
+		bParam[0].exp = beforeExp;
+		bParam[0].min_exp = beforeMinExp;
+		bParam[0].max_exp = beforeMaxExp;
 		bParam[0].level = info_equip_before.level;
 		bParam[0].maxlv = maxlv;
 		if (bParam[1] == null)
 		{
 			bParam[1] = new buildupParam();
 		}
-		bParam[1].exp = exp6;
-		bParam[1].min_exp = exp4;
-		bParam[1].max_exp = exp5;
-		bParam[1].level = num2;
+		bParam[1].exp = afterExp;
+		bParam[1].min_exp = afterMinExp;
+		bParam[1].max_exp = afterMaxExp;
+		bParam[1].level = afterLevel;
 		bParam[1].maxlv = maxlv;
 	}
 
@@ -795,15 +794,15 @@ public partial class euiSkillBuildup : euiBaseCommon
 	/// </summary>
 	private static void UpdateExpGauge(buildupParam[] buildupParam, euiGaugeAnimator gaugeAnimator, bool first = false)
 	{
-		int num = buildupParam[1].exp;
-		int num2 = buildupParam[0].max_exp - buildupParam[0].min_exp;
-		num = ((buildupParam[1].level > buildupParam[0].level) ? num2 : num);
+		int gaugeEnd = buildupParam[1].exp;
+		int gaugeRange = buildupParam[0].max_exp - buildupParam[0].min_exp;
+		gaugeEnd = ((buildupParam[1].level > buildupParam[0].level) ? gaugeRange : gaugeEnd);
 		// SetValue is skipped when nothing changed, unless this is the first draw. Without that
 		// check, the animation would restart on every refresh.
-		if (!gaugeAnimator.IsNoChange(num, num2) || first)
+		if (!gaugeAnimator.IsNoChange(gaugeEnd, gaugeRange) || first)
 		{
-			gaugeAnimator.SetValue(buildupParam[0].exp, false, num2);
-			gaugeAnimator.SetValue(num, true, num2);
+			gaugeAnimator.SetValue(buildupParam[0].exp, false, gaugeRange);
+			gaugeAnimator.SetValue(gaugeEnd, true, gaugeRange);
 		}
 	}
 
@@ -814,83 +813,79 @@ public partial class euiSkillBuildup : euiBaseCommon
 	/// </summary>
 	private static void UpdateParamLabel(euiBaseCommon common, infoSkillOrb baseSkill, bool selectMat, string transOfsName, int beforeLv, int afterLv)
 	{
-		bool flag = afterLv > beforeLv;
-		bool flag2 = selectMat || flag;
-		int num = beforeLv;
-		int num2 = afterLv;
-		int num3 = ((baseSkill.mTriggerSkill != null) ? baseSkill.mTriggerSkill.maxLv : baseSkill.mPassiveSkill.maxLv);
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num);
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", num3);
+		bool isLevelUp = afterLv > beforeLv;
+		bool showAfter = selectMat || isLevelUp;
+		int maxLv = ((baseSkill.mTriggerSkill != null) ? baseSkill.mTriggerSkill.maxLv : baseSkill.mPassiveSkill.maxLv);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", beforeLv);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", maxLv);
 		common.SetMsg(transOfsName + "BuildupLv1", "SYS_NUM_2");
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", num2);
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", num3);
-		common.SetMsg(transOfsName + "BuildupLv2", "SYS_NUM_2", (!flag) ? Color.white : Color.green);
-		common.SetTransActive(transOfsName + "BuildupLvArrow", flag2);
-		common.SetTransActive(transOfsName + "BuildupLv2", flag2);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", afterLv);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg("max", maxLv);
+		common.SetMsg(transOfsName + "BuildupLv2", "SYS_NUM_2", (!isLevelUp) ? Color.white : Color.green);
+		common.SetTransActive(transOfsName + "BuildupLvArrow", showAfter);
+		common.SetTransActive(transOfsName + "BuildupLv2", showAfter);
 		if (baseSkill.mTriggerSkill != null || baseSkill.IsAddTriggerSkill())
 		{
 			// Trigger skills, and passives that add a trigger skill, use up to three rows A to C.
 			// A row whose title string is empty is hidden.
 			string[,] skillParamLabel = GetSkillParamLabel(baseSkill, beforeLv, afterLv);
-			string[] array = new string[3] { "A", "B", "C" };
+			string[] rowNames = new string[3] { "A", "B", "C" };
 			for (int i = 0; i < 3; i++)
 			{
-				Transform transform = common.GetTransform(transOfsName + "BuildupParam" + array[i] + "Title");
-				Transform transform2 = common.GetTransform(transOfsName + "BuildupParam" + array[i] + "1");
-				Transform transform3 = common.GetTransform(transOfsName + "BuildupParam" + array[i] + "Arrow");
-				Transform transform4 = common.GetTransform(transOfsName + "BuildupParam" + array[i] + "2");
-				string text = skillParamLabel[i, 0];
-				bool flag3;
-				if (!string.IsNullOrEmpty(text))
+				Transform titleTrans = common.GetTransform(transOfsName + "BuildupParam" + rowNames[i] + "Title");
+				Transform beforeTrans = common.GetTransform(transOfsName + "BuildupParam" + rowNames[i] + "1");
+				Transform arrowTrans = common.GetTransform(transOfsName + "BuildupParam" + rowNames[i] + "Arrow");
+				Transform afterTrans = common.GetTransform(transOfsName + "BuildupParam" + rowNames[i] + "2");
+				string titleText = skillParamLabel[i, 0];
+				bool rowVisible;
+				if (!string.IsNullOrEmpty(titleText))
 				{
-					string text2 = skillParamLabel[i, 1];
-					string text3 = skillParamLabel[i, 2];
-					uiUtil.SetLabelMsg(transform, text);
-					uiUtil.SetLabelMsg(transform2, text2);
-					uiUtil.SetLabelMsg(transform4, text3);
+					string beforeText = skillParamLabel[i, 1];
+					string afterText = skillParamLabel[i, 2];
+					uiUtil.SetLabelMsg(titleTrans, titleText);
+					uiUtil.SetLabelMsg(beforeTrans, beforeText);
+					uiUtil.SetLabelMsg(afterTrans, afterText);
 					// Before and after values are compared as strings, so only a textually
 					// different value is coloured green.
-					uiUtil.SetLabelColor(transform4, (text3.CompareTo(text2) == 0) ? Color.white : Color.green);
-					flag3 = true;
+					uiUtil.SetLabelColor(afterTrans, (afterText.CompareTo(beforeText) == 0) ? Color.white : Color.green);
+					rowVisible = true;
 				}
 				else
 				{
-					flag3 = false;
+					rowVisible = false;
 				}
-				uiUtil.SetActive(transform, flag3);
-				uiUtil.SetActive(transform2, flag3);
-				uiUtil.SetActive(transform3, flag3 && flag2);
-				uiUtil.SetActive(transform4, flag3 && flag2);
+				uiUtil.SetActive(titleTrans, rowVisible);
+				uiUtil.SetActive(beforeTrans, rowVisible);
+				uiUtil.SetActive(arrowTrans, rowVisible && showAfter);
+				uiUtil.SetActive(afterTrans, rowVisible && showAfter);
 			}
 		}
 		else
 		{
-			int value = beforeLv;
-			int value2 = afterLv;
-			bool flag5 = baseSkill.mPassiveSkill.IsValueAdd();
-			float num4;
-			float num5;
-			if (flag5)
+			bool isValueAdd = baseSkill.mPassiveSkill.IsValueAdd();
+			float beforeValue;
+			float afterValue;
+			if (isValueAdd)
 			{
-				num4 = Mathf.FloorToInt(baseSkill.mPassiveSkill.GetValueAddWithLevel(value));
-				num5 = Mathf.FloorToInt(baseSkill.mPassiveSkill.GetValueAddWithLevel(value2));
+				beforeValue = Mathf.FloorToInt(baseSkill.mPassiveSkill.GetValueAddWithLevel(beforeLv));
+				afterValue = Mathf.FloorToInt(baseSkill.mPassiveSkill.GetValueAddWithLevel(afterLv));
 			}
 			else
 			{
 				// Rate passives are shown as a percentage: 100 minus the rate times 100, rounded.
 				// For example, a rate of 0.85 is shown as "15 %". Additive passives show the
 				// floored raw value with no percent sign.
-				num4 = 100f - (float)Mathf.RoundToInt(baseSkill.mPassiveSkill.GetValueRateWithLevel(value) * 100f);
-				num5 = 100f - (float)Mathf.RoundToInt(baseSkill.mPassiveSkill.GetValueRateWithLevel(value2) * 100f);
+				beforeValue = 100f - (float)Mathf.RoundToInt(baseSkill.mPassiveSkill.GetValueRateWithLevel(beforeLv) * 100f);
+				afterValue = 100f - (float)Mathf.RoundToInt(baseSkill.mPassiveSkill.GetValueRateWithLevel(afterLv) * 100f);
 			}
-			string text4 = "SYS_SKILL_PARAM_P_" + baseSkill.mPassiveSkill.content.ToString("00");
-			common.SetMsg(transOfsName + "BuildupParamATitle", text4);
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", string.Concat(num4, (!flag5) ? " %" : string.Empty));
+			string titleKey = "SYS_SKILL_PARAM_P_" + baseSkill.mPassiveSkill.content.ToString("00");
+			common.SetMsg(transOfsName + "BuildupParamATitle", titleKey);
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", string.Concat(beforeValue, (!isValueAdd) ? " %" : string.Empty));
 			common.SetMsg(transOfsName + "BuildupParamA1", "SYS_NUM_3");
-			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", string.Concat(num5, (!flag5) ? " %" : string.Empty));
-			common.SetMsg(transOfsName + "BuildupParamA2", "SYS_NUM_3", (num4 == num5) ? Color.white : Color.green);
-			common.SetTransActive(transOfsName + "BuildupParamAArrow", flag2);
-			common.SetTransActive(transOfsName + "BuildupParamA2", flag2);
+			SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", string.Concat(afterValue, (!isValueAdd) ? " %" : string.Empty));
+			common.SetMsg(transOfsName + "BuildupParamA2", "SYS_NUM_3", (beforeValue == afterValue) ? Color.white : Color.green);
+			common.SetTransActive(transOfsName + "BuildupParamAArrow", showAfter);
+			common.SetTransActive(transOfsName + "BuildupParamA2", showAfter);
 			// A passive shows only row A, so rows B and C are hidden explicitly. Without this,
 			// labels left over from a previously selected trigger skill would stay on screen.
 			common.SetTransActive(transOfsName + "BuildupParamBTitle", false);
