@@ -45,9 +45,9 @@ public partial class euiSkillBuildup : euiBaseCommon
             return;
         }
         // Skill mode uses the SKILL_SLOT2 layout; otherwise SKILL_SLOT is used.
-        euiBuildupUtil.eSCENE_MODE esCENE_MODE = m_isSkillMode ? euiBuildupUtil.eSCENE_MODE.SKILL_SLOT2 : euiBuildupUtil.eSCENE_MODE.SKILL_SLOT;
+        euiBuildupUtil.eSCENE_MODE sceneMode = m_isSkillMode ? euiBuildupUtil.eSCENE_MODE.SKILL_SLOT2 : euiBuildupUtil.eSCENE_MODE.SKILL_SLOT;
 
-        euiBuildupUtil.SetTitleInfoSkill(m_go_UI.transform, esCENE_MODE);
+        euiBuildupUtil.SetTitleInfoSkill(m_go_UI.transform, sceneMode);
         if (!m_isSkillMode)
         {
             //スキルモードで有ればキャンセルする事はないので、行わない事にした。
@@ -56,7 +56,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         uiUtil.SetActive(m_go_UI, true);
         uiUtil.SetParent(m_listFooter4UI.gameObject, m_offset);
         m_listFooter4UI.SetDispObject(false, false, false, false);
-        euiBuildupUtil.SetupObjDisp(m_listFooter4UI.Trans, m_go_ButtonClear.transform, m_go_UI.transform, esCENE_MODE, false);
+        euiBuildupUtil.SetupObjDisp(m_listFooter4UI.Trans, m_go_ButtonClear.transform, m_go_UI.transform, sceneMode, false);
         m_listFooter4UI.UpdateSortLabel();
         ResetMatSelect();
         m_equipDetail.SetInfo(m_SelectEquipmentUnique);
@@ -123,24 +123,24 @@ public partial class euiSkillBuildup : euiBaseCommon
                 m_SelectSkillPanel.UpdateIconPanel(m_SelectSkillUnique, false);
             }
         }
-        Transform transform = GetTransform("confirmExpBar");
+        Transform expBar = GetTransform("confirmExpBar");
         // The buildup parameters must be built before the gauge and labels below read
         // m_buildupParam[0] and [1].
         CreateBuildupParam(ref m_buildupParam, m_SelectSkillUnique, CalcBuildupExpAll(m_SelectSkillUnique, FixSelectMaterials));
-        if (transform != null)
+        if (expBar != null)
         {
-            Transform transform2 = GetTransform("confirmExpBarGauge1");
-            Transform transform3 = GetTransform("confirmExpBarGauge2");
-            Transform transform4 = GetTransform("confirmExpBarFrame");
-            Transform transform5 = GetTransform("confirmExpBarBg");
-            if ((transform2 != null) && (transform3 != null) && (transform4 != null) && (transform5 != null))
+            Transform expBarGauge1 = GetTransform("confirmExpBarGauge1");
+            Transform expBarGauge2 = GetTransform("confirmExpBarGauge2");
+            Transform expBarFrame = GetTransform("confirmExpBarFrame");
+            Transform expBarBg = GetTransform("confirmExpBarBg");
+            if ((expBarGauge1 != null) && (expBarGauge2 != null) && (expBarFrame != null) && (expBarBg != null))
             {
                 // The gauge animator is created once and reused on later calls.
                 if (gaugeAnimConfirm == null)
                 {
-                    gaugeAnimConfirm = uiUtil.AddComponent<euiGaugeAnimator>(transform, true);
-                    gaugeAnimConfirm.Init(null, transform2.GetComponent<EarthUISprite>(), transform4.GetComponent<EarthUISprite>(), transform5.GetComponent<EarthUISprite>(), null);
-                    gaugeAnimConfirm.InitSubGauge(transform3.GetComponent<EarthUISprite>());
+                    gaugeAnimConfirm = uiUtil.AddComponent<euiGaugeAnimator>(expBar, true);
+                    gaugeAnimConfirm.Init(null, expBarGauge1.GetComponent<EarthUISprite>(), expBarFrame.GetComponent<EarthUISprite>(), expBarBg.GetComponent<EarthUISprite>(), null);
+                    gaugeAnimConfirm.InitSubGauge(expBarGauge2.GetComponent<EarthUISprite>());
                 }
                 UpdateExpGauge(m_buildupParam, gaugeAnimConfirm, true);
             }
@@ -154,22 +154,22 @@ public partial class euiSkillBuildup : euiBaseCommon
         // The material warning applies only in buildup mode, never when setting a skill.
         bool warning = (!m_isSkillSet && IsMatSkillWarning());
 
-        Transform transform6 = GetTransform("warningLabel");
-        if (transform6 != null)
+        Transform warningLabel = GetTransform("warningLabel");
+        if (warningLabel != null)
         {
-            uiUtil.SetActive(transform6, warning);
+            uiUtil.SetActive(warningLabel, warning);
         }
 
-        Transform transform7 = GetTransform("confirmMatMultiSelectBtn");
-        if (transform7 != null && transform7.childCount > 0)
+        Transform matMultiSelectBtn = GetTransform("confirmMatMultiSelectBtn");
+        if (matMultiSelectBtn != null && matMultiSelectBtn.childCount > 0)
         {
             if (warning)
             {
-                uiUtil.SetLabelMsg(transform7.GetChild(0), "SYS_SKILL_BUILDUP_CONF_BTN2");
+                uiUtil.SetLabelMsg(matMultiSelectBtn.GetChild(0), "SYS_SKILL_BUILDUP_CONF_BTN2");
             }
             else
             {
-                uiUtil.SetLabelMsg(transform7.GetChild(0), "SYS_SKILL_BUILDUP_CONF_BTN1");
+                uiUtil.SetLabelMsg(matMultiSelectBtn.GetChild(0), "SYS_SKILL_BUILDUP_CONF_BTN1");
             }
         }
 
@@ -179,34 +179,34 @@ public partial class euiSkillBuildup : euiBaseCommon
         // slot names confirmMat1..8 and takeOffMat1..8 are 1-based.
         for (i = 0; i < 8; i++)
         {
-            string num = (i + 1).ToString();
-            infoSkillOrb infoSkillOrb = m_multiSelectInfo.GetInfoSlot(i);
+            string slotSuffix = (i + 1).ToString();
+            infoSkillOrb matOrb = m_multiSelectInfo.GetInfoSlot(i);
             var iconPanel = m_SelectMatSkillPanels[i];
             if (iconPanel != null && iconPanel.isEnable)
             {
-                if (infoSkillOrb != null)
+                if (matOrb != null)
                 {
-                    Transform transform12 = GetTransform("confirmMat" + num);
+                    Transform matSlot = GetTransform("confirmMat" + slotSuffix);
                     string id = string.Empty;
                     // A weapon orb is keyed by its trigger skill id; any other orb is keyed by its
                     // passive skill id. When neither skill is set, the id stays empty.
-                    if (infoSkillOrb.isWeapon && infoSkillOrb.mTriggerSkill != null)
+                    if (matOrb.isWeapon && matOrb.mTriggerSkill != null)
                     {
-                        id = infoSkillOrb.mTriggerSkill.id;
+                        id = matOrb.mTriggerSkill.id;
                     }
-                    else if (infoSkillOrb.mPassiveSkill != null)
+                    else if (matOrb.mPassiveSkill != null)
                     {
-                        id = infoSkillOrb.mPassiveSkill.id;
+                        id = matOrb.mPassiveSkill.id;
                     }
                     // The same skill id means the panel is already placed, so it is only refreshed
                     // when the unique id or category changed. A different id means the panel is
                     // re-parented and reset to this slot.
                     if (iconPanel.GetItemId == id)
                     {
-                        if (iconPanel.GetInfoSkill.uniqueId != infoSkillOrb.uniqueId ||
-                            iconPanel.GetInfoSkill.uniqueCategory != infoSkillOrb.uniqueCategory)
+                        if (iconPanel.GetInfoSkill.uniqueId != matOrb.uniqueId ||
+                            iconPanel.GetInfoSkill.uniqueCategory != matOrb.uniqueCategory)
                         {
-                            iconPanel.UpdateIconPanel(infoSkillOrb, false);
+                            iconPanel.UpdateIconPanel(matOrb, false);
                         }
                         if (!iconPanel.IsDisp())
                         {
@@ -215,9 +215,9 @@ public partial class euiSkillBuildup : euiBaseCommon
                     }
                     else
                     {
-                        iconPanel.UpdateIconPanel(infoSkillOrb, false);
+                        iconPanel.UpdateIconPanel(matOrb, false);
                         iconPanel.Disp();
-                        iconPanel.transform.parent = transform12;
+                        iconPanel.transform.parent = matSlot;
                         iconPanel.transform.localPosition = Vector3.zero;
                         iconPanel.transform.localScale = Vector3.one;
                         iconPanel.dispSetting.dispPanelBack = true;
@@ -243,17 +243,17 @@ public partial class euiSkillBuildup : euiBaseCommon
                     iconPanel.DispOff();
                 }
             }
-            Transform transform13 = GetTransform("takeOffMat" + num);
-            if (transform13 != null)
+            Transform takeOffBtn = GetTransform("takeOffMat" + slotSuffix);
+            if (takeOffBtn != null)
             {
                 // The take-off button is enabled only while the slot holds an orb.
-                SetButtonValid(transform13, euiButton.eType.Blue, infoSkillOrb != null, true);
+                SetButtonValid(takeOffBtn, euiButton.eType.Blue, matOrb != null, true);
             }
-            Transform transform14 = GetTransform("confirmMat" + num);
-            if (transform14 != null)
+            Transform matSelectBtn = GetTransform("confirmMat" + slotSuffix);
+            if (matSelectBtn != null)
             {
                 // While the material warning is shown, the per-slot select buttons are disabled.
-                euiBuildupUtil.SetupMatSelectBtnValid(transform14, !warning);
+                euiBuildupUtil.SetupMatSelectBtnValid(matSelectBtn, !warning);
             }
         }
 
@@ -305,23 +305,23 @@ public partial class euiSkillBuildup : euiBaseCommon
         uiUtil.SetActive(m_go_UI, true);
         float scroll_height;//ｽｸﾛｰﾙ可能高さ
         float item_height;//ｱｲﾃﾑ高さ
-        euiItemListFotter m_footer = m_listFooter3UI;
-        if (m_footer == null)
+        euiItemListFotter footer = m_listFooter3UI;
+        if (footer == null)
         {
             return;
         }
 
         // Multi-select is used only for materials. Skill set mode always uses the single-select
         // set list.
-        euiBuildupUtil.eSCENE_MODE eSCENE_MODE = m_isMultiSelect && !m_isSkillSet ? euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST : euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST_SINGLE;
+        euiBuildupUtil.eSCENE_MODE sceneMode = m_isMultiSelect && !m_isSkillSet ? euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST : euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST_SINGLE;
         if (m_isSkillSet)
         {
-            eSCENE_MODE = euiBuildupUtil.eSCENE_MODE.SKILL_SET_LIST_SINGLE;
+            sceneMode = euiBuildupUtil.eSCENE_MODE.SKILL_SET_LIST_SINGLE;
         }
-        euiBuildupUtil.SetTitleInfoSkill(m_go_UI.transform, eSCENE_MODE);
+        euiBuildupUtil.SetTitleInfoSkill(m_go_UI.transform, sceneMode);
         uiUtil.SetLabelMsg(m_go_SelectLabel.transform, "Label", (m_isSkillSet) ? string.Empty : "SYS_BLD_UP_SUBTITILE_S");
-        euiBuildupUtil.SetupListSize(eSCENE_MODE, euiBuildupUtil.eLIST_TYPE.SKILL, out scroll_height, out item_height);
-        euiBuildupUtil.SetupWinListSize(eSCENE_MODE, m_go_ListSkill.transform);
+        euiBuildupUtil.SetupListSize(sceneMode, euiBuildupUtil.eLIST_TYPE.SKILL, out scroll_height, out item_height);
+        euiBuildupUtil.SetupWinListSize(sceneMode, m_go_ListSkill.transform);
         if (m_iconListSkillNow != null)
         {
             UpdateSelectMaterialFooterData(m_iconListSkillNow.GetSelectInfoList());
@@ -342,7 +342,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
                     // One list per category, from WEAPON up to but not including EPITHET. The
                     // first one created becomes the current list.
-                    for (eSKILL_CATEGORY eSKILL_CATEGORY = eSKILL_CATEGORY.WEAPON; eSKILL_CATEGORY < eSKILL_CATEGORY.EPITHET; eSKILL_CATEGORY++)
+                    for (eSKILL_CATEGORY category = eSKILL_CATEGORY.WEAPON; category < eSKILL_CATEGORY.EPITHET; category++)
                     {
 
                         iconlist = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiSkillIconList>(renderQueue + 100);
@@ -365,13 +365,13 @@ public partial class euiSkillBuildup : euiBaseCommon
 
                         }
 
-                        iconlist.m_category = eSKILL_CATEGORY;
+                        iconlist.m_category = category;
                         iconlist.SetListRectInfo(530f, scroll_height, item_height);
                         if (m_isSkillSet)
                         {
                             // In skill set mode, only the list whose category matches the slot
                             // gets the slot's rank limit. All the others use -1.
-                            if (m_SelectEquipmentUnique.GetSkillSlotCategory(m_selectSkillSlotNo) == eSKILL_CATEGORY)
+                            if (m_SelectEquipmentUnique.GetSkillSlotCategory(m_selectSkillSlotNo) == category)
                             {
                                 iconlist.rankLimit = (sbyte)m_SelectEquipmentUnique.GetSkillSlotRank(m_selectSkillSlotNo);
                             }
@@ -431,14 +431,14 @@ public partial class euiSkillBuildup : euiBaseCommon
             }
         }
         SetupInitialPageSkill();
-        uiUtil.SetParent(m_footer.gameObject, m_offset);
-        m_footer.SetDispObject(true, false, false, true);
-        m_footer.m_cbSelectClear = OnTouchSelectClear;
-        euiBuildupUtil.SetupObjDisp(m_footer.Trans, m_go_ButtonClear.transform, m_go_UI.transform, eSCENE_MODE, false);
-        m_footer.UpdateSortLabel();
+        uiUtil.SetParent(footer.gameObject, m_offset);
+        footer.SetDispObject(true, false, false, true);
+        footer.m_cbSelectClear = OnTouchSelectClear;
+        euiBuildupUtil.SetupObjDisp(footer.Trans, m_go_ButtonClear.transform, m_go_UI.transform, sceneMode, false);
+        footer.UpdateSortLabel();
 
         // The gold-shortage notice is hidden in every mode except multi-select materials.
-        if (eSCENE_MODE != euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST)
+        if (sceneMode != euiBuildupUtil.eSCENE_MODE.SKILL_MAT_LIST)
         {
             m_eui_gold_fail.DispOffObject(true);
         }
@@ -457,7 +457,7 @@ public partial class euiSkillBuildup : euiBaseCommon
     /// </summary>
     private GameObject CreateSkillSlot(int slot_no, float scr_pos_y, bool is_warning, bool use_original = false)
     {
-        Vector3 v = Vector3.zero;
+        Vector3 slotPos = Vector3.zero;
 
         // Deactivates and destroys the previous slot object first, so only one slot object exists
         // at a time.
@@ -484,33 +484,31 @@ public partial class euiSkillBuildup : euiBaseCommon
 
             if (use_original)
             {
-                v = m_go_SkillSlot.transform.localPosition;
+                slotPos = m_go_SkillSlot.transform.localPosition;
             }
             else
             {
-                v.y = scr_pos_y;
-                v = GetAligmentPosition(v, RESOLUTION_ALIGN.TOP);
-                m_go_SkillSlot.transform.localPosition = v;
+                slotPos.y = scr_pos_y;
+                slotPos = GetAligmentPosition(slotPos, RESOLUTION_ALIGN.TOP);
+                m_go_SkillSlot.transform.localPosition = slotPos;
             }
 
             uiUtil.PlayAnim(m_go_SkillSlot, "idle");
         }
 
-        bool flag = is_warning;
-
         // The warning label is moved to the slot's row only when it is to be shown. It is hidden
         // in every other case.
-        if (flag && m_go_WarningLabel != null)
+        if (is_warning && m_go_WarningLabel != null)
         {
             uiUtil.SetParent(m_go_WarningLabel, m_offset);
-            Vector3 v2 = new Vector3(0f, scr_pos_y, 0f);
-            v2 = GetAligmentPosition(v2, RESOLUTION_ALIGN.TOP);
-            m_go_WarningLabel.transform.localPosition = v2;
+            Vector3 labelPos = new Vector3(0f, scr_pos_y, 0f);
+            labelPos = GetAligmentPosition(labelPos, RESOLUTION_ALIGN.TOP);
+            m_go_WarningLabel.transform.localPosition = labelPos;
         }
 
         if (m_go_WarningLabel != null)
         {
-            uiUtil.SetActive(m_go_WarningLabel, flag);
+            uiUtil.SetActive(m_go_WarningLabel, is_warning);
         }
 
         return m_go_SkillSlot;
