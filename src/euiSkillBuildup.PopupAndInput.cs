@@ -26,7 +26,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
     bool isWarningPopup = false;
     bool isConfirmPopup = false;
     bool isSkillBuildup = false;  // スキル強化ポップアップ
-    bool isWarningPopup2 = false;  // LimitExp上限警告
+    bool isLimitWarningPopup = false;  // LimitExp上限警告
 
     // The back button starts hidden on each call. Only ERROR7, ERROR10 and ERROR9 turn it back on
     // below.
@@ -83,20 +83,20 @@ public partial class euiSkillBuildup : euiBaseCommon {
           // For ERROR7, skill1/num1 name the skill already in the chosen slot and skill2/num2 name
           // the skill being set. If the slot reads back empty, skill1 and num1 are inserted as
           // null. ERROR10 shows the selected skill in both.
-          string skill_name2 = null;
-          string level2 = null;
+          string skill1_name = null;
+          string skill1_level = null;
           if ( m_state == STATE.SKILL_BUILDUP_POPUP_ERROR7 ) {
             infoSkillOrb skill = m_SelectEquipmentUnique.GetSkill(null, m_selectSkillSlotNo );
             if (skill != null) {
-              skill_name2 = SingletonMonoBehaviour<msgMng>.instance.GetMsg(skill.skillId);
-              level2 = "" + skill.level;
+              skill1_name = SingletonMonoBehaviour<msgMng>.instance.GetMsg(skill.skillId);
+              skill1_level = "" + skill.level;
             }
           } else {
-            skill_name2 = skill_name;
-            level2 = level;
+            skill1_name = skill_name;
+            skill1_level = level;
           }
-          SingletonMonoBehaviour<msgMng>.instance.InsertMsg("skill1", skill_name2);
-          SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num1", level2);
+          SingletonMonoBehaviour<msgMng>.instance.InsertMsg("skill1", skill1_name);
+          SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num1", skill1_level);
 
           if (m_state == STATE.SKILL_BUILDUP_POPUP_ERROR7) {
             SingletonMonoBehaviour<msgMng>.instance.InsertMsg("skill2", skill_name);
@@ -172,7 +172,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
         euiButton.AddTouchEvent(GetTransform("popupTextOKBtn"), OnTOuchMoveSceneSkillTakeOffExec);
         break;
       case STATE.SKILL_BUILDUP_POPUP_ERROR11:
-        isWarningPopup2 = true;
+        isLimitWarningPopup = true;
         {
           // This is the experience still needed to reach the limit entry. For example, min_exp 500
           // with the skill at 320 exp gives 180.
@@ -216,8 +216,8 @@ public partial class euiSkillBuildup : euiBaseCommon {
     uiUtil.Destroy(obj2.transform.FindChild("Alchemy_Popup_Offset/Popup_TrainConfirm"));
 
     // obj2 is visible only for the LimitExp warning.
-    uiUtil.SetActive(obj2.transform, "Alchemy_Popup_Offset/Popup_Warning", isWarningPopup2);
-    uiUtil.SetActive(obj2, isWarningPopup2);
+    uiUtil.SetActive(obj2.transform, "Alchemy_Popup_Offset/Popup_Warning", isLimitWarningPopup);
+    uiUtil.SetActive(obj2, isLimitWarningPopup);
 
     if (isTextPopupDisp) {
 
@@ -284,8 +284,8 @@ public partial class euiSkillBuildup : euiBaseCommon {
     // The popup is hidden before it is rebuilt, then shown again once it is re-anchored to the new
     // icon.
     m_eui_popup_skill_btn.DispOff();
-    string title = "スキルの強化";
-    string title2 = null;
+    string btn1Title = "スキルの強化";
+    string btn2Title = null;
     bool isEnable = true;
     UnityEngine.Transform btn1 = eui.cTransform.FindChild("Offset/Button1");
     UnityEngine.Transform btn2 = eui.cTransform.FindChild("Offset/Button2");
@@ -302,17 +302,17 @@ public partial class euiSkillBuildup : euiBaseCommon {
     euiButton.AddTouchEvent(btn1, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnBuildup);
     // 装備済みかどうかで
     if (infoSkill.IsEqup()) {
-      title2 = "SYS_SKILL_CONF_EQUIP";      
+      btn2Title = "SYS_SKILL_CONF_EQUIP";      
       euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnEqupConf);
     }
     else {
-      title2 = "SYS_SKILL_SET_TITLE";
+      btn2Title = "SYS_SKILL_SET_TITLE";
       euiButton.AddTouchEvent(btn2, EarthUIButton.Trigger.OnClick, this.OnTouchPopupBtnSet);
     }
 
     euiBaseCommon.SetButtonValid(btn1, euiButton.eType.Yellow, (isEnable), true);
-    uiUtil.SetLabelMsg(eui.cTransform, "Offset/Button1/Label", title);
-    uiUtil.SetLabelMsg(eui.cTransform, "Offset/Button2/Label", title2);
+    uiUtil.SetLabelMsg(eui.cTransform, "Offset/Button1/Label", btn1Title);
+    uiUtil.SetLabelMsg(eui.cTransform, "Offset/Button2/Label", btn2Title);
 
     // This anchors the popup to the touched icon while keeping its position info. The offsets
     // below are then applied relative to that parent.
@@ -320,9 +320,9 @@ public partial class euiSkillBuildup : euiBaseCommon {
     m_eui_popup_skill_btn.SetParentPosKeepInfo();
     m_eui_popup_skill_btn.Disp();
 
-    var eui2 = m_eui_popup_skill_btn.GetBaseObject();
-    if (eui2 != null && eui2.transform.parent != null) {
-      UnityEngine.Transform parent = eui2.transform.parent;
+    var popupBase = m_eui_popup_skill_btn.GetBaseObject();
+    if (popupBase != null && popupBase.transform.parent != null) {
+      UnityEngine.Transform parent = popupBase.transform.parent;
       float wy = -100f;
       float px=0f;
       float ptx = 0f;
@@ -369,7 +369,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
       // visible arrow is moved to ptx.
       bool isYUe = wy < 0f;
       uiUtil.SetLocalPositionX(parent, px);
-      uiUtil.SetLocalPositionY(eui2.transform, wy);
+      uiUtil.SetLocalPositionY(popupBase.transform, wy);
       UnityEngine.Transform arrow1 = eui.cTransform.FindChild("Offset/Arrow1");
       UnityEngine.Transform arrow2 = eui.cTransform.FindChild("Offset/Arrow2");
       uiUtil.SetActive (arrow1, isYUe);
