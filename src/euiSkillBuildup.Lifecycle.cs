@@ -172,11 +172,11 @@ public partial class euiSkillBuildup : euiBaseCommon
         // One skill panel for each equipment skill slot, up to GAMEDEFINE.EQUIPMENT_SKILL_NUM_MAX.
         for (int i = 0; i < GAMEDEFINE.EQUIPMENT_SKILL_NUM_MAX; i++)
         {
-            euiIconItem SelectSkillPanel2 = AddLayout<euiIconItem>(null);
-            SelectSkillPanel2.useSkillPanel = true;
-            SelectSkillPanel2.Load();
-            SelectSkillPanel2.ChangeLoadPriority(10);
-            m_EquipSlotSkills.Add(SelectSkillPanel2);
+            euiIconItem equipSlotSkillPanel = AddLayout<euiIconItem>(null);
+            equipSlotSkillPanel.useSkillPanel = true;
+            equipSlotSkillPanel.Load();
+            equipSlotSkillPanel.ChangeLoadPriority(10);
+            m_EquipSlotSkills.Add(equipSlotSkillPanel);
         }
 
         for (int i = 0; i < 8; i++)
@@ -828,20 +828,19 @@ public partial class euiSkillBuildup : euiBaseCommon
     private void SetupObjectProc_SlotBtn(BaseObject base_obj)
     {
         GameObject go;
-        Transform cacheTransform;
 
         m_go_SlotBtn[m_skillSlotNum] = go = base_obj.m_go;
 
-        cacheTransform = go.transform;
+        Transform btnTrans = go.transform;
 
-        Vector3 btnPos = cacheTransform.localPosition;
+        Vector3 btnPos = btnTrans.localPosition;
 
         // Three buttons per row: slot 4 goes to column 4 % 3 = 1, row 4 / 3 = 1.
         btnPos.x = UI_SELECT_SLOT_BTN_START_X + (UI_SELECT_SLOT_BTN_OFS_X * (m_skillSlotNum % 3));
         btnPos.y = UI_SELECT_SLOT_BTN_START_Y - (UI_SELECT_SLOT_BTN_OFS_Y * (m_skillSlotNum / 3));
 
-        cacheTransform.localPosition = btnPos;
-        cacheTransform.localScale = Vector3.one;
+        btnTrans.localPosition = btnPos;
+        btnTrans.localScale = Vector3.one;
 
         SetTransActive("confirmBtnMainSkill", false);
         SetTransActive("confirmBtnSlotRank", false);
