@@ -21,16 +21,16 @@ public partial class euiSkillBuildup : euiBaseCommon
   /// <param name="buf3">強化後のラベル</param>
   private static void GetSkillParamLabelMsg(string title, int p1, int p2, bool isPer, out string buf1, out string buf2, out string buf3)
   {
-    int num;
-    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out num);
-    num = 0;
+    int addMode;
+    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out addMode);
+    addMode = 0;
     // The value is inserted just before each lookup so that it fills the num placeholder of the
     // message fetched next.
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", p1);
-    uiUtil.GetLabelMsg(isPer ? "SYS_NUM_PER" : "SYS_NUM_3", Color.white, false, out buf2, out num);
-    num = 0;
+    uiUtil.GetLabelMsg(isPer ? "SYS_NUM_PER" : "SYS_NUM_3", Color.white, false, out buf2, out addMode);
+    addMode = 0;
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", p2);
-    uiUtil.GetLabelMsg(isPer ? "SYS_NUM_PER" : "SYS_NUM_3", Color.white, false, out buf3, out num);
+    uiUtil.GetLabelMsg(isPer ? "SYS_NUM_PER" : "SYS_NUM_3", Color.white, false, out buf3, out addMode);
   }
 
   /// <summary>
@@ -44,14 +44,14 @@ public partial class euiSkillBuildup : euiBaseCommon
   /// <param name="buf3">強化後のラベル</param>
   private static void GetSkillParamLabelMsgAtkNum(string title, int p1, int p2, out string buf1, out string buf2, out string buf3)
   {
-    int num;
-    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out num);
-    num = 0;
+    int addMode;
+    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out addMode);
+    addMode = 0;
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", p1);
-    uiUtil.GetLabelMsg("SYS_BTL_SKILL_CT", Color.white, false, out buf2, out num);
-    num = 0;
+    uiUtil.GetLabelMsg("SYS_BTL_SKILL_CT", Color.white, false, out buf2, out addMode);
+    addMode = 0;
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("num", p2);
-    uiUtil.GetLabelMsg("SYS_BTL_SKILL_CT", Color.white, false, out buf3, out num);
+    uiUtil.GetLabelMsg("SYS_BTL_SKILL_CT", Color.white, false, out buf3, out addMode);
   }
 
   /// <summary>
@@ -65,15 +65,15 @@ public partial class euiSkillBuildup : euiBaseCommon
   /// <param name="buf3">強化後のラベル</param>
   private static void GetSkillParamLabelMsgCT(string title, int p1, int p2, out string buf1, out string buf2, out string buf3)
   {
-    int num;
-    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out num);
-    num = 0;
+    int addMode;
+    uiUtil.GetLabelMsg(title, Color.white, false, out buf1, out addMode);
+    addMode = 0;
     // This message takes its value through the s placeholder rather than num.
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", p1);
-    uiUtil.GetLabelMsg("SYS_RETIME_4", Color.white, false, out buf2, out num);
-    num = 0;
+    uiUtil.GetLabelMsg("SYS_RETIME_4", Color.white, false, out buf2, out addMode);
+    addMode = 0;
     SingletonMonoBehaviour<msgMng>.instance.InsertMsg("s", p2);
-    uiUtil.GetLabelMsg("SYS_RETIME_4", Color.white, false, out buf3, out num);
+    uiUtil.GetLabelMsg("SYS_RETIME_4", Color.white, false, out buf3, out addMode);
   }
 
   /// <summary>
@@ -335,8 +335,8 @@ public partial class euiSkillBuildup : euiBaseCommon
       // level is added back to get a total.
       int minExp = this.baseSkill.mExp.GetExp(this.m_gaugeAnimNowLevel);
       now += minExp;
-      int sa = reqTotalExp - now;
-      uiUtil.SetLabelNum(common.GetTransform("popupPointInfoLabel"), sa);
+      int remainingExp = reqTotalExp - now;
+      uiUtil.SetLabelNum(common.GetTransform("popupPointInfoLabel"), remainingExp);
     }
 
     /// <summary>
@@ -580,14 +580,14 @@ public partial class euiSkillBuildup : euiBaseCommon
         this.obj_success.transform.localPosition = pos;
       }
 
-      Transform o = this.common.GetTransform("popupBuildupInfoObj");
+      Transform buildupInfoObj = this.common.GetTransform("popupBuildupInfoObj");
 
-      if (o != null)
+      if (buildupInfoObj != null)
       {
         // The info block stays hidden until ResultDispEvent shows it. Typing makes the text appear
         // progressively when it is shown.
-        uiUtil.SetActive(o, false);
-        uiUtil.SetLocalPositionY(o, -24f);
+        uiUtil.SetActive(buildupInfoObj, false);
+        uiUtil.SetLocalPositionY(buildupInfoObj, -24f);
 
         Transform info = this.common.GetTransform("popupBuildupInfo");
         EarthUILabel label = uiUtil.FindComponent<EarthUILabel>(info);
