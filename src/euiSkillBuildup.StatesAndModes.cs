@@ -43,41 +43,41 @@ public partial class euiSkillBuildup : euiBaseCommon
 			if (null == _obj_comp) {
 				return;
 			}
-			string key = null;
-			string key2 = null;
+			string changeSkillKey = null;
+			string changeWeaponKey = null;
 			// True means the first button is shown invalid. It is set when the skill is at max
 			// level, the equipment is at max buildup, or evolution has no next step.
-			bool flag = false;
+			bool isLocked = false;
 			switch (mode) {
 			case buildupSkillInfo.BUILDUP_MODE.NORMAL:
-				key = "SYS_BLD_UP_POPUP_CONTINUE_BTN";
-				key2 = "SYS_BLD_UP_POPUP_CONTINUE_BTN_S";
+				changeSkillKey = "SYS_BLD_UP_POPUP_CONTINUE_BTN";
+				changeWeaponKey = "SYS_BLD_UP_POPUP_CONTINUE_BTN_S";
 				if (null != this.baseSkill && this.baseSkill.IsLevelMax()) {
-					flag = true;
+					isLocked = true;
 				}
 				break;
 
 			case buildupSkillInfo.BUILDUP_MODE.EQUIP:
-				key = "SYS_BLD_UP_POPUP_CONTINUE_BTN";
-				key2 = "SYS_BLD_UP_POPUP_CONTINUE_BTN_W";
+				changeSkillKey = "SYS_BLD_UP_POPUP_CONTINUE_BTN";
+				changeWeaponKey = "SYS_BLD_UP_POPUP_CONTINUE_BTN_W";
 				if (null != this.baseEquip && this.baseEquip.IsMaxBuildup()) {
-					flag = true;
+					isLocked = true;
 				}
 				break;
 
 			case buildupSkillInfo.BUILDUP_MODE.EVOLUTION:
-				key = "SYS_EVOLVE_EQUIP_08";
-				key2 = "SYS_EVOLVE_EQUIP_09";
+				changeSkillKey = "SYS_EVOLVE_EQUIP_08";
+				changeWeaponKey = "SYS_EVOLVE_EQUIP_09";
 				// Evolution starts locked and is unlocked only if the weapon or protector data has
 				// an evolutionId. Equipment with neither stays locked, and so does a null
 				// baseEquip.
-				flag = true;
+				isLocked = true;
 				if (this.baseEquip != null) {
 					if (this.baseEquip.mCommon.mEquipmentWeapon != null && this.baseEquip.mCommon.mEquipmentWeapon.evolutionId != null) {
-						flag = false;
+						isLocked = false;
 					}
 					if (this.baseEquip.mCommon.mEquipmentProtector != null && this.baseEquip.mCommon.mEquipmentProtector.evolutionId != null) {
-						flag = false;
+						isLocked = false;
 					}
 				}
 				break;
@@ -86,22 +86,22 @@ public partial class euiSkillBuildup : euiBaseCommon
 			// its keys and lock rule above.
 			if (mode == buildupSkillInfo.BUILDUP_MODE.EVOLUTION) {
 				Transform btn = uiUtil.FindTransform(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill");
-				// The button is valid when flag is false.
-				euiBaseCommon.SetButtonValid(btn, euiButton.eType.Yellow, !flag, true);
-				if (!string.IsNullOrEmpty(key)) {
-					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill/Ok_Label", key);
+				// The button is valid when isLocked is false.
+				euiBaseCommon.SetButtonValid(btn, euiButton.eType.Yellow, !isLocked, true);
+				if (!string.IsNullOrEmpty(changeSkillKey)) {
+					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill/Ok_Label", changeSkillKey);
 				}
-				if (!string.IsNullOrEmpty(key2)) {
-					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon/Ok_Label", key2);
+				if (!string.IsNullOrEmpty(changeWeaponKey)) {
+					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon/Ok_Label", changeWeaponKey);
 				}
 			} else {
 				Transform btn = uiUtil.FindTransform(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill");
-				euiBaseCommon.SetButtonValid(btn, euiButton.eType.Yellow, !flag, true);
-				if (!string.IsNullOrEmpty(key)) {
-					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill/Ok_Label", key);
+				euiBaseCommon.SetButtonValid(btn, euiButton.eType.Yellow, !isLocked, true);
+				if (!string.IsNullOrEmpty(changeSkillKey)) {
+					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeSkill/Ok_Label", changeSkillKey);
 				}
-				if (!string.IsNullOrEmpty(key2)) {
-					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon/Ok_Label", key2);
+				if (!string.IsNullOrEmpty(changeWeaponKey)) {
+					uiUtil.SetLabelMsg(_obj_comp.transform, "Offset/Popup_TrainFinish/Button_ChangeWeapon/Ok_Label", changeWeaponKey);
 				}
 			}
 		}
