@@ -16,7 +16,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		{
 			return;
 		}
-		isMax = m_iconListSkillNow.iconSelectCount >= 8;
+		isMax = m_iconListSkillNow.iconSelectCount >= SelectMaxSkill;
 		m_iconListSkillNow.SetDsipInCB(UpdateMaterialListDark);
 		m_iconListSkillNow.ActionToAllDispIcon(UpdateMaterialListDark);
 		UpateSelectInfoLabel(m_iconListSkillNow);

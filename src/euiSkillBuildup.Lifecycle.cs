@@ -104,7 +104,7 @@ public partial class euiSkillBuildup : euiBaseCommon
             m_listFooter3UI.m_cbDecision = OnTouchSelectFix;
             // The footer-3 selection info is sized to 8, the same as the number of material panels
             // below.
-            m_listFooter3UI.InitSelectInfo(8);
+            m_listFooter3UI.InitSelectInfo(SelectMaxSkill);
             m_listFooter3UI.Load();
             m_listFooter3UI.ChangeLoadPriority(10);
         }
@@ -179,7 +179,7 @@ public partial class euiSkillBuildup : euiBaseCommon
             m_EquipSlotSkills.Add(equipSlotSkillPanel);
         }
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < SelectMaxSkill; i++)
         {
             euiIconItem SelectMatSkillPanel = AddLayout<euiIconItem>(null);
             SelectMatSkillPanel.useSkillPanel = true;
@@ -357,7 +357,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         }
 
         // Unload the 8 material panels and clear each slot, so Load can fill the array again.
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < SelectMaxSkill; i++)
         {
             euiIconItem MatSkillPanel = m_SelectMatSkillPanels[i];
             if (MatSkillPanel != null)

@@ -424,7 +424,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
     int i;
     // There are eight material slots, each with a confirm button and a take-off button. This count
     // must match SetButtonEventEnableAll.
-    int loop_count_max = 8;
+    int loop_count_max = SelectMaxSkill;
     for (i=1;i<=loop_count_max;i++) {
       SetupButtonEvent("confirmMat" + (i), OnTouchMoveSceneSelectMat);
     }
@@ -464,7 +464,7 @@ public partial class euiSkillBuildup : euiBaseCommon {
     SetButtonEventEnable("confirmMatMultiSelectBtn", enable);
 
     int i;
-    int loop_count_max = 8;
+    int loop_count_max = SelectMaxSkill;
     for (i=1;i<=loop_count_max;i++) {
       SetButtonEventEnable("confirmMat" + (i), enable);
     }

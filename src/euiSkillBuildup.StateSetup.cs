@@ -177,7 +177,7 @@ public partial class euiSkillBuildup : euiBaseCommon
         int i = 0;
         // Walks the eight material slots. Slot i is matched with the label suffix i + 1, so the
         // slot names confirmMat1..8 and takeOffMat1..8 are 1-based.
-        for (i = 0; i < 8; i++)
+        for (i = 0; i < SelectMaxSkill; i++)
         {
             string slotSuffix = (i + 1).ToString();
             infoSkillOrb matOrb = m_multiSelectInfo.GetInfoSlot(i);

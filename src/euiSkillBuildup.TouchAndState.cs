@@ -321,7 +321,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 			// At most 8 materials can be selected. The same limit is passed as the maximum to the
 			// header label. The limit applies only to adding; deselecting an already-selected icon
 			// (cursorSelect >= 0) still works when 8 are chosen.
-			if (list.iconSelectCount >= 8) {
+			if (list.iconSelectCount >= SelectMaxSkill) {
 				// もう選択できない
 				isSelectCountPlus = false;
 				return;
@@ -881,7 +881,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 		euiBuildupUtil.SetGoldLabel(m_listFooter3UI.Trans, m_isSkillSet ? -1 : GetCost(m_SelectSkillUnique, cnt), euiBaseUtil.GetHaveMoney(), m_go_GoldFail, m_isSkillSet ? "SYS_SKL_SET_INFO3":"SYS_FOOTER_INFO_0", false);
 		int up_xp = CalcBuildupExpAll ( m_SelectSkillUnique, info_list );
 		euiBuildupUtil.SetHeaderBuildupPoint(m_go_ButtonClear.transform, up_xp);
-		euiBuildupUtil.SetHeaderButtonLabel(m_go_ButtonClear.transform, cnt, 8);
+		euiBuildupUtil.SetHeaderButtonLabel(m_go_ButtonClear.transform, cnt, SelectMaxSkill);
 	}
 
 	private void cbEquipDetailWinSize(EarthUISprite sprWin)
