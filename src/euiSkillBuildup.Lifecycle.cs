@@ -751,9 +751,9 @@ public partial class euiSkillBuildup : euiBaseCommon
         Vector3 pos = footer_object.localPosition;
 
         float[] listY = {
-            190f ,
-            112.5f ,
-            112.5f ,
+            FOOTER1_Y ,
+            FOOTER2_Y ,
+            FOOTER3_Y ,
         };
 
         // A listNo past the end of listY leaves the position as it is. Index 0 puts the footer at
