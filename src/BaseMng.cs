@@ -174,7 +174,7 @@ public class BaseMng : euiScene
 
 	IEnumerator m_ieEndBase = null;
 
-	private UI_SCENE_STATE m_utelsaVantate = UI_SCENE_STATE.MAX;
+	private UI_SCENE_STATE m_uiSceneState = UI_SCENE_STATE.MAX;
 
 	//============================================================================
 	//  Public member.
@@ -273,24 +273,24 @@ public class BaseMng : euiScene
 		m_cam_dolly	= gameObject.AddComponent<BaseCameraSmoothMove>();
 
 		baseAddSlot = uiUtil.AddComponent<BaseAddSlot>( transform, true );
-		ChangeUTelsaVantate(UI_SCENE_STATE.TOP);
+		ChangeUISceneState(UI_SCENE_STATE.TOP);
 	}
 
-	public static void ChangeUTelsaVantate(UI_SCENE_STATE nextState) {
+	public static void ChangeUISceneState(UI_SCENE_STATE nextState) {
 		// The static form resolves the live BaseMng through nguiMng and does nothing when no base
 		// scene exists.
 		BaseMng obj = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>() as BaseMng;
-		if(obj != null) { obj._ChangeUTelsaVantate(nextState); }
+		if(obj != null) { obj._ChangeUISceneState(nextState); }
 	}
 
 	public void ChangeUTelsaVantateTop() {
-		ChangeUTelsaVantate(UI_SCENE_STATE.TOP);
+		ChangeUISceneState(UI_SCENE_STATE.TOP);
 	}
 
-	public void _ChangeUTelsaVantate(UI_SCENE_STATE nextState) {
-		if(nextState != m_utelsaVantate) {
+	public void _ChangeUISceneState(UI_SCENE_STATE nextState) {
+		if(nextState != m_uiSceneState) {
 			//! BaseMenuを閉じる
-			if(m_utelsaVantate == UI_SCENE_STATE.TOP) {
+			if(m_uiSceneState == UI_SCENE_STATE.TOP) {
 				// From TOP, the base menu stays open only for the three base menu states. Any
 				// other target closes it.
 				if( nextState != UI_SCENE_STATE.EQUIP_MENU
@@ -306,11 +306,11 @@ public class BaseMng : euiScene
 				}
 			}
 
-			if( m_utelsaVantate == UI_SCENE_STATE.EQUIP_MENU
-				|| m_utelsaVantate == UI_SCENE_STATE.EQUIP_MENU_BUILDUP
-				|| m_utelsaVantate == UI_SCENE_STATE.SKILL_MENU_BUILDUP
-				|| m_utelsaVantate == UI_SCENE_STATE.EQUIP_MENU_BREAK
-				|| m_utelsaVantate == UI_SCENE_STATE.EQUIP_MENU_EVO
+			if( m_uiSceneState == UI_SCENE_STATE.EQUIP_MENU
+				|| m_uiSceneState == UI_SCENE_STATE.EQUIP_MENU_BUILDUP
+				|| m_uiSceneState == UI_SCENE_STATE.SKILL_MENU_BUILDUP
+				|| m_uiSceneState == UI_SCENE_STATE.EQUIP_MENU_BREAK
+				|| m_uiSceneState == UI_SCENE_STATE.EQUIP_MENU_EVO
 			  ) {
 				// Leaving an equipment family state closes each buildup screen unless the target
 				// is that screen's own state. Moving to EQUIP_MENU keeps both.
@@ -326,7 +326,7 @@ public class BaseMng : euiScene
 				}
 			}
 
-			if( m_utelsaVantate == UI_SCENE_STATE.PLANT ) {
+			if( m_uiSceneState == UI_SCENE_STATE.PLANT ) {
 				//! Plant閉じたら、ListItemShortとbaseConfirmPopupも閉じる
 				SingletonMonoBehaviour<nguiMng>.instance.EndScene<euiBaseListItemShort>();
 				SingletonMonoBehaviour<nguiMng>.instance.EndScene<euiBaseConfirmPopup>();
@@ -352,7 +352,7 @@ public class BaseMng : euiScene
 			}
 			// The state is stored only after the close and open calls, and only when it actually
 			// changes. Re-requesting the current state does nothing.
-			m_utelsaVantate = nextState;
+			m_uiSceneState = nextState;
 		}
 	}
 
@@ -1066,7 +1066,7 @@ public class BaseMng : euiScene
 		// 所持数情報
 		Earth.TopUI.Status.DispLeft();
 
-		ChangeUTelsaVantate(UI_SCENE_STATE.TOP);
+		ChangeUISceneState(UI_SCENE_STATE.TOP);
 	}
 
 	public static void ResetUITouch() {

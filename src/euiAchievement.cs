@@ -116,7 +116,7 @@ public class euiAchievement : euiBaseCommon
 			Resources.ChangePriorityLoadSprite(SpriteName, 40);
 		}
 
-		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.ACHIEVEMENT);
+		BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.ACHIEVEMENT);
 
 		// Only the dialog bundle is instantiated here. List rows and medals are created later, per
 		// entry, in SettingProcListItem.

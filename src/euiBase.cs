@@ -269,7 +269,7 @@ public class euiBase : euiBaseCommon {
 			return;
 		}
 		// プラント画面シーンに更新
-		BaseMng.ChangeUTelsaVantate( BaseMng.UI_SCENE_STATE.PLANT );
+		BaseMng.ChangeUISceneState( BaseMng.UI_SCENE_STATE.PLANT );
 
 		Resources.ChangePriorityLoadObject( "Pro_Shop_Name", 10 );// プラント名称
 		Resources.ChangePriorityLoadObject( "Product_UI2", 10 );// 仕掛品UI
@@ -375,7 +375,7 @@ public class euiBase : euiBaseCommon {
 		m_co_Product = null;
 		Play = false;
 		// トップ画面シーンに更新
-		BaseMng.ChangeUTelsaVantate( BaseMng.UI_SCENE_STATE.TOP );
+		BaseMng.ChangeUISceneState( BaseMng.UI_SCENE_STATE.TOP );
 	}
 
 	/**

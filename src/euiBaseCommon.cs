@@ -429,7 +429,7 @@ public class euiBaseCommon : euiScene {
 				m_cbUICloseFinish();
 			}
 			if (finishChangeSceneState) {
-				BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.TOP);
+				BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.TOP);
 			}
 		}
 		

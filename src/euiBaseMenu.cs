@@ -106,14 +106,14 @@ public class euiBaseMenu : euiBaseCommon
 	protected override void Load()
 	{
 		// UIのステートを切り替え
-		var utelsaVantate = BaseMng.UI_SCENE_STATE.EQUIP_MENU;
+		var uiSceneState = BaseMng.UI_SCENE_STATE.EQUIP_MENU;
 		// MENU_TYPE.SKILL has no case and keeps the EQUIP_MENU default.
 		switch( m_Type )
 		{
-		case MENU_TYPE.EQUIP: utelsaVantate = BaseMng.UI_SCENE_STATE.EQUIP_MENU; break;
-		case MENU_TYPE.SHOP:  utelsaVantate = BaseMng.UI_SCENE_STATE.SELL_MENU; break;
+		case MENU_TYPE.EQUIP: uiSceneState = BaseMng.UI_SCENE_STATE.EQUIP_MENU; break;
+		case MENU_TYPE.SHOP:  uiSceneState = BaseMng.UI_SCENE_STATE.SELL_MENU; break;
 		}
-		BaseMng.ChangeUTelsaVantate(utelsaVantate);
+		BaseMng.ChangeUISceneState(uiSceneState);
 
 		m_NextUIOpen = false;
 
@@ -150,7 +150,7 @@ public class euiBaseMenu : euiBaseCommon
 		// state itself.
 		if( !m_NextUIOpen )
 		{
-			BaseMng.ChangeUTelsaVantate( BaseMng.UI_SCENE_STATE.TOP );
+			BaseMng.ChangeUISceneState( BaseMng.UI_SCENE_STATE.TOP );
 		}
 	}
 

@@ -170,7 +170,7 @@ public class euiEquipmentBreak : euiBaseCommon {
 	//////////////////////////
 	protected override void Load() {
 		ChangeLoadPriority();
-		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
+		BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
 		nguiMng.instance.StartMissingScene<euiEquipmentBreakPopup>(-1);
 
 		foreach( var ab_name in AB_LIST )

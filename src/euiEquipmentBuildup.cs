@@ -429,7 +429,7 @@ public class euiEquipmentBuildup : euiBaseCommon
 	/// </summary>
 	protected override void Load()
 	{
-		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BUILDUP);
+		BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BUILDUP);
 
 		ChangeLoadPriority();
 

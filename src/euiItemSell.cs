@@ -277,7 +277,7 @@ public class euiItemSell : euiBaseCommon
 	protected override void Load()
 	{
 		this.ChangeLoadPriority();
-		BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
+		BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.EQUIP_MENU_BREAK);
 		this.m_popupUI = SingletonMonoBehaviour<nguiMng>.instance.StartMissingScene<euiItemSellPopup>(-1);
 		this.m_popupUI.m_Type = this.m_Type;
 		string[] bundleList = this.AB_LIST;

@@ -56,7 +56,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
     protected override void Load()
     {
-        BaseMng.ChangeUTelsaVantate(BaseMng.UI_SCENE_STATE.SKILL_MENU_BUILDUP);
+        BaseMng.ChangeUISceneState(BaseMng.UI_SCENE_STATE.SKILL_MENU_BUILDUP);
 
         ChangeLoadPriority();
 
