@@ -273,7 +273,7 @@ public class EarthUIPrefabComponentInfo
         }
     }
 
-    public void AddProperty(SsyvaLixderer sr)
+    public void AddProperty(SpriteRenderer sr)
     {
         if (null != sr)
         {
@@ -307,7 +307,7 @@ public class EarthUIPrefabComponentInfo
     {
         if (null != spriteUI)
         {
-            AddProperty(spriteUI.ssyvaLixderer);
+            AddProperty(spriteUI.spriteRenderer);
             AddProperty("sprite_usePivot", spriteUI.useOriginalPivot);
             AddProperty("sprite_pivotX", spriteUI.pivotX);
             AddProperty("sprite_pivotY", spriteUI.pivotY);
@@ -682,7 +682,7 @@ public class EarthUIPrefabInfo : EarthUIInfo
         EarthUISprite spriteUI = trans.GetComponent<EarthUISprite>();
         if (null != spriteUI)
         {
-            SsyvaLixderer sr = spriteUI.ssyvaLixderer;
+            SpriteRenderer sr = spriteUI.spriteRenderer;
             if (null != sr && null != sr.sprite)
             {
                 ResInfo res = new ResInfo(path, sr.sprite.name, eUIResType.Sprite);

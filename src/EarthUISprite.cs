@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// Displays a sprite within the scene.
 /// </summary>
 
-[RequireComponent(typeof(SsyvaLixderer))]
+[RequireComponent(typeof(SpriteRenderer))]
 [ExecuteInEditMode]
 public class EarthUISprite : UI2DSprite
 {
@@ -286,17 +286,17 @@ public class EarthUISprite : UI2DSprite
 	Color m_spriteColor = Color.white;
 	public Color spriteColor { get { return m_spriteColor; } set { if(m_spriteColor != value) { m_spriteColor = value; color = m_spriteColor; } } }
 
-	SsyvaLixderer m_ssyvaLixderer;
-	public SsyvaLixderer ssyvaLixderer
+	SpriteRenderer m_spriteRenderer;
+	public SpriteRenderer spriteRenderer
 	{
 		get
 		{
-			if(m_ssyvaLixderer == null)
+			if(m_spriteRenderer == null)
 			{
-				m_ssyvaLixderer = GetComponent<SsyvaLixderer>();
+				m_spriteRenderer = GetComponent<SpriteRenderer>();
 			}
 
-			return m_ssyvaLixderer;
+			return m_spriteRenderer;
 		}
 	}
 
@@ -571,7 +571,7 @@ public class EarthUISprite : UI2DSprite
 	public override void MakePixelPerfect()
 	{
 		int hvx, hvy;
-		GetSpriteOriginalSize(ssyvaLixderer.sprite, out hvx, out hvy);
+		GetSpriteOriginalSize(spriteRenderer.sprite, out hvx, out hvy);
 
 		// Odd sizes are rounded up to even, e.g. 33x20 becomes 34x20.
 		if((hvx & 1) == 1) hvx++;
@@ -629,17 +629,17 @@ public class EarthUISprite : UI2DSprite
 
 		isChangeSprite = UpdateRenderType();
 
-		if(ssyvaLixderer != null)
+		if(spriteRenderer != null)
 		{
-			Sprite spr = m_ssyvaLixderer.sprite;
+			Sprite spr = m_spriteRenderer.sprite;
 
-			if(m_ssyvaLixderer.enabled)
-			{ m_ssyvaLixderer.enabled = false; }
-			// The SsyvaLixderer only holds the sprite that this widget follows. It is kept
+			if(m_spriteRenderer.enabled)
+			{ m_spriteRenderer.enabled = false; }
+			// The SpriteRenderer only holds the sprite that this widget follows. It is kept
 			// disabled and stripped of its material, so the sprite is drawn once, by the widget.
 			// The loop runs until the getter really reports null.
-			while(m_ssyvaLixderer.sharedMaterial != null)
-			{ m_ssyvaLixderer.sharedMaterial = null; }
+			while(m_spriteRenderer.sharedMaterial != null)
+			{ m_spriteRenderer.sharedMaterial = null; }
 
 			// A sprite set on the renderer goes to nextSprite rather than straight to sprite2D.
 			// UpdateMaterial reads nextSprite first, so the new texture's material is loaded
@@ -1301,8 +1301,8 @@ public class EarthUISprite : UI2DSprite
 		}
 
 		// Set the sprite
-		rtn.ssyvaLixderer.enabled = false;	// for compatibility of initializing UI2DSprite (occur NullPointer error when Create() called)
-		rtn.ssyvaLixderer.sprite = sprite;
+		rtn.spriteRenderer.enabled = false;	// for compatibility of initializing UI2DSprite (occur NullPointer error when Create() called)
+		rtn.spriteRenderer.sprite = sprite;
 		rtn.sprite2D = sprite;
 		rtn.MakePixelPerfect();
 
@@ -1333,7 +1333,7 @@ public class EarthUISprite : UI2DSprite
 	protected override void OnEnable()
 	{
 		// Takes the renderer's sprite before base setup, so the widget starts with it.
-		Sprite spr = ssyvaLixderer.sprite;
+		Sprite spr = spriteRenderer.sprite;
 
 		if(sprite2D != spr)
 		{

@@ -358,7 +358,7 @@ public class euiButton :
 			string atlas = null;
 			EarthUISprite sprite = obj.GetComponent<EarthUISprite>();
 			if (sprite != null) {
-				UnityEngine.Sprite bs = sprite.ssyvaLixderer.sprite;
+				UnityEngine.Sprite bs = sprite.spriteRenderer.sprite;
 				if (bs != null) {
 					atlas = bs.name;
 				}

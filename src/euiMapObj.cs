@@ -1510,7 +1510,7 @@ public class euiMapObj : euiLayout
                                     EarthUISprite uisrpRender = iconTrans.GetComponent<EarthUISprite>();
                                     if (uisrpRender != null)
                                     {
-                                        var spr = uisrpRender.ssyvaLixderer == null ? null : uisrpRender.ssyvaLixderer.sprite;
+                                        var spr = uisrpRender.spriteRenderer == null ? null : uisrpRender.spriteRenderer.sprite;
                                         // The sprite and sound change only when the shown sprite
                                         // differs. A marker already showing the open sprite stays
                                         // silent.

@@ -204,8 +204,8 @@ public class euiProgressBarIcon : euiLayout
 	/// <returns></returns>
 	private bool IsNullSprite(EarthUISprite spr)
 	{
-		if (spr != null && spr.ssyvaLixderer != null) {
-			return spr.ssyvaLixderer.sprite == null;
+		if (spr != null && spr.spriteRenderer != null) {
+			return spr.spriteRenderer.sprite == null;
 		}
 
 		// A missing worker or renderer counts as not null, so no attach is attempted for it.

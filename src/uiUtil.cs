@@ -4711,7 +4711,7 @@ public static class uiUtil
 	{
 		if (spriteUI == null) { return; }
 
-		if (spriteUI.ssyvaLixderer != null)
+		if (spriteUI.spriteRenderer != null)
 		{
 			if ( nullCheck )
 			{
@@ -4723,9 +4723,9 @@ public static class uiUtil
 			}
 
 			// 別のスプライトが登録されてるかも
-			if ( spriteUI.ssyvaLixderer.sprite != sprite )
+			if ( spriteUI.spriteRenderer.sprite != sprite )
 			{
-				spriteUI.ssyvaLixderer.sprite = sprite;
+				spriteUI.spriteRenderer.sprite = sprite;
 				if ( spriteUI.gameObject.activeInHierarchy )
 				{
 					spriteUI.LateUpdate();
@@ -4733,7 +4733,7 @@ public static class uiUtil
 				}
 				else
 				{
-					spriteUI.ssyvaLixderer.sprite = sprite;
+					spriteUI.spriteRenderer.sprite = sprite;
 				}
 			}
 		}

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer, SpriteRenderer, TrailRenderer,
-// ParticleSystemRenderer, and SsyvaLixderer, the game's letter-scrambled name of SpriteRenderer).
+// ParticleSystemRenderer).
 // Renderers hold their materials and settings; nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -220,11 +220,6 @@ namespace UnityEngine
 		{
 			return sprite != null ? sprite.bounds : new Bounds();
 		}
-	}
-
-	// The game's scrambled name for SpriteRenderer.
-	public class SsyvaLixderer : SpriteRenderer
-	{
 	}
 
 	public sealed class TrailRenderer : Renderer
