@@ -43,9 +43,9 @@ public static class EarthUIText
 
 	public static bool ParseSymbol(string text, ref int index, ref float alpha, ref Color invisible)
 	{
-		int num = -1;
-		float num2 = 0f;
-		return EarthUIText.ParseSymbol(text, ref index, ref alpha, ref invisible, null, false, ref num, ref num2);
+		int rubyMode = -1;
+		float speed = 0f;
+		return EarthUIText.ParseSymbol(text, ref index, ref alpha, ref invisible, null, false, ref rubyMode, ref speed);
 	}
 
 	/// <summary>
@@ -109,16 +109,16 @@ public static class EarthUIText
 				// [w=N] adds a pause of N seconds, counted in characters: at typingPerSec 20,
 				// [w=0.5] adds ceil(10) = 10. An unparsable N is skipped silently; an unclosed tag
 				// swallows the rest of the text.
-				int num = text.IndexOf(']', index + 2);
-				if (num != -1)
+				int closeIndex = text.IndexOf(']', index + 2);
+				if (closeIndex != -1)
 				{
-					float num2 = 0f;
+					float seconds = 0f;
 					index += 3;
-					if (float.TryParse(text.Substring(index, num - index), out num2))
+					if (float.TryParse(text.Substring(index, closeIndex - index), out seconds))
 					{
-						EarthUIText.typingCount += Mathf.Ceil(EarthUIText.typingPerSec * num2);
+						EarthUIText.typingCount += Mathf.Ceil(EarthUIText.typingPerSec * seconds);
 					}
-					index = num + 1;
+					index = closeIndex + 1;
 				}
 				else
 				{
@@ -128,16 +128,16 @@ public static class EarthUIText
 			}
 			if (text[index + 1] == 's' && text[index + 2] == '=')
 			{
-				int num3 = text.IndexOf(']', index + 2);
-				if (num3 != -1)
+				int closeIndex = text.IndexOf(']', index + 2);
+				if (closeIndex != -1)
 				{
 					index += 3;
 					// [s=N] sets the reveal speed; a bad number resets it to 1, the same as [s].
-					if (!float.TryParse(text.Substring(index, num3 - index), out speed))
+					if (!float.TryParse(text.Substring(index, closeIndex - index), out speed))
 					{
 						speed = 1f;
 					}
-					index = num3 + 1;
+					index = closeIndex + 1;
 				}
 				else
 				{
@@ -149,8 +149,8 @@ public static class EarthUIText
 			// is left for the [/r=...] check below.
 			if (text[index + 3] == ']' && !((text[index + 1] != '/') ? false : true))
 			{
-				int num4 = NGUIMath.HexToDecimal(text[index + 1]) << 4 | NGUIMath.HexToDecimal(text[index + 2]);
-				alpha = (float)num4 / 255f;
+				int alphaValue = NGUIMath.HexToDecimal(text[index + 1]) << 4 | NGUIMath.HexToDecimal(text[index + 2]);
+				alpha = (float)alphaValue / 255f;
 				index += 4;
 				return true;
 			}
@@ -165,8 +165,8 @@ public static class EarthUIText
 				}
 				else
 				{
-					int num5 = text.IndexOf(']', index + 3);
-					index = ((num5 == -1) ? length : (num5 + 1));
+					int closeIndex = text.IndexOf(']', index + 3);
+					index = ((closeIndex == -1) ? length : (closeIndex + 1));
 				}
 				return true;
 			}
@@ -207,18 +207,18 @@ public static class EarthUIText
 			}
 			if (text[index + 9] == ']')
 			{
-				Color color2 = NGUIText.ParseColor32(text, index + 1);
-				if (NGUIText.EncodeColor32(color2) != text.Substring(index + 1, 8).ToUpper())
+				Color color = NGUIText.ParseColor32(text, index + 1);
+				if (NGUIText.EncodeColor32(color) != text.Substring(index + 1, 8).ToUpper())
 				{
 					return false;
 				}
 				if (colors != null)
 				{
-					if (premultiply && (double)color2.a != 1.0)
+					if (premultiply && (double)color.a != 1.0)
 					{
-						color2 = Color.Lerp(invisible, color2, color2.a);
+						color = Color.Lerp(invisible, color, color.a);
 					}
-					colors.Add(color2);
+					colors.Add(color);
 				}
 				index += 10;
 				return true;
@@ -233,18 +233,18 @@ public static class EarthUIText
 	/// </summary>
 	public static void Fit(BetterList<Vector3> verts, int indexOffset, float printedWidth)
 	{
-		int num = verts.size - 1;
-		if (indexOffset >= num)
+		int lastIndex = verts.size - 1;
+		if (indexOffset >= lastIndex)
 		{
 			return;
 		}
-		float num2 = verts.buffer[num].x;
-		if (NGUIText.rectWidth < num2 && 0f < num2)
+		float lastX = verts.buffer[lastIndex].x;
+		if (NGUIText.rectWidth < lastX && 0f < lastX)
 		{
-			float num3 = NGUIText.rectWidth / num2;
-			for (int i = indexOffset; i <= num; i++)
+			float scale = NGUIText.rectWidth / lastX;
+			for (int i = indexOffset; i <= lastIndex; i++)
 			{
-				verts.buffer[i].x *= num3;
+				verts.buffer[i].x *= scale;
 			}
 		}
 		else if (NGUIText.alignment != NGUIText.Alignment.Left)
@@ -259,87 +259,87 @@ public static class EarthUIText
 	/// </summary>
 	public static void Ruby(BetterList<Vector3> verts, int indexOffset1, int indexOffset2)
 	{
-		int num = verts.size - 1;
-		if (0 <= indexOffset1 && indexOffset1 < indexOffset2 && indexOffset2 < num)
+		int lastIndex = verts.size - 1;
+		if (0 <= indexOffset1 && indexOffset1 < indexOffset2 && indexOffset2 < lastIndex)
 		{
-			int num2 = (num - indexOffset2 + 1) / 4;
-			int num3 = (indexOffset2 - indexOffset1) / 4;
-			if (0 >= num2 || 0 >= num3)
+			int rubyCount = (lastIndex - indexOffset2 + 1) / 4;
+			int baseCount = (indexOffset2 - indexOffset1) / 4;
+			if (0 >= rubyCount || 0 >= baseCount)
 			{
 				return;
 			}
-			float num4 = verts.buffer[indexOffset1].x;
-			float num5 = num4;
-			float num6 = verts.buffer[indexOffset1].y;
-			float v = num6;
+			float baseMinX = verts.buffer[indexOffset1].x;
+			float baseMaxX = baseMinX;
+			float baseMinY = verts.buffer[indexOffset1].y;
+			float baseMaxY = baseMinY;
 			for (int i = indexOffset1 + 1; i < indexOffset2; i++)
 			{
 				float x = verts.buffer[i].x;
-				if (x < num4)
+				if (x < baseMinX)
 				{
-					num4 = x;
+					baseMinX = x;
 				}
-				if (num5 < x)
+				if (baseMaxX < x)
 				{
-					num5 = x;
+					baseMaxX = x;
 				}
 				float y = verts.buffer[i].y;
-				if (y < num6)
+				if (y < baseMinY)
 				{
-					num6 = y;
+					baseMinY = y;
 				}
-				if (v < y)
+				if (baseMaxY < y)
 				{
-					v = y;
+					baseMaxY = y;
 				}
 			}
-			float num7 = verts.buffer[indexOffset2].x;
-			float num8 = num7;
-			for (int j = indexOffset2 + 1; j <= num; j++)
+			float rubyMinX = verts.buffer[indexOffset2].x;
+			float rubyMaxX = rubyMinX;
+			for (int j = indexOffset2 + 1; j <= lastIndex; j++)
 			{
-				float x2 = verts.buffer[j].x;
-				if (x2 < num7)
+				float x = verts.buffer[j].x;
+				if (x < rubyMinX)
 				{
-					num7 = x2;
+					rubyMinX = x;
 				}
-				if (num8 < x2)
+				if (rubyMaxX < x)
 				{
-					num8 = x2;
+					rubyMaxX = x;
 				}
 			}
-			float num9 = 0.5f;
-			float num10 = num5 - num4;
+			float scale = EarthUIText.RubyScale;
+			float baseWidth = baseMaxX - baseMinX;
 			// The annotation is drawn at half size and shrinks further when wider than its base,
 			// down to RubyScaleMin. Example: base 40 wide, annotation 100 wide gives 50 at half
 			// size, so scale 0.5*40/50 = 0.4.
-			float num11 = (num8 - num7) * num9;
-			if (num10 < num11)
+			float rubyWidth = (rubyMaxX - rubyMinX) * scale;
+			if (baseWidth < rubyWidth)
 			{
-				num9 *= num10 / num11;
-				if (num9 < EarthUIText.RubyScaleMin)
+				scale *= baseWidth / rubyWidth;
+				if (scale < EarthUIText.RubyScaleMin)
 				{
-					num9 = EarthUIText.RubyScaleMin;
+					scale = EarthUIText.RubyScaleMin;
 				}
-				num11 = (num8 - num7) * num9;
+				rubyWidth = (rubyMaxX - rubyMinX) * scale;
 			}
-			float num12 = num4 + (num10 - num11) / 2f;
-			for (int k = indexOffset2; k <= num; k++)
+			float rubyLeft = baseMinX + (baseWidth - rubyWidth) / 2f;
+			for (int k = indexOffset2; k <= lastIndex; k++)
 			{
-				verts.buffer[k].x = (verts.buffer[k].x - num7) * num9 + num12;
+				verts.buffer[k].x = (verts.buffer[k].x - rubyMinX) * scale + rubyLeft;
 			}
 			// Each annotation quad is lifted by the base height, and its height is halved from the
 			// bottom edge.
-			float num13 = v - num6;
-			for (int l = indexOffset2; l <= num - 3; l += 4)
+			float baseHeight = baseMaxY - baseMinY;
+			for (int l = indexOffset2; l <= lastIndex - 3; l += 4)
 			{
-				float num14 = verts.buffer[l].y;
-				float num15 = (verts.buffer[l + 1].y - num14) * 0.5f - 0f;
-				num14 += num13;
-				verts.buffer[l].y = num14;
-				verts.buffer[l + 3].y = num14;
-				num14 += num15;
-				verts.buffer[l + 1].y = num14;
-				verts.buffer[l + 2].y = num14;
+				float quadY = verts.buffer[l].y;
+				float rubyHeight = (verts.buffer[l + 1].y - quadY) * EarthUIText.RubyScale - EarthUIText.RubySpacingY;
+				quadY += baseHeight;
+				verts.buffer[l].y = quadY;
+				verts.buffer[l + 3].y = quadY;
+				quadY += rubyHeight;
+				verts.buffer[l + 1].y = quadY;
+				verts.buffer[l + 2].y = quadY;
 			}
 		}
 	}
@@ -405,13 +405,13 @@ public static class EarthUIText
 		if (0f <= EarthUIText.typingView && EarthUIText.typingView < EarthUIText.typingCount && 0 < typingRuby)
 		{
 			// The annotation is revealed over typingRuby steps by showing leading quads. Example:
-			// 8 quads at num 0.5 show the first 4.
-			float num = Mathf.Clamp01((EarthUIText.typingView - EarthUIText.typingCount + (float)typingRuby) / (float)typingRuby);
-			byte b = (byte)Mathf.FloorToInt(255f * alpha * num);
-			int num2 = Mathf.CeilToInt((float)(cols.size - indexOffset) / 4f * num) * 4 + indexOffset;
-			for (int num3 = cols.size - 1; indexOffset <= num3; num3--)
+			// 8 quads at revealed 0.5 show the first 4.
+			float revealed = Mathf.Clamp01((EarthUIText.typingView - EarthUIText.typingCount + (float)typingRuby) / (float)typingRuby);
+			byte alphaByte = (byte)Mathf.FloorToInt(255f * alpha * revealed);
+			int visibleEnd = Mathf.CeilToInt((float)(cols.size - indexOffset) / 4f * revealed) * 4 + indexOffset;
+			for (int i = cols.size - 1; indexOffset <= i; i--)
 			{
-				cols.buffer[num3].a = ((num3 < num2) ? b : ((byte)0));
+				cols.buffer[i].a = ((i < visibleEnd) ? alphaByte : ((byte)0));
 			}
 		}
 	}
