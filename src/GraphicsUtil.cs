@@ -1376,12 +1376,12 @@ public class GraphicsUtil
                 {
                     if (nodeInfo != null && nodeInfo.node != null)
                     {
-                        TerrainNode node2 = nodeInfo.node;
-                        if (node2.drawObject != null && node2.drawObject.renderer != null)
+                        TerrainNode terrainNode = nodeInfo.node;
+                        if (terrainNode.drawObject != null && terrainNode.drawObject.renderer != null)
                         {
                             // The loop edits sharedMaterials, so the keyword change reaches every
                             // renderer that shares the material and not just this node.
-                            foreach (Material m in node2.drawObject.renderer.sharedMaterials)
+                            foreach (Material m in terrainNode.drawObject.renderer.sharedMaterials)
                             {
                                 if (m)
                                 {
@@ -1600,12 +1600,12 @@ public class GraphicsUtil
 		float temp;
 		// This is the trace of the rotation part plus 1. When it is >= 1, w is the dominant
 		// component and the division by temp is well conditioned.
-		float temp2 = mat.m00 + mat.m11 + mat.m22 + 1;
+		float tracePlusOne = mat.m00 + mat.m11 + mat.m22 + 1;
 		// This uses m00, m11, m22 as the diagonal, which is the 3x3 rotation block of Unity's
 		// Matrix4x4.
-		if (temp2 >= 1f)
+		if (tracePlusOne >= 1f)
 		{
-			temp = 0.5f / Mathf.Sqrt( temp2 );
+			temp = 0.5f / Mathf.Sqrt( tracePlusOne );
 			q.w = 0.25f / temp;
 			q.x = ( mat.m21 - mat.m12 ) * temp;
 			q.y = ( mat.m02 - mat.m20 ) * temp;
@@ -1613,45 +1613,45 @@ public class GraphicsUtil
 			return q;
 		}
 
-		float temp3;
+		float maxYZ;
 		// Otherwise it builds from the largest diagonal element, so the square root argument stays
 		// positive and the divisor stays away from zero.
 		if (mat.m11 > mat.m22)
 		{
-			temp3 = mat.m11;
+			maxYZ = mat.m11;
 		}
 		else
 		{
-			temp3 = mat.m22;
+			maxYZ = mat.m22;
 		}			
-		if( temp3 < mat.m00 )
+		if( maxYZ < mat.m00 )
 		{
 			temp = Mathf.Sqrt( (mat.m00 - ( mat.m11 + mat.m22 )) + 1f );
-			float num4 = temp * 0.5f;
+			float x = temp * 0.5f;
 			temp = 0.5f / temp;
-			q.x = num4;
+			q.x = x;
 			q.y = (mat.m01 + mat.m10) * temp;
 			q.z = (mat.m20 + mat.m02) * temp;
 			q.w = (mat.m21 - mat.m12) * temp;
 		}
-		else if (temp3 == mat.m11)
+		else if (maxYZ == mat.m11)
 		{
 			temp = Mathf.Sqrt( (mat.m11 - ( mat.m22 + mat.m00 )) + 1f );
-			float num3 = temp * 0.5f;
+			float y = temp * 0.5f;
 			temp = 0.5f / temp;
 			q.x = (mat.m01 + mat.m10) * temp;
-			q.y = num3;
+			q.y = y;
 			q.z = (mat.m12 + mat.m21) * temp;
 			q.w = (mat.m02 - mat.m20) * temp;
 		}
 		else
 		{
 			temp = Mathf.Sqrt( (mat.m22 - ( mat.m00 + mat.m11 )) + 1f );
-			float num2 = temp * 0.5f;
+			float z = temp * 0.5f;
 			temp = 0.5f / temp;
 			q.x = (mat.m20 + mat.m02) * temp;
 			q.y = (mat.m12 + mat.m21) * temp;
-			q.z = num2;
+			q.z = z;
 			q.w = (mat.m10 - mat.m01) * temp;
 		}
 		return q;
