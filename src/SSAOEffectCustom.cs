@@ -101,14 +101,12 @@ public class SSAOEffectCustom : CustomEffectBase
     public override void ProcSwitch(bool flag)
     {
         base.ProcSwitch(flag);
-        bool flag2 = this.m_switch == flag;
-        if (!flag2)
+        if (this.m_switch != flag)
         {
             this.m_switch = flag;
             // Depth-normals are requested only while the effect is on and post effects are
             // globally enabled. Otherwise the flag is cleared so the camera stops producing them.
-            bool flag3 = flag && GraphicsUtil.enablePostEffects;
-            if (flag3)
+            if (flag && GraphicsUtil.enablePostEffects)
             {
                 Camera.main.depthTextureMode |= DepthTextureMode.DepthNormals;
             }
@@ -122,22 +120,19 @@ public class SSAOEffectCustom : CustomEffectBase
     protected override void Start()
     {
         base.Start();
-        bool flag = !this.m_is_supported;
-        if (flag)
+        if (!this.m_is_supported)
         {
             return;
         }
         // Support needs a depth render texture format and a material with at least five passes.
         // The enum below places passes 0 to 4 at SamplePass through DebugPass.
-        bool flag2 = !SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.Depth);
-        if (flag2)
+        if (!SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.Depth))
         {
             this.m_is_supported = false;
         }
         else
         {
-            bool flag3 = this.material.passCount < 5;
-            if (flag3)
+            if (this.material.passCount < (int)SSAOEffectCustom.SSAOPass.PassCount)
             {
                 this.m_is_supported = false;
             }
@@ -165,65 +160,63 @@ public class SSAOEffectCustom : CustomEffectBase
         this.m_material.SetVector(this.m_uvOffsetId, uvOffset);
         // The divisor is DownSampling + 1. For example, DownSampling 2 with a 1920-wide source
         // gives 1920 / 3 = 640 before GetExponentLE is applied.
-        int num = this.m_DownSampling + 1;
-        int exponentLE = GraphicsUtil.GetExponentLE(source.width / num);
-        int exponentLE2 = GraphicsUtil.GetExponentLE(source.height / num);
-        RenderTexture renderTexture = RenderTextureMng.GetTemporary(exponentLE, exponentLE2, 0);
+        int divisor = this.m_DownSampling + 1;
+        int ssaoWidth = GraphicsUtil.GetExponentLE(source.width / divisor);
+        int ssaoHeight = GraphicsUtil.GetExponentLE(source.height / divisor);
+        RenderTexture ssaoTexture = RenderTextureMng.GetTemporary(ssaoWidth, ssaoHeight, 0);
         // With no random texture, the noise scale falls back to a 1x1 divisor, which avoids
         // dividing by zero.
-        bool flag = this.m_RandomTexture;
-        int num4;
-        int num5;
-        if (flag)
+        int randomWidth;
+        int randomHeight;
+        if (this.m_RandomTexture)
         {
-            num4 = this.m_RandomTexture.width;
-            num5 = this.m_RandomTexture.height;
+            randomWidth = this.m_RandomTexture.width;
+            randomHeight = this.m_RandomTexture.height;
         }
         else
         {
-            num4 = 1;
-            num5 = 1;
+            randomWidth = 1;
+            randomHeight = 1;
         }
         // Noise scale is the number of times the random texture tiles across the occlusion target.
         // A 256-wide target with a 64-wide texture gives 4.
-        this.material.SetVector("_NoiseScale", new Vector3((float)renderTexture.width / (float)num4, (float)renderTexture.height / (float)num5, 0f));
+        this.material.SetVector("_NoiseScale", new Vector3((float)ssaoTexture.width / (float)randomWidth, (float)ssaoTexture.height / (float)randomHeight, 0f));
         // The z component is 1 / attenuation, so an attenuation of 0 makes it infinite.
         this.material.SetVector("_Params", new Vector4(this.m_Radius, this.m_MinZ, 1f / this.m_OcclusionAttenuation, this.m_OcclusionIntensity));
-        bool flag2 = this.m_Blur > 0f;
+        bool doBlur = this.m_Blur > 0f;
         // Pass 1 is MobileSamplePass in SSAOPass. It writes raw occlusion into the reduced-size
         // target.
-        Graphics.Blit(null, renderTexture, this.material, 1);
-        bool flag3 = flag2;
-        if (flag3)
+        Graphics.Blit(null, ssaoTexture, this.material, (int)SSAOEffectCustom.SSAOPass.MobileSamplePass);
+        if (doBlur)
         {
-            float num6 = this.m_Blur;
+            float blurDist = this.m_Blur;
             // The blur distance is scaled by 2.5 and then divided by the full source size, not the
             // blur target size. For example, blur 2 gives 5 / 1920 on a 1920-wide source.
-            num6 *= 2.5f;
-            int exponentLE3 = GraphicsUtil.GetExponentLE(exponentLE / 2);
-            int exponentLE4 = GraphicsUtil.GetExponentLE(exponentLE2 / 2);
-            RenderTexture renderTexture2 = RenderTextureMng.GetTemporary(exponentLE3, exponentLE4, 0);
-            renderTexture2.filterMode = FilterMode.Bilinear;
-            this.material.SetVector("_TexelOffsetScale", new Vector4(num6 / (float)source.width, 0f, 0f, 0f));
-            this.material.SetTexture("_SSAO", renderTexture);
+            blurDist *= 2.5f;
+            int blurWidth = GraphicsUtil.GetExponentLE(ssaoWidth / 2);
+            int blurHeight = GraphicsUtil.GetExponentLE(ssaoHeight / 2);
+            RenderTexture blurTextureH = RenderTextureMng.GetTemporary(blurWidth, blurHeight, 0);
+            blurTextureH.filterMode = FilterMode.Bilinear;
+            this.material.SetVector("_TexelOffsetScale", new Vector4(blurDist / (float)source.width, 0f, 0f, 0f));
+            this.material.SetTexture("_SSAO", ssaoTexture);
             // Horizontal blur pass. _SSAO is bound before the blit, and each temporary is released
             // as soon as the next stage no longer reads it.
-            Graphics.Blit(renderTexture2, renderTexture2, this.material, 2);
-            RenderTextureMng.ReleaseTemporary(renderTexture);
-            RenderTexture renderTexture3 = RenderTextureMng.GetTemporary(exponentLE3, exponentLE4, 0);
-            renderTexture3.filterMode = FilterMode.Bilinear;
-            this.material.SetVector("_TexelOffsetScale", new Vector4(0f, num6 / (float)source.height, 0f, 0f));
-            this.material.SetTexture("_SSAO", renderTexture2);
-            Graphics.Blit(renderTexture3, renderTexture3, this.material, 2);
-            RenderTextureMng.ReleaseTemporary(renderTexture2);
+            Graphics.Blit(blurTextureH, blurTextureH, this.material, (int)SSAOEffectCustom.SSAOPass.BlurPass);
+            RenderTextureMng.ReleaseTemporary(ssaoTexture);
+            RenderTexture blurTextureV = RenderTextureMng.GetTemporary(blurWidth, blurHeight, 0);
+            blurTextureV.filterMode = FilterMode.Bilinear;
+            this.material.SetVector("_TexelOffsetScale", new Vector4(0f, blurDist / (float)source.height, 0f, 0f));
+            this.material.SetTexture("_SSAO", blurTextureH);
+            Graphics.Blit(blurTextureV, blurTextureV, this.material, (int)SSAOEffectCustom.SSAOPass.BlurPass);
+            RenderTextureMng.ReleaseTemporary(blurTextureH);
             // The vertically blurred target replaces the raw one, so the final composite and
             // release below work the same with or without blur.
-            renderTexture = renderTexture3;
+            ssaoTexture = blurTextureV;
         }
-        this.material.SetTexture("_SSAO", renderTexture);
+        this.material.SetTexture("_SSAO", ssaoTexture);
         // Pass 3 (RenderPass) combines the source with the occlusion in _SSAO.
-        Graphics.Blit(source, destination, this.material, 3);
-        RenderTextureMng.ReleaseTemporary(renderTexture);
+        Graphics.Blit(source, destination, this.material, (int)SSAOEffectCustom.SSAOPass.RenderPass);
+        RenderTextureMng.ReleaseTemporary(ssaoTexture);
     }
 
     public enum SSAOPass
