@@ -41,12 +41,11 @@ namespace NTerrain.Param
 			string tagText = ExternalParam.GetTagText(text, TerrainLayerParam.TAG_OC);
 			if (tagText != null)
 			{
-				TerrainLayerParam.Param[] array = ExternalParam.ParseArray<TerrainLayerParam.Param>(tagText, TerrainLayerParam.TAG_LAYER, null, new ExternalParam.SetParamDelegate<TerrainLayerParam.Param>(this.DelLayers<TerrainLayerParam.Param>));
+				TerrainLayerParam.Param[] layers = ExternalParam.ParseArray<TerrainLayerParam.Param>(tagText, TerrainLayerParam.TAG_LAYER, null, new ExternalParam.SetParamDelegate<TerrainLayerParam.Param>(this.DelLayers<TerrainLayerParam.Param>));
 				this.dict.Clear();
-				TerrainLayerParam.Param[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < layers.Length; i++)
 				{
-					TerrainLayerParam.Param param = array2[i];
+					TerrainLayerParam.Param param = layers[i];
 					this.dict.Add(param.name, param);
 				}
 			}
@@ -113,38 +112,36 @@ namespace NTerrain.Param
 		public static string ToText(TerrainLayerParam data)
 		{
 			string text = string.Empty;
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			string text2 = string.Empty;
-			foreach (KeyValuePair<string, string> current in dictionary)
+			Dictionary<string, string> paramValues = new Dictionary<string, string>();
+			string paramText = string.Empty;
+			foreach (KeyValuePair<string, string> entry in paramValues)
 			{
-				object obj = text2;
-				text2 = string.Concat(new object[]
+				paramText = string.Concat(new object[]
 				{
-					obj,
-					current.Key,
+					paramText,
+					entry.Key,
 					"=",
-					current.Value,
+					entry.Value,
 					"\n"
 				});
 			}
-			text += ExternalParam.AddTag(text2, TerrainLayerParam.TAG_PARAM);
-			foreach (KeyValuePair<string, TerrainLayerParam.Param> current2 in data.dict)
+			text += ExternalParam.AddTag(paramText, TerrainLayerParam.TAG_PARAM);
+			foreach (KeyValuePair<string, TerrainLayerParam.Param> layer in data.dict)
 			{
-				string text3 = string.Empty;
-				Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-				foreach (KeyValuePair<string, string> current3 in dictionary2)
+				string layerText = string.Empty;
+				Dictionary<string, string> layerValues = new Dictionary<string, string>();
+				foreach (KeyValuePair<string, string> entry in layerValues)
 				{
-					object obj = text3;
-					text3 = string.Concat(new object[]
+					layerText = string.Concat(new object[]
 					{
-						obj,
-						current3.Key,
+						layerText,
+						entry.Key,
 						"=",
-						current3.Value,
+						entry.Value,
 						"\n"
 					});
 				}
-				text += ExternalParam.AddTag(text3, TerrainLayerParam.TAG_LAYER);
+				text += ExternalParam.AddTag(layerText, TerrainLayerParam.TAG_LAYER);
 			}
 			// The outer tag is added last so that it encloses both the param block and the layer
 			// blocks.
