@@ -27,16 +27,16 @@ public class EarthUIInfoUtil
 		{
 			return;
 		}
-		bool flag = true;
+		bool hasBOM = true;
 		for (int j = 0; j < EarthUIInfoUtil.BOM.Length; j++)
 		{
 			if (data[i + j] != EarthUIInfoUtil.BOM[j])
 			{
-				flag = false;
+				hasBOM = false;
 				break;
 			}
 		}
-		if (flag)
+		if (hasBOM)
 		{
 			i += EarthUIInfoUtil.BOM.Length;
 		}
@@ -55,16 +55,16 @@ public class EarthUIInfoUtil
 		int result = 0;
 		if (names != null)
 		{
-			int num = names.Length;
+			int nameCount = names.Length;
 			string text = EarthUIInfoUtil.GetText(data, ref i);
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < nameCount; j++)
 			{
 				if (names[j] == text)
 				{
 					return j;
 				}
 			}
-			result = num;
+			result = nameCount;
 		}
 		return result;
 	}
@@ -84,16 +84,16 @@ public class EarthUIInfoUtil
 	/// </summary>
 	public static string GetText(byte[] data, ref int i)
 	{
-		int num = i;
-		int num2 = data.Length;
-		while (i <= num2 - 2)
+		int start = i;
+		int length = data.Length;
+		while (i <= length - 2)
 		{
 			i += 2;
 			if (data[i - 2] == EarthUIInfoUtil.LF[0] && data[i - 1] == EarthUIInfoUtil.LF[1])
 			{
-				if (num < i - 2)
+				if (start < i - 2)
 				{
-					return Encoding.Unicode.GetString(data, num, i - 2 - num);
+					return Encoding.Unicode.GetString(data, start, i - 2 - start);
 				}
 				break;
 			}
