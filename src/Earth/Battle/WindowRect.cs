@@ -21,28 +21,27 @@ namespace Earth.Battle
 			float windowRight = euiBattleWindow.WindowRight;
 			float windowTop = euiBattleWindow.WindowTop;
 			float windowBottom = euiBattleWindow.WindowBottom;
-			Vector3 vector = position;
-			Vector2 vector2 = new Vector2(size.x * 0.5f, size.y * 0.5f);
-			Vector2 vector3 = CalcPivotOffset(vector2, pivot);
-			float num = windowLeft - (vector.x + (0f - vector2.x) + vector3.x);
-			float num2 = windowRight - (vector.x + vector2.x + vector3.x);
-			float num3 = windowTop - (vector.y + vector2.y + vector3.y);
-			float num4 = windowBottom - (vector.y + (0f - vector2.y) + vector3.y);
-			if (num > 0f)
+			Vector2 halfSize = new Vector2(size.x * 0.5f, size.y * 0.5f);
+			Vector2 pivotOffset = CalcPivotOffset(halfSize, pivot);
+			float leftShift = windowLeft - (position.x + (0f - halfSize.x) + pivotOffset.x);
+			float rightShift = windowRight - (position.x + halfSize.x + pivotOffset.x);
+			float topShift = windowTop - (position.y + halfSize.y + pivotOffset.y);
+			float bottomShift = windowBottom - (position.y + (0f - halfSize.y) + pivotOffset.y);
+			if (leftShift > 0f)
 			{
-				position.x += num;
+				position.x += leftShift;
 			}
-			if (num2 < 0f)
+			if (rightShift < 0f)
 			{
-				position.x += num2;
+				position.x += rightShift;
 			}
-			if (num3 < 0f)
+			if (topShift < 0f)
 			{
-				position.y += num3;
+				position.y += topShift;
 			}
-			if (num4 > 0f)
+			if (bottomShift > 0f)
 			{
-				position.y += num4;
+				position.y += bottomShift;
 			}
 		}
 
