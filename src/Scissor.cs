@@ -22,19 +22,17 @@ public class Scissor : MonoBehaviour
     {
         // A zero width or height would divide by zero in the scale below, so such rects leave the
         // camera untouched.
-        bool flag = r.width == 0f || r.height == 0f;
-        if (!flag)
+        bool isEmpty = r.width == 0f || r.height == 0f;
+        if (!isEmpty)
         {
             // The rect is clipped to the 0 to 1 viewport. A negative x shrinks the width by the
             // same amount.
-            bool flag2 = r.x < 0f;
-            if (flag2)
+            if (r.x < 0f)
             {
                 r.width += r.x;
                 r.x = 0f;
             }
-            bool flag3 = r.y < 0f;
-            if (flag3)
+            if (r.y < 0f)
             {
                 r.height += r.y;
                 r.y = 0f;
