@@ -33,16 +33,14 @@ public class SpotEffect : MonoBehaviour
         this._elapsedTime += battleDeltaTime;
         // The elapsed time is the rule while the fade runs. For example, 0.3 into a 0.6 fade gives
         // alpha 0.5 when showing and 0.5 when hiding.
-        bool flag = this._elapsedTime <= this._time;
-        if (flag)
+        if (this._elapsedTime <= this._time)
         {
-            float num = this._elapsedTime / this._time;
-            this._material.SetFloat(this._alphaID, (this._step == 0) ? num : (1f - num));
+            float progress = this._elapsedTime / this._time;
+            this._material.SetFloat(this._alphaID, (this._step == 0) ? progress : (1f - progress));
         }
         else
         {
-            bool flag2 = this._step == 0;
-            if (flag2)
+            if (this._step == 0)
             {
                 this._material.SetFloat(this._alphaID, 1f);
             }
@@ -50,8 +48,7 @@ public class SpotEffect : MonoBehaviour
             {
                 // Only a finished fade-out disables the component and renderer. A finished fade-in
                 // is held at full alpha.
-                bool flag3 = this._step == 1;
-                if (flag3)
+                if (this._step == 1)
                 {
                     base.enabled = false;
                     base.renderer.enabled = false;
