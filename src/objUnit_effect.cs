@@ -31,24 +31,24 @@ public class objUnit_effect : objUnitExtension
 		{
 			List<ParticleController> list = new List<ParticleController>();
 			int i = 0;
-			int num = lodObjArr.Length;
-			while (i < num)
+			int lodCount = lodObjArr.Length;
+			while (i < lodCount)
 			{
-				GameObject gameObject = lodObjArr[i];
-				if (!(gameObject == null))
+				GameObject lodObj = lodObjArr[i];
+				if (!(lodObj == null))
 				{
-					objAnimEvent[] componentsInChildren = gameObject.GetComponentsInChildren<objAnimEvent>(true);
-					if (componentsInChildren != null && componentsInChildren.Length > 0)
+					objAnimEvent[] animEvents = lodObj.GetComponentsInChildren<objAnimEvent>(true);
+					if (animEvents != null && animEvents.Length > 0)
 					{
 						// lodScale is indexed in step with lodObjArr. With no scale entry,
 						// NegativeInfinity is passed as the z-offset limit.
-						entityObjScale entityObjScale = SingletonMonoBehaviour<dbObjScale>.instance.Get(this.m_kind.lodScale[i]);
-						float num2 = float.NegativeInfinity;
-						if (entityObjScale != null)
+						entityObjScale objScale = SingletonMonoBehaviour<dbObjScale>.instance.Get(this.m_kind.lodScale[i]);
+						float zOffset = float.NegativeInfinity;
+						if (objScale != null)
 						{
-							num2 = entityObjScale.zoffsetMax;
+							zOffset = objScale.zoffsetMax;
 						}
-						ParticleController particleController = ParticleController.Create(componentsInChildren[0].gameObject, base.transform, num2, ParticleController.Type.Normal, ParticleController.DestroyType.Default, gameObject.transform.localPosition, gameObject.transform.localRotation);
+						ParticleController particleController = ParticleController.Create(animEvents[0].gameObject, base.transform, zOffset, ParticleController.Type.Normal, ParticleController.DestroyType.Default, lodObj.transform.localPosition, lodObj.transform.localRotation);
 						particleController.Play(-1);
 						list.Add(particleController);
 						break;
@@ -115,8 +115,8 @@ public class objUnit_effect : objUnitExtension
 	private void SetMaterialColor(Color col)
 	{
 		int i = 0;
-		int num = this.ptclCtrlArr.Length;
-		while (i < num)
+		int ctrlCount = this.ptclCtrlArr.Length;
+		while (i < ctrlCount)
 		{
 			ParticleController particleController = this.ptclCtrlArr[i];
 			if (!(particleController == null))
@@ -125,8 +125,8 @@ public class objUnit_effect : objUnitExtension
 				if (materials != null)
 				{
 					int j = 0;
-					int num2 = materials.Length;
-					while (j < num2)
+					int materialCount = materials.Length;
+					while (j < materialCount)
 					{
 						// This writes the shared "_Color" of every material on every controller.
 						// Null controllers are skipped.
