@@ -8,8 +8,6 @@ using System.Collections.Generic;
 /// bundle IDs from equipment records.
 /// </summary>
 public class AvatarUtil{
-	static Dictionary<string, int> avh;
-
 	/// <summary>
 	/// アバターの見た目の切り替えを行う。
 	/// </summary>

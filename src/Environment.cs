@@ -829,7 +829,6 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 	//=============================================
 	// Resetable
 	//============================================= 
-	static Dictionary<string,int> asy;
 	
 	public class ResetableUtil : Resetable
 	{

@@ -152,5 +152,4 @@ public class FirstScript : SingletonMonoBehaviour<FirstScript>
 		Initialize();
 	}
 
-	private static System.Collections.Generic.Dictionary<string, int> asz;
 }

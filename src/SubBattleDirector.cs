@@ -166,8 +166,6 @@ public class SubBattleDirector
 	GameObject _objectBG;
 	public string bgName;
 
-	static Dictionary<string, int> aup;
-
 	/// <summary> コンストラクタ </summary>
 	public SubBattleDirector(SubBattle battle, SubParty party, SubChara attacker = null, SubChara defender = null)
 	{

@@ -34,7 +34,6 @@ public class euiBattleTurnInfo : euiLayout
     State nowState = State.Default;
 
     bool isFirstAnimEvent = true;
-    static Dictionary<string, int>  bef = null;
 
     public euiBattleTurnInfo()
     {

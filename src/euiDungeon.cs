@@ -161,8 +161,6 @@ public class euiDungeon : euiScene {
     private IEnumerator m_CloseAvatarCor = null;
     private IEnumerator m_WaitDispHelperTxtLabel = null;
 
-    private static System.Action bak;
-
 	//---------------------------------------------
 	// FinalizeScene
 	protected override void FinalizeScene()

@@ -13,8 +13,6 @@ public class euiProduceUtil
 		public UpdateDispList		m_cbUpdateDispList;
 		public euiLadelFadeAnimControler			m_fadeControler;
 
-		private static System.Collections.Generic.Dictionary<string, int>	ayy					= new System.Collections.Generic.Dictionary<string, int>();
-
 		public		TabList()
 		{
 			m_iconListItem	= new System.Collections.Generic.List<euiItemIconList>(6);

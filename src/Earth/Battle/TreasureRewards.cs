@@ -4,10 +4,6 @@ namespace Earth.Battle
 {
 	public static class TreasureRewards
 	{
-		private static Dictionary<string, int> ber;
-
-		private static Dictionary<string, int> bes;
-
 		/// <summary>
 		/// Any param that is not a known box id gives an empty string. The sack ids are only
 		/// recognised when withSack is true, and they never map to platinum.
