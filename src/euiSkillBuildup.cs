@@ -377,7 +377,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 	public STATE m_state; ///< 状態
 
 	//コールバック
-	static cbUICloseFinish baf;                 ///< アルケミー支添品分解閉じた時に呼ばれる
+	static cbUICloseFinish cbBreakUICloseFinish; ///< アルケミー支添品分解閉じた時に呼ばれる
 	/// <summary>
 	/// Set once a move to the end scene has started, so a second move is not triggered.
 	/// </summary>
@@ -542,7 +542,7 @@ public partial class euiSkillBuildup : euiBaseCommon
 
 
 	// セットアップウィンドウの深さランク（Tabもこの深さになる）
-	static Dictionary<string, int> bag = new Dictionary<string, int>(){
+	static Dictionary<string, int> setupWindowDepthRank = new Dictionary<string, int>(){
 		{ "itembuildParent" ,        10},		// スキル育成コンファーム・アイテム育成コンファーム用ボタンの入る箱
 		{ "success_popup" ,          34},   //34～
 	};

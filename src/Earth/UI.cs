@@ -84,7 +84,7 @@ namespace Earth
 		/// </summary>
 		public static void	StartScenes()
 		{
-			eutelsaVantart.Start();
+			euiSceneStart.Start();
             // Display is enabled only after the scene start has run.
             SingletonMonoBehaviour<nguiMng>.instance.dispOK = true;
 		}

@@ -4,7 +4,7 @@ using Earth;
 /// <summary>
 /// 起動時に常駐シーンを開始する制御
 /// </summary>
-public static class eutelsaVantart
+public static class euiSceneStart
 {
 	public static void Start()
 	{
