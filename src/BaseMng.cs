@@ -283,7 +283,7 @@ public class BaseMng : euiScene
 		if(obj != null) { obj._ChangeUISceneState(nextState); }
 	}
 
-	public void ChangeUTelsaVantateTop() {
+	public void ChangeUISceneStateTop() {
 		ChangeUISceneState(UI_SCENE_STATE.TOP);
 	}
 
