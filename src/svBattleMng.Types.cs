@@ -38,19 +38,19 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng> {
 		internal void LogCountedStatus(StatusAddition stAdd, int p_kind) {
 			// Row 1 of statusMsg holds enemy-side messages and row 0 the rest.
 			int row = battleMng.own.isEnemy ? 1 : 0;
-			string text = null;
+			string statusMessage = null;
 			// Kind 0 reads message column 3; any other kind reads column 2.
 			if (p_kind == 0) {
-				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 3];
+				statusMessage = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 3];
 			}
 			else {
-				text = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 2];
+				statusMessage = SingletonMonoBehaviour<dbStatusChange>.instance.Get(stAdd.id).statusMsg[row, 2];
 			}
 
 			// Both branches log the same entry, stamped with the clock before the pause. Only the
 			// pause differs: a full message time when there is text, otherwise the minimum wait,
 			// both scaled by speed.
-			if (!string.IsNullOrEmpty(text)) {
+			if (!string.IsNullOrEmpty(statusMessage)) {
 				int turn = stAdd.GetTurn();
 				battleMng.GetLogBattle().Add(request.logid, new SubBattleTurn(this.timespan, SubBattleTurn.eCommand.EffectiveStatus, battleMng.own.battle_index, 0, eBATTLE_SIDE.DF, battleMng.own.battle_index, 0, p_kind, turn, stAdd.count, null, string.Empty, stAdd.id, 0, false, 0));
 				this.timespan += TimeSpan.FromSeconds(GAMEDEFINE.TIME_MESSAGE * this.speed);
