@@ -44,10 +44,10 @@ public class EffectEventController : MonoBehaviour
 		_index = 0;
 		if (_target == null)
 		{
-			GameObject gameObject = GameObject.Find("CameraShaker");
-			if (gameObject != null)
+			GameObject cameraShaker = GameObject.Find("CameraShaker");
+			if (cameraShaker != null)
 			{
-				_target = gameObject.GetComponent<Animator>();
+				_target = cameraShaker.GetComponent<Animator>();
 			}
 			if (_target != null)
 			{
