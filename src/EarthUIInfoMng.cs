@@ -21,7 +21,7 @@ public class EarthUIInfoMng<T, K, V> : EarthUISingleton<T> where T : MonoBehavio
 		{
 			return result;
 		}
-		return (V)((object)null);
+		return null;
 	}
 
 	public void SetInfo(K k, V info)
@@ -75,7 +75,7 @@ public class EarthUIInfoMng<T, K, V> : EarthUISingleton<T> where T : MonoBehavio
 		EarthUIInfoUtil.SkipBOM(data, ref i);
 		// info is carried across SetInfoValue calls so a header record can choose the entry that
 		// the following records fill.
-		V info = (V)((object)null);
+		V info = null;
 		while (i <= length - 8)
 		{
 			this.SetInfoValue(ref info, data, ref i);
@@ -91,7 +91,7 @@ public class EarthUIInfoMng<T, K, V> : EarthUISingleton<T> where T : MonoBehavio
 		int i = 0;
 		int length = data.Length;
 		EarthUIInfoUtil.SkipBOM(data, ref i);
-		V info = (V)((object)null);
+		V info = null;
 		while (i <= length - 8)
 		{
 			this.SetInfoValue(ref info, data, ref i);
@@ -124,9 +124,9 @@ public class EarthUIInfoMng<T, K, V> : EarthUISingleton<T> where T : MonoBehavio
 	{
 		if (this.m_infoList != null)
 		{
-			foreach (KeyValuePair<K, V> current in this.m_infoList)
+			foreach (KeyValuePair<K, V> entry in this.m_infoList)
 			{
-				if (current.Value.isChanged)
+				if (entry.Value.isChanged)
 				{
 					return true;
 				}
@@ -139,19 +139,19 @@ public class EarthUIInfoMng<T, K, V> : EarthUISingleton<T> where T : MonoBehavio
 	{
 		if (this.m_infoList != null)
 		{
-			foreach (KeyValuePair<K, V> current in this.m_infoList)
+			foreach (KeyValuePair<K, V> entry in this.m_infoList)
 			{
-				if (current.Value.isChanged)
+				if (entry.Value.isChanged)
 				{
-					current.Value.isChanged = false;
+					entry.Value.isChanged = false;
 				}
 			}
 			// Clearing the flags refreshes every EarthUISprite in the scene, which is costly in
 			// large scenes.
-			EarthUISprite[] array = UnityEngine.Object.FindObjectsOfType<EarthUISprite>();
-			for (int i = 0; i < array.Length; i++)
+			EarthUISprite[] sprites = UnityEngine.Object.FindObjectsOfType<EarthUISprite>();
+			for (int i = 0; i < sprites.Length; i++)
 			{
-				array[i].UpdateSomething();
+				sprites[i].UpdateSomething();
 			}
 		}
 	}
