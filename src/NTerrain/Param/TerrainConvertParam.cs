@@ -76,14 +76,12 @@ namespace NTerrain.Param
 		}
 		public static string ToText(Edit.TerrainOutputParam outputParam)
 		{
-			string text = string.Empty;
-			return text;
+			return string.Empty;
 		}
 		public static TerrainConvertParam Load()
 		{
 			string path = "Assets/TerrainConvertParam.txt";
-			TerrainConvertParam result = new TerrainConvertParam(string.Empty);
-			return result;
+			return new TerrainConvertParam(string.Empty);
 		}
 		public TerrainConvertParam.TerrainFileInfo[] terrainInfos;
 		public class TerrainFileInfo
@@ -96,8 +94,7 @@ namespace NTerrain.Param
 			{
 				this.terrainName = string.Empty;
 				this.terrainFilepath = string.Empty;
-				DateTime minValue = DateTime.MinValue;
-				this.lastConvertDate = minValue.ToString();
+				this.lastConvertDate = DateTime.MinValue.ToString();
 			}
 			public string terrainName;
 			public string terrainFilepath;
