@@ -45,19 +45,19 @@ public class dbMsgBG : SingletonMonoBehaviour<dbMsgBG>
     {
         IList list = MiniJSON.Json.Deserialize(text) as IList;
 
-        int num = list.Count;
+        int count = list.Count;
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < count; ++i)
         {
-            Dictionary<string, object> obj = list[i] as Dictionary<string, object>;
+            Dictionary<string, object> row = list[i] as Dictionary<string, object>;
 
             entityMsgBG entity = new entityMsgBG();
 
             // A missing id becomes an empty string key rather than null, so the row is kept under
             // the empty key.
-            entity.id = dbUtil.GetString(obj, "id", string.Empty);
-            entity.bgId = dbUtil.GetString(obj, "bgId", null);
-            entity.outsideFilename = dbUtil.GetString(obj, "outsideFilename", string.Empty);
+            entity.id = dbUtil.GetString(row, "id", string.Empty);
+            entity.bgId = dbUtil.GetString(row, "bgId", null);
+            entity.outsideFilename = dbUtil.GetString(row, "outsideFilename", string.Empty);
 
             Add(entity);
         }
