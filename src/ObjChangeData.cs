@@ -57,16 +57,16 @@ public class dbObjChange : SingletonMonoBehaviour<dbObjChange>
     {
         IList list = MiniJSON.Json.Deserialize(text) as IList;
 
-        int num = list.Count;
+        int count = list.Count;
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < count; ++i)
         {
-            Dictionary<string,object> obj  = list[i] as Dictionary<string,object>;
+            Dictionary<string,object> row  = list[i] as Dictionary<string,object>;
 
             entityObjChange entity              = new entityObjChange();
 
-            entity.id                           = dbUtil.GetString(obj, "id", null);
-            entity.objKind                          = dbUtil.GetString(obj, "objKind", null);
+            entity.id                           = dbUtil.GetString(row, "id", null);
+            entity.objKind                          = dbUtil.GetString(row, "objKind", null);
             
             Add(entity);
         }
