@@ -58,14 +58,14 @@ namespace Earth.LoginUI.View
 				}
 				else if (value.IsEquip())
 				{
-					int num = value.Get("count");
+					int count = value.Get("count");
 					// Equipment always shows the count.
 					bool bActive = true;
 					uiUtil.SetActive(countBgTrans, bActive);
 					uiUtil.SetActive(countNumTrans, bActive);
 					if (bActive)
 					{
-						SetCount(num);
+						SetCount(count);
 					}
 					SetupEquipIconSprite(iconTrans, value.id);
 				}
@@ -93,7 +93,7 @@ namespace Earth.LoginUI.View
 			uiUtil.SetActive(nameTrans, showName);
 			SetName(property);
 			
-			int num = property.Get("count");
+			int count = property.Get("count");
 
 			bool bActive = property.IsValid() && !property.IsCurrency();
 			uiUtil.SetActive(countBgTrans, bActive);
@@ -101,7 +101,7 @@ namespace Earth.LoginUI.View
 			
 			if (bActive)
 			{
-				SetCount(num);
+				SetCount(count);
 			}
 		}
 
@@ -139,9 +139,9 @@ namespace Earth.LoginUI.View
 		/// <summary>
 		/// Badge width grows 32 per digit: 150 gives 96 + 32 * 3 = 192, height 64.
 		/// </summary>
-		private Point getSpriteSizeFromDigits(int num)
+		private Point getSpriteSizeFromDigits(int count)
 		{
-			int digit = num.ToString().Length;
+			int digit = count.ToString().Length;
 			return new Point(96+32*digit,64);
 		}
 		
