@@ -102,9 +102,9 @@ public class dbVariableMast : SingletonMonoBehaviour<dbVariableMast>
 	{
 		string id;
 
-		IList array = (IList)Json.Deserialize(text);
+		IList rows = (IList)Json.Deserialize(text);
 
-		foreach (IDictionary dict in array)
+		foreach (IDictionary dict in rows)
 		{
 			entityVariableMast entity = new entityVariableMast();
 
@@ -129,15 +129,15 @@ public class dbVariableMast : SingletonMonoBehaviour<dbVariableMast>
 	{
 		var packer = new ObjectPacker();
 
-		variable_mast_raw[] array = packer.Unpack<variable_mast_raw[]>(bytes);
+		variable_mast_raw[] raws = packer.Unpack<variable_mast_raw[]>(bytes);
 
-		for (int i = 0, i_max = array.Length; i < i_max; ++i)
+		for (int i = 0, i_max = raws.Length; i < i_max; ++i)
 		{
 			entityVariableMast entity = new entityVariableMast();
 
-			entity.SetFromRaw(array[i]);
+			entity.SetFromRaw(raws[i]);
 
-			Add(array[i].id, entity);
+			Add(raws[i].id, entity);
 		}
 
 		m_valid = true;
