@@ -133,17 +133,17 @@ public class euiStamp : euiScene
 	{
         //本体オブジェクト
 		m_StampUi.Instantiate(gameObject);
-		Transform trans = mTrans = m_StampUi.transform;
-        trans.localPosition = new Vector3( 0.0f, 0.0f );
+		Transform stampRoot = mTrans = m_StampUi.transform;
+        stampRoot.localPosition = new Vector3( 0.0f, 0.0f );
 
-        uiUtil.SetActive(trans, false);
+        uiUtil.SetActive(stampRoot, false);
         
 		//アニメーション登録
-        uiUtil.InitAnim(trans, StampAnim);
-		uiUtil.PlayAnim(trans, "idle_out");
+        uiUtil.InitAnim(stampRoot, StampAnim);
+		uiUtil.PlayAnim(stampRoot, "idle_out");
 
-        uiUtil.SetActive(uiUtil.FindGameObject(trans, "Offset/Slot_Frame/Label_Page"), false);
-        uiUtil.SetActive(uiUtil.FindGameObject(trans, "Offset/Slot_Select"), false);
+        uiUtil.SetActive(uiUtil.FindGameObject(stampRoot, "Offset/Slot_Frame/Label_Page"), false);
+        uiUtil.SetActive(uiUtil.FindGameObject(stampRoot, "Offset/Slot_Select"), false);
 
     }
 	#endregion
@@ -198,22 +198,22 @@ public class euiStamp : euiScene
             }
 
 			// 生成
-			GameObject obj = (GameObject)GameObject.Instantiate(m_StampUi.gameObject) as GameObject;
-			if(obj != null)
+			GameObject popup = GameObject.Instantiate(m_StampUi.gameObject);
+			if(popup != null)
 			{
                 // 親に置く
-				obj.transform.parent = dispObject.transform;
-				obj.transform.localPosition = new Vector3( 0.0f, 0.0f, 0.0f );
-                obj.transform.localScale = m_StampUi.gameObject.transform.localScale;
+				popup.transform.parent = dispObject.transform;
+				popup.transform.localPosition = new Vector3( 0.0f, 0.0f, 0.0f );
+                popup.transform.localScale = m_StampUi.gameObject.transform.localScale;
                 // データ取得
 				entityEmotionalStampMast mast = SingletonMonoBehaviour<dbEmotionalStampMast>.instance.Get(id);
 
                 //画像ロード
                 LoadSprite(id);
-                uiUtil.SetSprite(obj.transform, "Offset/Slot_Frame", mast.fileName);
+                uiUtil.SetSprite(popup.transform, "Offset/Slot_Frame", mast.fileName);
 
 				// アニメ登録
-				uiUtil.InitAnim( obj.transform, StampAnim);
+				uiUtil.InitAnim( popup.transform, StampAnim);
 
                 // 座標指定
                 int memberIndex = 0;
@@ -231,18 +231,18 @@ public class euiStamp : euiScene
                 // Battle and lobby use different position tables for the same slot index.
                 if (SubPartyUI.IsActiveWindow(1))
                 {
-                    obj.transform.localPosition = new Vector3(GAMEDEFINE.STAMP_BATTLE_X[memberIndex], GAMEDEFINE.STAMP_BATTLE_Y, obj.transform.localPosition.z);
+                    popup.transform.localPosition = new Vector3(GAMEDEFINE.STAMP_BATTLE_X[memberIndex], GAMEDEFINE.STAMP_BATTLE_Y, popup.transform.localPosition.z);
                 }
                 else
                 {
-                    obj.transform.localPosition = new Vector3(GAMEDEFINE.STAMP_LOBBY_X[memberIndex], GAMEDEFINE.STAMP_LOBBY_Y, obj.transform.localPosition.z);
+                    popup.transform.localPosition = new Vector3(GAMEDEFINE.STAMP_LOBBY_X[memberIndex], GAMEDEFINE.STAMP_LOBBY_Y, popup.transform.localPosition.z);
                 }
 
                 //コールバック登録
-                uiUtil.RegisterAnimCallBack(obj.transform, AnimCallBack);
+                uiUtil.RegisterAnimCallBack(popup.transform, AnimCallBack);
 
                 // アニメ再生
-                uiUtil.PlayAnim(obj, mast.anim);
+                uiUtil.PlayAnim(popup, mast.anim);
 
 				// SE再生
 				if(string.IsNullOrEmpty(mast.seId) == false)
@@ -254,11 +254,11 @@ public class euiStamp : euiScene
 	}
 
 	// アニメーションコールバック
-	void AnimCallBack(GameObject obj, string anim)
+	void AnimCallBack(GameObject popup, string anim)
 	{
-        EarthUISprite spr = uiUtil.FindComponent<EarthUISprite>(obj.transform, "Offset/Slot_Frame");
+        EarthUISprite spr = uiUtil.FindComponent<EarthUISprite>(popup.transform, "Offset/Slot_Frame");
         UnloadSprite(spr);
-        GameObject.Destroy(obj);
+        GameObject.Destroy(popup);
 	}
 
     //スタンプ表示OFF
