@@ -158,41 +158,41 @@ public class dbMissionTarget : SingletonMonoBehaviour<dbMissionTarget>
         // Count throws.
         IList list = MiniJSON.Json.Deserialize(text) as IList;
 
-        int num = list.Count;
+        int count = list.Count;
         
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < count; ++i)
         {
-            Dictionary<string,object> obj  = list[i] as Dictionary<string,object>;
+            Dictionary<string,object> row  = list[i] as Dictionary<string,object>;
 
             entityMissionTarget entity = new entityMissionTarget();
 
             // A row with no id gets a null key, and Add then throws ArgumentNullException.
-            entity.id           = dbUtil.GetString(obj, "id", null);
+            entity.id           = dbUtil.GetString(row, "id", null);
             entity.message      = entity.id;
             // Missing keys take the defaults given here, so a sparse row still yields a full goal.
-            entity.category     = (eMIT_Category)dbUtil.GetInt(obj, "category", (int)eMIT_Category.Always);
+            entity.category     = (eMIT_Category)dbUtil.GetInt(row, "category", (int)eMIT_Category.Always);
 
-            entity.btlTargetKind= (eMIT_TargetKind)dbUtil.GetInt(obj, "btlTargetKind", (int)eMIT_TargetKind.Target);
-            entity.btlEnemyId   = dbUtil.GetString(obj, "btlEnemyId", null);
-            entity.btlActionKind= (eMIT_AttackKind)dbUtil.GetInt(obj, "btlActionKind", (int)eMIT_AttackKind.Attack);
-            entity.btlSkillId   = dbUtil.GetString(obj, "btlSkillId", null);
-            entity.btlScene     = (eMIT_Scene)dbUtil.GetInt(obj, "btlScene", (int)eMIT_Scene.Field);
-            entity.btlSuccess   = (eMIT_Success)dbUtil.GetInt(obj, "btlSuccess", (int)eMIT_Success.Kill);
+            entity.btlTargetKind= (eMIT_TargetKind)dbUtil.GetInt(row, "btlTargetKind", (int)eMIT_TargetKind.Target);
+            entity.btlEnemyId   = dbUtil.GetString(row, "btlEnemyId", null);
+            entity.btlActionKind= (eMIT_AttackKind)dbUtil.GetInt(row, "btlActionKind", (int)eMIT_AttackKind.Attack);
+            entity.btlSkillId   = dbUtil.GetString(row, "btlSkillId", null);
+            entity.btlScene     = (eMIT_Scene)dbUtil.GetInt(row, "btlScene", (int)eMIT_Scene.Field);
+            entity.btlSuccess   = (eMIT_Success)dbUtil.GetInt(row, "btlSuccess", (int)eMIT_Success.Kill);
 
-            entity.equItemKind  = (eMIT_Equipment)dbUtil.GetInt(obj, "equItemKind", (int)eMIT_Equipment.Book);
-            entity.equItemId    = dbUtil.GetString(obj, "equItemId", null);
-            entity.equNum       = (eMIT_Team)dbUtil.GetInt(obj, "equNum", (int)eMIT_Team.Leader);
-            entity.equSuccess   = (eMIT_Success)dbUtil.GetInt(obj, "equSuccess", (int)eMIT_Success.Kill);
+            entity.equItemKind  = (eMIT_Equipment)dbUtil.GetInt(row, "equItemKind", (int)eMIT_Equipment.Book);
+            entity.equItemId    = dbUtil.GetString(row, "equItemId", null);
+            entity.equNum       = (eMIT_Team)dbUtil.GetInt(row, "equNum", (int)eMIT_Team.Leader);
+            entity.equSuccess   = (eMIT_Success)dbUtil.GetInt(row, "equSuccess", (int)eMIT_Success.Kill);
 
-            entity.temNum       = (eMIT_Team)dbUtil.GetInt(obj, "temNum", (int)eMIT_Team.Leader);
-            entity.temSuccess   = (eMIT_Success)dbUtil.GetInt(obj, "temSuccess", (int)eMIT_Success.Kill);
+            entity.temNum       = (eMIT_Team)dbUtil.GetInt(row, "temNum", (int)eMIT_Team.Leader);
+            entity.temSuccess   = (eMIT_Success)dbUtil.GetInt(row, "temSuccess", (int)eMIT_Success.Kill);
 
-            entity.itmKind      = (eMIT_Item)dbUtil.GetInt(obj, "itmKind", (int)eMIT_Item.Item);
-            entity.itmItemId    = dbUtil.GetString(obj, "itmItemId", null);
+            entity.itmKind      = (eMIT_Item)dbUtil.GetInt(row, "itmKind", (int)eMIT_Item.Item);
+            entity.itmItemId    = dbUtil.GetString(row, "itmItemId", null);
 
-            entity.clrKind      = (eMIT_ClearKind)dbUtil.GetInt(obj, "clrKind", (int)eMIT_ClearKind.Quest);
-            entity.clrNum       = dbUtil.GetInt(obj, "clrNum", 0);
-            entity.clrSuccess   = (eMIT_Success)dbUtil.GetInt(obj, "clrSuccess", (int)eMIT_Success.Kill);
+            entity.clrKind      = (eMIT_ClearKind)dbUtil.GetInt(row, "clrKind", (int)eMIT_ClearKind.Quest);
+            entity.clrNum       = dbUtil.GetInt(row, "clrNum", 0);
+            entity.clrSuccess   = (eMIT_Success)dbUtil.GetInt(row, "clrSuccess", (int)eMIT_Success.Kill);
 
             this.Add(entity);
         }
