@@ -204,25 +204,25 @@ public class SubModel : SubUnit
 	{
 		if( loader != null && loader.asset != null )
 		{
-			GameObject obj = Object.Instantiate(loader.asset) as GameObject;
-			Transform objTrans = obj.transform;
-			obj.layer = layer;
+			GameObject model = Object.Instantiate(loader.asset) as GameObject;
+			Transform modelTrans = model.transform;
+			model.layer = layer;
 			// This sets the layer on direct children only. Deeper descendants keep the layer they
 			// had in the prefab.
-			foreach( Transform child in objTrans )
+			foreach( Transform child in modelTrans )
 			{
 				child.gameObject.layer = layer;
 			}
-			GraphicsUtil.ReplaceShaders( obj );
-			objTrans.parent = root;
-			objTrans.localScale = defaultScale;
+			GraphicsUtil.ReplaceShaders( model );
+			modelTrans.parent = root;
+			modelTrans.localScale = defaultScale;
 
-			if( obj.GetComponent<objAnimEvent>() == null )
+			if( model.GetComponent<objAnimEvent>() == null )
 			{
-				obj.AddComponent<objAnimEvent>().enabled = false;
+				model.AddComponent<objAnimEvent>().enabled = false;
 			}
 
-			foreach( Renderer renderer in objTrans.GetComponentsInChildren<Renderer>() )
+			foreach( Renderer renderer in modelTrans.GetComponentsInChildren<Renderer>() )
 			{
 				foreach( Material material in renderer.sharedMaterials )
 				{
@@ -239,7 +239,7 @@ public class SubModel : SubUnit
 			ReleaseAssetBundle();
 			
 			// インスタンスをセット.
-			SetInstance(obj);
+			SetInstance(model);
 
 			if( cam != null )
 			{
@@ -249,7 +249,7 @@ public class SubModel : SubUnit
 			// This runs after the camera is assigned so the setter can record the camera position
 			// and turn the model to face it at the default position.
 			this.localPosition = defaultPos;
-			return obj;
+			return model;
 		}
 		return null;
 	}
