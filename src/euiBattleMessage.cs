@@ -94,7 +94,7 @@ public class euiBattleMessage : euiLayout
         {
 			if(null == m_objMessage.gameObject)
             {
-				GameObject obj = m_objMessage.Instantiate(m_transform);
+				m_objMessage.Instantiate(m_transform);
 
 				m_objMessage.transform.localPosition = new Vector3( 0f, 15f );
 
@@ -136,16 +136,16 @@ public class euiBattleMessage : euiLayout
 	/// </summary>
 	public void EndStaying()
     {
-		int num = (null != m_messageList) ? m_messageList.Count : 0;
+		int messageCount = (null != m_messageList) ? m_messageList.Count : 0;
 
-		if( 0 < num )
+		if( 0 < messageCount )
         {
 			if( m_messageEndList == null )
             {
 				m_messageEndList = new System.Collections.Generic.List<entityReport>();
 			}
 
-			m_messageEndList.Add( m_messageList[ num - 1 ] );
+			m_messageEndList.Add( m_messageList[ messageCount - 1 ] );
 		}
 		else
         {
