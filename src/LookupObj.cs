@@ -460,11 +460,10 @@ public class LookupObj : MonoBehaviour
 		this.lookTargetObjMapId = lookTargetObjMapId;
 		this.followTargetObjMapId = followTargetObjMapId;
 		this.navUser = navUser;
-		GameObject gameObject = null;
-		gameObject = (GameObject)Resources.Load("prefab/LookupObjParam_FieldMission");
-		if (gameObject != null)
+		GameObject paramPrefab = (GameObject)Resources.Load("prefab/LookupObjParam_FieldMission");
+		if (paramPrefab != null)
 		{
-			this.param = gameObject.GetComponent<LookupObjParam>();
+			this.param = paramPrefab.GetComponent<LookupObjParam>();
 		}
 		this.lookTargetObjMap = SingletonMonoBehaviour<dbObjMap>.instance.Get(this.lookTargetObjMapId);
 		this.followTargetObjMap = SingletonMonoBehaviour<dbObjMap>.instance.Get(this.followTargetObjMapId);
@@ -708,13 +707,13 @@ public class LookupObj : MonoBehaviour
 	private void CameraCollision()
 	{
 		Vector3 followPos = LookupObj.GetGlobalPos(this.followTargetObjMap);
-		Transform transform = base.transform;
-		if (transform == null)
+		Transform cameraTrans = base.transform;
+		if (cameraTrans == null)
 		{
 			return;
 		}
 		Vector3 rayOrigin = followPos + followPos.normalized * 3f;
-		Vector3 direction = transform.position - rayOrigin;
+		Vector3 direction = cameraTrans.position - rayOrigin;
 		float distance = direction.magnitude;
 		direction.Normalize();
 		float keepDistance = Mathf.Min(distance, this.maintenanceDistance);
@@ -734,7 +733,7 @@ public class LookupObj : MonoBehaviour
 			NRaycastHit hit;
 			if (terrainRootNode.RaycastFast(ray, out hit, distance))
 			{
-				transform.position = hit.point - direction * 0.05f;
+				cameraTrans.position = hit.point - direction * 0.05f;
 				return;
 			}
 			i++;
@@ -840,10 +839,10 @@ public class LookupObj : MonoBehaviour
 	/// </summary>
 	public static void SetTouchEnable(bool enable)
 	{
-		LookupObj component = SingletonMonoBehaviour<StaticComponentMng>.instance.mainCamera.GetComponent<LookupObj>();
-		if (component != null)
+		LookupObj lookupObj = SingletonMonoBehaviour<StaticComponentMng>.instance.mainCamera.GetComponent<LookupObj>();
+		if (lookupObj != null)
 		{
-			component.TouchEnable(enable);
+			lookupObj.TouchEnable(enable);
 		}
 	}
 }
