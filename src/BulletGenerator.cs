@@ -303,8 +303,8 @@ public static class BulletGenerator
 	/// </summary>
 	public static void Repayment(BulletObject[] bullets)
 	{
-		int num = bullets.Length;
-		for (int i = 0; i < num; i++)
+		int bulletCount = bullets.Length;
+		for (int i = 0; i < bulletCount; i++)
 		{
 			bullets[i].index = -1;
 		}
