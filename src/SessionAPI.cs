@@ -68,8 +68,8 @@ public static class SessionAPI
 			favorite = unique.favorite;
 			// Reads skillOrbCategorys with the same index, so that array must be at least as long
 			// as skillOrbIds.
-			int num = unique.skillOrbIds.Length;
-			for (int i = 0; i < num; i++) {
+			int slotCount = unique.skillOrbIds.Length;
+			for (int i = 0; i < slotCount; i++) {
 				// Empty slots produce null entries, so the list keeps one entry per slot and the
 				// slot indexes line up with the target item.
 				skills.Add(CreateSkillChangeData(SingletonMonoBehaviour<dbUser>.instance.GetSkillOrb(null, unique.skillOrbCategorys[i], unique.skillOrbIds[i])));
