@@ -279,8 +279,8 @@ public class BaseMng : euiScene
 	public static void ChangeUISceneState(UI_SCENE_STATE nextState) {
 		// The static form resolves the live BaseMng through nguiMng and does nothing when no base
 		// scene exists.
-		BaseMng obj = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>() as BaseMng;
-		if(obj != null) { obj._ChangeUISceneState(nextState); }
+		BaseMng base_mng = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
+		if(base_mng != null) { base_mng._ChangeUISceneState(nextState); }
 	}
 
 	public void ChangeUISceneStateTop() {
@@ -1070,9 +1070,9 @@ public class BaseMng : euiScene
 	}
 
 	public static void ResetUITouch() {
-		BaseMng obj = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>() as BaseMng;
-		if(obj != null) {
-			GameObject base_root_obj = obj.m_BaseRoot;
+		BaseMng base_mng = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
+		if(base_mng != null) {
+			GameObject base_root_obj = base_mng.m_BaseRoot;
 			if( base_root_obj != null ) {
 				BaseRaycast[] raycast_array = base_root_obj.transform.GetComponentsInChildren<BaseRaycast>();
 				if( raycast_array != null ) {
@@ -1088,13 +1088,13 @@ public class BaseMng : euiScene
 	}
 
 	public static void ResetCameraDolly(bool shop) {
-		BaseMng obj = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
-		if(obj != null) {
+		BaseMng base_mng = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
+		if(base_mng != null) {
 			if( shop ) {
 				// Duration 0 makes the camera jump to the framing immediately.
-				obj.StartDollyCamera( null, -250f, 30f, 0f, 0f );
+				base_mng.StartDollyCamera( null, -250f, 30f, 0f, 0f );
 			}else{
-				obj.StartDollyCamera( null, 100f, 30f, 0f, 0f );
+				base_mng.StartDollyCamera( null, 100f, 30f, 0f, 0f );
 			}
 		}
 	}
@@ -2217,18 +2217,18 @@ public class BaseMng : euiScene
 
 	public List<GameObject> ActiveFalseChild() {
 		List<GameObject> back_up = new List<GameObject>();
-		foreach(Transform obj in transform) {
-			if(obj.gameObject.activeSelf == true) {
-				back_up.Add(obj.gameObject);
-				obj.gameObject.SetActive(false);
+		foreach(Transform child in transform) {
+			if(child.gameObject.activeSelf == true) {
+				back_up.Add(child.gameObject);
+				child.gameObject.SetActive(false);
 			}
 		}
 		return back_up;
 	}
 
 	public void ActiveTrueChild(List<GameObject> list) {
-		foreach(GameObject obj in list) {
-			obj.SetActive(true);
+		foreach(GameObject child in list) {
+			child.SetActive(true);
 		}
 	}
 
@@ -2363,8 +2363,8 @@ public class BaseMng : euiScene
 		if (entity == null) { return; }
 		// Only the first active entry's dispRate is shown, truncated to int.
 		if (entity[0] == null) { return; }
-		int prob = (int)((entityBuildupMast)entity[0]).dispRate;
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", (int)prob );
+		int prob = (int)entity[0].dispRate;
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", prob );
 		uiUtil.SetLabelMsg( info_obj.transform, "Offset/Detail Label", "SYS_NUM_BLD_EVENT" );
 	}
 
