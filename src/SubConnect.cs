@@ -783,9 +783,8 @@ public class SubConnect {
 	/// <param name="res"></param>
 	private void RecvSpeedFlag(System.Collections.IDictionary res) {
 		if (cbSpeedFlag != null) {
-			bool flag = false;
-			flag = dbUtil.GetInt(res, "flag", 0) == 1 ? true : false;
-			cbSpeedFlag(flag);
+			bool isFastForward = dbUtil.GetInt(res, "flag", 0) == 1 ? true : false;
+			cbSpeedFlag(isFastForward);
 		}
 	}
 
@@ -868,10 +867,10 @@ public class SubConnect {
 
     public void RecvOverKill(System.Collections.IDictionary res)
     {
-        int flag = dbUtil.GetInt(res, "flag", 0);
+        int overKillFlag = dbUtil.GetInt(res, "flag", 0);
         // Unlike the other handlers there is no null check, so cbOverKill must be set before this
         // message arrives.
-        cbOverKill(flag);
+        cbOverKill(overKillFlag);
     }
 
     public void MultiSendOverKill(int flag)
