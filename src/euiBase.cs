@@ -1082,13 +1082,13 @@ public class euiBase : euiBaseCommon {
 			euiBaseUtil.DelItem( desc_recipe.mat3_id, desc_recipe.mat3_num );
 			euiBaseUtil.DelItem( desc_recipe.mat4_id, desc_recipe.mat4_num );
 
-			int num = 1;
+			int bullet_count = 1;
 			euiScatterEffect.Desc desc = euiScatterEffect.GenerateDesc.Item.GenerateOther(
 				world_pos,
 				target_pos,
 				desc_obj,
 				desc_recipe.ProductItemId,
-				num,
+				bullet_count,
 				offset_renderqueue,
 				null, null, null,
 				cb,
