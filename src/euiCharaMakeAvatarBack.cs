@@ -9,7 +9,7 @@ public class euiCharaMakeAvatarBack : euiScene
 {
 	private class Back
 	{
-		public GameObject obj;
+		public GameObject panel;
 
 		public EarthUILabel label;
 
@@ -176,20 +176,20 @@ public class euiCharaMakeAvatarBack : euiScene
 	{
 		if (i == 0)
 		{
-			m_back[i].obj = m_win.Instantiate(m_transform);
+			m_back[i].panel = m_win.Instantiate(m_transform);
 		}
 		else
 		{
-			m_back[i].obj = Object.Instantiate(m_back[0].obj) as GameObject;
-			uiUtil.SetParent(m_back[i].obj.transform, m_transform);
+			m_back[i].panel = Object.Instantiate(m_back[0].panel);
+			uiUtil.SetParent(m_back[i].panel.transform, m_transform);
 		}
-		Object.Destroy(euiLayoutBase.FindGameObject(m_back[i].obj.transform, "Offset/Window2_Offset"));
-		m_back[i].label = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].obj.transform, "Offset/Chara_Label");
-		m_back[i].nameLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].obj.transform, "Offset/Name_Label");
-		m_back[i].offset = m_back[i].obj.transform.Find("Offset/Window1_Offset");
-		m_back[i].win = euiLayoutBase.FindGameObject(m_back[i].obj.transform, "Offset/Window1_Offset/Window");
-		m_back[i].btn = euiLayoutBase.FindGameObject(m_back[i].obj.transform, "Offset/Next_Btn");
-		m_back[i].btnLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].obj.transform, "Offset/Next_Btn/Next Label");
+		Object.Destroy(euiLayoutBase.FindGameObject(m_back[i].panel.transform, "Offset/Window2_Offset"));
+		m_back[i].label = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].panel.transform, "Offset/Chara_Label");
+		m_back[i].nameLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].panel.transform, "Offset/Name_Label");
+		m_back[i].offset = m_back[i].panel.transform.Find("Offset/Window1_Offset");
+		m_back[i].win = euiLayoutBase.FindGameObject(m_back[i].panel.transform, "Offset/Window1_Offset/Window");
+		m_back[i].btn = euiLayoutBase.FindGameObject(m_back[i].panel.transform, "Offset/Next_Btn");
+		m_back[i].btnLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_back[i].panel.transform, "Offset/Next_Btn/Next Label");
 		// Panels sit lower in salon mode (26 versus 86) to leave room for the title.
 		float y = 26f;
 		if (!m_parent.saloonMode)
@@ -198,15 +198,15 @@ public class euiCharaMakeAvatarBack : euiScene
 		}
 		if (i == 0)
 		{
-			m_back[i].obj.transform.localPosition = new Vector3(0f, y);
+			m_back[i].panel.transform.localPosition = new Vector3(0f, y);
 		}
 		if (i == 1)
 		{
-			m_back[i].obj.transform.localPosition = new Vector3(-160f, y);
+			m_back[i].panel.transform.localPosition = new Vector3(-160f, y);
 		}
 		if (i == 2)
 		{
-			m_back[i].obj.transform.localPosition = new Vector3(160f, y);
+			m_back[i].panel.transform.localPosition = new Vector3(160f, y);
 		}
 		m_back[i].offset.transform.localPosition = new Vector3(0f, -40f);
 		m_back[i].win.transform.localScale = new Vector3(0.46f, 0.63f);
@@ -216,15 +216,15 @@ public class euiCharaMakeAvatarBack : euiScene
 		// panels sit at ±192.
 		if (m_parent.ScaleMin < 0.72f)
 		{
-			float num = 0.72f / m_parent.ScaleMin;
-			m_back[i].obj.transform.localScale = Vector3.one * num;
+			float panelScale = 0.72f / m_parent.ScaleMin;
+			m_back[i].panel.transform.localScale = Vector3.one * panelScale;
 			if (i == 1)
 			{
-				m_back[i].obj.transform.localPosition = new Vector3(-160f * num, y);
+				m_back[i].panel.transform.localPosition = new Vector3(-160f * panelScale, y);
 			}
 			if (i == 2)
 			{
-				m_back[i].obj.transform.localPosition = new Vector3(160f * num, y);
+				m_back[i].panel.transform.localPosition = new Vector3(160f * panelScale, y);
 			}
 		}
 		m_back[i].nameLabel.transform.transform.localPosition = new Vector3(0f, -184f);
@@ -257,7 +257,7 @@ public class euiCharaMakeAvatarBack : euiScene
 			euiButton.AddTouchEvent(m_back[i].btn, EarthUIButton.Trigger.OnPress, TouchPanel2);
 			euiButton.AddTouchEvent(m_back[i].win, EarthUIButton.Trigger.OnPress, TouchPanel2);
 		}
-		uiUtil.SetActive(m_back[i].obj, false);
+		uiUtil.SetActive(m_back[i].panel, false);
 	}
 
 	private void InitTitle()
@@ -308,7 +308,7 @@ public class euiCharaMakeAvatarBack : euiScene
 		{
 			uiUtil.SetActive(m_back[i].offset, m_back[i].ready);
 			euiLayoutBase.SetLabelMsg(m_back[i].nameLabel, m_back[i].name);
-			uiUtil.SetActive(m_back[i].obj, active);
+			uiUtil.SetActive(m_back[i].panel, active);
 			uiUtil.SetActive(m_back[i].label.transform, active);
 		}
 	}
