@@ -414,25 +414,25 @@ public abstract class euiLayoutBase : MonoBehaviour {
 	/// 子としてレイアウトを追加する
 	public T AddLayout<T>(Transform parent = null) where T : euiLayout
 	{
-		GameObject obj = null;
+		GameObject layoutObj = null;
 		// The default parent is this layout. The scene is looked up from the parent, and with no
 		// scene, layer -1 is used.
 		if( parent == null ) parent = m_transform;
 		euiScene scene = parent.GetComponentInParent<euiScene>();
 		if( scene == null )
 		{
-			obj = nguiMng.instance.CreateGameObject(typeof(T).Name, -1);
+			layoutObj = nguiMng.instance.CreateGameObject(typeof(T).Name, -1);
 		}
 		else
 		{
-			obj = nguiMng.instance.CreateGameObject(typeof(T).Name, scene.layer);
+			layoutObj = nguiMng.instance.CreateGameObject(typeof(T).Name, scene.layer);
 		}
-		T ret = obj.AddComponent<T>();
+		T ret = layoutObj.AddComponent<T>();
 		// InitLayout has to run before the scene is set, because the scene setter reparents
 		// m_transform, which InitLayout assigns.
 		ret.InitLayout();
 		ret.scene = scene;
-		uiUtil.SetParent(obj.transform, parent);
+		uiUtil.SetParent(layoutObj.transform, parent);
 		return ret;
 	}
 	
