@@ -1366,15 +1366,15 @@ public class euiMulti : euiScene {
 			return;
 		}
 		if( hostPlayer.userCode == dbUser.instance.GetUserCode() ){
-			int num=0;
+			int doneCount=0;
 			Dictionary<PlayListKey,PlayerInfo> playerList=MultiPlayMng.instance.GetPlayerList();
 			foreach( KeyValuePair<PlayListKey,PlayerInfo> info in playerList ){
 				// Disabled players count as done, so players who have left do not block the sync.
 				if( info.Value.isActEnd || !info.Value.enable ){
-					num++;
+					doneCount++;
 				}
 			}
-			if( num >= playerList.Count ){
+			if( doneCount >= playerList.Count ){
 				// 行動ステートを初期化
 				MultiPlayMng.instance.CreateProtocol( "CS_BATTLE_DEFAULTACTSYNC" , (string ParentKey) => {
 					MultiPlayMng.instance.AddParam( ParentKey , "userCode" , dbUser.instance.GetUserCode() );
