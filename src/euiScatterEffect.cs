@@ -380,10 +380,10 @@ public class euiScatterEffect : euiScene
 					if(desc.uniqueItem.itemId == null)
 					{
 						var createFullpath = ExternalUtil.CreateFullpath("scatterEffectErr", eLOAD_PATH.LOCAL, false);
-						string text = desc.uniqueItem.GetOutputString();
-						text = text + "//---------------------------------------------\n";
-						text = text + SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
-						SystemUtil.CreateTextFile(createFullpath, text);
+						string errorText = desc.uniqueItem.GetOutputString();
+						errorText = errorText + "//---------------------------------------------\n";
+						errorText = errorText + SingletonMonoBehaviour<SessionMng>.instance.GetOutputText();
+						SystemUtil.CreateTextFile(createFullpath, errorText);
 					}
 					SessionAPI.Util.AddLocalItemFromCommUniqueItemAny(desc.uniqueItem);
 				}else
