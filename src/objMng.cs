@@ -641,13 +641,13 @@ public class objMng : SingletonMonoBehaviour<objMng>
 		
 		// The prefab's hierarchy must contain OBJ-NL/OBJ-H/OBJ-MODEL with an objUnit component.
 		// Longitude is set on the root, latitude on OBJ-NL, and the surface radius on OBJ-H.
-		GameObject obj		  = (GameObject) GameObject.Instantiate(m_PrefabObj) as GameObject;		// 普通にインスタンス化
-		obj.name = id;
-		obj.transform.parent = m_RootObj.transform;
-		obj.transform.localRotation = Quaternion.Euler(0f, pos.y, 0f);							// 経度
-		obj.transform.localPosition = new Vector3(0f,0f,0f);
+		GameObject unitRoot		  = GameObject.Instantiate(m_PrefabObj);		// 普通にインスタンス化
+		unitRoot.name = id;
+		unitRoot.transform.parent = m_RootObj.transform;
+		unitRoot.transform.localRotation = Quaternion.Euler(0f, pos.y, 0f);							// 経度
+		unitRoot.transform.localPosition = new Vector3(0f,0f,0f);
 
-		GameObject objnl = obj.transform.FindChild("OBJ-NL").gameObject;
+		GameObject objnl = unitRoot.transform.FindChild("OBJ-NL").gameObject;
 		objnl.transform.localRotation = Quaternion.Euler(pos.x, 0f, 0f);						// 緯度
 		objnl.transform.localPosition = new Vector3(0f,0f,0f);
 
@@ -1857,11 +1857,11 @@ public class objMng : SingletonMonoBehaviour<objMng>
 		party.ty = nwh.y;
 		party.tz = nwh.z;
 		
-		objMap obj = SingletonMonoBehaviour<dbObjMap>.instance.Get(SingletonMonoBehaviour<objMng>.instance.GetObjectIDFromParty(num));
-		if(obj != null){
+		objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(SingletonMonoBehaviour<objMng>.instance.GetObjectIDFromParty(num));
+		if(map != null){
 			// 位置を書き換えて、即家探しを行う
-			obj.update = true;
-			obj.pos = nwh;
+			map.update = true;
+			map.pos = nwh;
 		}
     }
 
