@@ -469,31 +469,31 @@ public static class BulletGenerator
 		for (int i = 0; i < count; i++)
 		{
 			BulletDescParam bulletDescParam = paramList[i];
-			Bullet.DESC item = new Bullet.DESC
+			Bullet.DESC desc = new Bullet.DESC
 			{
 				kind = bulletDescParam.kind,
 				maxSpeed = bulletDescParam.GetMaxSpeed() * sizeFactor * uiUtil.GetScreenScaleFactor()
 			};
 			if (bulletDescParam.isInitSpeed)
 			{
-				item.initSpeed = bulletDescParam.GetInitSpeed() * sizeFactor * uiUtil.GetScreenScaleFactor();
+				desc.initSpeed = bulletDescParam.GetInitSpeed() * sizeFactor * uiUtil.GetScreenScaleFactor();
 			}
 			// addSpeed is always assigned; a stage with no range set gets Random.Range(0, 0),
 			// which is 0.
-			item.addSpeed = bulletDescParam.GetAddSpeed() * sizeFactor * uiUtil.GetScreenScaleFactor();
-			item.multiSpeed = bulletDescParam.GetMultiSpeedRange();
-			Vector2 vector = targetPos - spawnPos;
+			desc.addSpeed = bulletDescParam.GetAddSpeed() * sizeFactor * uiUtil.GetScreenScaleFactor();
+			desc.multiSpeed = bulletDescParam.GetMultiSpeedRange();
+			Vector2 toTarget = targetPos - spawnPos;
 			if (bulletDescParam.isInitRadian)
 			{
 				// Negating the vector aims the launch directly away from the target before adding
 				// the random spread.
-				item.initRadian = Mathf.Atan2(0f - vector.y, 0f - vector.x) + bulletDescParam.GetInitRadianRange();
+				desc.initRadian = Mathf.Atan2(0f - toTarget.y, 0f - toTarget.x) + bulletDescParam.GetInitRadianRange();
 			}
-			item.addRadian = bulletDescParam.GetAddRadian();
-			item.addAddRadian = bulletDescParam.GetAddAddRadian();
-			item.homingFactor = bulletDescParam.homingFactor;
-			item.targetTime = bulletDescParam.targetTime;
-			list.Add(item);
+			desc.addRadian = bulletDescParam.GetAddRadian();
+			desc.addAddRadian = bulletDescParam.GetAddAddRadian();
+			desc.homingFactor = bulletDescParam.homingFactor;
+			desc.targetTime = bulletDescParam.targetTime;
+			list.Add(desc);
 		}
 		return list.ToArray();
 	}
