@@ -1913,9 +1913,9 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		}
 		if (items != null)
 		{
-			int num = items.Count;
+			int itemCount = items.Count;
 			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
@@ -1969,9 +1969,9 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		data.AddParam("teamId", teamId);
 		if (items != null)
 		{
-			int num = items.Count;
+			int itemCount = items.Count;
 			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
@@ -2110,9 +2110,9 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		}
 		if (items != null)
 		{
-			int num = items.Count;
+			int itemCount = items.Count;
 			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
@@ -2156,9 +2156,9 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		data.AddParam("no", no);
 		if (items != null)
 		{
-			int num = items.Count;
+			int itemCount = items.Count;
 			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
@@ -2785,9 +2785,9 @@ public class SessionMng : SingletonMonoBehaviour<SessionMng>
 		data.AddParam("roomId", roomId);
 		if (items != null)
 		{
-			int num = items.Count;
+			int itemCount = items.Count;
 			List<Earth.Json.Item> itemList = new List<Earth.Json.Item>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < itemCount; i++)
 			{
 				itemList.Add(new Earth.Json.Item(items[i].mItem.id, items[i].num));
 			}
