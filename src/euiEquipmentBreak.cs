@@ -588,8 +588,8 @@ public class euiEquipmentBreak : euiBaseCommon {
 		SetMsg("popupConfirmText2", "SYS_BREAK_WARNING2");
 		// The selected count must be inserted before the third message is set so that the "num"
 		// placeholder in that message resolves to it.
-		int num = m_SelectEquipInfo.Count;
-		msgMng.instance.InsertMsg("num", num);
+		int selectCount = m_SelectEquipInfo.Count;
+		msgMng.instance.InsertMsg("num", selectCount);
 		SetMsg("popupConfirmText3", "SYS_BREAK_WARNING3");
 		SetTransActive("popupBreakBtnLabel",	true);
 		SetMsg("popupBreakBtnLabel",	"SYS_BTN_BREAK2");
@@ -859,7 +859,7 @@ public class euiEquipmentBreak : euiBaseCommon {
 	/// </summary>
 	/// <returns></returns>
 	private int GetEquipmentHaveNum() {
-		int num = 0;
+		int haveCount = 0;
 		// Weapons are fetched once through the WEAPON_SWORD entry. Every other part up to
 		// PROTECTOR_MAX is treated as a protector part.
 		for (eEQUIPMENT_PART part = 0; part < eEQUIPMENT_PART.PROTECTOR_MAX; part++)
@@ -869,10 +869,10 @@ public class euiEquipmentBreak : euiBaseCommon {
 														   dbUser.instance.GetEquipmentProtectors(null, part, null);
 			if (list != null)
 			{
-				num += list.Count;
+				haveCount += list.Count;
 			}
 		}
-		return num;
+		return haveCount;
 	}
 
 	/// <summary>
@@ -880,16 +880,16 @@ public class euiEquipmentBreak : euiBaseCommon {
 	/// </summary>
 	/// <returns></returns>
 	private int GetSkillOrbHaveNum() {
-		int num = 0;
+		int haveCount = 0;
 		for (eSKILL_CATEGORY category = eSKILL_CATEGORY.SUPPORT; category < eSKILL_CATEGORY.MAX; category++)
 		{
 			List<infoSkillOrb> list = dbUser.instance.GetSkillOrbs(null, category, null, null);
 			if (list != null)
 			{
-				num += list.Count;
+				haveCount += list.Count;
 			}
 		}
-		return num;
+		return haveCount;
 	}
 
 	/// <summary>
