@@ -709,12 +709,12 @@ public class euiEquipmentEvolution : euiBaseCommon
 		// 0, so box 0 must exist.
 		for (int i=0; i<m_iconMat.Length; i++) {
 
-			GameObject obj = FindGameObject(offset, "Empty_Set/Empty_Box" + (i+1));
-			if (obj == null && i>0) {
-				obj = Instantiate(m_material.objSlot[0]);
-				uiUtil.SetParent(obj.transform, m_iconParent);
+			GameObject slotBox = FindGameObject(offset, "Empty_Set/Empty_Box" + (i+1));
+			if (slotBox == null && i>0) {
+				slotBox = Instantiate(m_material.objSlot[0]);
+				uiUtil.SetParent(slotBox.transform, m_iconParent);
 			}
-			m_material.objSlot[i] = obj;
+			m_material.objSlot[i] = slotBox;
 			m_material.objSlot[i].GetComponent<BoxCollider>().enabled = false;
 			// 4 x 2 grid: x = -172 + 112 * (i % 4), y = 128 - 104 * (i / 4). Example: i = 5 gives
 			// (-60, 24).
