@@ -167,9 +167,9 @@ public class euiIconItem : euiLayout
         if (m_spriteListCheck == null)
             return;
         List<string> removeList = new List<string>();
-        foreach (string current in m_spriteList)
-            if (!m_spriteListCheck.Contains(current))
-                removeList.Add(current);
+        foreach (string spriteName in m_spriteList)
+            if (!m_spriteListCheck.Contains(spriteName))
+                removeList.Add(spriteName);
         foreach (string remove in removeList)
             UnloadSpriteRemoveList(remove);
         m_spriteListCheck.Clear();
@@ -416,9 +416,9 @@ public class euiIconItem : euiLayout
     {
         if (m_spriteList != null)
         {
-            foreach (string current in m_spriteList)
+            foreach (string spriteName in m_spriteList)
             {
-                UnloadSprite(current);
+                UnloadSprite(spriteName);
             }
             m_spriteList.Clear();
         }
@@ -901,7 +901,7 @@ public class euiIconItem : euiLayout
 
             if (obj_fade == null)
             {
-                obj_btn_fade = Instantiate(panel.labelName.gameObject) as GameObject;
+                obj_btn_fade = Instantiate(panel.labelName.gameObject);
 
                 foreach (Transform it in obj_btn_fade.transform)
                 {
@@ -952,7 +952,7 @@ public class euiIconItem : euiLayout
 
             if (obj_fade == null)
             {
-                obj_New = Instantiate(panel.sprNew.gameObject) as GameObject;
+                obj_New = Instantiate(panel.sprNew.gameObject);
                 foreach (Transform it in obj_New.transform)
                 {
                     GameObject.Destroy(it.gameObject);
@@ -1108,7 +1108,7 @@ public class euiIconItem : euiLayout
         }
         else
         {
-            skill.obj = GameObject.Instantiate(m_objSkill) as GameObject;
+            skill.obj = GameObject.Instantiate(m_objSkill);
             uiUtil.SetParent(skill.obj, this.gameObject);
         }
 
@@ -1197,9 +1197,9 @@ public class euiIconItem : euiLayout
     {
         // Only a real change does anything. Repeating the same visibility neither refreshes the
         // content nor toggles the object.
-        bool flag = m_visible != visible;
+        bool changed = m_visible != visible;
 
-        if (flag)
+        if (changed)
         {
             m_visible = visible;
 
@@ -1518,9 +1518,9 @@ public class euiIconItem : euiLayout
             return;
         // The small panel takes no touches in detail mode. The detail row collider receives them
         // instead.
-        bool flag = (dispSetting.touchEnable && !dispSetting.detailMode);
-        euiButton.SetTouchEventEnable(m_panel.collider.gameObject, flag);
-        m_panel.collider.enabled = flag;
+        bool acceptTouch = (dispSetting.touchEnable && !dispSetting.detailMode);
+        euiButton.SetTouchEventEnable(m_panel.collider.gameObject, acceptTouch);
+        m_panel.collider.enabled = acceptTouch;
     }
     private void UpdatePanelBack()
     {
@@ -1716,15 +1716,15 @@ public class euiIconItem : euiLayout
                 maxLv = m_infoSkill.mTriggerSkill.maxLv;
             }
             msgMng.instance.InsertMsg("level", m_infoSkill.level);
-            string text = msgMng.instance.GetMsg("SYS_NUM_LV");
+            string levelText = msgMng.instance.GetMsg("SYS_NUM_LV");
             // At or above the maximum level the text gets an NGUI green color tag.
             if (m_infoSkill.level >= maxLv)
             {
-                SetLabelMsg(m_panel.labelLevel, "[00e000]" + text);
+                SetLabelMsg(m_panel.labelLevel, "[00e000]" + levelText);
             }
             else
             {
-                SetLabelMsg(m_panel.labelLevel, text);
+                SetLabelMsg(m_panel.labelLevel, levelText);
             }
             uiUtil.SetActive(m_panel.labelLevel.gameObject, disp);
         }
@@ -1802,25 +1802,25 @@ public class euiIconItem : euiLayout
         }
         uiUtil.SetActive(m_panel.sprCount.transform, dispSetting.dispCount);
         uiUtil.SetActive(m_panel.labelCount.transform, dispSetting.dispCount);
-        int num = 0;
+        int count = 0;
         if (dispSetting.countNum > -1)
         {
-            num = dispSetting.countNum;
+            count = dispSetting.countNum;
         }
         else if (m_infoItem != null)
         {
-            num = m_infoItem.num;
+            count = m_infoItem.num;
         }
-        msgMng.instance.InsertMsg("num", num);
+        msgMng.instance.InsertMsg("num", count);
 
         uiUtil.SetLabelMsg(m_panel.labelCount, "SYS_NUM_3");
         // The count plate widens with the digit count. 7 gives 128, 42 gives 158, and 150 or more
         // gives 188.
-        if (num < 10)
+        if (count < 10)
         {
             m_panel.sprCount.SetDimensions(128, 64);
         }
-        else if (num < 100)
+        else if (count < 100)
         {
             m_panel.sprCount.SetDimensions(158, 64);
         }
@@ -2171,14 +2171,14 @@ public class euiIconItem : euiLayout
     {
         if (m_panel.sprSet == null)
             return;
-        bool flag = false;
+        bool showSet = false;
         if (dispSetting.dispSet)
         {
 
             int setType = GetSkillSetType();
             if (setType > 0)
             {
-                flag = true;
+                showSet = true;
                 string setNo = null;
                 string Sprite = "set_window01";
                 // Type 3 is the sub slot with its own window. Types 1 and 2 both show the main
@@ -2201,7 +2201,7 @@ public class euiIconItem : euiLayout
                 uiUtil.SetSprite(m_panel.sprSet.transform, Sprite);
             }
         }
-        uiUtil.SetActive(m_panel.sprSet.transform, flag);
+        uiUtil.SetActive(m_panel.sprSet.transform, showSet);
     }
     private void UpdatePanelHusoku()
     {
@@ -3236,11 +3236,11 @@ public class euiIconItem : euiLayout
 
             // Weapon master slots are only read past the indices already covered by the
             // equipment's orb list.
-            int num = 0;
+            int orbSlotCount = 0;
             if (m_infoEquip != null)
-                num = m_infoEquip.skillOrbIds.Length;
+                orbSlotCount = m_infoEquip.skillOrbIds.Length;
 
-            for (int i = num; i < ew.skillCategory.Length; i++)
+            for (int i = orbSlotCount; i < ew.skillCategory.Length; i++)
             {
                 if (i == 0)
                 {
@@ -3894,15 +3894,15 @@ public class euiIconItem : euiLayout
     /// </summary>
     public string GetBuildupString()
     {
-        string text = null;
+        string buildupText = null;
         if (m_infoEquip == null)
             return null;
         if (m_infoEquip.buildup < 1)
             return null;
-        text = " +" + m_infoEquip.buildup;
+        buildupText = " +" + m_infoEquip.buildup;
         if (m_infoEquip.buildup >= m_infoEquip.mCommon.buildupLimit || dispSetting.buildupColorChangeForced)
-            text = "[00e000]" + text;
-        return text;
+            buildupText = "[00e000]" + buildupText;
+        return buildupText;
     }
     /// <summary>
     /// For the int and sbyte fields, -1 means "off" or "use the default source".
