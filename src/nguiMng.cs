@@ -246,9 +246,9 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 		if(prefabUI == null){ return; }
 
 		if(m_ui == null) {
-			GameObject obj = Instantiate(prefabUI) as GameObject;
-			obj.name = "UI";
-			m_ui = obj.transform;
+			GameObject uiRoot = Instantiate(prefabUI);
+			uiRoot.name = "UI";
+			m_ui = uiRoot.transform;
 
 			m_uiCameras = m_ui.GetComponentsInChildren<UICamera>(true);
 			for(int i=m_uiCameras.Length-1; 0<=i; i--) {
@@ -266,7 +266,7 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 
 		CameraSwitcher[] switchers = m_ui.GetComponentsInChildren<CameraSwitcher>();
 		if(switchers != null) {
-			for(int i=0, num= switchers.Length; i<num; i++) {
+			for(int i=0, count= switchers.Length; i<count; i++) {
 				if (switchers[i].name == "MissionCamera")
 				{
 					Switcher.instance.missionCam = switchers[i];
@@ -520,18 +520,18 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 	{
 		int layer = euiRenderQueue.ToLayer(renderQueue);
 
-		GameObject obj = (prefabPanel != null) ? Instantiate(prefabPanel) as GameObject :null;
-		if(obj == null){ obj = new GameObject(); }
+		GameObject panelObj = (prefabPanel != null) ? Instantiate(prefabPanel) :null;
+		if(panelObj == null){ panelObj = new GameObject(); }
 
-		Transform trans = obj.transform;
+		Transform trans = panelObj.transform;
 		trans.parent = panelParent;
 
-		InitGameObject(obj, layer);
-		obj.name = objName;
+		InitGameObject(panelObj, layer);
+		panelObj.name = objName;
 
-		UIPanel panel = obj.GetComponent<UIPanel>();
+		UIPanel panel = panelObj.GetComponent<UIPanel>();
         if(panel == null) {
-			panel = obj.AddComponent<UIPanel>();
+			panel = panelObj.AddComponent<UIPanel>();
 		}
 		panel.renderQueue = UIPanel.RenderQueue.StartAt;
 		panel.startingRenderQueue = renderQueue;
@@ -575,8 +575,8 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 	{
 		if(renderQueue < 0){ renderQueue = euiSceneRenderQueue.GetDefault<T>(); }
 
-		GameObject obj = CreateGameObject(typeof(T).Name, euiRenderQueue.ToLayer(renderQueue));
-		T scene = obj.AddComponent<T>();
+		GameObject sceneObj = CreateGameObject(typeof(T).Name, euiRenderQueue.ToLayer(renderQueue));
+		T scene = sceneObj.AddComponent<T>();
 		scene.InitLayout();
 
 		if(m_scenes == null) m_scenes = new List<euiScene>();
@@ -750,9 +750,9 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 	
 	public void SetRenderQueue<T>(int renderQueue) where T : euiScene
 	{
-		T[] array = GetScenes<T>();
-		if(array != null) {
-			foreach(var ele in array) {
+		T[] scenes = GetScenes<T>();
+		if(scenes != null) {
+			foreach(var ele in scenes) {
 				SetRenderQueue(ele, renderQueue);
 			}
 		}
@@ -915,16 +915,16 @@ public class nguiMng : SingletonMonoBehaviour<nguiMng>
 
 	public GameObject CreateGameObject(int layer = -1)
 	{
-		GameObject obj = new GameObject();
-		InitGameObject(obj, layer);
-		return obj;
+		GameObject newObject = new GameObject();
+		InitGameObject(newObject, layer);
+		return newObject;
 	}
 
 	public GameObject CreateGameObject(string name, int layer = -1)
 	{
-		GameObject obj = new GameObject(name);
-		InitGameObject(obj, layer);
-		return obj;
+		GameObject newObject = new GameObject(name);
+		InitGameObject(newObject, layer);
+		return newObject;
 	}
 
 	public void InitGameObject(GameObject obj, int layer = -1)
