@@ -24,8 +24,8 @@ public class EarthUISingleton<T> : MonoBehaviour where T : MonoBehaviour
 				m_instance = (T)FindObjectOfType(typeof(T));
 				if (m_instance == null)
 				{
-					GameObject obj = new GameObject("(singleton) " + typeof(T).ToString());
-					m_instance = obj.AddComponent<T>();
+					GameObject singletonObject = new GameObject("(singleton) " + typeof(T).ToString());
+					m_instance = singletonObject.AddComponent<T>();
 				}
 			}
 			return m_instance;
