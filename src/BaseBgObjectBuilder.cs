@@ -68,21 +68,21 @@ public class BaseBgObjectBuilder : MonoBehaviour
         }
 
         //オブジェクトのGenerate
-        GameObject obj = new GameObject(bg_obj.name);
-        obj.transform.parent = this.transform;
+        GameObject bgGameObject = new GameObject(bg_obj.name);
+        bgGameObject.transform.parent = this.transform;
 
         //情報を入れ込む
-        obj.transform.localPosition	= bg_obj.position;
-        obj.transform.localScale	= bg_obj.scale;
-        obj.transform.localRotation	= Quaternion.identity;
-        obj.layer = this.gameObject.layer;
+        bgGameObject.transform.localPosition	= bg_obj.position;
+        bgGameObject.transform.localScale	= bg_obj.scale;
+        bgGameObject.transform.localRotation	= Quaternion.identity;
+        bgGameObject.layer = this.gameObject.layer;
 
         //表示物を作る
-        BaseFbxBuilder fbx = obj.AddComponent<BaseFbxBuilder>();
+        BaseFbxBuilder fbx = bgGameObject.AddComponent<BaseFbxBuilder>();
         fbx.fbxFile	= bg_obj.fbxFile;
         fbx.animatorController = bg_obj.animatorController;
         fbx.ofsRotX = bg_obj.ofsRotX;
 
-        addObjectList.Add(obj);
+        addObjectList.Add(bgGameObject);
     }
 }
