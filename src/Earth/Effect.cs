@@ -247,13 +247,13 @@ namespace Earth
 						GameObject[] lodObjArr = unit.GetLodObjArr();
 						if (lodObjArr != null)
 						{
-							int i = 0, num = lodObjArr.Length;
-							while (i < num)
+							int i = 0, lodCount = lodObjArr.Length;
+							while (i < lodCount)
 							{
-								GameObject gameObject = lodObjArr[i];
-								if (gameObject != null)
+								GameObject lodObj = lodObjArr[i];
+								if (lodObj != null)
 								{
-									return gameObject.transform;
+									return lodObj.transform;
 								}
 								i++;
 							}
