@@ -128,7 +128,7 @@ namespace NTerrain
 			/// </summary>
 			public static string	ToText(SoundMng data)
 			{
-				string	text = string.Empty;
+				string	soundParamText = string.Empty;
 				string	paramText = string.Empty;
 				Dictionary<string, string>	param_list = new Dictionary<string, string>{
 					{"masterVolume", data.masterVolume.ToString()},
@@ -140,7 +140,7 @@ namespace NTerrain
 				{
 					paramText += param.Key + "=" + param.Value + "\n";
 				}
-				text += AddTag(paramText, TAG_PARAM);
+				soundParamText += AddTag(paramText, TAG_PARAM);
 				foreach(var audio_info in data.audioDict)
 				{
 					string	audioText = string.Empty;
@@ -153,11 +153,11 @@ namespace NTerrain
 					{
 						audioText += audio.Key + "=" + audio.Value + "\n";
 					}
-					text += AddTag(audioText, TAG_SOUND);
+					soundParamText += AddTag(audioText, TAG_SOUND);
 				}
 				
-				text = AddTag(text, TAG_OC);
-				return text;
+				soundParamText = AddTag(soundParamText, TAG_OC);
+				return soundParamText;
 			}
 		}//public class SoundParam : ExternalParam
 	}
