@@ -87,7 +87,7 @@ namespace NTerrain.Param.Edit
 		/// </summary>
 		public static string ToText(TreeSettingParam tsp)
 		{
-			string text = string.Empty;
+			string treeSettingText = string.Empty;
 			
 			//param
 			{
@@ -100,7 +100,7 @@ namespace NTerrain.Param.Edit
 				{
 					param += kv.Key + "=" + kv.Value + "\n";
 				}
-				text += AddTag(param, TAG_PARAM);
+				treeSettingText += AddTag(param, TAG_PARAM);
 				
 			}
 			
@@ -116,11 +116,11 @@ namespace NTerrain.Param.Edit
 					param += kv.Key + "=" + kv.Value + "\n";
 				}
 				
-				text += AddTag(param, TAG_LIST);
+				treeSettingText += AddTag(param, TAG_LIST);
 			}
 
-			text = AddTag(text, TAG_OC);
-			return text;
+			treeSettingText = AddTag(treeSettingText, TAG_OC);
+			return treeSettingText;
 		}
 	}
 }
