@@ -57,14 +57,14 @@ namespace nav.db
         {
             if (this.cache.ContainsKey(id))
             {
-                TBASE tmp = this.cache[id];
-                this.cache.Add(new_id, tmp);
+                TBASE entry = this.cache[id];
+                this.cache.Add(new_id, entry);
                 this.cache.Remove(id);
-                tmp.id = new_id;
+                entry.id = new_id;
 
-                if (tmp.gameObject != null)
+                if (entry.gameObject != null)
                 {
-                    tmp.gameObject.name = new_id;
+                    entry.gameObject.name = new_id;
                 }
             }
         }
@@ -87,12 +87,12 @@ namespace nav.db
             var node = base.Get(id);
             if (node == null)
             {
-                int num = 0;
-                if (int.TryParse(id, out num))
+                int numericId = 0;
+                if (int.TryParse(id, out numericId))
                 {
                     foreach (var item in this.GetAllItems())
                     {
-                        if (item.cache.id == num)
+                        if (item.cache.id == numericId)
                         {
                             node = item;
                             break;
@@ -117,12 +117,12 @@ namespace nav.db
             var edge = base.Get(id);
             if (edge == null)
             {
-                int num = 0;
-                if (int.TryParse(id, out num))
+                int numericId = 0;
+                if (int.TryParse(id, out numericId))
                 {
                     foreach (var item in this.GetAllItems())
                     {
-                        if (item.cache.id == num)
+                        if (item.cache.id == numericId)
                         {
                             edge = item;
                             break;
