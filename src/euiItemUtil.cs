@@ -41,11 +41,10 @@ public class euiItemUtil {
 			disp	= (flag & eDispFlag.Count)==eDispFlag.Count;
 			if ( t != null ) {
 				if ( disp ) {
-					int	num;
-					num	= SingletonMonoBehaviour<dbUser>.instance.CountItem( id );
+					int	ownedCount	= SingletonMonoBehaviour<dbUser>.instance.CountItem( id );
 					// The owned count is inserted as the "num" parameter before the label message
 					// is set, so the message can read it.
-					SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", num );
+					SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", ownedCount );
 					uiUtil.SetLabelMsg( t, "SYS_NUM_3" );
 				}
 				t.gameObject.SetActive( disp );
