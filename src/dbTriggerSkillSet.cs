@@ -247,7 +247,7 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 		// ノードは生成しない
 		List<string> isSearchList = new List<string>();
 
-		int num = target.SkillId.Count;
+		int skillCount = target.SkillId.Count;
 		List< string > skillList = skillListList[depth];
 
 		foreach( string scanStr in skillList ) {
@@ -255,7 +255,7 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 			// 再帰で来るわけだけど、全部調べる必要はない
 			// 前調べたところと同じアクティブスキルにあたったら調べなくていい
 		
-			for( int j=0; j<num; ++j ) {
+			for( int j=0; j<skillCount; ++j ) {
 			
 				// 調べたかどうかチェック
 				if( ( flagBuffer & ( 1 << j ) ) != 0 ) {
