@@ -103,11 +103,11 @@ public class dbDungeonDispMast : SingletonMonoBehaviour<dbDungeonDispMast>
   }
   private void AddFromJson(string text)
   {
-    IList array = Json.Deserialize(text) as IList;
-    int arrayCount = array.Count;
-    for (int i = 0; i < arrayCount; ++i)
+    IList rows = Json.Deserialize(text) as IList;
+    int rowCount = rows.Count;
+    for (int i = 0; i < rowCount; ++i)
     {
-      Dictionary<string, System.Object> chunk = array[i] as Dictionary<string, System.Object>;
+      Dictionary<string, System.Object> chunk = rows[i] as Dictionary<string, System.Object>;
       entityDungeonDispMast entity = new entityDungeonDispMast();
       entity.id = dbUtil.GetString(chunk, "id");
       entity.index = dbUtil.GetInt(chunk, "index");
@@ -145,11 +145,11 @@ public class dbDungeonDispMast : SingletonMonoBehaviour<dbDungeonDispMast>
   private void AddFromMsgPack(byte[] bytes)
   {
     MsgPack.ObjectPacker packer = new MsgPack.ObjectPacker();
-    dungeon_disp_mast_raw[] array = packer.Unpack<dungeon_disp_mast_raw[]>(bytes);
-    for (int i = 0; i < array.Length; ++i)
+    dungeon_disp_mast_raw[] rows = packer.Unpack<dungeon_disp_mast_raw[]>(bytes);
+    for (int i = 0; i < rows.Length; ++i)
     {
       entityDungeonDispMast entity = new entityDungeonDispMast();
-      entity.SetFromRaw(array[i]);
+      entity.SetFromRaw(rows[i]);
       Add(entity);
     }
   }
