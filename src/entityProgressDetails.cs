@@ -122,9 +122,9 @@ public class entityProgressDetails
 		// in the result.
 		for(int i = 1 ; i <= 3 ; i++)
 		{
-			int num = i - 1;
-			if(defeatEnemys[num]){
-				idList.Add(enemyIdArray[num]);
+			int enemyIndex = i - 1;
+			if(defeatEnemys[enemyIndex]){
+				idList.Add(enemyIdArray[enemyIndex]);
 			}
 		}
 		if(0 < idList.Count) {
