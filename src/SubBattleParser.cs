@@ -94,9 +94,9 @@ public class SubBattleParser
 
 		// Tokens are split on spaces and tabs with empty entries removed, so a quoted or spaced
 		// name cannot be one argument.
-		string text = line.Trim();
+		string trimmedLine = line.Trim();
 		char[] splitChar = new char[]{ ' ', '\t' };
-		string[] token = text.Split (splitChar, StringSplitOptions.RemoveEmptyEntries);
+		string[] token = trimmedLine.Split (splitChar, StringSplitOptions.RemoveEmptyEntries);
 		if (token.Length < 1) return null;
 
 		SubBattleDirector.Command command = new SubBattleDirector.Command ();
