@@ -520,24 +520,24 @@ public class PointingMng : MonoBehaviour
 	{
 		// Uses every listed finger, including ones being released, so the pinch ends one frame
 		// after a finger lifts.
-		int num = fingerArr.Length;
+		int fingerCount = fingerArr.Length;
 
-		if (num >= 2)
+		if (fingerCount >= 2)
 		{
 			Vector2 center = Vector2.zero;
 
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < fingerCount; i++)
 			{
 				InputFinger f = fingerArr[i];
 
 				center += f.pos;
 			}
 
-			center /= num;
+			center /= fingerCount;
 
 			float distance = 0f;
 
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < fingerCount; i++)
 			{
 				InputFinger f = fingerArr[i];
 
