@@ -62,10 +62,10 @@ public class EarthViewSwitch : SingletonMonoBehaviour<EarthViewSwitch>
 			earthCamera = null;
 			postEffectCamera = null;
 			earthCamera = new CameraInfo(Camera.main);
-			GameObject gameObject = GameObject.Find("SkyBoxCam");
-			if (null != gameObject)
+			GameObject skyBoxCamObject = GameObject.Find("SkyBoxCam");
+			if (null != skyBoxCamObject)
 			{
-				skyboxCaemra = new CameraInfo(gameObject.GetComponent<Camera>());
+				skyboxCaemra = new CameraInfo(skyBoxCamObject.GetComponent<Camera>());
 			}
 		}
 	}
@@ -118,22 +118,22 @@ public class EarthViewSwitch : SingletonMonoBehaviour<EarthViewSwitch>
 
 	private void SetScissor(Camera c, Rect rect, Vector2 offset)
 	{
-		Scissor component = c.GetComponent<Scissor>();
-		if (null != component)
+		Scissor scissor = c.GetComponent<Scissor>();
+		if (null != scissor)
 		{
-			component.enabled = true;
-			component.rect = rect;
-			component.offset = offset;
+			scissor.enabled = true;
+			scissor.rect = rect;
+			scissor.offset = offset;
 			Scissor.SetScissorRect(c, rect, offset);
 		}
 	}
 
 	private void ResetScissor(Camera c)
 	{
-		Scissor component = c.GetComponent<Scissor>();
-		if (null != component)
+		Scissor scissor = c.GetComponent<Scissor>();
+		if (null != scissor)
 		{
-			component.enabled = false;
+			scissor.enabled = false;
 		}
 	}
 
@@ -150,8 +150,7 @@ public class EarthViewSwitch : SingletonMonoBehaviour<EarthViewSwitch>
 		{
 		case eViewType.Field:
 		{
-			CameraInfo cameraInfo = null;
-			cameraInfo = componentCache.earthCamera;
+			CameraInfo cameraInfo = componentCache.earthCamera;
 			if (cameraInfo != null)
 			{
 				cameraInfo.SetDefault();
