@@ -642,10 +642,10 @@ public class BaseObjectPlant : BaseObject
 		if(CompletedItemIsLoadedSprite() && EffectIsLoaded()) {
 
 			entityPlantUser plant = SingletonMonoBehaviour<dbPlantUser>.instance.Get(SlotNo);
-			int num = 1;
+			int item_no = 1;
 			foreach(entityPlantUser.productData product in plant.CompleteList) {
 				// Items are numbered from 1 in list order, and each number's child is replaced.
-				string String = product.GetProductID();
+				string product_id = product.GetProductID();
 
 				//-------------------------------------
 				//	コンテナのglobal指定.
@@ -663,7 +663,7 @@ public class BaseObjectPlant : BaseObject
 				//-------------------------------------
 				//	作成済みかどうか.
 				//-------------------------------------
-				Transform num_trans = sprite_parent.FindChild (num.ToString());
+				Transform num_trans = sprite_parent.FindChild (item_no.ToString());
 				if (num_trans != null) {
 					//	作成済みだったら、消去して作り直す.
 					UnityEngine.Object.Destroy(num_trans.gameObject);
@@ -672,7 +672,7 @@ public class BaseObjectPlant : BaseObject
 				//-------------------------------------
 				//	アイテムの新規作成.
 				//-------------------------------------
-				EarthUISprite sprite = base_mng.CreateSpriteUI(sprite_parent.gameObject, Earth.Item.GetItemId(String));
+				EarthUISprite sprite = base_mng.CreateSpriteUI(sprite_parent.gameObject, Earth.Item.GetItemId(product_id));
 
 				//-------------------------------------
 				//	位置や角度などの補正.
@@ -697,7 +697,7 @@ public class BaseObjectPlant : BaseObject
 					};
 					// The offsets repeat every 8 items: item 2 goes to x=20, y=5, and item 9
 					// returns to x=0, y=0.
-					adjust.offset_pos = new Vector3(ofs_x[(num -1) % ofs_x.Length], 0.0f + ((num -1) % ofs_x.Length) * 5.0f, 0.0f );
+					adjust.offset_pos = new Vector3(ofs_x[(item_no -1) % ofs_x.Length], 0.0f + ((item_no -1) % ofs_x.Length) * 5.0f, 0.0f );
 
 					float sprite_add_scale = 1.25f;
 					sprite_add_scale *= uiUtil.screenScale;
@@ -707,10 +707,10 @@ public class BaseObjectPlant : BaseObject
 					//	追加したスプライトの調整.
 					//-------------------------------------
 					//	先に名前を付ける.
-					sprite.gameObject.name = num.ToString();
+					sprite.gameObject.name = item_no.ToString();
 
 					//	深度指定.
-					sprite.depth = sprite_depth_max - num;
+					sprite.depth = sprite_depth_max - item_no;
 
 					//	レイヤー指定.
 					sprite.gameObject.layer = LayerMask.NameToLayer("ui");
@@ -719,7 +719,7 @@ public class BaseObjectPlant : BaseObject
 					BaseCompletedItemData complete = sprite.gameObject.AddComponent<BaseCompletedItemData>();
 					complete.effectObject = effect_hikari.New(sprite.gameObject);
 				}
-				num++;
+				item_no++;
 			}
 		}
 	}
@@ -994,8 +994,8 @@ public class BaseObjectPlant : BaseObject
 
 		// The build-complete callback and monitoring are registered only when the plant object is
 		// actually created.
-		BaseObjectPlant obj = base_mng.AddPlant(SlotNo, GetWaitList(), false);
-		if(obj != null) {
+		BaseObjectPlant added_plant = base_mng.AddPlant(SlotNo, GetWaitList(), false);
+		if(added_plant != null) {
 			SingletonMonoBehaviour<dbPlantUser>.instance.CBBuildCompleteBase(OnBuilcComplete, SlotNo);
 			SingletonMonoBehaviour<dbPlantUser>.instance.StartMonitorBuildPlantStatus();
 		}
