@@ -239,9 +239,9 @@ public class euiTitleLegal : euiScene {
 	// WebViewを生成して、表示枠に合わせる
 	void InitWebView(){
 		if(m_webView == null) {
-			GameObject obj = new GameObject();
-			uiUtil.SetParent(obj, m_seqWebView.gameObject);
-			m_webView = obj.AddComponent<WebViewObject>();
+			GameObject webViewGameObject = new GameObject();
+			uiUtil.SetParent(webViewGameObject, m_seqWebView.gameObject);
+			m_webView = webViewGameObject.AddComponent<WebViewObject>();
 			m_webView.Init();
 			// The margins are taken from the Window_2 sprite, so the native web view sits inside
 			// the frame. The padding values are handed to WebViewUtil.GetSize.
