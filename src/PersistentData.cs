@@ -115,10 +115,10 @@ public class PersistentData
 	{
 		try
 		{
-			string text = DataToJson();
+			string saveText = DataToJson();
 			
-			text = NetworkUtil.EncodeHex(text, true, 16);
-			string hash = NetworkUtil.GetHash(text);
+			saveText = NetworkUtil.EncodeHex(saveText, true, 16);
+			string hash = NetworkUtil.GetHash(saveText);
 			
 			// Files are rewritten only when the encoded content changed; m_hash is also set by
 			// Load so an unchanged reload skips the write.
@@ -133,7 +133,7 @@ public class PersistentData
 					writer.Initialize(GetFilenameFromIdx(m_accountIdx, i), eLOAD_PATH.DEFAULT);
 					// The hash follows the text with no separator, so Load relies on its fixed
 					// 32-character length to split them.
-					writer.String(text + hash);
+					writer.String(saveText + hash);
 					writer.Terminate();
 				}
 			}
@@ -196,21 +196,21 @@ public class PersistentData
 			{
 				CacheReader reader = new CacheReader();
 				reader.Initialize(GetFilenameFromIdx(m_accountIdx, i), eLOAD_PATH.DEFAULT, false);
-				string text = reader.String();
+				string savedText = reader.String();
 				reader.Terminate();
 				
-				if(!string.IsNullOrEmpty(text))
+				if(!string.IsNullOrEmpty(savedText))
 				{
 					// The last 32 characters are the hash appended by Save; the remainder is the
 					// hex-encoded JSON it was computed over.
-					string hash = text.Substring(text.Length - 32);
-					text = text.Substring(0, text.Length - 32);
+					string hash = savedText.Substring(savedText.Length - 32);
+					savedText = savedText.Substring(0, savedText.Length - 32);
 					
 					// A file whose hash does not match is skipped and the second copy is tried, so
 					// one damaged file does not lose the save.
-					if(hash == NetworkUtil.GetHash(text))
+					if(hash == NetworkUtil.GetHash(savedText))
 					{
-						JsonToData(NetworkUtil.DecodeWithHexString(text, 16));
+						JsonToData(NetworkUtil.DecodeWithHexString(savedText, 16));
 						
 						m_hash = hash;
 						
