@@ -328,12 +328,12 @@ public class SubEvent : SubScene
 				{
 					// (x*100 + 9999) / 10000 is a ceiling division, so a fraction of a percent
 					// still shows as the next whole point rather than 0.
-					int num = (addRateFinalPlus*100 + 10000-1) / 10000;
+					int point = (addRateFinalPlus*100 + 10000-1) / 10000;
 					count++;
 					// The count starts at 1 and goes up for every pop-up across all passives.
 					// CalcCookIconOffset uses it to alternate icons between offset 0 and 100 ×
 					// WindowScale, so neighbouring pop-ups do not overlap.
-					SetupCookAction(num,SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
+					SetupCookAction(point,SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
 					yield return Time.WaitForBattleSecond(FOOD_EFFECT_WAIT);
 				}
 				
@@ -342,9 +342,9 @@ public class SubEvent : SubScene
 				int addRateFinalMinus = (int)((10000 - (int)(foodMinus.rate * 10000.0f))* foodMinus.multiRateRate);
 				if(foodMinus.rate < 1.0f)
 				{
-					int num = (addRateFinalMinus*100 + 10000-1) / 10000;
+					int point = (addRateFinalMinus*100 + 10000-1) / 10000;
 					count++;
-					SetupCookAction(num,SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
+					SetupCookAction(point,SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
 					yield return Time.WaitForBattleSecond(FOOD_EFFECT_WAIT);
 				}
 				
@@ -354,18 +354,18 @@ public class SubEvent : SubScene
 				int addAddFinalPlus = (int)(foodPlus.add * foodPlus.multiAddRate * 10000.0f);
 				if(addAddFinalPlus > 0)
 				{
-					int num = (addAddFinalPlus + 10000-1) / 10000;
+					int point = (addAddFinalPlus + 10000-1) / 10000;
 					count++;
-					SetupCookAction(num,SubPartyCookingUtil.PlusPref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
+					SetupCookAction(point,SubPartyCookingUtil.PlusPref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
 					yield return Time.WaitForBattleSecond(FOOD_EFFECT_WAIT);
 				}
 				
 				int addAddFinalMinus = (int)(foodMinus.add * foodMinus.multiAddRate * 10000.0f);
 				if(addAddFinalMinus > 0)
 				{
-					int num = (addAddFinalMinus + 10000-1) / 10000;
+					int point = (addAddFinalMinus + 10000-1) / 10000;
 					count++;
-					SetupCookAction(num,SubPartyCookingUtil.MinusPref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
+					SetupCookAction(point,SubPartyCookingUtil.MinusPref + passiveNum.ToString("D4"),CalcCookIconOffset(count),count);
 					yield return Time.WaitForBattleSecond(FOOD_EFFECT_WAIT);
 				}
 			}
@@ -396,9 +396,9 @@ public class SubEvent : SubScene
 						if(addRateFinalPlus > 10000)
 						{
 							string msgId = SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4");
-							int num = (addRateFinalPlus*100 + 10000-1) / 10000;
+							int point = (addRateFinalPlus*100 + 10000-1) / 10000;
 							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
-							setInfo.InsertMsg("point",num);
+							setInfo.InsertMsg("point",point);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
 						
@@ -406,9 +406,9 @@ public class SubEvent : SubScene
 						if(foodMinus.rate < 1.0f)
 						{
 							string msgId = SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4");
-							int num = (addRateFinalMinus*100 + 10000-1) / 10000;
+							int point = (addRateFinalMinus*100 + 10000-1) / 10000;
 							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
-							setInfo.InsertMsg("point",num);
+							setInfo.InsertMsg("point",point);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
 						
@@ -427,9 +427,9 @@ public class SubEvent : SubScene
 							{
 								msgId = SubPartyCookingUtil.PlusRatePref + passiveNum.ToString("D4");
 							}
-							int num = (addAddFinalPlus + 10000-1) / 10000;
+							int point = (addAddFinalPlus + 10000-1) / 10000;
 							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
-							setInfo.InsertMsg("point",num);
+							setInfo.InsertMsg("point",point);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
 						
@@ -445,9 +445,9 @@ public class SubEvent : SubScene
 							{
 								msgId = SubPartyCookingUtil.MinusRatePref + passiveNum.ToString("D4");
 							}
-							int num = (addAddFinalMinus + 10000-1) / 10000;
+							int point = (addAddFinalMinus + 10000-1) / 10000;
 							msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
-							setInfo.InsertMsg("point",num);
+							setInfo.InsertMsg("point",point);
 							Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, true);
 						}
 					}
@@ -500,13 +500,13 @@ public class SubEvent : SubScene
 			mode = 3;
 		}
 	}
-	private void SetupCookAction(int num,string msgId,float offset,int overrayCount)
+	private void SetupCookAction(int point,string msgId,float offset,int overrayCount)
 	{
 		string nameTag = "point";
 		msgInfo setInfo = new msgInfo( msgId, eMsgKind.MsgID);
-		setInfo.InsertMsg(nameTag,num);
+		setInfo.InsertMsg(nameTag,point);
 		Earth.BattleUI.CookInfo.AddCookInfo(m_party.partyNum, setInfo, false);
-		SingletonMonoBehaviour<msgMng>.instance.InsertMsg(nameTag,num);
+		SingletonMonoBehaviour<msgMng>.instance.InsertMsg(nameTag,point);
 		SubPartyUI.CookStartEffect( m_party.partyNum, msgId, offset,overrayCount );
 	}
 
