@@ -89,14 +89,14 @@ public class SubMissionTarget
 	/// フラグ設定する
 	/// </summary>
 	/// <param name="n">Mission index.</param>
-	/// <param name="flag">If set to <c>true</c> is set.</param>
-	private void SetFlag(int n,  bool flag)
+	/// <param name="completed">If set to <c>true</c> is set.</param>
+	private void SetFlag(int n,  bool completed)
 	{
 		// Flags latch: once true, later checks passing false never clear them until Init runs
 		// again.
 		if (!missionCompFlag[n])
 		{
-			missionCompFlag[n] = flag;
+			missionCompFlag[n] = completed;
 		}
 	}
 
@@ -168,11 +168,10 @@ public class SubMissionTarget
 				{
 					missionTargetList.Add(entity);
 				}
-				bool flag = false;
 				// A flag is added even when the lookup returned null, so flag positions can shift
 				// against missionTargetList; any index i from the target list is assumed valid for
 				// missionCompFlag.
-				missionCompFlag.Add(flag);
+				missionCompFlag.Add(false);
 			}
 		}
 
@@ -317,22 +316,22 @@ public class SubMissionTarget
 	/// </summary>
 	private bool IsMemberCount(eMIT_Team entityNum, int teamNum)
 	{
-		bool ret = false;
+		bool passes = false;
 		// DENY always passes; FULL needs exactly partyMax members; other values are a minimum,
 		// e.g. value 2 with teamNum 3 passes.
 		if (entityNum == eMIT_Team.DENY)
 		{
-			ret = true;
+			passes = true;
 		}
 		else if (entityNum == eMIT_Team.FULL)
 		{				
-			ret = (partyMax == teamNum);
+			passes = (partyMax == teamNum);
 		}
 		else
 		{
-			ret = (teamNum >= (int)entityNum);
+			passes = (teamNum >= (int)entityNum);
 		}
-		return ret;
+		return passes;
 	}
 
 	/// <summary>
@@ -342,7 +341,7 @@ public class SubMissionTarget
 	{
 		for (int i = 0; i < missionTargetList.Count; i++)
 		{
-			bool flag = false;
+			bool completed = false;
 			entityMissionTarget entity = missionTargetList[i];
 			if (entity.category != eMIT_Category.BTL)
 				continue;
@@ -352,12 +351,12 @@ public class SubMissionTarget
 				{
 					if (IsTargetChara(entity, target) && IsAction(entity, skill))
 					{
-						flag = true;
+						completed = true;
 					}
 				}
 				// The flag is written for every BTL mission, but a false result cannot undo an
 				// earlier success because SetFlag only raises flags.
-				SetFlag(i, flag);
+				SetFlag(i, completed);
 			}
 		}
 	}
@@ -369,7 +368,7 @@ public class SubMissionTarget
 	{
 		for (int i = 0; i < missionTargetList.Count; i++)
 		{
-			bool flag = false;
+			bool completed = false;
 			entityMissionTarget entity = missionTargetList[i];
 			if (entity.category != eMIT_Category.EQU)
 				continue;
@@ -391,9 +390,9 @@ public class SubMissionTarget
 
 				if(IsMemberCount(entity.equNum, teamNum))
 				{
-					flag = true;
+					completed = true;
 				}
-				SetFlag(i, flag);
+				SetFlag(i, completed);
 			}
 		}
 	}
@@ -406,7 +405,7 @@ public class SubMissionTarget
 	{
 		for (int i = 0; i < missionTargetList.Count; i++)
 		{
-			bool flag = false;
+			bool completed = false;
 			entityMissionTarget entity = missionTargetList[i];
 			if (entity.category != eMIT_Category.TEM)
 				continue;
@@ -414,9 +413,9 @@ public class SubMissionTarget
 			{
 				if (IsMemberCount(entity.temNum, teamNum))
 				{
-					flag = true;
+					completed = true;
 				}
-				SetFlag(i, flag);
+				SetFlag(i, completed);
 			}
 		}
 	}
@@ -477,7 +476,7 @@ public class SubMissionTarget
 	{
 		for (int i = 0; i < missionTargetList.Count; i++)
 		{
-			bool flag = false;
+			bool completed = false;
 			entityMissionTarget entity = missionTargetList[i];
 			if (entity.category != eMIT_Category.ITM)
 				continue;
@@ -487,13 +486,13 @@ public class SubMissionTarget
 				{
 					// SPECIAL_ONE compares the reward id, and every other kind compares the reward
 					// category. The kind of a non-special item is ignored for SPECIAL_ONE.
-					flag = (entity.itmItemId == id);
+					completed = (entity.itmItemId == id);
 				}
 				else
 				{
-					flag = (entity.itmKind == item);
+					completed = (entity.itmKind == item);
 				}
-				SetFlag(i, flag);
+				SetFlag(i, completed);
 			}
 		}
 	}
