@@ -132,9 +132,9 @@ public class dbObjKind : SingletonMonoBehaviour<dbObjKind>
     {
         kind.disDraw = 0.0f;
         
-        int num = kind.lodFile.Length;
+        int lodCount = kind.lodFile.Length;
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < lodCount; ++i)
         {
             if (!string.IsNullOrEmpty(kind.lodFile[i]))
             {
@@ -170,31 +170,31 @@ public class dbObjKind : SingletonMonoBehaviour<dbObjKind>
     {
         IList list = MiniJSON.Json.Deserialize(text) as IList;
 
-        int num = list.Count;
+        int rowCount = list.Count;
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < rowCount; ++i)
         {
-            Dictionary<string, object> obj = list[i] as Dictionary<string, object>;
+            Dictionary<string, object> row = list[i] as Dictionary<string, object>;
             
             objKind entity          = new objKind();
 
-            entity.id               = dbUtil.GetString(obj,"id", "null");
-            entity.path             = dbUtil.GetString(obj,"path", null);
-            entity.actionid         = dbUtil.GetString(obj,"actionId", null);
+            entity.id               = dbUtil.GetString(row,"id", "null");
+            entity.path             = dbUtil.GetString(row,"path", null);
+            entity.actionid         = dbUtil.GetString(row,"actionId", null);
 
-            entity.shadowsize       = dbUtil.GetFloat(obj, "shadowSize", 0);
-            entity.dropRadius       = dbUtil.GetFloat(obj, "dropRadius", 0.5f);
-            entity.bookScale        = dbUtil.GetFloat(obj, "bookScale", 1.0f);
-            entity.bookOffsetY      = dbUtil.GetFloat(obj, "bookOffsetY", 0.0f);
-            entity.labeloffset      = dbUtil.GetFloat(obj,"labelOffset", 0);
-            entity.hitOffsetX       = dbUtil.GetFloat(obj, "hitOffsetX", 0);
-            entity.hitOffsetY       = dbUtil.GetFloat(obj, "hitOffsetY", 0);
-            entity.damageLabelOffsetX     = dbUtil.GetFloat(obj, "damageLabelOffsetX", 0);
-            entity.damageLabelOffsetY     = dbUtil.GetFloat(obj, "damageLabelOffsetY", 0);
-            entity.hpBarOffsetX     = dbUtil.GetFloat(obj, "hpBarOffsetX", 0);
-            entity.hpBarOffsetY     = dbUtil.GetFloat(obj, "hpBarOffsetY", 0);
-            entity.unknownIcon      = dbUtil.GetInt(obj, "unknownIcon", 0);
-            entity.image            = dbUtil.GetString(obj, "image", null);
+            entity.shadowsize       = dbUtil.GetFloat(row, "shadowSize", 0);
+            entity.dropRadius       = dbUtil.GetFloat(row, "dropRadius", 0.5f);
+            entity.bookScale        = dbUtil.GetFloat(row, "bookScale", 1.0f);
+            entity.bookOffsetY      = dbUtil.GetFloat(row, "bookOffsetY", 0.0f);
+            entity.labeloffset      = dbUtil.GetFloat(row,"labelOffset", 0);
+            entity.hitOffsetX       = dbUtil.GetFloat(row, "hitOffsetX", 0);
+            entity.hitOffsetY       = dbUtil.GetFloat(row, "hitOffsetY", 0);
+            entity.damageLabelOffsetX     = dbUtil.GetFloat(row, "damageLabelOffsetX", 0);
+            entity.damageLabelOffsetY     = dbUtil.GetFloat(row, "damageLabelOffsetY", 0);
+            entity.hpBarOffsetX     = dbUtil.GetFloat(row, "hpBarOffsetX", 0);
+            entity.hpBarOffsetY     = dbUtil.GetFloat(row, "hpBarOffsetY", 0);
+            entity.unknownIcon      = dbUtil.GetInt(row, "unknownIcon", 0);
+            entity.image            = dbUtil.GetString(row, "image", null);
 
 			//LOD関連=======
 			entity.lodNum = 3;
@@ -202,17 +202,17 @@ public class dbObjKind : SingletonMonoBehaviour<dbObjKind>
 			entity.lodPrefab = new string[entity.lodNum];
 			entity.lodScale = new string[entity.lodNum];
 
-			entity.lodFile[0] = dbUtil.GetString(obj, "hiFile", null);
-			entity.lodPrefab[0] = dbUtil.GetString(obj, "hiPrefab", null);
-			entity.lodScale[0] = dbUtil.GetString(obj, "hiScale", "default");
+			entity.lodFile[0] = dbUtil.GetString(row, "hiFile", null);
+			entity.lodPrefab[0] = dbUtil.GetString(row, "hiPrefab", null);
+			entity.lodScale[0] = dbUtil.GetString(row, "hiScale", "default");
 
-			entity.lodFile[1] = dbUtil.GetString(obj, "loFile", null);
-			entity.lodPrefab[1] = dbUtil.GetString(obj, "loPrefab", null);
-			entity.lodScale[1] = dbUtil.GetString(obj, "loScale", "default");
+			entity.lodFile[1] = dbUtil.GetString(row, "loFile", null);
+			entity.lodPrefab[1] = dbUtil.GetString(row, "loPrefab", null);
+			entity.lodScale[1] = dbUtil.GetString(row, "loScale", "default");
 
-			entity.lodFile[2] = dbUtil.GetString(obj, "baseFile", null);
-			entity.lodPrefab[2] = dbUtil.GetString(obj, "basePrefab", null);
-			entity.lodScale[2] = dbUtil.GetString(obj, "baseScale", "default");
+			entity.lodFile[2] = dbUtil.GetString(row, "baseFile", null);
+			entity.lodPrefab[2] = dbUtil.GetString(row, "basePrefab", null);
+			entity.lodScale[2] = dbUtil.GetString(row, "baseScale", "default");
             //LOD関連＝＝＝＝＝
             SetupWork(entity);
             Add(entity);
