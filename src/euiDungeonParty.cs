@@ -304,7 +304,7 @@ public class euiDungeonParty : euiScene
                 {
                     uiUtil.SetActive(trans, "Offset/Party_List/List/Ticket_Info/Quest_Info/Quest01_Label/Quest02_Label", true);
                     
-                    string text = null;
+                    string nameMsgId = null;
                     // Category 3 shows the map's area name, and category 4 shows the event chapter
                     // name only when that chapter is in the displayed multiplayer event list. Any
                     // other category passes a null text.
@@ -312,7 +312,7 @@ public class euiDungeonParty : euiScene
                     {
                         if (map != null)
                         {
-                            text = map.areaid;
+                            nameMsgId = map.areaid;
                         }
                     }
                     else if (quest.category == 4) // イベント名を取得
@@ -324,12 +324,12 @@ public class euiDungeonParty : euiScene
                             entityChapterMast eventMast = SingletonMonoBehaviour<dbChapterMast>.instance.Get(2, quest.chapter);
                             if(eventMast != null)
                             {
-                                text = eventMast.msgidName;
+                                nameMsgId = eventMast.msgidName;
                             }                            
                         }                        
                     }
                     
-                    uiUtil.SetLabelMsg(trans, "Offset/Party_List/List/Ticket_Info/Quest_Info/Quest01_Label/Quest02_Label", text);
+                    uiUtil.SetLabelMsg(trans, "Offset/Party_List/List/Ticket_Info/Quest_Info/Quest01_Label/Quest02_Label", nameMsgId);
                 }
 
                 //階層名
