@@ -48,9 +48,9 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	// ロード処理
 	protected override void Load(){
 		if(m_map == null) return;
-		objKind objKind = dbObjKind.instance.Get(m_map.kind);
-		if(objKind == null) return;
-		m_loadObjKindSprite = "quest_" + objKind.image;
+		objKind kind = dbObjKind.instance.Get(m_map.kind);
+		if(kind == null) return;
+		m_loadObjKindSprite = "quest_" + kind.image;
 		//
 		Instances.EntryLoadSprite(m_loadObjKindSprite, 10);
 		Instances.EntryLoadSprite(SP_PANEL_WIN_ENABLE, 10);
@@ -115,15 +115,15 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	// UI表示
 	public void UIDisp() {
 		uiUtil.PlayAnim(m_go_UI, "open");
-		foreach(GameObject obj in m_go_gradePanels) {
-			uiUtil.PlayAnim(obj, "open");
+		foreach(GameObject gradePanel in m_go_gradePanels) {
+			uiUtil.PlayAnim(gradePanel, "open");
 		}
 	}
 	// UI不表示
 	public override void UIDispOff() {
 		uiUtil.PlayAnim(m_go_UI, "close");
-		foreach(GameObject obj in m_go_gradePanels) {
-			uiUtil.PlayAnim(obj, "close");
+		foreach(GameObject gradePanel in m_go_gradePanels) {
+			uiUtil.PlayAnim(gradePanel, "close");
 		}
 	}
 	//更新
@@ -279,8 +279,8 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	private void SetupButtonEvent() {
 		euiButton.AddTouchEvent(m_go_UI.transform, "Offset/Close_Button", OnTouchClose);		// 閉じるボタン
 		euiButton.SetBackButton(m_go_UI.transform, "Offset/Close_Button");
-		foreach(GameObject obj in m_go_gradePanels) {
-			euiButton.AddTouchEvent(obj.transform, "Offset/Btn_Donation", OnTouchGreadUp);		// 昇格ボタン
+		foreach(GameObject gradePanel in m_go_gradePanels) {
+			euiButton.AddTouchEvent(gradePanel.transform, "Offset/Btn_Donation", OnTouchGreadUp);		// 昇格ボタン
 		}
 	}
 	// 閉じるボタン
@@ -460,20 +460,20 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	private eLIST_ITEM_STATE GetState(GameObject obj) {
 		// Anything not parsable or not in the grade table shows as locked.
 		if(obj == null || m_map == null) return eLIST_ITEM_STATE.LOCK;
-		eLIST_ITEM_STATE ret = eLIST_ITEM_STATE.LOCK;
+		eLIST_ITEM_STATE state = eLIST_ITEM_STATE.LOCK;
 		int panelGrade;
 		entityObjGrade entity;
 		if(int.TryParse(obj.name, out panelGrade) && dbObjGrade.instance.TryGet(m_map.id, panelGrade, out entity)) {
 			// Grades up to the current one show finished, only the next one is upgradable, and
 			// higher grades stay locked.
 			if(m_map.grade >= panelGrade) {
-				ret = eLIST_ITEM_STATE.UPGRADED;
+				state = eLIST_ITEM_STATE.UPGRADED;
 			}
 			else if(m_map.grade + 1 == panelGrade) {
-				ret = eLIST_ITEM_STATE.UPGRADE;
+				state = eLIST_ITEM_STATE.UPGRADE;
 			}
 		}
-		return(ret);
+		return(state);
 	}
 	//------------------------------------------
 	// セッション
@@ -532,13 +532,13 @@ public class euiMapObjGradeUp : euiBaseCommon {
 	// 勲章もらう
 	private void CBTake(CommData data) {
 		//  json解析
-		infoItem infoItem = SessionUtil.JsonToFieldGetFacilityItem(data);
-		if(infoItem != null && infoItem.mItem != null) {
-			string itemId = infoItem.mItem.id;
-			int num = infoItem.num;
-			StartTakeEffect(m_ItemIcon.transform, itemId, num);
+		infoItem takenItem = SessionUtil.JsonToFieldGetFacilityItem(data);
+		if(takenItem != null && takenItem.mItem != null) {
+			string itemId = takenItem.mItem.id;
+			int itemCount = takenItem.num;
+			StartTakeEffect(m_ItemIcon.transform, itemId, itemCount);
 			if(m_map != null)
-				m_map.SetProduce(infoItem.lastAvailableDt);
+				m_map.SetProduce(takenItem.lastAvailableDt);
 		}
 		// Set even when the reply carries no item, so waiting coroutines always continue after the
 		// callback.
