@@ -335,9 +335,9 @@ public class euiPresentList : euiScene
 
             // A message gift shows only the body's first line, cut to 15 characters plus an
             // ellipsis; for example, a 20-character line shows its first 15.
-            string text = info.body.Split("\n"[0])[0];
-            if (text.Length > 15) text = text.Substring(0, 15) + "…";
-            uiUtil.SetLabelText(trans, "Offset/List_Set/Label02", text);
+            string firstLine = info.body.Split("\n"[0])[0];
+            if (firstLine.Length > 15) firstLine = firstLine.Substring(0, 15) + "…";
+            uiUtil.SetLabelText(trans, "Offset/List_Set/Label02", firstLine);
 
             // 画像.
             if (icon != null)
