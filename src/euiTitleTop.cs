@@ -348,7 +348,7 @@ public class euiTitleTop : euiScene {
 		float scaleAir = uiUtil.GetFullScreenScaleAir();
 		Vector3 scale = Vector3.one * scaleAir;
 		Vector3 pos = Vector3.zero;
-		nguiObject obj;
+		nguiObject iconObj;
 		Transform trans;
 		// This is the number of icon slots in the bottom row less one. The FAQ slot is dropped
 		// when the web display is not supported.
@@ -398,31 +398,31 @@ public class euiTitleTop : euiScene {
 		if(m_objIcon != null){
 			pos.y += 56.0f * scaleAir;
 			for(int i=0; i<IconNumMax; ++i){
-				obj = m_objIcon[i];
-				if(obj != null && obj.gameObject == null){
-					obj.Instantiate(m_transform);
+				iconObj = m_objIcon[i];
+				if(iconObj != null && iconObj.gameObject == null){
+					iconObj.Instantiate(m_transform);
 
 					// Without FAQ, the icons after it move one slot left to close the gap. With 4
 					// slots the centre is 1.5, so Backup (3) lands at 111*0.5.
 					if ( Earth.URL.DALTALOR_WEB_DISP_SUPPORT != 1 && i > IconFAQ )
 					{
 						pos.x = iconMargin * (i-iconMarginOffset-1);
-						obj.transform.localScale = scale;
-						obj.transform.localPosition = pos;
+						iconObj.transform.localScale = scale;
+						iconObj.transform.localPosition = pos;
 					}
 					else
 					{
 						pos.x = iconMargin * (i-iconMarginOffset);
-						obj.transform.localScale = scale;
-						obj.transform.localPosition = pos;
+						iconObj.transform.localScale = scale;
+						iconObj.transform.localPosition = pos;
 					}
 					
-					uiUtil.InitAnim(obj.transform, "open", "close", "idle_out");
-					trans = obj.transform.FindChild("Offset");
+					uiUtil.InitAnim(iconObj.transform, "open", "close", "idle_out");
+					trans = iconObj.transform.FindChild("Offset");
 					if(trans != null){
 						SetupIcon(trans, i);
 					}
-					uiUtil.SetActive(obj, false);
+					uiUtil.SetActive(iconObj, false);
 				}
 			}
 		}
@@ -449,11 +449,11 @@ public class euiTitleTop : euiScene {
 		// The full-download icon is taken out of the row after layout and pinned near the
 		// top-right corner. Its old row slot stays empty.
 		if(m_objIcon != null){
-			obj = m_objIcon[IconFullDownload];
-			if(obj != null && obj.gameObject != null){
+			iconObj = m_objIcon[IconFullDownload];
+			if(iconObj != null && iconObj.gameObject != null){
 				pos.x =   -56.0f*scaleAir + uiUtil.screenRight;
 				pos.y = -56.0f*scaleAir + uiUtil.screenTop;
-				obj.transform.localPosition = pos;
+				iconObj.transform.localPosition = pos;
 			}
 		}
 		// 情報ラベル
@@ -813,9 +813,9 @@ public class euiTitleTop : euiScene {
 	/// <summary>
 	/// タッチイベントのon/off
 	/// </summary>
-	/// <param name="flag">If set to <c>true</c> flag.</param>
-	private void SetTouchEnabled(bool flag){
-		nguiObject obj;
+	/// <param name="enable">If set to <c>true</c> enable.</param>
+	private void SetTouchEnabled(bool enable){
+		nguiObject iconObj;
 		Transform tr;
 		BoxCollider bc;
 		// スタートボタンボタン
@@ -824,7 +824,7 @@ public class euiTitleTop : euiScene {
 			if(tr != null){
 				bc = tr.GetComponent<BoxCollider>();
 				if(bc != null){
-					bc.enabled = flag;
+					bc.enabled = enable;
 				}
 			}
 		}
@@ -834,13 +834,13 @@ public class euiTitleTop : euiScene {
 		 		if(i == IconFAQ && Earth.URL.DALTALOR_WEB_DISP_SUPPORT != 1) {
 					continue;
 				}
-				obj = m_objIcon[i];
-				if(obj != null && obj.transform != null){
-					tr = obj.transform.FindChild("Offset/E_mark");
+				iconObj = m_objIcon[i];
+				if(iconObj != null && iconObj.transform != null){
+					tr = iconObj.transform.FindChild("Offset/E_mark");
 					if(tr != null){
 						bc = tr.GetComponent<BoxCollider>();
 						if(bc != null){
-							bc.enabled = flag;
+							bc.enabled = enable;
 						}
 					}
 				}
@@ -852,9 +852,9 @@ public class euiTitleTop : euiScene {
 			if(tr != null){
 				bc = tr.GetComponent<BoxCollider>();
 				if(bc != null){
-					bc.enabled = flag;
+					bc.enabled = enable;
 				}
-				euiButton.SetTouchEventEnable(tr, flag, false);
+				euiButton.SetTouchEventEnable(tr, enable, false);
 			}
 		}
 	}
@@ -936,16 +936,16 @@ public class euiTitleTop : euiScene {
 		for (int i=0; i < boxColliders.Length; i++) {
 			// The start button gets no border.
 			if(startButtonBoxCollider == boxColliders[i]){continue;}
-			GameObject obj = new GameObject("_nonTouchArea");
-			EarthUIWidget widget = obj.AddComponent<EarthUIWidget>();
-			obj.AddComponent<BoxCollider>();
+			GameObject nonTouchArea = new GameObject("_nonTouchArea");
+			EarthUIWidget widget = nonTouchArea.AddComponent<EarthUIWidget>();
+			nonTouchArea.AddComponent<BoxCollider>();
 			Earth.Primitive.Point size = new Earth.Primitive.Point(boxColliders[i].size * scaleFactor);
 			widget.SetDimensions(size.x, size.y);
 			widget.ResizeCollider();
 			widget.depth = -100;
-			uiUtil.SetParent(obj, boxColliders[i].gameObject);
-			obj.transform.localPosition = Vector3.zero;
-			obj.transform.localScale = Vector3.one;
+			uiUtil.SetParent(nonTouchArea, boxColliders[i].gameObject);
+			nonTouchArea.transform.localPosition = Vector3.zero;
+			nonTouchArea.transform.localScale = Vector3.one;
 		}
 	}
 
