@@ -1591,10 +1591,8 @@ public static class Glue
 		/// <param name="elevation">ポラリス（自転別）からの角度</param>
 		public static void CameraMoveToObj(string objectId, float dolly, float elevation, float smoothTime, float rotSmoothTime) {
 			objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
-			float dolly2 = dolly;
-			float elevation2 = elevation;
 			if (map != null) {
-				SingletonMonoBehaviour<earthUI>.instance.setTarget(map.pos, dolly2, elevation2, 0f);
+				SingletonMonoBehaviour<earthUI>.instance.setTarget(map.pos, dolly, elevation, 0f);
 				SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamSmoothTime(smoothTime);
 				SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamRotSmoothTime(rotSmoothTime);
 			}
@@ -1608,11 +1606,8 @@ public static class Glue
 		/// <param name="elevation">ポラリス（自転別）からの角度</param>
 		public static void CameraMoveAndRotToObj(string objectId, float dolly, float elevation, float rotation, float smoothTime, float rotSmoothTime) {
 			objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
-			float dolly2 = dolly;
-			float elevation2 = elevation;
-			float rotation2 = rotation;
 			if (map != null) {
-				SingletonMonoBehaviour<earthUI>.instance.setTarget(map.pos, dolly2, elevation2, rotation2);
+				SingletonMonoBehaviour<earthUI>.instance.setTarget(map.pos, dolly, elevation, rotation);
 				SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamSmoothTime(smoothTime);
 				SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamRotSmoothTime(rotSmoothTime);
 				// With smoothTime 1 and no rotation smoothing, the camera is stepped once
@@ -1658,21 +1653,20 @@ public static class Glue
 		/// ある視点に移動する
 		 /// </summary>
 		public static void CameraDolly(float dolly, float smoothTime) {
-			float dolly3 = dolly;
-			SingletonMonoBehaviour<earthUI>.instance.setTarget(SingletonMonoBehaviour<earthUI>.instance.getCameraPos(), dolly3, SingletonMonoBehaviour<earthUI>.instance.cameraElevation, 0f);
+			SingletonMonoBehaviour<earthUI>.instance.setTarget(SingletonMonoBehaviour<earthUI>.instance.getCameraPos(), dolly, SingletonMonoBehaviour<earthUI>.instance.cameraElevation, 0f);
 			SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamSmoothTime(smoothTime);
 		}
 
 		public static void CameraDollyFromMapBarIdx(int dollyIdx, float smoothTime) {
 			// 10000 is the fallback distance when the map scale bar is absent; otherwise the bar
 			// index goes through the bar's slider curve to a camera distance.
-			float dolly3 = 10000f;
+			float dolly = 10000f;
 			euiMapScaleBar map = SingletonMonoBehaviour<nguiMng>.instance.GetScene<euiMapScaleBar>();
 			if (map != null) {
-				dolly3 = SingletonMonoBehaviour<earthUI>.instance.CameraDollyToDistance(
+				dolly = SingletonMonoBehaviour<earthUI>.instance.CameraDollyToDistance(
 							map.SliderValueToCurveDorryValue(map.GetIdxValue(dollyIdx)));
 			}
-			SingletonMonoBehaviour<earthUI>.instance.setTarget(SingletonMonoBehaviour<earthUI>.instance.getCameraPos(), dolly3, SingletonMonoBehaviour<earthUI>.instance.cameraElevation, 0f);
+			SingletonMonoBehaviour<earthUI>.instance.setTarget(SingletonMonoBehaviour<earthUI>.instance.getCameraPos(), dolly, SingletonMonoBehaviour<earthUI>.instance.cameraElevation, 0f);
 			SingletonMonoBehaviour<earthUI>.instance.trackingState.SetCamSmoothTime(smoothTime);
 		}
 
@@ -1847,7 +1841,7 @@ public static class Glue
 		public static string PlaceUsagi(float n, float w, float h, float rot) {
 			//うさぎ配置
 			Vector3 pos = new Vector3(n, w, h);
-			Vector3 rot2 = new Vector3(0f, rot, 0f);
+			Vector3 euler = new Vector3(0f, rot, 0f);
 			// Fixed id, so placing twice adds the same id again; DeleteUsagi removes it by this
 			// id.
 			string objectId = "TUTORIAL_USAGI(script)";
@@ -1858,7 +1852,7 @@ public static class Glue
 																null,
 																null,
                                                                 pos,
-																rot2,
+																euler,
 																8,				//ラベル状態 : 表示
 																null,
 																0,				//ラベル種別
@@ -1886,7 +1880,7 @@ public static class Glue
         {
             //うさぎ配置
             Vector3 pos = new Vector3(29 , 113.5f, 579.3f);
-            Vector3 rot2 = new Vector3(0f, -113.756f , 0f);
+            Vector3 euler = new Vector3(0f, -113.756f , 0f);
 			string objectId = "TUTORIAL_FLYINGUSAGI(script)";
 			//うさぎを置く
 			if (SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId) != null) {
@@ -1899,7 +1893,7 @@ public static class Glue
 																	     null,
 																	     "global",
 																		 pos,
-																		 rot2,
+																		 euler,
                     													 0,				//ラベル状態 : うさぎで親密度UP演出するので飛行中非表示
                     													 null,
                     													 0,				//ラベル種別
@@ -1965,7 +1959,7 @@ public static class Glue
 		/// </summary>
 		public static string Place(string objectKindId, float n, float w, float h, float rot, bool absolute) {
 			Vector3 pos = new Vector3(n, w, h);
-			Vector3 rot2 = new Vector3(0f, rot, 0f);
+			Vector3 euler = new Vector3(0f, rot, 0f);
 			// Ids are numbered per run by a static counter, e.g. the third call gives "Object(from
 			// Lua Script)_003"; the counter is never reset.
 			string objectId = "Object(from Lua Script)_" + (++PlaceObject_createCount).ToString("d3");
@@ -1975,7 +1969,7 @@ public static class Glue
 																null,
 																null,
                                                                 pos,
-																rot2,
+																euler,
 																8,				//ラベル状態 : 表示
 																null,
 																0,				//ラベル種別
@@ -2117,11 +2111,11 @@ public static class Glue
 				return 0;
 			}
 			string objectId = Earth.Lua.ToString(L, 1);
-			eOBJ_FLAG flag = (eOBJ_FLAG)Earth.Lua.ToInt(L, 2);
+			eOBJ_FLAG objFlag = (eOBJ_FLAG)Earth.Lua.ToInt(L, 2);
 			objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
 			if (map != null) {
-				if (!map.GetFlag(flag)) {
-					map.SetFlag(flag, true);
+				if (!map.GetFlag(objFlag)) {
+					map.SetFlag(objFlag, true);
 				}
 			}
 			Earth.Lua.Clear(L);
@@ -2147,16 +2141,16 @@ public static class Glue
 				return 0;
 			}
 			string objectId = Earth.Lua.ToString(L, 1);
-			eOBJ_FLAG flag = (eOBJ_FLAG)Earth.Lua.ToInt(L, 2);
-			bool ret = false;
+			eOBJ_FLAG objFlag = (eOBJ_FLAG)Earth.Lua.ToInt(L, 2);
+			bool isSet = false;
 			objMap map = SingletonMonoBehaviour<dbObjMap>.instance.Get(objectId);
 			if (map != null) {
-				if (map.GetFlag(flag)) {
-					ret = true;
+				if (map.GetFlag(objFlag)) {
+					isSet = true;
 				}
 			}
 			Earth.Lua.Clear(L);
-			Earth.Lua.PushValue(L, ret);
+			Earth.Lua.PushValue(L, isSet);
 			return 1;
 		}
 		/// <summary>
@@ -2323,23 +2317,23 @@ public static class Glue
 				int min = Mathf.Min(user.mQuest.reward_id.Count, user.mQuest.reward_num.Count);
 				for(int i = 0; i < min; i++) {
 					string id = user.mQuest.reward_id[i];
-					int num = user.mQuest.reward_num[i];
+					int rewardNum = user.mQuest.reward_num[i];
 					// 何かあったら処理に入れる
-					if(string.IsNullOrEmpty(id) || num <= 0) continue;
+					if(string.IsNullOrEmpty(id) || rewardNum <= 0) continue;
 					// Only these two reward ids produce a scatter effect; for ITMG0004 a rank-up
 					// is reserved when adding it would raise the rank.
 					if(id != "ITMG0004" && id != "ITMG0002") continue;
 					if(id == "ITMG0004") {
-						if(SingletonMonoBehaviour<dbUser>.instance.IsRankUpWhenAdded(num)) {
+						if(SingletonMonoBehaviour<dbUser>.instance.IsRankUpWhenAdded(rewardNum)) {
 							SingletonMonoBehaviour<dbUser>.instance.rankupReserved.Enable();
 						}
 					}
 					// With no map the origin is a UI position (or zero), so the effect is made
 					// from UI; otherwise from the 3D position.
 					if(map == null) {
-						scatter.CreateFromUI(euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(id), fromPos, null, id, num, null, null, null, null, null));
+						scatter.CreateFromUI(euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(id), fromPos, null, id, rewardNum, null, null, null, null, null));
 					} else {
-						scatter.CreateFrom3D(euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(id), fromPos, null, id, num, null, null, null, null, null));
+						scatter.CreateFrom3D(euiScatterEffect.GenerateDesc.Item.Generate(euiScatterEffect.GetItemType(id), fromPos, null, id, rewardNum, null, null, null, null, null));
 					}
 				}
 			}
@@ -3019,9 +3013,9 @@ public static class Glue
 		public static void SetSkillButtonChargeRate(int partyOrder, int rate, int index) {
 			euiBattleChara uiChara;
 			// rate is a percentage; 50 becomes 0.5, and values outside 0..100 are clamped to 0..1.
-			float rate2 = ((float)rate / 100.0f);
+			float chargeRate = ((float)rate / 100.0f);
 			if (Earth.BattleUI.Chara.Get(PartyNum, Earth.Battle.Index.GetIndex(partyOrder, false), out uiChara, false)) {
-				uiChara.SetSkillChargedRate(index, Mathf.Clamp01(rate2));
+				uiChara.SetSkillChargedRate(index, Mathf.Clamp01(chargeRate));
 			}
 		}
 		
@@ -3030,13 +3024,13 @@ public static class Glue
 		/// </summary>
 		public static void SetSkillButtonChargeRateAll(int rate, int index) {
 			euiBattleWindow window;
-			float rate2 = ((float)rate / 100.0f);
+			float chargeRate = ((float)rate / 100.0f);
 			if (Earth.BattleUI.Window.Get(PartyNum, out window, false)) {
-				rate2 = Mathf.Clamp01(rate2);
+				chargeRate = Mathf.Clamp01(chargeRate);
 				for (int i = 1; i <= GAMEDEFINE.PARTY_MEMBER_MAX; i++) {
 					euiBattleChara uiChara = window.GetChara(i);
 					if (uiChara != null) {
-						uiChara.SetSkillChargedRate(index, rate2);
+						uiChara.SetSkillChargedRate(index, chargeRate);
 					}
 				}
 			}
