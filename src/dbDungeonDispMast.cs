@@ -25,8 +25,8 @@ public class entityDungeonDispMast : ObjectBase
     id = raw.id;
     index = (int)raw.index;
     // Dates are kept at full long width.
-    startDt = (long)raw.startDt;
-    endDt = (long)raw.endDt;
+    startDt = raw.startDt;
+    endDt = raw.endDt;
     days[(int)System.DayOfWeek.Sunday] = (int)raw.sun;
     days[(int)System.DayOfWeek.Monday] = (int)raw.mon;
     days[(int)System.DayOfWeek.Tuesday] = (int)raw.tue;
