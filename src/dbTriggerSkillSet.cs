@@ -91,7 +91,7 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 		int nullCnt = 0;
 		
 		//スキルIDを入れるtmp
-		string strTmp;
+		string skillId;
 
 		List<object> list = (List<object>)MiniJSON.Json.Deserialize( text );
 		foreach( Dictionary<string, object> row in list ){
@@ -103,9 +103,9 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 			// Reads skillId1 up to skillIdN, where N is PARTY_MEMBER_MAX. The padding below
 			// assumes four slots.
 			for( int i = 0; i < GAMEDEFINE.PARTY_MEMBER_MAX; i++ ){
-				strTmp = dbUtil.GetString( row, "skillId" + (1+i), null );
-				if( !string.IsNullOrEmpty( strTmp ) ){
-					ret.SkillId.Add( strTmp );
+				skillId = dbUtil.GetString( row, "skillId" + (1+i), null );
+				if( !string.IsNullOrEmpty( skillId ) ){
+					ret.SkillId.Add( skillId );
 				}else{
 					nullCnt++;
 				}
@@ -166,18 +166,18 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 		
 		for( int i=0; i<rawList.Length; i++ ) {
 			entityTriggerSkillSet ret = new entityTriggerSkillSet();
-			int nullTmp = ret.SetFromRaw( rawList[i] );
+			int nullCnt = ret.SetFromRaw( rawList[i] );
 			ret.SkillId.Sort( delegate( string a, string b )
 			                 {
 								return string.Compare( a, b );
 			} );
 			//要素が一つしかない場合は、同じ要素で3を充填
-			if( nullTmp == 3 ){
+			if( nullCnt == 3 ){
 				ret.SkillId.Add( ret.SkillId[0] );
 				ret.SkillId.Add( ret.SkillId[0] );
 				ret.SkillId.Add( ret.SkillId[0] );
 				m_cache.Add( ret );
-			} else if( nullTmp == 2 ){
+			} else if( nullCnt == 2 ){
 				for( int j = 0; j < 3 ; j++){
 					var entityTest = new entityTriggerSkillSet();
 					entityTest.id = ret.id;
@@ -188,7 +188,7 @@ public class dbTriggerSkillSet : SingletonMonoBehaviour<dbTriggerSkillSet>
 					entityTest.SkillId.Add( ret.SkillId[Mathf.Clamp(j - 1 + 1, 0, 1)] );
 					m_cache.Add( entityTest );
 				}
-			} else if( nullTmp == 1 ){
+			} else if( nullCnt == 1 ){
 				for( int j = 0; j < 3 ; j++){
 					var entityTest = new entityTriggerSkillSet();
 					entityTest.id = ret.id;
