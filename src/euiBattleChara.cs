@@ -936,9 +936,9 @@ public class euiBattleChara : euiLayout
 	private SkillListPanel CreateSkillList(string name, Transform parent, nguiListInfo info, int renderQueue)
 	{
 		int layer = euiRenderQueue.ToLayer(renderQueue);
-		GameObject obj = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject(name, layer);
-		uiUtil.SetParent(obj.transform, parent);
-		SkillListPanel panel = obj.AddComponent<SkillListPanel>();
+		GameObject panelObject = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject(name, layer);
+		uiUtil.SetParent(panelObject.transform, parent);
+		SkillListPanel panel = panelObject.AddComponent<SkillListPanel>();
 		panel.Settings(info, renderQueue);
 		panel.colliderDepth = 0;
 		return panel;
@@ -2161,7 +2161,7 @@ public class euiBattleChara : euiLayout
 		if (ef != null && ef.gameObject != null && ef.gameObject.activeSelf)
 		{
 			AnimationUtil.Play(ef.gameObject);
-			uiUtil.SetLayer(ef.transform, (int)m_scene.layer);
+			uiUtil.SetLayer(ef.transform, m_scene.layer);
 		}
 	}
 	#endregion
