@@ -167,8 +167,8 @@ public class euiBuildupUtil{
 	public static int TouchMatNo(GameObject obj){
 		if(!TouchModeMulti(obj)){
 			int no = 0;
-			string num = obj.name.Substring(obj.name.Length - 1, 1);
-			if(!string.IsNullOrEmpty(num)) no = int.Parse(num);
+			string slotDigit = obj.name.Substring(obj.name.Length - 1, 1);
+			if(!string.IsNullOrEmpty(slotDigit)) no = int.Parse(slotDigit);
 			return no - 1;
 		}
 		// The reselect button counts as no slot, so callers must treat -1 as "multi-select" and
@@ -188,8 +188,8 @@ public class euiBuildupUtil{
 	public static int TouchRemoveMatNo(GameObject obj){
 		int no = 0;
 		if(obj.name.Contains("Take_off_Box")){
-			string num = obj.name.Substring(obj.name.Length - 1, 1);
-			if(!string.IsNullOrEmpty(num)) no = int.Parse(num);
+			string slotDigit = obj.name.Substring(obj.name.Length - 1, 1);
+			if(!string.IsNullOrEmpty(slotDigit)) no = int.Parse(slotDigit);
 			return no - 1;
 		}
 		return -1;
@@ -712,9 +712,9 @@ public class euiBuildupUtil{
 	public static void SetupLabelPositionBGInfo(Transform label, bool center){
 		if(label == null) return;
 		// The label is pinned at its top, so longer text grows downward from the same spot.
-		EarthUILabel text = uiUtil.FindComponent<EarthUILabel>(label, (string)null);
-		if(text != null){
-			text.pivot = UIWidget.Pivot.Top;
+		EarthUILabel uiLabel = uiUtil.FindComponent<EarthUILabel>(label, (string)null);
+		if(uiLabel != null){
+			uiLabel.pivot = UIWidget.Pivot.Top;
 		}
 		Vector3 pos = label.transform.localPosition;
 		pos.x = center ? 0f : -90f;
@@ -2185,9 +2185,9 @@ public class euiBuildupUtil{
 				BaseObjectPlant [] objs = baseMng.transform.GetComponentsInChildren<BaseObjectPlant>();
 				// Only the plant whose PlantID matches the manager's is used. If none matches, the
 				// animation does not start.
-				foreach(BaseObjectPlant obj in objs){
-					if(obj.PlantID == baseMng.PlantID){
-						plantObj = obj;
+				foreach(BaseObjectPlant plant in objs){
+					if(plant.PlantID == baseMng.PlantID){
+						plantObj = plant;
 						break;
 					}
 				}
@@ -2245,7 +2245,7 @@ public class euiBuildupUtil{
 		)
 		{
 			bool effect = false;
-			int num = 0;
+			int matCount = 0;
 			ofs = null;
 			item_icon = null;
 			ef = null;
@@ -2268,12 +2268,12 @@ public class euiBuildupUtil{
 				
 				if(matEquip != null && matEquip.Count > 0){
 					effect = true;
-					num = matEquip.Count;
-					item_icon = new GameObject[num];
+					matCount = matEquip.Count;
+					item_icon = new GameObject[matCount];
 					// matEquip.Count is greater than zero here, so the division is safe. For
 					// example, 3 materials give 120 degrees between icons.
-					float r = 360f / num;
-					for(int i = 0; i < num; ++i){
+					float r = 360f / matCount;
+					for(int i = 0; i < matCount; ++i){
 						item_icon[i] = UnityEngine.Object.Instantiate(itemRing) as GameObject;
 						uiUtil.SetActive(item_icon[i], false);
 						uiUtil.SetParent(item_icon[i], ofs);
@@ -2300,7 +2300,7 @@ public class euiBuildupUtil{
 		)
 		{
 			bool effect = false;
-			int num = 0;
+			int matCount = 0;
 			ofs = null;
 			item_icon = null;
 			ef = null;
@@ -2325,10 +2325,10 @@ public class euiBuildupUtil{
 				   matSkill != null && skillMatNum > 0
 				){
 					effect = true;
-					num = skillMatNum;
-					item_icon = new GameObject[num];
+					matCount = skillMatNum;
+					item_icon = new GameObject[matCount];
 					// Only icons that are currently shown count as materials. At least skillMatNum
-					// of them must be shown, because infos is indexed up to num - 1 below.
+					// of them must be shown, because infos is indexed up to matCount - 1 below.
 					List<infoSkillOrb> infos = new List<infoSkillOrb>();
 					for(int i = 0; i < matSkill.Length; ++i){
 						if(!matSkill[i].IsDisp()) continue;
@@ -2337,8 +2337,8 @@ public class euiBuildupUtil{
 
 					// The icons are spread evenly and clockwise. For example, 4 materials sit at
 					// 0, -90, -180 and -270 degrees.
-					float r = 360f / num;
-					for(int i = 0; i < num; ++i){
+					float r = 360f / matCount;
+					for(int i = 0; i < matCount; ++i){
 						item_icon[i] = UnityEngine.Object.Instantiate(itemRing) as GameObject;
 						uiUtil.SetActive(item_icon[i], false);
 						uiUtil.SetParent(item_icon[i], ofs);
