@@ -634,13 +634,13 @@ public class euiDungeonDetailList : euiScene
             rewardInfo.localPosition = new Vector3(-8, -155);
         }
 
-        int num = 0;
+        int iconNo = 0;
         foreach(var itemIcon in m_ItemIconList.Values)
         {
-            num++;
+            iconNo++;
             uiUtil.SetParent(itemIcon.trans, rewardInfo);
             // Icons sit 110 apart from x -60, so the first three land at -60, 50 and 160.
-            itemIcon.trans.localPosition = new Vector3(-60 + 110 * (num-1), -85);
+            itemIcon.trans.localPosition = new Vector3(-60 + 110 * (iconNo-1), -85);
             itemIcon.trans.localScale = new Vector3(0.9f, 0.9f, 0.9f);
             itemIcon.gameObject.name = itemIcon.GetItemId;
             itemIcon.SetTouchEvent(null);
@@ -674,15 +674,15 @@ public class euiDungeonDetailList : euiScene
             monsterInfo.localPosition = new Vector3(-8, -310);
         }
 
-        int num = 0;
+        int iconIndex = 0;
         foreach (var monsterIcon in m_MonsterIconList.Values)
         {
             // 親の設定
             uiUtil.SetParent(monsterIcon.trans, monsterInfo);
             // Icons are centred on 0 with 120 spacing. With 4 icons the x values are -180, -60, 60
             // and 180; with 1 icon the x value is 0.
-            monsterIcon.trans.localPosition = new Vector3((-60 * (m_MonsterIconList.Count - 1)) + (num * 120), -85);
-            ++num;
+            monsterIcon.trans.localPosition = new Vector3((-60 * (m_MonsterIconList.Count - 1)) + (iconIndex * 120), -85);
+            ++iconIndex;
             monsterIcon.trans.localScale = new Vector3(0.9f, 0.9f, 0.9f);
         }
 
