@@ -528,15 +528,15 @@ public static class uiUtil
 	{
 		if (widgets != null)
 		{
-			int num = widgets.Length;
-			if (0 < num)
+			int widgetCount = widgets.Length;
+			if (0 < widgetCount)
 			{
 				int i;
 				int baseDepth = 0;
 				int addDepth = 0;
 
 				// 最小を取る
-				for (i = 0; i < num; i++)
+				for (i = 0; i < widgetCount; i++)
 				{
 					baseDepth = ( ( i == 0 )? widgets[i].depth : Mathf.Min(baseDepth, widgets[i].depth) );
 				}
@@ -546,7 +546,7 @@ public static class uiUtil
 				if (addDepth != 0)
 				{
 					// すべてのデプスを加算する
-					for (i = 0; i < num; i++)
+					for (i = 0; i < widgetCount; i++)
 					{
 						widgets[i].depth += addDepth;
 					}
@@ -613,7 +613,7 @@ public static class uiUtil
 	{
 		if (widgets != null && depth > 0)
 		{
-			for (int i = 0, num = widgets.Length; i < num; ++i )
+			for (int i = 0, widgetCount = widgets.Length; i < widgetCount; ++i )
 			{
 				widgets[i].depth += depth;
 			}
@@ -630,8 +630,8 @@ public static class uiUtil
 		if (trans != null)
 		{
 			trans.gameObject.layer = layer;
-			int num = trans.childCount;
-			for ( int i = 0; i < num; ++i )
+			int childCount = trans.childCount;
+			for ( int i = 0; i < childCount; ++i )
 			{
 				SetLayer(trans.GetChild(i), layer);
 			}
@@ -1148,7 +1148,7 @@ public static class uiUtil
 		if (trans != null)
 		{
 			Animator[] anims = trans.GetComponentsInChildren<Animator>(true);
-			for (int i = 0, num = anims.Length; i < num; ++i)
+			for (int i = 0, animCount = anims.Length; i < animCount; ++i)
 			{
 				GameObject go = anims[i].gameObject;
 				if (go.GetComponent<EarthUIAnimator>() == null)
@@ -2592,9 +2592,9 @@ public static class uiUtil
 			int h = dateTime.Hour;
 			int m = dateTime.Minute;
 			int s = dateTime.Second;
-			string text = string.Format("{0:00}:{1:00}:{2:00}", h, m, s);
+			string timeText = string.Format("{0:00}:{1:00}:{2:00}", h, m, s);
 
-			SetLabelText(label, text);
+			SetLabelText(label, timeText);
 		}
 	}
 	/// <summary>
@@ -2889,8 +2889,8 @@ public static class uiUtil
 			float miny = 0.0f;
 			float maxy = 0.0f;
 
-			int num = verts.size;
-			for (int i = 0; i < num; ++i)
+			int vertCount = verts.size;
+			for (int i = 0; i < vertCount; ++i)
 			{
 				Vector2 v = verts[i];
 				minx = Mathf.Min( minx, v.x );
@@ -3078,16 +3078,16 @@ public static class uiUtil
 		
 		// 解釈
 		int bytelen = bin.Length;
-		ushort cc1 = 0;	// This Character Code
-		ushort cc2 = 0; // Next Character Code
+		ushort charCode = 0;	// This Character Code
+		ushort nextCharCode = 0; // Next Character Code
 
 		bool recTextMode  = false;	// テキストを記録してる途中
 		int indexOffset = 0;		// インデックスのオフセット
 		
 		for ( int i = 0; i + 1 <= bytelen - 1; i += 2 )
 		{
-			cc1 = (ushort)(bin[i] + bin[i + 1] * 0x100);
-			if ( 0x001F < cc1 )
+			charCode = (ushort)(bin[i] + bin[i + 1] * 0x100);
+			if ( 0x001F < charCode )
 			{
 				if ( !recTextMode )
 				{
@@ -3097,18 +3097,18 @@ public static class uiUtil
 				continue;
 			}
 			
-			cc2 = (ushort)(i <= (bytelen - 4) ? bin[i + 2] + bin[i + 3] * 0x100 : 0);
-			switch ( cc1 )
+			nextCharCode = (ushort)(i <= (bytelen - 4) ? bin[i + 2] + bin[i + 3] * 0x100 : 0);
+			switch ( charCode )
 			{
 				case 0x0001: //m01_message_r リボン解除
-					if ( cc2 == 1 )
+					if ( nextCharCode == 1 )
 					{
 						indexOffset = i + 4;	// テキスト有用始点
 						recTextMode = true;
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 2 )
+					else if ( nextCharCode == 2 )
 					{
 						buf.Append("[r]");
 						buf.Append( System.Text.Encoding.Unicode.GetString( bin, indexOffset, i - indexOffset ) );
@@ -3117,7 +3117,7 @@ public static class uiUtil
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 3 )
+					else if ( nextCharCode == 3 )
 					{
 						buf.Append("[/r=");
 						buf.Append( System.Text.Encoding.Unicode.GetString( bin, indexOffset, i - indexOffset ) );
@@ -3131,14 +3131,14 @@ public static class uiUtil
 				break;
 				case 0x0005: //m05_message_fc カラー変更
 				{
-					if ( cc2 == 1 )
+					if ( nextCharCode == 1 )
 					{
 						indexOffset = i + 4;	// テキスト有用始点
 						recTextMode = true;
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 2 )
+					else if ( nextCharCode == 2 )
 					{
 						if ( i == indexOffset )
 						{
@@ -3158,14 +3158,14 @@ public static class uiUtil
 				break;
 				case 0x0006: //m06_message_s 文字間
 				{
-					if ( cc2 == 1 )
+					if ( nextCharCode == 1 )
 					{
 						indexOffset = i + 4;	// テキスト有用始点
 						recTextMode = true;
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 2 )
+					else if ( nextCharCode == 2 )
 					{
 						if ( i == indexOffset )
 						{
@@ -3186,14 +3186,14 @@ public static class uiUtil
 				break;
 				case 0x0007: //m07_message_w 単語
 				{
-					if ( cc2 == 1 )
+					if ( nextCharCode == 1 )
 					{
 						indexOffset = i + 4;	// テキスト有用始点
 						recTextMode = true;
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 2 )
+					else if ( nextCharCode == 2 )
 					{
 						buf.Append("[w=");
 						buf.Append( System.Text.Encoding.Unicode.GetString( bin, indexOffset, i - indexOffset ) );
@@ -3210,7 +3210,7 @@ public static class uiUtil
 					// 改行は基本的に対象
 					// 連続してあるCR+LFは1にしておく
 					buf.Append(MsgTextReturn);
-					if ( cc1 == 0x000D && cc2 == 0x000A )
+					if ( charCode == 0x000D && nextCharCode == 0x000A )
 					{
 						i += 2;
 						continue;
@@ -3245,14 +3245,14 @@ public static class uiUtil
 				case 0x0013: //m13_message_syntax メッセージ管理スクリプト
 				case 0x0014: //m20_message_rp リピート？
 				{
-					if ( cc2 == 1 )
+					if ( nextCharCode == 1 )
 					{
 						indexOffset = i + 4;	// テキスト有用始点
 						recTextMode = true;
 						i += 2;
 						continue;
 					}
-					else if ( cc2 == 2 )
+					else if ( nextCharCode == 2 )
 					{
 						recTextMode = false;
 						i += 2;
@@ -3882,14 +3882,14 @@ public static class uiUtil
 		{
 			{
 				int i;
-				int num;
+				int infoCount;
 
 				// スプライト用
 				List<EarthUIResSetter.SpriteInfo> spriteInfo = info.GetSpriteInfo();
 				if (spriteInfo != null)
 				{
-					num = spriteInfo.Count;
-					for (i = 0; i < num; ++i)
+					infoCount = spriteInfo.Count;
+					for (i = 0; i < infoCount; ++i)
 					{
 						SetResource(spriteInfo[i]);
 					}
@@ -3899,8 +3899,8 @@ public static class uiUtil
 				List<EarthUIResSetter.LabelInfo> labelInfo   = info.GetLabelInfo();
 				if (labelInfo != null)
 				{
-					num = labelInfo.Count;
-					for (i = 0; i < num; ++i)
+					infoCount = labelInfo.Count;
+					for (i = 0; i < infoCount; ++i)
 					{
 						SetResource(labelInfo[i]);
 					}
@@ -3924,10 +3924,10 @@ public static class uiUtil
 
 			if (!string.IsNullOrEmpty(info.blinkName))
 			{
-				UnityEngine.Object obj = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.blinkName, eUIResType.SpriteBlink);
-				if (obj != null)
+				UnityEngine.Object blinkAsset = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.blinkName, eUIResType.SpriteBlink);
+				if (blinkAsset != null)
 				{
-					info.ui.blinkTex = obj as Texture2D;
+					info.ui.blinkTex = blinkAsset as Texture2D;
 				}
 			}
 		}
@@ -3945,18 +3945,18 @@ public static class uiUtil
 			{
 				if (info.trueType)
 				{
-					UnityEngine.Object obj = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.fontName, eUIResType.Font);
-					if (obj != null)
+					UnityEngine.Object fontAsset = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.fontName, eUIResType.Font);
+					if (fontAsset != null)
 					{
-						info.ui.trueTypeFont = obj as Font;
+						info.ui.trueTypeFont = fontAsset as Font;
 					}
 				}
 				else
 				{
-					UnityEngine.Object obj = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.fontName, eUIResType.BitmapFont);
-					if (obj != null)
+					UnityEngine.Object fontAsset = SingletonMonoBehaviour<nguiResourceMng>.instance.GetAsset(info.fontName, eUIResType.BitmapFont);
+					if (fontAsset != null)
 					{
-						info.ui.bitmapFont = obj as UIFont;
+						info.ui.bitmapFont = fontAsset as UIFont;
 					}
 				}
 			}
