@@ -24,13 +24,13 @@ public class BaseObjBillboard : MonoBehaviour {
 	
 	void Start () {
 		if (targetCamera == null) {
-			GameObject obj = SingletonMonoBehaviour<StaticComponentMng>.instance.mainCamera.gameObject;
-			if (obj != null) {
-				targetCamera = obj.transform;
+			GameObject cameraObject = SingletonMonoBehaviour<StaticComponentMng>.instance.mainCamera.gameObject;
+			if (cameraObject != null) {
+				targetCamera = cameraObject.transform;
 			}
 			if (targetCamera == null) {
-				obj = GameObject.Find ("DBG_camera");
-				targetCamera = obj.transform.FindChild ("camera/cam_model");
+				cameraObject = GameObject.Find ("DBG_camera");
+				targetCamera = cameraObject.transform.FindChild ("camera/cam_model");
 			}
 		}
 	}
