@@ -29,13 +29,13 @@ namespace Earth {
 			}
 
 			int layer = global::euiRenderQueue.ToLayer( renderQueue );
-			GameObject obj = global::SingletonMonoBehaviour<global::nguiMng>.instance.CreateGameObject( name, layer );
+			GameObject panelObject = global::SingletonMonoBehaviour<global::nguiMng>.instance.CreateGameObject( name, layer );
 
 			
-			global::uiUtil.SetParent( obj.transform, parent );
+			global::uiUtil.SetParent( panelObject.transform, parent );
 
 			// 追加
-			T panel		= obj.AddComponent<T>();
+			T panel		= panelObject.AddComponent<T>();
 			
 
 			// 設定
@@ -110,12 +110,12 @@ namespace Earth {
 		/// </summary>
 		static public T GetItem<T>( Transform trans ) where T : global::nguiListItem {
 			if ( trans != null ) {
-				T com = null;
+				T item = null;
 				
 				while ( trans != null ) {
-					com = trans.GetComponent<T>();
-					if ( com != null ) {
-						return com;
+					item = trans.GetComponent<T>();
+					if ( item != null ) {
+						return item;
 					}
 					trans = trans.parent;
 				}
