@@ -108,7 +108,7 @@ namespace Earth.Battle
 			itemIcon.Load();
 			itemIcon.UpdateIconPanel(itemId);
 			// Dummies use the same 0.9 scale and 117x108 bounds so they line up with real icons.
-			itemIcon.trans.localScale = Vector3.one * 0.9f;
+			itemIcon.trans.localScale = Vector3.one * ItemIconScale;
 			ItemIconSet itemIconSet = new ItemIconSet();
 			itemIconSet.bounds = new Bounds(Vector3.zero, new Vector3(117f, 108f));
 			itemIconSet.icon = itemIcon;
@@ -129,13 +129,13 @@ namespace Earth.Battle
 				}
 				else
 				{
-					bool flag = property.info.isUnique;
-					if (!flag)
+					bool hideCount = property.info.isUnique;
+					if (!hideCount)
 					{
-						flag = Item.IsEquipment(itemId);
-						flag = (flag || (Item.IsSkill(itemId) && !Item.IsFood(itemId)));
+						hideCount = Item.IsEquipment(itemId);
+						hideCount = (hideCount || (Item.IsSkill(itemId) && !Item.IsFood(itemId)));
 					}
-					if (!flag)
+					if (!hideCount)
 					{
 						itemIcon.dispSetting.dispCount = true;
 						itemIcon.dispSetting.countNum = property.info.rewardNum;
@@ -156,15 +156,15 @@ namespace Earth.Battle
 
 		public static ItemIconSet CreateDummy(euiScene scene)
 		{
-			GameObject gameObject = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject($"DummyItem{RuntimeUniqueDummyCount:000}");
-			uiUtil.SetParent(gameObject.transform, scene.trans);
-			gameObject.transform.localScale = Vector3.one * 0.9f;
+			GameObject dummyObject = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject($"DummyItem{RuntimeUniqueDummyCount:000}");
+			uiUtil.SetParent(dummyObject.transform, scene.trans);
+			dummyObject.transform.localScale = Vector3.one * ItemIconScale;
 			// Names are padded to three digits; past 999 they grow wider but stay unique within a
 			// scene.
 			RuntimeUniqueDummyCount++;
 			return new ItemIconSet
 			{
-				gameObject = gameObject,
+				gameObject = dummyObject,
 				bounds = new Bounds(Vector3.zero, new Vector3(117f, 108f))
 			};
 		}
