@@ -145,7 +145,7 @@ public partial class EarthUIColorInfo : EarthUIInfo
 			{
 				return;
 			}
-			string text = EarthUIInfoUtil.GetText(data, ref i);
+			string colorId = EarthUIInfoUtil.GetText(data, ref i);
 			EarthUIInfoUtil.GetChunk(data, ref i, EarthUIColorInfo.ChunkNames);
 			Color32 col = default(Color32);
 			// Channel values above 255 wrap when cast to byte.
@@ -153,7 +153,7 @@ public partial class EarthUIColorInfo : EarthUIInfo
 			col.g = (byte)EarthUIInfoUtil.GetInt(data, ref i);
 			col.b = (byte)EarthUIInfoUtil.GetInt(data, ref i);
 			col.a = (byte)EarthUIInfoUtil.GetInt(data, ref i);
-			this.AddColor(text, col);
+			this.AddColor(colorId, col);
 		}
 		else
 		{
