@@ -62,23 +62,23 @@ public static class EarthUIUtil
 
 	public static T CreateWidget<T>(GameObject parent) where T: UIWidget
 	{
-		GameObject obj = new GameObject(typeof(T).ToString());
+		GameObject widgetObject = new GameObject(typeof(T).ToString());
 
 		if(parent != null)
 		{
-			Transform ObjTransform = obj.transform;
+			Transform widgetTransform = widgetObject.transform;
 			// Setting the parent keeps the world pose, so local position, rotation and scale are
 			// reset afterwards to sit at the parent's origin.
-			ObjTransform.parent = parent.transform;
-			ObjTransform.localPosition = Vector3.zero;
-			ObjTransform.localRotation = Quaternion.identity;
-			ObjTransform.localScale = Vector3.one;
+			widgetTransform.parent = parent.transform;
+			widgetTransform.localPosition = Vector3.zero;
+			widgetTransform.localRotation = Quaternion.identity;
+			widgetTransform.localScale = Vector3.one;
 			// Copies the parent's layer; with no parent the object stays at the scene root with
 			// its default layer.
-			obj.layer = parent.layer;
+			widgetObject.layer = parent.layer;
 		}
 
-		T widget = obj.AddComponent<T>();
+		T widget = widgetObject.AddComponent<T>();
 		widget.width = 100;
 		widget.height = 100;
 		widget.depth = 0;
