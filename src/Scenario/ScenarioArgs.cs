@@ -74,9 +74,8 @@ public class ScenarioArgs
 			{
 				if(Type.GetTypeCode(rtn.GetType())==TypeCode.Int32)
 				{
-					float num = (int)rtn;
-					object ret = (object)num;
-					return (T)ret;
+					float widened = (int)rtn;
+					return (T)(object)widened;
 				}
 				else
 				{
