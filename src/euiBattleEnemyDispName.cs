@@ -40,8 +40,8 @@ public class euiBattleEnemyDispName : euiLayout
 		// just clears property.
 		if( cursorObject != null && cursorObject.gameObject == null )
 		{
-			GameObject obj = cursorObject.Instantiate( m_transform );
-			cursorTrans = obj.transform;
+			GameObject cursorInstance = cursorObject.Instantiate( m_transform );
+			cursorTrans = cursorInstance.transform;
 						
 			uiUtil.SetActive( cursorTrans , CURSOR_ROOT_PATH , false );
 			// FindChild throws if NAMELABEL_PATH is missing from the Target_UI prefab, so the
