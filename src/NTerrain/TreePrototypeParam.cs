@@ -100,7 +100,7 @@ namespace NTerrain
 			/// </summary>
 			public static string	ToText(TreePrototype[] datas, string planet)
 			{
-				string	text = string.Empty;
+				string	paramText = string.Empty;
 				for (int i=0, length=datas.Length; i < length; i++) {
 					TreePrototype	detailProt = datas[i];
 					string	protoText = string.Empty;
@@ -110,12 +110,12 @@ namespace NTerrain
 					{
 						protoText += proto.Key + "=" + proto.Value + "\n";
 					}
-					text += AddTag(protoText, TAG_PROT);
+					paramText += AddTag(protoText, TAG_PROT);
 				}
 
-				text = AddTag(text, TAG_PARAM);
-				text = AddTag(text, TAG_OC);
-				return text;
+				paramText = AddTag(paramText, TAG_PARAM);
+				paramText = AddTag(paramText, TAG_OC);
+				return paramText;
 			}
 		}//public class TreePrototypeParam : ExternalParam
 	}
