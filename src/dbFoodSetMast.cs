@@ -168,8 +168,8 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 	/// </summary>
 	public string GetSetFoodId(List<string> list, long nowUnixTime)
 	{
-		int num = list.Count;
-		if (num == 0)
+		int chosenCount = list.Count;
+		if (chosenCount == 0)
 		{
 			return null;
 		}
@@ -192,7 +192,7 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			var lm = lists[i];
 			int ids = lm.foodId.Count;
 			// A set needing more foods than were chosen cannot match.
-			if (num < ids)
+			if (chosenCount < ids)
 			{
 				continue;
 			}
@@ -208,7 +208,7 @@ public class dbFoodSetMast : SingletonMonoBehaviour<dbFoodSetMast>
 			// Walks the sorted selection once, advancing through the set's ids in order; extra
 			// chosen foods are skipped. E.g. selection A,B,C against set A,C: B is skipped, C
 			// matches, condCnt becomes 2.
-			for (int j = 1; j < num; j++)
+			for (int j = 1; j < chosenCount; j++)
 			{
 				if(condCnt < ids && list[j] == lm.foodId[condCnt])
 				{
