@@ -812,7 +812,7 @@ public class euiDungeonFriend : euiScene
 
 		if (dbEquipment.instance.Is(equipId))
 		{
-			string text = msgMng.instance.GetMsg(Item.GetNameMsgId(itemId));
+			string weaponName = msgMng.instance.GetMsg(Item.GetNameMsgId(itemId));
 
 			var exp = info.data.equipments[GAMEDEFINE.COMM_EQUIP_WEAPON_IDX].exp;
 			var equipment = dbEquipment.instance.Get(equipId);
@@ -823,10 +823,10 @@ public class euiDungeonFriend : euiScene
 			if (level > 0)
 			{
 				var buildupCntTxt = " +" + level;
-				text += buildupCntTxt;
+				weaponName += buildupCntTxt;
 			}
 
-			uiUtil.SetLabelMsg(trans, "Weapon_Set/Weapon_Label", text);
+			uiUtil.SetLabelMsg(trans, "Weapon_Set/Weapon_Label", weaponName);
 
 			// 武器アイコン
 			if (0 < info.data.equipments[GAMEDEFINE.COMM_EQUIP_WEAPON_IDX].id)
@@ -917,13 +917,13 @@ public class euiDungeonFriend : euiScene
 			LoadSprite(equipId, 10);
 			uiUtil.SetSprite(trans, "Weapon_Set/Weapon_IMG", equipId);
 
-			string text = msgMng.instance.GetMsg(Item.GetNameMsgId(equipment.mCommon.equipmentId));
+			string weaponName = msgMng.instance.GetMsg(Item.GetNameMsgId(equipment.mCommon.equipmentId));
 			if (equipment.buildup > 0)
 			{
 				var buildupCntTxt = " +" + equipment.buildup;
-				text += buildupCntTxt;
+				weaponName += buildupCntTxt;
 			}
-			uiUtil.SetLabelMsg(trans, "Weapon_Set/Weapon_Label", text);
+			uiUtil.SetLabelMsg(trans, "Weapon_Set/Weapon_Label", weaponName);
 
 			infoSkillOrb skillOrb = null;
 			if (equipment.skillOrbIds.Length > 0)
