@@ -364,9 +364,9 @@ public class euiTopStamina : euiScene
 		if(isInit)
 		{
 			infoItem item = SingletonMonoBehaviour<dbUser>.instance.GetItem("ITMG0006");
-			int num = item != null ? item.num : 0;
+			int stamina = item != null ? item.num : 0;
 			int max = SingletonMonoBehaviour<Scene>.instance.GetStaminaMax();
-			SetValue(num, max, playAnim);
+			SetValue(stamina, max, playAnim);
 		}
 	}
 
