@@ -128,8 +128,8 @@ public class entityRecipe : entityTemplate
 		for (int no = 1; no <= 4; no++) {
 			GetMatData(no, ref itemId, ref itemNum);
 			if (itemId != null) {
-				int num = SingletonMonoBehaviour<dbUser>.instance.CountItem (itemId);
-				if (num < itemNum) {
+				int ownedNum = SingletonMonoBehaviour<dbUser>.instance.CountItem (itemId);
+				if (ownedNum < itemNum) {
 					return true;
 				}
 			} else {
@@ -152,8 +152,8 @@ public class entityRecipe : entityTemplate
 			return tool_full || helmet_full;
 		} else {
 			int productNum = ProductNum;
-			int num = SingletonMonoBehaviour<dbUser>.instance.NumberThatCanHaveItem (ProductId);
-			return productNum > num;
+			int canHaveNum = SingletonMonoBehaviour<dbUser>.instance.NumberThatCanHaveItem (ProductId);
+			return productNum > canHaveNum;
 		}
 	}
 }
