@@ -187,30 +187,30 @@ public class euiIconStatus : euiLayout
 		{
 			return CookIconId;
 		}
-		entityStatusChange entityStatusChange;
-		if (rank != 0 && SingletonMonoBehaviour<dbStatusChange>.instance.Get(id, out entityStatusChange))
+		entityStatusChange statusChange;
+		if (rank != 0 && SingletonMonoBehaviour<dbStatusChange>.instance.Get(id, out statusChange))
 		{
-			if (string.IsNullOrEmpty(entityStatusChange.iconId))
+			if (string.IsNullOrEmpty(statusChange.iconId))
 			{
 				return null;
 			}
 			// The sign of the rank is forced to match good or bad, so the suffix picks _a for good
 			// and _b for bad. For example, Up2Down2 with bad rank 3 gives _b2.
-			rank = ((!IsBad(entityStatusChange, rank)) ? Mathf.Abs(rank) : (-Mathf.Abs(rank)));
-			switch (entityStatusChange.iconPattern)
+			rank = ((!IsBad(statusChange, rank)) ? Mathf.Abs(rank) : (-Mathf.Abs(rank)));
+			switch (statusChange.iconPattern)
 			{
 			case entityStatusChange.eIconPattern.Up1:
-				return (rank <= 0) ? null : (entityStatusChange.iconId + "_a1");
+				return (rank <= 0) ? null : (statusChange.iconId + "_a1");
 			case entityStatusChange.eIconPattern.Up2:
-				return (rank <= 0) ? null : ((rank != 1) ? (entityStatusChange.iconId + "_a2") : (entityStatusChange.iconId + "_a1"));
+				return (rank <= 0) ? null : ((rank != 1) ? (statusChange.iconId + "_a2") : (statusChange.iconId + "_a1"));
 			case entityStatusChange.eIconPattern.Down1:
-				return (rank >= 0) ? null : (entityStatusChange.iconId + "_b1");
+				return (rank >= 0) ? null : (statusChange.iconId + "_b1");
 			case entityStatusChange.eIconPattern.Down2:
-				return (rank >= 0) ? null : ((rank != -1) ? (entityStatusChange.iconId + "_b2") : (entityStatusChange.iconId + "_b1"));
+				return (rank >= 0) ? null : ((rank != -1) ? (statusChange.iconId + "_b2") : (statusChange.iconId + "_b1"));
 			case entityStatusChange.eIconPattern.Up1Down1:
-				return (rank == 0) ? null : ((0 >= rank) ? (entityStatusChange.iconId + "_b1") : (entityStatusChange.iconId + "_a1"));
+				return (rank == 0) ? null : ((0 >= rank) ? (statusChange.iconId + "_b1") : (statusChange.iconId + "_a1"));
 			case entityStatusChange.eIconPattern.Up2Down2:
-				return (rank == 0) ? null : ((rank != 1) ? ((rank != -1) ? ((0 >= rank) ? (entityStatusChange.iconId + "_b2") : (entityStatusChange.iconId + "_a2")) : (entityStatusChange.iconId + "_b1")) : (entityStatusChange.iconId + "_a1"));
+				return (rank == 0) ? null : ((rank != 1) ? ((rank != -1) ? ((0 >= rank) ? (statusChange.iconId + "_b2") : (statusChange.iconId + "_a2")) : (statusChange.iconId + "_b1")) : (statusChange.iconId + "_a1"));
 			}
 		}
 		return null;
@@ -229,9 +229,9 @@ public class euiIconStatus : euiLayout
 				{
 					m_spriteAll.Add(CookIconId);
 				}
-				for (int num = m_spriteAll.Count - 1; num >= 0; num--)
+				for (int i = m_spriteAll.Count - 1; i >= 0; i--)
 				{
-					SingletonMonoBehaviour<nguiSpriteMng>.instance.Load(m_spriteAll[num], pri);
+					SingletonMonoBehaviour<nguiSpriteMng>.instance.Load(m_spriteAll[i], pri);
 				}
 			}
 		}
@@ -244,11 +244,11 @@ public class euiIconStatus : euiLayout
 	{
 		if (m_spriteAll != null)
 		{
-			for (int num = m_spriteAll.Count - 1; num >= 0; num--)
+			for (int i = m_spriteAll.Count - 1; i >= 0; i--)
 			{
-				if (!string.IsNullOrEmpty(m_spriteAll[num]))
+				if (!string.IsNullOrEmpty(m_spriteAll[i]))
 				{
-					SingletonMonoBehaviour<nguiSpriteMng>.instance.Unload(m_spriteAll[num]);
+					SingletonMonoBehaviour<nguiSpriteMng>.instance.Unload(m_spriteAll[i]);
 				}
 			}
 			m_spriteAll = null;
@@ -267,9 +267,9 @@ public class euiIconStatus : euiLayout
 		}
 		if (m_spriteAll != null)
 		{
-			for (int num = m_spriteAll.Count - 1; num >= 0; num--)
+			for (int i = m_spriteAll.Count - 1; i >= 0; i--)
 			{
-				if (!string.IsNullOrEmpty(m_spriteAll[num]) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(m_spriteAll[num]))
+				if (!string.IsNullOrEmpty(m_spriteAll[i]) && !SingletonMonoBehaviour<nguiSpriteMng>.instance.IsLoaded(m_spriteAll[i]))
 				{
 					return false;
 				}
@@ -287,9 +287,9 @@ public class euiIconStatus : euiLayout
 		}
 		if (m_spriteAll != null)
 		{
-			for (int num = m_spriteAll.Count - 1; num >= 0; num--)
+			for (int i = m_spriteAll.Count - 1; i >= 0; i--)
 			{
-				if (!string.IsNullOrEmpty(m_spriteAll[num]) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(m_spriteAll[num]))
+				if (!string.IsNullOrEmpty(m_spriteAll[i]) && SingletonMonoBehaviour<nguiSpriteMng>.instance.IsError(m_spriteAll[i]))
 				{
 					return true;
 				}
@@ -303,11 +303,11 @@ public class euiIconStatus : euiLayout
 	{
 		if (m_spriteAll != null)
 		{
-			for (int num = m_spriteAll.Count - 1; num >= 0; num--)
+			for (int i = m_spriteAll.Count - 1; i >= 0; i--)
 			{
-				if (!string.IsNullOrEmpty(m_spriteAll[num]))
+				if (!string.IsNullOrEmpty(m_spriteAll[i]))
 				{
-					uiUtil.ChangeSpriteLoadPriority(m_spriteAll[num], pri);
+					uiUtil.ChangeSpriteLoadPriority(m_spriteAll[i], pri);
 				}
 			}
 		}
@@ -376,27 +376,27 @@ public class euiIconStatus : euiLayout
 		{
 			m_params = new List<euiIconStatus.IconParam>();
 		}
-		bool flag = false;
-		for (int num = m_params.Count - 1; num >= 0; num--)
+		bool found = false;
+		for (int i = m_params.Count - 1; i >= 0; i--)
 		{
 			// Status ids are kept unique. A rank of 0 removes the entry, or does nothing if the id
 			// is absent.
-			if (m_params[num].id == id)
+			if (m_params[i].id == id)
 			{
 				if (rank == 0)
 				{
-					m_params.RemoveAt(num);
+					m_params.RemoveAt(i);
 				}
 				else
 				{
-					m_params[num].rank = rank;
-					m_params[num].rest = rest;
+					m_params[i].rank = rank;
+					m_params[i].rest = rest;
 				}
-				flag = true;
+				found = true;
 				break;
 			}
 		}
-		if (!flag && rank != 0)
+		if (!found && rank != 0)
 		{
 			euiIconStatus.IconParam iconParam = new euiIconStatus.IconParam();
 			iconParam.id = id;
@@ -474,13 +474,13 @@ public class euiIconStatus : euiLayout
 	{
 		if (m_icons != null)
 		{
-			int num = (m_params != null) ? m_params.Count : 0;
+			int paramCount = (m_params != null) ? m_params.Count : 0;
 			for (int i = 0; i < IconMax; i++)
 			{
-				string text = (i < num) ? m_params[i].iconName : null;
-				if (!string.IsNullOrEmpty(text))
+				string iconName = (i < paramCount) ? m_params[i].iconName : null;
+				if (!string.IsNullOrEmpty(iconName))
 				{
-					uiUtil.SetSprite(m_icons[i].sprite, text);
+					uiUtil.SetSprite(m_icons[i].sprite, iconName);
 					uiUtil.SetActive(m_icons[i].gameObject, true);
 				}
 				else
@@ -489,7 +489,7 @@ public class euiIconStatus : euiLayout
 				}
 			}
 			// With more statuses than slots, the last slot cycles through the extra ones.
-			if (num <= IconMax)
+			if (paramCount <= IconMax)
 			{
 				StopUpdateIcons();
 			}
@@ -567,9 +567,9 @@ public class euiIconStatus : euiLayout
 				string iconName = m_params[m_lastIcon].iconName;
 				if (!string.IsNullOrEmpty(iconName))
 				{
-					int num = IconMax - 1;
-					uiUtil.SetSprite(m_icons[num].sprite, iconName);
-					m_icons[num].SetBlinkSpeedRate(m_params[m_lastIcon].rest);
+					int lastSlot = IconMax - 1;
+					uiUtil.SetSprite(m_icons[lastSlot].sprite, iconName);
+					m_icons[lastSlot].SetBlinkSpeedRate(m_params[m_lastIcon].rest);
 				}
 			}
 			yield return null;
