@@ -606,9 +606,9 @@ public class TerrainRootNode : MonoBehaviour {
     private void DelObject_Common(GameObject go)
     {
         Renderer[] renderers = go.GetComponentsInChildren<Renderer>(true);
-        int num = renderers.Length;
+        int rendererCount = renderers.Length;
         ReflectionWater reflectionWater = SingletonMonoBehaviour<StaticComponentMng>.instance.mainCamera.GetComponent<ReflectionWater>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < rendererCount; i++)
         {
             Renderer re = renderers[i];
             reflectionWater.AddMaterial(re.material);
@@ -622,8 +622,8 @@ public class TerrainRootNode : MonoBehaviour {
         int id_alphaMin = Shader.PropertyToID("_AlphaMin");
         int id_alphaMax = Shader.PropertyToID("_AlphaMax");
         Renderer[] renderers = go.GetComponentsInChildren<Renderer>(true);
-        int num = renderers.Length;
-        for (int i = 0; i < num; i++)
+        int rendererCount = renderers.Length;
+        for (int i = 0; i < rendererCount; i++)
         {
             Renderer re = renderers[i];
             if (null == re.sharedMaterials)
@@ -651,13 +651,13 @@ public class TerrainRootNode : MonoBehaviour {
     {
         GameObject go = null;
 
-        GameObject obj = Resources.Load<GameObject>(filepath);	// 構成したLODオブジェクトをロード
-        if (null == obj)
+        GameObject prefab = Resources.Load<GameObject>(filepath);	// 構成したLODオブジェクトをロード
+        if (null == prefab)
         {
             yield break;
         }
 
-        go = (GameObject)GameObject.Instantiate(obj);
+        go = (GameObject)GameObject.Instantiate(prefab);
 
         go.name = "_" + go.name;
         go.transform.localScale = Vector3.one;
