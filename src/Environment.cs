@@ -222,21 +222,19 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 		
 		GameObject g_sea = m_planet.FindChild("sea").gameObject;
 		if( g_sea != null ) {
-			Transform obj = null;
-			
-			obj = g_sea.transform.FindChild("sea_low");
-			if( obj != null ) {
-				m_seaLow = obj.gameObject;
+			Transform seaChild = g_sea.transform.FindChild("sea_low");
+			if( seaChild != null ) {
+				m_seaLow = seaChild.gameObject;
 			}
 
-			obj = g_sea.transform.FindChild("sea_mid");
-			if( obj != null ) {
-				m_seaMid = obj.gameObject;
+			seaChild = g_sea.transform.FindChild("sea_mid");
+			if( seaChild != null ) {
+				m_seaMid = seaChild.gameObject;
 			}
 			
-			obj = g_sea.transform.FindChild("sea_high");
-			if( obj != null ) {
-				m_seaHigh = obj.gameObject;
+			seaChild = g_sea.transform.FindChild("sea_high");
+			if( seaChild != null ) {
+				m_seaHigh = seaChild.gameObject;
 			}
 			
 			GameObject objLow = m_seaLow;
@@ -528,10 +526,10 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 			// toggle change. Objects spawned later do not pick up the current setting.
 			Object[] Objs = 
 				FindObjectsOfType(typeof(GameObject));
-			foreach (GameObject obj in Objs)
+			foreach (GameObject sceneObject in Objs)
 			{
-				if( obj.name.Contains( "mesh_mon" ) ) {
-					SkinnedMeshRenderer r = obj.GetComponent<SkinnedMeshRenderer>();
+				if( sceneObject.name.Contains( "mesh_mon" ) ) {
+					SkinnedMeshRenderer r = sceneObject.GetComponent<SkinnedMeshRenderer>();
 					if( r ) {
 						r.castShadows 	= DispMonsterShadow;
 						r.receiveShadows= DispMonsterShadow;
@@ -548,10 +546,10 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 
 			Object[] Objs = 
 				FindObjectsOfType(typeof(GameObject));
-			foreach (GameObject obj in Objs)
+			foreach (GameObject sceneObject in Objs)
 			{
-				if( obj.name.Contains( "disp0" ) ) {
-					Animator r = obj.GetComponentInChildren<Animator>();
+				if( sceneObject.name.Contains( "disp0" ) ) {
+					Animator r = sceneObject.GetComponentInChildren<Animator>();
 					if( r ) {
 						r.enabled = MonsterAnim;
 					}
@@ -565,9 +563,9 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 		if( UseShadowLightSub != UseShadowLight ) {
 			UseShadowLightSub = UseShadowLight;
 			
-			GameObject obj	= GameObject.Find("camLight");
-			if( obj ) {
-				Light ls = obj.GetComponent<Light>();
+			GameObject camLight	= GameObject.Find("camLight");
+			if( camLight ) {
+				Light ls = camLight.GetComponent<Light>();
 				if( ls ) {
 					if( UseShadowLight ) {
 						ls.shadows = LightShadows.Hard;
@@ -597,12 +595,12 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 			
 			Object[] Objs = 
 				FindObjectsOfType(typeof(GameObject));
-			foreach (GameObject obj in Objs)
+			foreach (GameObject sceneObject in Objs)
 			{
 				// The substring match "mon" also catches any object whose name merely contains
 				// those letters.
-				if( obj.name.Contains( "mon" ) || obj.name.Contains( "enemy" ) ) {
-					obj.SetActive( DispMonster );
+				if( sceneObject.name.Contains( "mon" ) || sceneObject.name.Contains( "enemy" ) ) {
+					sceneObject.SetActive( DispMonster );
 				}
 			}
 		}
@@ -615,9 +613,9 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 			
 			Object[] Objs = 
 				FindObjectsOfType(typeof(UILabel));
-			foreach (UILabel obj in Objs)
+			foreach (UILabel label in Objs)
 			{
-				obj.gameObject.SetActive( DispText );
+				label.gameObject.SetActive( DispText );
 			}
 		}
 
@@ -627,10 +625,10 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 		if( UseSkyBoxSub != UseSkyBox ) {
 			UseSkyBoxSub = UseSkyBox;
 			
-			GameObject obj = GameObject.Find("SkyBoxCam");
-			if( obj ) {
-				Camera cam0 = obj.GetComponent<Camera>();
-				Skybox skb  = obj.GetComponent<Skybox>();
+			GameObject skyBoxCam = GameObject.Find("SkyBoxCam");
+			if( skyBoxCam ) {
+				Camera cam0 = skyBoxCam.GetComponent<Camera>();
+				Skybox skb  = skyBoxCam.GetComponent<Skybox>();
 				
 				if( cam0 && skb ) {
 					if( UseSkyBox ) {
