@@ -351,7 +351,7 @@ public class objUnit : MonoBehaviour
         // Extend objects are attached only to LOD 0, and only while it exists. This check also
         // assumes m_lodObj is not null, which holds only when lodNum is greater than 0.
         if(extendObjectList != null && m_lodObj.Length > 0 && m_lodObj[0] != null) {
-            for(int i = 0, num = extendObjectList.Count; i < num; i++) {
+            for(int i = 0, count = extendObjectList.Count; i < count; i++) {
                 GameObject go = extendObjectList[i];
                 if(go != null) {
                     EarthUtil.SetGameObjectParent(go.transform, m_lodObj[0].transform);
@@ -1364,8 +1364,8 @@ public class objUnit : MonoBehaviour
     	if(m_lodResource == null) {
     		return;
     	}
-        int num = m_lodResource.Length;
-        for( int i=0; i<num; i++ ) {
+        int count = m_lodResource.Length;
+        for( int i=0; i<count; i++ ) {
             ExternalRequest req = m_lodResource[i];
             if(req != null) {
                 SingletonMonoBehaviour<ExternalMng>.instance.ChangePriority( req, priority );
@@ -1521,7 +1521,7 @@ public class objUnit : MonoBehaviour
     /// </summary>
     public void ForceUpdateAnimEvent() {
         if(m_lodAnimEvent != null) {
-            for(int i = 0, num = m_lodAnimEvent.Length; i < num; i++) {
+            for(int i = 0, count = m_lodAnimEvent.Length; i < count; i++) {
                 objAnimEvent animEvent = m_lodAnimEvent[i];
                 if(animEvent != null) {
                     // ※GameObject非アクティブだとコルーチンが動かないので強制突入
@@ -1755,7 +1755,7 @@ public class objUnit : MonoBehaviour
         float angleParam = 1.0f;
 
         // baseobj取得
-        GameObject obj = disp.gameObject;
+        GameObject lodObject = disp.gameObject;
 
         // 見え方ラベル用切り替え
         if (SingletonMonoBehaviour<Switcher>.instance.nowMode == Switcher.Mode.FieldMission)
@@ -1861,7 +1861,7 @@ public class objUnit : MonoBehaviour
                         } else {
                             anim.objFade.Disp(null,true,1.0f);
                             if(CheckAttribute((int)eOBJ_ATTRIBUTE.ANIMAL)) {
-                                Animator[] anims = obj.GetComponentsInChildren<Animator>();
+                                Animator[] anims = lodObject.GetComponentsInChildren<Animator>();
                                 foreach(Animator a in anims) {
                                     // Animals start at random animation times so that copies of
                                     // the same model do not move in step.
@@ -1869,11 +1869,11 @@ public class objUnit : MonoBehaviour
                                 }
                             }
                         }
-                        if(obj.activeSelf == false) {
+                        if(lodObject.activeSelf == false) {
                             // The cached rotation is reset before the object is reactivated, so
                             // the rotation is written again on the next update.
                             beforeLocalRot = Quaternion.identity;
-                            obj.SetActive(true);
+                            lodObject.SetActive(true);
                         }
                     }
 
@@ -1901,8 +1901,8 @@ public class objUnit : MonoBehaviour
                     } else {
                         anim.objFade.Disp(null,false,1.0f);
                     }
-				} else if(obj.activeSelf) {
-					obj.SetActive(false);
+				} else if(lodObject.activeSelf) {
+					lodObject.SetActive(false);
 				}
             }
 
@@ -1912,7 +1912,7 @@ public class objUnit : MonoBehaviour
             zOffsetL = 0;
         }
 
-        if (!obj.activeSelf ) {
+        if (!lodObject.activeSelf ) {
             return false;
         }
 
@@ -2063,7 +2063,7 @@ public class objUnit : MonoBehaviour
             GraphicsUtil.SetZOffset( m_objThis.materials, zOff );
         }
 
-        return obj.activeSelf;
+        return lodObject.activeSelf;
     }
 
     /// <summary>
