@@ -394,8 +394,8 @@ public class SessionData_Mission {
 
 	        // Reads the slot that SetEndEncounter just filled, so currentEventIdx now points at
 	        // this battle.
-	        string itemnum						= eventDatas[currentEventIdx].itemId;
-	        int num								= eventDatas[currentEventIdx].num;
+	        string itemId						= eventDatas[currentEventIdx].itemId;
+	        int itemNum							= eventDatas[currentEventIdx].num;
 
 	        List<entityProgressDetails> pd		= SingletonMonoBehaviour<dbProgressDetails>.instance.Get(partyNum);
 
@@ -403,14 +403,14 @@ public class SessionData_Mission {
             if (detail != null) {
                 // A box id goes into treasureBoxId and clears itemid1. Any other id goes into
                 // itemid1. The count is stored in both cases.
-                if (Earth.Item.IsBox(itemnum)) {
-                    detail.treasureBoxId    = itemnum;
+                if (Earth.Item.IsBox(itemId)) {
+                    detail.treasureBoxId    = itemId;
                     detail.itemid1          = null;
-                    detail.itemnum1         = num;
+                    detail.itemnum1         = itemNum;
                 } else {
                     detail.treasureBoxId    = null;
-                    detail.itemid1          = itemnum;
-                    detail.itemnum1         = num;
+                    detail.itemid1          = itemId;
+                    detail.itemnum1         = itemNum;
                 }
                 detail.rareItem = item.rare;
                 //▽実際に探索で見つけたと時点の探索アイテムをシーンに保存する↓
@@ -718,12 +718,12 @@ public class SessionData_Mission {
 
         // Used when this battle's slot holds no result. It is then written to detail as the found
         // item.
-        string itemnum                  = "ITMG0001";
-        int    num                      = 1;
+        string itemId                   = "ITMG0001";
+        int    itemNum                  = 1;
 
         if( eventDatas[currentEventIdx] != null ) {
-            itemnum                     = eventDatas[currentEventIdx].itemId;
-            num                         = eventDatas[currentEventIdx].num;
+            itemId                      = eventDatas[currentEventIdx].itemId;
+            itemNum                     = eventDatas[currentEventIdx].num;
         }
 
         List<entityProgressDetails> pd  = SingletonMonoBehaviour<dbProgressDetails>.instance.Get(partyNum);
@@ -738,14 +738,14 @@ public class SessionData_Mission {
         }
 
         if (detail != null) {
-            if (Earth.Item.IsBox(itemnum)) {
-                detail.treasureBoxId    = itemnum;
+            if (Earth.Item.IsBox(itemId)) {
+                detail.treasureBoxId    = itemId;
                 detail.itemid1          = null;
-                detail.itemnum1         = num;
+                detail.itemnum1         = itemNum;
             } else {
                 detail.treasureBoxId    = null;
-                detail.itemid1          = itemnum;
-                detail.itemnum1         = num;
+                detail.itemid1          = itemId;
+                detail.itemnum1         = itemNum;
             }
             detail.rareItem             = item.rare;
             SubScene scene              = save.GetScene(detail.timespan);
