@@ -324,15 +324,15 @@ public class euiQuestSubTopList : euiScene
 		//位置のリセット
 		if ( !IsBack )
 		{
-			foreach ( AreaPanel obj in m_AreaList.Values )
+			foreach ( AreaPanel areaPanel in m_AreaList.Values )
 			{
-				obj.tp = TweenPosition.Begin( obj.nguiobj.gameObject, 0.5f, obj.trans.localPosition );
-				obj.tp.tweenGroup = 0;
+				areaPanel.tp = TweenPosition.Begin( areaPanel.nguiobj.gameObject, 0.5f, areaPanel.trans.localPosition );
+				areaPanel.tp.tweenGroup = 0;
 				// Each panel slides in over 0.5 seconds from x = 100 to its laid-out x, keeping
 				// its row height.
-				obj.tp.from = new UnityEngine.Vector3( 100, obj.trans.localPosition.y, 0f );
-				obj.tp.method	= UITweener.Method.EaseInOut;
-				obj.tp.style 	= UITweener.Style.Once;
+				areaPanel.tp.from = new UnityEngine.Vector3( 100, areaPanel.trans.localPosition.y, 0f );
+				areaPanel.tp.method	= UITweener.Method.EaseInOut;
+				areaPanel.tp.style 	= UITweener.Style.Once;
 			}
 		}
 
@@ -407,13 +407,13 @@ public class euiQuestSubTopList : euiScene
 			uiUtil.SetLabelMsg( panel.trans, "Offset/Btn_Offset/Quest_Name1", panel.areaId );
 
 			// Stays 0 in multiplayer mode, so the Clear badge never shows there.
-			int num = 0;
+			int completePercent = 0;
 			if ( !IsMultiMode )
 			{
-				num = SingletonMonoBehaviour<dbQuestUser>.instance.GetPercentCompleteSub( panel.areaId );
+				completePercent = SingletonMonoBehaviour<dbQuestUser>.instance.GetPercentCompleteSub( panel.areaId );
 				// Fills the "num" placeholder used by SYS_QST_COMP_RATE just before that label is
 				// set.
-				SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", num.ToString(), eMsgKind.NONE );
+				SingletonMonoBehaviour<msgMng>.instance.InsertMsg( "num", completePercent.ToString(), eMsgKind.NONE );
 				uiUtil.SetLabelMsg( panel.trans, "Offset/Btn_Offset/ExLabel2", "SYS_QST_COMP_RATE" );
 			}
 			else
@@ -439,7 +439,7 @@ public class euiQuestSubTopList : euiScene
 			}
 			uiUtil.SetActive( panel.trans, "Offset/Btn_Offset/New", notice );
 			// The Clear badge shows at 100 percent or more.
-			uiUtil.SetActive( panel.trans, "Offset/Btn_Offset/Clear", (100<=num) );
+			uiUtil.SetActive( panel.trans, "Offset/Btn_Offset/Clear", (100<=completePercent) );
 		}
 	}
 
