@@ -1356,8 +1356,8 @@ public class euiEquipIconList : euiScene
 		{
 			return null;
 		}
-		int num = m_dispIdList.Count;
-		for (int i = 0; i < num; i++)
+		int dispCount = m_dispIdList.Count;
+		for (int i = 0; i < dispCount; i++)
 		{
 			if(m_dispIdList[i] == PId_U)
 			{
@@ -1371,21 +1371,21 @@ public class euiEquipIconList : euiScene
 					index--;
 				}
 				// Wraps around both ends: from the first item going back lands on the last, for
-				// example index -1 with num 5 becomes 4.
+				// example index -1 with dispCount 5 becomes 4.
 				if(index < 0)
 				{
-					index = num + index;
+					index = dispCount + index;
 				}
-				else if (index >= num)
+				else if (index >= dispCount)
 				{
-					index = index - num;
+					index = index - dispCount;
 				}
 				// Skips entries with no data in m_haveDic, such as the -1 placeholder, and stops
 				// after one full lap back to the start item, returning null.
 				while (i != index)
 				{
 					if(index != i &&
-						0 <= index && index < num)
+						0 <= index && index < dispCount)
 					{
 						Part_UniqueId id_u = m_dispIdList[index];
 						Dictionary<long, infoEquipmentUnique> group;
@@ -1406,11 +1406,11 @@ public class euiEquipIconList : euiScene
 					}
 					if (index < 0)
 					{
-						index = num + index;
+						index = dispCount + index;
 					}
-					else if (index >= num)
+					else if (index >= dispCount)
 					{
-						index = index - num;
+						index = index - dispCount;
 					}
 				}
 			}
