@@ -171,11 +171,11 @@ public class euiAchievementListItem : nguiListItem {
     string[] achievementSprite = new string[]{ "yk_avhievement_medal_bronze"
                                              , "yk_avhievement_medal_silver"
                                              , "yk_avhievement_medal_gold"};
-    int num = 2;
+    int medalIndex = 2;
     // The title background follows the grey medal's own active flag, so RefreshMedal must run
     // first.
     uiUtil.SetSprite(trans_titleBg, medal_disable.gameObject.activeSelf ? "yk_achievement_list_title_bg_2"
                                                                         : "yk_achievement_list_title_bg_1");
-    uiUtil.SetSprite(trans_medalIcon, achievementSprite[num]);
+    uiUtil.SetSprite(trans_medalIcon, achievementSprite[medalIndex]);
   }
 }
