@@ -239,14 +239,14 @@ public class euiKeyboard : euiScene
 		{
 			if (!m_keyboard.wasCanceled)
 			{
-				string text = Filter(m_keyboard.text);
-				if (text != m_keyboard.text)
+				string filtered = Filter(m_keyboard.text);
+				if (filtered != m_keyboard.text)
 				{
-					m_keyboard.text = text;
+					m_keyboard.text = filtered;
 				}
-				if (text != m_value)
+				if (filtered != m_value)
 				{
-					m_value = text;
+					m_value = filtered;
 					UpdateLabel();
 					if (m_changeCB != null)
 					{
