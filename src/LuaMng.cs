@@ -314,8 +314,8 @@ public class LuaMng : SingletonMonoBehaviour<LuaMng>
 
 	public static void RegistCommonFunctions(LuaInterface.Lua lua, string glueName, Type glueType)
 	{
-		System.Reflection.BindingFlags flag = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
-		System.Reflection.MethodInfo[] mehodInfoArr = glueType.GetMethods(flag);
+		System.Reflection.BindingFlags bindingFlags = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
+		System.Reflection.MethodInfo[] mehodInfoArr = glueType.GetMethods(bindingFlags);
 
 		// Registers every public static method of glueType under the given prefix. Overloaded
 		// methods share one Lua name, so whichever is registered last wins.
@@ -558,8 +558,8 @@ public class LuaMng : SingletonMonoBehaviour<LuaMng>
 
 	private bool	CheckStack(eReservedFunction type, string moduleName)
 	{
-		int num = stackFunctionArr.Length;
-		for(int i = 0; i < num; ++i)
+		int stackCount = stackFunctionArr.Length;
+		for(int i = 0; i < stackCount; ++i)
 		{
 			if(stackFunctionArr[i].Check(type, moduleName))
 			{
@@ -615,15 +615,15 @@ public class LuaMng : SingletonMonoBehaviour<LuaMng>
 		{
 			// Iterates backwards so RemoveAt does not shift entries not yet visited. An instance
 			// whose queued functions have all finished is removed and its Lua state disposed.
-			var obj = this.listInstance[i];
-			if(obj == null)
+			var luaInstance = this.listInstance[i];
+			if(luaInstance == null)
 			{
 				this.listInstance.RemoveAt(i);
 			}
-			else if(!obj.Update(UnityEngine.Time.deltaTime))
+			else if(!luaInstance.Update(UnityEngine.Time.deltaTime))
 			{
 				this.listInstance.RemoveAt(i);
-				obj.MyDestroy();
+				luaInstance.MyDestroy();
 			}
 			else
 			{
