@@ -108,8 +108,8 @@ public class SubDropBox
 				m_dropBox[iNum].defaultScale = scale;
 			}
 
-			GameObject obj = (GameObject)Resources.Load( "Shadow/shadow_00" );
-			m_shadow[iNum] = GameObject.Instantiate( obj ) as GameObject;
+			GameObject shadowPrefab = (GameObject)Resources.Load( "Shadow/shadow_00" );
+			m_shadow[iNum] = GameObject.Instantiate( shadowPrefab ) as GameObject;
 			m_shadow[iNum].SetActive(false);
 		}
 	}
