@@ -151,21 +151,21 @@ namespace NTerrain.Param
 
 		protected static string ToTextOneDimParam<T>(T[] arr)
 		{
-			string text = string.Empty;
+			string joined = string.Empty;
 			bool isFirst = true;
 			for(int t = 0, tl = arr.Length; t < tl; t++)
 			{
 				if(!isFirst)
-					text += ",";
+					joined += ",";
 
 				if(arr[t] != null)
-					text += arr[t].ToString();
+					joined += arr[t].ToString();
 
 				if(isFirst)
 					isFirst = false;
 			}
 
-			return text;
+			return joined;
 		}
 
 		/// <summary>
