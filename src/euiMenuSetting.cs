@@ -412,19 +412,19 @@ public class euiMenuSetting : euiScene {
 		euiButton.AddTouchEvent(m_sliderBGM.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconBGM );
 		for( int i = 0; i < 9; ++i)
 		{
-			GameObject obj = new GameObject( ""+i);
-			m_sliderBGM.btn.Add( obj);
-			uiUtil.SetParent( obj, m_sliderBGM.offset);
+			GameObject stepButton = new GameObject( ""+i);
+			m_sliderBGM.btn.Add( stepButton);
+			uiUtil.SetParent( stepButton, m_sliderBGM.offset);
 			// Tap targets are 50 units apart starting at -208, so target i sits at -208 + 50*i (0
 			// → -208, 8 → 192). The object's name is its step index, and OnTouchBGM parses that
 			// name back into the step.
-			obj.transform.localPosition = new Vector3( -208 + 50 * i, 0);
-			BoxCollider col = obj.AddComponent<BoxCollider>();
+			stepButton.transform.localPosition = new Vector3( -208 + 50 * i, 0);
+			BoxCollider col = stepButton.AddComponent<BoxCollider>();
 			col.size = new Vector3( 50, 60);
-			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
-			UIWidget w = obj.AddComponent<UIWidget>();
+			stepButton.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
+			UIWidget w = stepButton.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchBGM );
+			euiButton.AddTouchEvent( stepButton, EarthUIButton.Trigger.OnPress, OnTouchBGM );
 		}
 		Bounds area = new Bounds(new Vector3(0, 14 ), new Vector3( 450, 150));
 		uiUtil.SetActive(m_sliderBGM.offset, true);
@@ -443,16 +443,16 @@ public class euiMenuSetting : euiScene {
 	{
 		if( obj == null ) return;
 		if( obj.name.Length <= 0 ) return;
-		int num = 0;
+		int step = 0;
 		// Only objects whose name parses as an integer count as steps. Any other name is ignored,
 		// so the name must stay the bare index.
-		if(!int.TryParse(obj.name, out num)) return;
-		SetSliderBGM( num );
+		if(!int.TryParse(obj.name, out step)) return;
+		SetSliderBGM( step );
 	}
 
 	private void ReleaceIconBGM( GameObject obj)
 	{
-		int num = 8;
+		int step = 8;
 		for( int i = 1; i < 9; ++i)
 		{
 			// Snaps the thumb to the nearest of nine steps (0..8) by rounding at half a step: the
@@ -460,26 +460,26 @@ public class euiMenuSetting : euiScene {
 			// 0.9375 keeps the default of 8.
 			if( m_sliderBGM.uiSlider.value < 0.125f * i - 0.0625f)
 			{
-				num = i - 1;
+				step = i - 1;
 				break;
 			}
 		}
-		SetSliderBGM( num );
+		SetSliderBGM( step );
 		SingletonMonoBehaviour<SoundMng>.instance.PlaySE( "seCOMMAND");
 	}
 
-	private void SetSliderBGM( int num)
+	private void SetSliderBGM( int step)
 	{
 		// The slider value is always a multiple of 0.125 here, so it stays on one of the nine step
 		// positions even though the UISlider itself allows 20 steps.
-		m_sliderBGM.uiSlider.value = 0.125f * num;
+		m_sliderBGM.uiSlider.value = 0.125f * step;
 		SingletonMonoBehaviour<SoundMng>.instance.BGMVolume = m_sliderBGM.uiSlider.value;
 		// Jingle volume follows the music slider; it has no slider of its own.
 		SingletonMonoBehaviour<SoundMng>.instance.JingleVolume = m_sliderBGM.uiSlider.value;
 		// The stored volume is the step scaled to 0..255 with integer division. For example, step
 		// 3 gives 3*255/8 = 95, and UpdateSliderBGM reads that back as 95/255 ≈ 0.373 rather than
 		// exactly 0.375. Step 8 gives 255, which reads back as 1.0.
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_BGM, num * 255 / 8);
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_BGM, step * 255 / 8);
 	}
 	#endregion BGMスライダー
 
@@ -496,16 +496,16 @@ public class euiMenuSetting : euiScene {
 		euiButton.AddTouchEvent(m_sliderSE.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconSE );
 		for( int i = 0; i < 9; ++i)
 		{
-			GameObject obj = new GameObject( ""+i);
-			m_sliderSE.btn.Add( obj);
-			uiUtil.SetParent( obj, m_sliderSE.offset);
-			obj.transform.localPosition = new Vector3( -208 + 50 * i, 0);
-			BoxCollider col = obj.AddComponent<BoxCollider>();
+			GameObject stepButton = new GameObject( ""+i);
+			m_sliderSE.btn.Add( stepButton);
+			uiUtil.SetParent( stepButton, m_sliderSE.offset);
+			stepButton.transform.localPosition = new Vector3( -208 + 50 * i, 0);
+			BoxCollider col = stepButton.AddComponent<BoxCollider>();
 			col.size = new Vector3( 50, 60);
-			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
-			UIWidget w = obj.AddComponent<UIWidget>();
+			stepButton.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
+			UIWidget w = stepButton.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchSE );
+			euiButton.AddTouchEvent( stepButton, EarthUIButton.Trigger.OnPress, OnTouchSE );
 		}
 		Bounds area = new Bounds(new Vector3(0, 4 ), new Vector3( 450, 150));
 		uiUtil.SetActive(m_sliderSE.offset, true);
@@ -522,31 +522,31 @@ public class euiMenuSetting : euiScene {
 	{
 		if( obj == null ) return;
 		if( obj.name.Length <= 0 ) return;
-		int num = 0;
-		if(!int.TryParse(obj.name, out num)) return;
-		SetSliderSE( num );
+		int step = 0;
+		if(!int.TryParse(obj.name, out step)) return;
+		SetSliderSE( step );
 	}
 
 	private void ReleaceIconSE( GameObject obj)
 	{
-		int num = 8;
+		int step = 8;
 		for( int i = 1; i < 9; ++i)
 		{
 			if( m_sliderSE.uiSlider.value < 0.125f * i - 0.0625f)
 			{
-				num = i - 1;
+				step = i - 1;
 				break;
 			}
 		}
-		SetSliderSE( num );
+		SetSliderSE( step );
 		SingletonMonoBehaviour<SoundMng>.instance.PlaySE( "seCOMMAND");
 	}
 
-	private void SetSliderSE( int num)
+	private void SetSliderSE( int step)
 	{
-		m_sliderSE.uiSlider.value = 0.125f * num;
+		m_sliderSE.uiSlider.value = 0.125f * step;
 		SingletonMonoBehaviour<SoundMng>.instance.SEVolume = m_sliderSE.uiSlider.value;
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_SE, num * 255 / 8);
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_VOLUME_SE, step * 255 / 8);
 	}
 	#endregion SEスライダー
 
@@ -563,27 +563,27 @@ public class euiMenuSetting : euiScene {
 		euiButton.AddTouchEvent(m_sliderGRA.uiSlider.thumb, EarthUIButton.Trigger.OnRelease, ReleaceIconGRA );
 		for( int i = 0; i < 3; ++i)
 		{
-			GameObject obj = new GameObject( ""+ i);
-			m_sliderGRA.btn.Add( obj);
-			uiUtil.SetParent( obj, m_sliderGRA.offset);
-			BoxCollider col = obj.AddComponent<BoxCollider>();
+			GameObject levelButton = new GameObject( ""+ i);
+			m_sliderGRA.btn.Add( levelButton);
+			uiUtil.SetParent( levelButton, m_sliderGRA.offset);
+			BoxCollider col = levelButton.AddComponent<BoxCollider>();
 			// The middle target is narrower and sits at -208 + 200 = -8. The outer two are wider,
 			// so together the three cover the whole bar.
 			if( i == 1 )
 			{
 				col.size = new Vector3( 120, 60);
-				obj.transform.localPosition = new Vector3( -208 + 200 * i, 0);
+				levelButton.transform.localPosition = new Vector3( -208 + 200 * i, 0);
 			}
 			else
 			{
 				col.size = new Vector3( 156, 60);
-				if( i < 1 ) obj.transform.localPosition = new Vector3( -148, 0);
-				else        obj.transform.localPosition = new Vector3( 128, 0);
+				if( i < 1 ) levelButton.transform.localPosition = new Vector3( -148, 0);
+				else        levelButton.transform.localPosition = new Vector3( 128, 0);
 			}
-			obj.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
-			UIWidget w = obj.AddComponent<UIWidget>();
+			levelButton.AddComponent<EarthUIButton>().touchScale = EarthUIButton.TouchScaleFactor;
+			UIWidget w = levelButton.AddComponent<UIWidget>();
 			w.depth = 5;
-			euiButton.AddTouchEvent( obj, EarthUIButton.Trigger.OnPress, OnTouchGRA );
+			euiButton.AddTouchEvent( levelButton, EarthUIButton.Trigger.OnPress, OnTouchGRA );
 		}
 		Bounds area = new Bounds(new Vector3(0, 50 ), new Vector3( 450, 186));
 		uiUtil.SetActive(m_sliderGRA.offset, true);
@@ -603,33 +603,33 @@ public class euiMenuSetting : euiScene {
 	{
 		if( obj == null ) return;
 		if( obj.name.Length <= 0 ) return;
-		int num = 0;
-		if(!int.TryParse(obj.name, out num)) return;
-		SetSliderGRA( num );
+		int level = 0;
+		if(!int.TryParse(obj.name, out level)) return;
+		SetSliderGRA( level );
 	}
 
 	private void ReleaceIconGRA( GameObject obj)
 	{
-		int num = 2;
+		int level = 2;
 		for( int i = 1; i < 3; ++i)
 		{
 			// Rounds to the nearest of three graphics levels, with cut-offs at 0.25 and 0.75.
 			// Values from 0.75 up keep the default level of 2.
 			if( m_sliderGRA.uiSlider.value < 0.5f * i - 0.25f)
 			{
-				num = i - 1;
+				level = i - 1;
 				break;
 			}
 		}
-		SetSliderGRA( num );
+		SetSliderGRA( level );
 		SingletonMonoBehaviour<SoundMng>.instance.PlaySE( "seCOMMAND");
 	}
 
-	private void SetSliderGRA( int num)
+	private void SetSliderGRA( int level)
 	{
 		// Each level maps to slider position level*0.5, so levels 0, 1 and 2 sit at 0, 0.5 and 1.
-		m_sliderGRA.uiSlider.value = 0.5f * num;
-		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, num);
+		m_sliderGRA.uiSlider.value = 0.5f * level;
+		SingletonMonoBehaviour<dbUser>.instance.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, level);
 	}
 	#endregion グラフィックスライダー
 
@@ -657,32 +657,32 @@ public class euiMenuSetting : euiScene {
 
 		// The prefab holds only two toggle rows, so the third row (item limit) is cloned from row
 		// 0. It is appended to the lists, which makes it index 2.
-		GameObject obj = Instantiate( m_setBtn.btnMsg[0].gameObject) as GameObject;
-		uiUtil.SetParent( obj, m_setBtn.offset);
+		GameObject clone = Instantiate( m_setBtn.btnMsg[0].gameObject) as GameObject;
+		uiUtil.SetParent( clone, m_setBtn.offset);
 		// Passing null as the path is taken to return the component on the cloned object itself,
 		// not on a child.
-		m_setBtn.btnMsg.Add( FindComponent<EarthUILabel>( obj.transform, null ));
-		obj.transform.localPosition = new Vector3( -144, -152 );
+		m_setBtn.btnMsg.Add( FindComponent<EarthUILabel>( clone.transform, null ));
+		clone.transform.localPosition = new Vector3( -144, -152 );
 
-		obj = Instantiate( m_setBtn.btnOn[0].offset) as GameObject;
-		uiUtil.SetParent( obj, m_setBtn.offset);
+		clone = Instantiate( m_setBtn.btnOn[0].offset) as GameObject;
+		uiUtil.SetParent( clone, m_setBtn.offset);
 		euiMenu.BTN btn = new euiMenu.BTN();
-		btn.offset = obj;
-		btn.btn = obj;
-		btn.spr = FindComponent<EarthUISprite>( obj.transform, null);
-		btn.label = FindComponent<EarthUILabel>( obj.transform, "Label");
+		btn.offset = clone;
+		btn.btn = clone;
+		btn.spr = FindComponent<EarthUISprite>( clone.transform, null);
+		btn.label = FindComponent<EarthUILabel>( clone.transform, "Label");
 		m_setBtn.btnOn.Add( btn );
-		obj.transform.localPosition = new Vector3( 10, -160 );
+		clone.transform.localPosition = new Vector3( 10, -160 );
 
-		obj = Instantiate( m_setBtn.btnOff[0].offset) as GameObject;
-		uiUtil.SetParent( obj, m_setBtn.offset);
+		clone = Instantiate( m_setBtn.btnOff[0].offset) as GameObject;
+		uiUtil.SetParent( clone, m_setBtn.offset);
 		euiMenu.BTN btnOff = new euiMenu.BTN();
-		btnOff.offset = obj;
-		btnOff.btn = obj;
-		btnOff.spr = FindComponent<EarthUISprite>( obj.transform, null);
-		btnOff.label = FindComponent<EarthUILabel>( obj.transform, "Label");
+		btnOff.offset = clone;
+		btnOff.btn = clone;
+		btnOff.spr = FindComponent<EarthUISprite>( clone.transform, null);
+		btnOff.label = FindComponent<EarthUILabel>( clone.transform, "Label");
 		m_setBtn.btnOff.Add( btnOff );
-		obj.transform.localPosition = new Vector3( 148, -160 );
+		clone.transform.localPosition = new Vector3( 148, -160 );
 
 		uiUtil.SetLabelMsg( m_setBtn.btnMsg[ 2], "SYS_MENU_SET_0406");
 		uiUtil.SetLabelMsg( m_setBtn.btnOn[ 2].label, "SYS_MENU_SET_0402");
