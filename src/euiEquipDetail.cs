@@ -988,11 +988,11 @@ public class euiEquipDetail : euiScene {
 	}
 
 	private string GetSpriteSkillSlot(eSKILL_CATEGORY cat) {
-		int num = 5;
+		int frameNo = 5;
 
 		// Categories outside (NON, SHIELD) all fall back to frame 5.
-		if (cat > eSKILL_CATEGORY.NON && cat < eSKILL_CATEGORY.SHIELD) num = (int)cat;
-		return "skill_frame0" + num.ToString();
+		if (cat > eSKILL_CATEGORY.NON && cat < eSKILL_CATEGORY.SHIELD) frameNo = (int)cat;
+		return "skill_frame0" + frameNo.ToString();
 	}
 
 	private string GetSpriteSkillWin(eSKILL_CATEGORY cat, bool main) {
@@ -1752,56 +1752,56 @@ public class euiEquipDetail : euiScene {
 
 	private void OnTouchSkillDetail(GameObject obj) {
 		
-		int num = GetBtnNum(obj);
-		infoSkillOrb info = GetBtnSkillInfo(num);
+		int slotNo = GetBtnNum(obj);
+		infoSkillOrb info = GetBtnSkillInfo(slotNo);
 		
 		if (info != null) {
-			OpenSkillDetail(num, info);
+			OpenSkillDetail(slotNo, info);
 		}
 	}
 	
 	private void OnTouchSkill(GameObject obj) {
-		int num = GetBtnNum(obj);
-		infoSkillOrb info = GetBtnSkillInfo(num);
+		int slotNo = GetBtnNum(obj);
+		infoSkillOrb info = GetBtnSkillInfo(slotNo);
 
 		if (m_skillBtnCB != null) {
-			m_skillBtnCB(num, m_slotCategory[num], m_slotRank[num], info);
+			m_skillBtnCB(slotNo, m_slotCategory[slotNo], m_slotRank[slotNo], info);
 		}
 		else {
-			OpenSkillDetail(num, info);
+			OpenSkillDetail(slotNo, info);
 		}
 
 	}
 
 
 	private void OnTouchSkillLong(GameObject obj){
-		int num = GetBtnNum(obj);
+		int slotNo = GetBtnNum(obj);
 
 		if (m_info != null) {
-			// The guard returns only when num exceeds the length. GetBtnSkillInfo checks the
+			// The guard returns only when slotNo exceeds the length. GetBtnSkillInfo checks the
 			// bounds again.
-			if (m_info.skillOrbIds.Length < num){
+			if (m_info.skillOrbIds.Length < slotNo){
 				return;
 			}
 
-			infoSkillOrb info = GetBtnSkillInfo(num);
+			infoSkillOrb info = GetBtnSkillInfo(slotNo);
 			if (m_skillBtnLongCB != null) {
-				m_skillBtnLongCB(num, m_slotCategory[num], m_slotRank[num], info);
+				m_skillBtnLongCB(slotNo, m_slotCategory[slotNo], m_slotRank[slotNo], info);
 			}
 			else {
-				OpenSkillDetail(num, info);
+				OpenSkillDetail(slotNo, info);
 			}
 		}else{
-			OpenSkillDetail(num, null);
+			OpenSkillDetail(slotNo, null);
 		}
 	}
 
 	int GetBtnNum(GameObject obj){
-		int num = 0;
-		// If the name cannot be parsed, TryParse leaves num at 0, so an unexpected hierarchy is
+		int slotNo = 0;
+		// If the name cannot be parsed, TryParse leaves slotNo at 0, so an unexpected hierarchy is
 		// treated as slot 0.
-		int.TryParse(obj.transform.parent.parent.name, out num);
-		return num;
+		int.TryParse(obj.transform.parent.parent.name, out slotNo);
+		return slotNo;
 	}
 
 	infoSkillOrb GetBtnSkillInfo(int num){
