@@ -1591,37 +1591,37 @@ public class euiMsgWindow : euiLayout
     /// </summary>
     private eIconType GetIconType(euiMsgParam param)
     {
-        bool hasItem = (param == null) ? true : string.IsNullOrEmpty(param.itemId);
-        bool hasMonster = (param == null) ? true : string.IsNullOrEmpty(param.monsterId);
-        bool hasOther = (param == null) ? true : string.IsNullOrEmpty(param.imageName);
-        int num = 0;
+        bool noItem = (param == null) ? true : string.IsNullOrEmpty(param.itemId);
+        bool noMonster = (param == null) ? true : string.IsNullOrEmpty(param.monsterId);
+        bool noOther = (param == null) ? true : string.IsNullOrEmpty(param.imageName);
+        int setCount = 0;
 
-        if (hasItem == false)
+        if (noItem == false)
         {
-            num++;
+            setCount++;
         }
 
-        if (hasMonster == false)
+        if (noMonster == false)
         {
-            num++;
+            setCount++;
         }
 
-        if (hasOther == false)
+        if (noOther == false)
         {
-            num++;
+            setCount++;
         }
 
-        if (num != 1)
+        if (setCount != 1)
         {
             return eIconType.Null;
         }
 
-        if (hasItem == false)
+        if (noItem == false)
         {
             return eIconType.Item;
         }
 
-        if (hasMonster == false)
+        if (noMonster == false)
         {
             return eIconType.Monster;
         }
