@@ -221,9 +221,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		this.userFlags = new UserFlags();
 		this.userWorks = new UserWorks();
 		this.tutorialStatus = new List<string>();
-		entityUser entityUser = new entityUser();
-		SingletonMonoBehaviour<dbUser>.instance.Add(entityUser);
-		this.m_currentUser = entityUser;
+		entityUser newUser = new entityUser();
+		SingletonMonoBehaviour<dbUser>.instance.Add(newUser);
+		this.m_currentUser = newUser;
 	}
 
 	/// <summary>
@@ -444,8 +444,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			{
 				return user.items[id].num;
 			}
-			entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
-			if (entityEquipmentWeapon != null)
+			entityEquipmentWeapon weaponEntity = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
+			if (weaponEntity != null)
 			{
 				List<infoEquipmentUnique> equipmentWeapons = this.GetEquipmentWeapons(user.userCode, null);
 				using (List<infoEquipmentUnique>.Enumerator weaponEnumerator = equipmentWeapons.GetEnumerator())
@@ -453,7 +453,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 					while (weaponEnumerator.MoveNext())
 					{
 						infoEquipmentUnique weapon = weaponEnumerator.Current;
-						if (weapon.mEquipmentWeapon != null && weapon.mEquipmentWeapon.itemId == entityEquipmentWeapon.itemId)
+						if (weapon.mEquipmentWeapon != null && weapon.mEquipmentWeapon.itemId == weaponEntity.itemId)
 						{
 							count++;
 						}
@@ -461,8 +461,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 					return count;
 				}
 			}
-			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
-			if (entityEquipmentProtectors != null)
+			entityEquipmentProtectors protectorEntity = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
+			if (protectorEntity != null)
 			{
 				// Walks the part enum from WEAPON up to, but not including, WAIST.
 				for (eEQUIPMENT_PART part = eEQUIPMENT_PART.EQUIPMENT_WEAPON; part < eEQUIPMENT_PART.EQUIPMENT_PROTECTOR_WAIST; part++)
@@ -473,7 +473,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 						while (protectorEnumerator.MoveNext())
 						{
 							infoEquipmentUnique protector = protectorEnumerator.Current;
-							if (protector.mEquipmentProtector != null && protector.mEquipmentProtector.itemId == entityEquipmentProtectors.itemId)
+							if (protector.mEquipmentProtector != null && protector.mEquipmentProtector.itemId == protectorEntity.itemId)
 							{
 								count++;
 							}
@@ -533,38 +533,38 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	public int NumberThatCanHaveItem(string id)
 	{
 		int canHaveCount = -1;
-		entityEquipmentWeapon entityEquipmentWeapon = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
-		if (entityEquipmentWeapon != null)
+		entityEquipmentWeapon weaponEntity = SingletonMonoBehaviour<dbEquipmentWeapon>.instance.Get(id);
+		if (weaponEntity != null)
 		{
 			canHaveCount = 1;
 		}
 		else
 		{
-			entityEquipmentProtectors entityEquipmentProtectors = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
-			if (entityEquipmentProtectors != null)
+			entityEquipmentProtectors protectorEntity = SingletonMonoBehaviour<dbEquipmentProtectors>.instance.Get(id, SingletonMonoBehaviour<dbEquipmentProtectors>.instance.GetPart(id));
+			if (protectorEntity != null)
 			{
 				canHaveCount = 1;
 			}
 			else
 			{
-				entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
-				if (entityItem != null)
+				entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+				if (itemEntity != null)
 				{
 					entityUser user = this.GetUser();
 					if (user != null)
 					{
-						if (entityItem.max == 0)
+						if (itemEntity.max == 0)
 						{
 							canHaveCount = int.MaxValue;
 						}
 						else
 						{
-							eITEMCATEGORY category = (eITEMCATEGORY)entityItem.category;
+							eITEMCATEGORY category = (eITEMCATEGORY)itemEntity.category;
 							// ITEM and NUMERIC are bounded only by the per-item max, floored at 0.
 							// Example: max 99 and 95 held gives 4.
 							if (category == eITEMCATEGORY.ITEM || category == eITEMCATEGORY.NUMERIC)
 							{
-								int itemMax = entityItem.max;
+								int itemMax = itemEntity.max;
 								int itemCount = this.CountItem(id);
 								canHaveCount = Mathf.Max(0, itemMax - itemCount);
 							}
@@ -574,9 +574,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 								// and remaining per-item space. Example: category 50/48 and item
 								// 10/3 gives min(2, 7) = 2. The result can be negative here
 								// because there is no floor.
-								int categoryMax = user.itemCategoryMax[entityItem.category];
-								int categoryCount = user.itemCategoryCount[entityItem.category];
-								int itemMax = entityItem.max;
+								int categoryMax = user.itemCategoryMax[itemEntity.category];
+								int categoryCount = user.itemCategoryCount[itemEntity.category];
+								int itemMax = itemEntity.max;
 								int itemCount = this.CountItem(id);
 								canHaveCount = Mathf.Min(categoryMax - categoryCount, itemMax - itemCount);
 							}
@@ -594,8 +594,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public void EmptyItem(string id)
 	{
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
-		if (entityItem == null)
+		entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+		if (itemEntity == null)
 		{
 			return;
 		}
@@ -616,8 +616,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	public void AddItem(string id, int num, long lastAvailableDt = 0L)
 	{
 		int appliedNum = 0;
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(id);
-		if (entityItem == null)
+		entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(id);
+		if (itemEntity == null)
 		{
 			return;
 		}
@@ -634,7 +634,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		// removal goes to the re-add branch below and keeps its dictionary entry.
 		if (user.items.ContainsKey(id) && user.items[id].num > 0)
 		{
-			infoItem infoItem = user.items[id];
+			infoItem userItem = user.items[id];
 			if (num > 0)
 			{
 				appliedNum = this.AddableItemNum(id, num);
@@ -644,8 +644,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				{
 					appliedNum = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(appliedNum);
 				}
-				infoItem.num += appliedNum;
-				infoItem.lastAvailableDt = lastAvailableDt;
+				userItem.num += appliedNum;
+				userItem.lastAvailableDt = lastAvailableDt;
 				// hasFreeGem tracks the gem item by the same applied delta in both directions.
 				if (id == "ITMG0002")
 				{
@@ -662,16 +662,16 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				// Removing as much as or more than is held drops the stack to exactly 0 and
 				// removes it from its category list. The dictionary entry stays, so IsNewItem
 				// keeps returning false afterwards.
-				if (infoItem.num + num <= 0)
+				if (userItem.num + num <= 0)
 				{
-					appliedNum = -infoItem.num;
-					user.itemCategorys[entityItem.category].Remove(infoItem);
+					appliedNum = -userItem.num;
+					user.itemCategorys[itemEntity.category].Remove(userItem);
 				}
 				else
 				{
 					appliedNum = num;
 				}
-				infoItem.num += appliedNum;
+				userItem.num += appliedNum;
 				if (id == "ITMG0002")
 				{
 					user.hasFreeGem += appliedNum;
@@ -685,24 +685,24 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			{
 				appliedNum = SingletonMonoBehaviour<dbUser>.instance.AddableRankPoint(appliedNum);
 			}
-			infoItem infoItem = null;
+			infoItem userItem = null;
 			if (user.items.ContainsKey(id))
 			{
-				infoItem = user.items[id];
-				infoItem.num = appliedNum;
+				userItem = user.items[id];
+				userItem.num = appliedNum;
 			}
 			else
 			{
 				// A brand-new item is recorded in the collection book as discovered. The category
 				// list receives it below in both sub-cases.
-				infoItem = new infoItem();
-				infoItem.mItem = entityItem;
-				infoItem.mEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(id);
-				infoItem.num = appliedNum;
-				infoItem.lastAvailableDt = lastAvailableDt;
-				infoItem.ticket = 0;
-				user.items.Add(id, infoItem);
-				user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
+				userItem = new infoItem();
+				userItem.mItem = itemEntity;
+				userItem.mEquipment = SingletonMonoBehaviour<dbEquipment>.instance.Get(id);
+				userItem.num = appliedNum;
+				userItem.lastAvailableDt = lastAvailableDt;
+				userItem.ticket = 0;
+				user.items.Add(id, userItem);
+				user.AddReferenceBookItem(itemEntity, ReferenceBook.eSTATE.DISCOVERY);
 			}
 			if (id == "ITMG0002")
 			{
@@ -713,20 +713,20 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				SingletonMonoBehaviour<dbAchievementUser>.instance.AddCount(eACHIEVEMENT_TYPE.GOLD, appliedNum);
 				SingletonMonoBehaviour<dbAchievementUser>.instance.StartSyncSorcialAchievement();
 			}
-			user.itemCategorys[entityItem.category].Add(infoItem);
+			user.itemCategorys[itemEntity.category].Add(userItem);
 		}
 		else
 		{
-			user.AddReferenceBookItem(entityItem, ReferenceBook.eSTATE.DISCOVERY);
+			user.AddReferenceBookItem(itemEntity, ReferenceBook.eSTATE.DISCOVERY);
 		}
 		if (appliedNum != 0)
 		{
 			// Items with max 0 (unlimited) never add to the category occupancy count.
-			if (entityItem.max > 0)
+			if (itemEntity.max > 0)
 			{
-				user.itemCategoryCount[entityItem.category] += appliedNum;
+				user.itemCategoryCount[itemEntity.category] += appliedNum;
 			}
-			this.OnChangeItemCount(id, this.CountItem(id), (eITEMCATEGORY)entityItem.category);
+			this.OnChangeItemCount(id, this.CountItem(id), (eITEMCATEGORY)itemEntity.category);
 		}
 	}
 
@@ -737,8 +737,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	/// </summary>
 	public int AddableItemNum(string itemId, int addNum)
 	{
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(itemId);
-		if (entityItem == null)
+		entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(itemId);
+		if (itemEntity == null)
 		{
 			return 0;
 		}
@@ -749,16 +749,16 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		}
 		if (user.items.ContainsKey(itemId) && user.items[itemId].num > 0)
 		{
-			infoItem infoItem = user.items[itemId];
-			if (addNum > 0 && entityItem.max > 0)
+			infoItem userItem = user.items[itemId];
+			if (addNum > 0 && itemEntity.max > 0)
 			{
-				if (infoItem.num == entityItem.max)
+				if (userItem.num == itemEntity.max)
 				{
 					addNum = 0;
 				}
-				else if (infoItem.num + addNum > entityItem.max)
+				else if (userItem.num + addNum > itemEntity.max)
 				{
-					addNum = entityItem.max - infoItem.num;
+					addNum = itemEntity.max - userItem.num;
 				}
 			}
 		}
@@ -1473,29 +1473,29 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	public infoSkillOrb AddSkillOrb(string userCode, long uniqueId, string skillId, int exp, int favorite, long lastAvailableDt)
 	{
 		userCode = this.GetUserCode(userCode);
-		infoSkillOrb infoSkillOrb = new infoSkillOrb(uniqueId, skillId, exp, favorite, lastAvailableDt);
-		Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, infoSkillOrb.uniqueCategory);
-		if (!userSkillOrbs.ContainsKey(infoSkillOrb.uniqueId))
+		infoSkillOrb skillOrb = new infoSkillOrb(uniqueId, skillId, exp, favorite, lastAvailableDt);
+		Dictionary<long, infoSkillOrb> userSkillOrbs = this.GetUserSkillOrbs(userCode, skillOrb.uniqueCategory);
+		if (!userSkillOrbs.ContainsKey(skillOrb.uniqueId))
 		{
-			userSkillOrbs.Add(infoSkillOrb.uniqueId, infoSkillOrb);
+			userSkillOrbs.Add(skillOrb.uniqueId, skillOrb);
 			if (userCode == this.m_currentUser.userCode)
 			{
 				entityUser user = this.GetUser();
-				if (infoSkillOrb.isWeapon)
+				if (skillOrb.isWeapon)
 				{
-					user.AddReferenceBookSkillOrbA(infoSkillOrb.mTriggerSkill, ReferenceBook.eSTATE.DISCOVERY);
+					user.AddReferenceBookSkillOrbA(skillOrb.mTriggerSkill, ReferenceBook.eSTATE.DISCOVERY);
 				}
 				else
 				{
-					user.AddReferenceBookSkillOrbP(infoSkillOrb.mPassiveSkill, ReferenceBook.eSTATE.DISCOVERY);
+					user.AddReferenceBookSkillOrbP(skillOrb.mPassiveSkill, ReferenceBook.eSTATE.DISCOVERY);
 				}
 			}
 		}
 		else
 		{
-			return userSkillOrbs[infoSkillOrb.uniqueId];
+			return userSkillOrbs[skillOrb.uniqueId];
 		}
-		return infoSkillOrb;
+		return skillOrb;
 	}
 
 	public infoSkillOrb AddSkillOrb(string userCode, string skillId)
@@ -2007,8 +2007,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		{
 			addSkill = true;
 		}
-		infoEquipmentUnique infoEquipmentUnique = new infoEquipmentUnique(true, uniqueId, weaponId, eEQUIPMENT_PART.EQUIPMENT_WEAPON, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
-		if (infoEquipmentUnique.mEquipmentWeapon == null)
+		infoEquipmentUnique weapon = new infoEquipmentUnique(true, uniqueId, weaponId, eEQUIPMENT_PART.EQUIPMENT_WEAPON, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
+		if (weapon.mEquipmentWeapon == null)
 		{
 			return null;
 		}
@@ -2016,22 +2016,22 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		// slot to orb, and orb to equipment.
 		if (addSkill)
 		{
-			int initialSkillCount = infoEquipmentUnique.mEquipmentWeapon.initialSkillId.Length;
+			int initialSkillCount = weapon.mEquipmentWeapon.initialSkillId.Length;
 			for (int i = 0; i < initialSkillCount; i++)
 			{
-				if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentWeapon.initialSkillId[i]))
+				if (!string.IsNullOrEmpty(weapon.mEquipmentWeapon.initialSkillId[i]))
 				{
-					infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentWeapon.initialSkillId[i]);
-					infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentWeapon.initialSkillLevel[i]);
-					infoEquipmentUnique.SetSkillOrb(i, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
-					infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+					infoSkillOrb skillOrb = this.AddSkillOrb(userCode, weapon.mEquipmentWeapon.initialSkillId[i]);
+					skillOrb.SetLevel(weapon.mEquipmentWeapon.initialSkillLevel[i]);
+					weapon.SetSkillOrb(i, skillOrb.uniqueCategory, skillOrb.uniqueId);
+					skillOrb.SetEquip(weapon.uniquePart, weapon.uniqueId);
 				}
 			}
 		}
-		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, infoEquipmentUnique.uniquePart);
-		if (!userEquipWeapons.ContainsKey(infoEquipmentUnique.uniqueId))
+		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, weapon.uniquePart);
+		if (!userEquipWeapons.ContainsKey(weapon.uniqueId))
 		{
-			userEquipWeapons.Add(infoEquipmentUnique.uniqueId, infoEquipmentUnique);
+			userEquipWeapons.Add(weapon.uniqueId, weapon);
 		}
 		else
 		{
@@ -2041,9 +2041,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				"userCode[",
 				userCode,
 				"]へ 装備部位[",
-				infoEquipmentUnique.uniquePart,
+				weapon.uniquePart,
 				"] UniqueId[",
-				infoEquipmentUnique.uniqueId,
+				weapon.uniqueId,
 				"] weaponId[",
 				weaponId,
 				"]が多重に追加されています。"
@@ -2065,9 +2065,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		if (userCode == this.m_currentUser.userCode)
 		{
 			entityUser user = this.GetUser();
-			user.AddReferenceBookEquipment(infoEquipmentUnique.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
+			user.AddReferenceBookEquipment(weapon.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
 		}
-		return infoEquipmentUnique;
+		return weapon;
 	}
 
 	public infoEquipmentUnique AddEquipmentWeapon(string userCode, string weaponId, bool addSkill = false)
@@ -2082,16 +2082,16 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	public infoEquipmentUnique AddEquipmentWeapon(string weaponId, int buildup, bool addSkill = false)
 	{
-		infoEquipmentUnique infoEquipmentUnique = this.AddEquipmentWeapon(weaponId, addSkill);
-		if (infoEquipmentUnique == null)
+		infoEquipmentUnique weapon = this.AddEquipmentWeapon(weaponId, addSkill);
+		if (weapon == null)
 		{
 			return null;
 		}
 		if (0 < buildup)
 		{
-			infoEquipmentUnique.SetBuildup(buildup);
+			weapon.SetBuildup(buildup);
 		}
-		return infoEquipmentUnique;
+		return weapon;
 	}
 
 	public void UpdEquipmentWeaponExp(string userCode, long uniqueId, int addExp)
@@ -2166,15 +2166,15 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		Dictionary<long, infoEquipmentUnique> userEquipWeapons = this.GetUserEquipWeapons(userCode, eEQUIPMENT_PART.EQUIPMENT_WEAPON);
 		if (userEquipWeapons != null && userEquipWeapons.ContainsKey(uniqueId))
 		{
-			infoEquipmentUnique infoEquipmentUnique = userEquipWeapons[uniqueId];
-			if (infoEquipmentUnique != null)
+			infoEquipmentUnique weapon = userEquipWeapons[uniqueId];
+			if (weapon != null)
 			{
-				int slotCount = infoEquipmentUnique.skillOrbCategorys.Length;
+				int slotCount = weapon.skillOrbCategorys.Length;
 				for (int i = 0; i < slotCount; i++)
 				{
 					// Every slot's orb is marked unequipped before the equipment is removed. Empty
 					// slots pass id 0, which the lookup ignores.
-					this.UpdSkillOrbEquip(userCode, infoEquipmentUnique.skillOrbCategorys[i], infoEquipmentUnique.skillOrbIds[i], eEQUIPMENT_PART.EQUIPMENT_WEAPON, 0L);
+					this.UpdSkillOrbEquip(userCode, weapon.skillOrbCategorys[i], weapon.skillOrbIds[i], eEQUIPMENT_PART.EQUIPMENT_WEAPON, 0L);
 				}
 			}
 			userEquipWeapons.Remove(uniqueId);
@@ -2237,33 +2237,33 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		{
 			addSkill = true;
 		}
-		infoEquipmentUnique infoEquipmentUnique = new infoEquipmentUnique(false, uniqueId, protectorId, part, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
-		if (infoEquipmentUnique.mEquipmentProtector == null)
+		infoEquipmentUnique protector = new infoEquipmentUnique(false, uniqueId, protectorId, part, exp, favorite, 0L, 0L, 0L, 0L, 0L, 0L, lastAvailableDt);
+		if (protector.mEquipmentProtector == null)
 		{
 			return null;
 		}
 		// Protectors have at most two initial skills, attached to slots 0 and 1.
 		if (addSkill)
 		{
-			if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentProtector.initialSkillId))
+			if (!string.IsNullOrEmpty(protector.mEquipmentProtector.initialSkillId))
 			{
-				infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId);
-				infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel);
-				infoEquipmentUnique.SetSkillOrb(0, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
-				infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+				infoSkillOrb skillOrb = this.AddSkillOrb(userCode, protector.mEquipmentProtector.initialSkillId);
+				skillOrb.SetLevel(protector.mEquipmentProtector.initialSkillLevel);
+				protector.SetSkillOrb(0, skillOrb.uniqueCategory, skillOrb.uniqueId);
+				skillOrb.SetEquip(protector.uniquePart, protector.uniqueId);
 			}
-			if (!string.IsNullOrEmpty(infoEquipmentUnique.mEquipmentProtector.initialSkillId2))
+			if (!string.IsNullOrEmpty(protector.mEquipmentProtector.initialSkillId2))
 			{
-				infoSkillOrb infoSkillOrb = this.AddSkillOrb(userCode, infoEquipmentUnique.mEquipmentProtector.initialSkillId2);
-				infoSkillOrb.SetLevel(infoEquipmentUnique.mEquipmentProtector.initialSkillLevel2);
-				infoEquipmentUnique.SetSkillOrb(1, infoSkillOrb.uniqueCategory, infoSkillOrb.uniqueId);
-				infoSkillOrb.SetEquip(infoEquipmentUnique.uniquePart, infoEquipmentUnique.uniqueId);
+				infoSkillOrb skillOrb = this.AddSkillOrb(userCode, protector.mEquipmentProtector.initialSkillId2);
+				skillOrb.SetLevel(protector.mEquipmentProtector.initialSkillLevel2);
+				protector.SetSkillOrb(1, skillOrb.uniqueCategory, skillOrb.uniqueId);
+				skillOrb.SetEquip(protector.uniquePart, protector.uniqueId);
 			}
 		}
-		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, infoEquipmentUnique.uniquePart);
-		if (!userEquipProtectors.ContainsKey(infoEquipmentUnique.uniqueId))
+		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, protector.uniquePart);
+		if (!userEquipProtectors.ContainsKey(protector.uniqueId))
 		{
-			userEquipProtectors.Add(infoEquipmentUnique.uniqueId, infoEquipmentUnique);
+			userEquipProtectors.Add(protector.uniqueId, protector);
 		}
 		else
 		{
@@ -2273,9 +2273,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				"userCode[",
 				userCode,
 				"]へ 装備部位[",
-				infoEquipmentUnique.uniquePart,
+				protector.uniquePart,
 				"] UniqueId[",
-				infoEquipmentUnique.uniqueId,
+				protector.uniqueId,
 				"] protectorId[",
 				protectorId,
 				"] が多重に追加されています。"
@@ -2296,9 +2296,9 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		if (userCode == this.m_currentUser.userCode)
 		{
 			entityUser user = this.GetUser();
-			user.AddReferenceBookEquipment(infoEquipmentUnique.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
+			user.AddReferenceBookEquipment(protector.mEquipment, ReferenceBook.eSTATE.DISCOVERY);
 		}
-		return infoEquipmentUnique;
+		return protector;
 	}
 
 	public infoEquipmentUnique AddEquipmentProtector(string userCode, string protectorId, eEQUIPMENT_PART part, bool addSkill = false)
@@ -2313,16 +2313,16 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	public infoEquipmentUnique AddEquipmentProtector(string protectorId, eEQUIPMENT_PART part, int buildup, bool addSkill = false)
 	{
-		infoEquipmentUnique infoEquipmentUnique = SingletonMonoBehaviour<dbUser>.instance.AddEquipmentProtector(protectorId, part, addSkill);
-		if (infoEquipmentUnique == null)
+		infoEquipmentUnique protector = SingletonMonoBehaviour<dbUser>.instance.AddEquipmentProtector(protectorId, part, addSkill);
+		if (protector == null)
 		{
 			return null;
 		}
 		if (0 < buildup)
 		{
-			infoEquipmentUnique.SetBuildup(buildup);
+			protector.SetBuildup(buildup);
 		}
-		return infoEquipmentUnique;
+		return protector;
 	}
 
 	public void UpdEquipmentProtectorExp(string userCode, eEQUIPMENT_PART uniquePart, long uniqueId, int addExp)
@@ -2393,13 +2393,13 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 		Dictionary<long, infoEquipmentUnique> userEquipProtectors = this.GetUserEquipProtectors(userCode, uniquePart);
 		if (userEquipProtectors != null && userEquipProtectors.ContainsKey(uniqueId))
 		{
-			infoEquipmentUnique infoEquipmentUnique = userEquipProtectors[uniqueId];
-			if (infoEquipmentUnique != null)
+			infoEquipmentUnique protector = userEquipProtectors[uniqueId];
+			if (protector != null)
 			{
-				int slotCount = infoEquipmentUnique.skillOrbCategorys.Length;
+				int slotCount = protector.skillOrbCategorys.Length;
 				for (int i = 0; i < slotCount; i++)
 				{
-					this.UpdSkillOrbEquip(userCode, infoEquipmentUnique.skillOrbCategorys[i], infoEquipmentUnique.skillOrbIds[i], infoEquipmentUnique.uniquePart, 0L);
+					this.UpdSkillOrbEquip(userCode, protector.skillOrbCategorys[i], protector.skillOrbIds[i], protector.uniquePart, 0L);
 				}
 			}
 			userEquipProtectors.Remove(uniqueId);
@@ -2587,10 +2587,10 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			this.userWorks.FlagAll(0);
 			this.userWorks.Set(eWORKID.CONFIG_VOLUME_BGM, 255);
 			this.userWorks.Set(eWORKID.CONFIG_VOLUME_SE, 255);
-			entityHardWare entityHardWare = SingletonMonoBehaviour<dbHardWare>.instance.Get();
+			entityHardWare hardWare = SingletonMonoBehaviour<dbHardWare>.instance.Get();
 			// A negative hardware preset means the graphics level is chosen from core count and
 			// CPU clock instead.
-			if (entityHardWare.initGraphicsLevel < 0)
+			if (hardWare.initGraphicsLevel < 0)
 			{
 				bool readFailed = false;
 				float cpuClockGHz = 0f;
@@ -2661,7 +2661,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			}
 			else
 			{
-				this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, entityHardWare.initGraphicsLevel);
+				this.userWorks.Set(eWORKID.CONFIG_GRAPHICS_LEVEL, hardWare.initGraphicsLevel);
 			}
 			this.userWorks.Set(eWORKID.SORTSCENE_HOME_EQUIP_WEAPON, 8);
 			this.userWorks.Set(eWORKID.SORTSCENE_HOME_EQUIP_PROTECTOR, 9);
@@ -2775,8 +2775,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 	{
 		foreach (commUniqueItem uniqueItem in idList)
 		{
-			entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
-			switch ((eITEMCATEGORY)entityItem.category)
+			entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
+			switch ((eITEMCATEGORY)itemEntity.category)
 			{
 			case eITEMCATEGORY.STANDARD_WEAPON:
 				if (SessionAPI.Util.IsWeapon(uniqueItem))
@@ -2792,7 +2792,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 				this.AddSkillOrb(null, uniqueItem.id, uniqueItem.itemId, 0, 0, uniqueItem.lastAvailableDt);
 				break;
 			default:
-				this.AddItem(entityItem.id, uniqueItem.cnt, 0L);
+				this.AddItem(itemEntity.id, uniqueItem.cnt, 0L);
 				break;
 			}
 		}
@@ -2800,8 +2800,8 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 
 	public void AddIdList(commUniqueItem uniqueItem)
 	{
-		entityItem entityItem = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
-		switch ((eITEMCATEGORY)entityItem.category)
+		entityItem itemEntity = SingletonMonoBehaviour<dbItem>.instance.Get(Item.GetItemId(uniqueItem.itemId));
+		switch ((eITEMCATEGORY)itemEntity.category)
 		{
 		case eITEMCATEGORY.STANDARD_WEAPON:
 			if (SessionAPI.Util.IsWeapon(uniqueItem))
@@ -2817,7 +2817,7 @@ public class dbUser : SingletonMonoBehaviour<dbUser>
 			this.AddSkillOrb(null, uniqueItem.id, uniqueItem.itemId, 0, 0, uniqueItem.lastAvailableDt);
 			break;
 		default:
-			this.AddItem(entityItem.id, uniqueItem.cnt, 0L);
+			this.AddItem(itemEntity.id, uniqueItem.cnt, 0L);
 			break;
 		}
 	}
