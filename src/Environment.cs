@@ -820,8 +820,7 @@ public class Environment : SingletonMonoBehaviour<Environment> {
 	}
 	
 	public float GetLightAndShade( Vector3 xyz ) {
-		float ret = GetHour(xyz);
-		return ret;
+		return GetHour(xyz);
 	}
 	
 	//=============================================
