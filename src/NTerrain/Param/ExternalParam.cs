@@ -86,8 +86,7 @@ namespace NTerrain.Param
 			// from CRLF text stays in it. A line without '=' fails to match, both groups read as
 			// empty, and the callers' switches ignore it.
 			string check = "(?<name>[\\w]*)=(?<param>.*)";
-			Match m = Regex.Match(text, check);
-			return m;
+			return Regex.Match(text, check);
 		}
 
 		/// <summary>
