@@ -437,8 +437,6 @@ public class dbRecipe : dbTemplate<dbRecipe, entityRecipe, recipe_mast_raw> {
 	
 	public int SortRecipeProc(entityRecipe a, entityRecipe b)
 	{
-		int ret = 0;
-		ret = a.list_pos - b.list_pos;
-		return	ret;
+		return	a.list_pos - b.list_pos;
 	}
 }
