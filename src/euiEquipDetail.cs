@@ -637,8 +637,7 @@ public class euiEquipDetail : euiScene {
 		uiUtil.PlayAnim(skill.obj, "idle");
 		
 		if(wait){
-			EarthUIAnimator slotAnim = null;
-			slotAnim = m_skill[slotNo].obj.transform.GetComponent<EarthUIAnimator>();
+			EarthUIAnimator slotAnim = m_skill[slotNo].obj.transform.GetComponent<EarthUIAnimator>();
 			if(slotAnim != null){
 				slotAnim.tagNow = "idle";
 			}
@@ -1028,7 +1027,6 @@ public class euiEquipDetail : euiScene {
 	private void UpdateBack() {
 		// LR
 		bool active = false;
-		active = false;
 		
 		// Both arrows share one check; they are shown only when the list has another item.
 		if(m_euiList != null && m_info != null && m_euiList.GetNextItem(m_info, true) != null) active = true;
@@ -1158,9 +1156,7 @@ public class euiEquipDetail : euiScene {
 		bool disp = false;
 		
 		if (m_info != null) {
-			entityMember entMem = null;
-			
-			entMem = GetEquipCharacter();
+			entityMember entMem = GetEquipCharacter();
 			
 			disp = (entMem != null && m_isDispEquip);
 		}
