@@ -853,9 +853,8 @@ public class euiEquipIconList : euiScene
 			{
 				List<infoEquipmentUnique> list = new List<infoEquipmentUnique>();
 
-				List<infoEquipmentUnique> list2 = null;
-				list2 = new List<infoEquipmentUnique>(SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapons(null, m_infoSort));
-				foreach (infoEquipmentUnique info in list2)
+				List<infoEquipmentUnique> weapons = new List<infoEquipmentUnique>(SingletonMonoBehaviour<dbUser>.instance.GetEquipmentWeapons(null, m_infoSort));
+				foreach (infoEquipmentUnique info in weapons)
 				{
 					if (m_cbAddCheck(info))
 					{
