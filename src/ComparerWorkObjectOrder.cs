@@ -22,15 +22,15 @@ public class ComparerWorkObjectOrder : IComparer
 		{
 			return 1;
 		}
-		workObject workObject = (workObject)x;
-		workObject workObject2 = (workObject)y;
+		workObject workX = (workObject)x;
+		workObject workY = (workObject)y;
 		// Subtraction puts higher order_point first; e.g. 5 vs 3 gives -2, so the 5 sorts ahead.
-		int num = workObject2.order_point - workObject.order_point;
-		if (num != 0)
+		int orderDiff = workY.order_point - workX.order_point;
+		if (orderDiff != 0)
 		{
-			return num;
+			return orderDiff;
 		}
-		if (workObject.battle_index < workObject2.battle_index)
+		if (workX.battle_index < workY.battle_index)
 		{
 			return -1;
 		}
