@@ -30,11 +30,11 @@ public class EffectParameters : MonoBehaviour
 	void Start ()
 	{
 		// Nothing is copied when the scene has no ScreenEffect object.
-		GameObject obj = GameObject.Find( "ScreenEffect" );
-		if( obj == null ){
+		GameObject screenEffect = GameObject.Find( "ScreenEffect" );
+		if( screenEffect == null ){
 			return;
 		}
-		ssao = obj.GetComponent<SSAOEffectCustom>();
+		ssao = screenEffect.GetComponent<SSAOEffectCustom>();
 		CopyParameters();
 	}
 }
