@@ -169,11 +169,11 @@ public class AvatarBase : MonoBehaviour
 		{
 			if (m_loadObj == null)
 			{
-				GameObject obj = SingletonMonoBehaviour<AvatarMng>.instance.CreateLoadObj();
-				m_loadObj = obj.GetComponent<AvatarLoadObj>();
+				GameObject loadGameObject = SingletonMonoBehaviour<AvatarMng>.instance.CreateLoadObj();
+				m_loadObj = loadGameObject.GetComponent<AvatarLoadObj>();
 				if (m_loadObj == null)
 				{
-					m_loadObj = obj.AddComponent<AvatarLoadObj>();
+					m_loadObj = loadGameObject.AddComponent<AvatarLoadObj>();
 				}
 			}
 			return m_loadObj;
