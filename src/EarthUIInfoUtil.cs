@@ -56,10 +56,10 @@ public class EarthUIInfoUtil
 		if (names != null)
 		{
 			int nameCount = names.Length;
-			string text = EarthUIInfoUtil.GetText(data, ref i);
+			string chunkName = EarthUIInfoUtil.GetText(data, ref i);
 			for (int j = 0; j < nameCount; j++)
 			{
-				if (names[j] == text)
+				if (names[j] == chunkName)
 				{
 					return j;
 				}
