@@ -108,9 +108,9 @@ namespace Earth
 
 			for (int i = 0; i < count; i++)
 			{
-				ManageObject obj = this.events.onCreate();
-				this.initializeList.Add(obj);
-				this.unUsedList.Add(obj);
+				ManageObject createdObject = this.events.onCreate();
+				this.initializeList.Add(createdObject);
+				this.unUsedList.Add(createdObject);
 			}
 		}
 
