@@ -117,17 +117,17 @@ namespace NInput
 				{
 					Vector2 velocity = Vector2.zero;
 					
-					int num = list.Count;
+					int sampleCount = list.Count;
 					
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < sampleCount; i++)
 					{
 						// offsetPos points against the motion, so subtracting it gives the
 						// direction of travel.
 						velocity -= list[i].offsetPos;
 					}
 					
-					// If no samples were stored, num is 0 and this divides by zero.
-					initVelocity = velocity / (float)num;
+					// If no samples were stored, sampleCount is 0 and this divides by zero.
+					initVelocity = velocity / (float)sampleCount;
 					
 					PointingMng.InputFinger tempFinger = finger.Duplicate();
 					
