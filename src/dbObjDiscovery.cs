@@ -59,22 +59,22 @@ public class dbObjDiscovery : SingletonMonoBehaviour<dbObjDiscovery>
     {
         IList list = MiniJSON.Json.Deserialize(text) as IList;
 
-        int num = list.Count;
+        int rowCount = list.Count;
 
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < rowCount; ++i)
         {
-            Dictionary<string, object> obj = list[i] as Dictionary<string, object>;
+            Dictionary<string, object> row = list[i] as Dictionary<string, object>;
             entityObjDiscovery entity = new entityObjDiscovery();
 
-            entity.id = dbUtil.GetString(obj, "id", null);
-            entity.relId1 = dbUtil.GetString(obj, "relId1", null);
-            entity.relId2 = dbUtil.GetString(obj, "relId2", null);
-            entity.relId3 = dbUtil.GetString(obj, "relId3", null);
-            entity.relId4 = dbUtil.GetString(obj, "relId4", null);
-            entity.relId5 = dbUtil.GetString(obj, "relId5", null);
-            entity.relId6 = dbUtil.GetString(obj, "relId6", null);
-            entity.relId7 = dbUtil.GetString(obj, "relId7", null);
-            entity.relId8 = dbUtil.GetString(obj, "relId8", null);
+            entity.id = dbUtil.GetString(row, "id", null);
+            entity.relId1 = dbUtil.GetString(row, "relId1", null);
+            entity.relId2 = dbUtil.GetString(row, "relId2", null);
+            entity.relId3 = dbUtil.GetString(row, "relId3", null);
+            entity.relId4 = dbUtil.GetString(row, "relId4", null);
+            entity.relId5 = dbUtil.GetString(row, "relId5", null);
+            entity.relId6 = dbUtil.GetString(row, "relId6", null);
+            entity.relId7 = dbUtil.GetString(row, "relId7", null);
+            entity.relId8 = dbUtil.GetString(row, "relId8", null);
 
             Add(entity);
         }
