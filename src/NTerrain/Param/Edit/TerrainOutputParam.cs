@@ -363,8 +363,7 @@ namespace NTerrain.Param.Edit
 			}
 			public bool DrawGUI(string name)
 			{
-				bool result = false;
-				return result;
+				return false;
 			}
 			public void LoadTerrainData(string filepath)
 			{
@@ -393,10 +392,10 @@ namespace NTerrain.Param.Edit
 					TerrainOutputParam.TAG_LV_PARAM,
 					TerrainOutputParam.TAG_SPLAT_LAYER_PARAM
 				}, new ExternalParam.SetParamDelegate<TerrainOutputParam.Param>(this.DelParamArr<TerrainOutputParam.Param>));
-				TerrainOutputParam.Param[] array = this.paramArr;
-				for (int i = 0; i < array.Length; i++)
+				TerrainOutputParam.Param[] outputParams = this.paramArr;
+				for (int i = 0; i < outputParams.Length; i++)
 				{
-					TerrainOutputParam.Param param = array[i];
+					TerrainOutputParam.Param param = outputParams[i];
 					if (param.useLayer)
 					{
 						param.LoadTerrainData(param.path);
@@ -407,10 +406,10 @@ namespace NTerrain.Param.Edit
 		}
 		public void OverwriteTerrainOutputParam()
 		{
-			TerrainOutputParam.Param[] array = this.paramArr;
-			for (int i = 0; i < array.Length; i++)
+			TerrainOutputParam.Param[] outputParams = this.paramArr;
+			for (int i = 0; i < outputParams.Length; i++)
 			{
-				TerrainOutputParam.Param param = array[i];
+				TerrainOutputParam.Param param = outputParams[i];
 				string directoryName = Path.GetDirectoryName(param.path);
 				// Example: a path of "Maps/Area/t.asset" with prm_country "jp" gives
 				// "Maps/Area/Params/jp_splatlayers.txt". If prm_country is null, the file name is
@@ -562,15 +561,11 @@ namespace NTerrain.Param.Edit
 		/// </summary>
 		public static string ToText(TerrainOutputParam prm)
 		{
-			string text = string.Empty;
-			text = ExternalParam.AddTag(text, TerrainOutputParam.TAG_OC);
-			return text;
+			return ExternalParam.AddTag(string.Empty, TerrainOutputParam.TAG_OC);
 		}
 		public static string ToTextLayerParam(TerrainOutputParam.Param prm)
 		{
-			string text = string.Empty;
-			text = ExternalParam.AddTag(text, TerrainOutputParam.TAG_OC);
-			return text;
+			return ExternalParam.AddTag(string.Empty, TerrainOutputParam.TAG_OC);
 		}
 	}
 }
