@@ -126,10 +126,10 @@ public class euiListObject
     // Returns null when the template was cleared or instantiation failed.
     if (m_obj != null)
     {
-      GameObject obj = Object.Instantiate(m_obj) as GameObject;
-      if (obj != null)
+      GameObject clone = Object.Instantiate(m_obj);
+      if (clone != null)
       {
-        return obj.transform;
+        return clone.transform;
       }
     }
     return null;
