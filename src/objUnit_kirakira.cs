@@ -149,23 +149,23 @@ public class objUnit_kirakira : objUnitExtension
 	private GameObject GetDispObject()
 	{
 		GameObject ret = null;
-		GameObject[] obj = m_unit.GetLodObjArr();
-		if (obj != null)
+		GameObject[] lodObjects = m_unit.GetLodObjArr();
+		if (lodObjects != null)
 		{
 			// With several LOD objects, the last active one wins; with exactly one, it is returned
 			// even if it is inactive.
-			if (1 < obj.Length)
+			if (1 < lodObjects.Length)
 			{
-				int size = obj.Length;
+				int size = lodObjects.Length;
 				for(int i=0; i<size; i++)
 				{
-					if (obj[i] != null && obj[i].activeSelf)
+					if (lodObjects[i] != null && lodObjects[i].activeSelf)
 					{
-						ret = obj[i];
+						ret = lodObjects[i];
 					}
 				}
 			} else {
-				ret = obj[0];
+				ret = lodObjects[0];
 			}
 		}
 		return ret;
