@@ -48,12 +48,12 @@ public class UserFlags
 		for( int i = 0; i < GAMEDEFINE.FLAGS_MAX / BIT_CNT; i++)
 		{
 			char ch = text[i];
-			int num = 0;
+			int digit = 0;
 			for(int j=0; j<BIT_CODE.Length; j++)
 			{
 				if(ch == BIT_CODE[j])
 				{
-					num = j;
+					digit = j;
 					break;
 				}
 			}
@@ -62,7 +62,7 @@ public class UserFlags
 			{
 				// Bit j of a digit is flag 4*i+j, low bit first. For example "5" sets flags 0 and
 				// 2 of that group.
-				if( (num & (1<<j)) != 0 )
+				if( (digit & (1<<j)) != 0 )
 				{
 					Set( BIT_CNT * i + j , true );
 				}
@@ -83,12 +83,12 @@ public class UserFlags
 		string ret = string.Empty;
 		for( int i = 0; i < GAMEDEFINE.FLAGS_MAX / BIT_CNT; i++)
 		{
-			int num = 0;
+			int digit = 0;
 			for( int j = 0; j < BIT_CNT; j++)
 			{
-				num += (flags[ BIT_CNT * i + j ] ? 1 : 0) << j;
+				digit += (flags[ BIT_CNT * i + j ] ? 1 : 0) << j;
 			}
-			ret += BIT_CODE[num];
+			ret += BIT_CODE[digit];
 		}
 		return ret;
 	}
@@ -156,10 +156,10 @@ public class UserFlags
 	/// </summary>
 	public void Set( string eNo ,bool state)
 	{
-		LuaInterface.LuaTable ret = LuaMng.instance.GetReadonlyTable( "FLAGID" );
-		if( ret!= null )
+		LuaInterface.LuaTable flagTable = LuaMng.instance.GetReadonlyTable( "FLAGID" );
+		if( flagTable!= null )
 		{
-			Set( (int)(double)ret[eNo] , state );
+			Set( (int)(double)flagTable[eNo] , state );
 		}
 	}
 
@@ -179,10 +179,10 @@ public class UserFlags
 
 	public bool Get( string no)
 	{
-		object ret = LuaMng.instance.GetReadonlyTableValue( "FLAGID" , no );
-		if( ret != null )
+		object flagNo = LuaMng.instance.GetReadonlyTableValue( "FLAGID" , no );
+		if( flagNo != null )
 		{
-			return Get((int)ret);
+			return Get((int)flagNo);
 		}
 		return false;
 	}
