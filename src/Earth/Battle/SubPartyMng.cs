@@ -561,36 +561,36 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 	}
 
 	public void PauseBattle(int partyNum, bool pauseAnim = true) {
-		SubParty police	= Get(partyNum);
-		if(police != null) {
+		SubParty party	= Get(partyNum);
+		if(party != null) {
 			if(pauseAnim) {
 				// Pauses only when the speed is not zero, so a repeat call leaves the stored speed
 				// untouched.
 				if(SingletonMonoBehaviour<system>.instance.speedBattle != 0.0f) {
-					GameObject obj = GameObject.Find("SubRoot");
-					AnimationUtil.Pause(obj);
+					GameObject subRoot = GameObject.Find("SubRoot");
+					AnimationUtil.Pause(subRoot);
 					SingletonMonoBehaviour<system>.instance.speedBattle = 0.0f;
 				}
 			} else {
-				if(police != null) {
-					police.battleWaitCommand = true;
+				if(party != null) {
+					party.battleWaitCommand = true;
 				}
 			}
 		}
 	}
 
 	public void ResumeBattle(int partyNum, bool pauseAnim = true) {
-		SubParty police	= Get(partyNum);
-		if(police != null) {
+		SubParty party	= Get(partyNum);
+		if(party != null) {
 			if(pauseAnim) {
-				GameObject obj = GameObject.Find("SubRoot");
+				GameObject subRoot = GameObject.Find("SubRoot");
 				// Resume speed is worked out again from the speed button and battle status, not
 				// taken from a value saved at pause time.
 				AnimationUtil.globalSpeed = Earth.Battle.CurrentMission.GetMissionSpeed( Earth.BattleUI.Switch.Get().IsSpeedButtonOn(), SingletonMonoBehaviour<SubPartyMng>.instance.m_battleStatus );
-				AnimationUtil.Play(obj);
+				AnimationUtil.Play(subRoot);
 				SingletonMonoBehaviour<system>.instance.speedBattle = AnimationUtil.globalSpeed;
 			}
-			police.battleWaitCommand = false;
+			party.battleWaitCommand = false;
 		}
 	}
 
@@ -599,8 +599,8 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 	}
 
 	public void SetBattleSpeed(float speed) {
-		GameObject obj = GameObject.Find("SubRoot");
-		AnimationUtil.SetSpeed(obj, speed);
+		GameObject subRoot = GameObject.Find("SubRoot");
+		AnimationUtil.SetSpeed(subRoot, speed);
 		SingletonMonoBehaviour<system>.instance.speedBattle = speed;
 	}
 
@@ -610,17 +610,17 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 
 	/// カメラのタイプ切替：UnityRay用
 	public void ChangeCameraType() {
-		SubParty police	= Get(1);
-		if(police != null) {
-			police.ChangeCameraType();
+		SubParty party	= Get(1);
+		if(party != null) {
+			party.ChangeCameraType();
 		}
 	}
 
 	/// カメラのタイプ切替：UnityRay用
 	public ePosType GetCameraType() {
-		SubParty police	= Get(1);
-		if (police != null) {
-			return police.GetCameraType();
+		SubParty party	= Get(1);
+		if (party != null) {
+			return party.GetCameraType();
 		}
 		return ePosType.ForSmall;
 	}
@@ -647,8 +647,8 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 
 	// 攻撃優先：通常攻撃AI
 	public eBATTLE_INDEX GetSkillUser(int partyNum, string skillId, int side) {
-		SubParty police	= Get(partyNum);
-		if(police == null) {
+		SubParty party	= Get(partyNum);
+		if(party == null) {
 			return (eBATTLE_INDEX)(-1);
 		}
 
@@ -660,13 +660,13 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 				if (!IsControllableMember((eBATTLE_INDEX)System.Enum.ToObject(typeof(eBATTLE_INDEX), i))) {
 					continue;
 				}
-				if (police.GetMemberFromIndex(i) != null &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.NormalAI) &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.DefaultAttack) &&
-					!police.GetMemberFromIndex(i).GetWorkObject().statusMng.IsStatusParam(40) &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanTarget()) {
-					return police.GetMemberFromIndex(i).index;
+				if (party.GetMemberFromIndex(i) != null &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.NormalAI) &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.DefaultAttack) &&
+					!party.GetMemberFromIndex(i).GetWorkObject().statusMng.IsStatusParam(40) &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanTarget()) {
+					return party.GetMemberFromIndex(i).index;
 				}
 			}
 			// Second pass relaxes this to any member that can act and can be targeted.
@@ -674,10 +674,10 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 				if (!IsControllableMember((eBATTLE_INDEX)System.Enum.ToObject(typeof(eBATTLE_INDEX), i))) {
 					continue;
 				}
-				if (police.GetMemberFromIndex(i) != null &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
-					police.GetMemberFromIndex(i).GetWorkObject().CanTarget()) {
-					return police.GetMemberFromIndex(i).index;
+				if (party.GetMemberFromIndex(i) != null &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
+					party.GetMemberFromIndex(i).GetWorkObject().CanTarget()) {
+					return party.GetMemberFromIndex(i).index;
 				}
 			}
             // In multiplay, when neither pass finds anyone, the player's own index is returned
@@ -689,10 +689,10 @@ public class SubPartyMng : SingletonMonoBehaviour<SubPartyMng> {
 		} else {
 			// 逆：攻撃優先用
 			for (int i = 0; i < 4; i++) {
-				if (police.GetEnemyFromIndex(i) != null &&
-					police.GetEnemyFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
-					police.GetEnemyFromIndex(i).GetWorkObject().CanTarget()) {
-					return police.GetEnemyFromIndex(i).index;
+				if (party.GetEnemyFromIndex(i) != null &&
+					party.GetEnemyFromIndex(i).GetWorkObject().CanAction(workObject.eDO_ACTION.Action) &&
+					party.GetEnemyFromIndex(i).GetWorkObject().CanTarget()) {
+					return party.GetEnemyFromIndex(i).index;
 				}
 			}
 		}
