@@ -209,8 +209,8 @@ public class euiStampList : euiScene
             {
                 // The list is only populated when there is at least one stamp; an empty list shows
                 // an empty panel.
-                int num = m_listPanel.Register(targetPanel, StampBounds, OnDispIn, null);
-                m_listPanel.Add(num, m_stampList.Count, 0);
+                int goid = m_listPanel.Register(targetPanel, StampBounds, OnDispIn, null);
+                m_listPanel.Add(goid, m_stampList.Count, 0);
             }
         }
         uiUtil.SetActive(targetPanel, false);
