@@ -205,16 +205,16 @@ public class euiNoticeList : euiScene {
 	//! ボタンの初期化
 	private void InitBtn(){
 		m_BtnUi.Instantiate( gameObject );
-		Transform obj = m_BtnUi.transform;
-		uiUtil.SetActive( obj, false );
-		obj.localPosition = new Vector3( 0, 0 );
+		Transform buttonTrans = m_BtnUi.transform;
+		uiUtil.SetActive( buttonTrans, false );
+		buttonTrans.localPosition = new Vector3( 0, 0 );
 		euiNotice scene = nguiMng.instance.GetScene<euiNotice>();
 		if( scene != null ){
-			euiButton.AddTouchEvent( obj, "Offset/Button_New", scene.OnTouchChangeNotice );
+			euiButton.AddTouchEvent( buttonTrans, "Offset/Button_New", scene.OnTouchChangeNotice );
 			if( scene.NoticeOffset != 0){
-				uiUtil.SetLabelMsg( obj, "Offset/Button_New/Label", "SYS_NOTICE_NEW" );
+				uiUtil.SetLabelMsg( buttonTrans, "Offset/Button_New/Label", "SYS_NOTICE_NEW" );
 			}else{
-				uiUtil.SetLabelMsg( obj, "Offset/Button_New/Label", "SYS_NOTICE_OLD" );
+				uiUtil.SetLabelMsg( buttonTrans, "Offset/Button_New/Label", "SYS_NOTICE_OLD" );
 			}
 		}
 	}
