@@ -281,8 +281,8 @@ public class euiMapObjMng : euiScene
         {
             for (int i = m_listObjUI.Count - 1; 0 <= i; i--)
             {
-                euiMapObj obj = m_listObjUI[i];
-                if (obj != null && obj.IsActive())
+                euiMapObj objUI = m_listObjUI[i];
+                if (objUI != null && objUI.IsActive())
                 {
                     return true;
                 }
@@ -411,11 +411,11 @@ public class euiMapObjMng : euiScene
     {
         if (m_listObjUI != null)
         {
-            foreach (euiMapObj obj in m_listObjUI)
+            foreach (euiMapObj objUI in m_listObjUI)
             {
-                if (obj != null)
+                if (objUI != null)
                 {
-                    obj.Unload();
+                    objUI.Unload();
                 }
             }
             m_listObjUI.Clear();
@@ -498,8 +498,8 @@ public class euiMapObjMng : euiScene
 
         // The offset object is parented to the unit, so it follows the unit and is destroyed with
         // it; the label stays above the unit by kind.labeloffset.
-        GameObject obj = new GameObject("labeloffset");
-        Transform offset = obj.transform;
+        GameObject offsetObj = new GameObject("labeloffset");
+        Transform offset = offsetObj.transform;
         uiUtil.SetParent(offset, unit.transform);
         // 表示位置だけずらして、スクリーン位置を計算できるようにする。
         offset.localPosition = new Vector3(0, kind.labeloffset, 0);
@@ -584,9 +584,9 @@ public class euiMapObjMng : euiScene
             bool isMap = (Earth.UI.SceneMode == eUISceneMode.Map);
             this.objVisible = this.m_visible && isMap;
 
-            int num = m_listObjUI.Count;
+            int labelCount = m_listObjUI.Count;
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < labelCount; i++)
             {
                 UpdateObjUI(m_listObjUI[i]);
             }
