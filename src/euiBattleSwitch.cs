@@ -203,9 +203,9 @@ public class euiBattleSwitch : euiScene {
 					uiUtil.SetActive(m_transAI,false);
 					// Pause and speed buttons exist only once the MISSION_MENU user flag is on;
 					// the AI button is always hidden.
-					bool flag = Earth.User.FlagIsOn(eFLAGID.MISSION_MENU);
-					uiUtil.SetActive(m_transPause, flag);
-					uiUtil.SetActive(m_transSpeed, flag);
+					bool missionMenuOn = Earth.User.FlagIsOn(eFLAGID.MISSION_MENU);
+					uiUtil.SetActive(m_transPause, missionMenuOn);
+					uiUtil.SetActive(m_transSpeed, missionMenuOn);
 
 					euiButton.AddTouchEvent(m_transPause, OnTouchPause);
 					euiButton.SetBackButton(m_transPause);
@@ -253,10 +253,10 @@ public class euiBattleSwitch : euiScene {
 			if(m_canTouch != value){
 				m_canTouch = value;
 				// Buttons also stay off until the MISSION_MENU user flag is on.
-				bool flag = value && Earth.User.FlagIsOn(eFLAGID.MISSION_MENU);
-				SetTouchEnabledAI(flag);
-				SetTouchEnabledPause(flag);
-				SetTouchEnabledSpeed(flag);
+				bool touchEnabled = value && Earth.User.FlagIsOn(eFLAGID.MISSION_MENU);
+				SetTouchEnabledAI(touchEnabled);
+				SetTouchEnabledPause(touchEnabled);
+				SetTouchEnabledSpeed(touchEnabled);
 			}
 		}
 	}
