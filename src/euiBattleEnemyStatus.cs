@@ -254,17 +254,17 @@ public class euiBattleEnemyStatus : euiScene
 		firstBoss = eBATTLE_INDEX.MAX;
 		isMultiGaugeCount = 0;
 		bossNameList.Clear();
-		foreach (KeyValuePair<eBATTLE_INDEX, Dictionary<string, object>> info2 in infos)
+		foreach (KeyValuePair<eBATTLE_INDEX, Dictionary<string, object>> info in infos)
 		{
-			SubChara data = info2.Value["subChara"] as SubChara;
-			if (data.gaugeKind > 0)
+			SubChara subChara = info.Value["subChara"] as SubChara;
+			if (subChara.gaugeKind > 0)
 			{
 				isMultiGaugeCount++;
-				if (firstBoss > data.index)
+				if (firstBoss > subChara.index)
 				{
-					firstBoss = data.index;
+					firstBoss = subChara.index;
 				}
-				bossNameList.Add(SingletonMonoBehaviour<msgMng>.instance.GetMsg(data.uniqueId));
+				bossNameList.Add(SingletonMonoBehaviour<msgMng>.instance.GetMsg(subChara.uniqueId));
 			}
 		}
 		if (firstBoss == eBATTLE_INDEX.MAX)
@@ -296,25 +296,25 @@ public class euiBattleEnemyStatus : euiScene
 		}
 		// Only entries that no living enemy already matches are rebuilt. Entries for dead enemies
 		// are never compared, so they are always rebuilt.
-		List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
+		List<Dictionary<string, object>> unmatchedInfos = new List<Dictionary<string, object>>();
 		foreach (KeyValuePair<eBATTLE_INDEX, Dictionary<string, object>> info in infos)
 		{
 			Dictionary<string, object> value = info.Value;
-			bool flag = true;
+			bool isUnmatched = true;
 			foreach (Enemy enemy in enemyList)
 			{
 				if (enemy.CompareData(value))
 				{
-					flag = false;
+					isUnmatched = false;
 					break;
 				}
 			}
-			if (flag)
+			if (isUnmatched)
 			{
-				list.Add(value);
+				unmatchedInfos.Add(value);
 			}
 		}
-		if (list.Count == 0)
+		if (unmatchedInfos.Count == 0)
 		{
 			return;
 		}
@@ -326,18 +326,18 @@ public class euiBattleEnemyStatus : euiScene
 			{ "dispNameHolder", dispNameHolder },
 			{ "continueData", continueData }
 		};
-		SubChara data2;
-		foreach (Dictionary<string, object> item in list)
+		SubChara subChara;
+		foreach (Dictionary<string, object> item in unmatchedInfos)
 		{
-			if (TryGetSubChara(item, out data2))
+			if (TryGetSubChara(item, out subChara))
 			{
 				// Any old Enemy with the same battle index is disposed first, so each index has at
 				// most one entry across both lists.
-				removeManageListFromBattleIndex(data2.index);
+				removeManageListFromBattleIndex(subChara.index);
 				// The new Enemy goes to the list matching its current death state, not the list
 				// the old one was in.
-				List<Enemy> list2 = (data2.IsDead() ? deadEnemyList : enemyList);
-				list2.Add(new Enemy(item, parameters, this));
+				List<Enemy> targetList = (subChara.IsDead() ? deadEnemyList : enemyList);
+				targetList.Add(new Enemy(item, parameters, this));
 			}
 		}
 	}
@@ -346,23 +346,23 @@ public class euiBattleEnemyStatus : euiScene
 	{
 		// Iterating over a copy allows removal from the real list during the loop. Returning after
 		// a living match means the dead list is searched only when no living enemy matched.
-		List<Enemy> list = new List<Enemy>(enemyList);
-		foreach (Enemy item in list)
+		List<Enemy> listCopy = new List<Enemy>(enemyList);
+		foreach (Enemy enemy in listCopy)
 		{
-			if (item.battleIndex == index)
+			if (enemy.battleIndex == index)
 			{
-				enemyList.Remove(item);
-				item.Dispose();
+				enemyList.Remove(enemy);
+				enemy.Dispose();
 				return;
 			}
 		}
-		list = new List<Enemy>(deadEnemyList);
-		foreach (Enemy item2 in list)
+		listCopy = new List<Enemy>(deadEnemyList);
+		foreach (Enemy enemy in listCopy)
 		{
-			if (item2.battleIndex == index)
+			if (enemy.battleIndex == index)
 			{
-				deadEnemyList.Remove(item2);
-				item2.Dispose();
+				deadEnemyList.Remove(enemy);
+				enemy.Dispose();
 				break;
 			}
 		}
@@ -400,9 +400,9 @@ public class euiBattleEnemyStatus : euiScene
 		}
 		if (deadEnemyList != null)
 		{
-			foreach (Enemy enemy2 in deadEnemyList)
+			foreach (Enemy enemy in deadEnemyList)
 			{
-				enemy2.Dispose();
+				enemy.Dispose();
 			}
 			deadEnemyList.Clear();
 		}
@@ -634,16 +634,16 @@ public class euiBattleEnemyStatus : euiScene
 		// example, names A, A, B hide all three.
 		if (isMultiGaugeCount == 3)
 		{
-			bool flag = false;
+			bool hideAllNames = false;
 			// Only neighbouring names are compared, so names A, B, A still hide only ENEMY1 and
 			// ENEMY3.
 			if (bossNameList.Count == 3 && (bossNameList[0] == bossNameList[1] || bossNameList[1] == bossNameList[2]))
 			{
-				flag = true;
+				hideAllNames = true;
 			}
 			for (int i = 0; i < enemyList.Count; i++)
 			{
-				if (enemyList[i].battleIndex == eBATTLE_INDEX.ENEMY1 || enemyList[i].battleIndex == eBATTLE_INDEX.ENEMY3 || flag)
+				if (enemyList[i].battleIndex == eBATTLE_INDEX.ENEMY1 || enemyList[i].battleIndex == eBATTLE_INDEX.ENEMY3 || hideAllNames)
 				{
 					enemyList[i].HideDispName();
 				}
@@ -844,14 +844,14 @@ public class euiBattleEnemyStatus : euiScene
 		widgetCount++;
 		// The counter counts every widget ever created, including widgets made on demand, so names
 		// run enemy01, enemy02 and so on, with no repeats.
-		GameObject gameObject = new GameObject(string.Format("enemy{0:00}", widgetCount));
-		uiUtil.SetParent(gameObject.transform, m_transform);
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
-		EarthUIWidget earthUIWidget = NGUITools.AddMissingComponent<EarthUIWidget>(gameObject);
-		earthUIWidget.enabled = false;
-		earthUIWidget.alpha = 1f;
-		return earthUIWidget;
+		GameObject widgetObject = new GameObject(string.Format("enemy{0:00}", widgetCount));
+		uiUtil.SetParent(widgetObject.transform, m_transform);
+		widgetObject.transform.localPosition = Vector3.zero;
+		widgetObject.transform.localScale = Vector3.one;
+		EarthUIWidget widget = NGUITools.AddMissingComponent<EarthUIWidget>(widgetObject);
+		widget.enabled = false;
+		widget.alpha = 1f;
+		return widget;
 	}
 
 	private void FinalizeViewWidgets()
@@ -864,33 +864,33 @@ public class euiBattleEnemyStatus : euiScene
 
 	public EarthUIWidget UseViewWidget()
 	{
-		EarthUIWidget earthUIWidget = null;
+		EarthUIWidget widget = null;
 		if (unUseViewWidgetList.Count > 0)
 		{
-			earthUIWidget = unUseViewWidgetList[0];
-			unUseViewWidgetList.Remove(earthUIWidget);
+			widget = unUseViewWidgetList[0];
+			unUseViewWidgetList.Remove(widget);
 		}
 		else
 		{
-			earthUIWidget = CreateViewWidget();
+			widget = CreateViewWidget();
 		}
-		useViewWidgetList.Add(earthUIWidget);
-		earthUIWidget.enabled = true;
-		earthUIWidget.alpha = 1f;
-		return earthUIWidget;
+		useViewWidgetList.Add(widget);
+		widget.enabled = true;
+		widget.alpha = 1f;
+		return widget;
 	}
 
 	public void UnUseViewWidget(EarthUIWidget widget)
 	{
 		if (useViewWidgetList != null && useViewWidgetList.Contains(widget))
 		{
-			Transform transform = widget.transform;
+			Transform widgetTrans = widget.transform;
 			// Reparenting removes child 0 from this widget, so the loop always takes index 0 until
 			// no children are left. The moved children stay under the panel root instead of being
 			// pooled with the widget.
-			while (transform.childCount > 0)
+			while (widgetTrans.childCount > 0)
 			{
-				uiUtil.SetParent(transform.GetChild(0), m_transform);
+				uiUtil.SetParent(widgetTrans.GetChild(0), m_transform);
 			}
 			widget.enabled = false;
 			useViewWidgetList.Remove(widget);
