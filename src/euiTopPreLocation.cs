@@ -277,8 +277,8 @@ public class euiTopPreLocation : euiScene
 					{
 						// Event buttons follow the icon's animation only while event spots are
 						// shown.
-						int num = m_events.Count - 1;
-						for(int i = num; 0 <= i; i--)
+						int lastIndex = m_events.Count - 1;
+						for(int i = lastIndex; 0 <= i; i--)
 						{
 							if(m_events[i].obj != null && m_events[i].obj.transform != null)
 							{
@@ -305,8 +305,8 @@ public class euiTopPreLocation : euiScene
 
 			if(m_events != null)
 			{
-				int num = m_events.Count - 1;
-				for(int i = num; 0 <= i; i--)
+				int lastIndex = m_events.Count - 1;
+				for(int i = lastIndex; 0 <= i; i--)
 				{
 					uiUtil.SetActive(m_events[i].obj, false);
 				}
@@ -395,8 +395,8 @@ public class euiTopPreLocation : euiScene
 			bool hit = false;
 			if(m_events != null)
 			{
-				int num = m_events.Count - 1;
-				for(int i = num; 0 <= i; i--)
+				int lastIndex = m_events.Count - 1;
+				for(int i = lastIndex; 0 <= i; i--)
 				{
 					if(m_events[i].btn != null)
 					{
@@ -454,8 +454,8 @@ public class euiTopPreLocation : euiScene
 		}
 		if(m_events != null)
 		{
-			int num = m_events.Count - 1;
-			for(int i = num; 0 <= i; i--)
+			int lastIndex = m_events.Count - 1;
+			for(int i = lastIndex; 0 <= i; i--)
 			{
 				if(m_events[i].btn != null)
 				{
@@ -549,20 +549,20 @@ public class euiTopPreLocation : euiScene
 		if(entity != null)
 		{
 			// The same entity reference is added only once; equality is by reference.
-			bool hit = true;
+			bool isNew = true;
 			if(m_events == null)
 			{
 				m_events = new List<EventBtn>();
 			} else {
-				int num = m_events.Count - 1;
-				for(int i = num; 0 <= i; i--)
+				int lastIndex = m_events.Count - 1;
+				for(int i = lastIndex; 0 <= i; i--)
 				{
 					if(m_events[i].entity == entity)
-					{ hit = false; break; }
+					{ isNew = false; break; }
 				}
 			}
 
-			if(hit)
+			if(isNew)
 			{
 				EventBtn btn = new EventBtn();
 				LoadEvent(btn, entity);
@@ -588,8 +588,8 @@ public class euiTopPreLocation : euiScene
 	{
 		if(m_events != null)
 		{
-			int num = m_events.Count - 1;
-			for(int i = num; 0 <= i; i--)
+			int lastIndex = m_events.Count - 1;
+			for(int i = lastIndex; 0 <= i; i--)
 			{
 				if(m_events[i].entity == entity)
 				{
@@ -611,8 +611,8 @@ public class euiTopPreLocation : euiScene
 		StopUpdate();
 		if(m_events != null)
 		{
-			int num = m_events.Count - 1;
-			for(int i = num; 0 <= i; i--)
+			int lastIndex = m_events.Count - 1;
+			for(int i = lastIndex; 0 <= i; i--)
 			{
 				EventBtn btn = m_events[i];
 				UnloadEvent(btn);
