@@ -497,14 +497,14 @@ public class nguiListTable : euiListTableInterface
 
 		if (m_children != null)
 		{
-			int num = m_children.Count;
+			int childCount = m_children.Count;
 			Bounds b;
 
 			int idx = 0;
 			bool useChildOffset = (info != null ? info.childOffset : false);
 			if (!useChildOffset)
 			{
-				for (idx = 0; idx < num; ++idx)
+				for (idx = 0; idx < childCount; ++idx)
 				{
 					GetItemBounds(out b, m_children[idx]);
 					if (idx == 0)
@@ -517,7 +517,7 @@ public class nguiListTable : euiListTableInterface
 					}
 				}
 			}
-			else if (num == 1)
+			else if (childCount == 1)
 			{
 				nguiListItem item = m_children[0];
 				Vector3 scale = Vector3.one;
@@ -580,10 +580,10 @@ public class nguiListTable : euiListTableInterface
 		nguiListItem result = null;
 		if (m_children != null)
 		{
-			int num = m_children.Count;
+			int childCount = m_children.Count;
 			nguiListItem[] nearest = new nguiListItem[2];
 			float[] distances = { -1f, -1f };
-			for (int idx = 0; idx < num; idx++)
+			for (int idx = 0; idx < childCount; idx++)
 			{
 				float dis = Vector3.Distance(pos, m_children[idx].trans.localPosition);
 				for (int i = 0; i < 2; ++i)
@@ -628,9 +628,9 @@ public class nguiListTable : euiListTableInterface
 		nguiListItem result = null;
 		if (m_children != null)
 		{
-			int num = m_children.Count;
+			int childCount = m_children.Count;
 			int minIndex = -1;
-			for (int idx = 0; idx < num; ++idx)
+			for (int idx = 0; idx < childCount; ++idx)
 			{
 				int index = m_children[idx].index;
 				if (minIndex < 0 || index < minIndex)
@@ -685,9 +685,9 @@ public class nguiListTable : euiListTableInterface
 		{
 			if (info != null)
 			{
-				int num = m_children.Count;
+				int childCount = m_children.Count;
 				Vector3 sz;
-				for (int idx = 0; idx < num; ++idx)
+				for (int idx = 0; idx < childCount; ++idx)
 				{
 					nguiListItem item = m_children[idx];
 					if (item.onChangeScale == null) { continue; }
