@@ -335,17 +335,17 @@ public class ParticleController : MonoBehaviour {
 	
 	// 生成
     void Generate(int renderQueue){
-        GameObject obj = (GameObject)GameObject.Instantiate(baseObject);
-        obj.name = baseObject.name;
-        GraphicsUtil.ReplaceShaders(obj, renderQueue, zOffset);
-        GraphicsUtil.SetLayerRecursive(obj, this.gameObject.layer);
+        GameObject generated = GameObject.Instantiate(baseObject);
+        generated.name = baseObject.name;
+        GraphicsUtil.ReplaceShaders(generated, renderQueue, zOffset);
+        GraphicsUtil.SetLayerRecursive(generated, this.gameObject.layer);
         
-        EarthUtil.SetGameObjectParent(obj.transform, _transform);
+        EarthUtil.SetGameObjectParent(generated.transform, _transform);
         
         // Components are cached while the copy is still inactive, so the cache includes inactive
         // children.
-        CacheComponents(obj);
-        obj.SetActive(true);
+        CacheComponents(generated);
+        generated.SetActive(true);
 
         // ShurikenMagicは再生風味な条件分けをしていないっぽい。。強制的に再生しないといけないみたい
         // PlayOnAwakeがないときは再生しないといけない
@@ -357,7 +357,7 @@ public class ParticleController : MonoBehaviour {
             }
         }
         
-        generatedList.Add(obj);
+        generatedList.Add(generated);
     }
     
     //--------------------------------------------------------------------------
