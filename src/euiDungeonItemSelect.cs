@@ -645,12 +645,12 @@ public class euiDungeonItemSelect : euiScene
 				uiUtil.SetLabelMsg(transFood, "Offset/Window_cook/Paper3/Food_Txt/Txttitle Label", slot[i].id);
 
 				var entityFood = dbFoodMaster.instance.Get(slot[i].id);
-				string text = msgMng.instance.GetMsg(entityFood.invokeMsgId);
+				string effectText = msgMng.instance.GetMsg(entityFood.invokeMsgId);
 
 				// Both half-width and full-width spaces become line breaks, so each word of the
 				// effect text goes on its own line.
-				text = text.Replace(" ", "\n").Replace("　", "\n");
-				uiUtil.SetLabelMsg(transFood, "Offset/Window_cook/Paper3/Food_Txt/Txt Label", text);
+				effectText = effectText.Replace(" ", "\n").Replace("　", "\n");
+				uiUtil.SetLabelMsg(transFood, "Offset/Window_cook/Paper3/Food_Txt/Txt Label", effectText);
 			}
 		}
 	}
