@@ -129,10 +129,10 @@ public class euiBaseListItem : nguiListItem {
 				return m_base_product;
 			}
 
-			GameObject obj = GameObject.Find("Product_UI2");
-			if( obj != null )
+			GameObject productUi = GameObject.Find("Product_UI2");
+			if( productUi != null )
 			{
-				return m_base_product = obj.GetComponent<euiBaseProduct>();
+				return m_base_product = productUi.GetComponent<euiBaseProduct>();
 			}
 			return null;
 		}
