@@ -607,8 +607,8 @@ public class svProgressMng : SingletonMonoBehaviour<svProgressMng>
 			request.cbHeader (request, true, request.progress);
 		}
 		if (request.cbDetails != null) {
-			int num = dbProgressDetails.instance.Count (request.partynum);
-			for (int i = 0; i < num; ++i) {
+			int detailCount = dbProgressDetails.instance.Count (request.partynum);
+			for (int i = 0; i < detailCount; ++i) {
 				request.cbDetails (request, true, dbProgressDetails.instance.Get (request.partynum, i));
 			}
 		}
