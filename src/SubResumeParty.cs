@@ -304,12 +304,12 @@ public class SubResumeParty
             {
                 // Count comes from the file itself. A count past the array length throws, and the
                 // catch below turns that into a false result.
-                byte[] tmp = sha.ComputeHash(bytes, 0, count);
+                byte[] computedHash = sha.ComputeHash(bytes, 0, count);
                 sha.Clear();
 
-                for (int i = 0, j = tmp.Length; i < j; ++i)
+                for (int i = 0, j = computedHash.Length; i < j; ++i)
                 {
-                    if (sha1[i] != tmp[i])
+                    if (sha1[i] != computedHash[i])
                         return false;
                 }
             }
@@ -472,10 +472,10 @@ public class SubResumeParty
             item.Clear();
             for (int i = 0; i < scount; ++i)
             {
-                string n = br.ReadString();
+                string itemId = br.ReadString();
                 int cnt = br.ReadInt32();
                 // A repeated item key throws, which aborts the whole deserialize.
-                item.Add(n, cnt);
+                item.Add(itemId, cnt);
             }
             scount = br.ReadInt32();
             cooking.Clear();
@@ -511,8 +511,8 @@ public class SubResumeParty
                 for (int w = 0; w < ucount; ++w)
                 {
                     string name = ResumeSerializer.TryReadString(br);
-                    int num = br.ReadInt32();
-                    commMonsterIdCnt monster = new commMonsterIdCnt(name, num);
+                    int monsterCount = br.ReadInt32();
+                    commMonsterIdCnt monster = new commMonsterIdCnt(name, monsterCount);
                     detail.additionEnemies.Add(monster);
                 }
                 int ucount2 = br.ReadInt32();
@@ -1093,12 +1093,12 @@ public class SubResumeParty
                 // 900-byte stream hashes bytes 0..899 with bytes 0..23 all zero, then count 900
                 // goes to bytes 0..3 and the 20-byte SHA-1 to bytes 4..23.
                 int count = (int)memStream.Length;
-                byte[] tmp = sha.ComputeHash(memStream.GetBuffer(), 0, count);
+                byte[] hash = sha.ComputeHash(memStream.GetBuffer(), 0, count);
                 sha.Clear();
 
                 bw.Seek(0, SeekOrigin.Begin);
                 bw.Write(count);
-                bw.Write(tmp, 0, tmp.Length);
+                bw.Write(hash, 0, hash.Length);
             }
             // GetBuffer returns the stream's internal buffer, which can be longer than the written
             // length. The trailing bytes fall outside the hashed count, and CheckHeader reads only
