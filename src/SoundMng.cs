@@ -258,8 +258,8 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
 
         AssetUtil.CreateDirectory(external_directory);
 
-        string text = NTerrain.Param.SoundParam.ToText(this);
-        AssetUtil.CreateTextFile(external_directory + this.parameterFilename, text, false);
+        string paramText = NTerrain.Param.SoundParam.ToText(this);
+        AssetUtil.CreateTextFile(external_directory + this.parameterFilename, paramText, false);
     }
 
     /// <summary>
@@ -944,27 +944,27 @@ public class SoundMng : SingletonMonoBehaviour<SoundMng>
 
         if (push)
         {
-            StackInfo temp = new StackInfo();
-            temp.soundLabel = info.label;
-            temp.soundId = soundID;
-            stackBGM.Push(temp);
+            StackInfo stackInfo = new StackInfo();
+            stackInfo.soundLabel = info.label;
+            stackInfo.soundId = soundID;
+            stackBGM.Push(stackInfo);
         }
         else
         {
             if (stackBGM.Count <= 0)
             {
                 //スタックに何もない場合は、pushする
-                StackInfo temp = new StackInfo();
-                temp.soundLabel = info.label;
-                temp.soundId = soundID;
-                stackBGM.Push(temp);
+                StackInfo stackInfo = new StackInfo();
+                stackInfo.soundLabel = info.label;
+                stackInfo.soundId = soundID;
+                stackBGM.Push(stackInfo);
             }
             else
             {
-                StackInfo temp = new StackInfo();
-                temp.soundLabel = info.label;
-                temp.soundId = soundID;
-                stackBGM.Swap(temp);
+                StackInfo stackInfo = new StackInfo();
+                stackInfo.soundLabel = info.label;
+                stackInfo.soundId = soundID;
+                stackBGM.Swap(stackInfo);
             }
         }
 
