@@ -130,24 +130,24 @@ public class AvatarModel : AvatarBase
 				}
 			}
 			{
-				Transform[] components = m_bodyObject.GetComponentsInChildren<Transform>(true);
-				if(components != null)
+				Transform[] transforms = m_bodyObject.GetComponentsInChildren<Transform>(true);
+				if(transforms != null)
 				{
-					for(int i = 0, count = components.Length; i < count; ++i)
+					for(int i = 0, count = transforms.Length; i < count; ++i)
 					{
-						Transform component = components[i];
-						if(component == null) { continue; }
-						if(!component.name.Contains("acs")) { continue; }
+						Transform trans = transforms[i];
+						if(trans == null) { continue; }
+						if(!trans.name.Contains("acs")) { continue; }
 						{
-							MeshFilter mf = component.GetComponent<MeshFilter>();
+							MeshFilter mf = trans.GetComponent<MeshFilter>();
 							if(mf != null) { mf.sharedMesh = null; }
 						}
 						{
-							SkinnedMeshRenderer smr = component.GetComponent<SkinnedMeshRenderer>();
+							SkinnedMeshRenderer smr = trans.GetComponent<SkinnedMeshRenderer>();
 							if(smr != null) { smr.sharedMesh = null; }
 						}
 						{
-							Renderer r = component.GetComponent<Renderer>();
+							Renderer r = trans.GetComponent<Renderer>();
 							if(r != null) { r.sharedMaterial = null; }
 						}
 					}
@@ -179,28 +179,28 @@ public class AvatarModel : AvatarBase
 		if(m_rightObject != null)
 		{
 			{
-				MeshFilter[] components = m_rightObject.GetComponentsInChildren<MeshFilter>(true);
-				for(int i = 0, count = components.Length; i < count; ++i)
+				MeshFilter[] mfs = m_rightObject.GetComponentsInChildren<MeshFilter>(true);
+				for(int i = 0, count = mfs.Length; i < count; ++i)
 				{
-					MeshFilter component = components[i];
-					if(component == null) { continue; }
-					if(component.sharedMesh == null) { continue; }
-					if(component.gameObject.name.ToLower().Contains("wep"))
+					MeshFilter mf = mfs[i];
+					if(mf == null) { continue; }
+					if(mf.sharedMesh == null) { continue; }
+					if(mf.gameObject.name.ToLower().Contains("wep"))
 					{
-						component.sharedMesh = null;
+						mf.sharedMesh = null;
 					}
 				}
 			}
 			{
-				SkinnedMeshRenderer[] components = m_rightObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-				for(int i = 0, count = components.Length; i < count; ++i)
+				SkinnedMeshRenderer[] smrs = m_rightObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+				for(int i = 0, count = smrs.Length; i < count; ++i)
 				{
-					SkinnedMeshRenderer component = components[i];
-					if(component == null) { continue; }
-					if(component.sharedMesh == null) { continue; }
-					if(component.gameObject.name.ToLower().Contains("wep"))
+					SkinnedMeshRenderer smr = smrs[i];
+					if(smr == null) { continue; }
+					if(smr.sharedMesh == null) { continue; }
+					if(smr.gameObject.name.ToLower().Contains("wep"))
 					{
-						component.sharedMesh = null;
+						smr.sharedMesh = null;
 					}
 				}
 			}
@@ -226,28 +226,28 @@ public class AvatarModel : AvatarBase
 		if(m_leftObject != null)
 		{
 			{
-				MeshFilter[] components	= m_leftObject.GetComponentsInChildren<MeshFilter>(true);
-				for(int i = 0, count = components.Length; i < count; ++i)
+				MeshFilter[] mfs	= m_leftObject.GetComponentsInChildren<MeshFilter>(true);
+				for(int i = 0, count = mfs.Length; i < count; ++i)
 				{
-					MeshFilter component = components[i];
-					if(component == null) { continue; }
-					if(component.sharedMesh == null) { continue; }
-					if(component.gameObject.name.ToLower().Contains("wep"))
+					MeshFilter mf = mfs[i];
+					if(mf == null) { continue; }
+					if(mf.sharedMesh == null) { continue; }
+					if(mf.gameObject.name.ToLower().Contains("wep"))
 					{
-						component.sharedMesh = null;
+						mf.sharedMesh = null;
 					}
 				}
 			}
 			{
-				SkinnedMeshRenderer[] components = m_leftObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-				for(int i = 0, count = components.Length; i < count; ++i)
+				SkinnedMeshRenderer[] smrs = m_leftObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+				for(int i = 0, count = smrs.Length; i < count; ++i)
 				{
-					SkinnedMeshRenderer component = components[i];
-					if(component == null) { continue; }
-					if(component.sharedMesh == null) { continue; }
-					if(component.gameObject.name.ToLower().Contains("wep"))
+					SkinnedMeshRenderer smr = smrs[i];
+					if(smr == null) { continue; }
+					if(smr.sharedMesh == null) { continue; }
+					if(smr.gameObject.name.ToLower().Contains("wep"))
 					{
-						component.sharedMesh = null;
+						smr.sharedMesh = null;
 					}
 				}
 			}
@@ -273,13 +273,13 @@ public class AvatarModel : AvatarBase
 		if(m_transporterObject != null)
 		{
 			{
-				SkinnedMeshRenderer[] components = m_transporterObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-				for(int i = 0, count = components.Length; i < count; ++i)
+				SkinnedMeshRenderer[] smrs = m_transporterObject.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+				for(int i = 0, count = smrs.Length; i < count; ++i)
 				{
-					SkinnedMeshRenderer component = components[i];
-					if(component == null) { continue; }
-					if(component.sharedMesh == null) { continue; }
-					component.sharedMesh = null;
+					SkinnedMeshRenderer smr = smrs[i];
+					if(smr == null) { continue; }
+					if(smr.sharedMesh == null) { continue; }
+					smr.sharedMesh = null;
 				}
 			}
 			{
@@ -305,24 +305,24 @@ public class AvatarModel : AvatarBase
 	{
 		if(m_accessoryObject[n] != null)
 		{
-			Transform[] components	= m_accessoryObject[n].GetComponentsInChildren<Transform>(true);
-			if(components != null)
+			Transform[] transforms	= m_accessoryObject[n].GetComponentsInChildren<Transform>(true);
+			if(transforms != null)
 			{
-				for(int i = 0, count = components.Length; i < count; ++i)
+				for(int i = 0, count = transforms.Length; i < count; ++i)
 				{
-					Transform component = components[i];
-					if(component == null) { continue; }
-					if(!component.name.Contains("acs")) { continue; }
+					Transform trans = transforms[i];
+					if(trans == null) { continue; }
+					if(!trans.name.Contains("acs")) { continue; }
 					{
-						MeshFilter mf = component.GetComponent<MeshFilter>();
+						MeshFilter mf = trans.GetComponent<MeshFilter>();
 						if(mf != null) { mf.sharedMesh = null; }
 					}
 					{
-						SkinnedMeshRenderer smr = component.GetComponent<SkinnedMeshRenderer>();
+						SkinnedMeshRenderer smr = trans.GetComponent<SkinnedMeshRenderer>();
 						if(smr != null) { smr.sharedMesh = null; }
 					}
 					{
-						Renderer r = component.GetComponent<Renderer>();
+						Renderer r = trans.GetComponent<Renderer>();
 						if(r != null) { r.sharedMaterial = null; }
 					}
 				}
@@ -378,7 +378,7 @@ public class AvatarModel : AvatarBase
 		{
 			prefab = Resources.Load("Prefab/AvatarObject", typeof(GameObject)) as GameObject;
 		}
-		GameObject go = Instantiate(prefab) as GameObject;
+		GameObject go = Instantiate(prefab);
 		AvatarModel avatarModel = go.GetComponent<AvatarModel>();
 		go.transform.parent = SingletonMonoBehaviour<AvatarMng>.instance.root;
 		return avatarModel;
