@@ -1059,8 +1059,8 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
             
 			case CameraMode.HOME:
 
-				var obj = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
-				if (obj == null)
+				var baseMng = SingletonMonoBehaviour<nguiMng>.instance.GetScene<BaseMng>();
+				if (baseMng == null)
 				{
 					this.CAM_DOLLY_MAX = 100 * entity.radius_rate;
 					this.CAM_DOLLY_MIN = 1.5f * entity.radius_rate;
@@ -1075,15 +1075,15 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
 				else
 				{
 
-					this.CAM_DOLLY_MAX = obj.CAM_DOLLY_MAX * entity.radius_rate;
-					this.CAM_DOLLY_MIN = obj.CAM_DOLLY_MIN * entity.radius_rate;
-					this.CAM_DOLLY_RATE = obj.CAM_DOLLY_RATE * entity.radius_rate;
-					this.CAM_FARCLIP_MAX = obj.CAM_FARCLIP_MAX * entity.radius_rate;
-					this.CAM_FARCLIP_MIN = obj.CAM_FARCLIP_MIN * entity.radius_rate;
-					this.CAM_NEARCLIP_MAX = obj.CAM_NEARCLIP_MAX * entity.radius_rate;
-					this.CAM_NEARCLIP_MIN = obj.CAM_NEARCLIP_MIN * entity.radius_rate;
+					this.CAM_DOLLY_MAX = baseMng.CAM_DOLLY_MAX * entity.radius_rate;
+					this.CAM_DOLLY_MIN = baseMng.CAM_DOLLY_MIN * entity.radius_rate;
+					this.CAM_DOLLY_RATE = baseMng.CAM_DOLLY_RATE * entity.radius_rate;
+					this.CAM_FARCLIP_MAX = baseMng.CAM_FARCLIP_MAX * entity.radius_rate;
+					this.CAM_FARCLIP_MIN = baseMng.CAM_FARCLIP_MIN * entity.radius_rate;
+					this.CAM_NEARCLIP_MAX = baseMng.CAM_NEARCLIP_MAX * entity.radius_rate;
+					this.CAM_NEARCLIP_MIN = baseMng.CAM_NEARCLIP_MIN * entity.radius_rate;
 
-					this.CAM_TOUCH_DIS = obj.CAM_TOUCH_DIS * entity.radius_rate;
+					this.CAM_TOUCH_DIS = baseMng.CAM_TOUCH_DIS * entity.radius_rate;
 				}
 				break;
         }
@@ -1882,37 +1882,37 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                     }
 
                     //座標の距離から、0.0f-1.0fに変換する.
-                    float whateverRate = 1.0f - range / tutBetweenTarget1and2Range;
+                    float progress = 1.0f - range / tutBetweenTarget1and2Range;
                     float t = 0.96f;
-                    if (whateverRate > t)
+                    if (progress > t)
                     {
-                        whateverRate = 1.0f;
+                        progress = 1.0f;
                     }
                     else
                     {
-                        whateverRate = whateverRate / t;
+                        progress = progress / t;
                     }
 
 
                     float t1 = 0.6f;
-                    float whateverRate2 = whateverRate / t1;
+                    float easedProgress = progress / t1;
                     float rateElevation = 0.0f;
                     float rateRot = 0.0f;
                     float rateScore = 0.0f;
                     float rateDistance = 0.0f;
-                    if (whateverRate2 > 1.0f)
+                    if (easedProgress > 1.0f)
                     {
-                        whateverRate2 = 1.0f;
+                        easedProgress = 1.0f;
                     }
                     else
                     {
-                        // whateverRate2 is an ease-out on the first 60 percent of progress: 1 - (1
+                        // easedProgress is an ease-out on the first 60 percent of progress: 1 - (1
                         // - r/0.6)^4. Example: r = 0.3 gives 1 - 0.5^4 = 0.9375. From r = 0.6
                         // upward it stays at 1.
-                        whateverRate2 = 1.0f - whateverRate2;
-                        whateverRate2 = (whateverRate2) * (whateverRate2) *
-                                        (whateverRate2) * (whateverRate2);
-                        whateverRate2 = 1.0f - whateverRate2;
+                        easedProgress = 1.0f - easedProgress;
+                        easedProgress = (easedProgress) * (easedProgress) *
+                                        (easedProgress) * (easedProgress);
+                        easedProgress = 1.0f - easedProgress;
                     }
 
                     //進行度に応じて追跡速度を変える.
@@ -1929,14 +1929,14 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                     // and a long rotation smooth time (10). From 30 to 70 percent both blend
                     // linearly to 8 and 0.8. After that they stay there, so the camera settles
                     // quickly near the end.
-                    if (whateverRate < speedTH1)
+                    if (progress < speedTH1)
                     {
                         easeFactor2 = easeFactor_min;
                         rotEaseFactor2 = rotEaseFactor_max;
                     }
-                    else if (whateverRate < speedTH2)
+                    else if (progress < speedTH2)
                     {
-                        float t01 = (whateverRate - speedTH1) / (speedTH2 - speedTH1);
+                        float t01 = (progress - speedTH1) / (speedTH2 - speedTH1);
                         easeFactor2 = easeFactor_min * (1.0f - t01) + easeFactor_max * (t01);
                         rotEaseFactor2 = rotEaseFactor_max * (1.0f - t01) + rotEaseFactor_min * (t01);
                     }
@@ -1949,7 +1949,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                     trackingState.SetCamSmoothTime(easeFactor2);
                     trackingState.SetCamRotSmoothTime(rotEaseFactor2);
 
-                    rateScore = whateverRate*whateverRate2;
+                    rateScore = progress*easedProgress;
                     // rateScore drives elevation and distance blending: 0 below 0.4, a quadratic
                     // rise to 0.5 by 0.95, held at 0.5 until 0.988, then a linear climb to 1.
                     // Values under 0.5 blend from the tutorial start toward target 1, and values
@@ -1973,7 +1973,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                         float t04 = (rateScore - 0.988f) / (1.0f - 0.988f);
                         rateScore = 0.5f + t04 * 0.5f;
                     }
-                    rateElevation = whateverRate*whateverRate2;
+                    rateElevation = progress*easedProgress;
                     if (rateElevation < 0.75f)
                     {
                         float t03 = rateElevation / 0.75f;
@@ -1992,7 +1992,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                     // Rotation and height switch to the second target only in the last 15 percent
                     // of progress. The centre point switches only in the last 5 percent
                     // (rateDistance).
-                    rateRot = whateverRate;
+                    rateRot = progress;
                     if (rateRot < 0.85f)
                     {
                         rateRot = 0.0f;
@@ -2003,7 +2003,7 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                         rateRot = t04;
                     }
 
-                    rateDistance = whateverRate;
+                    rateDistance = progress;
                     if (rateDistance < 0.95f)
                     {
                         rateDistance = 0.0f;
@@ -2027,8 +2027,8 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                         // height snaps.
                         if (trackingState.isTutorialFirstUpdate)
                         {
-                            var tmp = (smoothHeight - this.m_objCamJoint2.transform.localPosition);
-                            this.m_objCamera.transform.localPosition = this.m_objCamera.transform.localPosition - tmp;
+                            var heightJump = (smoothHeight - this.m_objCamJoint2.transform.localPosition);
+                            this.m_objCamera.transform.localPosition = this.m_objCamera.transform.localPosition - heightJump;
                             trackingState.isTutorialFirstUpdate = false;
                         }
                         this.m_objCamJoint2.transform.localPosition = smoothHeight;
@@ -2090,8 +2090,8 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
                                 targetRot0 += 360.0f;
                             }
 
-                            float temp = Mathf.SmoothDamp(from, targetRot0, ref followCamRotSpeed, rotEaseFactor);
-                            dif = temp - from;
+                            float smoothedRot = Mathf.SmoothDamp(from, targetRot0, ref followCamRotSpeed, rotEaseFactor);
+                            dif = smoothedRot - from;
 
                             m_objCamJoint.transform.Rotate(0, 0, dif);
 
