@@ -299,11 +299,11 @@ public class euiBattleEnemyStatus : euiScene
 		List<Dictionary<string, object>> unmatchedInfos = new List<Dictionary<string, object>>();
 		foreach (KeyValuePair<eBATTLE_INDEX, Dictionary<string, object>> info in infos)
 		{
-			Dictionary<string, object> value = info.Value;
+			Dictionary<string, object> enemyInfo = info.Value;
 			bool isUnmatched = true;
 			foreach (Enemy enemy in enemyList)
 			{
-				if (enemy.CompareData(value))
+				if (enemy.CompareData(enemyInfo))
 				{
 					isUnmatched = false;
 					break;
@@ -311,7 +311,7 @@ public class euiBattleEnemyStatus : euiScene
 			}
 			if (isUnmatched)
 			{
-				unmatchedInfos.Add(value);
+				unmatchedInfos.Add(enemyInfo);
 			}
 		}
 		if (unmatchedInfos.Count == 0)
@@ -473,10 +473,10 @@ public class euiBattleEnemyStatus : euiScene
 				target = SingletonMonoBehaviour<SubPartyMng>.instance.GetSkillTarget(partyNum, skillId, user, aiId);
 			}
 			OnUseEnemySkill(skillId, user, target);
-			SkillCallBack value = new SkillCallBack(skillId, onUseSkillCallback);
+			SkillCallBack skillCallBack = new SkillCallBack(skillId, onUseSkillCallback);
 			// Each user keeps only one pending callback. A newer order replaces the older one, so
 			// the older callback never runs.
-			useSkillUserCallbackTable[user] = value;
+			useSkillUserCallbackTable[user] = skillCallBack;
 		}
 	}
 
@@ -520,14 +520,14 @@ public class euiBattleEnemyStatus : euiScene
 		{
 			return;
 		}
-		SkillCallBack value;
+		SkillCallBack skillCallBack;
 		// The callback runs only if the released skill is the one queued for this user. The entry
 		// is removed before the call, so the callback can queue a new order without that order
 		// being removed straight away.
-		if (useSkillUserCallbackTable.TryGetValue(user, out value) && value.skillId == skillId)
+		if (useSkillUserCallbackTable.TryGetValue(user, out skillCallBack) && skillCallBack.skillId == skillId)
 		{
 			useSkillUserCallbackTable.Remove(user);
-			value.callback();
+			skillCallBack.callback();
 		}
 		Enemy enemy = findEnemyFromIndex(user);
 		if (enemy != null)
