@@ -3730,8 +3730,8 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
 			{
 				NRaycastHit hit;
 				if(AppTerrainUtil.RaycastTerrain(touchDownRay,CAM_TOUCH_DIS,out hit,false) == true){
-                    var tmpv = EarthUtil.XYZ2NWH(hit.point);
-                    SingletonMonoBehaviour<Scene>.instance.debugCoordinatesSet(tmpv.x, tmpv.y, tmpv.z);
+                    var hitNwh = EarthUtil.XYZ2NWH(hit.point);
+                    SingletonMonoBehaviour<Scene>.instance.debugCoordinatesSet(hitNwh.x, hitNwh.y, hitNwh.z);
                 }else{
                     SingletonMonoBehaviour<Scene>.instance.debugCoordinatesSet(0, 0, 0);
                 }
@@ -3936,8 +3936,8 @@ public class earthUI : SingletonMonoBehaviour<earthUI>
 			}
 			// On release, the accumulated slide angle starts inertia only above a threshold scaled
 			// by the scale-bar curve. The sound plays only when inertia actually starts.
-			var tmpt = m_slideAngleFlickValue.Check(rate);
-			if (tmpt)
+			var inertiaStarted = m_slideAngleFlickValue.Check(rate);
+			if (inertiaStarted)
 			{
 				this.PlaySERotation();
 			}
