@@ -16,8 +16,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				// Forces layer 0 to the start of "Idle"; Update(0) applies it at once instead of
 				// on the next frame.
@@ -32,8 +31,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				if (animator.runtimeAnimatorController != null)
 				{
@@ -52,8 +50,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				if (animator.runtimeAnimatorController != null)
 				{
@@ -70,8 +67,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				if (animator.runtimeAnimatorController != null)
 				{
@@ -88,8 +84,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				if (animator.runtimeAnimatorController != null)
 				{
@@ -106,8 +101,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				// Only the first animator with a controller is checked; the rest are ignored.
 				if (animator.runtimeAnimatorController != null)
@@ -129,8 +123,7 @@ public class objModel : MonoBehaviour
 		Setup2();
 		if (animators != null)
 		{
-			Animator[] array = animators;
-			foreach (Animator animator in array)
+			foreach (Animator animator in animators)
 			{
 				if (animator.runtimeAnimatorController != null)
 				{
