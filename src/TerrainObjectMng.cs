@@ -158,10 +158,10 @@ public partial class TerrainObjectMng : MonoBehaviour
         public void Update() {
 
             //for文の外でキャッシュしておくことで毎フレーム参照を取りに行くコストを削減
-            int num = array.Length;
+            int instCount = array.Length;
             float oldValue = 0f;
             
-            for (int i = 0; i < num; i++){
+            for (int i = 0; i < instCount; i++){
                 // Instances already fully faded out and out of range are skipped, so hidden
                 // instances cost one comparison.
                 if( array[i].isInRange == false &&
@@ -196,12 +196,12 @@ public partial class TerrainObjectMng : MonoBehaviour
         }
 
         public void CalcDistance() {
-            int num = array.Length;
+            int instCount = array.Length;
             // The per-LOD draw distance is squared, so the quality scale is squared too: distance
             // 100 with scale 1.5 gives 150 squared.
             float sqrDistance = drawSqrDistance * GraphicsUtil.terrainObjDistanceScale * GraphicsUtil.terrainObjDistanceScale;
 
-            for( int i=0; i<num; i++ ){
+            for( int i=0; i<instCount; i++ ){
 
                 Vector3 pos = array[i].fixedWorldMatrix.GetColumn(3);
 
@@ -231,9 +231,9 @@ public partial class TerrainObjectMng : MonoBehaviour
 
         public void Invisible() {
 
-            int num = array.Length;
+            int instCount = array.Length;
 
-            for( int i=0; i<num; i++ ){
+            for( int i=0; i<instCount; i++ ){
                 array[i].isInRange = false;
                 array[i].rotAndAlpha.z = 0.0f;
             }
@@ -242,9 +242,9 @@ public partial class TerrainObjectMng : MonoBehaviour
 
         public void OnDeactivate() {
 
-            int num = array.Length;
+            int instCount = array.Length;
 
-            for( int i=0; i<num; i++ ){
+            for( int i=0; i<instCount; i++ ){
                 array[i].isInRange = false;
                 array[i].rotAndAlpha.z = 0.0f;
             }
@@ -554,7 +554,7 @@ public partial class TerrainObjectMng : MonoBehaviour
             return;
         }
         
-        int num = genPoints.Count;
+        int pointCount = genPoints.Count;
 
         //キャッシュ変数追加
         Vector3 camPos = AppTerrainUtil.camPos;
@@ -563,7 +563,7 @@ public partial class TerrainObjectMng : MonoBehaviour
         GenPointData.camPos = camPos;
         GenPointData.camCenter = camMiddle;
 
-        for (int i = 0; i < num; i++){
+        for (int i = 0; i < pointCount; i++){
             
             // 以前は画面外だったのに再び表示されるようになった
 
@@ -631,9 +631,9 @@ public partial class TerrainObjectMng : MonoBehaviour
 
         // Spreads per-instance culling across frames: at most two in-range points are recalculated
         // per frame, resuming from procIndex next frame. loopCount caps the scan at one full pass.
-        if (procIndex >= num)
+        if (procIndex >= pointCount)
             procIndex = 0;
-        while (processed < 2 && loopCount < num){
+        while (processed < 2 && loopCount < pointCount){
             
             if( genPoints[procIndex].isInRange == true ){
                 genPoints[procIndex].CalcDistance();
@@ -643,13 +643,13 @@ public partial class TerrainObjectMng : MonoBehaviour
             loopCount++;
 
             procIndex++;
-            // procIndex wraps to stay below num; an index left past the end after genPoints
+            // procIndex wraps to stay below pointCount; an index left past the end after genPoints
             // shrinks is reset before the loop runs.
-            if (procIndex >= num)
+            if (procIndex >= pointCount)
                 procIndex = 0;
         }
 
-        for (int i = 0; i < num; i++){
+        for (int i = 0; i < pointCount; i++){
             if (genPoints[i].isInRange == true ){
                 // In-range points alternate by index parity, so each one is faded every second
                 // frame.
@@ -683,9 +683,9 @@ public partial class TerrainObjectMng : MonoBehaviour
 
         int layer = LayerMask.NameToLayer("terrain_tree");
         
-        int num = genPoints.Count;
+        int pointCount = genPoints.Count;
         
-        for (int i = 0; i < num; i++){
+        for (int i = 0; i < pointCount; i++){
             if (genPoints[i].isInRange == false){
                 continue;
             }
@@ -763,8 +763,8 @@ public partial class TerrainObjectMng : MonoBehaviour
     }
 
     void DeactivateAllInstances(){
-        int num = genPoints.Count;
-        for (int i = 0; i < num; i++){
+        int pointCount = genPoints.Count;
+        for (int i = 0; i < pointCount; i++){
             if (genPoints[i].isInRange){
                 genPoints[i].OnDeactivate();
                 genPoints[i].isInRange = false;
