@@ -200,8 +200,8 @@ namespace Earth
 			}
 			else if (rootTrans != null)
 			{
-				Transform transform = rootTrans.FindChild(path);
-				SetName(transform, value);
+				Transform labelTrans = rootTrans.FindChild(path);
+				SetName(labelTrans, value);
 			}
 		}
 
@@ -224,8 +224,8 @@ namespace Earth
 			}
 			else if (rootTrans != null)
 			{
-				Transform transform = rootTrans.FindChild(path);
-				SetShortName(transform, value);
+				Transform labelTrans = rootTrans.FindChild(path);
+				SetShortName(labelTrans, value);
 			}
 		}
 
@@ -267,8 +267,8 @@ namespace Earth
 			}
 			else if (rootTrans != null)
 			{
-				Transform transform = rootTrans.FindChild(path);
-				SetIcon(transform, value);
+				Transform iconTrans = rootTrans.FindChild(path);
+				SetIcon(iconTrans, value);
 			}
 		}
 
@@ -299,8 +299,8 @@ namespace Earth
 			}
 			else if (rootTrans != null)
 			{
-				Transform transform = rootTrans.FindChild(path);
-				SetText(transform, value);
+				Transform labelTrans = rootTrans.FindChild(path);
+				SetText(labelTrans, value);
 			}
 		}
 
@@ -323,8 +323,8 @@ namespace Earth
 			}
 			else if (rootTrans != null)
 			{
-				Transform transform = rootTrans.FindChild(path);
-				SetFavText(transform, value);
+				Transform labelTrans = rootTrans.FindChild(path);
+				SetFavText(labelTrans, value);
 			}
 		}
 	}
