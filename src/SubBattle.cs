@@ -617,17 +617,17 @@ public class SubBattle : SubScene
 
 	SubChara GetBattleChara(eBATTLE_INDEX kind, SubParty party=null)
 	{
-		int num = 1;
+		int slotNo = 1;
 		switch (kind)
 		{
 		case eBATTLE_INDEX.PARTY1:
-		case eBATTLE_INDEX.ENEMY1:	num = 1;	break;
+		case eBATTLE_INDEX.ENEMY1:	slotNo = 1;	break;
 		case eBATTLE_INDEX.PARTY2:
-		case eBATTLE_INDEX.ENEMY2:	num = 2;	break;
+		case eBATTLE_INDEX.ENEMY2:	slotNo = 2;	break;
 		case eBATTLE_INDEX.PARTY3:
-		case eBATTLE_INDEX.ENEMY3:	num = 3;	break;
+		case eBATTLE_INDEX.ENEMY3:	slotNo = 3;	break;
 		case eBATTLE_INDEX.PARTY4:
-		case eBATTLE_INDEX.ENEMY4:	num = 4;	break;
+		case eBATTLE_INDEX.ENEMY4:	slotNo = 4;	break;
 		}
 		switch(kind)
 		{
@@ -635,9 +635,9 @@ public class SubBattle : SubScene
 		case eBATTLE_INDEX.ENEMY2:
 		case eBATTLE_INDEX.ENEMY3:
 		case eBATTLE_INDEX.ENEMY4:
-			if(null != m_enemies && num <= m_enemies.Count)
+			if(null != m_enemies && slotNo <= m_enemies.Count)
 			{
-				return m_enemies[num - 1];
+				return m_enemies[slotNo - 1];
 			}
 			break;
 		case eBATTLE_INDEX.PARTY1:
@@ -646,7 +646,7 @@ public class SubBattle : SubScene
 		case eBATTLE_INDEX.PARTY4:
 			if(party != null)
 			{
-				return party.GetMember(num);
+				return party.GetMember(slotNo);
 			}
 			break;
 		}
@@ -4032,9 +4032,9 @@ public class SubBattle : SubScene
 
 	public void ForceMetamoEnemy(SubParty party, eBATTLE_INDEX changeIdx, string id)
 	{
-		int num = (int)changeIdx - (int)eBATTLE_INDEX.ENEMY1;
+		int enemyIndex = (int)changeIdx - (int)eBATTLE_INDEX.ENEMY1;
 
-		SingletonMonoBehaviour<svBattleMng>.instance.RemakeEnemyWork(num, id);
+		SingletonMonoBehaviour<svBattleMng>.instance.RemakeEnemyWork(enemyIndex, id);
 
 		StackEnemy(id);
 		CoroutineMng.Start(coForceMetamoEnemy(party, changeIdx, id));
@@ -4120,16 +4120,16 @@ public class SubBattle : SubScene
 		{
 			if(turns[i].command == SubBattleTurn.eCommand.EffectiveHP && (turns[i].value2 & 2) != 0)
 			{
-				var num = (int)turns[i].defender;
-				deadList[num] = i;
+				var defenderIndex = (int)turns[i].defender;
+				deadList[defenderIndex] = i;
 			}
 		}
 		for(int i = 0 ; i < turns.Count ; ++i)
 		{
 			if(turns[i].command == SubBattleTurn.eCommand.EffectiveHP && (turns[i].value2 & 2) != 0)
 			{
-				var num = (int)turns[i].defender;
-				if (deadList[num] != i)
+				var defenderIndex = (int)turns[i].defender;
+				if (deadList[defenderIndex] != i)
 				{
 					turns[i].value2 = 0;
 				}
@@ -4149,16 +4149,16 @@ public class SubBattle : SubScene
 		{
 			if(turns[i].command == SubBattleTurn.eCommand.Dead)
 			{
-				int num = (int)turns[i].defender;
-				deadList[num] = i;
+				int defenderIndex = (int)turns[i].defender;
+				deadList[defenderIndex] = i;
             }
 		}
 		for (int i = 0; i < turns.Count - 1; ++i)
 		{
 			if(turns[i].command == SubBattleTurn.eCommand.Dead)
 			{
-				var num = (int)turns[i].defender;
-				if(deadList[num] != i)
+				var defenderIndex = (int)turns[i].defender;
+				if(deadList[defenderIndex] != i)
 				{
 					var time = turns[i + 1].time - turns[i].time;
 					var n = i + 1;
@@ -4174,8 +4174,8 @@ public class SubBattle : SubScene
 		{
 			if (turns[i].command == SubBattleTurn.eCommand.Dead)
 			{
-				var num = (int)turns[i].defender;
-				if (deadList[num] != i)
+				var defenderIndex = (int)turns[i].defender;
+				if (deadList[defenderIndex] != i)
 				{
 					turns.RemoveAt(i);
 				}
