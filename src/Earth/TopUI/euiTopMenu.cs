@@ -202,9 +202,9 @@ public class euiTopMenu : euiScene
 	{
 		if (m_button == null)
 		{
-			int num = MenuNum;
-			m_button = new nguiObject[num];
-			for (int i = 0; i < num; ++i)
+			int menuCount = MenuNum;
+			m_button = new nguiObject[menuCount];
+			for (int i = 0; i < menuCount; ++i)
 			{
 				m_button[i] = LoadObject(GetPrefabName(GetMenu(i)));
 			}
@@ -296,9 +296,9 @@ public class euiTopMenu : euiScene
 			eui.Move.Param param;
 
 			// フレーム表示位置
-			int num = MenuNum;
-			float max = num;
-			// Spare width is split into num+1 gaps (both ends and between buttons), clamped to
+			int menuCount = MenuNum;
+			float max = menuCount;
+			// Spare width is split into menuCount+1 gaps (both ends and between buttons), clamped to
 			// 0..ButtonMarginMax, then ButtonSize is added so margin becomes the centre-to-centre
 			// step. Example: width 640, scale 1, 6 buttons: 640-522=118, 118/7≈16.9, clamped to
 			// 15, step 102.
@@ -310,21 +310,21 @@ public class euiTopMenu : euiScene
 
 			if (m_moveParam == null)
 			{
-				m_moveParam = new eui.Move.Param[num];
+				m_moveParam = new eui.Move.Param[menuCount];
 			}
 			if (m_moveUpdate == null)
 			{
-				m_moveUpdate = new System.Collections.IEnumerator[num];
+				m_moveUpdate = new System.Collections.IEnumerator[menuCount];
 			}
 			if (m_effectPos == null)
 			{
-				m_effectPos = new Vector3[num];
+				m_effectPos = new Vector3[menuCount];
 			}
 			// Buttons start at ButtonY when visible, or parked at -130.5 below the bar when
 			// hidden; UpdateButtonVisible compares against these same two values, so both places
 			// must change together.
 			pos.y = (m_visible) ? ButtonY : -130.5f;
-			for (i = 0; i < num; ++i)
+			for (i = 0; i < menuCount; ++i)
 			{
 				menu = GetMenu(i);
 				button = m_button[i];
@@ -789,9 +789,9 @@ public class euiTopMenu : euiScene
 			// its own Unlock call arrives.
 			if (m_buttonUnlock == null)
 			{
-				int num = MenuNum;
-				m_buttonUnlock = new bool[num];
-				for (int n = 0; n < num; n++)
+				int menuCount = MenuNum;
+				m_buttonUnlock = new bool[menuCount];
+				for (int n = 0; n < menuCount; n++)
 				{
 					m_buttonUnlock[n] = (n == i) ? unlock : false;
 				}
