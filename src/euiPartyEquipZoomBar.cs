@@ -41,14 +41,14 @@ public class euiPartyEquipZoomBar : euiLayout
 		if ( this.zoomBarUI != null && this.zoomBarUI.gameObject == null )
 		{
 			this.listener = listener;
-			Transform transform = this.zoomBarUI.Instantiate( this.m_transform ).transform;
-			if ( uiUtil.TryFindComponent<UISlider>( out this.slider, transform, null ) )
+			Transform barRoot = this.zoomBarUI.Instantiate( this.m_transform ).transform;
+			if ( uiUtil.TryFindComponent<UISlider>( out this.slider, barRoot, null ) )
 			{
-				this.slider = uiUtil.FindComponent<UISlider>( transform, null );
+				this.slider = uiUtil.FindComponent<UISlider>( barRoot, null );
 				this.slider.value = 0f;
 				// The object applies all layout changes in its constructor, so the empty block is
 				// enough.
-				using ( new euiPartyEquipZoomBar.ZoomBarPropertyApply( transform ) )
+				using ( new euiPartyEquipZoomBar.ZoomBarPropertyApply( barRoot ) )
 				{
 				}
 				// Unload removes this same handler, so the two calls must stay paired.
@@ -124,15 +124,15 @@ public class euiPartyEquipZoomBar : euiLayout
 			uiUtil.SetWidgetDimensions( uiRoot, "Background", this.dimBG.x, this.dimBG.y );
 			uiUtil.SetWidgetDimensions( uiRoot, "Foreground", this.dimBG.x, this.dimBG.y );
 			uiUtil.SetWidgetDimensions( uiRoot, "Zoom_Icon", this.dimBtn.x, this.dimBtn.y );
-			Transform transform = uiRoot.FindChild( "Plus" );
-			if ( transform != null )
+			Transform plusTrans = uiRoot.FindChild( "Plus" );
+			if ( plusTrans != null )
 			{
-				transform.localPosition = this.plusPosition;
+				plusTrans.localPosition = this.plusPosition;
 			}
-			Transform transform2 = uiRoot.FindChild( "Minus" );
-			if ( transform2 != null )
+			Transform minusTrans = uiRoot.FindChild( "Minus" );
+			if ( minusTrans != null )
 			{
-				transform2.localPosition = this.minusPosition;
+				minusTrans.localPosition = this.minusPosition;
 			}
 		}
 		public void Dispose()
@@ -146,9 +146,8 @@ public class euiPartyEquipZoomBar : euiLayout
 		{
 			return;
 		}
-		UISlider currentSlider = this.slider;
 		// UISlider keeps its value in the 0 to 1 range, so repeated steps stop at the ends.
-		currentSlider.value += addValue;
+		this.slider.value += addValue;
 	}
 	public void TouchEnable( bool enable )
 	{
