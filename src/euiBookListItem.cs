@@ -292,10 +292,10 @@ public class euiBookListItem : euiItemIconList
 	{
 		// The list info reads m_listWidth, m_listHeight and m_listY, so SetListRectInfoBook has to
 		// be called before SceneMain reaches here.
-		nguiListInfo a = CreateLisiInfo();
+		nguiListInfo listInfo = CreateLisiInfo();
 
 		// 描画用objの作成と設定.
-		m_listPanel = Earth.ListUI.Create<euiListPanel>("BookIconList" + tabMain, transform, a, renderQueue);
+		m_listPanel = Earth.ListUI.Create<euiListPanel>("BookIconList" + tabMain, transform, listInfo, renderQueue);
 		m_listPanel.colliderDepth = 0;
 
 		// 空のオリジナルのロード.
@@ -362,9 +362,9 @@ public class euiBookListItem : euiItemIconList
 
 			BoxCollider col = euiLayoutBase.FindComponent<BoxCollider>(m_originalPanel3.transform, "Offset/Btn_Item");
 			col.size = new Vector3(170, 170);
-			GameObject obj = Instantiate(m_nguiNo.gameObject) as GameObject;
-			uiUtil.SetParent(obj, col.gameObject);
-			obj.transform.localScale = Vector3.one * 2f;
+			GameObject numberPanel = Instantiate(m_nguiNo.gameObject) as GameObject;
+			uiUtil.SetParent(numberPanel, col.gameObject);
+			numberPanel.transform.localScale = Vector3.one * 2f;
 
 			EarthUILabel nameLabel = euiLayoutBase.FindComponent<EarthUILabel>(m_originalPanel3.transform, "Offset/Btn_Item/Name_Label");
 			if(nameLabel != null) {
@@ -383,34 +383,34 @@ public class euiBookListItem : euiItemIconList
 	/// <returns>The lisi info.</returns>
 	nguiListInfo CreateLisiInfo()
 	{
-		nguiListInfo a = new nguiListInfo();
+		nguiListInfo listInfo = new nguiListInfo();
 
 		// Columns are the list width divided by a 125-unit pitch (122 icon plus 3 gap), at least
 		// 1. With the default width of 530 this gives 4 columns.
-		int num = (int)(m_listWidth / (122 + 3));
-		if (num < 1) {	num = 1;	}
+		int columnCount = (int)(m_listWidth / (122 + 3));
+		if (columnCount < 1) {	columnCount = 1;	}
 
 		// Centers the grid using a 127.5-unit pitch: with width 530 and 4 columns, (530 - 510) / 2
 		// = 10, so each item bound is shifted 10 units left.
-		float marginWidth = (m_listWidth - 127.5f * num)/2.0f;
+		float marginWidth = (m_listWidth - 127.5f * columnCount)/2.0f;
 
 		// Must run before CreateList registers panels, since Register takes ItemBound by value at
 		// that point.
 		ItemBound = new Bounds(new Vector3(-marginWidth, 0f), new Vector3(122, 120));
 
-		a.clipRange = new Vector4(0f, m_listY, m_listWidth, m_listHeight);
-		a.xNum = num;
-		a.softness = new Vector2(0f, 10f);
-		a.movement = eNguiListMovement.Vertical;
-		a.addPos = eNguiListAddPos.BottomRight;
-		a.padding = Vector2.zero;
-		a.pivot = UIWidget.Pivot.TopLeft;
-		a.sortByIndex = true;
-		a.fitItem = false;
-		a.scrollBar = true;
-		a.scrollBarScale = 1f;
+		listInfo.clipRange = new Vector4(0f, m_listY, m_listWidth, m_listHeight);
+		listInfo.xNum = columnCount;
+		listInfo.softness = new Vector2(0f, 10f);
+		listInfo.movement = eNguiListMovement.Vertical;
+		listInfo.addPos = eNguiListAddPos.BottomRight;
+		listInfo.padding = Vector2.zero;
+		listInfo.pivot = UIWidget.Pivot.TopLeft;
+		listInfo.sortByIndex = true;
+		listInfo.fitItem = false;
+		listInfo.scrollBar = true;
+		listInfo.scrollBarScale = 1f;
 
-		return a;
+		return listInfo;
 	}
 
 #region visible
@@ -887,12 +887,12 @@ public class euiBookListItem : euiItemIconList
 		}
 	}
 	
-	void OnTouch3(GameObject obj)
+	void OnTouch3(GameObject touchObj)
 	{
 		int pressedId = -1;
 		// Btn_Item sits under Offset under the panel root, so parent.parent is the root whose name
 		// OnDispIn3 set to the 0-based index.
-		int.TryParse(obj.transform.parent.parent.name, out pressedId);
+		int.TryParse(touchObj.transform.parent.parent.name, out pressedId);
 		if (pressedId >= m_allItemList.Count) {
 			return;
 		}
