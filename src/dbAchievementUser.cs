@@ -422,30 +422,30 @@ public class dbAchievementUser : dbTemplate<dbAchievementUser, entityAchievement
 	/// </summary>
 	public int GetUnlockNum()
 	{
-		int num = 0;
+		int unlockCount = 0;
 
 		foreach(entityAchievementUser i in GetCache().Values)
 		{
 			if (i.progress >= eACHIEVEMENT_PROGRESS.RECEIVE)
 			{
-				num++;
+				unlockCount++;
 			}
 		}
-		return num;
+		return unlockCount;
 	}
 
 	public int GetReceiveNum()
 	{
-		int num = 0;
+		int receiveCount = 0;
 
 		foreach(entityAchievementUser i in GetCache().Values)
 		{
 			if (i.progress == eACHIEVEMENT_PROGRESS.RECEIVE)
 			{
-				num++;
+				receiveCount++;
 			}
 		}
-		return num;
+		return receiveCount;
 	}
 
 	public bool IsReceiving()
