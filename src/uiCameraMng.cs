@@ -379,12 +379,12 @@ public class uiCameraMng : SingletonMonoBehaviour<uiCameraMng>
 					captureAvatar.SetDispMode(AvatarModel.DispMode.Capture);
 
 					//アバターのトランスフォーム設定
-					Transform transform = captureAvatar.GetTransform();
+					Transform avatarTrans = captureAvatar.GetTransform();
 					// Puts the avatar in front of the capture camera at the height and scale set
 					// on AvatarMng.
-					transform.localPosition = new Vector3( 0f, AvatarMng.instance.m_captureHeight, -750 );
-					transform.localRotation = Quaternion.identity;
-					transform.localScale = Vector3.one * AvatarMng.instance.m_captureScale;
+					avatarTrans.localPosition = new Vector3( 0f, AvatarMng.instance.m_captureHeight, -750 );
+					avatarTrans.localRotation = Quaternion.identity;
+					avatarTrans.localScale = Vector3.one * AvatarMng.instance.m_captureScale;
 
 					//アニメーション
 					Animator animator = captureAvatar.GetAnimator();
