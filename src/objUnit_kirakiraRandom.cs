@@ -170,21 +170,21 @@ public class objUnit_kirakiraRandom : objUnitExtension
 	private GameObject GetDispObject()
 	{
 		GameObject ret = null;
-		GameObject[] obj = m_unit.GetLodObjArr();
-		if (obj != null)
+		GameObject[] lodObjects = m_unit.GetLodObjArr();
+		if (lodObjects != null)
 		{
-			if (1 < obj.Length)
+			if (1 < lodObjects.Length)
 			{
-				int size = obj.Length;
+				int size = lodObjects.Length;
 				for(int i=0; i<size; i++)
 				{
-					if (obj[i] != null && obj[i].activeSelf)
+					if (lodObjects[i] != null && lodObjects[i].activeSelf)
 					{
-						ret = obj[i];
+						ret = lodObjects[i];
 					}
 				}
 			} else {
-				ret = obj[0];
+				ret = lodObjects[0];
 			}
 		}
 		return ret;
