@@ -241,13 +241,13 @@ public class euiStampView : euiScene
 
 		m_originalItem = new List<nguiListItem>();
 		for (int i = 0; i < m_pageMax; ++i) {
-			GameObject obj = new GameObject("stampTable");
-			euiStampTable table = NGUITools.AddMissingComponent<euiStampTable> (obj);
+			GameObject templateObj = new GameObject("stampTable");
+			euiStampTable table = NGUITools.AddMissingComponent<euiStampTable> (templateObj);
 			if (table != null) {
 				table.SetCollider(TableBounds);
-				nguiListItem item = m_listPanel.Add (obj, TableBounds, 0);
+				nguiListItem item = m_listPanel.Add (templateObj, TableBounds, 0);
 				m_originalItem.Add (item);
-				uiUtil.SetActive (obj, false);
+				uiUtil.SetActive (templateObj, false);
 			}
 		}
 		// The templates were added only to get nguiListItem wrappers. They are taken out of the
@@ -638,16 +638,16 @@ public class euiStampView : euiScene
 	/// <summary>
 	/// Removes the item from both parallel lists at the same index before destroying its object.
 	/// </summary>
-	void RemoveTableItem(Transform tarns) {
+	void RemoveTableItem(Transform trans) {
 		for (int i = 0; i < m_tableItem.Count; ++i) {
-			if (tarns == m_tableItem [i].trans) {
+			if (trans == m_tableItem [i].trans) {
 				uiUtil.SetActive (m_tableItem [i].gameObject, false);
 				m_tableItem.RemoveAt (i);
 				m_tablePage.RemoveAt (i);
 
-				if(tarns != null)
+				if(trans != null)
 				{
-					Object.Destroy(tarns.gameObject);
+					Object.Destroy(trans.gameObject);
 				}
 
 				break;
