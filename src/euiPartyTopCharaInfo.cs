@@ -84,18 +84,18 @@ public class euiPartyTopCharaInfo : euiLayout
 		// Instantiated only on the first Init; later calls only reattach the gauge and reset
 		// depth.
 		if (infoUI != null && infoUI.gameObject == null) {
-			Transform transform = infoUI.Instantiate (m_transform).transform;
-			infoUIRootTrans = transform;
-			transform.localScale = Vector3.one * euiLayoutBase.screenScale;
-			transform.localPosition = new Vector3 (0, UIOffsetY, 0) * euiLayoutBase.screenScale;
+			Transform rootTrans = infoUI.Instantiate (m_transform).transform;
+			infoUIRootTrans = rootTrans;
+			rootTrans.localScale = Vector3.one * euiLayoutBase.screenScale;
+			rootTrans.localPosition = new Vector3 (0, UIOffsetY, 0) * euiLayoutBase.screenScale;
 
-			lvNumLabelTrans = transform.FindChild(PATH_LvNumLabel);
-			nameLabelTrans  = transform.FindChild(PATH_NameLabel);
-			jobLabelTrans =  transform.FindChild(PATH_JobLabel);
-			buttonEquip = uiUtil.FindGameObject (transform, PATH_EquipButton);
+			lvNumLabelTrans = rootTrans.FindChild(PATH_LvNumLabel);
+			nameLabelTrans  = rootTrans.FindChild(PATH_NameLabel);
+			jobLabelTrans =  rootTrans.FindChild(PATH_JobLabel);
+			buttonEquip = uiUtil.FindGameObject (rootTrans, PATH_EquipButton);
 			
-			uiUtil.InitAnim (transform, null, new[]{ "idle_out", "open", "close" });
-			uiUtil.RegisterAnimCallBack (transform, OnUIAnimationEndAction);
+			uiUtil.InitAnim (rootTrans, null, new[]{ "idle_out", "open", "close" });
+			uiUtil.RegisterAnimCallBack (rootTrans, OnUIAnimationEndAction);
 
 			euiButton.AddTouchEvent (buttonEquip, OnTouchEquip);
 			euiButton.SetSE (buttonEquip, null);
@@ -103,8 +103,8 @@ public class euiPartyTopCharaInfo : euiLayout
 			// Without jobs the name label moves to the spot of the hidden job label.
 			if (!Home.IsJobActivated)
 			{
-				var pos = transform.FindChild(PATH_NameLabel);
-				pos.localPosition = Vector3.zero;
+				var nameLabel = rootTrans.FindChild(PATH_NameLabel);
+				nameLabel.localPosition = Vector3.zero;
 			}
 			// ジョブが解放されていれば表示.
 			uiUtil.SetActive (jobLabelTrans, Home.IsJobActivated);
@@ -305,7 +305,7 @@ public class euiPartyTopCharaInfo : euiLayout
 	}
 	
 	/// 非表示のアニメーション終了時に呼ばれる
-	private void OnUIAnimationEndAction ( GameObject gameObject, string tag ) {
+	private void OnUIAnimationEndAction ( GameObject sender, string tag ) {
 		// The close path hides the panel only once the animation ends, so it stays on screen until
 		// then.
 		if ( tag == "close" ) {
