@@ -320,12 +320,12 @@ public abstract class euiListPanelImpl<View,Drag,Table> : euiListPanelInterface 
 	}
 	public override void SetDragComponent(Transform trans) {
 		if( trans!=null ){
-			BoxCollider[] objs = trans.GetComponentsInChildren<BoxCollider>( true );
+			BoxCollider[] colliders = trans.GetComponentsInChildren<BoxCollider>( true );
 			// Includes inactive children, so items that are currently hidden can still drag the
 			// list.
-			for( int i=objs.Length-1; i>=0; i-- ){
-				GameObject obj = objs[i].gameObject;
-				NGUITools.AddMissingComponent<Drag>( obj ).scrollView = m_view;
+			for( int i=colliders.Length-1; i>=0; i-- ){
+				GameObject colliderObj = colliders[i].gameObject;
+				NGUITools.AddMissingComponent<Drag>( colliderObj ).scrollView = m_view;
 			}
 		}
 	}
