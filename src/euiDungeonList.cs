@@ -365,11 +365,11 @@ public class euiDungeonList : euiScene
     {
         foreach (entityDungeon dungeon in DungeonList)
         {
-            nguiObject obj = LoadObject("Dungeon_Plate1_3");
+            nguiObject plate = LoadObject("Dungeon_Plate1_3");
 
-            obj.Instantiate(gameObject);
+            plate.Instantiate(gameObject);
 
-            Transform trans = obj.transform;
+            Transform trans = plate.transform;
             trans.localPosition = new Vector3(0, 0);
             trans.gameObject.name = dungeon.objectId + "_" + dungeon.index;
 
@@ -408,9 +408,9 @@ public class euiDungeonList : euiScene
             }
 
             // dungeon.index is the sort key, because the list is built with sortByIndex.
-            euiDungeonListItem addObj = m_listPanel.Add<euiDungeonListItem>(obj.gameObject, bounds, dungeon.index);
+            euiDungeonListItem addObj = m_listPanel.Add<euiDungeonListItem>(plate.gameObject, bounds, dungeon.index);
             addObj.transList = trans;
-            addObj.plateObj = obj;
+            addObj.plateObj = plate;
             addObj.SetDungeon(dungeon);
             // Every animation name used later by UpdateListPanel and DispOffWait has to be
             // registered here.
@@ -806,9 +806,9 @@ public class euiDungeonListItem : nguiListItem
     //スタミナが足りているか
     public bool CheckStamina()
     {
-        int num = SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0006");
+        int ownedStamina = SingletonMonoBehaviour<dbUser>.instance.CountItem("ITMG0006");
 
-        if(Dungeon.stamina <= num)
+        if(Dungeon.stamina <= ownedStamina)
         {
             return true;
         }
