@@ -491,8 +491,8 @@ public class euiBaseListItemShort : euiBaseCommon
 	}
 	private Transform SetupMat(GameObject go, int no, int have, int request, string item_id, ref EarthUIButton btn)
 	{
-		string text = no.ToString();
-		Transform head = go.transform.FindChild("Offset/Head" + text);
+		string headNo = no.ToString();
+		Transform head = go.transform.FindChild("Offset/Head" + headNo);
 		if (!string.IsNullOrEmpty(item_id))
 		{
 			uiUtil.SetLabelText(head, "Num Label1", request.ToString());
