@@ -511,15 +511,15 @@ public class dbObjMap : SingletonMonoBehaviour<dbObjMap> {
 		// The id gets "_<count>(script)" appended, for example "mon0001a_c100_0(script)" and then
 		// "_1(script)", so each spawn is unique. Discovery 6 is the lowest value that SetupWork
 		// treats as discovered.
-		objMap objMapEntiry = dbObjMap.instance.Add (monsterId+"_"+ADD_MONSTER_COUNT+"(script)", "gen_enemy", "gotanda", null, null, nwh, rot, 7, _kind, 0, 0, 6, absolute, -1, -1, -1f, -1f, false, false, null, 0, false);
-		if( null != objMapEntiry ) {
-			this.SetAbsolute(objMapEntiry, absolute);
-			objMapEntiry.eFind = eMAP_FIND.NONE;
-			objMapEntiry.param_str1 = monsterId;
+		objMap objMapEntry = dbObjMap.instance.Add (monsterId+"_"+ADD_MONSTER_COUNT+"(script)", "gen_enemy", "gotanda", null, null, nwh, rot, 7, _kind, 0, 0, 6, absolute, -1, -1, -1f, -1f, false, false, null, 0, false);
+		if( null != objMapEntry ) {
+			this.SetAbsolute(objMapEntry, absolute);
+			objMapEntry.eFind = eMAP_FIND.NONE;
+			objMapEntry.param_str1 = monsterId;
 		}
 		// The counter advances even when Add returns null, so numbers may be skipped.
 		ADD_MONSTER_COUNT++;
-		return objMapEntiry;
+		return objMapEntry;
 	}
 
 	//------------------------------
@@ -531,8 +531,8 @@ public class dbObjMap : SingletonMonoBehaviour<dbObjMap> {
 		objMap objEntity = Get(id);
 		if( null != objEntity && objEntity.IsProduce() )
 		{
-			int 	num;
-			objEntity.TryGetItemInfo( rare, out itemId, out num );			
+			int 	itemCount;
+			objEntity.TryGetItemInfo( rare, out itemId, out itemCount );			
 		}
 		return itemId;
 	}
@@ -543,9 +543,9 @@ public class dbObjMap : SingletonMonoBehaviour<dbObjMap> {
 	public void SetDispShipObject( bool enableDisp )
 	{
 		//全オブジェクトをセット
-		foreach( KeyValuePair<string, objMap >  obj in m_cache )
+		foreach( KeyValuePair<string, objMap >  entry in m_cache )
 		{
-			objMap objectdata = obj.Value;
+			objMap objectdata = entry.Value;
 			
 			if( objectdata.id == null ) continue;
 			// The match ignores case, so any id containing "ship" in any casing is affected.
