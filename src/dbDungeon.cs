@@ -260,18 +260,18 @@ public class dbDungeon : SingletonMonoBehaviour<dbDungeon>
     }
   }
   /// <summary>
-  /// Assumes the text is a JSON array of objects; a non-array result makes array null and throws.
+  /// Assumes the text is a JSON array of objects; a non-array result makes rows null and throws.
   /// SharedString reuses identical strings across entries.
   /// </summary>
   private void AddFromJson(string text)
   {
     SharedString share = new SharedString();
     //Json -> Dungeon
-    IList array = Json.Deserialize(text) as IList;
-    int arrayCount = array.Count;
-    for (int i = 0; i < arrayCount; ++i)
+    IList rows = Json.Deserialize(text) as IList;
+    int rowCount = rows.Count;
+    for (int i = 0; i < rowCount; ++i)
     {
-      Dictionary<string, System.Object> chunk = array[i] as Dictionary<string, System.Object>;
+      Dictionary<string, System.Object> chunk = rows[i] as Dictionary<string, System.Object>;
       entityDungeon entity = new entityDungeon();
 
       entity.objectId = share.Get(dbUtil.GetString(chunk, "objectId"));
@@ -432,11 +432,11 @@ public class dbDungeon : SingletonMonoBehaviour<dbDungeon>
   private void AddFromMsgPack(byte[] bytes)
   {
     MsgPack.ObjectPacker packer = new MsgPack.ObjectPacker();
-    dungeon_mast_raw[] array = packer.Unpack<dungeon_mast_raw[]>(bytes);
-    for (int i = 0; i < array.Length; ++i)
+    dungeon_mast_raw[] rows = packer.Unpack<dungeon_mast_raw[]>(bytes);
+    for (int i = 0; i < rows.Length; ++i)
     {
       entityDungeon entity = new entityDungeon();
-      entity.SetFromRaw(array[i]);
+      entity.SetFromRaw(rows[i]);
 
       SetupWork(entity);
       Add(entity);
