@@ -312,10 +312,10 @@ public class SubBattleDirector
 	void ShakeCamera()
 	{
 		Animator cameraShaker = null;
-		GameObject obj = GameObject.Find("CameraShaker");
-		if (obj != null)
+		GameObject shakerObj = GameObject.Find("CameraShaker");
+		if (shakerObj != null)
 		{
-			cameraShaker = obj.GetComponent<Animator>();
+			cameraShaker = shakerObj.GetComponent<Animator>();
 		}
 		if (cameraShaker != null)
 		{
