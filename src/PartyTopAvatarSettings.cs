@@ -111,12 +111,12 @@ public class PartyTopAvatarSettings : ScriptableObject
 	public void SetupAvatar( Earth.PartyUI.HomeChara chara )
 	{
 		int order = chara.partyOrder;
-		Transform transform = chara.rootTrans;
+		Transform rootTrans = chara.rootTrans;
 
-		transform.localPosition = this.avatarPosition( order);
-		transform.localScale = this.avatarScale( order);
+		rootTrans.localPosition = this.avatarPosition( order);
+		rootTrans.localScale = this.avatarScale( order);
 		// Only the Y axis is set; any X or Z rotation on the root is overwritten with 0.
-		transform.localEulerAngles = new Vector3(0.0f, this.avatarRotation( order), 0.0f);
+		rootTrans.localEulerAngles = new Vector3(0.0f, this.avatarRotation( order), 0.0f);
 
 		chara.ChangeIdleMotion( this.avatarMotion( order) );
 
