@@ -305,7 +305,7 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 	/// <summary>ガチャ結果からランダム箱オブジェクトに渡す情報を作成.</summary>
 	/// <param name="info">ガチャ結果情報.</param>
 	private void SetupItemData (commMysteryOepn info) {
-		int num = info.idList.Count;
+		int resultCount = info.idList.Count;
 		m_itemData.Clear();
 
 		//モデルは現在自分が選択しているアバターのモデルを読む
@@ -315,7 +315,7 @@ public class GacyaMng : SingletonMonoBehaviour<GacyaMng> {
 		m_isIncludeHeadItem = false;
 
 		//獲得分の情報をまとめる
-		for (int i = 0; i < num; i++) {
+		for (int i = 0; i < resultCount; i++) {
 			//装備データを取得
 			string itemId = Item.GetItemId(info.idList[i].itemId);
 			GacyaItemData itemData = new GacyaItemData();
