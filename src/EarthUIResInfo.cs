@@ -174,14 +174,14 @@ public class EarthUIResInfo : EarthUIInfo
 			break;
 
 		case eChunk.RFNM: {	// リソースファイル名設定
-			string text = EarthUIInfoUtil.GetText(data, ref i);
+			string fileName = EarthUIInfoUtil.GetText(data, ref i);
 			// A filename is added only when the very next chunk is RTYP; otherwise the text is
 			// dropped and that next chunk's value is not consumed here.
 			if (EarthUIInfoUtil.GetChunk(data, ref i, ChunkNames) == eChunk.RTYP) {
 				eUIResType type = (eUIResType)EarthUIInfoUtil.GetInt(data, ref i);
 				// Entries with an Unknown type or an empty name are skipped on load.
-				if (type != eUIResType.Unknown && !string.IsNullOrEmpty(text)) {
-					AddRes(text, type);
+				if (type != eUIResType.Unknown && !string.IsNullOrEmpty(fileName)) {
+					AddRes(fileName, type);
 				}
 			}
 		}
