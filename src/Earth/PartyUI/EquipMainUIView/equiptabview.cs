@@ -58,16 +58,16 @@ namespace Earth.PartyUI.EquipMainUIView
 		private Dictionary<GameObject, TabType> tabButtonToTabTypeTable;
 		// タブボタン働き登録
 		private void registerTabButton(string path, TabType type, euiPartyEquipMainUI callbackReciever) {
-			GameObject obj = uiUtil.FindGameObject(root, "SubTab2_Obj/" + path);
-			if(obj != null) {
-				tabButtonToTabTypeTable[obj] = type;
-				euiButton.AddTouchEvent(obj, callbackReciever.OnTouchTabButton);
+			GameObject tabButton = uiUtil.FindGameObject(root, "SubTab2_Obj/" + path);
+			if(tabButton != null) {
+				tabButtonToTabTypeTable[tabButton] = type;
+				euiButton.AddTouchEvent(tabButton, callbackReciever.OnTouchTabButton);
 				if(type == TabType.ACCESSORY) {
-					uiUtil.SetLabelMsg(obj.transform, "SubTab_Label", "SYS_ITEM_CAT_12TAB");
+					uiUtil.SetLabelMsg(tabButton.transform, "SubTab_Label", "SYS_ITEM_CAT_12TAB");
 				} else {
 					// The label message id comes from the enum value. For example, HEAD (2) gives
 					// SYS_ITEM_CAT_8. ACCESSORY uses its own id and does not follow this rule.
-					uiUtil.SetLabelMsg(obj.transform, "SubTab_Label", "SYS_ITEM_CAT_" + (6 + (int)type));
+					uiUtil.SetLabelMsg(tabButton.transform, "SubTab_Label", "SYS_ITEM_CAT_" + (6 + (int)type));
 				}
 			}
 		}
