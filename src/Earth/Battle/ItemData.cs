@@ -70,8 +70,7 @@ namespace Earth.Battle
 
 		public infoItem2 CreateInfoItem_New()
 		{
-			infoItem2 result = null;
-			result = new infoItem2(id, num, treasureBoxId);
+			infoItem2 result = new infoItem2(id, num, treasureBoxId);
 			result.userCode = (string.IsNullOrEmpty(userCode) ? SingletonMonoBehaviour<dbUser>.instance.GetUserCode(null) : userCode);
 			if (isUnique)
 			{
@@ -86,9 +85,9 @@ namespace Earth.Battle
 		/// </summary>
 		public bool IsValid()
 		{
-			bool result = !string.IsNullOrEmpty(id) && num > 0 && id != GAMEDEFINE.NoneItemID;
-			bool result2 = !string.IsNullOrEmpty(treasureBoxId) && treasureBoxId != GAMEDEFINE.NoneTreasurObj;
-			return result || result2;
+			bool hasItem = !string.IsNullOrEmpty(id) && num > 0 && id != GAMEDEFINE.NoneItemID;
+			bool hasBox = !string.IsNullOrEmpty(treasureBoxId) && treasureBoxId != GAMEDEFINE.NoneTreasurObj;
+			return hasItem || hasBox;
 		}
 
 		public static ItemData Drop(string id, int num, entityProgressDetails entity)
@@ -109,9 +108,9 @@ namespace Earth.Battle
 		public static ItemData FriendDrop(entityProgressDetails entity, int index)
 		{
 			string id = entity.frienditemid1[index];
-			int num = entity.frienditemnum1[index];
+			int itemCount = entity.frienditemnum1[index];
 			string userCode = entity.frienduserCode[index];
-			ItemData itemData = Drop(id, num, userCode);
+			ItemData itemData = Drop(id, itemCount, userCode);
 			if (!string.IsNullOrEmpty(entity.treasureBoxId))
 			{
 				itemData.treasureBoxId = string.Copy(entity.treasureBoxId);
