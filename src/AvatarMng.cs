@@ -118,16 +118,16 @@ public class AvatarMng : SingletonMonoBehaviour<AvatarMng>
 
     public GameObject CreateLoadObj()
     {
-		GameObject obj = Instantiate(m_loadObjPrefab) as GameObject;
-        obj.SetActive(true);
-        obj.hideFlags = HideFlags.HideInHierarchy;
-        obj.name = "load_obj";
-        return obj;
+		GameObject loadObj = Instantiate(m_loadObjPrefab) as GameObject;
+        loadObj.SetActive(true);
+        loadObj.hideFlags = HideFlags.HideInHierarchy;
+        loadObj.name = "load_obj";
+        return loadObj;
     }
 
-	public void DeleteLoadObj(GameObject obj)
+	public void DeleteLoadObj(GameObject loadObj)
 	{
-		Destroy(obj);
+		Destroy(loadObj);
 	}
 
 	public Transform root
