@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 public class Environment : SingletonMonoBehaviour<Environment> {
 	GameObject TerrainSystem {
