@@ -664,7 +664,7 @@ public class entityTriggerSkill
             if (!string.IsNullOrEmpty(actionId[i]) && actionId[i] != "SA0000")
             {
                 entityTriggerSkillAction action = GetSkillAction(i);
-                if (!string.IsNullOrEmpty(action.statusId))
+                if (action.content == eSKILL_CONTENT.Resurrect || !string.IsNullOrEmpty(action.statusId))
                 {
                     if (action.content == eSKILL_CONTENT.Resurrect)
                     {

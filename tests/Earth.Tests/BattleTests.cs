@@ -129,6 +129,27 @@ namespace Earth.Tests
 			Assert.Equal(0.75f, mng.GetHealGaugeWithDmg(500));
 		}
 
+		// ---- a skill's targets (entityTriggerSkill over the skill and action tables) ----
+
+		[Fact]
+		public void AResurrectActionWithoutAStatusIdTargetsTheDead()
+		{
+			TestData.WritePersistent("dbm/cacheTriggerSkillAction", TestData.Table(
+				new object[] { "id", "SA0000" },
+				new object[] { "id", "SA0050", "range", (long)eSKILL_RANGE.friend, "content", (long)eSKILL_CONTENT.Resurrect, "statusId", "" }));
+			TestData.WritePersistent("dbm/active_skill_mast", TestData.Table(
+				new object[] { "id", "ac000" },
+				new object[] { "id", "ac050", "actionId1", "SA0050", "actionId2", "SA0000" }));
+			EngineLoop.Reset();
+			Assert.True(SingletonMonoBehaviour<dbTriggerSkillAction>.instance.LoadMessagePack("dbm/cacheTriggerSkillAction"));
+			Assert.True(SingletonMonoBehaviour<dbTriggerSkill>.instance.LoadMessagePack("dbm/active_skill_mast"));
+
+			// The battle lets such a skill pick a dead member, as the AI counts it a resurrection.
+			entityTriggerSkill skill = SingletonMonoBehaviour<dbTriggerSkill>.instance.Get("ac050");
+			Assert.True(skill.IsResurrection());
+			Assert.True(skill.IsTargetDead());
+		}
+
 		// ---- the AI's rules (dbBattleAI, svBattleAI) ----
 
 		// battle_ai_mast as the server ships it: an array of maps keyed by column name.
