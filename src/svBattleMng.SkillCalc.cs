@@ -501,9 +501,10 @@ public partial class svBattleMng : SingletonMonoBehaviour<svBattleMng>
 			StatusAddition stAdd = ene.statusMng.GetActionStatusChange(eSTATUS_CHANGE_KIND.CRITICAL_GUARD);
 			if(stAdd != null)
 			{
-				// Breath applies critical guard even though it never rolls a critical. The guard
-				// runs after the clamp, so its add can make damage negative again.
+				// Breath applies critical guard even though it never rolls a critical. Its add
+				// can make damage negative again, so it is clamped to zero here too.
 				damage = (int)(damage*stAdd.GetValueRate()+stAdd.GetValueAdd());
+				if(damage < 0)damage = 0;
 			}
 		}
 
