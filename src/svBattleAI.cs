@@ -1363,7 +1363,8 @@ public class svBattleAI
 			if (aiType.doAction == eBAI_DOACTION.AI)
 			{
 				// Jump: the caller's loop resumes at rule doNum - 1 (0-based) without a new prob
-				// roll here, so rules can loop back and rely on the attempt cap in CalcAI.
+				// roll here, so rules can loop back and rely on the attempt cap in CalcAI and
+				// CalcInterruptAI.
 				check = aiType.doNum - 1;
 				return false;
 			}
@@ -1431,7 +1432,7 @@ public class svBattleAI
 	}
 
 	/// <summary>
-	/// Same walk over the INTERRUPT rules, but with no attempt cap and no fallback action. A false
+	/// Same walk over the INTERRUPT rules, with the same attempt cap but no fallback action. A false
 	/// result means no interrupt rule fired, and ioData is left as the last rule set it.
 	/// </summary>
 	public bool CalcInterruptAI(workObject own, string aiID, List<workObject> teams, List<workObject> enemys, IOData ioData)
@@ -1442,8 +1443,9 @@ public class svBattleAI
 			return false;
 		}
 		int ruleIndex = 0;
-		// Each failed rule advances ruleIndex or jumps, so the loop ends only if the table has no
-		// jump cycle.
+		int attempts = 0;
+		// Each failed rule advances ruleIndex or jumps, so a table whose jumps form a cycle is
+		// stopped by the same attempt cap as in CalcAI.
 		while (ruleIndex < aiTypeList.Count)
 		{
 			if (this.CheckProb(aiTypeList, ref ruleIndex, own, teams, enemys, ioData))
@@ -1451,6 +1453,12 @@ public class svBattleAI
 				ioData.aiId = aiID;
 				ioData.aiNo = ruleIndex + 1;
 				return true;
+			}
+			attempts++;
+			if (attempts > 100)
+			{
+				Debug.LogError("AIの試行回数が100を超えました!!データに何かしらの不備があります。ＡＩ担当にご連絡ください。：" + aiID);
+				return false;
 			}
 		}
 		return false;
