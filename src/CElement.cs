@@ -351,15 +351,19 @@ public class CElement
 	{
 		if( materialRequest != null ) {
 			// Assigning the texture also rewrites the main texture on every material of m_upper
-			// and m_lower, so both must already have been found by Load.
+			// and m_lower, where Load found them.
 			Material mat = GameObject.Instantiate( materialRequest.asset) as Material;
 			if( textureRequest != null ){
 				mat.mainTexture = textureRequest.asset as Texture2D;
-				foreach( Material mat1 in m_upper.materials ){
-					mat1.mainTexture = mat.mainTexture;
+				if( m_upper != null ){
+					foreach( Material mat1 in m_upper.materials ){
+						mat1.mainTexture = mat.mainTexture;
+					}
 				}
-				foreach( Material mat2 in m_lower.materials ){
-					mat2.mainTexture = mat.mainTexture;
+				if( m_lower != null ){
+					foreach( Material mat2 in m_lower.materials ){
+						mat2.mainTexture = mat.mainTexture;
+					}
 				}
 			}
 
