@@ -78,9 +78,10 @@ public class dbBuildupMast : SingletonMonoBehaviour<dbBuildupMast>
 	/// </summary>
 	public bool LoadCache(string filename)
 	{
-		// The cache is cleared even when the file turns out not to exist, unlike LoadMessagePack,
-		// which keeps old data on a miss.
+		// The cache is cleared, and isInitialized reset, even when the file turns out not to
+		// exist, unlike LoadMessagePack, which keeps old data on a miss.
 		Clear();
+		isInitialized = false;
 
 		string fullpath = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.eLOAD_PATH_CACHE);
 		TextReader tr = new TextReader(fullpath, filename);

@@ -130,8 +130,10 @@ public class dbDungeonDispMast : SingletonMonoBehaviour<dbDungeonDispMast>
 
   public bool LoadCache(string filename)
   {
-    // Unlike the binary loader, the cache is cleared even when the file does not exist.
+    // Unlike the binary loader, the cache is cleared, and isInitialized reset, even when the
+    // file does not exist.
     Clear();
+    isInitialized = false;
     string fullfile = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.eLOAD_PATH_RAW, false);
     TextReader reader = new TextReader(fullfile, filename);
     if (reader.Exist())

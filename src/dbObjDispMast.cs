@@ -100,11 +100,12 @@ public class dbObjDispMast : SingletonMonoBehaviour<dbObjDispMast>
 	}
 
 	/// <summary>
-	/// Clears the cache first, so a missing file leaves it empty and isInitialized unchanged.
+	/// Clears the cache first, so a missing file leaves it empty and isInitialized false.
 	/// </summary>
 	public bool LoadCache(string filename)
 	{
 		Clear();
+		isInitialized = false;
 
 		var endpoint = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.DOC);
 		var reader = new TextReader(endpoint, filename);

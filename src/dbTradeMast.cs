@@ -58,7 +58,7 @@ public class dbTradeMast : SingletonMonoBehaviour<dbTradeMast>
     }
 
     /// <summary>
-    /// Set only by a successful load; a later failed load does not reset it.
+    /// Set by a successful load; a LoadCache that finds no file empties the table and resets it.
     /// </summary>
     public bool isInitialized { get; private set; }
 
@@ -105,9 +105,10 @@ public class dbTradeMast : SingletonMonoBehaviour<dbTradeMast>
     /// <param name="filename">Filename.</param>
     public bool LoadCache(string filename)
     {
-		// Cleared before the existence check; a missing file empties the table but leaves
-		// isInitialized as it was.
+		// Cleared before the existence check; a missing file empties the table and leaves it
+		// not initialized.
 		this.Clear();
+		isInitialized = false;
         string fullpath = ExternalUtil.CreateFullpath(filename, eLOAD_PATH.APPLICATION, false);
         TextReader r = new TextReader(fullpath, filename);
         if (r.Exist() == true)
