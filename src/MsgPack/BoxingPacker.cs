@@ -62,7 +62,7 @@ namespace MsgPack
 
 		/// <summary>
 		/// The order of checks is null, then primitives, then IDictionary, then arrays; a
-		/// dictionary that is also an array is packed as a map.
+		/// dictionary that is also an array is packed as a map. Any other type throws.
 		/// </summary>
 		private void Pack( MsgPackWriter writer, object o )
 		{
@@ -143,6 +143,8 @@ namespace MsgPack
 				
 				return;					
 			}				
+			
+			throw new System.NotSupportedException();
 		}
 		
 		/// <summary>
