@@ -112,8 +112,8 @@ namespace NTerrain
 									float.TryParse(value, out nHeightScale);
 									break;
 								case	"color":
-									// ParseColor supplies the whole colour, and ToInstanceData
-									// stores the prototype index in its alpha byte.
+									// ParseColor supplies the colour; its alpha byte is then
+									// replaced by the prototype index, as ToInstanceData does.
 									col = ParseColor(value);
 									break;
 								case	"rY":
@@ -154,6 +154,7 @@ namespace NTerrain
 							objInst.heightScale = nHeightScale;
 							objInst.rotY = rotY;
 							objInst.color = col;
+							objInst.color.a = (byte)nProtIndex;
 							instanceList.Add(objInst);
 						}//for (int i=0, length=inst_texts.Length; i < length; i++)
 					}//if (inst_texts != null)
