@@ -26,10 +26,10 @@ public class MathUtil : System.Object
 	/// <param name="val"></param>
 	public static int Convert01To0100( float val, bool ceil = true )
 	{
-		// With ceil true, tiny float error rounds up: 0.07f * 100 can yield 7.0000005, giving 8
-		// rather than 7. With ceil false the cast truncates toward zero, so -0.015 gives -1 rather
-		// than -2.
-		return ceil ? Mathf.CeilToInt( val * 100 ) : (int)(val * 100);
+		// The value is taken as the decimal it reads as, so float error such as 0.15f * 100 giving
+		// 15.000001 neither rounds up nor truncates down. With ceil false the cast truncates toward
+		// zero, so -0.015 gives -1 rather than -2.
+		return ceil ? (int)System.Math.Ceiling( (decimal)val * 100 ) : (int)((decimal)val * 100);
 	}
 
 	/// <summary>

@@ -155,6 +155,20 @@ namespace Earth.Tests
 		}
 
 		//------------------------------------------------------------------------
+		// Sound settings
+		//------------------------------------------------------------------------
+		[Fact]
+		public void TheSoundSettingsKeepEachVolumeToTheHundredth()
+		{
+			var param = new NTerrain.Param.SoundParam("{SoundParam}[param]\nmasterVolume=0.53\nseVolume=0.59\n[/param]"
+				+ "[sound]\nsoundTag=bgm_title\nvolume=1\n[/sound]{/SoundParam}");
+
+			Assert.Equal(0.53f, param.masterVolume);
+			Assert.Equal(0.59f, param.seVolume);
+			Assert.Equal(0.5f, param.bgmVolume);
+		}
+
+		//------------------------------------------------------------------------
 		// Messages
 		//------------------------------------------------------------------------
 		[Fact]
