@@ -45,7 +45,7 @@ namespace Scenario
 
 		/// <summary>
 		/// Returns true only when every set condition holds. EXECONLY never fires from a trigger,
-		/// DEFAULT accepts any type, a negative scenarioProgress accepts any progress, and a null
+		/// NONE accepts any type, a negative scenarioProgress accepts any progress, and a null
 		/// or empty val skips the value match.
 		/// </summary>
 		public virtual bool Check(TRIGGER_TYPE type, string val, int nowScenarioProgress)
