@@ -9,11 +9,7 @@ public class euiItemUtil {
 		Rare	= (1<<2),
 		Equip	= (1<<3),
 		New		= (1<<4),
-		/// <summary>
-		/// All equals None (0), so flag checks against All show nothing; combine the bits to show
-		/// every element.
-		/// </summary>
-		All		= 0,
+		All		= Name|Count|Rare|Equip|New,
 	}
 
 	public static bool IsEnable() {

@@ -460,5 +460,20 @@ namespace Earth.Tests
 			// Its one page of eight slots is built, the six past the player's stamps hidden.
 			Assert.True(RunUntil(() => window.m_stampList.isInit));
 		}
+
+		[Fact]
+		public void AnItemPanelShownWithTheAllFlagShowsItsNameCountAndMarks()
+		{
+			LoadScene();
+			nguiObject panel = new nguiObject("Item_Panel");
+			Assert.True(RunUntil(() => panel.isLoaded, 100));
+			panel.Instantiate();
+
+			euiItemUtil.SetIconPanel(panel, "ITMG0001", null, null, euiItemUtil.eDispFlag.All);
+			Assert.True(panel.transform.FindChild("Btn_Item/Name_Label").gameObject.activeSelf);
+			Assert.True(panel.transform.FindChild("Btn_Item/Num_Label").gameObject.activeSelf);
+			Assert.True(panel.transform.FindChild("Btn_Item/E_Mark").gameObject.activeSelf);
+			Assert.True(panel.transform.FindChild("Btn_Item/New").gameObject.activeSelf);
+		}
 	}
 }
