@@ -23,6 +23,7 @@ public class euiBlurPanel : MonoBehaviour
 
 	// Control flag -----------------------------
 	bool m_capture;
+	bool m_usedCaptureLayer;
 	PartyTopModelController m_modelCtrl;
 
 	#region 外部公開パラメータ
@@ -177,6 +178,9 @@ public class euiBlurPanel : MonoBehaviour
 		if(m_update != null)
 		{
 			CoroutineMng.Stop(m_update);
+			// A capture stopped while it holds the capture layer gives it back, so the restarted
+			// one can take it again.
+			if(m_usedCaptureLayer){uiCameraMng.instance.usedCaptureLayer = m_usedCaptureLayer = false;}
 		}
 		m_update = UpdateFade();
 		CoroutineMng.Start(m_update);
@@ -193,7 +197,7 @@ public class euiBlurPanel : MonoBehaviour
 			}
 
 			// Start capturing new blur screen
-			uiCameraMng.instance.usedCaptureLayer = true;
+			uiCameraMng.instance.usedCaptureLayer = m_usedCaptureLayer = true;
 
 			// Setup model
 			if(m_modelCtrl != null)
@@ -218,7 +222,7 @@ public class euiBlurPanel : MonoBehaviour
 			yield return null;
 
 			// Release
-			uiCameraMng.instance.usedCaptureLayer = false;
+			uiCameraMng.instance.usedCaptureLayer = m_usedCaptureLayer = false;
 
 			// Deactivate the model
 			if(m_modelCtrl != null)

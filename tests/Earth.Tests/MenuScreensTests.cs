@@ -462,6 +462,21 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void ABlurFadeStartedDuringTheBackgroundCaptureCapturesAndFadesIn()
+		{
+			LoadScene();
+			euiBlurPanel blur = nguiMng.instance.fadeMng.blurPanel;
+			// As the game does after its data sync: the background is captured, then a screen fades it in behind itself.
+			nguiMng.instance.FadeCapture();
+			nguiMng.instance.FadeTo(true, 3000, 0.75f, 0.375f);
+
+			Assert.True(RunUntil(() => !blur.IsPlay(), 100));
+			Assert.False(blur.IsCapture());
+			Assert.False(uiCameraMng.instance.usedCaptureLayer);
+			Assert.True(blur.IsActive());
+		}
+
+		[Fact]
 		public void AnItemPanelShownWithTheAllFlagShowsItsNameCountAndMarks()
 		{
 			LoadScene();
