@@ -48,10 +48,10 @@ public class nguiListTable : euiListTableInterface
 				break;
 			case eNguiListAddPos.TopLeft:
 			case eNguiListAddPos.BottomLeft:
-				lp.x = -xOffset - b.extents.x + b.center.x;
+				lp.x = -xOffset - b.extents.x - b.center.x;
 				if (b != bRow)
 				{
-					lp.x -= b.min.x - bRow.min.x;
+					lp.x += b.max.x - bRow.max.x;
 				}
 				break;
 		}

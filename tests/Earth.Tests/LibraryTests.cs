@@ -228,6 +228,31 @@ namespace Earth.Tests
 			Assert.Equal(new[] { -1, -1, -1, 1 }, new[] { bullet.Update(0.25f), bullet.Update(0.25f), bullet.Update(0.25f), bullet.Update(0.25f) });
 		}
 
+		// ---- the list table (nguiListTable) ----
+
+		[Fact]
+		public void AListGrowingLeftLaysItsItemsEdgeToEdgeWhereverTheirPivotLies()
+		{
+			EngineLoop.Reset();
+			Program.LoadScene();
+			EngineLoop.RunFrame();
+			var info = new nguiListInfo();
+			info.clipRange = new Vector4(0f, 0f, 400f, 100f);
+			info.movement = eNguiListMovement.Horizontal;
+			info.addPos = eNguiListAddPos.BottomLeft;
+			GameObject parent = SingletonMonoBehaviour<nguiMng>.instance.CreateGameObject("Parent");
+			nguiListPanel list = Earth.ListUI.Create("List", parent.transform, info, 3000);
+			// Two items 100 wide: the first with its pivot at its left edge, the second at its centre.
+			var leftPivot = new Bounds(new Vector3(50f, 0f), new Vector3(100f, 100f, 0f));
+			var centred = new Bounds(Vector3.zero, new Vector3(100f, 100f, 0f));
+			list.Add(new GameObject("Item1"), leftPivot);
+			list.Add(new GameObject("Item2"), centred);
+			list.Reposition();
+
+			// The second stands left of the first, its right edge at the first's left edge.
+			Assert.Equal(list.GetItem(1).localPosition.x + leftPivot.min.x, list.GetItem(2).localPosition.x + centred.max.x);
+		}
+
 		// ---- the game's sprite widget (EarthUISprite) ----
 
 		[Fact]
