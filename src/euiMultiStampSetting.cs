@@ -54,12 +54,11 @@ public class euiMultiStampSetting : euiScene {
 	{
 		// *** 変更があった場合だけ保存 ***
 		bool isSame = true;
-		// The saved list must hold exactly m_pageMax * 8 IDs (3 pages of 8 = 24); any other count
-		// counts as changed, so the list is sent even if the player swapped nothing.
+		// A list rebuilt to another count than the saved one counts as changed.
 		List<string> stampIdList = SingletonMonoBehaviour<dbEmotionalStampMast>.instance.emotionalStamp;
 		if (!this.isInit) {
 			// InitStamp never ran, so nothing was edited and nothing is saved.
-		} else if (stampIdList.Count != m_pageMax * 8) {
+		} else if (stampIdList.Count != m_stampCustomizeIdList.Count) {
 			isSame = false;
 		} else {
 			for (int i = 0; i < stampIdList.Count; i++) {
@@ -288,13 +287,14 @@ public class euiMultiStampSetting : euiScene {
 			m_stampHaveIdList.Add(item.id);
 		}
 
-		// isFault is never set true, so only a wrong count (anything but 24) rebuilds the list.
-		if(m_stampCustomizeIdList.Count != m_pageMax * 8 || isFault){
+		// isFault is never set true, so only a wrong count (anything but the owned stamps up to 24)
+		// rebuilds the list.
+		if(m_stampCustomizeIdList.Count != Mathf.Min(haveStamp.Count, m_pageMax * 8) || isFault){
 			m_stampCustomizeIdList.Clear();
 
 			// Re-reversing the have list restores GetHave order: [C,B,A] gives back [A,B,C]. The
-			// result holds every owned stamp, so its count can differ from 24.
-			for (int i = haveStamp.Count - 1; i >= 0; i --) {
+			// result holds the first 24 owned stamps, as UpdateFavorite keeps them.
+			for (int i = haveStamp.Count - 1; i >= 0 && m_stampCustomizeIdList.Count < m_pageMax * 8; i --) {
 				m_stampCustomizeIdList.Add(m_stampHaveIdList[i]);
 			}
 		}

@@ -462,6 +462,25 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void StampSettingsKeepTheOrderThePlayerSavedForTheirFewStamps()
+		{
+			LoadScene();
+			// The player owns two stamps and swapped them before: the login reply gives them back in that order.
+			dbEmotionalStampMast stamps = SingletonMonoBehaviour<dbEmotionalStampMast>.instance;
+			stamps.Add(new entityEmotionalStampMast { id = "ITMP00001" });
+			stamps.Add(new entityEmotionalStampMast { id = "ITMP00002" });
+			stamps.Registers(new List<string> { "ITMP00001", "ITMP00002" });
+			stamps.UpdateFavorite(new List<string> { "ITMP00002", "ITMP00001" });
+
+			// The stamp button of the multi menu starts the settings screen as euiMultiTop does.
+			euiMultiStampSetting setting = nguiMng.instance.AddMissingScene<euiMultiStampSetting>(-1);
+			setting.StartScene();
+
+			Assert.True(RunUntil(() => setting.isInit));
+			Assert.Equal(new List<string> { "ITMP00002", "ITMP00001" }, setting.m_stampCustomizeIdList);
+		}
+
+		[Fact]
 		public void ABlurFadeStartedDuringTheBackgroundCaptureCapturesAndFadesIn()
 		{
 			LoadScene();
