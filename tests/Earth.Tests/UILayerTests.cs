@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -326,5 +327,42 @@ namespace Earth.Tests
 			Assert.Equal(-17.5f, verts[4].x, 3);
 			Assert.Equal(57.5f, verts[6].x, 3);
 		}
+
+		// A battle party as SubPartyMng makes one, seen through the given camera.
+		class CameraParty : SubParty
+		{
+			public void See(int party, Camera camera)
+			{
+				partyNum = party;
+				m_camera = camera.transform;
+			}
+		}
+
+		[Fact]
+		public void AnEnemyGaugeOutsideTheBattleWindowIsPulledInsideOnceAndStaysThereOnTheNextOffsetUpdate()
+		{
+			LoadScene();
+			SubPartyMng parties = SingletonMonoBehaviour<SubPartyMng>.instance;
+			var party = (CameraParty)typeof(SubPartyMng).GetMethod("Create", BindingFlags.NonPublic | BindingFlags.Instance)
+				.MakeGenericMethod(typeof(CameraParty)).Invoke(parties, new object[] { 1 });
+			party.See(1, new GameObject("BattleCamera").AddComponent<Camera>());
+			EarthUIWidget window = new GameObject("Window").AddComponent<EarthUIWidget>();
+			window.width = 1000;
+			window.height = 500;
+			// An enemy right of the camera's view, so its gauge would stand past the window's right edge.
+			Transform enemy = new GameObject("Enemy").transform;
+			enemy.position = new Vector3(20f, 0f, 10f);
+			Transform gauge = new GameObject("Gauge").transform;
+			var updater = gauge.gameObject.AddComponent<Earth.BattleUI.EnemyStatus.EnemyStatusViewPositionUpdater>();
+			updater.Initialize(1, enemy, gauge, window, Vector3.zero, new Bounds(Vector3.zero, new Vector3(150f, 125f)));
+
+			updater.UpdateOffset();
+			Vector3 shown = gauge.localPosition;
+			Assert.Equal(euiBattleWindow.WindowRight - 75f * uiUtil.screenScale, shown.x, 3);
+			// The turn's next offset update finds it inside and leaves it where it is.
+			updater.UpdateOffset();
+			Assert.Equal(shown, gauge.localPosition);
+		}
+
 	}
 }

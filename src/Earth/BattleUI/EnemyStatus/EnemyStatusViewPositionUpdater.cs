@@ -212,13 +212,13 @@ namespace Earth.BattleUI.EnemyStatus
 			// offset is left as it is.
 			if(bounds != default(Bounds))
 			{
-				// The offset is left out here so that the crop measures the raw tracked position.
-				viewTrans.localPosition = battlePosToScreenPos(followTrans.position);
+				// The offset is taken in here so that the crop measures the position as shown.
+				viewTrans.localPosition = battlePosToScreenPos(followTrans.position) + this.offset;
 
 				Vector3 cropPos = viewTrans.localPosition;
 				// CalcCropScreenPos moves cropPos inside the area sized by bounds.size times the
-				// UI screen scale. The amount it moved is added to the offset, so the offset
-				// builds up over repeated calls.
+				// UI screen scale. The amount it moved is added to the offset, so a repeated call
+				// on a view already inside adds nothing.
 				Earth.Battle.WindowRect.CalcCropScreenPos(ref cropPos, bounds.size * uiUtil.screenScale);
 				this.offset += cropPos - viewTrans.localPosition;
 
