@@ -100,13 +100,14 @@ namespace Earth.BattleUI.EnemyStatus {
 				var hpGaugeUI = unUsedList[0];
 				unUsedList.Remove(hpGaugeUI);
 				usedList.Add(hpGaugeUI);
+
+				// A reused gauge may still be flashing from its last owner, so the flash is
+				// stopped before the delegate runs.
+				hpGaugeUI.StopGaugeFlash();
+
 				if (getGaugeAction != null) {
 					getGaugeAction(hpGaugeUI);
 				}
-
-				// A reused gauge may still be flashing from its last owner, so the flash is
-				// stopped after the delegate runs.
-				hpGaugeUI.StopGaugeFlash();
 
 				return hpGaugeUI;
 			} else {
