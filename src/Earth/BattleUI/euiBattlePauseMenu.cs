@@ -97,8 +97,8 @@ public class euiBattlePauseMenu : euiScene
 		pauseUI = dict[PauseUIName] as nguiObject;
 		GameObject pauseUIObj = pauseUI.Instantiate(m_transform);
 		pauseUITrans = pauseUIObj.transform;
-		// Kept inactive while buttons and textures are set up, then activated and animated in one
-		// step below.
+		// Kept inactive while buttons and textures are set up, then, when opening, activated and
+		// animated in one step below.
 		uiUtil.SetActive(pauseUI, false);
 		#endregion
 
@@ -122,10 +122,13 @@ public class euiBattlePauseMenu : euiScene
 		uiUtil.ChangeDecorationTextureName(pauseUITrans, PATH_ResumeBtnLabel, FontDecoration.CategoryFileName.BattleMenuPage, "P01");
 		#endregion
 		#region 有効化して始動アニメーションを再生
-		uiUtil.SetActive(pauseUI, true);
-		uiUtil.PlayAnim(pauseUITrans, "open");
-		// Reset here; only the "open" animation event sets it true.
-		m_isOpened = false;
+		if (withOpen)
+		{
+			uiUtil.SetActive(pauseUI, true);
+			uiUtil.PlayAnim(pauseUITrans, "open");
+			// Reset here; only the "open" animation event sets it true.
+			m_isOpened = false;
+		}
 		#endregion
 	}
 
