@@ -328,6 +328,44 @@ namespace Earth.Tests
 			Assert.Equal(57.5f, verts[6].x, 3);
 		}
 
+		[Fact]
+		public void APreloadedPauseMenuStaysHiddenAndAnOpenedOneClosesByItsResumeButtonAndReportsTheResume()
+		{
+			LoadScene();
+			nguiMng ngui = SingletonMonoBehaviour<nguiMng>.instance;
+			// A preload builds the menu but does not show it.
+			Earth.BattleUI.PauseMenu.Preload(1);
+			EngineLoop.Run(5);
+			euiBattlePauseMenu menu = ngui.GetScene<euiBattlePauseMenu>();
+			Assert.False(menu.IsActive());
+			Assert.False(menu.IsDisp());
+			Earth.BattleUI.PauseMenu.Unload(1);
+			EngineLoop.Run(1);
+
+			bool? retired = null;
+			Earth.BattleUI.PauseMenu.Open(1, isRetire => retired = isRetire);
+			EngineLoop.Run(5);
+			menu = ngui.GetScene<euiBattlePauseMenu>();
+			Assert.True(menu.IsActive());
+			Assert.True(menu.IsDisp());
+			Transform window = menu.transform.GetChild(0);
+			EarthUIAnimator anim = window.GetComponent<EarthUIAnimator>();
+			// The open animation's event marks the menu open.
+			anim.CallBack("open");
+			Assert.True(Earth.BattleUI.PauseMenu.IsOpened(1));
+
+			// Resume: the close animation plays, and its event ends the scene and reports no retire.
+			Transform resume = window.Find("Offset/Btn_Resume");
+			Assert.NotNull(resume);
+			resume.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			EngineLoop.Run(10);
+			Assert.False(menu.IsDisp());
+			anim.CallBack("close");
+			EngineLoop.Run(1);
+			Assert.Equal(false, retired);
+			Assert.Null(ngui.GetScene<euiBattlePauseMenu>());
+		}
+
 		// A battle party as SubPartyMng makes one, seen through the given camera.
 		class CameraParty : SubParty
 		{

@@ -97,6 +97,7 @@ public class euiBattlePauseMenu : euiScene
 		pauseUI = dict[PauseUIName] as nguiObject;
 		GameObject pauseUIObj = pauseUI.Instantiate(m_transform);
 		pauseUITrans = pauseUIObj.transform;
+		uiUtil.RegisterAnimCallBack(pauseUITrans, OnPauseUIAnimCallback);
 		// Kept inactive while buttons and textures are set up, then, when opening, activated and
 		// animated in one step below.
 		uiUtil.SetActive(pauseUI, false);
@@ -116,6 +117,7 @@ public class euiBattlePauseMenu : euiScene
 
 		euiButton.AddTouchEventOnce(pauseUITrans, PauseUIGiveupBtnPath, OnTouchGiveupButton);
 		euiButton.SetTouchEventEnable(pauseUITrans, PauseUIGiveupBtnPath, true);
+		this.InitializeResumeButton();
 
 		//フォントを描画
 		uiUtil.ChangeDecorationTextureName(pauseUITrans, PATH_PauseUIPauseDecoFont, FontDecoration.CategoryFileName.BattleMenuPage, "P00");
@@ -124,6 +126,7 @@ public class euiBattlePauseMenu : euiScene
 		#region 有効化して始動アニメーションを再生
 		if (withOpen)
 		{
+			m_visible = true;
 			uiUtil.SetActive(pauseUI, true);
 			uiUtil.PlayAnim(pauseUITrans, "open");
 			// Reset here; only the "open" animation event sets it true.
