@@ -250,14 +250,14 @@ public static class Effect {
 				SingletonMonoBehaviour<navRouteMng>.instance.RefreshRoute(targetObjectId );
 				//終了アニメーション
 				yield return CoroutineMng.Start( warpEffect.Arrival(avatar.transform) ); //出現終了
-				//UIを出す
-				SingletonMonoBehaviour<nguiMng>.instance.DispTopUI(null);
-				//エフェクトを解けるだけ解いておく
-				warpEffect.Unload();
 			
 				//プレイヤー表示に改めて変更
 				avatar.SetWholeVisible(true);
 			}
+			//UIを出す
+			SingletonMonoBehaviour<nguiMng>.instance.DispTopUI(null);
+			//エフェクトを解けるだけ解いておく
+			warpEffect.Unload();
 			//ルート表示
 			navUtil.AvatarVisible( true );
 

@@ -402,5 +402,28 @@ namespace Earth.Tests
 			Assert.Equal(shown, gauge.localPosition);
 		}
 
+		[Fact]
+		public void AWarpWithNoAvatarShowsTheTopUIAgainWhenItEnds()
+		{
+			LoadScene();
+			euiTopStatus bar = SingletonMonoBehaviour<nguiMng>.instance.AddScene<euiTopStatus>();
+			bar.Disp();
+			var town = new objMap();
+			town.id = "OBJ_TOWN";
+			dbObjMap.instance.Add(town);
+			Assert.Null(SingletonMonoBehaviour<AvatarMng>.instance.GetAvatar(0));
+
+			// The map's object root, as the scene holds it.
+			SingletonMonoBehaviour<objMng>.instance.m_RootObj = new GameObject("ObjRoot");
+
+			// The top UI is hidden while the warp plays, and shown again at its end.
+			CoroutineMng.Start(Earth.Effect.Loula.Play("OBJ_TOWN", true));
+			for (int i = 0; i < 100 && Earth.Effect.Loula.isPlaying; i++)
+			{
+				EngineLoop.RunFrame();
+			}
+			Assert.False(Earth.Effect.Loula.isPlaying);
+			Assert.True(bar.IsDisp());
+		}
 	}
 }
