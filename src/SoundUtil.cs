@@ -349,9 +349,6 @@ public class AudioClipInfo : ObjectBase
 		case eSOUNDKIND.JINGLE: SingletonMonoBehaviour<SoundMng>.instance.debugQueueME.Add(label); break;
 		case eSOUNDKIND.SE: SingletonMonoBehaviour<SoundMng>.instance.debugQueueSE.Add(label); break;
 		}
-		// soundIndex advances on every successful create, so each PlaySound of this clip asks the
-		// bank for the next index in turn.
-		soundIndex++;
 		latestSoundID = id;
 		return id;
 	}
