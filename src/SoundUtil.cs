@@ -433,6 +433,7 @@ public class AudioClipInfo : ObjectBase
 		System.Runtime.InteropServices.Marshal.Copy(data, 0, p, tex.bytes.Length);
 		bankID = SoundUtil.SdSoundSystem_AddData(p);
 		scdBin = p;
+		isLoaded = true;
 	}
 
 	IEnumerator RegisterStreamBank(string resourceID)

@@ -158,6 +158,34 @@ namespace Earth.Tests
 			Assert.Equal(0.4f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(sound.audioDict["seOK"].GetLatestSoundID()), 3);
 		}
 
+		[Fact]
+		public void AResidentClipShippedWithTheAppRegistersOneBankAndItsUnloadReleasesItsSounds()
+		{
+			Roots(false);
+			// A sound effect kept in memory and shipped in the app's Resources.
+			string root = Path.Combine(Application.temporaryCachePath, "resources-sound");
+			Directory.CreateDirectory(Path.Combine(root, "se"));
+			File.WriteAllBytes(Path.Combine(root, "se", "tap.bytes"), new byte[] { 1, 2, 3, 4 });
+			Resources.RootFolder = root;
+			try
+			{
+				var clip = new AudioClipInfo("seTAP", true, eSOUNDKIND.SE, eSOUNDLOADTYPE.MEMORY, "se/tap.bytes", true);
+				clip.PreLoad();
+				Assert.Null(clip.LoadResident());
+				int id = clip.PlaySound();
+				Assert.True(id > 0);
+
+				// Asked again, the resident clip is already loaded: its bank is the one the sound plays from.
+				Assert.Null(clip.LoadResident());
+				clip.Unload();
+				Assert.Equal(0, SoundUtil.SdSoundSystem_SoundCtrl_IsExist(id));
+			}
+			finally
+			{
+				Resources.RootFolder = null;
+			}
+		}
+
 		// The equipment master: a sword, a shield, and armour whose mail names a set for the lower body.
 		static void WriteEquipment()
 		{
