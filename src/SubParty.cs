@@ -3732,11 +3732,10 @@ public class SubParty : MonoBehaviour
             {
                 resultData.CheckRewardMission(eMIT_Item.Rare, items[m].itemId);
             }
-        }
-        // troRet is read even when TryGetRewards returns false.
-        if ((bool)troRet["isRareDrop"])
-        {
-            resultData.CheckRewardMission(eMIT_Item.rare_drop, string.Empty);
+            if ((bool)troRet["isRareDrop"])
+            {
+                resultData.CheckRewardMission(eMIT_Item.rare_drop, string.Empty);
+            }
         }
 
         for (int i = 0; i < resultData.GetMissionCompFlagCount(); i++)

@@ -68,6 +68,17 @@ namespace Earth.Tests
 		}
 
 		[Fact]
+		public void AMissionEndWhoseRewardsCannotBeLookedUpStillChecksItsTargets()
+		{
+			EngineLoop.Reset();
+			// The party's progress is not in dbProgress, so the reward lookup finds nothing; the goal's target check,
+			// as the mission's end runs it, goes on without the rewards.
+			SubParty party = new GameObject("Party").AddComponent<SubParty>();
+			object newClear = typeof(SubParty).GetMethod("CheckMissionTarget", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(party, null);
+			Assert.Empty((List<string>)newClear);
+		}
+
+		[Fact]
 		public void TheServerCopyOfTheResumeDataReachesResumeServerSaveData()
 		{
 			EngineLoop.Reset();
