@@ -320,7 +320,7 @@ public class AudioClipInfo : ObjectBase
 		}
 
 		// Soundを新規作成せずに、再生済みの最新IDを要求された場合
-		if(getLatestSoundId && latestSoundID >= 0 && SoundUtil.SdSoundSystem_SoundCtrl_IsExist(latestSoundID) >= 0)
+		if(getLatestSoundId && latestSoundID >= 0 && SoundUtil.SdSoundSystem_SoundCtrl_IsExist(latestSoundID) != 0)
 		{
 			switch(kind)
 			{

@@ -156,6 +156,13 @@ namespace Earth.Tests
 			EngineLoop.Run(5);
 			Assert.Equal(0f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(earthId), 3);
 			Assert.Equal(0.4f, SoundUtil.SdSoundSystem_SoundCtrl_GetVolume(sound.audioDict["seOK"].GetLatestSoundID()), 3);
+
+			// Once the earth's BGM has ended (stopped here at once, as a track that doesn't loop ends), pushing it again
+			// plays it anew.
+			sound.Stop(earthId, -1, true);
+			sound.PushBGM("bgmEARTH", true, 10);
+			EngineLoop.Run(2);
+			Assert.Equal(1, SoundUtil.SdSoundSystem_SoundCtrl_IsExist(earth.GetLatestSoundID()));
 		}
 
 		[Fact]
